@@ -1,0 +1,10 @@
+namespace LorsaRa.Common
+{
+    /// <summary>
+    /// Works out a checksum of type TChecksum for a source.
+    /// </summary>
+    public interface IChecksumProvider<TSource, TChecksum>
+    {
+        TChecksum GetChecksum(TSource source);
+    }
+}

@@ -1,0 +1,58 @@
+namespace LorsaRa.Common.Qualities
+{
+    /// <summary>
+    /// Converter for converting multiplier qualities to other ones.
+    /// </summary>
+    public class DoubleMultiplierConverter
+        : Multiplier<double>.Converter
+    {
+        #region Protected Overrides
+
+        /// <summary>
+        /// Creates a linear converter.
+        /// </summary>
+        /// <param name="source">The source quality.</param>
+        /// <param name="target">The target quality.</param>
+        /// <param name="multiplier">The multiplier for linear conversion.</param>
+        /// <returns>NBer compatible converter.</returns>
+        protected override IConverter<double> CreateConverter(IQuality source, IQuality target, double multiplier)
+        {
+            // A NaN multiplier gives null rather than a converter.
+            return Helper.MultiplierConverter(multiplier, source, target);
+        }
+
+        /// <summary>
+        /// Divide first by value.
+        /// </summary>
+        /// <param name="v1">Value 1.</param>
+        /// <param name="v2">Value 2.</param>
+        /// <returns>Division.</returns>
+        protected override double Divide(double v1, double v2)
+        {
+            // For doubles, a zero divisor gives infinity or NaN, not an exception.
+            return v1 / v2;
+        }
+
+        #endregion
+
+        #region Construction / Destruction
+
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        protected DoubleMultiplierConverter()
+        {
+        }
+
+        #endregion
+
+        #region Public Static Instance
+
+        /// <summary>
+        /// The single instance.
+        /// </summary>
+        public static DoubleMultiplierConverter Instance = new DoubleMultiplierConverter();
+
+        #endregion
+    }
+}

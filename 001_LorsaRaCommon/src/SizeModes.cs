@@ -1,0 +1,39 @@
+using System;
+
+namespace LorsaRa.Common
+{
+    /// <summary>
+    /// Dimensions of a two-dimensional size.
+    /// </summary>
+    [Flags]
+    public enum SizeModes : byte
+    {
+        None = 0,
+        Width = 1,
+        Height = 2,
+        /// <summary>
+        /// All is the union of Width and Height (1 | 2 = 3), so it matches either flag test.
+        /// </summary>
+        All = 3
+    }
+
+    /// <summary>
+    /// Dimensions of a three-dimensional size.
+    /// </summary>
+    [Flags]
+    public enum SizeModes3D : byte
+    {
+        None = 0,
+        Width = 1,
+        Height = 2,
+        Depth = 4,
+        WidthHeight = 3,
+        HeightDepth = 6,
+        WidthDepth = 5,
+        /// <summary>
+        /// Each combined member is the bitwise union of its single flags, for example WidthDepth is
+        /// 1 | 4 = 5.
+        /// </summary>
+        All = 7
+    }
+}

@@ -1,0 +1,15 @@
+using System.Xml;
+
+namespace LorsaRa.Common.XML
+{
+	public class BinaryUIntWriter : IXmlWriter
+	{
+		private byte[] _buffer = new byte[4];
+		
+		public void WriteXML(object item, IWriter writer, XmlWriter xmlWriter)
+		{
+			FastBitConverter.GetBytes((uint)item, _buffer, 0);
+			writer.WriteBinaryData(_buffer, xmlWriter, false);
+		}
+	} // BinaryUIntWriter
+}

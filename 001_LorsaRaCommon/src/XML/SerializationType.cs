@@ -1,0 +1,21 @@
+namespace LorsaRa.Common.XML
+{
+    /// <summary>
+    /// How a value is serialized.
+    /// </summary>
+    public enum SerializationType
+    {
+        /// <summary>
+        /// Written as a value type.
+        /// </summary>
+        ValueType,
+        /// <summary>
+        /// Written as a reference type.
+        /// </summary>
+        ReferenceType,
+        /// <summary>
+        /// Default when the kind is not given.
+        /// </summary>
+        Unknown
+    }
+}

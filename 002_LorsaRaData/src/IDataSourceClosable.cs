@@ -1,0 +1,11 @@
+namespace LorsaRa.Data
+{
+    /// <summary>
+    /// Data source that can be closed. HasChanges reports whether any unsaved changes exist.
+    /// </summary>
+    public interface IDataSourceClosable : IDataSource
+    {
+        bool HasChanges { get; }
+        void Close();
+    }
+}

@@ -1,0 +1,14 @@
+namespace LorsaRa.Data
+{
+    using LorsaRa.Common;
+
+    /// <summary>
+    /// Data source that can also store and remove items.
+    /// </summary>
+    public interface IDataSourceWritable : IDataSource
+    {
+        bool IsAvailableForWriting { get; }
+        void Store(object item);
+        void Remove(object item);
+    }
+}

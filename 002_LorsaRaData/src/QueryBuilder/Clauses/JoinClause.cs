@@ -1,0 +1,3 @@
+namespace LorsaRa.Data.QueryBuilder.Clauses
+{
+}

@@ -1,0 +1,8 @@
+namespace LorsaRa.Math.LinearAlgebra.Geometry.D3 {
+  public interface IExtrudable : IPlanarGeometry, IModellingGeometry<Vector3> {
+    /// <summary>
+    /// Extrudables are planar, with PlaneNormal and PlaneD, and also expose a Middle point.
+    /// </summary>
+    Vector3 Middle { get; }
+  }
+}

@@ -1,0 +1,64 @@
+using System;
+
+using LorsaRa.Common;
+
+using LorsaRa.Math.LinearAlgebra.Geometry.Translations;
+
+namespace LorsaRa.Math.LinearAlgebra.Geometry
+{
+  /// <summary>
+  ///   Defines the current orign of a local coordinate system in a geometry in relation to the
+  ///   geometry boundaries.
+  /// </summary>
+  [Serializable]
+  public enum OriginLocation : byte {
+    /// <summary>
+    /// Values are explicit and the type is serializable, so changing a number alters how stored
+    /// values read back.
+    /// </summary>
+    Center     = 0,
+    LeftBottom = 1,
+    RightBottom = 2,
+    RightTop   = 3,
+    LeftTop    = 4
+  }
+  
+  [Serializable]
+  public enum OriginLocation3D : byte {
+    Center         = 0,
+    LeftFrontBottom,
+  }
+  
+  [FlagsAttribute]
+  public enum SnapPointType {
+    None               = 0,
+
+    /// <summary>
+    /// Each flag owns one bit so categories can be combined and tested with bitwise AND; a new flag
+    /// needs the next unused bit.
+    /// </summary>
+    AlwaysSnap         = 0b1,
+
+    WorkingPlaneEdge   = 0b10,
+    Center             = 0b100,
+    Edge               = 0b1000,
+    WorkingPlanePoint  = 0b10000,
+
+    EdgePoint          = 0b100000,
+    EdgeCenter         = 0b1000000,
+
+    Intersection       = 0b10000000,
+
+    Corner             = 0b100000000,
+
+    /// <summary>
+    /// 0b1000_000000 is 512, the bit directly above Corner (256).
+    /// </summary>
+    ManipulationPoint  = 0b1000_000000,
+    /// <summary>
+    /// ~0 sets every bit, including bits no named flag uses yet, so All also matches any flag added
+    /// later.
+    /// </summary>
+    All                = ~0
+  }
+}

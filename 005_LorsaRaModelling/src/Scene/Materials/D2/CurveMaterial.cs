@@ -1,0 +1,43 @@
+using System;
+
+using LorsaRa.Common.Colors;
+using LorsaRa.Common.XML;
+using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Math.LinearAlgebra.Geometry;
+using LorsaRa.Modelling.Materials;
+using LorsaRa.Modelling.Scene.Materials;
+
+namespace LorsaRa.Modelling.Scene.Materials.D2
+{
+  /// <summary>
+  /// 2D curve material. It narrows Clone and the loader to the Vector2 type.
+  /// </summary>
+  public class CurveMaterial : Materials.CurveMaterial<Vector2>
+  {
+    public CurveMaterial(
+      double thickness, IBrush fill, CurveDashStyle style,
+      ICurveMeshParameters<Vector2> meshParameters)
+      : base(thickness, fill, style, meshParameters)
+    {
+    }
+
+    public CurveMaterial()
+    {
+    }
+
+    public new CurveMaterial Clone()
+    {
+      // Null if the base clone is not this exact class.
+      return base.Clone() as CurveMaterial;
+    }
+
+    public new class Activator : Materials.CurveMaterial<Vector2>.Activator
+    {
+      public override object CreateObject(IDeserializationData data)
+      {
+        // The loader makes an empty instance, and the base Activator fills in its properties.
+        return new CurveMaterial();
+      }
+    }
+  }
+}

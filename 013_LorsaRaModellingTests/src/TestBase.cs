@@ -1,0 +1,52 @@
+using System;
+
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using LorsaRa.Common.MVVM;
+using LorsaRa.Math;
+using LorsaRa.Modelling.Scene.Models;
+using LorsaRa.Modelling.Scene.Scenes;
+using LorsaRa.Common.Collections;
+using LorsaRa.Common.Mvvm;
+using LorsaRa.Common.IO.FileSystem;
+
+namespace LorsaRa.Modelling.Tests
+{
+	/// <summary>
+	/// Test base for viewer tests
+	/// </summary>
+	[TestClass]
+    public class TestBase
+    {
+		/// <summary>
+		/// Initialize
+		/// </summary>
+		[TestInitialize]
+        public void Initialize()
+        {
+            // Runs before every test, so resource sets are added again each time.
+            ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+            ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+            ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+
+            //Mock navigation service
+            NavigationService navigationService = new NavigationService();
+            // Reports every key as up, so tests never see modifier keys held down.
+            navigationService.IsKeyDownImplementation = (key) => { return false; };
+            // The current service is cleared first so that InitCurent installs this fresh instance
+            // even when an earlier test left one behind.
+            NavigationService.ClearCurrent();
+            NavigationService.InitCurent(navigationService);
+        }
+
+		/// <summary>
+		/// Clear
+		/// </summary>
+		[TestCleanup]
+        public void Clear()
+        {
+            // Removes the shared navigation service so that state does not leak into the next
+            // test.
+            NavigationService.ClearCurrent();
+        }
+    }
+}

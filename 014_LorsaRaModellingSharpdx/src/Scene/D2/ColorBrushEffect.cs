@@ -1,0 +1,19 @@
+namespace LorsaRa.Modelling.Sharpdx.Scene.D2
+{
+    using LorsaRa.Math.LinearAlgebra;
+    using LorsaRa.Modelling.Scene.Views;
+    using LorsaRa.Modelling.Scene.Viewers;
+    using LorsaRa.Modelling.Sharpdx.Scene.Viewers;
+    
+    /// <summary>
+    /// 2D instance of the colour brush effect; all behaviour comes from the generic base.
+    /// </summary>
+    public class ColorBrushEffect : ColorBrushEffect<Vector2>
+    {
+        public ColorBrushEffect(BrushViewer<Vector2> viewer, IGeometryView<Vector2> geometryView)
+            : base(viewer, geometryView)
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace LorsaRa.Modelling.Sharpdx.Scene.D3
+{
+    using LorsaRa.Math.LinearAlgebra;
+    using LorsaRa.Modelling.Scene.Views;
+    using LorsaRa.Modelling.Scene.Viewers;
+    using LorsaRa.Modelling.Sharpdx.Scene.Viewers;
+
+    /// <summary>
+    /// 3D instance of the colour stroke effect with no overrides.
+    /// </summary>
+    public class ColorStrokeEffect : ColorStrokeEffect<Vector3>
+    {
+        public ColorStrokeEffect(BrushViewer<Vector3> viewer, IGeometryView<Vector3> geometryView)
+            : base(viewer, geometryView)
+        {
+        }
+    }
+}

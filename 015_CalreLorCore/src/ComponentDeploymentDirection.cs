@@ -1,0 +1,11 @@
+namespace CalreLor.Core
+{
+    /// <summary>
+    /// Vertical order in which components are placed.
+    /// </summary>
+    public enum ComponentDeploymentDirection
+    {
+        FromTopToBottom,
+        FromBottomToTop
+    }
+}

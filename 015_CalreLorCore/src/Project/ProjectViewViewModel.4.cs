@@ -1,0 +1,365 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using LorsaRa.Common;
+using LorsaRa.Common.Collections;
+using LorsaRa.Common.Colors;
+using LorsaRa.Common.Containments;
+using LorsaRa.Common.Contexts;
+using LorsaRa.Common.Documents;
+using LorsaRa.Common.Events;
+using LorsaRa.Common.MVVM;
+using LorsaRa.Common.Qualities;
+using LorsaRa.Data;
+using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Modelling;
+using LorsaRa.Modelling.IO;
+using LorsaRa.Modelling.Scene;
+using LorsaRa.Modelling.Scene.D2;
+using LorsaRa.Modelling.Scene.D2.Factories;
+using LorsaRa.Modelling.Scene.Factories;
+using LorsaRa.Modelling.Scene.Nodes;
+using LorsaRa.Modelling.Scene.Nodes.D2;
+using LorsaRa.Products;
+using LorsaRa.UI.WPF;
+using CalreLor.Core.AutomaticNumbering;
+using CalreLor.Core.ShowPropertiesWizard;
+namespace CalreLor.Core.Project
+{
+  public abstract partial class ProjectViewViewModel : SimpleViewModelBase<LorsaRa.Products.Project>, IWeakEventListener
+  {
+    private void OnRemove()
+    {
+      LorsaRa.Products.Project project = this.Model;
+      if (TypeHelper.IsNull<LorsaRa.Products.Project>(project) || LorsaRa.Common.MVVM.Helper.ShowMessageBox(NavigationService.Current, ResourceValue<string>.GetValue("RemoveItemQuestion"), ((AssemblyInfo) ApplicationInfo.Instance).Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.YesNo, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Question, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None) == LorsaRa.Common.MVVM.BradazaMessageBoxResult.No)
+        return;
+      ISceneNode<Vector2> scene = this._sceneEditor.Scene;
+      ISceneNode<Vector2>[] nodesToRemove = this._sceneEditor.SceneManager.SelectedNodes.ToArray<ISceneNode<Vector2>>();
+      SwitchgearItem modifierItem = this.Model.EnclosureItems.Current;
+      HashSet<Product> hashSet1 = new HashSet<Product>();
+      HashSet<Product> hashSet2 = new HashSet<Product>();
+      // All removals share one action-stack transaction so a single undo restores them together.
+      using (this.ActionStack.BeginTransaction(Helper.GetActionName(ResourceValue<string>.GetValue("Remove"), nodesToRemove)))
+      {
+        foreach (ISceneNode<Vector2> node in nodesToRemove)
+        {
+          LorsaRa.Products.Product tag = node.Tag as LorsaRa.Products.Product;
+          if (!((Item) tag == (Item) null))
+          {
+            hashSet2.Add(tag);
+            if (!Helper.IsCabinet(tag))
+            {
+              if (Helper.AllowCuttingLength(tag))
+              {
+                // A product already handled by an earlier node in this selection is skipped.
+                if (!hashSet1.Contains(tag))
+                {
+                  // A cutting-length product's symbols are rebuilt only when every other attached
+                  // "cadsymbol" node of it is also being removed; if one survives elsewhere, the
+                  // product is left untouched.
+                  if (tag.Appearances.OfType<SceneNodeAppearance<Vector2>>().Where<SceneNodeAppearance<Vector2>>((Func<SceneNodeAppearance<Vector2>, bool>) (a => "cadsymbol".Equals(a.Tag))).Select<SceneNodeAppearance<Vector2>, ISceneNode<Vector2>>((Func<SceneNodeAppearance<Vector2>, ISceneNode<Vector2>>) (a => a.SceneNode)).Where<ISceneNode<Vector2>>((Func<ISceneNode<Vector2>, bool>) (n => (object) n.Parent != null && (object) n != (object) node)).All<ISceneNode<Vector2>>((Func<ISceneNode<Vector2>, bool>) (n => ((IList<ISceneNode<Vector2>>) nodesToRemove).Contains<ISceneNode<Vector2>>(n, (EqualityComparison<ISceneNode<Vector2>>) null))))
+                  {
+                    // The first "cadsymbol" appearance is kept and reloaded with default content;
+                    // every later one is dropped, so the product keeps exactly one symbol.
+                    bool flag = false;
+                    for (int index = 0; index < tag.Appearances.Count; ++index)
+                    {
+                      IAppearance appearance = tag.Appearances[index];
+                      if ("cadsymbol".Equals(appearance.Tag))
+                      {
+                        if (flag)
+                        {
+                          tag.Appearances.RemoveAt(index);
+                          // Step back after RemoveAt so the element that shifted into this index
+                          // is not skipped.
+                          --index;
+                        }
+                        else
+                        {
+                          flag = true;
+                          Helper.ReloadAppearanceNodeContent(tag, (appearance as SceneNodeAppearance<Vector2>).SceneNode, (IColor) this.DefaultColor);
+                        }
+                      }
+                    }
+                    // Remembered so a product selected through several nodes is processed only
+                    // once per removal.
+                    hashSet1.Add(tag);
+                  }
+                }
+              }
+              else
+                Helper.ReloadAppearanceNodeContent(tag, node, (IColor) this.DefaultColor);
+            }
+          }
+        }
+        // Nodes are detached only after the appearance pass, because that pass reads each node's
+        // Parent to tell surviving symbols from removed ones.
+        foreach (ISceneNode<Vector2> node in nodesToRemove)
+          this.DoRemoveNode(node);
+        // Cabinets are removed from the project only in the front view, and only the first
+        // selected cabinet is passed on.
+        if (modifierItem != null && this is FrontViewViewModel)
+        {
+          foreach (ISceneNode<Vector2> sceneNode in nodesToRemove)
+          {
+            LorsaRa.Products.Product tag = sceneNode.Tag as LorsaRa.Products.Product;
+            if ((Item) tag != (Item) null && Helper.IsCabinet(tag))
+            {
+              project.RemoveCabinet(tag, modifierItem);
+              break;
+            }
+          }
+        }
+        // A product whose appearances are no longer attached to any parent loses its position
+        // value; one still shown elsewhere keeps it.
+        foreach (LorsaRa.Products.Product product in hashSet2)
+        {
+          bool flag = true;
+          for (int index = 0; index < product.Appearances.Count; ++index)
+          {
+            SceneNodeAppearance<Vector2> sceneNodeAppearance = product.Appearances[index] as SceneNodeAppearance<Vector2>;
+            if (!TypeHelper.IsNull<SceneNodeAppearance<Vector2>>(sceneNodeAppearance) && (object) sceneNodeAppearance.SceneNode.Parent != null)
+            {
+              flag = false;
+              break;
+            }
+          }
+          if (flag)
+            product.ClearValue(Helper.PositionProperty);
+        }
+      }
+      // Selection is cleared outside the transaction and after removal, so it never refers to
+      // detached nodes.
+      this._sceneEditor.SceneManager.SelectedNodes.Clear();
+      // Component positions are recomputed last, once all removals and cabinet changes are done.
+      modifierItem?.RecomputeComponentPositions();
+    }
+
+    protected virtual void DoRemoveNode(ISceneNode<Vector2> node)
+    {
+      node.RemoveFromParent<Vector2>();
+      LorsaRa.Products.Product product = node.Tag as LorsaRa.Products.Product;
+      if ((Item) product == (Item) null)
+        return;
+      // Walked backwards because removing a child shifts the later indices; this drops every scene
+      // child whose memo owner is the removed product.
+      for (int index = this.Editor.Scene.Children.Count - 1; index >= 0; --index)
+      {
+        ISceneNode<Vector2> child = this.Editor.Scene.Children[index];
+        if (child.Value<LorsaRa.Products.Product>(Helper.MemoOwnerProperty) == product)
+          child.RemoveFromParent<Vector2>();
+      }
+    }
+
+    private bool OnCanTranslate()
+    {
+      // Disabled while the translator is already running, so a second translation cannot open a
+      // nested transaction.
+      return (object) this.Model != null && this.Editor != null && this._translator != null && this.Editor.SceneManager.SelectedNodes.Count > 0 && !((ObserverBase<Vector2>) this._translator).IsEnabled;
+    }
+
+    private void OnTranslate()
+    {
+      if ((object) this.Model == null)
+        return;
+      foreach (ObserverBase<Vector2> observer in this._observers)
+      {
+        if (observer is SceneNodeFactory<Vector2>)
+          (observer as SceneNodeFactory<Vector2>).RemoveAllManipulationNodes();
+      }
+      // The selection is copied, so later selection changes do not alter which nodes are moved.
+      this._translator.TranslatedNodes = (IList<ISceneNode<Vector2>>) this.Editor.SceneManager.SelectedNodes.ToArray<ISceneNode<Vector2>>();
+      ((ObserverBase<Vector2>) this._translator).IsEnabled = true;
+      ((NotifyPropertyChangeSimple) this._translator).PropertyChanged += new PropertyChangedEventHandler(this.OnTranslateTranslatorPropertyChanged);
+      this._snapper.Settings.IgnoredNodes.Clear();
+      this.ActiveFactory = (ObservableWithStateMachine<Vector2>) this._translator;
+      string actionName = Helper.GetActionName(ResourceValue<string>.GetValue("Translator"), (IEnumerable<ISceneNode<Vector2>>) this._sceneEditor.SceneManager.SelectedNodes);
+      // The transaction stays open until the translator turns itself off;
+      // OnTranslateTranslatorPropertyChanged closes it.
+      this.Model.ActionStack.BeginTransaction(actionName);
+    }
+
+    private void OnTranslateTranslatorPropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+      // Only the switch of IsEnabled to false ends the move; any other property change is ignored.
+      if (!(((EventArgs) e).SinglePropertyName() == "IsEnabled") || ((ObserverBase<Vector2>) this._translator).IsEnabled)
+        return;
+      ((NotifyPropertyChangeSimple) this._translator).PropertyChanged -= new PropertyChangedEventHandler(this.OnTranslateTranslatorPropertyChanged);
+      this.Model.ActionStack.EndTransaction();
+    }
+
+    private bool OnCanDxfExport()
+    {
+      return this._sceneEditor != null && !TypeHelper.IsNull<ISceneNode<Vector2>>(this._sceneEditor.Scene) && this._sceneEditor.Scene.Children.Count > 0;
+    }
+
+    private void OnDxfExport()
+    {
+      ISceneNode<Vector2> scene = this._sceneEditor.Scene;
+      if (TypeHelper.IsNull<ISceneNode<Vector2>>(scene))
+        return;
+      INavigationService current = NavigationService.Current;
+      string currentFileName = AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel.GetFileName(AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel.Model.Current);
+      string validFileName1 = currentFileName;
+      SaveDialogData saveDialogData = new SaveDialogData(ResourceValue<string>.GetValue("DxfExport"), ResourceValue<string>.GetValue("DxfFiles") + " (*.dxf)|*.dxf", validFileName1, (string) null);
+      SaveDialogResult saveDialogResult = current.ShowSaveDialog(saveDialogData);
+      if (saveDialogResult == null || string.IsNullOrEmpty(saveDialogResult.Path))
+        return;
+      // An existing file is deleted before writing; if that fails, the user is told and nothing is
+      // written.
+      if (System.IO.File.Exists(saveDialogResult.Path))
+      {
+        try
+        {
+          System.IO.File.Delete(saveDialogResult.Path);
+        }
+        catch
+        {
+          LorsaRa.Common.MVVM.Helper.ShowMessageBox(current, string.Format(ResourceValue<string>.GetValue("CantWriteToFile"), (object) saveDialogResult.Path), ((AssemblyInfo) ApplicationInfo.Instance).Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.Ok, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Error, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None);
+          return;
+        }
+      }
+      using (MouseCursor mouseCursor = new MouseCursor(System.Windows.Input.Cursors.Wait))
+      {
+        // The export works on 3D nodes, so each top-level 2D child is converted first.
+        ISceneNode<Vector3>[] nodes = scene.Children.Select<ISceneNode<Vector2>, ISceneNode<Vector3>>((Func<ISceneNode<Vector2>, ISceneNode<Vector3>>) (n => Helper.ConvertTo3D(n))).ToArray<ISceneNode<Vector3>>();
+        // A thickness of 0 mm is passed to the writer.
+        Quality<double> thickness = LorsaRa.Common.Qualities.Helper.Multiply(SI.Base.Meter, (IValueContext<double>) SI.Prefixes.Milli, (IContainment<double>) null, (IContextWithShortcut<Guid>) null, 0.0);
+        Dxf.Write(new Dxf.ExportData(saveDialogResult.Path, (IList<ISceneNode<Vector3>>) nodes, Helper.DxfExportViewMode, (IQuality<double>) thickness, false, Dxf.ThicknessExportBehavior.PolylinePolylines, LorsaRa.Common.Colors.Colors.White, new Func<ISceneNode<Vector3>, int, string>(this.GenerateBlockName)));
+      }
+    }
+
+    private bool CanEditBlock()
+    {
+      if (this.Editor == null || this.Editor.SceneManager.SelectedNodes.Count == 0)
+        return false;
+      // Holds the catalog number or name of the first group found; every other selected group must
+      // match it.
+      string str = (string) null;
+      bool flag = false;
+      foreach (ISceneNode<Vector2> selectedNode in this.Editor.SceneManager.SelectedNodes)
+      {
+        if (selectedNode is GroupNode)
+        {
+          LorsaRa.Products.Product product = selectedNode.Tag as LorsaRa.Products.Product;
+          string name = (object) product == null ? (string) null : Helper.GetCatalogNumberOrName(product);
+          // A group without a product gives a null name, so a null name after the first group
+          // counts as a mismatch.
+          if (str == null)
+            str = name;
+          else if (name != str)
+            return false;
+          flag = true;
+        }
+      }
+      // True only if at least one group is selected and all of them share one name; non-group
+      // nodes are ignored.
+      return flag;
+    }
+
+    protected virtual void OnEditBlock()
+    {
+      GroupNode[] array = this.Editor.SceneManager.SelectedNodes.OfType<GroupNode>().ToArray<GroupNode>();
+      if (array.IsNullOrEmpty<GroupNode>())
+        return;
+      SchemeBlockEditorViewModel model = new SchemeBlockEditorViewModel(this.ProjectViewModel);
+      model.Model = this.Model;
+      GroupNode<Vector2>[] groupNodeArray = array;
+      model.EditedNodes = groupNodeArray;
+      SchemeBlockEditorViewModel schemeBlockEditorViewModel = model;
+      schemeBlockEditorViewModel.SetFromSettings();
+      NavigationService.Current.NavigateTo((IViewModel) schemeBlockEditorViewModel, true);
+    }
+
+    private bool OnCanRotate()
+    {
+      INotifyChangeList<ISceneNode<Vector2>> selectedNodes = this._sceneEditor?.SceneManager?.SelectedNodes;
+      return !selectedNodes.IsNullOrEmpty<ISceneNode<Vector2>>() && this.CanTransformNodes(selectedNodes);
+    }
+
+    private void OnRotateRight()
+    {
+      // Minus a quarter turn (pi/2 radians) rotates clockwise; the positive value in OnRotateLeft
+      // rotates counterclockwise.
+      this.RotateSelectedNodes(-1.5707963267948966);
+    }
+
+    private void OnRotateLeft()
+    {
+      this.RotateSelectedNodes(1.5707963267948966);
+    }
+
+    private bool OnCanShowDetails(object parameter)
+    {
+      object obj = parameter;
+      IList<ISceneNode<Vector2>> nodes = obj as IList<ISceneNode<Vector2>>;
+      // A node list is reduced to the product of its first node that has one; a list with no
+      // product gives false.
+      if (nodes != null)
+      {
+        ISceneNode<Vector2> sceneNode = nodes.FirstOrDefault<ISceneNode<Vector2>>((Func<ISceneNode<Vector2>, bool>) (n => n.Tag is LorsaRa.Products.Product));
+        if (!TypeHelper.IsNull<ISceneNode<Vector2>>(sceneNode))
+          obj = sceneNode.Tag as LorsaRa.Products.Product;
+      }
+      return obj is LorsaRa.Products.Product;
+    }
+
+    private void OnShowDetails(object parameter)
+    {
+      object obj = parameter;
+      IList<ISceneNode<Vector2>> nodes = obj as IList<ISceneNode<Vector2>>;
+      if (nodes != null)
+      {
+        ISceneNode<Vector2> sceneNode = nodes.FirstOrDefault<ISceneNode<Vector2>>((Func<ISceneNode<Vector2>, bool>) (n => n.Tag is LorsaRa.Products.Product));
+        if (!TypeHelper.IsNull<ISceneNode<Vector2>>(sceneNode))
+          obj = sceneNode.Tag as LorsaRa.Products.Product;
+      }
+      if (!(obj is LorsaRa.Products.Product))
+        return;
+      // The details view opens first; the duplicate check below runs afterwards and may show its
+      // warning over it.
+      NavigationService.Current.NavigateTo((IViewModel) new Data(obj, false), true);
+      if (obj is LorsaRa.Products.Product product)
+      {
+        List<ISceneNode<Vector2>> nodes1 = new List<ISceneNode<Vector2>>();
+        Helper.AddSceneNodeAppearances(product, this.ProjectView, nodes1);
+        // Only this product is listed, with its position prefix and its current position, for the
+        // duplicate check.
+        List<Tuple<LorsaRa.Products.Product, string, string>> changedPositions = new List<Tuple<LorsaRa.Products.Product, string, string>>(1);
+        changedPositions.Add(new Tuple<LorsaRa.Products.Product, string, string>(product, product.Value<string>(Helper.PositionPrefixProperty), Helper.Position(product).Current));
+        HashSet<string> stringSet = AutomaticNumbering.ViewModel.CheckForPositionDuplicates(this.Editor.Scene, nodes1, changedPositions);
+        // No duplicates means no message.
+        if (stringSet.Count <= 0)
+          return;
+        string message = ResourceValue<string>.GetValue("DuplicitPositions") + ":";
+        string str1 = message + "\n";
+        string str2 = stringSet.ToText<string>((Func<string, string>) (i => i), ", ");
+        string msg = str1 + str2;
+        LorsaRa.Common.MVVM.Helper.ShowMessageBox(NavigationService.Current, msg, ((AssemblyInfo) ApplicationInfo.Instance).Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.Ok, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Exclamation, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None);
+      }
+    }
+
+    private void OnAddLine()
+    {
+      this.EnableFactory<LineNodeFactory>();
+    }
+
+    private void OnAddPolyline()
+    {
+      this.EnableFactory<PolylineNodeFactory>();
+    }
+
+    private void OnAddDimension2()
+    {
+      this.EnableFactory<Dimension2Factory>();
+    }
+
+    private void OnAddRectangle()
+    {
+      this.EnableFactory<RectangleNodeFactory>();
+    }
+  }
+}

@@ -1,0 +1,13 @@
+namespace CalreLor.Core
+{
+    /// <summary>
+    /// State of the update check.
+    /// </summary>
+    public enum UpdatesState
+    {
+        Invalid,
+        Updating,
+        Valid,
+        UpdatesAvailable
+    }
+}
