@@ -28,7 +28,6 @@ using LorsaRa.Modelling.IO.WWCAD;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace LorsaRa.Modelling.Tests {
-	[TestClass]
 	public partial class DwgTests {
 		/// <summary>
 		/// Checks 2D polyline conversion through four cases in turn: no vertices, a hidden open

@@ -20,7 +20,6 @@ using WW.Math;
 
 namespace LorsaRa.Modelling.Tests
 {
-    [TestClass]
     public partial class DwgTests
     {
         [TestMethod]

@@ -12,8 +12,7 @@ using LorsaRa.Common.Collections;
 
 namespace LorsaRa.Modelling.Tests
 {
-    [TestClass]
-    public class DwgTests
+    public partial class DwgTests
     {
         #region Methods
 

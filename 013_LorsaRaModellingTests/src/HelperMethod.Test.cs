@@ -11,8 +11,7 @@ using MathHelper = LorsaRa.Math.LinearAlgebra.Helper;
 
 namespace LorsaRa.Modelling.Tests
 {
-    [TestClass]
-    public class HelperMethodTests
+    public partial class HelperMethodTests
     {
         /// <summary>
         /// Each case feeds a node paired with a point intersection and checks which entry the

@@ -11,8 +11,7 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace LorsaRa.Modelling.Tests
 {
-    [TestClass]
-    public class HelperMethodTests
+    public partial class HelperMethodTests
     {
         [TestMethod]
         public void PrepareHeightExtrusionWorkingPlaneWithCameraViewSameAsExtrusionVector()

@@ -7,8 +7,7 @@ using Helper = LorsaRa.Math.LinearAlgebra.Helper;
 
 namespace LorsaRa.Modelling.Tests
 {
-    [TestClass]
-    public class HelperMethodTests
+    public partial class HelperMethodTests
     {
         [TestMethod]
         public void CuboidDimensionsData()

@@ -11,8 +11,7 @@ namespace LorsaRa.Modelling.Tests
     /// Expected labels use a comma decimal separator, so these tests pass only when the current
     /// culture formats numbers that way.
     /// </summary>
-    [TestClass]
-    public class HelperMethodTests
+    public partial class HelperMethodTests
     {
         [TestMethod]
         public void CylinderDimensionsData2()

@@ -14,7 +14,7 @@ using Nodes = LorsaRa.Modelling.Scene.Nodes;
 namespace LorsaRa.Modelling.Tests
 {
     [TestClass]
-    public class HelperMethodTests
+    public partial class HelperMethodTests
     {
         [TestMethod]
         public void GetGlobalBoundingBoxOfThisNodeD2()

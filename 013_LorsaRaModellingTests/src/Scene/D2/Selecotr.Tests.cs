@@ -9,8 +9,7 @@ using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 
 namespace LorsaRa.Modelling.Tests.Scene.D2
 {
-    [TestClass]
-    public class SelectorTests : TestBase
+    public partial class SelectorTests : TestBase
     {
         [TestMethod]
         public void BoxSelectionWithGroupNodes()

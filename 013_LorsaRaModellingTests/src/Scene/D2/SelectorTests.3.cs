@@ -13,8 +13,7 @@ using System.Linq;
 
 namespace LorsaRa.Modelling.Tests.Scene.D2
 {
-  [TestClass]
-  public class SelectorTests : TestBase
+  public partial class SelectorTests : TestBase
   {
     [Microsoft.VisualStudio.TestTools.UnitTesting.TestMethod]
     public void SelectionWithGeneratedNodes()

@@ -16,7 +16,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
     /// was started.
     /// </summary>
     [TestClass]
-    public class SelectorTests : TestBase
+    public partial class SelectorTests : TestBase
     {
         /// <summary>
         /// Testing scenario:

@@ -12,8 +12,7 @@ using LorsaRa.Modelling.WorkingPlane;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace LorsaRa.Modelling.Tests.Scene.D3 {
-    [TestClass]
-    public class SnapperTests : TestBase {
+    public partial class SnapperTests : TestBase {
         #region Working Plane Snap Points
         [TestMethod]
         public void SnappingToWorkingPlaneGeneratedFromPlanarGeometry() {

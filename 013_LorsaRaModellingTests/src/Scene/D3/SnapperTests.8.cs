@@ -12,8 +12,7 @@ using LorsaRa.Modelling.Scene.Nodes.D3;
 
 namespace LorsaRa.Modelling.Tests.Scene.D3
 {
-    [TestClass]
-    public class SnapperTests : TestBase
+    public partial class SnapperTests : TestBase
     {
         [TestMethod]
         public void HitTestPredicate()
