@@ -33,7 +33,12 @@ namespace SharpDX.Direct3D9
             return (T)(object)value;
         }
 
-        public void SetRenderTarget(int index, Surface surface) => _renderTargets[index] = surface;
+        public void SetRenderTarget(int index, Surface surface)
+        {
+            _renderTargets[index] = surface;
+            if (index == 0 && surface != null)
+                Viewport = surface.FullViewport;
+        }
         public Surface GetRenderTarget(int index) => _renderTargets[index];
 
         public void SetStreamSource(int stream, VertexBuffer vertexBuffer, int offsetInBytes, int stride) { }

@@ -180,6 +180,8 @@ namespace SharpDX.Direct3D9
             _memory = memory;
         }
 
+        internal RawViewport FullViewport => new RawViewport { Width = _width, Height = _height, MaxDepth = 1f };
+
         internal static int BytesPerPixel(Format format) => format == Format.A4R4G4B4 ? 2 : 4;
 
         public static Surface CreateRenderTarget(Device device, int width, int height, Format format, MultisampleType multiSampleType, int multiSampleQuality, bool lockable)
