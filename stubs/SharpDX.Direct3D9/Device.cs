@@ -1,4 +1,4 @@
-// Stand-in for SharpDX.Direct3D9: a device that keeps its states, targets and streams and draws nothing.
+// Stand-in for SharpDX.Direct3D9: a device that keeps its render states, targets and viewport, and draws nothing.
 using System;
 using System.Collections.Generic;
 using SharpDX.Mathematics.Interop;
