@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Configuration;
 using LorsaRa.Common.Contexts;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Common.UserSettings;

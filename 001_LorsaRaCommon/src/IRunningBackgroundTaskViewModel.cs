@@ -1,5 +1,4 @@
 using LorsaRa.Common.MVVM;
-using LorsaRa.Common.Tasks;
 
 namespace LorsaRa.Common
 {

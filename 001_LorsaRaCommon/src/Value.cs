@@ -32,9 +32,9 @@ namespace LorsaRa.Common
             return true;
         }
 
-        protected override object DoClone()
+        protected override object DoClone(object context)
         {
-            Value<T> clone = base.DoClone() as Value<T>;
+            Value<T> clone = base.DoClone(context) as Value<T>;
             // The clone gets its own copy of the value where it can be cloned, otherwise the same
             // instance.
             clone._value = _value.CloneOrThis();

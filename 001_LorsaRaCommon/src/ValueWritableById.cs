@@ -80,7 +80,7 @@ namespace LorsaRa.Common
             if (register)
                 Provider.PropertyChanged += new PropertyChangedEventHandler(OnProviderPropertyChanged);
         }
-        private void OnProviderPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnProviderPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             var iice = e as IndexedItemsChangedEventArgs<TValueId>;
             if (iice == null)

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Collections.DynamicProperties;
 using LorsaRa.Common.Events;
 using LorsaRa.Common.PropertyDefinitions;
 

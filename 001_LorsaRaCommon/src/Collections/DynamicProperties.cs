@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using System.ComponentModel;
 using LorsaRa.Common.XML;
-using LorsaRa.Common.XML.Reader;
 using LorsaRa.Common.PropertyDefinitions;
 
 namespace LorsaRa.Common.Collections
@@ -732,6 +731,28 @@ namespace LorsaRa.Common.Collections
       }
 
       return applied;
+    }
+
+    /// <summary>
+    /// Parent in a hierarchy of properties objects; none here.
+    /// </summary>
+    protected virtual DynamicProperties GetParent() { return null; }
+
+    protected virtual IEnumerable<DynamicProperties> GetChildren() { return null; }
+
+    /// <summary>
+    /// Registers again the sub-change handlers of the stored values, e.g. after loading.
+    /// </summary>
+    public virtual void RegisterEventHandlers()
+    {
+      if (_propertyValues == null)
+        return;
+      foreach (var entry in _propertyValues)
+      {
+        var property = DynamicProperty.FromId(entry.Key, false);
+        if (property != null && property.RegisterSubChanges)
+          RegisterSubChange(true, entry.Value, property);
+      }
     }
 
     /// <summary>

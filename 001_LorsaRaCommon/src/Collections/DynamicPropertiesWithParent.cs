@@ -54,6 +54,24 @@ namespace LorsaRa.Common.Collections
       }
     }
     /// <summary>Gets or sets the dynamic property children.</summary>
+    public void SetParent(T parent, bool removeFromOldParent = true)
+    {
+      if (removeFromOldParent)
+      {
+        Parent = parent;
+        return;
+      }
+      if (object.ReferenceEquals(_parent, parent)) return;
+      T oldParent = _parent;
+      _parent = parent;
+      OnPropertyChanged("Parent", _parent, oldParent);
+      OnParentChanged(_parent, oldParent);
+    }
+
+    protected virtual void OnParentChanged(T newParent, T oldParent)
+    {
+    }
+
     public ChildrenList Children
     {
       get
@@ -132,9 +150,9 @@ namespace LorsaRa.Common.Collections
     }
 
     /// <summary>Clones this object.</summary>
-    protected override object DoClone()
+    protected override object DoClone(object context)
     {
-      DynamicPropertiesWithParent<T> result = base.DoClone() as DynamicPropertiesWithParent<T>;
+      DynamicPropertiesWithParent<T> result = base.DoClone(context) as DynamicPropertiesWithParent<T>;
       // The clone is added next to the original under the same parent; adding it sets its Parent
       // through ChildrenList.
       if (!TypeHelper.IsNull(_parent)) _parent.Children.Add(result as T);

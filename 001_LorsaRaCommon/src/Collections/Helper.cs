@@ -2221,5 +2221,30 @@ namespace LorsaRa.Common.Collections
 			return items.Remove(item);
 		}
 		#endregion
-	}
+	
+		/// <summary>
+		/// Value of the item, or of its nearest ancestor whose value differs from the one that triggers inheritance.
+		/// </summary>
+		public static TValue GetInheritableValue<TValue, T>(this IParent<T> item, Func<T, TValue> getValue, TValue valueTriggerringInheritance = default(TValue)) where T : class, IParent<T>
+		{
+			T current = item as T;
+			TValue value = getValue(current);
+			while (EqualityComparer<TValue>.Default.Equals(value, valueTriggerringInheritance) && current.Parent != null)
+			{
+				current = current.Parent;
+				value = getValue(current);
+			}
+			return value;
+		}
+
+		/// <summary>
+		/// This value unless it triggers inheritance, then the parent's value.
+		/// </summary>
+		public static TValue GetInheritableValue<TValue, T>(this IParent<T> item, TValue thisValue, Func<T, TValue> getParentValue, TValue valueTriggerringInheritance = default(TValue)) where T : class, IParent<T>
+		{
+			if (!EqualityComparer<TValue>.Default.Equals(thisValue, valueTriggerringInheritance) || item.Parent == null)
+				return thisValue;
+			return getParentValue(item.Parent);
+		}
+}
 }

@@ -17,7 +17,7 @@ namespace LorsaRa.Common.Collections
     /// <summary>
     /// Holds one value per culture, readable by culture with or without a fallback.
     /// </summary>
-    public interface IMultiCulture<T> : IMultiCultureValueBase, IIndexer<CultureInfo, T>, IIndexerWithDefaultValue<CultureInfo, T>, IValue<T>
+    public interface IMultiCulture<T> : IMultiCultureValueBase, IIndexer<CultureInfo, T>, IIndexerWithDefaultValue<CultureInfo, T>, IIndexer<CultureInfo>, IIndexerWithDefaultValue<CultureInfo>, IValue<T>
     {
         T CurrentUI { get; }
 

@@ -31,7 +31,7 @@ namespace LorsaRa.Common.Collections
         /// The empty callback means notices dropped while suppressed are not replayed when the
         /// returned handle is disposed.
         /// </summary>
-        public IDisposable SuppressChangeNotifications()
+        public IDisposable SuppressChangeNotifications(SuppressHelper suppressHelper = null)
         {
             SuppressHelper<ISuppressChangeNotifications, bool>.Suppress(this, ref _suppressHelper, false, (notify) => { });
             return _suppressHelper;
@@ -61,7 +61,7 @@ namespace LorsaRa.Common.Collections
             list.PropertyChanged += List_PropertyChanged;
         }
 
-        private void List_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void List_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Only indexed item changes are turned into collection notices; other property changes
             // on the list are ignored.

@@ -79,7 +79,7 @@ namespace LorsaRa.Common.Collections
         #endregion
 
 
-        private void List_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void List_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Only indexed item changes are relayed; plain property changes are ignored.
             if (!(e is IndexedItemsChangedEventArgs<int>))

@@ -10,7 +10,7 @@ namespace LorsaRa.Common.Collections
     /// <summary>
     /// Reads a named resource for any culture through the ResourceManager supplied by a subclass.
     /// </summary>
-    public abstract class ResourceValueBase<T> : IMultiCulture<T>, IIndexerWithDefaultValue<CultureInfo,T>, IValue<T>
+    public abstract class ResourceValueBase<T> : IMultiCulture<T>, IIndexerWithDefaultValue<CultureInfo,T>, IValue<T>, IEnumerable<KeyValuePair<CultureInfo, T>>
     {
         private string _name;
         public ResourceValueBase(string name)
@@ -29,7 +29,7 @@ namespace LorsaRa.Common.Collections
 
         #region IMultiCulture<T>
 
-        public IEnumerable<CultureInfo> Cultures { get { return CultureSelector.Instance.UsableCultures; } }
+        public CultureInfo[] Cultures { get { return CultureSelector.Instance.UsableCultures; } }
 
         /// <summary>
         /// These three always pass default(T) as the fallback, so a missing entry comes back as

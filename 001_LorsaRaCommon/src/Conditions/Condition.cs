@@ -1,8 +1,6 @@
 using System;
 
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Exceptions;
-using LorsaRa.Common.FaultCodes;
 using LorsaRa.Common.XML;
 
 namespace LorsaRa.Common.Conditions

@@ -73,7 +73,7 @@ namespace LorsaRa.Common.Conditions
 			}
 		}
 
-		private void OnChildrenChanged(object sender, PropertyChangedEventArgs e)
+		private void OnChildrenChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			var iice = e as IndexedItemsChangedEventArgs<int>;
 

@@ -36,9 +36,9 @@ namespace LorsaRa.Common.Conditions
         /// The clone gets its own children list filled with notifications suppressed and is then
         /// registered, so it never shares or reports through the original's list.
         /// </summary>
-        protected override object DoClone()
+        protected override object DoClone(object context)
         {
-            var group = base.DoClone() as ConditionListGroup<T>;
+            var group = base.DoClone(context) as ConditionListGroup<T>;
             group._children = new NotifyChangeList<ICondition<T>>(_children.Count, true);
             using (group._children.SuppressChangeNotifications())
                 _children.CopyTo(group._children, true);

@@ -1,5 +1,4 @@
 using System;
-using LorsaRa.Common.Exceptions;
 using LorsaRa.Common.XML;
 
 namespace LorsaRa.Common.Conditions

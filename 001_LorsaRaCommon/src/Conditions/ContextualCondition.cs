@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LorsaRa.Common.Contexts;
 using LorsaRa.Common.Factories;
 using System.Collections.Specialized;
@@ -44,9 +45,9 @@ namespace LorsaRa.Common.Conditions
 
         #region IHaveContextsWritable<C> Members
 
-        public IEnumerable<IContext<C>> Contexts
+        public IContext<C>[] Contexts
         {
-            get { return _conditions.TypedItems; }
+            get { return _conditions.TypedItems.ToArray(); }
             set
             {
                 // Reference comparison: assigning an equal but distinct sequence still rebuilds
@@ -72,9 +73,9 @@ namespace LorsaRa.Common.Conditions
         }
 
 
-        protected override object DoClone()
+        protected override object DoClone(object context)
         {
-            var contextual = base.DoClone() as ContextualCondition<T, C>;
+            var contextual = base.DoClone(context) as ContextualCondition<T, C>;
 
             // The clone gets its own collection built from the same contexts; sharing this one
             // would let edits on one copy change the other.

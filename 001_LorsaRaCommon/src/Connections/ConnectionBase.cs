@@ -222,7 +222,7 @@ namespace LorsaRa.Common.Connections
             RegisterSubChange(true, _dependsOn, "DependsOn");
         }
 
-        protected override void DoOnPropertyChanged(PropertyChangedEventArgs e)
+        protected override void DoOnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.DoOnPropertyChanged(e);
 

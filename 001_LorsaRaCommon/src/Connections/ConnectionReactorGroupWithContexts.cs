@@ -9,9 +9,9 @@ namespace LorsaRa.Common.Connections
 {
     public class ConnectionReactorGroupWithContexts:ConnectionReactorGroup, IHaveContextsWritable<string>
     {
-        private IEnumerable<IContext<string>> _contexts;
+        private IContext<string>[] _contexts;
 
-        public IEnumerable<IContext<string>> Contexts {
+        public IContext<string>[] Contexts {
             get { return _contexts; }
             set
             {
@@ -29,7 +29,7 @@ namespace LorsaRa.Common.Connections
             RegisterSubChange(true, _contexts, "Contexts");
         }
 
-        protected virtual void SetContexts(IEnumerable<IContext<string>> value)
+        protected virtual void SetContexts(IContext<string>[] value)
         {
             SetValue("Contexts", value, _contexts, () => _contexts = value, true);
             // Children that accept contexts receive the same sequence, keeping the group and those

@@ -46,7 +46,7 @@ namespace LorsaRa.Common.Connections
             GetNonSerializedPort();
         }
 
-        public override bool IsDirected
+        public bool IsDirected
         {
             get { return _isDirected; }
         }

@@ -7,7 +7,7 @@ using System;
 
 namespace LorsaRa.Common.Containments
 {
-  public class EnumerableContainment<T> : NotifyPropertyChange, IContainment<T>
+  public class EnumerableContainment<T> : NotifyPropertyChange, IContainment<T>, IEnumerable<T>
   {
     public EnumerableContainment(IEnumerable<T> items)
     {

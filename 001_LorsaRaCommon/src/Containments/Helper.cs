@@ -1,5 +1,4 @@
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Exceptions;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.Qualities;
 using System;

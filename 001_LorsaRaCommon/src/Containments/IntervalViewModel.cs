@@ -1,7 +1,5 @@
 using LorsaRa.Common.Containments;
-using LorsaRa.Common.Data;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Exceptions;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.Qualities;
 using System;
@@ -155,7 +153,7 @@ namespace LorsaRa.Common.Containments
 			return Qualities.Helper.Convert( value, sourceQuality, targetQuality );
 		}
 
-		private void OnModelPropertyChanged( object sender, PropertyChangedEventArgs e )
+		private void OnModelPropertyChanged( object sender, System.ComponentModel.PropertyChangedEventArgs e )
 		{
 			switch ( e.PropertyName )
 			{

@@ -26,7 +26,7 @@ namespace LorsaRa.Common.Containments
             {
                 return x?.Equals(y) ?? false;
             }
-            public double Convert(string plainValue, bool isFromValue, bool including, IFormatProvider formatProvider)
+            public double Convert(string plainValue, bool isFromValue, bool including, System.Globalization.CultureInfo formatProvider)
             {
                 // Text that is not a time span gives an open bound, the lowest double for a start
                 // and the highest for an end, instead of failing.
@@ -40,7 +40,7 @@ namespace LorsaRa.Common.Containments
                 }
                 return double.MaxValue;
             }
-            public string ConvertBack(double value, bool isFromValue, bool including, IFormatProvider formatProvider)
+            public string ConvertBack(double value, bool isFromValue, bool including, System.Globalization.CultureInfo formatProvider)
             {
                 // With no format set, the default TimeSpan text is used and the culture is
                 // ignored.

@@ -1062,7 +1062,7 @@ namespace LorsaRa.Common.Documents
         /// RecentMaxCount.
         /// </summary>
         void                    OnRecentPropertyChanged                     (object                     sender,
-                                                                             PropertyChangedEventArgs   e)
+                                                                             System.ComponentModel.PropertyChangedEventArgs   e)
         {
             if (e.PropertyName.Contains(nameof(RecentFile.IsPinned)))
             {

@@ -1,5 +1,4 @@
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Data;
 using LorsaRa.Common.XML;
 using System;
 

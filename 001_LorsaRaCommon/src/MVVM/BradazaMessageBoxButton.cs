@@ -8,6 +8,8 @@ namespace LorsaRa.Common.MVVM
     {
         OK = 0,
         OKCancel = 1,
+        Ok = OK,
+        OkCancel = OKCancel,
         YesNoCancel = 3,
         YesNo = 4
     }

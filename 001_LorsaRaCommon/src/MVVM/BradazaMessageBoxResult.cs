@@ -7,6 +7,7 @@ namespace LorsaRa.Common.MVVM
     {
         None = 0,
         OK = 1,
+        Ok = OK,
         Cancel = 2,
         Yes = 6,
         No = 7

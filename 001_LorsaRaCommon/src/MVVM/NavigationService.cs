@@ -1,4 +1,3 @@
-using LorsaRa.Common.Application;
 using LorsaRa.Common.Events;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,8 @@
-using LorsaRa.Common.Application;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Editors;
 using LorsaRa.Common.Factories;
 using LorsaRa.Common.Properties;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.UserSettings;
-using LorsaRa.Common.Values;
 using System.Collections.Generic;
 
 namespace LorsaRa.Common.MVVM

@@ -1,5 +1,4 @@
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Activation;
 using LorsaRa.Common.Contexts;
 using LorsaRa.Common.XML;
 using System;

@@ -1,4 +1,3 @@
-using LorsaRa.Common.Activation;
 using LorsaRa.Common.XML;
 
 namespace LorsaRa.Common.Prices

@@ -1,4 +1,3 @@
-using LorsaRa.Common.Activation;
 using LorsaRa.Common.XML;
 using System;
 using System.Collections.Generic;

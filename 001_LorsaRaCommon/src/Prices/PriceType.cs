@@ -1,4 +1,3 @@
-using LorsaRa.Common.Activation;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Contexts;
 using LorsaRa.Common.XML;

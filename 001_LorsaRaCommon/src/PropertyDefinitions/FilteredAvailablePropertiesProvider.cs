@@ -42,10 +42,12 @@ namespace LorsaRa.Common.PropertyDefinitions
 
     #endregion
 
-    protected override IEnumerable<IProperty> DoPropertiesOf(object item)
+    protected override void DoPropertiesOf(object item, List<IProperty> properties)
     {
       // Filtered properties are removed from the base result; a null filter keeps all.
-      return (FilteredProperties != null) ? base.DoPropertiesOf(item).Except(FilteredProperties) : base.DoPropertiesOf(item);
+      base.DoPropertiesOf(item, properties);
+      if (FilteredProperties != null)
+        properties.RemoveAll(p => FilteredProperties.Contains(p));
     }
 
     protected override bool DoIsValid(object item)

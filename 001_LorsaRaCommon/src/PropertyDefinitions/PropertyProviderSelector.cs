@@ -58,11 +58,12 @@ namespace LorsaRa.Common.PropertyDefinitions
             return true;
         }
 
-        protected override IEnumerable<IProperty> DoPropertiesOf(object item)
+        protected override void DoPropertiesOf(object item, List<IProperty> properties)
         {
             IPropertyProvider provider = SelectProvider(item);
-            // With no provider found, an empty list is returned instead of throwing.
-            return (provider == null) ? Enumerable.Empty<IProperty>() : provider.PropertiesOf(item);
+            // With no provider found, the list stays empty instead of throwing.
+            if (provider != null)
+                properties.AddRange(provider.PropertiesOf(item));
         }
     }
 

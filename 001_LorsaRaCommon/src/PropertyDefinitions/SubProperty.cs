@@ -1,5 +1,4 @@
 using System;
-using LorsaRa.Common.Helpers;
 using LorsaRa.Common.XML;
 
 namespace LorsaRa.Common.PropertyDefinitions

@@ -8,7 +8,7 @@ namespace LorsaRa.Common.Qualities
    /// <summary>
    /// This class serves as base for defining quality types. It provides the required properties for naming.</summary>
    /// <typeparam name="T">The quality type</typeparam>
-   public class Quality<T> : Quality, IQuality<T>
+   public class Quality<T> : Quality, IQuality<T>, IHaveContext<Guid>
    {
       #region FIELDS
       // This field holds the reference to the context.

@@ -3,7 +3,6 @@ namespace LorsaRa.Common.Qualities
    using LorsaRa.Common.Collections;
    using Containments;
    using Contexts;
-   using Helpers;
    using XML;
    using System;
    using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using LorsaRa.Common.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ namespace LorsaRa.Common.Qualities
 {
    using Collections;
    using Contexts;
-   using Helpers;
    using System;
    using System.Linq;
    using System.Text;

@@ -2,7 +2,6 @@ using LorsaRa.Common.Events;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.Services;
-using LorsaRa.Common.Tasks;
 using System;
 
 namespace LorsaRa.Common.Text

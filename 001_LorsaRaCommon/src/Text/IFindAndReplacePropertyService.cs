@@ -1,5 +1,4 @@
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Interfaces;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.PropertyDefinitions;
 using System.Collections;

@@ -1,6 +1,5 @@
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.Services;
-using LorsaRa.Common.Tasks;
 
 namespace LorsaRa.Common.Text
 {

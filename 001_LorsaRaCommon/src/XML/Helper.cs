@@ -1,6 +1,4 @@
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Collections.DynamicProperty;
-using LorsaRa.LegacyStreamCyptoStorageFormat;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.Xml;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Collections.DynamicProperties;
 using LorsaRa.Common.IO;
 
 namespace LorsaRa.Common.XML

@@ -1,0 +1,6 @@
+namespace LorsaRa.Common.Collections
+{
+    public interface INotifyChangeList<T> : INotifyChangedList<T>, IMoveItemList<T>
+    {
+    }
+}

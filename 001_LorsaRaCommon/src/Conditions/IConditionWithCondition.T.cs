@@ -1,0 +1,6 @@
+namespace LorsaRa.Common.Conditions
+{
+    public interface IConditionWithCondition<T> : IConditionWithCondition<T, T>
+    {
+    }
+}

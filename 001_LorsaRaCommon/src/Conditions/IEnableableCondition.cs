@@ -1,0 +1,6 @@
+namespace LorsaRa.Common.Conditions
+{
+    public interface IEnableableCondition<T> : ICondition<T>, IEnableableWritable
+    {
+    }
+}

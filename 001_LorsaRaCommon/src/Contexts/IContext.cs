@@ -1,0 +1,6 @@
+namespace LorsaRa.Common.Contexts
+{
+    public interface IContext<T> : IId<T>, IName
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace LorsaRa.Common.Contexts
+{
+    public interface IEnableableContext<T> : IContext<T>, IHaveContext<T>, IEnableableWritable
+    {
+    }
+}

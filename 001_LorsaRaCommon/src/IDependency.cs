@@ -1,0 +1,6 @@
+namespace LorsaRa.Common
+{
+	public interface IDependency<out T> : IDependents<T>, IDependsOn<T>
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace LorsaRa.Common.IO
+{
+    public interface IFileChecksumProvider
+    {
+        byte[] GetChecksum(string path);
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+
+namespace LorsaRa.Common.Reports
+{
+	/// <summary>
+	/// Page margins in 1/96 inch.
+	/// </summary>
+	[Serializable]
+	public struct Margin : IEquatable<Margin>
+	{
+		/// <summary>1 cm on each side.</summary>
+		public static readonly Margin Default = new Margin(96 / 2.54);
+
+		public Margin(double uniform) : this(uniform, uniform, uniform, uniform) { }
+
+		public Margin(double left, double top, double right, double bottom)
+		{
+			Left = left;
+			Top = top;
+			Right = right;
+			Bottom = bottom;
+		}
+
+		public double Left { get; }
+		public double Top { get; }
+		public double Right { get; }
+		public double Bottom { get; }
+
+		public bool Equals(Margin other) => Left.Equals(other.Left) && Top.Equals(other.Top) && Right.Equals(other.Right) && Bottom.Equals(other.Bottom);
+		public override bool Equals(object obj) => obj is Margin && Equals((Margin)obj);
+		public override int GetHashCode() => Left.GetHashCode() ^ (Top.GetHashCode() * 397) ^ (Right.GetHashCode() * 31) ^ (Bottom.GetHashCode() * 17);
+		public override string ToString() => $"{Left},{Top},{Right},{Bottom}";
+	}
+}

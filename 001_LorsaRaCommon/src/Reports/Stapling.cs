@@ -1,0 +1,11 @@
+namespace LorsaRa.Common.Reports
+{
+	/// <summary>
+	/// Report stapling settings
+	/// </summary>
+	public enum Stapling
+	{
+		Unknown,
+		None,
+	}
+}
