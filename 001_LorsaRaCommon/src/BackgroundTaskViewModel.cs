@@ -109,9 +109,9 @@ namespace LorsaRa.Common
 
     protected override void InitCommands()
     {
-      Helper.AddCancelCommand(Commands, OnCancel, OnCanCancel);
+      MVVM.Helper.AddCancelCommand(Commands, OnCancel, OnCanCancel);
       Commands.Add<CancelEventArgs>(OnWindowClosing, OnCanWindowClosing, "WindowClosing", "WindowClosing");
-      Helper.AddCloseCommand(Commands, OnClose, OnCanClose);
+      MVVM.Helper.AddCloseCommand(Commands, OnClose, OnCanClose);
     }
 
     #endregion

@@ -30,7 +30,7 @@ namespace LorsaRa.Common
             get { return _state; }
             set
             {
-                SetValue("State", value != _state, value, _state, () => _state = value, false);
+                SetValue("State", value != _state, value, _state, v => _state = v, false);
             }
         }
 
@@ -39,7 +39,7 @@ namespace LorsaRa.Common
             get { return _updateProgress; }
             private set
             {
-                SetValue("UpdateProgress", value != _updateProgress, value, _updateProgress, () => _updateProgress = value, false);
+                SetValue("UpdateProgress", value != _updateProgress, value, _updateProgress, v => _updateProgress = v, false);
             }
         }
 

@@ -36,6 +36,21 @@ namespace LorsaRa.Common
 		/// <summary>
 		/// Greater than or equal &gt;=
 		/// </summary>
-		GreaterThanOrEqual
+		GreaterThanOrEqual,
+
+		Less = LessThen,
+		LessThanOrEqual = LessThenOrEqual,
+		LessEqual = LessThenOrEqual,
+		LessThanOrEqualTo = LessThenOrEqual,
+		Greater = GreaterThan,
+		GT = GreaterThan,
+		GreaterOrEqual = GreaterThanOrEqual,
+		GreaterEqual = GreaterThanOrEqual,
+		GreaterEquals = GreaterThanOrEqual,
+		GreaterThanEqual = GreaterThanOrEqual,
+		GreaterThanEqualTo = GreaterThanOrEqual,
+		GreaterThanOrEqualTo = GreaterThanOrEqual,
+		GreaterOrEqualThan = GreaterThanOrEqual,
+		GreaterThanAndEquality = GreaterThanOrEqual
 	}
 }

@@ -1286,5 +1286,16 @@ namespace LorsaRa.Common
 		/// </summary>
 		public static bool DoDeepClone(this object cloningContext) =>
 			!(cloningContext is CloningContext) || (cloningContext as CloningContext).DeepClone;
+
+		/// <summary>
+		/// The named setting, or defaultValue when the settings have no such property.
+		/// </summary>
+		public static object Value(this System.Configuration.SettingsBase settings, string propertyName, object defaultValue)
+		{
+			ValidationHelper.ValidateNonNullArgument(settings, nameof(settings));
+			if (settings.Properties[propertyName] == null)
+				return defaultValue;
+			return settings[propertyName];
+		}
 	}
 }

@@ -37,7 +37,7 @@ namespace LorsaRa.Common
         private IEnumerable<ISortingService> _sortingServices;
         private ISortingService _selectedSortingService;
         private ListSortDirection _selectedSortDirection;
-        private ListSortDirection[] _listSortDirectionValues = Enum.GetValues<ListSortDirection>();
+        private ListSortDirection[] _listSortDirectionValues = (ListSortDirection[])Enum.GetValues(typeof(ListSortDirection));
 
         public ListSortDirection[] ListSortDirectionValues { get => _listSortDirectionValues; }
 

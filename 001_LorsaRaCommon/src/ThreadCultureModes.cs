@@ -14,6 +14,8 @@ namespace LorsaRa.Common
         /// <summary>
         /// All is UICulture | Culture (1 | 2 = 3); None sets neither culture.
         /// </summary>
-        All = 3
+        All = 3,
+        CurrentUICulture = UICulture,
+        CurrentCulture = Culture
     }
 }

@@ -174,7 +174,7 @@ namespace LorsaRa.Common.Actions
                         propertyName: _eventArgs.PropertyName,
                         newValue: args.NewValue,
                         oldValue: _eventArgs.OldValue,
-                        newIndex: _eventArgs.NewIndex);
+                        index: _eventArgs.NewIndex);
                     return true;
                 }
             }

@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.ComponentModel;
 using LorsaRa.Common.XML;
+using static LorsaRa.Common.XML.Reader;
 using LorsaRa.Common.PropertyDefinitions;
 
 namespace LorsaRa.Common.Collections

@@ -133,7 +133,7 @@ namespace LorsaRa.Common.Collections
       data.AddReferenceType(_parent, "Parent");
       // The raw field is serialized, so an object without children writes null instead of an empty
       // array.
-      data.AddArray(_children, "Children", true, SerializationType.ReferenceType);
+      data.AddArray<T>(_children, "Children", true, SerializationType.ReferenceType);
     }
 
     #region DynamicProperties Members

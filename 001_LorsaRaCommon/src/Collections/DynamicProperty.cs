@@ -1821,7 +1821,11 @@ namespace LorsaRa.Common.Collections
 			/// <summary>
 			/// A property will be skipped on a value clone (e.g. in class templates).
 			/// </summary>
-			Skip = 2
+			Skip = 2,
+
+			Auto = Clone,
+			CreateInstance = Clone,
+			CopyReference = UseTheSameValue
 		}
 
 		#endregion

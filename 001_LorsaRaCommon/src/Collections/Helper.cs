@@ -1724,8 +1724,8 @@ namespace LorsaRa.Common.Collections
 			// calculate cultures to cover
 			var cultures = new List<System.Globalization.CultureInfo>();
 			foreach (var arg in args)
-				if (arg is IMultiCultureValue)
-					foreach (var culture in (arg as IMultiCultureValue).Cultures)
+				if (arg is IMultiCultureValueBase)
+					foreach (var culture in (arg as IMultiCultureValueBase).Cultures)
 						if (!cultures.Contains(culture))
 							cultures.Add(culture);
 			if (cultures.Count == 0)
@@ -1801,7 +1801,7 @@ namespace LorsaRa.Common.Collections
 		}
 		private static object GetValue(System.Globalization.CultureInfo culture, object value)
 		{
-			return (value is IMultiCultureValue ? ((IIndexerWithDefaultValue<System.Globalization.CultureInfo>)(value as IMultiCultureValue))[culture, null] : value);
+			return (value is IMultiCultureValueBase ? ((IIndexerWithDefaultValue<System.Globalization.CultureInfo>)(value as IMultiCultureValueBase))[culture, null] : value);
 		}
 		#endregion
 
@@ -2246,5 +2246,5 @@ namespace LorsaRa.Common.Collections
 				return thisValue;
 			return getParentValue(item.Parent);
 		}
-}
+	}
 }

@@ -48,6 +48,7 @@ namespace LorsaRa.Common.Collections
         }
 
         public int Count { get { return _items.Count; } }
+        public bool IsEmpty { get { return _items.Count == 0; } }
         public bool IsReadOnly { get { return false; } }
         public int IndexOf(T item) { return _items.IndexOf(item); }
         public bool Contains(T item) { return _items.Contains(item); }

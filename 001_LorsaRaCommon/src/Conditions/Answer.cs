@@ -44,7 +44,7 @@ namespace LorsaRa.Common.Conditions
 
         public override string ToString()
         {
-            return "{0}: {1}".Frmt(this.ToBool(), Weight);
+            return string.Format("{0}: {1}", Weight > 0, Weight);
         }
 
         #endregion

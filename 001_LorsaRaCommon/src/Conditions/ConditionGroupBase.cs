@@ -85,7 +85,7 @@ namespace LorsaRa.Common.Conditions
 		public override string ToString()
 		{
 			return $"{Name} ({Children.Count()} {Operation}):\n" +
-				   $"{Children.ToText(delimiter:"\n")}";
+				   $"{Children.ToText(itemDelimiter:"\n")}";
 		}
 
 		/// <summary>

@@ -10,6 +10,8 @@ namespace LorsaRa.Common.Containments
   /// </summary>
   public class ContainmentGroup<T> : ChildrenWritable<IContainment<T>>, IContainmentGroup<T> 
   {
+    private LogicalMultaryOperators _operation;
+
     public ContainmentGroup(LogicalMultaryOperators operation, params IContainment<T>[] children)
       : this(operation, (IList<IContainment<T>>) children)
     {

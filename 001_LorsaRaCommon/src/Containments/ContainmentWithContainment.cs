@@ -8,6 +8,8 @@ namespace LorsaRa.Common.Containments
   /// </summary>
   public abstract class ContainmentWithContainment<T, V> : ValueContainment<T, V>, IContainmentWithContainment<T, V>
   {
+    private IContainment<V> _containment;
+
     public ContainmentWithContainment(IContainment<V> containment)
     {
       ValidateContainment(containment);

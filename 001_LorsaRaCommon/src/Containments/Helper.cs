@@ -321,5 +321,17 @@ namespace LorsaRa.Common.Containments
 		}
 
 		#endregion
+	
+		/// <summary>
+		/// Interval text with the bounds converted from quality to displayQuality, followed by its shortcut.
+		/// </summary>
+		public static string ToString<T>(this Interval<T> interval, Qualities.IQuality quality, Qualities.IQuality displayQuality, IFormatProvider formatProvider)
+		{
+			if (quality == null || displayQuality == null)
+				return interval.ToString(null, formatProvider) + (quality == null ? "" : " " + quality.Shortcut);
+			var converted = new Interval<T>(Qualities.Helper.Convert(interval.FromValue, quality, displayQuality), interval.IncludingFrom,
+				Qualities.Helper.Convert(interval.ToValue, quality, displayQuality), interval.IncludingTo, false);
+			return converted.ToString(null, formatProvider) + " " + displayQuality.Shortcut;
+		}
 	}
 }

@@ -10,7 +10,7 @@ namespace LorsaRa.Common.Containments
     {
         protected override bool GetValue(T item, out V value)
         {
-            return Helper.TryGetValue(Property, item, out value);
+            return Property.TryGetValue(item, out value);
         }
 
         protected abstract IProperty PropertyInternal { get; }

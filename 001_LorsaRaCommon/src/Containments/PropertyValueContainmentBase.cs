@@ -33,7 +33,7 @@ namespace LorsaRa.Common.Containments
         /// </summary>
         protected override bool GetValue(T item, out V value)
         {
-            return Helper.TryGetValue(Property, item, out value);
+            return Property.TryGetValue(item, out value);
         }
 
         protected abstract IProperty PropertyInternal { get; }

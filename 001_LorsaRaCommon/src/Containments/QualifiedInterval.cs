@@ -89,7 +89,7 @@ namespace LorsaRa.Common.Containments
         {
             // Brings the item into this interval's quality before testing it, so that values in
             // different units compare correctly.
-            var value = Helper.Convert(item.Value, item.Quality, Quality);
+            var value = item.Value.Convert(item.Quality, Quality);
             return Value.Contains(value);
         }
 

@@ -39,7 +39,7 @@ namespace LorsaRa.Common.Contexts
 
         public string Name
         {
-            get { return ResourceValue<string>.GetValue("Default"); }
+            get { return Collections.ResourceValue<string>.GetValue("Default"); }
         }
         public string Description
         {

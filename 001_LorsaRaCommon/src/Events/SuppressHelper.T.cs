@@ -7,12 +7,12 @@ namespace LorsaRa.Common.Events
     /// </summary>
     public class SuppressHelper<TSender, TData> : IDisposable
     {
-        private readonly TSender _sender;
+        private readonly object _sender;
         private readonly TData _data;
         private readonly Action<TData> _notify;
         private int _count;
 
-        private SuppressHelper(TSender sender, TData data, Action<TData> notify)
+        private SuppressHelper(object sender, TData data, Action<TData> notify)
         {
             _sender = sender;
             _data = data;
@@ -21,7 +21,7 @@ namespace LorsaRa.Common.Events
 
         internal bool IsSuppressedInternal => _count > 0;
 
-        public static void Suppress(TSender sender, ref SuppressHelper<TSender, TData> helper, TData data, Action<TData> notify)
+        public static void Suppress(object sender, ref SuppressHelper<TSender, TData> helper, TData data, Action<TData> notify)
         {
             if (helper == null)
                 helper = new SuppressHelper<TSender, TData>(sender, data, notify);

@@ -77,7 +77,7 @@ namespace LorsaRa.Common.MVVM
         /// <summary>
         /// Returns the selected folder path from the registered implementation.
         /// </summary>
-        string ShowSelectFolderDialog(string title, bool showCreateNewFolderButton);
+        string ShowSelectFolderDialog(string title = null, bool showCreateNewFolderButton = true);
 
         void SetShowSelectFolderDialogImplementation(Func<string, bool, string> implementation);
 

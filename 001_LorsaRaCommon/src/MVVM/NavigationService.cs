@@ -92,7 +92,7 @@ namespace LorsaRa.Common.MVVM
             return _showOpenDialogImplementation(dialogData);
         }
 
-        public string ShowSelectFolderDialog(string title, bool showCreateNewFolderButton)
+        public string ShowSelectFolderDialog(string title = null, bool showCreateNewFolderButton = true)
         {
             return _showSelectFolderDialogImplementation(title, showCreateNewFolderButton);
         }
@@ -308,7 +308,7 @@ namespace LorsaRa.Common.MVVM
         public OpenDialogData(
             string title,
             string filter,
-            bool allowMultiSelection,
+            bool allowMultiSelection = false,
             string initialDirectory = null)
         {
             InitialDirectory = initialDirectory;

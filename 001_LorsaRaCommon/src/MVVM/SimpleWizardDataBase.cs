@@ -168,7 +168,7 @@ namespace LorsaRa.Common.MVVM
 
         private void OnPagesPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (Helper.SinglePropertyName(e) == nameof(NotifyChangeListWithCurrent<object>.Current))
+            if (e.SinglePropertyName() == nameof(NotifyChangeListWithCurrent<object>.Current))
             {
                 // When the args are not the Events type, CurrentPage is raised with null new and
                 // old values.

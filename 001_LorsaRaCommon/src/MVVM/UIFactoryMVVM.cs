@@ -11,7 +11,7 @@ namespace LorsaRa.Common.MVVM
         where VMT : IViewModel
     {
         public UIFactoryMVVM(string name, string description = null)
-            :base(name, description, FactoryConsts.CreateFlags.UseOldValue)
+            :base(name, description)
         {
 
         }
@@ -58,7 +58,7 @@ namespace LorsaRa.Common.MVVM
             if (vm == null)
                 return;
 
-            Helper.StoreSettings(vm);
+            vm.StoreSettings();
         }
 
         protected abstract VMT CreateViewModel();

@@ -1934,6 +1934,66 @@ namespace LorsaRa.Common.Properties {
             }
         }
         
+        public static string PageSize {
+            get {
+                return ResourceManager.GetString("PageSize", resourceCulture);
+            }
+        }
+        
+        public static string Margin {
+            get {
+                return ResourceManager.GetString("Margin", resourceCulture);
+            }
+        }
+        
+        public static string Orientation {
+            get {
+                return ResourceManager.GetString("Orientation", resourceCulture);
+            }
+        }
+        
+        public static string CopyCount {
+            get {
+                return ResourceManager.GetString("CopyCount", resourceCulture);
+            }
+        }
+        
+        public static string OutputColor {
+            get {
+                return ResourceManager.GetString("OutputColor", resourceCulture);
+            }
+        }
+        
+        public static string Printer {
+            get {
+                return ResourceManager.GetString("Printer", resourceCulture);
+            }
+        }
+        
+        public static string PrintRange {
+            get {
+                return ResourceManager.GetString("PrintRange", resourceCulture);
+            }
+        }
+        
+        public static string Stapling {
+            get {
+                return ResourceManager.GetString("Stapling", resourceCulture);
+            }
+        }
+        
+        public static string Language {
+            get {
+                return ResourceManager.GetString("Language", resourceCulture);
+            }
+        }
+        
+        public static string ReportPrintMenuItem_Header {
+            get {
+                return ResourceManager.GetString("ReportPrintMenuItem_Header", resourceCulture);
+            }
+        }
+        
         public static string Piece_Name {
             get {
                 return ResourceManager.GetString("Piece_Name", resourceCulture);

@@ -46,7 +46,7 @@ namespace LorsaRa.Common.PropertyDefinitions
             // The clone gets its own copy of the list, so changes to the filter list do not cross
             // between instances.
             if (_filteredProperties != null)
-                clone._filteredProperties = Helper.CloneOnlyList(clone._filteredProperties);
+                clone._filteredProperties = clone._filteredProperties.CloneOnlyList();
 
             return clone;
         }

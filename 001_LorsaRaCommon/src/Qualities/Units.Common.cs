@@ -37,7 +37,7 @@ namespace LorsaRa.Common.Qualities
         /// Unlike the other units, this one carries a fixed Guid in its context, so it keeps a
         /// stable identity.
         /// </summary>
-        public static readonly Quality<double> ContentVolume = Quantities.PartsPerMilion.Quality(ContextWithShortcut(new Guid("{DB08C0D6-32E7-49A2-BA3F-B7EBE7C1FBA6}"), "Ppm"), DoubleInterval.Full);
+        public static readonly Quality<double> ContentVolume = Quantities.PartsPerMilion.Quality(Helper.ContextWithShortcut(new Guid("{DB08C0D6-32E7-49A2-BA3F-B7EBE7C1FBA6}"), "Ppm"), DoubleInterval.Full);
 
         #endregion
     }

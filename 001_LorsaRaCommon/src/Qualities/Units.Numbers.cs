@@ -10,15 +10,15 @@ namespace LorsaRa.Common.Qualities
         /// </summary>
         public static class Numbers
         {
-            public static readonly MultiCultureValueContext<double> N1 = Context(1.0, "Number1");
-            public static readonly MultiCultureValueContext<double> N12 = Context(12.0, "Number12");
-            public static readonly MultiCultureValueContext<double> N60 = Context(60.0, "Number60");
+            public static readonly MultiCultureValueContext<double> N1 = Helper.Context(1.0, "Number1");
+            public static readonly MultiCultureValueContext<double> N12 = Helper.Context(12.0, "Number12");
+            public static readonly MultiCultureValueContext<double> N60 = Helper.Context(60.0, "Number60");
             /// <summary>
             /// This factor is the only one here created without a name key.
             /// </summary>
-            public static readonly MultiCultureValueContext<double> N60th = Context(1.0 / 60.0);
-            public static readonly MultiCultureValueContext<double> N144 = Context(144.0, "Number144");
-            public static readonly MultiCultureValueContext<double> N3600 = Context(3600.0, "Number3600");
+            public static readonly MultiCultureValueContext<double> N60th = Helper.Context(1.0 / 60.0);
+            public static readonly MultiCultureValueContext<double> N144 = Helper.Context(144.0, "Number144");
+            public static readonly MultiCultureValueContext<double> N3600 = Helper.Context(3600.0, "Number3600");
         }
     }
 }

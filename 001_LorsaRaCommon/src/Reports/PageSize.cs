@@ -1,4 +1,7 @@
 using System;
+using System.Globalization;
+using System.Linq;
+using LorsaRa.Common.XML;
 
 namespace LorsaRa.Common.Reports
 {
@@ -23,5 +26,25 @@ namespace LorsaRa.Common.Reports
 		public override bool Equals(object obj) => obj is PageSize && Equals((PageSize)obj);
 		public override int GetHashCode() => Width.GetHashCode() ^ (Height.GetHashCode() * 397);
 		public override string ToString() => $"{Width} x {Height}";
+
+		/// <summary>Writes "Width;Height" in the writer's culture.</summary>
+		public class XmlWriter : IXmlWriter
+		{
+			public void WriteXML(object item, IWriter writer, System.Xml.XmlWriter xmlWriter)
+			{
+				var v = (PageSize)item;
+				xmlWriter.WriteValue(string.Format(writer.Culture, "{0};{1}", v.Width, v.Height));
+			}
+		}
+
+		public class XmlParser : IXmlParser
+		{
+			public object ParseXml(IReader reader, System.Xml.XmlReader xmlReader)
+			{
+				xmlReader.Read();
+				var d = xmlReader.Value.Split(';').Select(t => double.Parse(t, NumberStyles.Float, reader.Culture)).ToArray();
+				return new PageSize(d[0], d[1]);
+			}
+		}
 	}
 }

@@ -71,7 +71,7 @@ namespace LorsaRa.Common.Services
                 else
                 {
                     // An existing value moves to the front instead of being duplicated.
-                    _suggestions.Move(indexOfSuggestions, 0);
+                    _suggestions.Move<object>(indexOfSuggestions, 0);
                 }
 
                 this.StoreSettings();

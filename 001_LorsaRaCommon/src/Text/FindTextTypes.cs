@@ -19,6 +19,9 @@ namespace LorsaRa.Common.Text
 		/// <summary>
 		/// Search text type, that note the pattern as a regular expression.
 		/// </summary>
-		RegularExpression
+		RegularExpression,
+
+		Wildcards = WildCards,
+		IgnoreCase = Plain
 	}
 }

@@ -192,7 +192,7 @@ namespace LorsaRa.Common.WelcomePage
             {
                 if (string.IsNullOrEmpty(NewMessageUri))
                 {
-                    messages.Insert(0, new Message(NewMessageHeader, NewMessageContent, DateTime.Now));
+                    messages.Insert(0, new Message(NewMessageHeader, NewMessageContent, DateTime.Now, null));
                 }
                 else
                 {

@@ -52,7 +52,10 @@ namespace LorsaRa.Common.XML
                 foreach (var le in data.ListElements)
                 {
                     if (le.ValueResourceIndex >= 0)
-                        SetListValue(l, index++, data.Reader.GetResourceValue(le.ValueResourceIndex));
+                    {
+                        data.Reader.GetResourceValue(le.ValueResourceIndex, out object value);
+                        SetListValue(l, index++, value);
+                    }
                     else
                         SetListValue(l, index++, le.Value);
                 }

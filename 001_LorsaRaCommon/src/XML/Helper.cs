@@ -1,4 +1,5 @@
 using LorsaRa.Common.Collections;
+using static LorsaRa.Common.Collections.DynamicProperty;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -1239,7 +1240,7 @@ namespace LorsaRa.Common.XML
                 return SerializationType.ReferenceType;
         }
 
-        public static SerializationType GetTypeSerializationType(Type type)
+        public static SerializationType GetTypeSerializationType(this Type type)
         {
             // Type-based counterpart of GetSerializationType. Enums are value types already, so
             // the second test never changes the result.

@@ -16,6 +16,11 @@ namespace LorsaRa.Common.XML
         /// <summary>
         /// Default when the kind is not given.
         /// </summary>
-        Unknown
+        Unknown,
+        /// <summary>
+        /// Items written inline through their serializers.
+        /// </summary>
+        Serializable,
+        Value = ValueType
     }
 }

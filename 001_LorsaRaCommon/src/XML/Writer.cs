@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Xml;
 using LorsaRa.Common.Collections;
+using static LorsaRa.Common.Collections.DynamicProperties;
 using LorsaRa.Common.IO;
 
 namespace LorsaRa.Common.XML
