@@ -53,6 +53,15 @@ namespace LorsaRa.Common
 		}
 
 		/// <summary>
+		/// Throws when value is not a T; null passes unless nonNull.
+		/// </summary>
+		public static void ValidateArgument<T>(this object value, string name, bool nonNull)
+		{
+			if (value == null ? nonNull : !(value is T))
+				throw new ArgumentException(string.Format("Value must be {0}.", typeof(T)), name);
+		}
+
+		/// <summary>
 		/// Throws when type is not baseType or derived from it.
 		/// </summary>
 		public static void ValidateArgument(this Type type, Type baseType, string name)

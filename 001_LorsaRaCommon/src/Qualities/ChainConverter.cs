@@ -76,7 +76,7 @@ namespace LorsaRa.Common.Qualities
 		{
 			// Converting backwards walks the links in reverse order, each one converting in the
 			// inverse direction.
-			var chain = direct ? _chain : _chain.Reverse();
+			var chain = direct ? _chain : Enumerable.Reverse(_chain);
 			return chain.Aggregate(value, (v, c) => c.Convert(v, direct));
 		}
 

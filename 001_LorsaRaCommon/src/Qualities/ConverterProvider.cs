@@ -21,7 +21,7 @@ namespace LorsaRa.Common.Qualities
 			_converters = new List<IConverter<T>>();
 		}
 
-		public void AddConverters(IEnumerable<IConverter<T>> converters)
+		public void AddConverters(params IConverter<T>[] converters)
 		{
 			foreach (var converter in converters)
 			{

@@ -1,9 +1,12 @@
 using System;
+using LorsaRa.Common.Contexts;
 
 namespace LorsaRa.Common.Qualities
 {
-	public interface IQuality : IId<Guid>, IName
+	/// <summary>
+	/// A quality is the context (id, name, shortcut) that values of it are measured in.
+	/// </summary>
+	public interface IQuality : IContextWithShortcut<Guid>
 	{
-		string Shortcut { get; }
 	}
 }

@@ -8,7 +8,7 @@ namespace LorsaRa.Common.Qualities
 	/// Interface for describing quality of structured type.
 	/// </summary>
 	/// <typeparam name="T">Type of modifiable structure.</typeparam>
-	public interface IQuality<T> : IQuality, IContainment<T>
+	public interface IQuality<T> : IQuality, IContainment<T>, IHaveContext<IContextWithShortcut<Guid>, Guid>
 	{
 		/// <summary>
 		/// Value used when nothing else has been set.

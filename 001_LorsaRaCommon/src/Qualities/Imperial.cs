@@ -14,29 +14,29 @@ namespace LorsaRa.Common.Qualities
         /// <summary>
         /// The fahrenheit quality.
         /// </summary>
-        public static readonly Quality<double> Fahrenheit = Quantities.Temperature.Quality(
+        public static readonly Quality<double> Fahrenheit = Quantities.Temperature.Quality<double>(
             Guid.Parse("{007FC0CD-0919-4E1A-BEAA-9EBB8223F1CE}").ContextWithShortcut("Fahrenheit")
             , new DoubleInterval(-459.67, true, false));
 
         /// <summary>
         /// Yard.
         /// </summary>
-        public static readonly Quality<double> Yard = Quantities.Length.Quality(
+        public static readonly Quality<double> Yard = Quantities.Length.Quality<double>(
              Guid.Parse("{8EED21B5-C400-4CCE-966D-C7BF6B5A80A2}").ContextWithShortcut("Yard"), DoubleInterval.Full);
         /// <summary>
         /// Inch.
         /// </summary>
-        public static readonly Quality<double> Inch = Quantities.Length.Quality(
+        public static readonly Quality<double> Inch = Quantities.Length.Quality<double>(
              Guid.Parse("{E0FF3151-883A-418A-A832-AFBC4EE01394}").ContextWithShortcut("Inch"), DoubleInterval.Full);
         /// <summary>
         /// Foot.
         /// </summary>
-        public static readonly Quality<double> Foot = Quantities.Length.Quality(
+        public static readonly Quality<double> Foot = Quantities.Length.Quality<double>(
              Guid.Parse("{F24DBDB1-B47A-4F1D-9652-CFEFA22C4CB4}").ContextWithShortcut("Foot"), DoubleInterval.Full);
         /// <summary>
         /// Mile.
         /// </summary>
-        public static readonly Quality<double> Mile = Quantities.Length.Quality(
+        public static readonly Quality<double> Mile = Quantities.Length.Quality<double>(
              Guid.Parse("{61FE01E5-B8EA-42D4-B76E-5BF5B2C2E056}").ContextWithShortcut("Mile"), DoubleInterval.Full);
 
 

@@ -8,7 +8,7 @@ namespace LorsaRa.Common.Qualities
    /// <summary>
    /// This class serves as base for defining quality types. It provides the required properties for naming.</summary>
    /// <typeparam name="T">The quality type</typeparam>
-   public class Quality<T> : Quality, IQuality<T>, IHaveContext<Guid>
+   public class Quality<T> : Quality, IQuality<T>
    {
       #region FIELDS
       // This field holds the reference to the context.
@@ -49,7 +49,7 @@ namespace LorsaRa.Common.Qualities
       public IContextWithShortcut<Guid> Context
       {
          get { return _context; }
-         private set
+         protected set
          {
             value.ValidateNonNullArgument("Context");
             _context = value;

@@ -28,6 +28,15 @@ namespace LorsaRa.Common.Qualities
       {
 
       }
+
+      protected QualityModifier(IEnumerable<IQuality<T>> qualities, T defaultValue, IContainment<T> containment, IContextWithShortcut<Guid> context = null, IContextWithShortcut<Guid> baseContext = null)
+         : base(defaultValue, containment)
+      {
+         // Without given contexts, name, shortcut and id are derived from the modified qualities.
+         Qualities = qualities;
+         BaseContext = baseContext ?? new QualityBaseContext(this);
+         Context = context ?? new QualityContext(this);
+      }
       #endregion Constructors
 
       #region Properties

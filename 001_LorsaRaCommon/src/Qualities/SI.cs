@@ -144,7 +144,7 @@ namespace LorsaRa.Common.Qualities
             static Derived()
             {
                 ConverterProvider<Double>.Instance.AddConverters(
-                    new DoubleLinearConverter(Base.Kelvin, Celsius, unitOffset: -273.15),
+                    new DoubleLinearConverter(Base.Kelvin, Celsius, shift: -273.15),
                     new DoubleLinearConverter(Base.Kelvin, Imperial.Fahrenheit, 1.8, -459.67));
             }
         }

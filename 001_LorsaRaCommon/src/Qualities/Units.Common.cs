@@ -12,9 +12,9 @@ namespace LorsaRa.Common.Qualities
         /// <summary>
         /// These units pass no naming context, unlike the named units in Units.cs.
         /// </summary>
-        public static readonly Quality<double> MilliMeter = Multiply(SI.Base.Meter, SI.Prefixes.Milli);
+        public static readonly Quality<double> MilliMeter = Helper.Multiply(SI.Base.Meter, SI.Prefixes.Milli);
 
-        public static readonly Quality<double> KiloMeter = Multiply(SI.Base.Meter, SI.Prefixes.Kilo);
+        public static readonly Quality<double> KiloMeter = Helper.Multiply(SI.Base.Meter, SI.Prefixes.Kilo);
 
         public static readonly Quality<double> KiloMeterPerHour = KiloMeter.Divide(Hour, Quantities.Speed);
 
@@ -37,7 +37,7 @@ namespace LorsaRa.Common.Qualities
         /// Unlike the other units, this one carries a fixed Guid in its context, so it keeps a
         /// stable identity.
         /// </summary>
-        public static readonly Quality<double> ContentVolume = Quantities.PartsPerMilion.Quality(Helper.ContextWithShortcut(new Guid("{DB08C0D6-32E7-49A2-BA3F-B7EBE7C1FBA6}"), "Ppm"), DoubleInterval.Full);
+        public static readonly Quality<double> ContentVolume = Quantities.PartsPerMilion.Quality<double>(Helper.ContextWithShortcut(new Guid("{DB08C0D6-32E7-49A2-BA3F-B7EBE7C1FBA6}"), "Ppm"), DoubleInterval.Full);
 
         #endregion
     }
