@@ -751,7 +751,9 @@ namespace LorsaRa.Common.Actions
 			if (_transaction != null)
 				return _transaction.GetActionFromTheEnd<T>(0);
 
-			if (offset >= _undoStack.Count)
+			// After an undo the newest entry is no longer the latest change, so nothing merges into
+			// it and the new change clears the redo stack.
+			if (offset >= _undoStack.Count || _redoStack.Count > 0)
 				return default(T);
 
 			// Offset 0 is the newest entry; the cast yields null when the entry is of another
