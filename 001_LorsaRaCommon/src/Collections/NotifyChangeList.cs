@@ -111,6 +111,16 @@ namespace LorsaRa.Common.Collections
                 OnItemsReset();
         }
 
+        public void RemoveRange(int index, int count)
+        {
+            var old = _items.GetRange(index, count);
+            _items.RemoveRange(index, count);
+            for (int i = 0; i < old.Count; i++)
+                OnItemContainmentChanged(index + i, old[i], false);
+            if (count > 0)
+                OnItemsReset();
+        }
+
         public void Sort(Comparison<T> comparison)
         {
             _items.Sort(comparison);
