@@ -178,3 +178,19 @@ namespace LorsaRa.Data
         }
     }
 }
+
+namespace LorsaRa.Data
+{
+    using LorsaRa.Common.XML;
+
+    public class ItemWithNameDescription : ItemWithNameDescription<ItemWithNameDescription>
+    {
+        public new class Activator : ItemWithNameDescription<ItemWithNameDescription>.Activator
+        {
+            public override object CreateObject(IDeserializationData data)
+            {
+                return new ItemWithNameDescription();
+            }
+        }
+    }
+}

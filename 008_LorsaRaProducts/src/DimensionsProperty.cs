@@ -1,6 +1,6 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Metadata;
+using static LorsaRa.Common.Metadata;
 using LorsaRa.Common.Qualities;
 using static LorsaRa.Common.Qualities.SI.Base;
 using LorsaRa.Common.PropertyDefinitions;
@@ -86,6 +86,10 @@ namespace LorsaRa.Products
                 value = string.Format("{0} x {1} x {2} {3}", dim1.ToString(format), dim2.ToString(format), dim3.ToString(format), shortcut);
             
             return true;
+        }
+        protected override void SetValue(object owner, object value)
+        {
+            throw new System.NotSupportedException();
         }
         protected override System.Type GetValueType(object owner)
         {

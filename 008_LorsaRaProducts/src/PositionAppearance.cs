@@ -19,6 +19,10 @@ namespace LorsaRa.Products
             }
         }
 
+        public virtual void RegisterEventHandlers()
+        {
+        }
+
         public Product Product
         {
             get

@@ -342,9 +342,9 @@ namespace LorsaRa.Products
          data.AddReferenceType<IMultiCulture<string>>(_type, "Type");
          // Appearances that depend on another object are not written; they can be recreated from
          // their owner.
-         data.AddArray(_content, "Content", true, SerializationType.Bin);
+         data.AddArray(_content, "Content", true, SerializationType.Unknown);
          data.AddArray(_appearances.Where(a => !(a is IDependantAppearance)).ToArray(),
-               "Appearances", true, SerializationType.Bin);
+               "Appearances", true, SerializationType.Unknown);
          data.AddReferenceType<ISpecification>(_specification, "Specification");
       }
 

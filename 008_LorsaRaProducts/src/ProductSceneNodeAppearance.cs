@@ -39,7 +39,7 @@ namespace LorsaRa.Products
       {
          base.Serialize(data);
 
-         data.Add(DependsOnObject, "DependsOnObject", SerializationType.Bin);
+         data.Add(DependsOnObject, "DependsOnObject", SerializationType.Unknown);
       }
 
       /// <summary>

@@ -34,6 +34,15 @@ namespace LorsaRa.Products
         #region Methods
 
         /// <summary>
+        /// Value of the named resource: from these resources, else from every registered resource set.
+        /// </summary>
+        public static T GetValue(string name)
+        {
+            object value = LorsaRa.Products.Properties.Resources.ResourceManager.GetObject(name);
+            return value != null ? (T)value : Common.Collections.ResourceValue<T>.GetValue(name);
+        }
+
+        /// <summary>
         /// Lookups go to this assembly's resources, not those of the base class's assembly.
         /// </summary>
         protected override ResourceManager ResourceManager

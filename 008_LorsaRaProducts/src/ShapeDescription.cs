@@ -5,17 +5,12 @@ using LorsaRa.Common.Containments;
 using LorsaRa.Common.Events;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.Qualities;
-using LorsaRa.Common.Qualities.SI;
+using static LorsaRa.Common.Qualities.SI;
 using LorsaRa.Common.XML;
 using LorsaRa.Data;
 using LorsaRa.Math;
-using LorsaRa.Math.Points;
-using LorsaRa.Math.Shapes;
-using LorsaRa.Math.Transformations;
-using LorsaRa.Math.Utilities;
 using LorsaRa.Modelling;
 using LorsaRa.Physics.Flows.Connections;
-using LorsaRa.Physics.Shapes;
 using System;
 using System.Collections.Generic;
 
@@ -90,7 +85,7 @@ namespace LorsaRa.Products
         {
             // Appearances are always written as references, so shared appearance objects stay
             // shared after a reload.
-            data.AddArray(_shapesAppearances, "ShapesAppearances", false, SerializationType.AlwaysReference);
+            data.AddArray(_shapesAppearances, "ShapesAppearances", false, SerializationType.ReferenceType);
         }
     }
 }

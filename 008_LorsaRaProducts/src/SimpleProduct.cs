@@ -5,7 +5,6 @@ using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Common.XML;
 using LorsaRa.Data;
-using LorsaRa.Math.Volumes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -19,13 +19,13 @@ namespace LorsaRa.Products.Conditions
         /// Evaluates the wrapped condition with this condition's contexts swapped onto the product
         /// specification.
         /// </summary>
-        public override IAnswer IsSatisfied(Product item)
+        public override bool IsSatisfied(Product item)
         {
             // temporarily set the context of the produkt to the context of this condition
             var itemWithContext = item.Specification as IHaveContextsWritable<string>;
             // Without writable contexts the contexts can't be swapped, so the condition fails.
             if (itemWithContext == null)
-                return Answer.Zero;
+                return false;
 
             var oldContexts = itemWithContext.Contexts;
             itemWithContext.Contexts = Contexts;

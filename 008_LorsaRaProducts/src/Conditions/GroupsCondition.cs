@@ -104,18 +104,18 @@ namespace LorsaRa.Products.Conditions
 
         #region Methods
 
-        public override IAnswer IsSatisfied(IEnumerable<Group> item)
+        public override bool IsSatisfied(IEnumerable<Group> item)
         {
             // No configured groups means no restriction, so everything passes.
             if (Groups.IsNullOrEmpty())
-                return Answer.One;
+                return true;
 
             // With groups configured, an item with no groups never passes.
             if (item.IsNullOrEmpty())
-                return Answer.Zero;
+                return false;
 
             // Tests the expanded set, so membership of a child group matches its parent.
-            return _testedGroups.Any(group => item.Contains(group,true)).ToAnswer();
+            return _testedGroups.Any(group => item.Contains(group,true));
         }
 
         public override void Serialize(ISerializationData data)

@@ -112,19 +112,19 @@ namespace LorsaRa.Products.Conditions
         /// </summary>
         /// <param name="item"></param>
         /// <returns></returns>
-        public override IAnswer IsSatisfied(Product item)
+        public override bool IsSatisfied(Product item)
         {
             // Null when the product has no ports, empty when none match; both give Zero.
             IEnumerable<IConnectionPort> valid = GetSatisfyingPorts(item);
             if(valid.IsNullOrEmpty())
-                return Answer.Zero;
-            return Answer.One;
+                return false;
+            return true;
         }
 
         public override void Serialize(ISerializationData data)
         {
             base.Serialize(data);
-            data.Add(Region, "Region", SerializationType.Attribute);
+            data.Add(Region, "Region", SerializationType.Unknown);
             data.AddValueType(Input, "Input");
             data.AddValueType(Tolerance, "Tolerance");
         }

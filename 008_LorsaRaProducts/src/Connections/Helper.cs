@@ -1,5 +1,4 @@
 using LorsaRa.Common.Collections;
-using LorsaRa.Physics.Common;
 
 namespace LorsaRa.Products.Connections
 {

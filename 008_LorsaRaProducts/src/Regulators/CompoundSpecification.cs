@@ -6,7 +6,6 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Common.Contexts;
 using LorsaRa.Common.XML;
 using LorsaRa.Common.Specifications;
-using LorsaRa.Physics.Common;
 using LorsaRa.Products.Specifications;
 
 namespace LorsaRa.Products.Regulators

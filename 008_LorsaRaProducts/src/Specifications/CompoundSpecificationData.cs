@@ -2,9 +2,6 @@ using LorsaRa.Common;
 using LorsaRa.Common.XML;
 using LorsaRa.Data;
 using LorsaRa.Math;
-using LorsaRa.Math.Densities;
-using LorsaRa.Math.Volumes;
-using LorsaRa.Physics.Densities;
 using System;
 using System.Collections.Generic;
 

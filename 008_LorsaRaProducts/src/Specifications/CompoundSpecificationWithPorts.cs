@@ -6,16 +6,9 @@ using LorsaRa.Common.Specifications;
 using LorsaRa.Common.XML;
 using LorsaRa.Data;
 using LorsaRa.Math;
-using LorsaRa.Math.Colors;
 using LorsaRa.Math.Connections;
-using LorsaRa.Math.Points;
-using LorsaRa.Math.Shapes;
-using LorsaRa.Math.Transformations;
-using LorsaRa.Math.Volumes;
-using LorsaRa.Physics.Connections;
 using LorsaRa.Physics.Flows;
 using LorsaRa.Physics.Flows.Connections;
-using LorsaRa.Physics.Shapes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -82,8 +75,8 @@ namespace LorsaRa.Products.Specifications
         public override void Serialize(ISerializationData data)
         {
             base.Serialize(data);
-            data.AddArray(_internalConnections, "_internalConnections", true, SerializationType.NeedReference);
-            data.AddArray(_productPorts, "_productPorts", true, SerializationType.NeedReference);
+            data.AddArray(_internalConnections, "_internalConnections", true, SerializationType.ReferenceType);
+            data.AddArray(_productPorts, "_productPorts", true, SerializationType.ReferenceType);
         }
 
         /// <summary>

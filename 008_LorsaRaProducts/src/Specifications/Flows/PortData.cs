@@ -57,7 +57,7 @@ namespace LorsaRa.Products.Specifications.Flows
 			base.Serialize(data);
 			// A null interval is written as well, and reading it back yields null, meaning every
 			// flow is valid.
-			data.Add(ValidFlow, nameof(ValidFlow), SerializationType.AnonymousClass);
+			data.Add(ValidFlow, nameof(ValidFlow), SerializationType.Unknown);
 		}
 
 		protected override object DoClone()

@@ -131,11 +131,11 @@ namespace LorsaRa.Products.Specifications.Flows
 			// Backing fields are written directly so that serialization does not go through the
 			// setters or raise change events.
 			data.Add(_pressureCharacteristic, nameof(PressureCharacteristic),
-				SerializationType.AnonymousClass);
+				SerializationType.Unknown);
 			data.Add(_inputNoiseCharacteristic, nameof(InputNoiseCharacteristic),
-				SerializationType.AnonymousClass);
+				SerializationType.Unknown);
 			data.Add(_outputNoiseCharacteristic, nameof(OutputNoiseCharacteristic),
-				SerializationType.AnonymousClass);
+				SerializationType.Unknown);
 		}
 
 		protected override object DoClone(object context)
