@@ -69,6 +69,10 @@ namespace LorsaRa.Products
         public static DynamicProperty FaultCurrentProperty;
         public static DynamicProperty UsesNeutralWireProperty;
         public static DynamicProperty IPCodeProperty;
+        /// <summary>
+        /// The product position; the application registers it, so it is looked up by its name.
+        /// </summary>
+        public static DynamicProperty PositionProperty => DynamicProperty.FromFullName(DynamicProperty.GetFullName("Position", typeof(DynamicProperties)), false, true);
 
         static private  bool _initProperties = true;
         static Helper()
@@ -820,14 +824,14 @@ namespace LorsaRa.Products
         {
             var t1 = p1.Type;
             var t2 = p2.Type;
-            return Common.Collections.Helper.CompareCurrent(t1, t2);
+            return Common.Collections.Helper.CompareCurrent(t1, t2, System.Globalization.CompareOptions.None);
         }
 
         public static int CompareByName(Product p1, Product p2)
         {
             var t1 = p1.Name;
             var t2 = p2.Name;
-            return Common.Collections.Helper.CompareCurrent(t1, t2);
+            return Common.Collections.Helper.CompareCurrent(t1, t2, System.Globalization.CompareOptions.None);
         }
         #endregion
 
@@ -927,7 +931,7 @@ namespace LorsaRa.Products
                 return;
 
             var paths = new List<ConnectionPath>();
-            Common.Connections.Helper.FindInputsAndOutputs(ports, paths);
+            Common.Connections.Helper.FindInputsAndOutputs(ports, paths, null);
             foreach (var path in paths)
             {
                 foreach (var connection in path.Input.OutputConnections.ToArray())

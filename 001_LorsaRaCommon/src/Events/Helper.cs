@@ -298,5 +298,13 @@ namespace LorsaRa.Common.Events
 
         #endregion
 
+        /// <summary>
+        /// True when propertyName is name itself or a path below it ("name.Sub...").
+        /// </summary>
+        public static bool IsPropertyOrSubPropertyName(string propertyName, string name)
+        {
+            return propertyName != null && propertyName.StartsWith(name, StringComparison.Ordinal)
+                && (propertyName.Length == name.Length || propertyName[name.Length] == '.');
+        }
     }
 }

@@ -139,7 +139,7 @@ namespace LorsaRa.Products.Conditions
             // Reference comparison; a new sequence with the same groups still counts as a change.
             var success = group != _group;
             if (success)
-              SetValue("Group", group, _group, () => _group = group, true);
+              SetValue("Group", group, _group, _ => _group = group, true);
             return success;
         }
 
@@ -149,7 +149,7 @@ namespace LorsaRa.Products.Conditions
             // Group and Groups call each other's setters, and this equality check stops that from
             // looping.
             if(success)
-                SetValue("Groups", groups, _groups, () =>
+                SetValue("Groups", groups, _groups, _ =>
                 {
                     _groups = groups;
                     if (_groups == null)

@@ -65,7 +65,7 @@ namespace LorsaRa.Products.Conditions
             set
             {
                 ValidationHelper.ValidateNonNullArgument(value, "Region");
-                SetValue("Region", value != _region, value, _region, () =>
+                SetValue("Region", value != _region, value, _region, _ =>
                 {
                     _region = value;
                 }, true);
@@ -80,7 +80,7 @@ namespace LorsaRa.Products.Conditions
             }
             set
             {
-                SetValue("Input", value != _input, value, _input, () =>
+                SetValue("Input", value != _input, value, _input, _ =>
                 {
                     _input = value;
                 }, true);
@@ -95,7 +95,7 @@ namespace LorsaRa.Products.Conditions
             }
             set
             {
-                SetValue("Tolerance", value != _tolerance, value, _tolerance, () =>
+                SetValue("Tolerance", value != _tolerance, value, _tolerance, _ =>
                 {
                     _tolerance = value;
                     // Drops the cached tolerances so the next comparison uses the new distance.
@@ -139,8 +139,8 @@ namespace LorsaRa.Products.Conditions
             if (ports.IsNullOrEmpty())
                 return null;
             if (Input)
-                return ports.Where(p => product.IsInput(p) && Region.Equals(((IHaveDynamicProperties)p).DP.GetValue(Math.Connections.RegionConnectionReactor.RegionProperty) as IRegion, Tolerances));
-            return ports.Where(p => !product.IsInput(p) && Region.Equals(((IHaveDynamicProperties)p).DP.GetValue(Math.Connections.RegionConnectionReactor.RegionProperty) as IRegion, Tolerances));
+                return ports.Where(p => product.IsInput(p) && Math.Connections.RegionConnectionReactor.AreCompatible(Region, ((IHaveDynamicProperties)p).DP.GetValue(Math.Connections.RegionConnectionReactor.RegionProperty) as IRegion, true, Tolerances.DistanceTolerance));
+            return ports.Where(p => !product.IsInput(p) && Math.Connections.RegionConnectionReactor.AreCompatible(Region, ((IHaveDynamicProperties)p).DP.GetValue(Math.Connections.RegionConnectionReactor.RegionProperty) as IRegion, true, Tolerances.DistanceTolerance));
         }
 
         public override bool IsAlwaysSatisfied()

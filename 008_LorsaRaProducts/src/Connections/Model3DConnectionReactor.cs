@@ -37,17 +37,17 @@ namespace LorsaRa.Products.Connections
 
         protected void Transform(MatrixD3 transformation, ISceneNode<Vector3> node, IEnumerable<IConnectionPort> ports)
         {
-            Helper.Transform3DModel(transformation, node, ports);
+            Products.Helper.Transform3DModel(transformation, node, ports);
         }
 
         protected PortOrientation<Vector3> GetPortOrientation(IConnectionPort port)
         {
-            return Helper.Appearance3DModelPortData(port);
+            return Products.Helper.Appearance3DModelPortData(port);
         }
 
         protected ISceneNode<Vector3> GetNode(Product product)
         {
-            return Helper.Model3DNode<AD.IAppearance>(product?.Appearances);
+            return Products.Helper.Model3DNode<AD.IAppearance>(product?.Appearances);
         }
         #endregion
 
@@ -183,7 +183,7 @@ lastName.EndsWith("Appearance3DModelPortData.Rotation");
             }
 
             // we need to change second appearance and all positions are calculated for second appearance
-            IList<IConnectionPort> secondPortsWithRegion = Helper.Ports(secondProduct);
+            IList<IConnectionPort> secondPortsWithRegion = Products.Helper.Ports(secondProduct);
             // Around each Transform, SkipProductPortChange holds the first product. Port changes
             // raised while moving the second product are then not applied back to the first. It is
             // reset afterwards.

@@ -31,17 +31,17 @@ namespace LorsaRa.Products.Connections
 
         protected void Transform(MatrixD2 transformation, ISceneNode<Vector2> node, IEnumerable<IConnectionPort> ports)
         {
-            Helper.TransformSchemaSymbol(transformation, node, ports);
+            Products.Helper.TransformSchemaSymbol(transformation, node, ports);
         }
 
         protected PortOrientation<Vector2> GetPortOrientation(IConnectionPort port)
         {
-            return Helper.AppearanceSchemaSymbolPortData(port);
+            return Products.Helper.AppearanceSchemaSymbolPortData(port);
         }
 
         protected ISceneNode<Vector2> GetNode(Product product)
         {
-            return Helper.SchemaSymbolNode(product);
+            return Products.Helper.SchemaSymbolNode(product);
         }
         #endregion
 
@@ -104,7 +104,7 @@ lastName.EndsWith("AppearanceSchemaSymbolPortData.Rotation");
             }
 
             // we need to change second appearance and all positions are calculated for second appearance
-            IList<IConnectionPort> secondPortsWithRegion = Helper.Ports(secondProduct);
+            IList<IConnectionPort> secondPortsWithRegion = Products.Helper.Ports(secondProduct);
             if (changeDirection)
             {
                 // we need to rotate secondAppearance

@@ -23,6 +23,11 @@ namespace LorsaRa.Products.Specifications
         object Data { get; }
 
         /// <summary>
+        /// The product that owns this specification.
+        /// </summary>
+        Product Owner { get; set; }
+
+        /// <summary>
         /// Returns list of IProperty objects that can be used as unit settings - properties that are show
         /// in the product dialogs under the appearance tab, but always under the specification category
         /// </summary>

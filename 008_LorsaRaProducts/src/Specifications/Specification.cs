@@ -96,7 +96,7 @@ namespace LorsaRa.Products.Specifications
                     {
                         specification.SetValueFast(property, DP.GetValue(property, true));
                     }
-                    DP.CopyTo(specification);
+                    DP.CopyTo(specification, false, null);
                 }
 
                 // The owner field is set directly, so no Owner change is raised and OnOwnerChanged

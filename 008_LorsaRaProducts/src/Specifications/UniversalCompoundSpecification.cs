@@ -25,7 +25,7 @@ namespace LorsaRa.Products.Specifications
             set { base.Data = value; }
         }
 
-        public override string Name => Properties.Resources.UniversalCompoundSpecification_Name;
+        public override string Name => Products.Properties.Resources.UniversalCompoundSpecification_Name;
 
         #endregion
 

@@ -20,7 +20,7 @@ namespace LorsaRa.Products.Specifications.Flows
 
 		static PortData()
 		{
-			IProperty property = PropertyDefinitions.Helper.PropertyOf<PortData>(nameof(ValidFlow), true, false,
+			IProperty property = Common.PropertyDefinitions.Helper.PropertyOf<PortData>(nameof(ValidFlow), true, false,
 				(MetadataCollection)null);
 			ValidFlowProperty = property;
 

@@ -19,17 +19,17 @@ namespace LorsaRa.Products.Specifications.Flows
 	public class PressureData : ConnectionData
 	{
 		public static readonly IProperty PressureCharacteristicProperty =
-				PropertyDefinitions.Helper.PropertyOf<PressureData>(
+				Common.PropertyDefinitions.Helper.PropertyOf<PressureData>(
 					nameof(PressureCharacteristic), false, false,
 					new ResourceValue<string>("Pressure_Characteristic"), null
 				),
 			InputNoiseCharacteristicProperty =
-				PropertyDefinitions.Helper.PropertyOf<PressureData>(
+				Common.PropertyDefinitions.Helper.PropertyOf<PressureData>(
 					nameof(InputNoiseCharacteristic), false, false,
 					new ResourceValue<string>("NoiseInput_Characteristic"), null
 				),
 			OutputNoiseCharacteristicProperty =
-				PropertyDefinitions.Helper.PropertyOf<PressureData>(
+				Common.PropertyDefinitions.Helper.PropertyOf<PressureData>(
 					nameof(OutputNoiseCharacteristic), false, false,
 					new ResourceValue<string>("NoiseOutput_Characteristic"), null
 				);
