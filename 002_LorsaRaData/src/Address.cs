@@ -71,7 +71,7 @@ namespace LorsaRa.Data
                 if (this._street == value)
                     return;
 
-                SetValue(nameof(Street), value, ref _street, updateTargetBinding: true);
+                SetValue(nameof(Street), value, ref _street, registerSubChangeNotifications: true);
             }
         }
 
@@ -88,7 +88,7 @@ namespace LorsaRa.Data
                 if (!(_city == value) == false)
                     return;
 
-                SetValue(nameof(City), value, ref _city, updateTargetBinding: true);
+                SetValue(nameof(City), value, ref _city, registerSubChangeNotifications: true);
             }
         }
 
@@ -103,9 +103,9 @@ namespace LorsaRa.Data
                 if (_zipCode == value)
                     return;
 
-                // Unlike Street and City, a zip code change is raised with updateTargetBinding
+                // Unlike Street and City, a zip code change is raised with registerSubChangeNotifications
                 // false.
-                SetValue(nameof(ZipCode), value, ref _zipCode, updateTargetBinding: false);
+                SetValue(nameof(ZipCode), value, ref _zipCode, registerSubChangeNotifications: false);
             }
         }
         

@@ -45,6 +45,28 @@ namespace LorsaRa.Data
 
         public IMultiCulture<string> Name => _name;
 
+        private object _dependsOnObject;
+
+        /// <summary>
+        /// Whether the appearance follows DependsOnObject.
+        /// </summary>
+        public virtual bool IsDependent => this is IDependantAppearance;
+
+        public object DependsOnObject
+        {
+            get => _dependsOnObject;
+            set
+            {
+                var oldValue = _dependsOnObject;
+                _dependsOnObject = value;
+                DoOnPropertyChanged(nameof(DependsOnObject), value, oldValue);
+            }
+        }
+
+        protected virtual void DoOnPropertyChanged(string propertyName, object newValue = null, object oldValue = null)
+        {
+        }
+
         public virtual IEnumerable<IProperty> AvailableProperties
         {
             get

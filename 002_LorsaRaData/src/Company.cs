@@ -102,7 +102,7 @@ namespace LorsaRa.Data
                 if (_name == value)
                     return;
 
-                SetValue(nameof(Name), value, ref _name, updateTargetBinding: true);
+                SetValue(nameof(Name), value, ref _name, registerSubChangeNotifications: true);
             }
         }
 
@@ -126,7 +126,7 @@ namespace LorsaRa.Data
                 if (value != null)
                     this.SetValue<IContact>(nameof(Address), value, oldValue,
                         (v)=> { Contacts.Add(v); },
-                        updateTargetBinding:true );
+                        registerSubChangeNotifications:true );
             }
         }
 
@@ -144,7 +144,7 @@ namespace LorsaRa.Data
                 if (value != null)
                     this.SetValue<IContact>(nameof(PhoneNumber), value, oldValue,
                         (v) => { Contacts.Add(v); },
-                        updateTargetBinding: true);
+                        registerSubChangeNotifications: true);
             }
         }
 
@@ -162,7 +162,7 @@ namespace LorsaRa.Data
                 if (value != null)
                     this.SetValue<IContact>(nameof(Email), value, oldValue,
                         (v) => { Contacts.Add(v); },
-                        updateTargetBinding: true);
+                        registerSubChangeNotifications: true);
             }
         }
 
@@ -180,7 +180,7 @@ namespace LorsaRa.Data
                 if (value != null)
                     this.SetValue<IContact>(nameof(WebSite), value, oldValue,
                         (v) => { Contacts.Add(v); },
-                        updateTargetBinding: true);
+                        registerSubChangeNotifications: true);
             }
         }
 
@@ -198,7 +198,7 @@ namespace LorsaRa.Data
                 if (value != null)
                     SetValue<IContact>(nameof(CompanyRegistrationNumber), value, oldValue,
                         (v) => { Contacts.Add(v); },
-                        updateTargetBinding: true);
+                        registerSubChangeNotifications: true);
             }
         }
 
@@ -218,7 +218,7 @@ namespace LorsaRa.Data
                 if (!TypeHelper.IsNull(value))
                     this.SetValue<IContact>(nameof(ContactPerson), value, oldValue,
                         (v) => { Contacts.Add(v); },
-                        updateTargetBinding: true);
+                        registerSubChangeNotifications: true);
             }
         }
 
@@ -236,7 +236,7 @@ namespace LorsaRa.Data
                 if (value != null)
                     this.SetValue<IContact>(nameof(VATRegistrationNumber), value, oldValue,
                         (v) => { Contacts.Add(v); },
-                        updateTargetBinding: true);
+                        registerSubChangeNotifications: true);
             }
         }
 

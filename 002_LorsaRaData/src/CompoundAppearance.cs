@@ -9,7 +9,7 @@ namespace LorsaRa.Data
     /// Appearance made of child appearances. It counts as dependent when any child is dependent.
     /// </summary>
     public abstract class CompoundAppearance<T> : Appearance, ICompoundAppearance, IAppearance
-        where T : IAppearance
+        where T : Appearance
     {
         private AppearanceList<T> _content;
 
@@ -82,7 +82,7 @@ namespace LorsaRa.Data
             
             // The cloned list is owned by the clone, so it replaces the list the clone's
             // constructor created.
-            this.Content.Clone(clone, true, clonedList =>
+            this.Content.Clone(clone, true, (parent, clonedList) =>
             {
                 clone._content = clonedList;
             });

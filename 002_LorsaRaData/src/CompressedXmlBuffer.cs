@@ -4,7 +4,6 @@ using System.Text;
 
 using LorsaRa.Common;
 using LorsaRa.Common.Documents;
-using LorsaRa.Common.Historic;
 using LorsaRa.Common.XML;
 
 using IWriter = LorsaRa.Common.XML.IWriter;
@@ -41,8 +40,8 @@ namespace LorsaRa.Data
             get { return _data; }
             set
             {
-                SetValue(nameof(Data), hasChanged: (this._data != value),
-                    newValue: value, oldValue: ref this._data, updateTargetBinding: true);
+                SetValue(nameof(Data), valueChanged: (this._data != value),
+                    newValue: value, oldValue: ref this._data, registerSubChangeNotifications: true);
             }
         }
         

@@ -4,7 +4,6 @@ using System.Text;
 
 using LorsaRa.Common;
 using LorsaRa.Common.Documents;
-using LorsaRa.Common.Historic;
 using LorsaRa.Common.XML;
 
 using IWriter = LorsaRa.Common.XML.IWriter;
@@ -43,6 +42,16 @@ namespace LorsaRa.Data
             /// Package
             /// </summary>
             Package,
+            Compressed = Package,
+            Rezip = Package,
+            BinaryLimited = Package,
+
+            /// <summary>
+            /// Package whose parts are stored without compression
+            /// </summary>
+            Uncompressed,
+            NoCompression = Uncompressed,
+            PlainText = Uncompressed,
         }
 
         public const string XmlContentPath = "/XmlContent";
@@ -50,7 +59,7 @@ namespace LorsaRa.Data
 
         private WriteFormat _writeFormat;
 
-        public CompressedXmlDataSource(WriteFormat writeFormat,
+        public CompressedXmlDataSource(WriteFormat writeFormat = WriteFormat.Package,
             string fileName = null) : base(writeFormat == WriteFormat.None, fileName)
         {
             this._writeFormat = writeFormat;
@@ -114,17 +123,18 @@ namespace LorsaRa.Data
             // complete write.
             string tempFile = FileName + ".tmp";
             bool valid = false;
-            if (this._writeFormat == WriteFormat.Package)
+            var compression = _writeFormat == WriteFormat.Uncompressed ? CompressionOption.NotCompressed : CompressionOption.Maximum;
+            if (this._writeFormat != WriteFormat.ZipFile)
             {
                 try
                 {
                     using (var package = Package.Open(tempFile, FileMode.Create, FileAccess.ReadWrite))
                     {
                         var dataPart = package.CreatePart(new Uri(XmlContentPath, UriKind.Relative), 
-                            "text/xml", CompressionOption.Maximum);
+                            "text/xml", compression);
 
                         var binDataPart = package.CreatePart(new Uri(BinaryDataPath, UriKind.Relative), 
-                            "application/octet-stream", CompressionOption.Maximum);
+                            "application/octet-stream", compression);
                         
                         writer.BinaryDataStream = binDataPart.GetStream();
                         using (Stream stream = dataPart.GetStream())

@@ -21,7 +21,7 @@ namespace LorsaRa.Data
                 if (this._uri == value)
                     return;
 
-                SetValue(nameof(Uri), value, ref _uri, updateTargetBinding: true);
+                SetValue(nameof(Uri), value, ref _uri, registerSubChangeNotifications: true);
             }
         }
 

@@ -234,4 +234,18 @@ namespace LorsaRa.Data
             }
         }
     }
+
+    /// <summary>
+    /// Item without a derived type of its own, the base of subjects.
+    /// </summary>
+    public class Item : Item<Item>
+    {
+        public new class Activator : Item<Item>.Activator
+        {
+            public override object CreateObject(IDeserializationData data)
+            {
+                return new Item();
+            }
+        }
+    }
 }

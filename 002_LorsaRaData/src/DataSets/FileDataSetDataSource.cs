@@ -35,7 +35,7 @@ namespace LorsaRa.Data.DataSets
 
       return File.Exists(DataUri.Value.LocalPath);
     }
-    protected override void DoOnPropertyChanged(PropertyChangedEventArgs e)
+    protected override void DoOnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
     {
       base.DoOnPropertyChanged(e);
 

@@ -1,5 +1,6 @@
 namespace LorsaRa.Data.Events;
 
+using System;
 using LorsaRa.Common;
 
 using GoogleAnalytics;

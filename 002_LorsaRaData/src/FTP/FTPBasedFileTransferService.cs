@@ -1,6 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Security;
+using System.Threading.Tasks;
 
 using LorsaRa.Common;
 using LorsaRa.Common.IO;

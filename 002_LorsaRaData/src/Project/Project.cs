@@ -7,7 +7,6 @@ using LorsaRa.Common.Events;
 using LorsaRa.Common.IO;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.Threading;
 using LorsaRa.Common.XML;
 using Helper = LorsaRa.Common.PropertyDefinitions.Helper;
 

@@ -217,6 +217,13 @@ namespace LorsaRa.Data.QueryBuilder
                 return whereClause.WhereExpression;
         }
 
+        public static string GetStringValue(this Enum value)
+        {
+            var field = value.GetType().GetField(value.ToString());
+            var attribute = field?.GetCustomAttributes(typeof(StringValueAttribute), false).FirstOrDefault() as StringValueAttribute;
+            return attribute?.StringValue;
+        }
+
         public static void ValidateTableName(this string tableName)
         {
             if (tableName.Contains(' '))

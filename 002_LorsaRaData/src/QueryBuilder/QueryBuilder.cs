@@ -1532,7 +1532,7 @@ namespace LorsaRa.Data.QueryBuilder
     /// <summary>
     /// Hanldes property change.
     /// </summary>
-    protected override void DoOnPropertyChanged(PropertyChangedEventArgs e)
+    protected override void DoOnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
     {
       // Any property change, including changes raised by the registered child lists, marks the
       // query for rebuilding on the next read of Query.

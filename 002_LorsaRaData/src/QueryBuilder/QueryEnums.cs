@@ -13,6 +13,12 @@ namespace LorsaRa.Data.QueryBuilder
         Or
     }
 
+    public enum OrderDirection
+    {
+        Ascending,
+        Descending
+    }
+
     /// <summary>
     /// Selects whether a TOP limit counts rows or a percentage.
     /// </summary>

@@ -2,6 +2,7 @@ namespace LorsaRa.Data.Events.GoogleAnalytics;
 
 using LorsaRa.Common.Collections;
 
+using System.Collections.Generic;
 using System.Text.Json.Serialization;
 
 [JsonConverter(typeof(EventConverter))]

@@ -1,0 +1,8 @@
+using LorsaRa.Common.Collections;
+
+namespace LorsaRa.Data
+{
+    public interface ICompoundAppearance : IAppearance, IContent<IAppearance>
+    {
+    }
+}
