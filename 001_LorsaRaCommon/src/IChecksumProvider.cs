@@ -7,4 +7,11 @@ namespace LorsaRa.Common
     {
         TChecksum GetChecksum(TSource source);
     }
+
+    /// <summary>
+    /// Works out a byte checksum (a hash) for a source.
+    /// </summary>
+    public interface IChecksumProvider<TSource> : IChecksumProvider<TSource, byte[]>
+    {
+    }
 }

@@ -10,7 +10,6 @@ using LorsaRa.Common.IO;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.XML;
 using Helper = LorsaRa.Common.Collections.Helper;
-using ProcessingResult = LorsaRa.Common.ProcessingResult;
 using ValidationHelper = LorsaRa.Common.ValidationHelper;
 
 namespace LorsaRa.Data.Project
@@ -223,7 +222,7 @@ namespace LorsaRa.Data.Project
       }
     }
 
-    private void OnDocumentsPropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void OnDocumentsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       string propName = e.SinglePropertyName();
 

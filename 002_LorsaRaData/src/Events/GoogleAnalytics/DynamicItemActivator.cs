@@ -1,12 +1,18 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Metadata;
+using System;
 
 
 namespace LorsaRa.Data.Events.GoogleAnalytics
 {
   public class DynamicItemActivator: ItemActivator<DynamicProperties>
   {
+    /// <summary>
+    /// Metadata of a dynamic property: the item field it is reported as, and how its value is converted.
+    /// </summary>
+    public static readonly IMetadataKey<string, string> EventReportingItemFieldName = new StringMetadataKey<string>(nameof(EventReportingItemFieldName));
+    public static readonly IMetadataKey<string, Func<object, object>> EventReportingItemValueConverter = new StringMetadataKey<Func<object, object>>(nameof(EventReportingItemValueConverter));
+
     /// <exception cref="ArgumentException"/>
     /// <exception cref="ArgumentNullException"/>
     protected override object Activate(Item item, DynamicProperties data)
