@@ -30,15 +30,15 @@ namespace LorsaRa.Data
         {
             StreetProperty =
                 (PropertyOf<Address>(nameof(Street),
-                    value: new ResourceValue<string>(nameof(Street))));
+                    false, false, new ResourceValue<string>(nameof(Street))));
 
             CityProperty =
                 (PropertyOf<Address>(nameof(City),
-                    value: new ResourceValue<string>(nameof(City))));
+                    false, false, new ResourceValue<string>(nameof(City))));
 
             ZipCodeProperty =
                 (PropertyOf<Address>(nameof(ZipCode),
-                    value: new ResourceValue<string>(nameof(ZipCode) )));
+                    false, false, new ResourceValue<string>(nameof(ZipCode) )));
         }
 
         private IMultiCulture<string> _city;

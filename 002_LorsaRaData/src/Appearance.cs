@@ -23,7 +23,7 @@ namespace LorsaRa.Data
         static Appearance()
         {
             NameProperty = PropertyOf<Appearance>(nameof(Name),
-                value: new ResourceValue<string>(nameof(Name)));
+                false, false, new ResourceValue<string>(nameof(Name)));
             // Sorting by name uses the name's current-culture text instead of the multi-culture
             // object.
             Metadata.SortPath[NameProperty.Metadata] = nameof(IMultiCulture<string>.Current);

@@ -26,36 +26,36 @@ namespace LorsaRa.Data
         static Company()
         {
             NameProperty = PropertyOf<Company>(nameof(Name),
-                value: new ResourceValue<string>("Company"));
+                false, false, new ResourceValue<string>("Company"));
             Metadata.SortPath[NameProperty.Metadata] = nameof(IMultiCulture<string>.Current);
             
             AddressProperty = PropertyOf<Company>(nameof(Address),
-                value: new ResourceValue<string>(nameof(Address)));
+                false, false, new ResourceValue<string>(nameof(Address)));
             // Only the name can be sorted; every contact-type property is marked as not sortable.
             Metadata.IsSortable[AddressProperty.Metadata] = false;
 
             EmailProperty = PropertyOf<Company>(nameof(Email),
-                value: new ResourceValue<string>(nameof(Email)));
+                false, false, new ResourceValue<string>(nameof(Email)));
             Metadata.IsSortable[EmailProperty.Metadata] = false;
 
             PhoneNumberProperty = PropertyOf<Company>(nameof(PhoneNumber),
-                value: new ResourceValue<string>(nameof(PhoneNumber)));
+                false, false, new ResourceValue<string>(nameof(PhoneNumber)));
             Metadata.IsSortable[PhoneNumberProperty.Metadata] = false;
 
             WebSiteProperty = PropertyOf<Company>(nameof(WebSite),
-                value: new ResourceValue<string>(nameof(WebSite)));
+                false, false, new ResourceValue<string>(nameof(WebSite)));
             Metadata.IsSortable[WebSiteProperty.Metadata] = false;
 
             CompanyRegistrationNumberProperty = PropertyOf<Company>(nameof(CompanyRegistrationNumber),
-                value: new ResourceValue<string>(nameof(CompanyRegistrationNumber)));
+                false, false, new ResourceValue<string>(nameof(CompanyRegistrationNumber)));
             Metadata.IsSortable[CompanyRegistrationNumberProperty.Metadata] = false;
 
             VATRegistrationNumberProperty = PropertyOf<Company>(nameof(VATRegistrationNumber),
-                value: new ResourceValue<string>(nameof(VATRegistrationNumber)));
+                false, false, new ResourceValue<string>(nameof(VATRegistrationNumber)));
             Metadata.IsSortable[VATRegistrationNumberProperty.Metadata] = false;
 
             ContactPersonProperty = PropertyOf<Company>(nameof(ContactPerson),
-                value: new ResourceValue<string>(nameof(ContactPerson)));
+                false, false, new ResourceValue<string>(nameof(ContactPerson)));
             Metadata.IsSortable[ContactPersonProperty.Metadata] = false;
         }
 

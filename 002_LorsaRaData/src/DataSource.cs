@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LorsaRa.Common;
+using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
 
 namespace LorsaRa.Data
@@ -11,6 +12,11 @@ namespace LorsaRa.Data
     /// </summary>
     public abstract class DataSource : NotifyPropertyChange, IDataSource
     {
+        /// <summary>
+        /// Sources that can be looked up by id, e.g. through DataSourceContainer.
+        /// </summary>
+        public static ItemsWithIdList<IDataSource, Guid> AvailableDataSources { get; } = new ItemsWithIdList<IDataSource, Guid>();
+
         private Guid _id = Guid.NewGuid();
 
         public Guid Id => _id;

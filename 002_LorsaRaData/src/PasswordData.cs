@@ -12,13 +12,13 @@ namespace LorsaRa.Data
     public class PasswordData : NotifyPropertyChange, IHaveAvailableProperties
     {
         public static readonly IProperty OldPasswordProperty =
-            Common.PropertyDefinitions.Helper.PropertyOf<PasswordData>("OldPassword", displayName: new ResourceValue<string>("OldPassword"));
+            Common.PropertyDefinitions.Helper.PropertyOf<PasswordData>("OldPassword", false, false, new ResourceValue<string>("OldPassword"));
 
         public static readonly IProperty NewPasswordProperty =
-            Common.PropertyDefinitions.Helper.PropertyOf<PasswordData>("NewPassword", displayName: new ResourceValue<string>("NewPassword"));
+            Common.PropertyDefinitions.Helper.PropertyOf<PasswordData>("NewPassword", false, false, new ResourceValue<string>("NewPassword"));
 
         public static readonly IProperty NewPasswordProperty2 =
-            Common.PropertyDefinitions.Helper.PropertyOf<PasswordData>("NewPassword2", displayName: new ResourceValue<string>("NewPassword2"));
+            Common.PropertyDefinitions.Helper.PropertyOf<PasswordData>("NewPassword2", false, false, new ResourceValue<string>("NewPassword2"));
 
         public string OldPassword
         {

@@ -17,16 +17,16 @@ namespace LorsaRa.Data
 	{
 		public static readonly IProperty NamePrefixProperty =
 			Common.PropertyDefinitions.Helper.PropertyOf<Person>(nameof(NamePrefix),
-				displayName: new ResourceValue<string>("PersonEditor_NamePrefix"));
+				false, false, new ResourceValue<string>("PersonEditor_NamePrefix"));
 		public static readonly IProperty GivenNameProperty =
 			Common.PropertyDefinitions.Helper.PropertyOf<Person>(nameof(GivenName),
-				displayName: new ResourceValue<string>("PersonEditor_GivenName"));
+				false, false, new ResourceValue<string>("PersonEditor_GivenName"));
 		public static readonly IProperty SurnameProperty =
 			Common.PropertyDefinitions.Helper.PropertyOf<Person>(nameof(Surname),
-				displayName: new ResourceValue<string>("PersonEditor_Surname"));
+				false, false, new ResourceValue<string>("PersonEditor_Surname"));
 		public static readonly IProperty NameSufixProperty =
 			Common.PropertyDefinitions.Helper.PropertyOf<Person>(nameof(NameSufix),
-				displayName: new ResourceValue<string>("PersonEditor_NameSufix"));
+				false, false, new ResourceValue<string>("PersonEditor_NameSufix"));
 
 		#region item access...
 		public override IEnumerable<IProperty> AvailableProperties

@@ -54,11 +54,11 @@ namespace LorsaRa.Data.Project
       IProperty property;
 
       property = NameProperty = Helper.PropertyOf<Project>(nameof(Name),
-        propertyValue: new ResourceValue<string>("Name"));
+        false, false, new ResourceValue<string>("Name"));
       ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
 
       property = DescriptionProperty = Helper.PropertyOf<Project>(nameof(Description),
-        propertyValue: new ResourceValue<string>("Description"));
+        false, false, new ResourceValue<string>("Description"));
       ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
 
       // Memo and Date pass explicit flags to PropertyOf that the Name and Description calls leave
