@@ -206,9 +206,9 @@ namespace LorsaRa.Data
         /// A clone gets a new Id, so it is never equal to its source item. Origin is kept, so
         /// OriginEquals still matches the two.
         /// </summary>
-        protected override object DoClone()
+        protected override object DoClone(object context)
         {
-            var item = base.DoClone() as Item<T>;
+            var item = base.DoClone(context) as Item<T>;
             item.Id = Guid.NewGuid();
 
             return item;

@@ -66,9 +66,9 @@ namespace LorsaRa.Data
             this.Time = DateTime.UtcNow;
         }
 
-        protected override object DoClone()
+        protected override object DoClone(object context)
         {
-            var clone = base.DoClone() as ItemUpdateInfo<T>;
+            var clone = base.DoClone(context) as ItemUpdateInfo<T>;
             // Rebuilding from Ticks yields an Unspecified kind, and the field is written directly,
             // so the Utc conversion in the setter is skipped.
             clone._time = new DateTime(_time.Ticks);

@@ -143,9 +143,9 @@ namespace LorsaRa.Data
             data.Add(this._description, "Description", SerializationType.Default);
         }
 
-        protected override object DoClone()
+        protected override object DoClone(object context)
         {
-            var item = base.DoClone() as ItemWithNameDescription<T>;
+            var item = base.DoClone(context) as ItemWithNameDescription<T>;
             // The clone gets its own copies, so editing the clone's name does not change the
             // original.
             item._name = this._name.CloneOrDefault();
