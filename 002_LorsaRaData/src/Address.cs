@@ -29,15 +29,15 @@ namespace LorsaRa.Data
         static Address()
         {
             StreetProperty =
-                (PropertyOf<Address>(nameof(Street),
+                (Common.PropertyDefinitions.Helper.PropertyOf<Address>(nameof(Street),
                     false, false, new ResourceValue<string>(nameof(Street))));
 
             CityProperty =
-                (PropertyOf<Address>(nameof(City),
+                (Common.PropertyDefinitions.Helper.PropertyOf<Address>(nameof(City),
                     false, false, new ResourceValue<string>(nameof(City))));
 
             ZipCodeProperty =
-                (PropertyOf<Address>(nameof(ZipCode),
+                (Common.PropertyDefinitions.Helper.PropertyOf<Address>(nameof(ZipCode),
                     false, false, new ResourceValue<string>(nameof(ZipCode) )));
         }
 
@@ -56,8 +56,8 @@ namespace LorsaRa.Data
             this._zipCode = zipCode;
             // The zip code is a plain string with nothing inside it to watch, so only street and
             // city get sub-change registration.
-            RegisterSubChange(forwardParentPropertyUpdate: true, _street, nameof(Street));
-            RegisterSubChange(forwardParentPropertyUpdate: true, _city, nameof(City));
+            RegisterSubChange(register: true, _street, nameof(Street));
+            RegisterSubChange(register: true, _city, nameof(City));
         }
 
         public IMultiCulture<string> Street
@@ -206,13 +206,13 @@ namespace LorsaRa.Data
                         
             if (_street != null)
             {
-                clone._street = CloneOrDefault(_street);
+                clone._street = _street.CloneOrDefault();
                 clone.RegisterSubChange(true, clone._street, nameof(Street));
             }
 
             if (_city != null)
             {
-                clone._city = CloneOrDefault(_city);
+                clone._city = _city.CloneOrDefault();
                 clone.RegisterSubChange(true, clone._city, nameof(City));
             }
             

@@ -22,12 +22,12 @@ namespace LorsaRa.Data
 
         static Appearance()
         {
-            NameProperty = PropertyOf<Appearance>(nameof(Name),
+            NameProperty = Common.PropertyDefinitions.Helper.PropertyOf<Appearance>(nameof(Name),
                 false, false, new ResourceValue<string>(nameof(Name)));
             // Sorting by name uses the name's current-culture text instead of the multi-culture
             // object.
             Metadata.SortPath[NameProperty.Metadata] = nameof(IMultiCulture<string>.Current);
-            ((IMetadataKey<string, object>)Metadata.Group)[NameProperty.Metadata] = ResourceValue<string>.GetValue("Group_General");
+            ((IMetadataKey<string, object>)Metadata.Group)[NameProperty.Metadata] = Common.Collections.ResourceValue<string>.GetValue("Group_General");
         }
 
         private object _tag;
@@ -92,7 +92,7 @@ namespace LorsaRa.Data
         protected virtual object DoClone()
         {
             Appearance clone = this.MemberwiseClone() as Appearance;
-            clone._name = CloneOrDefault(this._name);
+            clone._name = this._name.CloneOrDefault();
             return clone;
         }
 

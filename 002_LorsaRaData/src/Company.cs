@@ -25,36 +25,36 @@ namespace LorsaRa.Data
     {
         static Company()
         {
-            NameProperty = PropertyOf<Company>(nameof(Name),
+            NameProperty = Common.PropertyDefinitions.Helper.PropertyOf<Company>(nameof(Name),
                 false, false, new ResourceValue<string>("Company"));
             Metadata.SortPath[NameProperty.Metadata] = nameof(IMultiCulture<string>.Current);
             
-            AddressProperty = PropertyOf<Company>(nameof(Address),
+            AddressProperty = Common.PropertyDefinitions.Helper.PropertyOf<Company>(nameof(Address),
                 false, false, new ResourceValue<string>(nameof(Address)));
             // Only the name can be sorted; every contact-type property is marked as not sortable.
             Metadata.IsSortable[AddressProperty.Metadata] = false;
 
-            EmailProperty = PropertyOf<Company>(nameof(Email),
+            EmailProperty = Common.PropertyDefinitions.Helper.PropertyOf<Company>(nameof(Email),
                 false, false, new ResourceValue<string>(nameof(Email)));
             Metadata.IsSortable[EmailProperty.Metadata] = false;
 
-            PhoneNumberProperty = PropertyOf<Company>(nameof(PhoneNumber),
+            PhoneNumberProperty = Common.PropertyDefinitions.Helper.PropertyOf<Company>(nameof(PhoneNumber),
                 false, false, new ResourceValue<string>(nameof(PhoneNumber)));
             Metadata.IsSortable[PhoneNumberProperty.Metadata] = false;
 
-            WebSiteProperty = PropertyOf<Company>(nameof(WebSite),
+            WebSiteProperty = Common.PropertyDefinitions.Helper.PropertyOf<Company>(nameof(WebSite),
                 false, false, new ResourceValue<string>(nameof(WebSite)));
             Metadata.IsSortable[WebSiteProperty.Metadata] = false;
 
-            CompanyRegistrationNumberProperty = PropertyOf<Company>(nameof(CompanyRegistrationNumber),
+            CompanyRegistrationNumberProperty = Common.PropertyDefinitions.Helper.PropertyOf<Company>(nameof(CompanyRegistrationNumber),
                 false, false, new ResourceValue<string>(nameof(CompanyRegistrationNumber)));
             Metadata.IsSortable[CompanyRegistrationNumberProperty.Metadata] = false;
 
-            VATRegistrationNumberProperty = PropertyOf<Company>(nameof(VATRegistrationNumber),
+            VATRegistrationNumberProperty = Common.PropertyDefinitions.Helper.PropertyOf<Company>(nameof(VATRegistrationNumber),
                 false, false, new ResourceValue<string>(nameof(VATRegistrationNumber)));
             Metadata.IsSortable[VATRegistrationNumberProperty.Metadata] = false;
 
-            ContactPersonProperty = PropertyOf<Company>(nameof(ContactPerson),
+            ContactPersonProperty = Common.PropertyDefinitions.Helper.PropertyOf<Company>(nameof(ContactPerson),
                 false, false, new ResourceValue<string>(nameof(ContactPerson)));
             Metadata.IsSortable[ContactPersonProperty.Metadata] = false;
         }
@@ -79,7 +79,7 @@ namespace LorsaRa.Data
             {
                 // Base properties come first, followed by the company-specific ones in this
                 // display order.
-                return Concat(base.AvailableProperties,
+                return base.AvailableProperties.Concat(
                    NameProperty,
                    ContactPersonProperty,
                     AddressProperty,
@@ -273,7 +273,7 @@ namespace LorsaRa.Data
             Company clone = base.DoClone(context) as Company;
 
             if (this._name != null)
-                clone._name = CloneOrDefault(this._name);
+                clone._name = this._name.CloneOrDefault();
 
             // This runs even when the name is null.
             clone.RegisterSubChange(true, clone._name, nameof(Name));
@@ -303,7 +303,7 @@ namespace LorsaRa.Data
             {
                 base.FillProperties(data, item);
                 (item as Company)._name = data.GetPropertyValue(nameof(Name)) as IMultiCulture<string>;
-                (item as Company).RegisterSubChange(forwardParentPropertyUpdate: true, (item as Company)._name, nameof(Name));
+                (item as Company).RegisterSubChange(register: true, (item as Company)._name, nameof(Name));
             }
         }
     }

@@ -91,7 +91,7 @@ namespace LorsaRa.Data
 
                     if (binaryStream != null)
                     {
-                        Reader.BinaryData = ReadBinaryDataValues(binaryStream);
+                        Reader.BinaryData = binaryStream.ReadBinaryDataValues();
                         binaryStream.Dispose();
                     }
 

@@ -39,7 +39,7 @@ namespace LorsaRa.Data
 
             private set
             {
-                this.SetValue("IsLoading", this._isLoading != value, value, this._isLoading, () =>
+                this.SetValue("IsLoading", this._isLoading != value, value, this._isLoading, _ =>
                 {
                     this._isLoading = value;
                 }, true);
@@ -55,7 +55,7 @@ namespace LorsaRa.Data
 
             set
             {
-                this.SetValue("IsCancelRequested", this._isCancelRequested != value, value, this._isCancelRequested, () =>
+                this.SetValue("IsCancelRequested", this._isCancelRequested != value, value, this._isCancelRequested, _ =>
                 {
                     this._isCancelRequested = value;
                 }, true);
@@ -71,7 +71,7 @@ namespace LorsaRa.Data
 
             set
             {
-                this.SetValue("IsCanceled", this._isCanceled != value, value, this._isCanceled, () =>
+                this.SetValue("IsCanceled", this._isCanceled != value, value, this._isCanceled, _ =>
                 {
                     this._isCanceled = value;
                 }, true);

@@ -57,7 +57,7 @@ namespace LorsaRa.Data
             }
             set
             {
-                this.SetValue("Id", value != this._id, value, this._id, () =>
+                this.SetValue("Id", value != this._id, value, this._id, _ =>
                     {
                         this._id = value;
                     });
@@ -76,7 +76,7 @@ namespace LorsaRa.Data
             set
             {
                 // ItemOrigin is a struct, so the comparison never meets a null value.
-                this.SetValue("Origin", !value.Equals(this._origin), value, this._origin, () =>
+                this.SetValue("Origin", !value.Equals(this._origin), value, this._origin, _ =>
                     {
                         this._origin = value;
                     });

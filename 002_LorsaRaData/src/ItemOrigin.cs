@@ -47,7 +47,7 @@ namespace LorsaRa.Data
         public void Serialize(ISerializationData data)
         {
             data.AddValueType(_sourceId, "SourceId");
-            data.Add(_itemId, "ItemId", SerializationType.Default);
+            data.Add(_itemId, "ItemId", SerializationType.Unknown);
         }
 
         public class Activator : IObjectActivator

@@ -65,7 +65,7 @@ namespace LorsaRa.Data
                     return;
                 }
 
-                this.SetValue("Name", value, this._name, () =>
+                this.SetValue("Name", value, this._name, _ =>
                 {
                     this._name = value;
                 }, true);
@@ -97,7 +97,7 @@ namespace LorsaRa.Data
                     return;
                 }
 
-                this.SetValue("Description", value, this._description, () =>
+                this.SetValue("Description", value, this._description, _ =>
                 {
                     this._description = value;
                 }, true);
@@ -139,8 +139,8 @@ namespace LorsaRa.Data
         public override void Serialize(ISerializationData data)
         {
             base.Serialize(data);
-            data.Add(this._name, "Name", SerializationType.Default);
-            data.Add(this._description, "Description", SerializationType.Default);
+            data.Add(this._name, "Name", SerializationType.Unknown);
+            data.Add(this._description, "Description", SerializationType.Unknown);
         }
 
         protected override object DoClone(object context)

@@ -45,7 +45,7 @@ namespace LorsaRa.Data
             var webClient = CreateWebClient();
             var input = new Input(culture, _ftpSettings, this.RemoteRootDirectoryName, webClient);
 
-            return Common.Helper.ProcessAsync<Message[], Input>(input, DoLoadMessages, cancellationToken, asLongRunning: true);
+            return Common.Helper.ProcessAsync<Message[], Input>(input, DoLoadMessages, cancellationToken, longRunning: true);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace LorsaRa.Data
 
                     // A failed or timed-out download is logged by the catch below and gives null,
                     // so callers must treat null as "no messages".
-                    var responseData = webClient.DownloadData(source, timeout: 3);
+                    var responseData = webClient.DownloadData(source, tryOuts: 3);
                     if (responseData != null)
                     {
                         using (var buffer = new CompressedXmlBuffer(responseData))

@@ -24,7 +24,7 @@ namespace LorsaRa.Data
 
             // Each contact is written with type information, because activation is required to
             // rebuild its concrete type.
-            data.AddArray(_contacts, nameof(Contacts), activationRequired: true);
+            data.AddArray(_contacts, nameof(Contacts));
         }
         #endregion
 

@@ -345,7 +345,7 @@ namespace LorsaRa.Data
             }
 
             foreach (var item in _objectsToStore.Values)
-                _writer.Serialize(item, SerializationType.Cached);
+                _writer.Serialize(item, SerializationType.Unknown);
 
             this.WriteXml(_writer);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security;
 using System.Threading.Tasks;
@@ -404,7 +405,7 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
 
   private static Task CreateDirectory(IFTP ftp, string directory)
   {
-    return LorsaRa.Common.Helper.TryProcessAsync(
+    return Helper.TryProcessAsync(
       Tuple.Create(ftp, directory),
       (i) =>
       {
@@ -416,7 +417,7 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
   private static Task<bool> DeleteRemoteFile(IFTP ftp, string remoteFile, int attempts = 1)
   {
     var input = new Input(ftp, null, null, remoteFile, attempts);
-    return LorsaRa.Common.Helper.TryProcessAsync(input, i => i.FTP.DeleteFile(i.RemotePath, i.Attempts));
+    return Helper.TryProcessAsync(input, i => i.FTP.DeleteFile(i.RemotePath, i.Attempts));
   }
 
   private static Task<(bool, byte[])> DownloadData(IFTP ftp, string remoteFile, int attempts = 1)
@@ -441,18 +442,18 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
   private static Task<bool> DownloadRemoteFile(IFTP ftp, string remoteFile, string localFile, int attempts = 1)
   {
     var input = new Input(ftp, localFile, null, remoteFile, attempts);
-    return LorsaRa.Common.Helper.TryProcessAsync(input, i => i.FTP.DownloadFile(i.RemotePath, i.LocalPath, i.Attempts));
+    return Helper.TryProcessAsync(input, i => i.FTP.DownloadFile(i.RemotePath, i.LocalPath, i.Attempts));
   }
 
   private static Task<bool> RemoteFileExists(IFTP ftp, string remoteFile, int attempts = 1)
   {
     var input = new Input(ftp, null, null, remoteFile, attempts);
-    return LorsaRa.Common.Helper.TryProcessAsync(input, i => i.FTP.FileExists(i.RemotePath));
+    return Helper.TryProcessAsync(input, i => i.FTP.FileExists(i.RemotePath));
   }
 
   private static Task<bool> UploadData(IFTP ftp, string remoteFile, Stream data)
   {
-    return LorsaRa.Common.Helper.TryProcessAsync(
+    return Helper.TryProcessAsync(
       Tuple.Create(ftp, remoteFile, data),
       i =>
       {
@@ -464,7 +465,7 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
   private static Task<bool> UploadLocalFile(IFTP ftp, string remoteFile, string localFile, int attempts = 1)
   {
     var input = new Input(ftp, localFile, null, remoteFile, attempts);
-    return LorsaRa.Common.Helper.TryProcessAsync(input, i => i.FTP.UploadFile(i.RemotePath, i.LocalPath, i.Attempts));
+    return Helper.TryProcessAsync(input, i => i.FTP.UploadFile(i.RemotePath, i.LocalPath, i.Attempts));
   }
 
   #endregion
@@ -503,7 +504,7 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
 
   private async Task<bool> UploadChecksums(IList<PathWithChecksum> checksums, string remoteChecksumsPath)
   {
-    var buffer = new CompressedXmlBuffer((string)null);
+    var buffer = new CompressedXmlBuffer();
     SetupChecksumBufferWriter(buffer.Writer);
     Helper.StoreEnumerable(buffer, checksums);
 
@@ -523,7 +524,7 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
       {
         // A destination that is not fully qualified is silently skipped yet still reported as
         // success.
-        if (Path.IsPathFullyQualified(destination))
+        if (Path.IsPathRooted(destination))
         {
           File.Copy(source, destination, true);
         }
@@ -573,12 +574,10 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
     // result.
     if (data is { Length: > 0 })
     {
-      const string arrayNodeName = "Item";
-
       var buffer = new CompressedXmlBuffer(data);
       SetupChecksumBufferReader(buffer.Reader);
 
-      items = buffer.Query<PathWithChecksum>(arrayNodeName)?.ToList();
+      items = buffer.Query<PathWithChecksum>()?.ToList();
     }
 
     return items ?? new List<PathWithChecksum>();

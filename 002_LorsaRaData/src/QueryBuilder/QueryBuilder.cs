@@ -1383,7 +1383,7 @@ namespace LorsaRa.Data.QueryBuilder
     {
       lock (_syncLock)
       {
-        _selectedColumns.RemoveRange(columns);
+        _selectedColumns.Remove(columns);
       }
     }
 
@@ -1628,7 +1628,7 @@ namespace LorsaRa.Data.QueryBuilder
     /// </summary>
     protected virtual ISQLValueFormatter CreateDefaultSQLValueFormatter()
     {
-      return new SQLValueFormatter(CultureInfoHelper.GetCurrentCulture(ThreadCultureModes.Inherit));
+      return new SQLValueFormatter(CultureInfoHelper.GetCurrentCulture(ThreadCultureModes.CurrentCulture));
     }
     #endregion
 
