@@ -8,7 +8,6 @@ using LorsaRa.Common.IO;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.XML;
-using Helper = LorsaRa.Common.PropertyDefinitions.Helper;
 
 namespace LorsaRa.Data.Project
 {
@@ -53,30 +52,30 @@ namespace LorsaRa.Data.Project
       var businessGroup = new ResourceValue<string>("Group_Business");
       IProperty property;
 
-      property = NameProperty = Helper.PropertyOf<Project>(nameof(Name),
+      property = NameProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Name),
         false, false, new ResourceValue<string>("Name"));
       ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
 
-      property = DescriptionProperty = Helper.PropertyOf<Project>(nameof(Description),
+      property = DescriptionProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Description),
         false, false, new ResourceValue<string>("Description"));
       ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
 
       // Memo and Date pass explicit flags to PropertyOf that the Name and Description calls leave
       // at their defaults.
-      property = MemoProperty = Helper.PropertyOf<Project>(nameof(Memo), false, false,
+      property = MemoProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Memo), false, false,
         new ResourceValue<string>("Memo"));
       ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
 
-      property = DateProperty = Helper.PropertyOf<Project>(nameof(Date), true, false,
+      property = DateProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Date), true, false,
         new ResourceValue<string>("Date"));
       ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
 
       // Supplier and Customer go into the Business group so they are grouped apart from the
       // general fields.
-      property = SupplierProperty = Helper.PropertyOf<Project>(nameof(Supplier));
+      property = SupplierProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Supplier));
       ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, businessGroup, null, null);
 
-      property = CustomerProperty = Helper.PropertyOf<Project>(nameof(Customer));
+      property = CustomerProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Customer));
       ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, businessGroup, null, null);
     }
 

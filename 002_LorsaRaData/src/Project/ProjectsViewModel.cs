@@ -9,7 +9,6 @@ using LorsaRa.Common.Events;
 using LorsaRa.Common.IO;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.XML;
-using Helper = LorsaRa.Common.Collections.Helper;
 using ValidationHelper = LorsaRa.Common.ValidationHelper;
 
 namespace LorsaRa.Data.Project
@@ -115,7 +114,7 @@ namespace LorsaRa.Data.Project
       if (project == null)
         return null;  // no project found as data source
 
-      return Helper.CurrentOrDefault(((IMultiCultureNameDescription)project).Name);
+      return Common.Collections.Helper.CurrentOrDefault(((IMultiCultureNameDescription)project).Name);
     }
 
     #endregion
