@@ -146,7 +146,12 @@ namespace LorsaRa.Common.Collections
             if (SuppressingChangeNotifications)
                 return;
             OnPropertyChanged(e);
-            CollectionChanged?.Invoke(this, Events.Helper.ToNotifyCollectionChanged(e));
+            OnCollectionChanged(Events.Helper.ToNotifyCollectionChanged(e));
+        }
+
+        protected virtual void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            CollectionChanged?.Invoke(this, e);
         }
 
         protected virtual void OnItemSubChanged(T item, EventArgs e)

@@ -1,7 +1,6 @@
 namespace LorsaRa.Common.IO
 {
-    public interface IFileChecksumProvider
+    public interface IFileChecksumProvider : IChecksumProvider<string>
     {
-        byte[] GetChecksum(string path);
     }
 }
