@@ -60,8 +60,7 @@ namespace LorsaRa.Data.Project
         false, false, new ResourceValue<string>("Description"));
       ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
 
-      // Memo and Date pass explicit flags to PropertyOf that the Name and Description calls leave
-      // at their defaults.
+      // Only Date passes isReadOnlyValue true; Name, Description and Memo pass false.
       property = MemoProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Memo), false, false,
         new ResourceValue<string>("Memo"));
       ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
