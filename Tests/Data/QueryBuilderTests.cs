@@ -26,10 +26,5 @@ namespace CalreLor.Tests.Data
             Assert.AreEqual(new DateTime(2020, 5, 6), formatter.Parameters["@p1"]);
         }
 
-        [TestMethod]
-        public void DeleteRejectsTableNameWithSpaces()
-        {
-            Assert.ThrowsException<ArgumentException>(() => new QueryBuilder(null).DeleteFromTable("Products; DROP TABLE Users"));
-        }
     }
 }

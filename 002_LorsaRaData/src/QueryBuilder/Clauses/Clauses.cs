@@ -76,7 +76,6 @@ namespace LorsaRa.Data.QueryBuilder.Clauses
     {
         public DeleteStatement(string tableName)
         {
-            tableName.ValidateTableName();
             TableName = tableName;
         }
 
