@@ -25,6 +25,5 @@ namespace CalreLor.Tests.Data
             Assert.AreEqual("O'Brien; --", formatter.Parameters["@p0"]);
             Assert.AreEqual(new DateTime(2020, 5, 6), formatter.Parameters["@p1"]);
         }
-
     }
 }
