@@ -1,0 +1,6 @@
+namespace LorsaRa.Math.LinearAlgebra.Geometry
+{
+    public interface IPoint<V> : IGeometry<V> where V : struct, IVector<V, double>
+    {
+    }
+}
