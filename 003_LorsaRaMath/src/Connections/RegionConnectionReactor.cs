@@ -1,5 +1,4 @@
 using LorsaRa.Common;
-using LorsaRa.Common.Builders;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Connections;
 using LorsaRa.Common.Events;

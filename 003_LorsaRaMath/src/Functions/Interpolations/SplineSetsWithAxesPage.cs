@@ -1,7 +1,6 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
-using LorsaRa.Common.Module;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra;
 using System;

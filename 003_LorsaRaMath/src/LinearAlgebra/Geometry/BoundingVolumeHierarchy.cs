@@ -1,7 +1,5 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
-using LorsaRa.Math.LinearAlgebra.Geometry.BoundingVolumes;
-using LorsaRa.Math.LinearAlgebra.Geometry.Intersections;
 using System;
 using System.Collections.Generic;
 using System.Linq;

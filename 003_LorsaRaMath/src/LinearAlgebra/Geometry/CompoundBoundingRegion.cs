@@ -1,7 +1,6 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
-using LorsaRa.Math.LinearAlgebra.Geometry.Intersections;
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using LorsaRa.Common;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
-using LorsaRa.Math.LinearAlgebra.Geometry.Meshers;
 using System;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry

@@ -6,7 +6,6 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.XML;
-using LorsaRa.Math.LinearAlgebra.Meshing;
 using LorsaRa.Math.Properties;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry

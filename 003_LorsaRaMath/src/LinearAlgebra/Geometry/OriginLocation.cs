@@ -2,7 +2,6 @@ using System;
 
 using LorsaRa.Common;
 
-using LorsaRa.Math.LinearAlgebra.Geometry.Translations;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
-using LorsaRa.Math.LinearAlgebra.Geometry.Meshing;
 using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D2

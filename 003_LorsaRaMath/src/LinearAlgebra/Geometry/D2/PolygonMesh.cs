@@ -5,7 +5,6 @@ using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.IntersectionAlgorithms;
 using LorsaRa.Math.Properties;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D2

@@ -3,7 +3,6 @@ using System.Linq;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Math.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.IntersectionAlgorithms;
 
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D2

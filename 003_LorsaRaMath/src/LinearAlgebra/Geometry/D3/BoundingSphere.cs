@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
-using LorsaRa.Math.FunctionParsing;
 using LorsaRa.Math.Geometry;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3

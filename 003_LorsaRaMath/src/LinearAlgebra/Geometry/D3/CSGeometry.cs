@@ -10,7 +10,6 @@ using LorsaRa.Common.XML;
 using LorsaRa.Math.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
-using LorsaRa.Math.RationalArithmetic;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 {

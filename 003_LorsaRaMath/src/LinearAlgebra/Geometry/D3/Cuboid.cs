@@ -5,15 +5,10 @@ using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
 using LorsaRa.Common.XML;
-using LorsaRa.Common.Meshing;
 
-using LorsaRa.Math.LinearAlgebra.Meshing;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3.Meshing;
 
 using static LorsaRa.Math.LinearAlgebra.Helper;
 using static LorsaRa.Math.LinearAlgebra.Geometry.Helper;
-using static LorsaRa.Math.LinearAlgebra.Geometry.Orientations;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3.Meshing.Marching;
 using static LorsaRa.Math.LinearAlgebra.Geometry.D3.Helper;
 using Properties = LorsaRa.Math.Properties;
 using System.Runtime.CompilerServices;

@@ -3,11 +3,9 @@ using LorsaRa.Common.Events;
 using LorsaRa.Common.XML;
 
 
-using static LorsaRa.Math.LinearAlgebra.Geometry.D2.GradientPolygonHelper;
 using static LorsaRa.Math.LinearAlgebra.Geometry.D3.Helper;
-using static LorsaRa.Math.LinearAlgebra.Geometry.D3.MatrixD3;
+using static LorsaRa.Math.LinearAlgebra.MatrixD3;
 using static LorsaRa.Math.LinearAlgebra.Geometry.Helper;
-using static LorsaRa.Math.LinearAlgebra.Geometry.PolygonHelper;
 using static LorsaRa.Math.LinearAlgebra.Helper;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3

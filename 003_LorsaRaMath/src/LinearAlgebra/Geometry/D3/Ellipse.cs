@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using LorsaRa.Common;
 using LorsaRa.Common.Containments;
-using LorsaRa.Common.Language;
 using LorsaRa.Common.XML;
-using LorsaRa.Math.Language;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
-using LorsaRa.Common.NamedMathFunctions;
 using LorsaRa.Common.XML;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3

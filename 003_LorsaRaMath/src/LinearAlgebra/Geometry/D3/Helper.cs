@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
-using LorsaRa.Math.Geometry.D3.PolygonMeshRepresentation;
-using LorsaRa.Math.Geometry.Plotting;
-using LorsaRa.Math.Geometry.Plotting.D3;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3.PolygonMeshRepresentation;
-using LorsaRa.Math.LinearAlgebra.Geometry.MeshRepresentation.D3.PolygonMesh;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 {

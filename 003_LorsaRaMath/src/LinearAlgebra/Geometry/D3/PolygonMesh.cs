@@ -5,7 +5,6 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
   using System.Linq;
   using LorsaRa.Math.Geometry;
   using Common.Collections;
-  using Common.Extensions;
   using PolygonMeshArea = System.Tuple<Vector3, double, System.Collections.Generic.List<int>>;
 
   /// <summary>

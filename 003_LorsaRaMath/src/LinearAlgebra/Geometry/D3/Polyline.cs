@@ -1,10 +1,8 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
-using LorsaRa.Math.Collections;
 using LorsaRa.Math.Geometry;
 using LorsaRa.Math.Properties;
-using LorsaRa.Math.Units;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Math.Geometry;
 using LorsaRa.Math.Properties;
-using LorsaRa.Math.Units;
 using System;
 using System.Collections.Generic;
 using System.Linq;

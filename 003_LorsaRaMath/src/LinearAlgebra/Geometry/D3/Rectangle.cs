@@ -2,11 +2,7 @@ using LorsaRa.Common.Containments;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.Geometry;
-using LorsaRa.Math.Intersection;
-using LorsaRa.Math.LinearAlgebra.CompositeStructure;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
-using LorsaRa.Math.LinearAlgebra.GeometryMeshing;
-using LorsaRa.Math.LinearAlgebra.Intersection;
 using System;
 using System.Collections.Generic;
 

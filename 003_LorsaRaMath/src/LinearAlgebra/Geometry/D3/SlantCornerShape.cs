@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using LorsaRa.Common.ComponentModel;
-using LorsaRa.Common.Constants;
 using LorsaRa.Common.XML;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3

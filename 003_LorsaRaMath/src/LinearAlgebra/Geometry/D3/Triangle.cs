@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.ComponentModel;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.XML;
