@@ -1,0 +1,99 @@
+using LorsaRa.Math.LinearAlgebra;
+
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace CalreLor.Tests.Math
+{
+    [TestClass]
+    public class VectorMatrixTests
+    {
+        private static void AreEqual(Vector3 expected, Vector3 actual, double tolerance = 1e-12)
+        {
+            Assert.IsTrue(expected.Distance(actual) <= tolerance, $"Expected {expected}, got {actual}.");
+        }
+
+        private static void AreEqual(Vector2 expected, Vector2 actual, double tolerance = 1e-12)
+        {
+            Assert.IsTrue(expected.Distance(actual) <= tolerance, $"Expected {expected}, got {actual}.");
+        }
+
+        [TestMethod]
+        public void VectorProducts()
+        {
+            // Right-handed: E1 × E2 = E3, and the product is perpendicular to both factors.
+            AreEqual(Vector3.E3, Vector3.E1.CrossProduct(Vector3.E2));
+            AreEqual(Vector3.E1, Vector3.E2.CrossProduct(Vector3.E3));
+            AreEqual(Vector3.E3Negated, Vector3.E2.CrossProduct(Vector3.E1));
+            var a = new Vector3(1, 2, 3);
+            var b = new Vector3(-4, 0.5, 2);
+            var c = a.CrossProduct(b);
+            Assert.AreEqual(0, c.DotProduct(a), 1e-12);
+            Assert.AreEqual(0, c.DotProduct(b), 1e-12);
+            Assert.AreEqual(-4 + 1 + 6, a.DotProduct(b), 1e-12);
+            Assert.AreEqual(System.Math.Sqrt(14), a.Norm, 1e-12);
+            Assert.AreEqual(1, a.Normalized.Norm, 1e-12);
+            AreEqual(new Vector3(-3, 2.5, 5), a + b);
+            AreEqual(new Vector3(2, 4, 6), 2 * a);
+            AreEqual(new Vector2(-2, 1), new Vector2(1, 2).Perpendicular);
+            Assert.AreEqual(0, a.DotProduct(a.Perpendicular), 1e-12);
+        }
+
+        [TestMethod]
+        public void MatrixD3RotationAndInverse()
+        {
+            // A positive quarter turn about E3 takes E1 to E2 (row vectors: p·M).
+            var rotation = MatrixD3.Rotation(Vector3.E3, System.Math.PI / 2);
+            AreEqual(Vector3.E2, rotation.TransformVector(Vector3.E1));
+
+            var m = MatrixD3.Rotation(new Vector3(1, 1, 0), 0.7, new Vector3(1, 2, 3));
+            m.Append(MatrixD3.Translation(5, -1, 2));
+            var p = new Vector3(0.3, -2, 7);
+            var q = m.TransformPoint(p);
+            Assert.AreEqual(p.Distance(new Vector3(1, 2, 3)), (q - new Vector3(6, 1, 5)).Norm, 1e-12);
+            AreEqual(p, m.Inverse.TransformPoint(q));
+            Assert.IsTrue(IsNear(m * m.Inverse, MatrixD3.Identity));
+
+            // Append means "then": translate, then rotate about the origin.
+            var t = MatrixD3.Translation(1, 0, 0);
+            t.Append(rotation);
+            AreEqual(new Vector3(0, 1, 0), t.TransformPoint(Vector3.Zero));
+
+            // The rotation that takes one direction to another.
+            AreEqual(new Vector3(0, 0, 2), MatrixD3.Rotation(Vector3.E1, Vector3.E3).TransformVector(new Vector3(2, 0, 0)));
+            AreEqual(Vector3.E2Negated, MatrixD3.Rotation(Vector3.E2, Vector3.E2Negated).TransformVector(Vector3.E2));
+
+            // Decompose splits scale, rotation and offset again.
+            var axis = new Vector3(1, -2, 2).Normalized;
+            var composed = MatrixD3.Scaling(new Vector3(2, 3, 4)) * MatrixD3.Rotation(axis, 1.1) * MatrixD3.Translation(1, 2, 3);
+            composed.Decompose(out var quaternion, out var scale, out var offset);
+            AreEqual(new Vector3(2, 3, 4), scale);
+            AreEqual(new Vector3(1, 2, 3), offset);
+            Assert.AreEqual(1.1, quaternion.Angle, 1e-12);
+            AreEqual(axis, quaternion.Axis);
+        }
+
+        [TestMethod]
+        public void MatrixD2TransformsAndViewport()
+        {
+            var m = MatrixD2.Rotation(System.Math.PI / 2, new Vector2(1, 1));
+            AreEqual(new Vector2(1, 2), m.TransformPoint(new Vector2(2, 1)));
+            AreEqual(new Vector2(2, 1), m.Inverse.TransformPoint(new Vector2(1, 2)));
+            Assert.AreEqual(1, m.Determinant, 1e-12);
+            // Viewport: (-1, 1) is the top left corner, (1, -1) the bottom right.
+            var viewport = MatrixD2.HomogenousToViewport(new Size2(800, 600));
+            AreEqual(new Vector2(0, 0), viewport.TransformPoint(new Vector2(-1, 1)));
+            AreEqual(new Vector2(800, 600), viewport.TransformPoint(new Vector2(1, -1)));
+            // Twice the signed area of the triangle (0,0), (2,0), (0,3).
+            Assert.AreEqual(6, MatrixD2.GetDeterminant2(0, 0, 2, 0, 0, 3), 1e-12);
+        }
+
+        private static bool IsNear(MatrixD3 a, MatrixD3 b)
+        {
+            for (int i = 0; i < 4; i++)
+                for (int j = 0; j < 4; j++)
+                    if (System.Math.Abs(a[i, j] - b[i, j]) > 1e-12)
+                        return false;
+            return true;
+        }
+    }
+}
