@@ -47,6 +47,11 @@ namespace LorsaRa.Math.LinearAlgebra
 			buffer.AddRange(BitConverter.GetBytes(Height));
 		}
 
+		public bool Equals(Size2 s, double tolerance)
+		{
+			return System.Math.Abs(Width - s.Width) <= tolerance && System.Math.Abs(Height - s.Height) <= tolerance;
+		}
+
 		public bool Equals(Size2 s) { return Width.Equals(s.Width) && Height.Equals(s.Height); }
 
 		public override bool Equals(object o) { return o is Size2 && Equals((Size2)o); }

@@ -319,7 +319,7 @@ namespace LorsaRa.Math.Functions.Interpolations
       return c;
     }
 
-    private void OnPointsPropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void OnPointsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       IsPrepared = false;
     }

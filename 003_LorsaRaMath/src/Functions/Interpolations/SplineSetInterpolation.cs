@@ -677,7 +677,7 @@ namespace LorsaRa.Math.Functions.Interpolations
 			return result;
 		}
 
-		private void OnItemsPropertyChanged(object sender, PropertyChangedEventArgs e)
+		private void OnItemsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			// When the item list changes, the extrapolation setting is applied to the splines of all items.
 			if (e is IndexedItemsChangedEventArgs<int>)

@@ -175,6 +175,13 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         /// Moves both corners outward by halfGrow per axis, so the centre stays put; a negative
         /// value shrinks the box.
         /// </summary>
+        public void Grow(double halfGrow)
+        {
+            V v = new V();
+            v.Set(halfGrow);
+            Grow(v);
+        }
+
         public void Grow( V halfGrow )
         {
             MaxCorner.Plus( halfGrow );

@@ -13,7 +13,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     /// Base of every geometry. The bounding box is cached until <see cref="InvalidateCachedValues"/>;
     /// a change of a property for which <see cref="DidMeshChanged"/> is true raises <see cref="MeshChanged"/>.
     /// </summary>
-    public abstract class Geometry<V> : NotifyPropertyChange, IModellingGeometry<V>, IMeshable where V : struct, IVector<V, double>
+    public abstract class Geometry<V> : NotifyPropertyChange, IModellingGeometry<V>, IMeshable, Common.ISealable where V : struct, IVector<V, double>
     {
         public abstract class Activator : IObjectActivator
         {
@@ -27,10 +27,21 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         }
 
         private IBoundingBox<V> _boundingBox;
+        private bool _isSealed;
 
         public event EventHandler MeshChanged;
 
         public abstract int Dimension { get; }
+
+        public bool IsSealed { get { return _isSealed; } }
+
+        /// <summary>
+        /// Marks the geometry as shared: <see cref="Transform"/> refuses to change it from now on.
+        /// </summary>
+        public void Seal()
+        {
+            _isSealed = true;
+        }
 
         public abstract string Name { get; }
 
@@ -86,6 +97,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 
         public virtual void Transform(ITransformation<V, double> transformation)
         {
+            if (_isSealed)
+                throw new InvalidOperationException("The geometry is sealed.");
+
             DoTransform(transformation);
         }
 
@@ -140,6 +154,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         {
             var clone = (Geometry<V>)base.DoClone(context);
             clone._boundingBox = null;
+            clone._isSealed = false;
             clone.MeshChanged = null;
             return clone;
         }

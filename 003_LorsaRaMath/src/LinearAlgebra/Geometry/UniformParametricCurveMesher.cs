@@ -39,6 +39,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     /// </summary>
     public double Step { get { return _step; } }
 
+    public IParametricCurve<V> ParametricCurve { get; private set; }
+
+    public double T { get; private set; }
+
 
     /// <summary>
     /// <see cref="object.GetHashCode"/>
@@ -69,6 +73,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
       {
         return false;
       }
+      ParametricCurve = cp;
 
       // Zero elements means there is nothing to mesh, and it also avoids dividing by zero below.
       var elementsCount = cp.TCount(_step, false);
@@ -126,6 +131,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 
       for (int i = 0; i < elementsCount; ++i)
       {
+        T = t;
         foreach (var item in fillers)
           item.AddValue();
         // Only the slow fillers advance with the loop; t is not read afterwards.

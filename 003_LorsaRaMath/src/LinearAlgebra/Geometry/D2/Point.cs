@@ -9,7 +9,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
     /// Point geometry sitting at the local origin; its position in the world comes only from the
     /// transformation passed in.
     /// </summary>
-    public class Point : LorsaRa.Math.LinearAlgebra.Geometry.Point<Vector2>, LorsaRa.Math.LinearAlgebra.Geometry.I3DExpandable
+    public class Point : LorsaRa.Math.LinearAlgebra.Geometry.Point<Vector2>, I3DExpandable
     {
         #region Construction
 

@@ -6,7 +6,6 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.Geometry;
 using LorsaRa.Math.Properties;
-using Triangle = LorsaRa.Math.LinearAlgebra.Geometry.Triangle;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 {

@@ -181,7 +181,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
   /// Constructor.
   /// </summary>
   public Ellipse(Size2 size,GeometryWithBorderModes mode=GeometryWithBorderModes.All,IInterval<double> arcInterval=null,ITransformation<Vector3,double> transformation=null)
-   :base(size,mode,arcInterval,ArcModes.HalfOpen,transformation)
+   :base(size,mode,arcInterval,ArcModes.Open,transformation)
   {
    _planeD=double.NaN;
    _planeNormal=Vector3.NaN;
@@ -199,7 +199,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
   /// Constructor.
   /// </summary>
   public Ellipse(double diameter,GeometryWithBorderModes mode,IInterval<double> arcInterval,ITransformation<Vector3,double> transformation=null)
-   :base(diameter,mode,arcInterval,ArcModes.HalfOpen,transformation)
+   :base(diameter,mode,arcInterval,ArcModes.Open,transformation)
   {
    _planeD=double.NaN;
    _planeNormal=Vector3.NaN;

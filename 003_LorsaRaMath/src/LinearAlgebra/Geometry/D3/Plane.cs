@@ -13,7 +13,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// Infinite plane defined by normal·p + D = 0; D is the negated distance along the normal only
     /// when Normal has unit length.
     /// </summary>
-    public class Plane : LorsaRa.Math.LinearAlgebra.Geometry.Geometry<Vector3>, LorsaRa.Math.LinearAlgebra.Geometry.IPlanarGeometry, IMeshable<ISurfaceMeshParameters<Vector3>, Vector3>, I2DCollapsible
+    public class Plane : LorsaRa.Math.LinearAlgebra.Geometry.Geometry<Vector3>, IPlanarGeometry, IMeshable<ISurfaceMeshParameters<Vector3>, Vector3>, I2DCollapsible
     {
         private Vector3 _normal;
         private double _d;
@@ -49,7 +49,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             return new D2.Plane();
         }
 
-        Vector3 Geometry.IPlanarGeometry.PlaneNormal
+        Vector3 IPlanarGeometry.PlaneNormal
         {
             get
             {
@@ -57,7 +57,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             }
         }
 
-        double Geometry.IPlanarGeometry.PlaneD
+        double IPlanarGeometry.PlaneD
         {
             get
             {

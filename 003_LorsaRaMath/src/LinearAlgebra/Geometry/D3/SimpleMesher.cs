@@ -928,7 +928,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             // ClosedByMiddle gives slot 0 to the centre point, leaving segmentsCount-1 points on
             // the curve. The step is therefore divided by segmentsCount-2. This needs
             // segmentsCount > 2, or the step divides by zero or goes negative.
-            if(!fullCircle && arcMode == ArcModes.ClosedByMiddle)
+            if(!fullCircle && arcMode == ArcModes.ClosedByCenter)
             {
                 d = (endAngle - startAngle) / (segmentsCount - 2);
                 points[0] = new Vector3(0, 0, 0);
