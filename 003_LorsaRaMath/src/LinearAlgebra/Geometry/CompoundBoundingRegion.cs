@@ -121,7 +121,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             get { return _isSealed; }
         }
 
-        public abstract bool IsValid { get; }
+        public bool IsValid { get { return _children.Count > 0; } }
 
         public void Seal()
         {
@@ -198,7 +198,16 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             return Helper.TransformClone<IBoundingBox<V>, V>(BoundingBox, transformation);
         }
 
-        public abstract void AddBoundingBoxCorners(List<V> corners, ITransformation<V, double> transformation);
+        public void AddBoundingBoxCorners(List<V> corners, ITransformation<V, double> transformation)
+        {
+            var box = BoundingBox;
+            if (box == null)
+                return;
+
+            V[] boxCorners = (V[])box.Corners.Clone();
+            transformation?.TransformPoints(boxCorners);
+            corners.AddRange(boxCorners);
+        }
 
         /// <summary>
         /// Nothing is cached here; BoundingBox is recomputed from the children on every read.

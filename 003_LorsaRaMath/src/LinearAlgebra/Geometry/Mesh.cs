@@ -524,6 +524,27 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         #endregion // Static methods
         #region Protected methods
 
+        /// <summary>
+        /// Equal when the points match within the distance tolerance and the children have the same indexes.
+        /// </summary>
+        protected override bool DoEquals(IGeometryWithTransformation<V> other, Tolerances tolerances)
+        {
+            var mesh = other as Mesh<T, TI, V>;
+
+            if (mesh == null || mesh.Points.Count != Points.Count || mesh.ChildrenIndexes.Count != ChildrenIndexes.Count)
+                return false;
+
+            for (int i = 0; i < Points.Count; i++)
+                if (!Points[i].VectorEqual(mesh.Points[i], tolerances.DistanceTolerance))
+                    return false;
+
+            for (int i = 0; i < ChildrenIndexes.Count; i++)
+                if (!ChildrenIndexes[i].Equals(mesh.ChildrenIndexes[i]))
+                    return false;
+
+            return true;
+        }
+
         ///<inheritdoc/>
         protected override object DoClone(object context)
         {

@@ -134,6 +134,85 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
     /// </summary>
     protected override Boolean CanCacheValues { get { return false; } }
 
+    public override IIntersectable<Vector2> CreateIntersectable(ITransformation<Vector2, Double> transformation)
+    {
+      transformation = Transformation.AppendIfNotNull(transformation);
+      return new CSGIntersectable((_object1 as IGeometry<Vector2>).CreateIntersectable(transformation),
+        (_object2 as IGeometry<Vector2>).CreateIntersectable(transformation), _operation);
+    }
+
+    /// <summary>
+    /// The region that the operation makes of two regions: its outline is the part of each outline
+    /// that the other region keeps.
+    /// </summary>
+    public class CSGIntersectable : IIntersectable<Vector2>
+    {
+      private readonly IIntersectable<Vector2> _object1, _object2;
+      private readonly CSGOperation _operation;
+
+      public CSGIntersectable(IIntersectable<Vector2> object1, IIntersectable<Vector2> object2, CSGOperation operation)
+      {
+        _object1 = object1;
+        _object2 = object2;
+        _operation = operation;
+      }
+
+      private static Boolean Interior(IIntersectable<Vector2> o, Vector2 p, Double tolerance)
+      {
+        return o.SurfaceContains(p, tolerance) && !o.CurveContains(p, tolerance);
+      }
+
+      public Boolean SurfaceContains(Vector2 point, Double tolerance)
+      {
+        Boolean in1 = _object1.SurfaceContains(point, tolerance), in2 = _object2.SurfaceContains(point, tolerance);
+        switch (_operation)
+        {
+          case CSGOperation.Add: return in1 || in2;
+          case CSGOperation.Intersect: return in1 && in2;
+          default: return in1 && !Interior(_object2, point, tolerance);
+        }
+      }
+
+      public Boolean CurveContains(Vector2 point, Double tolerance)
+      {
+        Boolean c1 = _object1.CurveContains(point, tolerance), c2 = _object2.CurveContains(point, tolerance);
+        switch (_operation)
+        {
+          case CSGOperation.Add: return c1 && !Interior(_object2, point, tolerance) || c2 && !Interior(_object1, point, tolerance);
+          case CSGOperation.Intersect: return c1 && _object2.SurfaceContains(point, tolerance) || c2 && _object1.SurfaceContains(point, tolerance);
+          default: return c1 && !Interior(_object2, point, tolerance) || c2 && _object1.SurfaceContains(point, tolerance);
+        }
+      }
+
+      public Boolean SolidContains(Vector2 point, Double tolerance)
+      {
+        return SurfaceContains(point, tolerance);
+      }
+
+      public Boolean Intersects(Vector2 point, Double tolerance)
+      {
+        return SurfaceContains(point, tolerance) || CurveContains(point, tolerance);
+      }
+
+      public Boolean Intersects(Vector2 lineStart, Vector2 lineDirection, LineTypes lineType, Double tolerance)
+      {
+        var points = new List<PointIntersection<Vector2>>();
+        IntersectionPoints(points, lineStart, lineDirection, lineType, tolerance);
+        return points.Count > 0;
+      }
+
+      public void IntersectionPoints(List<PointIntersection<Vector2>> buffer, Vector2 lineStart, Vector2 lineDirection, LineTypes lineType, Double tolerance)
+      {
+        Int32 offset = buffer.Count;
+        _object1.IntersectionPoints(buffer, lineStart, lineDirection, lineType, tolerance);
+        _object2.IntersectionPoints(buffer, lineStart, lineDirection, lineType, tolerance);
+
+        for (Int32 i = buffer.Count - 1; i >= offset; i--)
+          if (!CurveContains(buffer[i].Point, tolerance) || buffer.FindIndex(offset, i - offset, b => b.Point.VectorEqual(buffer[i].Point, tolerance)) >= 0)
+            buffer.RemoveAt(i);
+      }
+    }
+
     #region Meshes
 
     protected void MeshPolygon(IMesh<Vector2> mesh, ISurfaceMeshParameters<Vector2> parameters)

@@ -970,7 +970,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             #region IEquatable
 
             /// <inheritdoc/>
-            public override bool Equals(IGeometry other, Tolerances tolerances)
+            public override bool Equals(Geometry.IGeometry other, Tolerances tolerances)
             {
                 throw new NotSupportedException();
             }

@@ -279,6 +279,11 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             return BoundingBox.Intersects(ref lineStart, ref lineDirection, lineType, ref nhs, ref hs, tolerance);
         }
 
+        public override bool Intersects(Vector3 lineStart, Vector3 lineDirection, LineTypes lineType)
+        {
+            return Intersects(lineStart, lineDirection, lineType, 0);
+        }
+
         public override bool Intersects(IBoundingRegion<Vector3> boundingRegion, double tolerance)
         {
             // A compound region does its own testing, so the work is handed to it.

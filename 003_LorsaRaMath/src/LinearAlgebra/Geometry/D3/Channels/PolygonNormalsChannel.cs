@@ -37,10 +37,11 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3.Channels
         /// <summary>
         /// <see cref="LorsaRa.Math.LinearAlgebra.Geometry.D3.Channels.PolygonNormalsChannel"/>
         /// </summary>
-        public override void AddDefault()
+        public override void AddDefault(int count)
         {
             // Zero pair means no normal on either side, matching what curves produce.
-            Add(Tuple.Create(Vector3.Zero, Vector3.Zero));
+            for (int i = 0; i < count; i++)
+                Add(Tuple.Create(Vector3.Zero, Vector3.Zero));
         }
     }
 }
