@@ -14,6 +14,14 @@ namespace LorsaRa.Math
             : base(name)
         { }
 
+        /// <summary>
+        /// The resource text of <paramref name="name"/> in the current culture.
+        /// </summary>
+        public static T GetValue(string name)
+        {
+            return new ResourceValue<T>(name).Current;
+        }
+
         protected override ResourceManager ResourceManager
         { get { return Resources.ResourceManager; } }
 

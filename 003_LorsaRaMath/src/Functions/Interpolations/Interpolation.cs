@@ -224,7 +224,7 @@ namespace LorsaRa.Math.Functions.Interpolations
     public virtual void Serialize(ISerializationData data)
     {
       data.AddValueType(_isPrepared, "IsPrepared");
-      data.AddArray(_points, "Points", true, SerializationType.Element);
+      data.AddArray(_points, "Points", true, SerializationType.Unknown);
       data.AddValueType(_allowExtrapolation, "AllowExtrapolation");
     }
 

@@ -250,7 +250,7 @@ namespace LorsaRa.Math.Functions.Interpolations
         {
             base.Serialize(data);
 
-            data.AddArray(_segmentWritable, "SegmentWritable", true, SerializationType.Reference);
+            data.AddArray(_segmentWritable, "SegmentWritable", true, SerializationType.ReferenceType);
         }
 
         #endregion

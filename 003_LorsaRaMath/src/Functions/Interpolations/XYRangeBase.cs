@@ -143,9 +143,9 @@ namespace LorsaRa.Math.Functions.Interpolations
 		/// </summary>
 		public virtual void Serialize(ISerializationData data)
 		{
-			data.Add(_tag, "Tag", SerializationType.Instance);
-			data.Add(_xRange, "XRange", SerializationType.Instance);
-			data.Add(_yRange, "YRange", SerializationType.Instance);
+			data.Add(_tag, "Tag", SerializationType.Unknown);
+			data.Add(_xRange, "XRange", SerializationType.Unknown);
+			data.Add(_yRange, "YRange", SerializationType.Unknown);
 		}
 
 		/// <summary>

@@ -158,8 +158,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         /// </summary>
         public void Serialize( ISerializationData data )
         {
-            data.Add(HalfSize, "HalfSize", SerializationType.Direct);
-            data.Add(Position, "Position", SerializationType.Direct);
+            data.Add(HalfSize, "HalfSize", SerializationType.ValueType);
+            data.Add(Position, "Position", SerializationType.ValueType);
         }
 
         /// <summary>

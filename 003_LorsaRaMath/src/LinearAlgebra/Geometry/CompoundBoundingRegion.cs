@@ -220,7 +220,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         {
             // Children are stored as references, so shared child regions stay shared after a
             // restore.
-            data.AddArray<IBoundingRegion<V>>(_children, "Children", true, SerializationType.Reference);
+            data.AddArray<IBoundingRegion<V>>(_children, "Children", true, SerializationType.ReferenceType);
             data.AddValueType<Boolean>(_isSealed, "IsSealed");
         }
 

@@ -134,8 +134,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         public override void Serialize(ISerializationData data)
         {
             base.Serialize(data);
-            data.Add(CurveMesher, "CurveMesher", SerializationType.Reference);
-            data.Add(RequiredCurveChannels, "RequiredCurveChannels", SerializationType.Reference);
+            data.Add(CurveMesher, "CurveMesher", SerializationType.ReferenceType);
+            data.Add(RequiredCurveChannels, "RequiredCurveChannels", SerializationType.ReferenceType);
         }
 
         /// <summary>

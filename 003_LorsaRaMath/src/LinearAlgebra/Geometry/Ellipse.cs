@@ -209,7 +209,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             base.Serialize(data);
             data.AddValueType(_halfSize * 2.0, "Size");
             data.AddValueType(_mode, "Mode");
-            data.Add(_arcInterval, "ArcInterval", SerializationType.Element);
+            data.Add(_arcInterval, "ArcInterval", SerializationType.Unknown);
             data.AddValueType(_arcMode, "ArcMode");
         }
 

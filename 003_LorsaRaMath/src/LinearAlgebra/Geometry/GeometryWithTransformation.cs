@@ -140,7 +140,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 
     public override void Serialize(ISerializationData data)
     {
-      data.Add(_transformation, "Transformation", SerializationType.Element);
+      data.Add(_transformation, "Transformation", SerializationType.Unknown);
     }
 
     /// <summary>

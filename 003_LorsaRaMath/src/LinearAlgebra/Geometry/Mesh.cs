@@ -329,8 +329,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         {
             base.Serialize(data);
 
-            data.AddArray(_points, "Points", false, SerializationType.Attribute);
-            data.AddArray(_childrenIndexes, "ChildrenIndexes", false, SerializationType.Attribute);
+            data.AddArray(_points, "Points", false, SerializationType.ValueType);
+            data.AddArray(_childrenIndexes, "ChildrenIndexes", false, SerializationType.ValueType);
         }
 
         public override void InvalidateCachedValues()

@@ -101,8 +101,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
       base.Serialize(data);
 
       // The type name is not written, so reading back depends on the declared property type.
-      data.Add(SurfaceMesher, "SurfaceMesher", SerializationType.DontWriteTypeName);
-      data.Add(RequiredSurfaceChannels, "RequiredSurfaceChannels", SerializationType.DontWriteTypeName);
+      data.Add(SurfaceMesher, "SurfaceMesher", SerializationType.Unknown);
+      data.Add(RequiredSurfaceChannels, "RequiredSurfaceChannels", SerializationType.Unknown);
     }
 
     /// <summary>

@@ -119,10 +119,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 
 		public void Serialize( ISerializationData data )
 		{
-			data.Add( UMin, "UMin", SerializationType.Attribute );
-			data.Add( UMax, "UMax", SerializationType.Attribute );
-			data.Add( VMin, "VMin", SerializationType.Attribute );
-			data.Add( VMax, "VMax", SerializationType.Attribute );
+			data.Add( UMin, "UMin", SerializationType.ValueType );
+			data.Add( UMax, "UMax", SerializationType.ValueType );
+			data.Add( VMin, "VMin", SerializationType.ValueType );
+			data.Add( VMax, "VMax", SerializationType.ValueType );
 		}
 
 

@@ -192,7 +192,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.Channels
 
         public void Serialize(ISerializationData data)
         {
-            data.AddArray<IChannelDeclaration<V>>(_channelSet, "_channelSet", true, SerializationType.Reference);
+            data.AddArray<IChannelDeclaration<V>>(_channelSet, "_channelSet", true, SerializationType.ReferenceType);
         }
 
         public class Activator : IObjectActivator

@@ -83,8 +83,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
     public override void Serialize(ISerializationData data)
     {
       base.Serialize(data);
-      data.Add(_object1, nameof(Object1), SerializationType.ReferencedData | SerializationType.OwnedReference);
-      data.Add(_object2, nameof(Object2), SerializationType.ReferencedData | SerializationType.OwnedReference);
+      data.Add(_object1, nameof(Object1), SerializationType.ReferenceType | SerializationType.ReferenceType);
+      data.Add(_object2, nameof(Object2), SerializationType.ReferenceType | SerializationType.ReferenceType);
 
       data.AddValueType(_operation, nameof(Operation));
       data.AddValueType(_mode, nameof(Mode));

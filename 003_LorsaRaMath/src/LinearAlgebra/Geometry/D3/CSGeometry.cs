@@ -277,8 +277,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             data.AddValueType(_operation, nameof(Operation));
             // The operands are saved by reference, and the Activator reads them back to rebuild
             // the object through the constructor. Mode is restored afterwards in FillProperties.
-            data.Add(_object1, nameof(Object1), SerializationType.Reference);
-            data.Add(_object2, nameof(Object2), SerializationType.Reference);
+            data.Add(_object1, nameof(Object1), SerializationType.ReferenceType);
+            data.Add(_object2, nameof(Object2), SerializationType.ReferenceType);
         }
 
         public override void AddSnapData(SnapData<Vector3> snapData)

@@ -186,8 +186,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         {
             base.Serialize(data);
             data.AddValueType(_mode, "Mode");
-            data.Add(_base, "Base", SerializationType.Element);
-            data.Add(_flipped, "Flipped", SerializationType.Element);
+            data.Add(_base, "Base", SerializationType.Unknown);
+            data.Add(_flipped, "Flipped", SerializationType.Unknown);
         }
 
         #endregion
