@@ -73,6 +73,11 @@ namespace LorsaRa.Math.LinearAlgebra
 			buffer.AddRange(BitConverter.GetBytes(Depth));
 		}
 
+		public bool Equals(Size3 s, double tolerance)
+		{
+			return System.Math.Abs(Width - s.Width) <= tolerance && System.Math.Abs(Height - s.Height) <= tolerance && System.Math.Abs(Depth - s.Depth) <= tolerance;
+		}
+
 		public bool Equals(Size3 s) { return Width.Equals(s.Width) && Height.Equals(s.Height) && Depth.Equals(s.Depth); }
 
 		public override bool Equals(object o) { return o is Size3 && Equals((Size3)o); }

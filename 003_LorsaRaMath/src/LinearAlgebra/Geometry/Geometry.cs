@@ -136,6 +136,12 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             return front && back || !front && !back ? PlaneIntersection.Intersects : front ? PlaneIntersection.FrontSide : PlaneIntersection.BackSide;
         }
 
+        protected void OnMeshChanged()
+        {
+            InvalidateCachedValues();
+            MeshChanged?.Invoke(this, EventArgs.Empty);
+        }
+
         protected virtual bool DidMeshChanged(string propertyName)
         {
             return false;
@@ -147,7 +153,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             base.DoOnPropertyChanged(propertyName, newValue, oldValue);
 
             if (DidMeshChanged(propertyName))
-                MeshChanged?.Invoke(this, EventArgs.Empty);
+                OnMeshChanged();
         }
 
         protected override object DoClone(object context)

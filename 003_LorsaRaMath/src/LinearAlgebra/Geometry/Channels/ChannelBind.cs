@@ -9,6 +9,11 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.Channels {
     /// Stored as a byte; keep these numbers stable for serialized data.
     /// </summary>
     Points   = 0,
-    Children = 1
+    Children = 1,
+    Point    = Points,
+    Vertex   = Points,
+    Vertices = Points,
+    Value    = Children,
+    Polygon  = Children
   }
 }

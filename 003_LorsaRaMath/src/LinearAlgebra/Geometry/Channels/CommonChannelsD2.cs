@@ -17,7 +17,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.Channels
         public static readonly ChannelDeclaration<Vector2, Vector2> Position =
             new ChannelDeclaration<Vector2, Vector2>("Positions", ChannelBind.Vertex,
                 new D2PositionFiller(), (name, channellAccess, capacity) => new PositionsChannel<Vector2>(channellAccess as ChannelList<Vector2, string>));
-        public static readonly ChannelDeclaration<IsInsideEnum, Vector2> IsInside = new ChannelDeclaration<IsInsideEnum, Vector2>("IsInside", ChannelBind.Value, new DefaultValueFiller<Vector2, IsInsideEnum>(IsInsideEnum.Outside));
+        public static readonly ChannelDeclaration<IsInsideEnum, Vector2> IsInside = new ChannelDeclaration<IsInsideEnum, Vector2>("IsInside", ChannelBind.Value, new DefaultValueFiller<Vector2, IsInsideEnum>(IsInsideEnum.Out));
         public static readonly ChannelDeclaration<ColorScRGB, Vector2> Color = new ChannelDeclaration<ColorScRGB, Vector2>("Colors", ChannelBind.Vertex, new DefaultValueFiller<Vector2, ColorScRGB>());
         public static readonly ChannelDeclaration<Vector2, Vector2> TextureCoordinate = new ChannelDeclaration<Vector2, Vector2>("TextureCoordinates", ChannelBind.Vertex, new D2TextureCoordinateFiller());
     }

@@ -20,7 +20,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.Channels
         public static readonly ChannelDeclaration<Vector3, Vector3> Normal = new ChannelDeclaration<Vector3, Vector3>("Normals", ChannelBind.Vertex, new D3NormalFiller(),
             (name, channelAccess, capacity) => new NormalsChannel(capacity));
         public static readonly ChannelDeclaration<double, Vector3> IsoValues = new ChannelDeclaration<double, Vector3>("IsoValues", ChannelBind.Value, new DefaultValueFiller<Vector3, double>());
-        public static readonly ChannelDeclaration<IsInsideEnum, Vector3> IsInside = new ChannelDeclaration<IsInsideEnum, Vector3>("IsInside", ChannelBind.Value, new DefaultValueFiller<Vector3, IsInsideEnum>(IsInsideEnum.Outside));
+        public static readonly ChannelDeclaration<IsInsideEnum, Vector3> IsInside = new ChannelDeclaration<IsInsideEnum, Vector3>("IsInside", ChannelBind.Value, new DefaultValueFiller<Vector3, IsInsideEnum>(IsInsideEnum.Out));
         public static readonly ChannelDeclaration<ColorScRGB, Vector3> Color = new ChannelDeclaration<ColorScRGB, Vector3>("Colors", ChannelBind.Vertex, new DefaultValueFiller<Vector3, ColorScRGB>());
         public static readonly ChannelDeclaration<Vector2, Vector3> TextureCoordinate = new ChannelDeclaration<Vector2, Vector3>("TextureCoordinates", ChannelBind.Vertex, new D3TextureCoordinateFiller());
         /// <summary>

@@ -12,7 +12,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
   /// <summary>
   /// A 2D-mesh, which has <see cref="Polygon"/>s as children.
   /// </summary>
-  public class PolygonMesh : Mesh<Polygon, IndexPolygon, Vector2>, IPolygonMesh<Vector2>, IArea
+  public class PolygonMesh : Mesh<Polygon, IndexPolygon, Vector2>, IPolygonMesh<Vector2>, IArea, ISurface<Vector2>
   {
     /// <summary>
     /// Initializes a new instance of the <see cref="PolygonMesh"/> class.

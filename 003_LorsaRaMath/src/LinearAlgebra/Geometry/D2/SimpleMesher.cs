@@ -509,7 +509,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
                     MeshLine(l.Start, l.End, mesh, requiredChannels);
                 else if (l.Type == LineTypes.Ray)
                     MeshLine(l.Start, l.Point(inifiniteGeometrySize), mesh, requiredChannels);
-                else if (l.Type == LineTypes.Infinite)
+                else if (l.Type == LineTypes.Line)
                     MeshLine(l.Point(-inifiniteGeometrySize / 2), l.Point(inifiniteGeometrySize / 2), mesh, requiredChannels);
                 return true;
             }

@@ -10,7 +10,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 	/// Sphere bounding region in 3D; Position is the centre and Diameter the full width, so the
 	/// radius is Diameter / 2.
 	/// </summary>
-	public class BoundingSphere : Geometry.BoundingSphere<Vector3>
+	public class BoundingSphere : Geometry.BoundingSphere<Vector3>, IBoundingRegion
 	{
 		public class Activator : Geometry.BoundingSphere<Vector3>.Activator
 		{

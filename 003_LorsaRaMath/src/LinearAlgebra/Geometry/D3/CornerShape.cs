@@ -424,7 +424,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 (item as CornerShape)._removedSize = (Size2)data.GetPropertyValue(nameof(RemovedSize));
                 (item as CornerShape)._removedCorner = (Corner)data.GetPropertyValue(nameof(RemovedCorner));
                 (item as CornerShape)._originLocation = (OriginLocation)data.GetPropertyValue(nameof(OriginLocation));
-                (item as CornerShape)._mode = data.GetPropertyValue(nameof(Mode), GeometryWithBorderModes.Nothing);
+                (item as CornerShape)._mode = data.GetPropertyValue(nameof(Mode), GeometryWithBorderModes.All);
                 (item as CornerShape)._flipped = data.GetPropertyValue(nameof(_flipped), false);
             }
         }

@@ -244,7 +244,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 		/// Parametric side surface: u follows the base curve and v runs from 1 at the curve to 0 at
 		/// the apex.
 		/// </summary>
-		public class ExtrudedSurface : Geometry<Vector3>, IParametricSurface<Vector3> {
+		public class ExtrudedSurface : Geometry<Vector3>, IParametricSurface<Vector3>, ISurface<Vector3> {
 
 			private static readonly IInterval<double> _vInterval = new Interval<double>(0, true, 1, true, false);
 

@@ -688,7 +688,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     R4 = new Vector4(origin, 1)
                 };
 
-                var quad = new Rectangle(diffVector.Norm, height, OriginLocation.BottomMiddle, GeometryWithBorderModes.None, localTransformation);
+                var quad = new Rectangle(diffVector.Norm, height, OriginLocation.LeftBottom, GeometryWithBorderModes.All, localTransformation);
 
                 quad.Seal();
 

@@ -19,7 +19,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// is the full start-to-end vector rather than a unit vector, so parameter t = 1 lands on End
     /// for every type.
     /// </summary>
-    public class Line : Geometry<Vector3>, ILine<Vector3>, IParametricCurve<Vector3>
+    public class Line : Geometry<Vector3>, ILine<Vector3>, IParametricCurve<Vector3>, IGeometry
     {
         public static readonly IProperty StartProperty =
             LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<Line>(

@@ -8,7 +8,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// Point geometry located at the local origin; its position in the world comes only from the
     /// transformation.
     /// </summary>
-    public class Point : Geometry.Point<Vector3>
+    public class Point : Geometry.Point<Vector3>, IGeometry
     {
         public Point()
         {

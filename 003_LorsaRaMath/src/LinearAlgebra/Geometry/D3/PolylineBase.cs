@@ -11,7 +11,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// <summary>
     /// Base for 3D polylines, adding plane tests, bounding boxes and a collapse to 2D.
     /// </summary>
-    public abstract class PolylineBase : PolylineBase<Vector3>, IPlaneIntersectable, I2DCollapsible
+    public abstract class PolylineBase : PolylineBase<Vector3>, IPlaneIntersectable, I2DCollapsible, IGeometry
     {
         public abstract IGeometry<Vector2> CreateNonTransformed2DEquivalent();
         public abstract PolylineBase ConvexHull();

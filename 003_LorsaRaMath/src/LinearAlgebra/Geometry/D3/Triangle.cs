@@ -13,7 +13,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 	/// Triangle in space. The plane normal, the plane offset and the circumference are cached
 	/// lazily, so every way of changing a point must reset them.
 	/// </summary>
-	public class Triangle : Geometry<Vector3>, IPlanarGeometry, IParametricCurve<Vector3>
+	public class Triangle : Geometry<Vector3>, IPlanarGeometry, IParametricCurve<Vector3>, ISurface<Vector3>
 	{
 		public class Activator : Geometry<Vector3>.Activator
 		{
