@@ -134,7 +134,7 @@ namespace LorsaRa.Math
 		{
 			if (base.ShoudResetIsOrdered(e))
 			{
-				if (e.Change == ItemsChanges.Add || e.Change == ItemsChanges.PropertyChanged)
+				if (e.Change == ItemsChanges.Add || e.Change == ItemsChanges.Replace)
 				{
 					Comparer<TInterval> comparer = Comparer<TInterval>.Default;
 					int index = e.NewIndex;

@@ -343,7 +343,7 @@ namespace LorsaRa.Math.LinearAlgebra
     /// <param name="point2">The second point to compare.</param>
     /// <param name="tolerance">The tolerance used.</param>
     /// <returns>True if the points are equal, false otherwise.</returns>
-    public static bool VectorEqual<V>(this V point1, V point2, double tolerance)
+    public static bool VectorEqual<V>(this V point1, V point2, double tolerance = 1e-9)
       where V : struct, IVector<V, double>
     {
       // Squares the tolerance to match DistanceSquared. A tolerance of 0.5 compares the squared
@@ -705,7 +705,7 @@ namespace LorsaRa.Math.LinearAlgebra
     /// <summary>
     /// Checks whether the three points are colinear.
     /// </summary>
-    public static bool AreColinearPoints<V>(V point1, V point2, V point3, double angleTolerance)
+    public static bool AreColinearPoints<V>(V point1, V point2, V point3, double angleTolerance = 1e-9)
       where V : struct, IVector<V, double>
     {
       // Same tolerance floor as the list overload.
@@ -814,7 +814,7 @@ namespace LorsaRa.Math.LinearAlgebra
     /// <summary>
     /// Compares two vector lists for equality up to tolerance.
     /// </summary>
-    public static bool ListEquals<V>(IList<V> first, IList<V> second, double tolerance)
+    public static bool ListEquals<V>(this IList<V> first, IList<V> second, double tolerance)
       where V : struct, IVector<V, double>
     {
       // Lists of different lengths are never equal. Otherwise the elements are compared pairwise

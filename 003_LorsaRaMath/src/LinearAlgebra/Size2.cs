@@ -36,6 +36,8 @@ namespace LorsaRa.Math.LinearAlgebra
 		public static Size2 operator *(Size2 s, double value) { return new Size2(s.Width * value, s.Height * value); }
 		public static Size2 operator *(double value, Size2 s) { return s * value; }
 		public static Size2 operator /(Size2 s, double value) { return new Size2(s.Width / value, s.Height / value); }
+		public static Size2 operator +(Size2 s, Vector2 v) { return new Size2(s.Width + v.X1, s.Height + v.X2); }
+		public static Size2 operator +(Vector2 v, Size2 s) { return s + v; }
 		public static bool operator ==(Size2 s1, Size2 s2) { return s1.Equals(s2); }
 		public static bool operator !=(Size2 s1, Size2 s2) { return !s1.Equals(s2); }
 

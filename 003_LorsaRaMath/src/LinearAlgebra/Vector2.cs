@@ -108,8 +108,6 @@ namespace LorsaRa.Math.LinearAlgebra
 		public static Vector2 operator *(Vector2 v, double value) { v.Product(value); return v; }
 		public static Vector2 operator *(double value, Vector2 v) { v.Product(value); return v; }
 		public static Vector2 operator /(Vector2 v, double value) { v.DivideBy(value); return v; }
-		public static Vector2 operator +(Vector2 v, Size2 s) { return new Vector2(v._x1 + s.Width, v._x2 + s.Height); }
-		public static Vector2 operator +(Size2 s, Vector2 v) { return v + s; }
 		public static bool operator ==(Vector2 v1, Vector2 v2) { return v1.Equals(v2); }
 		public static bool operator !=(Vector2 v1, Vector2 v2) { return !v1.Equals(v2); }
 

@@ -204,6 +204,8 @@ namespace LorsaRa.Math.LinearAlgebra
 
 		public double DotProduct(Vector3 v) { return _x1 * v._x1 + _x2 * v._x2 + _x3 * v._x3; }
 
+		public double DotProduct(ref Vector3 v) { return _x1 * v._x1 + _x2 * v._x2 + _x3 * v._x3; }
+
 		/// <summary>
 		/// Right-handed cross product: E1 × E2 = E3.
 		/// </summary>

@@ -86,7 +86,7 @@ namespace LorsaRa.Math.Functions.Interpolations
             // The curve is serialized by reference, while the value function is serialized nested
             // inside this object.
             data.AddReferenceType(_intersplineCurve, "IntersplineCurve");
-            data.Add(_valueFunction, "ValueFunction", SerializationType.Nested);
+            data.Add(_valueFunction, "ValueFunction", SerializationType.Unknown);
         }
 
         #endregion

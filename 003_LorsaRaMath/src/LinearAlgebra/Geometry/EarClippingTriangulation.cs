@@ -46,7 +46,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 
             // Points2DBuffer gets one projected point per 3D point, so 2D indices match the
             // indices into PointsBuffer.
-            Helper.BestProjectionTo2D(data.PointsBuffer, data.Points2DBuffer);
+            LinearAlgebra.Helper.BestProjectionTo2D(data.PointsBuffer, data.Points2DBuffer);
 
             var points = data.PointsIndices;
             // Index 0 is always kept. Each later point is compared with the last kept point, so
@@ -55,7 +55,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             for (int i = 1; i < data.Points2DBuffer.Count; i++)
             {
                 // Removes duplicate vertices
-                if (!Helper.VectorEqual(data.Points2DBuffer[points[points.Count - 1]], data.Points2DBuffer[i]))
+                if (!LinearAlgebra.Helper.VectorEqual(data.Points2DBuffer[points[points.Count - 1]], data.Points2DBuffer[i]))
                     points.Add(i);
             }
             // Each Triangulate call either clips one ear or empties the list, so this loop ends.
@@ -80,7 +80,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             for (int i = 1; i < data.Points2DBuffer.Count; i++)
             {
                 // Removes duplicate vertices
-                if (!Helper.VectorEqual(data.Points2DBuffer[points[points.Count - 1]], data.Points2DBuffer[i]))
+                if (!LinearAlgebra.Helper.VectorEqual(data.Points2DBuffer[points[points.Count - 1]], data.Points2DBuffer[i]))
                     points.Add(i);
             }
             // Stops once fewer than three indices remain, since those can no longer make a
@@ -149,7 +149,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                     var point = originalPoints[triangulatedPoints[i]];
                     if (triangle.Intersects(point))
                     {
-                        if (!Helper.VectorEqual(triangle.Point1, point) && !Helper.VectorEqual(triangle.Point2, point) && !Helper.VectorEqual(triangle.Point3, point))
+                        if (!LinearAlgebra.Helper.VectorEqual(triangle.Point1, point) && !LinearAlgebra.Helper.VectorEqual(triangle.Point2, point) && !LinearAlgebra.Helper.VectorEqual(triangle.Point3, point))
                         {
                             pointsInsideTriangle.Add(i);
                         }
@@ -203,7 +203,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 point3 = originalPoints[point3OriginalIndex];
 
                 // Check if the points are colinear
-                if (Helper.AreColinearPoints(leftMostVertex, point2, point3))
+                if (LinearAlgebra.Helper.AreColinearPoints(leftMostVertex, point2, point3))
                 {
                     // Keep searching for a non colinear point
                     leftMostVertexIndex = leftMostVertexIndex + 1;

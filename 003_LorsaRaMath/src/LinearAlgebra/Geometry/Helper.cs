@@ -349,12 +349,311 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             return boxes;
         }
 
-        public static bool IsBorder(GeometryWithBorderModes mode)
+        /// <summary>
+        /// True when both ends of <paramref name="segment"/> match a stored pair, in either order.
+        /// </summary>
+        public static bool Contains<V>(IList<PointTuple<V>> segments, V point1, V point2)
+            where V : struct, IVector<V, double>
+        {
+            foreach (var s in segments)
+                if (s.Point1.Equals(point1) && s.Point2.Equals(point2) || s.Point1.Equals(point2) && s.Point2.Equals(point1))
+                    return true;
+
+            return false;
+        }
+
+        /// <summary>
+        /// Twice the signed area of the polygon in the X1-X2 plane; positive when counterclockwise.
+        /// </summary>
+        private static double SignedArea2<V>(IList<V> points) where V : struct, IVector<V, double>
+        {
+            double sum = 0;
+
+            for (int i = 0; i < points.Count; i++)
+            {
+                V a = points[i], b = points[(i + 1) % points.Count];
+                sum += a[0] * b[1] - b[0] * a[1];
+            }
+
+            return sum;
+        }
+
+        public static bool IsClockwise<V>(IList<V> points) where V : struct, IVector<V, double>
+        {
+            return SignedArea2(points) < 0;
+        }
+
+        /// <summary>
+        /// True when every corner of the polygon in the X1-X2 plane turns the same way.
+        /// </summary>
+        public static bool IsPolygonConvex<V>(IList<V> points) where V : struct, IVector<V, double>
+        {
+            int sign = 0;
+
+            for (int i = 0; i < points.Count; i++)
+            {
+                V a = points[i], b = points[(i + 1) % points.Count], c = points[(i + 2) % points.Count];
+                double cross = (b[0] - a[0]) * (c[1] - b[1]) - (b[1] - a[1]) * (c[0] - b[0]);
+
+                if (System.Math.Abs(cross) < 1e-12)
+                    continue;
+                if (sign == 0)
+                    sign = System.Math.Sign(cross);
+                else if (sign != System.Math.Sign(cross))
+                    return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Removes the children that the "IsInside" children channel marks as inside. False, leaving the
+        /// mesh unchanged, when the channel is missing or holds unknown marks.
+        /// </summary>
+        public static bool DoSubtract<V>(IMesh<V> mesh, double tolerance) where V : struct, IVector<V, double>
+        {
+            return RemoveMarked(mesh, IsInsideEnum.In);
+        }
+
+        /// <summary>
+        /// Removes the children that the "IsInside" children channel marks as outside; false as for <see cref="DoSubtract"/>.
+        /// </summary>
+        public static bool DoIntersect<V>(IMesh<V> mesh, double tolerance) where V : struct, IVector<V, double>
+        {
+            return RemoveMarked(mesh, IsInsideEnum.Out);
+        }
+
+        private static bool RemoveMarked<V>(IMesh<V> mesh, IsInsideEnum mark) where V : struct, IVector<V, double>
+        {
+            var marks = mesh.ChildrenChannels?.Channel("IsInside")?.GetData() as IList<IsInsideEnum>;
+
+            if (marks == null || marks.Count != mesh.ChildrenCount || marks.Contains(IsInsideEnum.Unknown))
+                return false;
+
+            for (int i = marks.Count - 1; i >= 0; i--)
+                if (marks[i] == mark)
+                    mesh.RemoveChild(i);
+
+            return true;
+        }
+
+        /// <summary>
+        /// Splits every pair of segments that cross within <paramref name="tolerance"/> at their crossing,
+        /// so crossing cuts share a point.
+        /// </summary>
+        public static void SelfIntersect(this List<PointTuple<Vector3>> segments, double tolerance)
+        {
+            for (int i = 0; i < segments.Count; i++)
+            {
+                for (int j = i + 1; j < segments.Count; j++)
+                {
+                    PointTuple<Vector3> s1 = segments[i], s2 = segments[j];
+                    Vector3 d1 = s1.Direction, d2 = s2.Direction, r = s1.Point1 - s2.Point1;
+                    double a = d1.NormSquared, e = d2.NormSquared, b = d1.DotProduct(d2), c = d1.DotProduct(r), f = d2.DotProduct(r);
+                    double denominator = a * e - b * b;
+
+                    if (a == 0 || e == 0 || denominator <= 1e-12 * a * e)
+                        continue;
+
+                    double t1 = (b * f - c * e) / denominator, t2 = (a * f - b * c) / denominator;
+                    double m1 = tolerance / System.Math.Sqrt(a), m2 = tolerance / System.Math.Sqrt(e);
+
+                    if (t1 < -m1 || t1 > 1 + m1 || t2 < -m2 || t2 > 1 + m2)
+                        continue;
+
+                    Vector3 p1 = s1.Point1 + d1 * t1, p2 = s2.Point1 + d2 * t2;
+
+                    if (p1.Distance(p2) > tolerance)
+                        continue;
+
+                    var p = (p1 + p2) / 2;
+
+                    if (t2 > m2 && t2 < 1 - m2)
+                    {
+                        segments[j] = new PointTuple<Vector3>(s2.Point1, p);
+                        segments.Add(new PointTuple<Vector3>(p, s2.Point2));
+                    }
+
+                    if (t1 > m1 && t1 < 1 - m1)
+                    {
+                        segments[i] = new PointTuple<Vector3>(s1.Point1, p);
+                        segments.Add(new PointTuple<Vector3>(p, s1.Point2));
+                        s1 = segments[i];
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Splits child <paramref name="childIndex"/> along the cut segments: its outline and the cuts are
+        /// triangulated together (constrained Delaunay) and the triangles inside the outline are added as
+        /// new children, with points and channel values taken from the child. With
+        /// <paramref name="removeChild"/> the child is removed. With <paramref name="keepOrientation"/> the
+        /// triangles turn the same way as the child. False when nothing was split.
+        /// </summary>
+        public static bool SplitPolygon<V>(this IMesh<V> mesh, MeshIntersectionContext<V> context, int childIndex, IList<PointTuple<V>> cuts,
+            bool removeChild, bool keepOrientation, double tolerance = 1e-6)
+            where V : struct, IVector<V, double>
+        {
+            var indexes = new List<int>(mesh.GetChildrenIndexesAt(childIndex));
+            int n = indexes.Count;
+            var triangulation = context.Triangulation;
+            triangulation.Clear();
+
+            for (int k = 0; k < n; k++)
+            {
+                triangulation.Points.Add(mesh.Points[indexes[k]]);
+                triangulation.BoundaryIndexes.Add(k);
+                triangulation.EdgeConstraints.Add(new IndexLine(k, (k + 1) % n));
+            }
+
+            int cutCount = 0;
+
+            foreach (var cut in cuts)
+            {
+                int a = AddTriangulationPoint(triangulation.Points, cut.Point1, tolerance), b = AddTriangulationPoint(triangulation.Points, cut.Point2, tolerance);
+
+                if (a != b && triangulation.EdgeConstraints.Add(new IndexLine(a, b)))
+                    cutCount++;
+            }
+
+            if (n < 3 || cutCount == 0)
+                return false;
+
+            var outline = new List<V>(triangulation.Points.GetRange(0, n));
+            var normal = AreaVector(outline);
+            int omit = ProjectionAxis(normal);
+            var outline2D = outline.ConvertAll(p => Project(p, omit));
+            var triangles = new List<IndexTriangle>();
+            triangulation.Triangulate(triangles, tolerance);
+
+            var pointMap = new int[triangulation.Points.Count];
+
+            for (int k = 0; k < pointMap.Length; k++)
+                pointMap[k] = k < n ? indexes[k] : -1;
+
+            int added = 0;
+
+            foreach (var t in triangles)
+            {
+                V p1 = triangulation.Points[t.Index1], p2 = triangulation.Points[t.Index2], p3 = triangulation.Points[t.Index3];
+                var center = new Vector2((Project(p1, omit).X1 + Project(p2, omit).X1 + Project(p3, omit).X1) / 3, (Project(p1, omit).X2 + Project(p2, omit).X2 + Project(p3, omit).X2) / 3);
+
+                if (!PolygonContains(outline2D, center))
+                    continue;
+
+                var corners = new[] { t.Index1, t.Index2, t.Index3 };
+
+                if (keepOrientation && Dot(AreaVector(new List<V> { p1, p2, p3 }), normal) < 0)
+                    Array.Reverse(corners);
+
+                for (int k = 0; k < 3; k++)
+                {
+                    int c = corners[k];
+
+                    if (pointMap[c] < 0)
+                    {
+                        pointMap[c] = mesh.Points.Count;
+                        mesh.Points.Add(triangulation.Points[c]);
+                        ImportPointChannels(mesh, mesh, indexes[0], false);
+                    }
+
+                    corners[k] = pointMap[c];
+                }
+
+                mesh.Add(corners);
+                ImportChildrenChannels(mesh, mesh, childIndex, 1, false);
+                added++;
+            }
+
+            if (added == 0)
+                return false;
+
+            if (removeChild)
+                mesh.RemoveChild(childIndex);
+
+            return true;
+        }
+
+        /// <summary>
+        /// Splits child <paramref name="childIndex"/> along the closed outline <paramref name="polygon"/>.
+        /// </summary>
+        public static bool SplitPolygon2<V>(this IMesh<V> mesh, MeshIntersectionContext<V> context, int childIndex, IList<V> polygon,
+            bool removeChild, bool keepOrientation, double tolerance = 1e-6)
+            where V : struct, IVector<V, double>
+        {
+            var cuts = new List<PointTuple<V>>();
+
+            for (int k = 0; k < polygon.Count; k++)
+                cuts.Add(new PointTuple<V>(polygon[k], polygon[(k + 1) % polygon.Count]));
+
+            return SplitPolygon(mesh, context, childIndex, cuts, removeChild, keepOrientation, tolerance);
+        }
+
+        private static int AddTriangulationPoint<V>(List<V> points, V point, double tolerance) where V : struct, IVector<V, double>
+        {
+            for (int k = 0; k < points.Count; k++)
+                if (points[k].DistanceSquared(point) <= tolerance * tolerance)
+                    return k;
+
+            points.Add(point);
+            return points.Count - 1;
+        }
+
+        /// <summary>
+        /// The area vector of a polygon (Newell's method): its normal scaled by twice its area. A 2D polygon
+        /// gives (0, 0, signed area × 2).
+        /// </summary>
+        private static Vector3 AreaVector<V>(IList<V> points) where V : struct, IVector<V, double>
+        {
+            var sum = Vector3.Zero;
+
+            for (int i = 0; i < points.Count; i++)
+            {
+                V a = points[i], b = points[(i + 1) % points.Count];
+                double az = a.Dimension > 2 ? a[2] : 0, bz = b.Dimension > 2 ? b[2] : 0;
+                sum += new Vector3((a[1] - b[1]) * (az + bz), (az - bz) * (a[0] + b[0]), (a[0] - b[0]) * (a[1] + b[1]));
+            }
+
+            return sum;
+        }
+
+        private static double Dot(Vector3 a, Vector3 b) { return a.DotProduct(b); }
+
+        private static int ProjectionAxis(Vector3 normal)
+        {
+            return normal.IsZero ? 2 : normal.AbsMaxComponentIndex;
+        }
+
+        private static Vector2 Project<V>(V point, int omit) where V : struct, IVector<V, double>
+        {
+            return omit == 0 ? new Vector2(point[1], point[2]) : omit == 1 ? new Vector2(point[0], point[2]) : new Vector2(point[0], point[1]);
+        }
+
+        /// <summary>
+        /// Even-odd test of a point against a polygon outline.
+        /// </summary>
+        private static bool PolygonContains(IList<Vector2> polygon, Vector2 point)
+        {
+            bool inside = false;
+
+            for (int i = 0, j = polygon.Count - 1; i < polygon.Count; j = i++)
+            {
+                Vector2 a = polygon[i], b = polygon[j];
+
+                if ((a.X2 > point.X2) != (b.X2 > point.X2) && point.X1 < (b.X1 - a.X1) * (point.X2 - a.X2) / (b.X2 - a.X2) + a.X1)
+                    inside = !inside;
+            }
+
+            return inside;
+        }
+
+        public static bool IsBorder(this GeometryWithBorderModes mode)
         {
             return mode != GeometryWithBorderModes.Interior;
         }
 
-        public static bool IsInterior(GeometryWithBorderModes mode)
+        public static bool IsInterior(this GeometryWithBorderModes mode)
         {
             return mode != GeometryWithBorderModes.Border;
         }

@@ -201,7 +201,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 		/// <summary>
 		/// Indexes refer to positions in Points.
 		/// </summary>
-		void Add(int[] pointIndexes);
+		void Add(params int[] pointIndexes);
 		void Add(System.Collections.Generic.IList<V> points);
 
 		bool Optimize(IMeshOptimizationParameters parameters);

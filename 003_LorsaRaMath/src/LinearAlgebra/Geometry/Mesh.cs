@@ -706,7 +706,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 if (chi.Count == 0)
                     continue;
                            
-                Helper.MinMaxCoordinates(points, chi, out var min, out var max);
+                LinearAlgebra.Helper.MinMaxCoordinates(points, chi, out var min, out var max);
 
                 pointsInBox.Clear();
                 // The BVH returns faces whose boxes overlap this face's box widened by 0.001.

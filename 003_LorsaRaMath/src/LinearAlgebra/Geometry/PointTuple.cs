@@ -14,8 +14,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             Point2 = point2;
         }
 
-        public V Point1 { get; set; }
-        public V Point2 { get; set; }
+        public V Point1;
+        public V Point2;
 
         /// <summary>
         /// Point2 minus Point1.

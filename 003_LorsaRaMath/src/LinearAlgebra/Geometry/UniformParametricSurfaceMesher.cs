@@ -140,7 +140,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             UniformParametricSurfaceMesher<V> other = obj as UniformParametricSurfaceMesher<V>;
             if (other == null) return false;
 
-            return _forceSplit == other._forceSplit && _step.Equal(other._step);
+            return _forceSplit == other._forceSplit && _step.Equal(other._step, double.Epsilon);
         }
 
         #endregion

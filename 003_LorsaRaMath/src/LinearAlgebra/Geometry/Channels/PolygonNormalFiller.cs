@@ -149,10 +149,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.Channels
 		/// </summary>
 		private static bool CompareNormal(Tuple<Vector3, Vector3> n1, Tuple<Vector3, Vector3> n2)
 		{
-			return ((Helper.VectorEqual(n1.Item1, n2.Item1, 1e-6) &&
-				Helper.VectorEqual(n1.Item2, n2.Item2, 1e-6)) ||
-				(Helper.VectorEqual(n1.Item1, n2.Item2, 1e-6) &&
-				Helper.VectorEqual(n1.Item2, n2.Item1, 1e-6)));		// Sometimes we have to mirror
+			return ((LinearAlgebra.Helper.VectorEqual(n1.Item1, n2.Item1, 1e-6) &&
+				LinearAlgebra.Helper.VectorEqual(n1.Item2, n2.Item2, 1e-6)) ||
+				(LinearAlgebra.Helper.VectorEqual(n1.Item1, n2.Item2, 1e-6) &&
+				LinearAlgebra.Helper.VectorEqual(n1.Item2, n2.Item1, 1e-6)));		// Sometimes we have to mirror
 		}
 
 		#endregion

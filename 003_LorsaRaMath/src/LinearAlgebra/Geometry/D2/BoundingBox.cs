@@ -98,7 +98,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             Vector2 maxCorner;
             Vector2 minCorner;
 
-            Helper.MinMaxCoordinates(corners, out minCorner, out maxCorner);
+            LinearAlgebra.Helper.MinMaxCoordinates(corners, out minCorner, out maxCorner);
 
             this.MinCorner = minCorner;
             this.MaxCorner = maxCorner;
@@ -137,7 +137,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             }
 
             Vector2 max, min;
-            Helper.MinMaxCoordinates(points, out min, out max);
+            LinearAlgebra.Helper.MinMaxCoordinates(points, out min, out max);
 
             return FromCorners(min, max);
         }
@@ -153,7 +153,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             }
 
             Vector2 max, min;
-            Helper.MinMaxCoordinates(points, out min, out max);
+            LinearAlgebra.Helper.MinMaxCoordinates(points, out min, out max);
 
             // The center is the midpoint of the extremes. For example, min (0,0) and max (4,2)
             // give position (2,1) and half size (2,1).
@@ -171,7 +171,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             }
 
             Vector2 max, min;
-            Helper.MinMaxCoordinates(points, startPoint, length, out min, out max);
+            LinearAlgebra.Helper.MinMaxCoordinates(points, startPoint, length, out min, out max);
 
             Vector2 pos = (min + max) / 2d;
             Vector2 half = max - pos;
@@ -278,7 +278,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 
             // A direction component near zero would produce a huge 1/d, so a line parallel to that
             // axis is instead tested by whether its start lies inside the slab.
-            if (!DoubleHelper.Equal0Safe(lineDirection.X1))
+            if (!DoubleHelper.Equal0Safe(lineDirection.X1, double.Epsilon))
             {
                 LineFactorsComputation(minCorner.X1 - tolerance, maxCorner.X1 + tolerance, lineStart.X1, lineDirection.X1, ref tmin, ref tmax);
             }
@@ -290,7 +290,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
                 }
             }
 
-            if (!DoubleHelper.Equal0Safe(lineDirection.X2))
+            if (!DoubleHelper.Equal0Safe(lineDirection.X2, double.Epsilon))
             {
                 LineFactorsComputation(minCorner.X2 - tolerance, maxCorner.X2 + tolerance, lineStart.X2, lineDirection.X2, ref tmin, ref tmax);
             }

@@ -156,9 +156,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
                 return null;
             }
 
-            Vector2 center = Helper.GeometricCenter(points);
+            Vector2 center = LinearAlgebra.Helper.GeometricCenter(points);
             // ComputeRadius is doubled because the constructor takes a diameter, not a radius.
-            double radius = Helper.ComputeRadius(points, center) * 2d;
+            double radius = LinearAlgebra.Helper.ComputeRadius(points, center) * 2d;
 
             return new BoundingSphere(center, radius);
         }

@@ -174,7 +174,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             SimpleMesher.MeshPolygon(polygonPoints, MatrixD2.Identity, _triangleMesh, _channels);
 
             var polygonSurface = new Polygon.Intersectable(polygonPoints.ToArray(),
-                                                           TriangleMesh.CreateIntersectable(_triangleMesh) as TriangleMeshIntersectable);
+                                                           TriangleMesh.CreateIntersectable(_triangleMesh, null, false) as TriangleMeshIntersectable);
 
             GetCounts(gridStep, min, max, out int xcount, out int ycount);
 

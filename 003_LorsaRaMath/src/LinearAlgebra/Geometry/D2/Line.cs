@@ -18,11 +18,11 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2 {
     /// </summary>
     public class Line : Geometry<Vector2>, ILine<Vector2>, IParametricCurve<Vector2>, ILineSegment<Vector2>, I3DExpandable {
         public static readonly IProperty StartProperty =
-            PropertyDefinitions.Helper.PropertyOf<Line>("Start", true, false, new ResourceValue<string>("Start"), null);
+            Common.PropertyDefinitions.Helper.PropertyOf<Line>("Start", true, false, new ResourceValue<string>("Start"), null);
         public static readonly IProperty EndProperty =
-            PropertyDefinitions.Helper.PropertyOf<Line>("End", true, false, new ResourceValue<string>("End"), null);
+            Common.PropertyDefinitions.Helper.PropertyOf<Line>("End", true, false, new ResourceValue<string>("End"), null);
         public static readonly IProperty TypeProperty =
-            PropertyDefinitions.Helper.PropertyOf<Line>("Type", true, false, new ResourceValue<string>("Type"), null);
+            Common.PropertyDefinitions.Helper.PropertyOf<Line>("Type", true, false, new ResourceValue<string>("Type"), null);
 
 
         #region Fields

@@ -60,7 +60,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             for (int i = buffer.Count - 1; i >= oldCount; i--)
             {
                 Vector2 p = buffer[i].Point;
-                if (Helper.Contains(buffer, p, oldCount, i- oldCount, tolerance))
+                if (LinearAlgebra.Helper.Contains(buffer, p, oldCount, i- oldCount, tolerance))
                 {
                     buffer.RemoveAt(i);
                 }
@@ -166,7 +166,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
                 // the +1 per polyline.
                 indices[i] = indexCount;
                 indexCount += indexPolylines[i].Count + 1;
-                Helper.MinMaxCoordinates(points, indexPolylines[i], out min, out max);
+                LinearAlgebra.Helper.MinMaxCoordinates(points, indexPolylines[i], out min, out max);
                 regions[i] = new PointTuple<Vector2>(min, max);
             }
 

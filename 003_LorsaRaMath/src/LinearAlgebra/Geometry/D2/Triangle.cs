@@ -209,7 +209,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             {
                 // Point1 is repeated at the end so the segment list closes the loop, giving three
                 // edges.
-                return Line.Segments(Point1, Point2, Point3, Point1);
+                return Line.Segments(new[] { Point1, Point2, Point3, Point1 });
             }
         }
 

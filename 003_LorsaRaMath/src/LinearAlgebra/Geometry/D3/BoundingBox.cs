@@ -292,17 +292,17 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             double tmin = double.MinValue;
             double tmax = double.MaxValue;
 
-            if (!lineDirection.X1.Equal0Safe())
+            if (!lineDirection.X1.Equal0Safe(double.Epsilon))
                 D2.BoundingBox.LineFactorsComputation(minCorner.X1 - tolerance, maxCorner.X1 + tolerance, lineStart.X1, lineDirection.X1, ref tmin, ref tmax);
             else if (!D2.BoundingBox.CanLineIntersect(minCorner.X1 - tolerance, maxCorner.X1 + tolerance, lineStart.X1))
                 return false;
 
-            if (!lineDirection.X2.Equal0Safe())
+            if (!lineDirection.X2.Equal0Safe(double.Epsilon))
                 D2.BoundingBox.LineFactorsComputation(minCorner.X2 - tolerance, maxCorner.X2 + tolerance, lineStart.X2, lineDirection.X2, ref tmin, ref tmax);
             else if (!D2.BoundingBox.CanLineIntersect(minCorner.X2 - tolerance, maxCorner.X2 + tolerance, lineStart.X2))
                 return false;
 
-            if (!lineDirection.X3.Equal0Safe())
+            if (!lineDirection.X3.Equal0Safe(double.Epsilon))
                 D2.BoundingBox.LineFactorsComputation(minCorner.X3 - tolerance, maxCorner.X3 + tolerance, lineStart.X3, lineDirection.X3, ref tmin, ref tmax);
             else if (!D2.BoundingBox.CanLineIntersect(minCorner.X3 - tolerance, maxCorner.X3 + tolerance, lineStart.X3))
                 return false;

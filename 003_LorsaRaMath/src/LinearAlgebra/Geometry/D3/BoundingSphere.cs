@@ -191,8 +191,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 			{
 				return null;
 			}
-			Vector3 geometricCenter = Helper.GeometricCenter(points);
-			double diameter = Helper.ComputeRadius(points, geometricCenter) * 2;
+			Vector3 geometricCenter = LinearAlgebra.Helper.GeometricCenter(points);
+			double diameter = LinearAlgebra.Helper.ComputeRadius(points, geometricCenter) * 2;
 			return new BoundingSphere(geometricCenter, diameter);
 		}
 	}

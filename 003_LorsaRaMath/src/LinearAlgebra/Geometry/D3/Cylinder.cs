@@ -52,14 +52,14 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         {
             get => ((Ellipse)Base).HalfSize * 2;
             set => SetValue(nameof(BaseSize), BaseSize != value, value, BaseSize, 
-                lSet: v => ((Ellipse)Base).HalfSize = v / 2);
+                set: v => ((Ellipse)Base).HalfSize = v / 2);
         }
 
         public Size2 HalfBaseSize 
         {
             get => ((Ellipse)Base).HalfSize;
             set => SetValue(nameof(HalfBaseSize), HalfBaseSize != value, value, HalfBaseSize, 
-                lSet: v => ((Ellipse)Base).HalfSize = v);
+                set: v => ((Ellipse)Base).HalfSize = v);
         }
 
         public override string Name => ResourceValue<string>.GetValue("Cylinder");

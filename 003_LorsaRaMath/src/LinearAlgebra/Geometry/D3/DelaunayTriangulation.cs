@@ -47,20 +47,20 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
             // The fast path needs no projection; when it succeeds, the 2D points are left as they
             // were.
-            if (TryFastTriangulationTriangulation(Points, BoundaryIndexes, EdgeConstraints, true, triangles))
+            if (D2.DelaunayTriangulation.TryFastTriangulationTriangulation(Points, BoundaryIndexes, EdgeConstraints, true, triangles))
                 return;
 
             // The projected points stay at the same indices as Points, so the triangle indices
             // refer to the 3D list.
             _delaunay2D.Points.Clear();
             if (ommitedDimension == 0)
-                YZProjection(Points, _delaunay2D.Points);
+                LinearAlgebra.Helper.YZProjection(Points, _delaunay2D.Points);
             else if (ommitedDimension == 1)
-                XZProjection(Points, _delaunay2D.Points);
+                LinearAlgebra.Helper.XZProjection(Points, _delaunay2D.Points);
             else if (ommitedDimension == 2)
-                XYProjection(Points, _delaunay2D.Points);
+                LinearAlgebra.Helper.XYProjection(Points, _delaunay2D.Points);
             else
-                BestProjectionTo2D(Points, _delaunay2D.Points, out ommitedDimension);
+                LinearAlgebra.Helper.BestProjectionTo2D(Points, _delaunay2D.Points, out ommitedDimension);
 
             _delaunay2D.Triangulate(triangles, tolerance);
         }

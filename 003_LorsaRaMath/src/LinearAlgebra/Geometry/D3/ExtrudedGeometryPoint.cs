@@ -419,7 +419,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 				throw new System.NotImplementedException();
 			}
 			public override void Serialize(ISerializationData data) {
-				data.Add(_bottom, "Bottom", SerializationType.Item);
+				data.Add(_bottom, "Bottom", SerializationType.Unknown);
 				data.AddValueType(_topPoint, "TopPoint");
 			}
 			public override IIntersectable<Vector3> CreateIntersectable(ITransformation<Vector3, double> transformation) {

@@ -243,7 +243,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     {
                         this.ExtrusionVector = this.ExtrusionVector.Normalized * v;
                     }
-                }, suspendChanges: false);
+                }, registerSubChangeNotifications: false);
             }
         }
 
@@ -845,7 +845,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 {
                     uv[0] = point.X1;
 
-                    crv.Positions(transform: transform, t: uv, result: buffer);
+                    crv.Positions(transform: transform, t: uv, positions: buffer);
 
                     // The offset is (1 - v) times the extrusion. So v = 0 lies on the far end and
                     // v = 1 on the curve itself, and with (0,0,4), v = 0.25 gives a lift of 3.
@@ -865,7 +865,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 foreach (var point in uvs)
                 {
                     uv[0] = point.X1;
-                    crv.Tangents(transform: transform, t: uv, result: buffer);
+                    crv.Tangents(transform: transform, t: uv, tangents: buffer);
 
                     var normal1 = buffer[0].Normalized;
                     var normal2 = this._extrusionVector.Normalized;
@@ -982,7 +982,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             /// <inheritdoc/>
             public override void Serialize(ISerializationData data)
             {
-                data.Add(this._bottom, "Bottom", SerializationType.Pointers);
+                data.Add(this._bottom, "Bottom", SerializationType.Unknown);
                 data.AddValueType(_extrusionVector, nameof(ExtrudedGeometryVector.ExtrusionVector));
             }
 

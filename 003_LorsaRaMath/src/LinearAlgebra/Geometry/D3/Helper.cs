@@ -832,7 +832,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
                         m1Tuples = poly.TupleSegments;
 
-                        m1Intersectable = poly.CreateIntersectable();
+                        m1Intersectable = poly.CreateIntersectable(null);
                     }
 
                     var m2Intersectable = m2IntersectablePolys[i2];
@@ -843,7 +843,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     {
                         var poly2 = m2.CreateGeometry(i2);
                         
-                        m2Intersectable = m2IntersectablePolys[i2] = poly2.CreateIntersectable();
+                        m2Intersectable = m2IntersectablePolys[i2] = poly2.CreateIntersectable(null);
                         m2IntersectableTuples[i2] = poly2.TupleSegments;
                         n2[i2] = poly2.PlaneNormal;
                     }
@@ -996,7 +996,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         {
             // The whole polygon mesh is wrapped as one intersectable, and each polyline segment is
             // tested against it.
-            IIntersectable<Vector3> intersectable2 = m2.CreateIntersectable();
+            IIntersectable<Vector3> intersectable2 = m2.CreateIntersectable(null);
 
             if (m1.HasTransformation || m2.HasTransformation)
             {
@@ -2085,9 +2085,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
             // The flattened top bevels leave duplicate points. Merging them, then optimizing,
             // removes the degenerate pieces.
-            mesh.RemoveDuplicitPointsWithTheSameOrientation();
+            mesh.RemoveDuplicitPointsWithTheSameOrientation(new Tolerances(1e-6));
 
-            mesh.Optimize(new SurfaceMeshOptimizationParameters(false, true));
+            mesh.Optimize(new SurfaceMeshOptimizationParameters(false, true, new Tolerances(1e-6), false));
 
             return mesh;
         }

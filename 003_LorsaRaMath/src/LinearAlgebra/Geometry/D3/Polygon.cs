@@ -193,7 +193,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
           return true;
         }
 
-        angle += Helper.Angle(v0, v1);
+        angle += LinearAlgebra.Helper.Angle(v0, v1);
       }
 
       // more tolerant on the inside
@@ -959,7 +959,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
           List<Vector2> arr = new List<Vector2>(Points.Count);
           // The cached 2D form uses the best axis projection of the points. It is cleared on
           // invalidation.
-          Helper.BestProjectionTo2D(Points, arr, out int _);
+          LinearAlgebra.Helper.BestProjectionTo2D(Points, arr, out int _);
           _equivalentIn2D = new D2.Polygon(new NotifyChangeList<Vector2>(arr, false));
         }
 

@@ -100,7 +100,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     public override void Add(params int[] pointIndexes)
     {
       // A polygon needs at least three vertices; fewer throws through the argument check.
-      pointIndexes.Length.ValidateArgumentIsGreaterThanOrEqual(3, "pointIndexes.Length");
+      ValidationHelper.ValidateArgument(pointIndexes.Length, 3, ComparisonOperators.GreaterThanEqualTo, "pointIndexes.Length");
       ChildrenIndexes.Add(new IndexPolygon(pointIndexes));
     }
 
@@ -109,7 +109,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// </summary>
     public override void Add(List<int> pointIndexes)
     {
-      pointIndexes.Count.ValidateArgumentIsGreaterThanOrEqual(3, "pointIndexes.Count");
+      ValidationHelper.ValidateArgument(pointIndexes.Count, 3, ComparisonOperators.GreaterThanEqualTo, "pointIndexes.Count");
       ChildrenIndexes.Add(new IndexPolygon(pointIndexes));
     }
 
@@ -288,7 +288,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// </summary>
     public void RemoveColinearEdges()
     {
-      RemoveColinearEdges(Points, ChildrenIndexes);
+      RemoveColinearEdges(Points, ChildrenIndexes, true);
     }
 
 
@@ -478,7 +478,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             if (TryConnect(currentPolygon1.Data, otherPolygon.Data))
             {
               // remove unnecessary points
-              RemoveColinearEdges(Points, new[] { currentPolygon1 });
+              RemoveColinearEdges(Points, new[] { currentPolygon1 }, true);
 
               // check concavity
               list1.Clear();
@@ -621,7 +621,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
       if (this.Points.Count != newPoints.Count)
       {
         this.Points.Clear();
-        newPoints.CopyTo(this.Points);
+        foreach (var point in newPoints) this.Points.Add(point);
       }
     }
 

@@ -24,7 +24,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         /// </summary>
         public bool Contains(IPlaneIntersectable bounding, double tolerance)
         {
-            return _planes.All((p) => bounding.Intersection(p, tolerance) != PlaneIntersection.BackSide);
+            return _planes.All((p) => bounding.Intersection(p.Normal, p.D, tolerance) != PlaneIntersection.BackSide);
         }
 
         public bool Contains(Vector3 point, double tolerance)

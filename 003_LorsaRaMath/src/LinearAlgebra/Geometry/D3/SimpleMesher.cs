@@ -54,7 +54,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             this.MeshingMethod = meshingMethod;
             // Singular points are turned off for the fallback surface mesher. Both fallbacks share
             // one step.
-            _fallbackSurfaceMesher = new UniformParametricSurfaceMesher(fallbackMesherStep, useSingularPoints: false);
+            _fallbackSurfaceMesher = new UniformParametricSurfaceMesher(fallbackMesherStep, forceSplit: false);
             _fallbackCurveMesher = new UniformParametricCurveMesher(fallbackMesherStep);
         }
         /// <summary>

@@ -83,7 +83,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                                               "pointIndexes.Count");
             // A fast Delaunay pass is tried first; when it succeeds it has already appended the
             // triangles, so nothing else runs.
-            if (DelaunayTriangulation.TryFastTriangulationTriangulation(Points, pointIndexes, null, false, ChildrenIndexes))
+            if (D2.DelaunayTriangulation.TryFastTriangulationTriangulation(Points, pointIndexes, null, false, ChildrenIndexes))
             {
                 return;
             }
