@@ -58,7 +58,7 @@ namespace LorsaRa.Math.Functions
         protected override T DoEvaluate(params T[] parameters)
         {
             // Sum divided by count converted to T; e.g. 2, 4, 9 gives 15 / 3 = 5.
-            return Division<T>.Get(new[] { Addition<T>.Get(parameters), parameters.Length.ConvertTo<T>() });
+            return Division<T>.Get(new[] { Addition<T>.Get(parameters), TypeHelper.ConvertTo<T>(parameters.Length) });
         }
     }
 }

@@ -92,8 +92,8 @@ namespace LorsaRa.Math.Functions
         protected override object DoClone(object context)
         {
             Curve result = base.DoClone(context) as Curve;
-            result.XFunction = Helper.CloneOrDefault(XFunction, default(IFunction1<double, double>));
-            result.YFunction = Helper.CloneOrDefault(YFunction, default(IFunction1<double, double>));
+            result.XFunction = LorsaRa.Common.Helper.CloneOrDefault(XFunction, default(IFunction1<double, double>));
+            result.YFunction = LorsaRa.Common.Helper.CloneOrDefault(YFunction, default(IFunction1<double, double>));
             return result;
         }
     }

@@ -1,3 +1,5 @@
+using System;
+
 namespace LorsaRa.Math.LinearAlgebra
 {
     /// <summary>
@@ -11,6 +13,15 @@ namespace LorsaRa.Math.LinearAlgebra
 
             for (int i = 0; i < rows; i++)
                 Data[i] = new double[columns];
+        }
+
+        /// <summary>
+        /// A matrix filled from <paramref name="values"/> row by row.
+        /// </summary>
+        public Matrix(int rows, int columns, double[] values) : this(rows, columns)
+        {
+            for (int i = 0; i < rows; i++)
+                Array.Copy(values, i * columns, Data[i], 0, columns);
         }
 
         public double[][] Data { get; }

@@ -21,10 +21,10 @@ namespace LorsaRa.Math.Functions.Interpolations
     IHaveAvailableProperties,
     ISerializable
   {
-    public static readonly IProperty PointsProperty = Helper.PropertyOf<Interpolation>(
+    public static readonly IProperty PointsProperty = Common.PropertyDefinitions.Helper.PropertyOf<Interpolation>(
       "Points", false, true, new ResourceValue<string>("Points"));
     
-    public static readonly IProperty AllowExtrapolationProperty = Helper.PropertyOf<Interpolation>(
+    public static readonly IProperty AllowExtrapolationProperty = Common.PropertyDefinitions.Helper.PropertyOf<Interpolation>(
       "AllowExtrapolation", true, false, new ResourceValue<string>("AllowExtrapolation"));
     
     protected Interpolation(params Vector2[] points)

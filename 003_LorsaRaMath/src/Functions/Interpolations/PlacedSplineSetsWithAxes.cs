@@ -27,8 +27,8 @@ namespace LorsaRa.Math.Functions.Interpolations
 
         static PlacedSplineSetsWithAxes()
         {
-            OriginProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<PlacedSplineSetsWithAxes>("Origin", description: new ResourceValue<string>("Origin"));
-            SizeProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<PlacedSplineSetsWithAxes>("Size", description: new ResourceValue<string>("Size"));
+            OriginProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<PlacedSplineSetsWithAxes>("Origin", true, false, new ResourceValue<string>("Origin"));
+            SizeProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<PlacedSplineSetsWithAxes>("Size", true, false, new ResourceValue<string>("Size"));
         }
 
         #region Fields

@@ -44,7 +44,7 @@ namespace LorsaRa.Math.Functions.Interpolations
             {
                 // Ordering first also merges points with equal X, so the interval reflects the
                 // merged Y values.
-                Order(ascending: true);
+                Order();
 
                 if (Count == 0)
                     return null;
@@ -88,7 +88,7 @@ namespace LorsaRa.Math.Functions.Interpolations
 
             // The inverted points were created ordered by the constructor, so they only need
             // explicit ordering when this list is not ordered.
-            if (!IsOrdered) invertedPoints.Order(ascending: true);
+            if (!IsOrdered) invertedPoints.Order();
 
             return invertedPoints;
         }

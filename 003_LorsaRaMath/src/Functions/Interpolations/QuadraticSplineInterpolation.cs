@@ -130,7 +130,7 @@ namespace LorsaRa.Math.Functions.Interpolations
                 {
                     // Ordering also merges points with equal X, so the first two points have
                     // distinct X and the slope below has a non-zero divisor.
-                    Points.Order(ascending: true);
+                    Points.Order();
                     if (Points.Count < 2) return 0;
                     var firstAscendingPoint = Points[0];
                     var secondAscendingPoint = Points[1];

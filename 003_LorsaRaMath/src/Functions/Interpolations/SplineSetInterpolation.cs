@@ -487,7 +487,7 @@ namespace LorsaRa.Math.Functions.Interpolations
 
 			do
 			{
-				bisection = Helper.Bisect(valueInterval, bisectionRatio);
+				bisection = new DoubleInterval(valueInterval).Bisect(bisectionRatio);
 
 				// If the point lies between the curves at From and the midpoint, the upper half is
 				// dropped; otherwise the lower half.

@@ -197,7 +197,7 @@ namespace LorsaRa.Math.Functions.Interpolations
                 IInterval<double> result = xAxis.Range;
 
                 if (xInverseTransform != null)
-                    result = result.Transform(xInverseTransform);
+                    result = DoubleInterval.Transform(result, xInverseTransform);
                 
                 return result;
 
@@ -244,7 +244,7 @@ namespace LorsaRa.Math.Functions.Interpolations
                 IInterval<double> result = xAxis.Range;
 
                 if (xInverseTransform != null)
-                    result = result.Transform(xInverseTransform);
+                    result = DoubleInterval.Transform(result, xInverseTransform);
 
                 return result;
 
@@ -607,7 +607,7 @@ namespace LorsaRa.Math.Functions.Interpolations
                     {
                         // For a Y-axis line the curve is solved for that Y, which can give several
                         // X values. Each solution becomes its own point at height x.
-                        IList<double> splineResult = spline.Solve(x);
+                        IList<double> splineResult = spline.Solve(x, null);
 
                         if (splineResult != null)
                         {
@@ -631,7 +631,7 @@ namespace LorsaRa.Math.Functions.Interpolations
                     SplineInterpolation spline2 = (source2 as SplineSetInterpolation).Evaluate(value2).Spline;
                     // Points lie on spline1 and take their Y from it. This assumes both curves
                     // share the same X system.
-                    IList<double> splineResult = spline1.Intersect(spline2);
+                    IList<double> splineResult = spline1.Intersect(spline2, null);
                     if (splineResult != null)
                     {
                         result = new List<Vector2>(splineResult.Count);
@@ -785,7 +785,7 @@ namespace LorsaRa.Math.Functions.Interpolations
                     includingTo = interval.IncludingFrom;
                 }
 
-                return new Interval<double>(resultFrom[0], includingFrom, resultTo[0], includingTo, allowEqual: true);
+                return new Interval<double>(resultFrom[0], includingFrom, resultTo[0], includingTo);
             }
             else if(resultFrom.Count > 1)
             {

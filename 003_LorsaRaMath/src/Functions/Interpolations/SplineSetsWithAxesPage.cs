@@ -122,7 +122,7 @@ namespace LorsaRa.Math.Functions.Interpolations
                     if (result == null)
                         result = temp;
                     else
-                        result.Include(temp);
+                        result.Include(temp, false);
                 }
 
                 // This is null when there are no items or every item is null.
@@ -151,7 +151,7 @@ namespace LorsaRa.Math.Functions.Interpolations
                     if (result == null)
                         result = temp;
                     else
-                        result.Include(temp);
+                        result.Include(temp, false);
                 }
 
                 return result;

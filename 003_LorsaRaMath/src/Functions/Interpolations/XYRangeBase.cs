@@ -55,21 +55,21 @@ namespace LorsaRa.Math.Functions.Interpolations
 		/// </summary>
 		static XYRangeBase()
 		{
-			IProperty property = Helper.PropertyOf<XYRangeBase>("XRange", true, false, null);
+			IProperty property = Common.PropertyDefinitions.Helper.PropertyOf<XYRangeBase>("XRange", true, false, null);
 			XRangeProperty = property;
 			Metadata.Name[property.Metadata] = Common.Collections.ResourceValue<string>.GetValue("Containment") + " - X";
 			Metadata.IsReadOnly[property.Metadata] = false;
 			Metadata.IsReadOnlyValue[property.Metadata] = false;
 			Metadata.IsReadOnlyValueAccess[property.Metadata] = false;
 
-			property = Helper.PropertyOf<XYRangeBase>("YRange", true, false, null);
+			property = Common.PropertyDefinitions.Helper.PropertyOf<XYRangeBase>("YRange", true, false, null);
 			YRangeProperty = property;
 			Metadata.Name[property.Metadata] = Common.Collections.ResourceValue<string>.GetValue("Containment") + " - Y";
 			Metadata.IsReadOnly[property.Metadata] = false;
 			Metadata.IsReadOnlyValue[property.Metadata] = false;
 			Metadata.IsReadOnlyValueAccess[property.Metadata] = false;
 
-			property = Helper.PropertyOf<XYRangeBase>("Tag", true, false, null);
+			property = Common.PropertyDefinitions.Helper.PropertyOf<XYRangeBase>("Tag", true, false, null);
 			TagProperty = property;
 			Metadata.IsReadOnly[property.Metadata] = false;
 			Metadata.IsReadOnlyValue[property.Metadata] = false;

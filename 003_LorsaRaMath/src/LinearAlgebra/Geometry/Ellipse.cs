@@ -104,14 +104,44 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         {
             get
             {
-                double a = _halfSize.Width, b = _halfSize.Height;
-                return System.Math.PI * (3 * (a + b) - System.Math.Sqrt((3 * a + b) * (a + 3 * b))) * ArcFraction;
+                return GetCircumference(_halfSize.Width, _halfSize.Height, -1) * ArcFraction;
             }
         }
 
         public override IEnumerable<IProperty> AvailableProperties
         {
             get { return base.AvailableProperties.Concat(new IProperty[] { SizeProperty }); }
+        }
+
+        /// <summary>
+        /// The start and end parameter of the arc, or 0 and 2π for the whole ellipse.
+        /// </summary>
+        public void GetArc(out double startAngle, out double endAngle)
+        {
+            startAngle = IsArc ? _arcInterval.FromValue : 0;
+            endAngle = IsArc ? _arcInterval.ToValue : 2 * System.Math.PI;
+        }
+
+        /// <summary>
+        /// The perimeter of the ellipse: the length of a polygon of <paramref name="segments"/> chords, or
+        /// Ramanujan's approximation when <paramref name="segments"/> is not positive.
+        /// </summary>
+        public static double GetCircumference(double halfWidth, double halfHeight, int segments)
+        {
+            if (segments <= 0)
+                return System.Math.PI * (3 * (halfWidth + halfHeight) - System.Math.Sqrt((3 * halfWidth + halfHeight) * (halfWidth + 3 * halfHeight)));
+
+            double length = 0, step = 2 * System.Math.PI / segments;
+            var previous = new Vector2(halfWidth, 0);
+
+            for (int i = 1; i <= segments; i++)
+            {
+                var next = new Vector2(halfWidth * System.Math.Cos(i * step), halfHeight * System.Math.Sin(i * step));
+                length += previous.Distance(next);
+                previous = next;
+            }
+
+            return length;
         }
 
         public static double PositionX1(double halfWidth, double cosT) { return halfWidth * cosT; }

@@ -79,7 +79,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         /// <summary>
         /// The points in order, and the first again at the end when <paramref name="close"/>.
         /// </summary>
-        public static IEnumerable<V> LineSegmentPoints<V>(IList<V> points, bool close)
+        public static IEnumerable<V> LineSegmentPoints<V>(this IList<V> points, bool close)
         {
             foreach (var point in points)
                 yield return point;
@@ -648,12 +648,40 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             return inside;
         }
 
-        public static bool IsBorder(this GeometryWithBorderModes mode)
+        public static V Position<V>(this IParametricCurve<V> curve, bool transform, double t) where V : struct, IVector<V, double>
+        {
+            var result = new List<V>(1);
+            curve.Positions(transform, new[] { t }, result);
+            return result[0];
+        }
+
+        public static V Position<V>(this IParametricSurface<V> surface, bool transform, Vector2 uv) where V : struct, IVector<V, double>
+        {
+            var result = new List<V>(1);
+            surface.Positions(transform, new[] { uv }, result);
+            return result[0];
+        }
+
+        public static V Normal<V>(this IParametricSurface<V> surface, bool transform, Vector2 uv) where V : struct, IVector<V, double>
+        {
+            var result = new List<V>(1);
+            surface.Normals(transform, new[] { uv }, result);
+            return result[0];
+        }
+
+        public static Vector2 TextureCoordinate<V>(this IParametricSurface<V> surface, Vector2 uv) where V : struct, IVector<V, double>
+        {
+            var result = new List<Vector2>(1);
+            surface.TextureCoordinates(new[] { uv }, result);
+            return result[0];
+        }
+
+        public static bool IsBorder(GeometryWithBorderModes mode)
         {
             return mode != GeometryWithBorderModes.Interior;
         }
 
-        public static bool IsInterior(this GeometryWithBorderModes mode)
+        public static bool IsInterior(GeometryWithBorderModes mode)
         {
             return mode != GeometryWithBorderModes.Border;
         }
@@ -674,5 +702,15 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 : (object)new D3.BoundingBox((Vector3)(object)position, (Vector3)(object)halfSize);
             return (IBoundingBox<V>)box;
         }
+    }
+
+    /// <summary>
+    /// The border mode tests as extension methods.
+    /// </summary>
+    public static class GeometryWithBorderModesExtensions
+    {
+        public static bool IsBorder(this GeometryWithBorderModes mode) { return Helper.IsBorder(mode); }
+
+        public static bool IsInterior(this GeometryWithBorderModes mode) { return Helper.IsInterior(mode); }
     }
 }

@@ -274,6 +274,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 
 	public interface IParametricSurfaceMesher<V> : IParametricMesher<V> where V : struct, IVector<V, double>
 	{
+		IParametricSurface<V> ParametricSurface { get; }
+
+		Vector2 UV { get; }
+
 		bool Mesh(IParametricSurface<V> parametricSurface, IMesh<V> mesh, ISurfaceMeshParameters<V> parameters);
 	}
 

@@ -30,6 +30,12 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         public double Step { get { return _step; } }
         public bool ForceSplit { get { return _forceSplit; } }
 
+        public IParametricSurface<V> ParametricSurface { get; private set; }
+
+        public Vector2 UV { get { return _state == null ? Vector2.NaN : _state.UV; } }
+
+        private MeshingState<V> _state;
+
         #endregion
 
         #region IParametricSurfaceMesher implementation
@@ -107,6 +113,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             MeshingState<V> state = new MeshingState<V>(uStart, uEnd, uSize, uCount, vStart, vEnd, vSize, vCount, closed, beginGrouped, endGrouped);
             // UVs must be filled before DoMesh, because fast point fillers read state.UVs while
             // the points are being created.
+            ParametricSurface = parametricSurface;
+            _state = state;
             FillUVs(state, parametricSurface, mesh, parameters);
 
             return DoMesh(state, parametricSurface, mesh, parameters);

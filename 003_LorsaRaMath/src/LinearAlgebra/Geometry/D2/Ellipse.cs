@@ -96,7 +96,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
         public bool IsValidCurve =>
             HalfSize.HasCircumference &&
             (!IsArc || LorsaRa.Common.Containments.Helper.Length(ArcInterval) > 0d) &&
-            Helper.IsBorder(Mode);
+            Geometry.Helper.IsBorder(Mode);
         
         Vector2 ICurve<Vector2>.ClosestPointTo(Vector2 point)
         {
@@ -265,7 +265,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             ITransformation<Vector2, double> tr = this.Transformation.AppendIfNotNull(transformation);
             // The curve flag is set when the mode has no interior, making point tests check only
             // the outline.
-            return new EllipseIntersectable(HalfSize, tr.ToMatrixD2(), !Helper.IsInterior(Mode));
+            return new EllipseIntersectable(HalfSize, tr.ToMatrixD2(), !Geometry.Helper.IsInterior(Mode));
         }
         #endregion
 

@@ -94,7 +94,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             return 4;
         }
 
-        public bool IsValidCurve => HalfSize.HasCircumference && Helper.IsBorder(Mode);
+        public bool IsValidCurve => HalfSize.HasCircumference && Geometry.Helper.IsBorder(Mode);
 
         /// <summary>
         /// Works in the untransformed, centred frame: first clamp into the box, then push the point

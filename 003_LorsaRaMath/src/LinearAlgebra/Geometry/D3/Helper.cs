@@ -2085,9 +2085,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
             // The flattened top bevels leave duplicate points. Merging them, then optimizing,
             // removes the degenerate pieces.
-            mesh.RemoveDuplicitPointsWithTheSameOrientation(new Tolerances(1e-6));
+            mesh.RemoveDuplicitPointsWithTheSameOrientation(new LorsaRa.Math.Geometry.Tolerances(1e-6));
 
-            mesh.Optimize(new SurfaceMeshOptimizationParameters(false, true, new Tolerances(1e-6), false));
+            mesh.Optimize(new SurfaceMeshOptimizationParameters(false, true, new LorsaRa.Math.Geometry.Tolerances(1e-6), false));
 
             return mesh;
         }

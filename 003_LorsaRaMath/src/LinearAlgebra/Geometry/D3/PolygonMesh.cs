@@ -100,7 +100,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     public override void Add(params int[] pointIndexes)
     {
       // A polygon needs at least three vertices; fewer throws through the argument check.
-      ValidationHelper.ValidateArgument(pointIndexes.Length, 3, ComparisonOperators.GreaterThanEqualTo, "pointIndexes.Length");
+      LorsaRa.Common.ValidationHelper.ValidateArgument(pointIndexes.Length, 3, LorsaRa.Common.ComparisonOperators.GreaterThanEqualTo, "pointIndexes.Length");
       ChildrenIndexes.Add(new IndexPolygon(pointIndexes));
     }
 
@@ -109,7 +109,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// </summary>
     public override void Add(List<int> pointIndexes)
     {
-      ValidationHelper.ValidateArgument(pointIndexes.Count, 3, ComparisonOperators.GreaterThanEqualTo, "pointIndexes.Count");
+      LorsaRa.Common.ValidationHelper.ValidateArgument(pointIndexes.Count, 3, LorsaRa.Common.ComparisonOperators.GreaterThanEqualTo, "pointIndexes.Count");
       ChildrenIndexes.Add(new IndexPolygon(pointIndexes));
     }
 

@@ -157,9 +157,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 // u and v are barycentric weights along edges 1-2 and 1-3; inside means both at
                 // least zero and their sum at most one, widened by the tolerance.
                 var u = Dot22*dot02 - Dot12*dot12;
-                if (u < -Helper.BaricentricTolerance) return false;
+                if (u < -Geometry.Helper.BaricentricTolerance) return false;
                 var v = Dot11*dot12 - Dot12*dot02;
-                if (v < -Helper.BaricentricTolerance || u + v > 1 + Helper.BaricentricTolerance) return false;
+                if (v < -Geometry.Helper.BaricentricTolerance || u + v > 1 + Geometry.Helper.BaricentricTolerance) return false;
                 return true;
             }
 
@@ -173,9 +173,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 var dot02 = vectorFromPoint1ToPoint2.DotProduct(vectorFromPoint1ToPoint);
                 var dot12 = vectorFromPoint1ToPoint3.DotProduct(vectorFromPoint1ToPoint);
                 var u = Dot22*dot02 - Dot12*dot12;
-                if (u < -Helper.BaricentricTolerance) return false;
+                if (u < -Geometry.Helper.BaricentricTolerance) return false;
                 var v = Dot11*dot12 - Dot12*dot02;
-                if (v < -Helper.BaricentricTolerance || u + v > 1 + Helper.BaricentricTolerance) return false;
+                if (v < -Geometry.Helper.BaricentricTolerance || u + v > 1 + Geometry.Helper.BaricentricTolerance) return false;
                 return true;
             }
 

@@ -142,9 +142,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 var dot02 = VectorFromPoint1ToPoint2.DotProduct(vectorFromPoint1ToPoint);
                 var dot12 = VectorFromPoint1ToPoint3.DotProduct(vectorFromPoint1ToPoint);
                 var u = Dot22*dot02 - Dot12*dot12;
-                if (u < -Helper.BaricentricTolerance) return false;
+                if (u < -Geometry.Helper.BaricentricTolerance) return false;
                 var v = Dot11*dot12 - Dot12*dot02;
-                if (v < -Helper.BaricentricTolerance || u + v > 1 + Helper.BaricentricTolerance) return false;
+                if (v < -Geometry.Helper.BaricentricTolerance || u + v > 1 + Geometry.Helper.BaricentricTolerance) return false;
                 return true;
             }
 
