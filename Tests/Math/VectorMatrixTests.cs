@@ -1,4 +1,5 @@
 using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
@@ -85,6 +86,32 @@ namespace CalreLor.Tests.Math
             AreEqual(new Vector2(800, 600), viewport.TransformPoint(new Vector2(1, -1)));
             // Twice the signed area of the triangle (0,0), (2,0), (0,3).
             Assert.AreEqual(6, MatrixD2.GetDeterminant2(0, 0, 2, 0, 0, 3), 1e-12);
+        }
+
+        [TestMethod]
+        public void GeometryOnVectors()
+        {
+            // An L shape: a 2 × 2 square without its upper right quarter.
+            var polygon = new Polygon(new Vector2(0, 0), new Vector2(2, 0), new Vector2(2, 1), new Vector2(1, 1), new Vector2(1, 2), new Vector2(0, 2));
+            Assert.AreEqual(3, polygon.Area, 1e-12);
+
+            var triangle = new Triangle(new Vector2(0, 0), new Vector2(4, 0), new Vector2(0, 4)).CreateIntersectable(null);
+            Assert.IsTrue(triangle.SurfaceContains(new Vector2(1, 1), 1e-9));
+            Assert.IsFalse(triangle.SurfaceContains(new Vector2(3, 3), 1e-9));
+            Assert.IsTrue(triangle.CurveContains(new Vector2(2, 2), 1e-9));
+            Assert.IsFalse(triangle.CurveContains(new Vector2(1, 1), 1e-9));
+
+            // A triangle moved by a rotation matrix still holds the rotated point.
+            var moved = new Triangle(new Vector2(0, 0), new Vector2(4, 0), new Vector2(0, 4)).CreateIntersectable(MatrixD2.Rotation(System.Math.PI / 2));
+            Assert.IsTrue(moved.SurfaceContains(new Vector2(-1, 1), 1e-9));
+            Assert.IsFalse(moved.SurfaceContains(new Vector2(1, 1), 1e-9));
+
+            // Ellipse with half axes 3 and 2: the nearest curve point and the perimeter of a circle.
+            var halfSize = new Size2(3, 2);
+            AreEqual(new Vector2(0, 2), Ellipse.ClosestPointOnEllipse(halfSize, new Vector2(0, 5)), 1e-9);
+            AreEqual(new Vector2(-3, 0), Ellipse.ClosestPointOnEllipse(halfSize, new Vector2(-7, 0)), 1e-9);
+            Assert.IsTrue(Ellipse.EllipseCurveContains(halfSize, new Vector2(3 * System.Math.Cos(1), 2 * System.Math.Sin(1)), 1e-6));
+            Assert.AreEqual(2 * System.Math.PI, Ellipse.GetCircumference(1, 1, -1), 1e-12);
         }
 
         private static bool IsNear(MatrixD3 a, MatrixD3 b)
