@@ -11,8 +11,6 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 g3.Seal();
             else if (geometry is Geometry<Vector2> g2)
                 g2.Seal();
-            else if (geometry is D3.IExtrudable extrudable)
-                extrudable.Seal();
         }
     }
 }

@@ -161,7 +161,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     }
 
                     // Sealed before it is published, so callers cannot change the cached cap.
-                    newBottom.Seal();
+                    SealingHelper.Seal(newBottom);
 
                     Interlocked.Exchange(ref _bottom, newBottom);
                 }
@@ -207,7 +207,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                         newTop.Flip();
                     }
 
-                    newTop.Seal();
+                    SealingHelper.Seal(newTop);
 
                     Interlocked.Exchange(ref _top, newTop);
                 }
