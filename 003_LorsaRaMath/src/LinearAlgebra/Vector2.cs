@@ -1,4 +1,3 @@
-using LorsaRa.Common;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using System;
 using System.Collections.Generic;

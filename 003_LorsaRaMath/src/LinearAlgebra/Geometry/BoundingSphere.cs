@@ -1,5 +1,4 @@
 using LorsaRa.Common.XML;
-using LorsaRa.Math.Geometry;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
-using System;
 using System.Collections.Generic;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry
