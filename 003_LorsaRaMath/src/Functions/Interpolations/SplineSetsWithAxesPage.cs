@@ -1,7 +1,6 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
-using LorsaRa.Common.Module;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra;
 using System;
@@ -123,7 +122,7 @@ namespace LorsaRa.Math.Functions.Interpolations
                     if (result == null)
                         result = temp;
                     else
-                        result.Include(temp);
+                        result.Include(temp, false);
                 }
 
                 // This is null when there are no items or every item is null.
@@ -152,7 +151,7 @@ namespace LorsaRa.Math.Functions.Interpolations
                     if (result == null)
                         result = temp;
                     else
-                        result.Include(temp);
+                        result.Include(temp, false);
                 }
 
                 return result;

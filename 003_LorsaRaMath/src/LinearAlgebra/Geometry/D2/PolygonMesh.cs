@@ -5,7 +5,6 @@ using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.IntersectionAlgorithms;
 using LorsaRa.Math.Properties;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
@@ -13,7 +12,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
   /// <summary>
   /// A 2D-mesh, which has <see cref="Polygon"/>s as children.
   /// </summary>
-  public class PolygonMesh : Mesh<Polygon, IndexPolygon, Vector2>, IPolygonMesh<Vector2>, IArea
+  public class PolygonMesh : Mesh<Polygon, IndexPolygon, Vector2>, IPolygonMesh<Vector2>, IArea, ISurface<Vector2>
   {
     /// <summary>
     /// Initializes a new instance of the <see cref="PolygonMesh"/> class.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
-using LorsaRa.Common.NamedMathFunctions;
 using LorsaRa.Common.XML;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
@@ -245,7 +244,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 		/// Parametric side surface: u follows the base curve and v runs from 1 at the curve to 0 at
 		/// the apex.
 		/// </summary>
-		public class ExtrudedSurface : Geometry<Vector3>, IParametricSurface<Vector3> {
+		public class ExtrudedSurface : Geometry<Vector3>, IParametricSurface<Vector3>, ISurface<Vector3> {
 
 			private static readonly IInterval<double> _vInterval = new Interval<double>(0, true, 1, true, false);
 
@@ -420,7 +419,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 				throw new System.NotImplementedException();
 			}
 			public override void Serialize(ISerializationData data) {
-				data.Add(_bottom, "Bottom", SerializationType.Item);
+				data.Add(_bottom, "Bottom", SerializationType.Unknown);
 				data.AddValueType(_topPoint, "TopPoint");
 			}
 			public override IIntersectable<Vector3> CreateIntersectable(ITransformation<Vector3, double> transformation) {
