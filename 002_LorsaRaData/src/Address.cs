@@ -29,16 +29,16 @@ namespace LorsaRa.Data
         static Address()
         {
             StreetProperty =
-                (PropertyOf<Address>(nameof(Street),
-                    value: new ResourceValue<string>(nameof(Street))));
+                (Common.PropertyDefinitions.Helper.PropertyOf<Address>(nameof(Street),
+                    false, false, new ResourceValue<string>(nameof(Street))));
 
             CityProperty =
-                (PropertyOf<Address>(nameof(City),
-                    value: new ResourceValue<string>(nameof(City))));
+                (Common.PropertyDefinitions.Helper.PropertyOf<Address>(nameof(City),
+                    false, false, new ResourceValue<string>(nameof(City))));
 
             ZipCodeProperty =
-                (PropertyOf<Address>(nameof(ZipCode),
-                    value: new ResourceValue<string>(nameof(ZipCode) )));
+                (Common.PropertyDefinitions.Helper.PropertyOf<Address>(nameof(ZipCode),
+                    false, false, new ResourceValue<string>(nameof(ZipCode) )));
         }
 
         private IMultiCulture<string> _city;
@@ -56,8 +56,8 @@ namespace LorsaRa.Data
             this._zipCode = zipCode;
             // The zip code is a plain string with nothing inside it to watch, so only street and
             // city get sub-change registration.
-            RegisterSubChange(forwardParentPropertyUpdate: true, _street, nameof(Street));
-            RegisterSubChange(forwardParentPropertyUpdate: true, _city, nameof(City));
+            RegisterSubChange(register: true, _street, nameof(Street));
+            RegisterSubChange(register: true, _city, nameof(City));
         }
 
         public IMultiCulture<string> Street
@@ -71,7 +71,7 @@ namespace LorsaRa.Data
                 if (this._street == value)
                     return;
 
-                SetValue(nameof(Street), value, ref _street, updateTargetBinding: true);
+                SetValue(nameof(Street), value, ref _street, registerSubChangeNotifications: true);
             }
         }
 
@@ -88,7 +88,7 @@ namespace LorsaRa.Data
                 if (!(_city == value) == false)
                     return;
 
-                SetValue(nameof(City), value, ref _city, updateTargetBinding: true);
+                SetValue(nameof(City), value, ref _city, registerSubChangeNotifications: true);
             }
         }
 
@@ -103,9 +103,9 @@ namespace LorsaRa.Data
                 if (_zipCode == value)
                     return;
 
-                // Unlike Street and City, a zip code change is raised with updateTargetBinding
+                // Unlike Street and City, a zip code change is raised with registerSubChangeNotifications
                 // false.
-                SetValue(nameof(ZipCode), value, ref _zipCode, updateTargetBinding: false);
+                SetValue(nameof(ZipCode), value, ref _zipCode, registerSubChangeNotifications: false);
             }
         }
         
@@ -206,13 +206,13 @@ namespace LorsaRa.Data
                         
             if (_street != null)
             {
-                clone._street = CloneOrDefault(_street);
+                clone._street = _street.CloneOrDefault();
                 clone.RegisterSubChange(true, clone._street, nameof(Street));
             }
 
             if (_city != null)
             {
-                clone._city = CloneOrDefault(_city);
+                clone._city = _city.CloneOrDefault();
                 clone.RegisterSubChange(true, clone._city, nameof(City));
             }
             

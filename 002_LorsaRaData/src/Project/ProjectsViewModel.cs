@@ -9,8 +9,6 @@ using LorsaRa.Common.Events;
 using LorsaRa.Common.IO;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.XML;
-using Helper = LorsaRa.Common.Collections.Helper;
-using ProcessingResult = LorsaRa.Common.ProcessingResult;
 using ValidationHelper = LorsaRa.Common.ValidationHelper;
 
 namespace LorsaRa.Data.Project
@@ -116,7 +114,7 @@ namespace LorsaRa.Data.Project
       if (project == null)
         return null;  // no project found as data source
 
-      return Helper.CurrentOrDefault(((IMultiCultureNameDescription)project).Name);
+      return Common.Collections.Helper.CurrentOrDefault(((IMultiCultureNameDescription)project).Name);
     }
 
     #endregion
@@ -223,7 +221,7 @@ namespace LorsaRa.Data.Project
       }
     }
 
-    private void OnDocumentsPropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void OnDocumentsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       string propName = e.SinglePropertyName();
 

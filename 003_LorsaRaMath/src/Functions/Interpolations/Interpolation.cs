@@ -21,10 +21,10 @@ namespace LorsaRa.Math.Functions.Interpolations
     IHaveAvailableProperties,
     ISerializable
   {
-    public static readonly IProperty PointsProperty = Helper.PropertyOf<Interpolation>(
+    public static readonly IProperty PointsProperty = Common.PropertyDefinitions.Helper.PropertyOf<Interpolation>(
       "Points", false, true, new ResourceValue<string>("Points"));
     
-    public static readonly IProperty AllowExtrapolationProperty = Helper.PropertyOf<Interpolation>(
+    public static readonly IProperty AllowExtrapolationProperty = Common.PropertyDefinitions.Helper.PropertyOf<Interpolation>(
       "AllowExtrapolation", true, false, new ResourceValue<string>("AllowExtrapolation"));
     
     protected Interpolation(params Vector2[] points)
@@ -224,7 +224,7 @@ namespace LorsaRa.Math.Functions.Interpolations
     public virtual void Serialize(ISerializationData data)
     {
       data.AddValueType(_isPrepared, "IsPrepared");
-      data.AddArray(_points, "Points", true, SerializationType.Element);
+      data.AddArray(_points, "Points", true, SerializationType.Unknown);
       data.AddValueType(_allowExtrapolation, "AllowExtrapolation");
     }
 
@@ -319,7 +319,7 @@ namespace LorsaRa.Math.Functions.Interpolations
       return c;
     }
 
-    private void OnPointsPropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void OnPointsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       IsPrepared = false;
     }

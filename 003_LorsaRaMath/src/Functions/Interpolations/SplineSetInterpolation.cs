@@ -487,7 +487,7 @@ namespace LorsaRa.Math.Functions.Interpolations
 
 			do
 			{
-				bisection = Helper.Bisect(valueInterval, bisectionRatio);
+				bisection = new DoubleInterval(valueInterval).Bisect(bisectionRatio);
 
 				// If the point lies between the curves at From and the midpoint, the upper half is
 				// dropped; otherwise the lower half.
@@ -677,7 +677,7 @@ namespace LorsaRa.Math.Functions.Interpolations
 			return result;
 		}
 
-		private void OnItemsPropertyChanged(object sender, PropertyChangedEventArgs e)
+		private void OnItemsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			// When the item list changes, the extrapolation setting is applied to the splines of all items.
 			if (e is IndexedItemsChangedEventArgs<int>)

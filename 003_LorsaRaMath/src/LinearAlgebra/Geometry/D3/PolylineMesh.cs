@@ -1,11 +1,8 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
-using LorsaRa.Common.XML.Serialization;
-using LorsaRa.Math.Collections;
 using LorsaRa.Math.Geometry;
 using LorsaRa.Math.Properties;
-using LorsaRa.Math.Units;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +13,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// A set of polylines sharing one point list, each stored as an IndexPolyline of indices into
     /// Points.
     /// </summary>
-    public class PolylineMesh : Mesh<Polyline, IndexPolyline, Vector3>, ICurve<Vector3>
+    public class PolylineMesh : Mesh<Polyline, IndexPolyline, Vector3>, ICurve<Vector3>, IGeometry
     {
         public static Type StaticType = typeof(PolylineMesh);
 

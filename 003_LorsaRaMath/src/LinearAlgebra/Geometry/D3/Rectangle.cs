@@ -2,17 +2,13 @@ using LorsaRa.Common.Containments;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.Geometry;
-using LorsaRa.Math.Intersection;
-using LorsaRa.Math.LinearAlgebra.CompositeStructure;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
-using LorsaRa.Math.LinearAlgebra.GeometryMeshing;
-using LorsaRa.Math.LinearAlgebra.Intersection;
 using System;
 using System.Collections.Generic;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 {
-    public class Rectangle : Geometry.Rectangle<Vector3>, IPlanarGeometry
+    public class Rectangle : Geometry.Rectangle<Vector3>, IPlanarGeometry, IParametricSurface<Vector3>, IParametricCurve<Vector3>, ISurface<Vector3>
     {
         #region variables
         private Vector3 _planeNormal;
