@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using LorsaRa.Common;
 using LorsaRa.Common.WPF;
-using LorsaRa.Common.WPF.Command;
 using LorsaRa.Data;
 using LorsaRa.Common.Text;
 

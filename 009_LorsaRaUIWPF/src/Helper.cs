@@ -307,7 +307,7 @@ namespace LorsaRa.UI.WPF
 				return String.IsNullOrEmpty(text) ? (string)new KeyGestureConverter().ConvertTo(null, CultureInfo.CurrentCulture, keyGesture, typeof(string)) : text;
 			}
 			if (gesture is MouseGesture mouseGesture)
-				return (string)new MouseGestureConverter().ConvertTo(null, CultureInfo.CurrentCulture, mouseGesture, typeof(string));
+				return mouseGesture.GetDisplayStringForCulture(CultureInfo.CurrentCulture);
 			return gesture?.ToString();
 		}
 

@@ -4,8 +4,6 @@ using System.Windows.Controls;
 
 
 using LorsaRa.Common.WPF.Collections;
-using LorsaRa.Common.LinqPropertyContainer;
-using LorsaRa.Common.LinqPropertyContainer.EventArgs;
 
 
 namespace LorsaRa.UI.WPF

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Documents.Serialization;
-using LorsaRa.Common.LinqPropertyContainer;
-using LorsaRa.Common.LinqPropertyContainer.EventArgs;
-using LorsaRa.Common.LinqPropertyContainer.Attributes;
 
 
 namespace LorsaRa.UI.WPF

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using LorsaRa.Common.LinqPropertyContainer;
 using LorsaRa.Common.WPF.Collections;
 
 

@@ -1,9 +1,6 @@
 using LorsaRa.Common;
-using LorsaRa.Common.Buffering;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
-using LorsaRa.Common.Reporting;
-using LorsaRa.Common.Triggering;
 using LorsaRa.UI;
 using LorsaRa.UI.WPF.MVVM;
 using System;

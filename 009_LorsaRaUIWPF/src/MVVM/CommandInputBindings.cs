@@ -6,7 +6,6 @@ using System.Windows.Input;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.MVVM;
-using LorsaRa.Common.UnitTesting;
 
 namespace LorsaRa.UI.WPF.MVVM
 {

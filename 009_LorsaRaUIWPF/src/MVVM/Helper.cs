@@ -11,8 +11,6 @@ using System.Windows.Input;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.MVVM;
-using LorsaRa.Common.UnitTesting;
-using LorsaRa.UI.WPF.AttachedProperties;
 
 namespace LorsaRa.UI.WPF.MVVM
 {

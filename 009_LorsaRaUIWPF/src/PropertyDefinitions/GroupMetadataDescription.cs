@@ -52,11 +52,11 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
 			object group;
 			if (owner != null)
 			{
-				group = Metadata.Group.GetValue(property.Metadata, LorsaRa.Common.PropertyDefinitions.Helper.GetSubPropertyParentValue(owner, property), context);
+				group = LorsaRa.Common.Metadata.Group.GetValue(property.Metadata, LorsaRa.Common.PropertyDefinitions.Helper.GetSubPropertyParentValue(owner, property), context);
 			}
 			else
 			{
-				group = Metadata.Group.GetValue(property.Metadata, (object)null, context);
+				group = LorsaRa.Common.Metadata.Group.GetValue(property.Metadata, (object)null, context);
 			}
 
 			if (group is IValue<String>)

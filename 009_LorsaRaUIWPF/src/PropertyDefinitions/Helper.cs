@@ -53,7 +53,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
             headerTemplate.VisualTree.SetValue(PropertyColumnHeader.ShowPropertyConditionEditorProperty, showConditionEditor);
             
             var metadata = property.Metadata;
-            var width = WPF.Metadata.PropertyTableColumnWidth.GetValueForType(metadata, ownerType, context);
+            var width = Metadata.PropertyTableColumnWidth.GetValueForType(metadata, ownerType, context);
             bool useSimpleColumn = Metadata.UseTextColumn.GetValueForType(metadata, ownerType, context);
             // A forced true always wins; when not forced, the metadata value decides.
             bool showEditorDirectly = forceShowEditorDirectly ? forceShowEditorDirectly : Metadata.ShowEditorDirectly.GetValueForType(metadata, ownerType, context);

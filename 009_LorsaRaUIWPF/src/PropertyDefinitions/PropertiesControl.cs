@@ -1,6 +1,5 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Logger;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.WPF;
 using LorsaRa.UI.WPF.Colors;
@@ -701,7 +700,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       /// </summary>
       public override DataTemplate SelectTemplate(object item, DependencyObject container)
       {
-        if (this._propertiesControl.UseRowGroups && ((IMetadataKey<string, object>) Metadata.RowGroup)[(item as IProperty).Metadata] != null)
+        if (this._propertiesControl.UseRowGroups && ((IMetadataKey<string, object>) LorsaRa.Common.Metadata.RowGroup)[(item as IProperty).Metadata] != null)
           return Application.Current.FindResource(PropertiesControl.ItemDataTemplateSelector.PropertyVerticalTemplateKey) as DataTemplate;
         return Application.Current.FindResource(PropertiesControl.ItemDataTemplateSelector.PropertyHorizontalTemplateKey) as DataTemplate;
       }

@@ -13,7 +13,6 @@ using static LorsaRa.Common.PropertyDefinitions.Helper;
 using static LorsaRa.UI.WPF.PropertyDefinitions.Helper;
 using static LorsaRa.UI.WPF.PropertyDefinitions.GroupMetadataDescription;
 using static LorsaRa.UI.WPF.UserSettings.Helper;
-using LorsaRa.UI.WPF.Controls;
 
 namespace LorsaRa.UI.WPF.Reports
 {

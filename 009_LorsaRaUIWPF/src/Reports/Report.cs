@@ -2,7 +2,6 @@ using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Documents;
 using LorsaRa.Common.MVVM;
-using LorsaRa.Common.Printing;
 using LorsaRa.Common.Reports;
 using LorsaRa.UI.WPF.Documents;
 using System;

@@ -1,5 +1,3 @@
-using LorsaRa.Common.Printing;
-using LorsaRa.Common.Serialization;
 using System.Windows.Documents.Serialization;
 
 namespace LorsaRa.UI.WPF.Reports

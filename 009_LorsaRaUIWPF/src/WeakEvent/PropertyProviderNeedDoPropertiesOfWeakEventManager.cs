@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using LorsaRa.Common;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.UI.Data.Validation;
 
 namespace LorsaRa.UI.WPF.WeakEvent
 {

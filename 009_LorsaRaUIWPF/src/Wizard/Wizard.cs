@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Data;
 using LorsaRa.Common;
-using LorsaRa.Common.Controls.Dialog;
 using LorsaRa.UI.WPF.MVVM;
 using LorsaRa.Common.MVVM;
 using System.Windows.Controls.Primitives;
