@@ -78,6 +78,31 @@ namespace LorsaRa.UI.WPF
 			return Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.Name == name);
 		}
 
+		/// <summary>
+		/// Closes the window that hosts the element, with the dialog result when it is shown as a
+		/// dialog; false when there is no such window.
+		/// </summary>
+		public static bool CloseParentWindow(DependencyObject element, bool? result)
+		{
+			Window window = element as Window ?? element.FindParent<Window>();
+			if (window == null)
+				return false;
+			if (result.HasValue)
+			{
+				try
+				{
+					window.DialogResult = result;
+					return true;
+				}
+				catch (InvalidOperationException)
+				{
+					// not shown as a dialog
+				}
+			}
+			window.Close();
+			return true;
+		}
+
 		/// <summary>Working area, in device-independent units, of the screen that shows the window.</summary>
 		public static Rect GetScreenBounds(Window window)
 		{
@@ -324,9 +349,42 @@ namespace LorsaRa.UI.WPF
 				yield return VisualTreeHelper.GetChild(d, i);
 		}
 
-		private static IEnumerable<DependencyObject> Children(DependencyObject d, bool logicalTree)
+		private static IEnumerable<DependencyObject> TreeChildren(DependencyObject d, bool logicalTree)
 		{
 			return logicalTree ? LogicalTreeHelper.GetChildren(d).OfType<DependencyObject>() : VisualChildren(d);
+		}
+
+		/// <summary>
+		/// The children in the logical tree (logicalTree true) or the visual one (false); by default
+		/// the visual children of visuals and the logical children of content elements, with
+		/// bothTrees the logical children of visuals too.
+		/// </summary>
+		public static IEnumerable<DependencyObject> Children(this DependencyObject d, bool bothTrees = false, bool? logicalTree = null)
+		{
+			bool visual = d is Visual || d is Visual3D;
+			IEnumerable<DependencyObject> children = TreeChildren(d, logicalTree ?? !visual);
+			return bothTrees && logicalTree == null && visual ? children.Union(TreeChildren(d, true)) : children;
+		}
+
+		/// <summary>All descendants (see Children), each once.</summary>
+		public static IEnumerable<DependencyObject> AllChildren(this DependencyObject d, bool bothTrees = false)
+		{
+			HashSet<DependencyObject> seen = new HashSet<DependencyObject> { d };
+			Stack<DependencyObject> stack = new Stack<DependencyObject>(d.Children(bothTrees).Reverse());
+			while (stack.Count > 0)
+			{
+				DependencyObject item = stack.Pop();
+				if (!seen.Add(item))
+					continue;
+				yield return item;
+				foreach (DependencyObject child in item.Children(bothTrees).Reverse())
+					stack.Push(child);
+			}
+		}
+
+		public static IEnumerable<DependencyObject> ThisAndAllChildren(this DependencyObject d, bool bothTrees = false)
+		{
+			return new[] { d }.Concat(d.AllChildren(bothTrees));
 		}
 
 		/// <summary>The visual parent, else the logical one (popups, content elements).</summary>
@@ -359,7 +417,7 @@ namespace LorsaRa.UI.WPF
 				return null;
 			if (includeSelf && predicate(source))
 				return source;
-			foreach (DependencyObject child in Children(source, logicalTree))
+			foreach (DependencyObject child in TreeChildren(source, logicalTree))
 			{
 				DependencyObject found = FindChild(child, predicate, true, logicalTree);
 				if (found != null)

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Factories;
@@ -48,10 +49,9 @@ namespace LorsaRa.UI.WPF
 			{
 				if (value == CurrentValue)
 					return;
-				if (Model == null)
-					Model = (_factory != null && _factory.CanCreateObject) ? _factory.CreateObject() : new MultiCulture<string>();
-				Model[EditedCulture] = value;
-				OnPropertyChanged(nameof(CurrentValue));
+				MultiCulture<string> model = Model ?? ((_factory != null && _factory.CanCreateObject) ? _factory.CreateObject() : new MultiCulture<string>());
+				// Multi-culture values are immutable: the edit gives a new model.
+				Model = model.CloneWithChange(EditedCulture, value);
 			}
 		}
 

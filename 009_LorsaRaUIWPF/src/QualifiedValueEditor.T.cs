@@ -223,7 +223,7 @@ namespace LorsaRa.UI.WPF
                             {
                                 // The value is cloned when possible so later changes to a mutable
                                 // plain value do not alter the qualified value.
-                                qualifiedValue= CreateQualifiedValue(Helper.CloneOrThis(plainValue), plainQuality);
+                                qualifiedValue= CreateQualifiedValue(LorsaRa.Common.Helper.CloneOrThis(plainValue), plainQuality);
                             }
                         }
                         catch (Exception)

@@ -81,7 +81,7 @@ namespace LorsaRa.UI.WPF
 
                 case NotifyCollectionChangedAction.Move:
                     // A Move shifts a single tab from the old to the new index.
-                    Helper.Move(Items, e.OldStartingIndex, e.NewStartingIndex);
+                    LorsaRa.Common.Collections.Helper.Move(Items, e.OldStartingIndex, e.NewStartingIndex);
                     break;
 
                 case NotifyCollectionChangedAction.Remove:

@@ -143,10 +143,10 @@ namespace LorsaRa.UI.WPF
             {
                 if (quality is Quality<double> && displayQuality is Quality<double>)
                 {
-                    step = Helper.Convert(
+                    step = LorsaRa.Common.Qualities.Helper.Convert(
                         step,
-                        Helper.Difference(quality as Quality<double>),
-                        Helper.Difference(displayQuality as Quality<double>));
+                        LorsaRa.Common.Qualities.Helper.Difference(quality as Quality<double>),
+                        LorsaRa.Common.Qualities.Helper.Difference(displayQuality as Quality<double>));
                 }
             }
 

@@ -291,7 +291,7 @@ namespace LorsaRa.UI.WPF.MVVM
       // and then registered again for the new one.
       if (viewHost._windowClosingRegistered)
       {
-        Window window = Helper.FindParent<Window>(viewHost);
+        Window window = WPF.Helper.FindParent<Window>(viewHost);
         if (window != null)
           window.Closing -= viewHost.OnWindowClosing;
         viewHost._windowClosingRegistered = false;
@@ -441,10 +441,10 @@ namespace LorsaRa.UI.WPF.MVVM
     {
       // A popup is closed only when no window was closed; the dialog result has no effect on a
       // popup.
-      if (!Helper.CloseParentWindow(this, result))
+      if (!WPF.Helper.CloseParentWindow(this, result))
       {
         // The Window is not hosting this ViewModel, maybe the ViewModel is navigated to via Popup in the visual tree.
-        var popup = Helper.FindParent<Popup>(this);
+        var popup = WPF.Helper.FindParent<Popup>(this);
         if (popup != null)
         {
           popup.IsOpen = false;

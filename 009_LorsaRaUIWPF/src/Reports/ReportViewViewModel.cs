@@ -56,7 +56,7 @@ namespace LorsaRa.UI.WPF.Reports
 
 			// Loading settings can overwrite _defaultPrinterName with the last used printer, so
 			// the fields above must be set first.
-			UserSettings.Helper.LoadUserSettings(this);
+			LorsaRa.Common.UserSettings.Helper.LoadUserSettings(this);
 
 			NavigationConfiguration.NavigationType = NavigationType.Modal;
 		}
@@ -187,7 +187,7 @@ namespace LorsaRa.UI.WPF.Reports
 		/// </summary>
 		public override void Clear()
 		{
-			UserSettings.Helper.StoreSettings(this);
+			LorsaRa.Common.UserSettings.Helper.StoreSettings(this);
 
 			base.Clear();
 
@@ -242,12 +242,12 @@ namespace LorsaRa.UI.WPF.Reports
 
 		public void GetUserSettings(List<IUserSettings> userSettings)
 		{
-			UserSettings.Helper.Add(userSettings, "LastUsedPrinterName", _lastUsedPrinterName);
+			LorsaRa.Common.UserSettings.Helper.Add(userSettings, "LastUsedPrinterName", _lastUsedPrinterName);
 		}
 
 		public void ProcessUserSettings(IEnumerable<IUserSettings> userSettings)
 		{
-			_lastUsedPrinterName = UserSettings.Helper.GetSettingsValue<string>(userSettings, "LastUsedPrinterName");
+			_lastUsedPrinterName = LorsaRa.Common.UserSettings.Helper.GetSettingsValue<string>(userSettings, "LastUsedPrinterName");
 
 			// Unless the default printer is preferred, the last used printer replaces it, even
 			// when no value was stored.
