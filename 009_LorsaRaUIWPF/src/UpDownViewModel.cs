@@ -42,7 +42,7 @@ namespace LorsaRa.UI.WPF
 
             // Constructors start with Step at default, so buttons stay collapsed until a non-zero
             // step is set.
-            NavigationConfiguration.NavigationType = Common.MVVM.NavigationType.Reset;
+            NavigationConfiguration.NavigationType = Common.MVVM.NavigationType.Page;
         }
 
         protected UpDownViewModel(string formatedValue)
@@ -52,7 +52,7 @@ namespace LorsaRa.UI.WPF
 
             _formatedValue = formatedValue;
 
-            NavigationConfiguration.NavigationType = Common.MVVM.NavigationType.Reset;
+            NavigationConfiguration.NavigationType = Common.MVVM.NavigationType.Page;
         }
 
 

@@ -483,7 +483,7 @@ namespace LorsaRa.UI.WPF.MVVM
             };
             navigationServiceImpl.IsKeyDownImplementation = (key) =>
             {
-                return Keyboard.IsKeyDown(key);
+                return Keyboard.IsKeyDown((Key)key);
             };
             navigationService.SetShowMessageBoxImplementation(data =>
             {

@@ -421,12 +421,12 @@ namespace LorsaRa.UI.WPF.MVVM
     /// </summary>
     private void OnViewModelNavigateBackRequested(object sender, ValueEventArgs<bool?> e)
     {
-      // ShowDialog and Modal navigation close the hosting window or popup with the given result;
+      // Modal and window navigation close the hosting window or popup with the given result;
       // any other navigation type goes back through the NavigationService.
       var navigationType = (sender as IViewModel).NavigationConfiguration.NavigationType;
 
-      if (navigationType == Common.MVVM.NavigationType.ShowDialog ||
-        navigationType == Common.MVVM.NavigationType.Modal)
+      if (navigationType == Common.MVVM.NavigationType.ModalWindow ||
+        navigationType == Common.MVVM.NavigationType.Window)
       {
         // The ViewModel is hosted by a window.
         CloseParentWindowOrPopup(e.Value);
@@ -457,7 +457,7 @@ namespace LorsaRa.UI.WPF.MVVM
     private void GoBack()
     {
       // Does nothing when the host is not inside a navigation host.
-      NavigationService.GetNavigationService(this)?.GoBack();
+      System.Windows.Navigation.NavigationService.GetNavigationService(this)?.GoBack();
     }
     
     #endregion

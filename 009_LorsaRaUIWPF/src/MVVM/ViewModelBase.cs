@@ -31,7 +31,7 @@ namespace LorsaRa.UI.WPF.MVVM
       }
       // By default a view model expects to be shown as a dialog, and NavigateBack then closes the
       // hosting window.
-      NavigationConfiguration = new NavigationConfiguration(addNavigationCommands: false, navigationType: LorsaRa.Common.MVVM.NavigationType.ShowDialog);
+      NavigationConfiguration = new NavigationConfiguration(clearViewModel: false, navigationType: LorsaRa.Common.MVVM.NavigationType.ModalWindow);
     }
 
     #endregion

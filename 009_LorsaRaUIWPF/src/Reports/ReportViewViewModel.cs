@@ -58,7 +58,7 @@ namespace LorsaRa.UI.WPF.Reports
 			// the fields above must be set first.
 			LorsaRa.Common.UserSettings.Helper.LoadUserSettings(this);
 
-			NavigationConfiguration.NavigationType = NavigationType.Modal;
+			NavigationConfiguration.NavigationType = NavigationType.Window;
 		}
 
 		#endregion Creation
@@ -347,11 +347,11 @@ namespace LorsaRa.UI.WPF.Reports
 					}
 				}
 				ticket.PageMediaSize = GetSelectedPageMediaSize(ReportSettings);
-				ticket.PageOrientation = ReportSettings.PageOrientation;
+				ticket.PageOrientation = (System.Printing.PageOrientation)Enum.Parse(typeof(System.Printing.PageOrientation), ReportSettings.PageOrientation.ToString());
 				ticket.CopyCount = ReportSettings.CopyCount;
-				ticket.OutputColor = ReportSettings.OutputColor;
-				ticket.Duplexing = ReportSettings.Duplexing;
-				ticket.Stapling = ReportSettings.Stapling;
+				ticket.OutputColor = (System.Printing.OutputColor)Enum.Parse(typeof(System.Printing.OutputColor), ReportSettings.OutputColor.ToString());
+				ticket.Duplexing = (System.Printing.Duplexing)Enum.Parse(typeof(System.Printing.Duplexing), ReportSettings.Duplexing.ToString());
+				ticket.Stapling = (System.Printing.Stapling)Enum.Parse(typeof(System.Printing.Stapling), ReportSettings.Stapling.ToString());
 
 				printer.UserPrintTicket = ticket;
 				if (ReportViewer.Report?.Template != null)
@@ -532,11 +532,11 @@ namespace LorsaRa.UI.WPF.Reports
 			// are not offered.
 			if (_printerCapabilities.DuplexingCapability.IsNullOrEmpty() || !_printerCapabilities.DuplexingCapability.Contains(System.Printing.Duplexing.TwoSidedLongEdge))
 			{
-				ReportSettings.AvailableDuplexing = new[] { Duplexing.OneSide };
+				ReportSettings.AvailableDuplexing = new[] { Duplexing.OneSided };
 			}
 			else
 			{
-				ReportSettings.AvailableDuplexing = new[] { Duplexing.OneSide, Duplexing.TwoSidedLongEdge };
+				ReportSettings.AvailableDuplexing = new[] { Duplexing.OneSided, Duplexing.TwoSidedLongEdge };
 			}
 		}
 

@@ -45,7 +45,7 @@ namespace LorsaRa.UI.WPF.UserSettings
             base.Serialize(data);
             // Both keys and values are written as custom types, so DataGridLength needs a
             // registered serializer.
-            data.AddDictionary(ColumnsSize, "ColumnsSize", false, SerializationType.CustomType, SerializationType.CustomType);
+            data.AddDictionary(ColumnsSize, "ColumnsSize", false, SerializationType.Unknown, SerializationType.Unknown);
         }
 
         #endregion

@@ -219,23 +219,23 @@ namespace LorsaRa.UI.WPF.UserSettings
 
             if (_sortDescriptions.IsNullOrEmpty() == false)
             {
-                data.AddArray(_sortDescriptions, "_sortDescriptions", true, SerializationType.Default);
+                data.AddArray(_sortDescriptions, "_sortDescriptions", true, SerializationType.Unknown);
             }
             if (_invisibleColumnNames.IsNullOrEmpty() == false)
             {
-                data.AddArray(_invisibleColumnNames, "_invisibleColumnNames", false, SerializationType.Primary);
+                data.AddArray(_invisibleColumnNames, "_invisibleColumnNames", false, SerializationType.Unknown);
             }
             if (_propertiesNamesOrder.IsNullOrEmpty() == false)
             {
-                data.AddArray(_propertiesNamesOrder, "_propertiesNamesOrder", false, SerializationType.Primary);
+                data.AddArray(_propertiesNamesOrder, "_propertiesNamesOrder", false, SerializationType.Unknown);
             }
             if (_columnsSize.IsNullOrEmpty() == false)
             {
-                data.AddDictionary(_columnsSize, "_columnsSize", false, SerializationType.Basic, SerializationType.Default);
+                data.AddDictionary(_columnsSize, "_columnsSize", false, SerializationType.Unknown, SerializationType.Unknown);
             }
             if (_columnConditions.IsNullOrEmpty() == false)
             {
-                data.AddDictionary(_columnConditions, "_columnConditions", false, SerializationType.Basic, SerializationType.Primary);
+                data.AddDictionary(_columnConditions, "_columnConditions", false, SerializationType.Unknown, SerializationType.Unknown);
             }
         }
         #endregion

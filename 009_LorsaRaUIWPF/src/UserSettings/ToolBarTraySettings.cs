@@ -87,7 +87,7 @@ namespace LorsaRa.UI.WPF.UserSettings
             base.Serialize(data);
             if (_toolbarsData != null)
             {
-                data.AddDictionary(_toolbarsData, "_toolbarsData", false, SerializationType.Basic, SerializationType.Basic);
+                data.AddDictionary(_toolbarsData, "_toolbarsData", false, SerializationType.Unknown, SerializationType.Unknown);
             }
         }
         #endregion

@@ -18,7 +18,7 @@ namespace LorsaRa.DesignCenter.Project
 		/// launch's command-line arguments on to be opened. The thread culture is synchronized
 		/// before opening.
 		/// </summary>
-		protected override void OnStartupNextInstance(StartupNextInstanceEventArgs e)
+		protected override void OnStartupNextInstance(Microsoft.VisualBasic.ApplicationServices.StartupNextInstanceEventArgs e)
 		{
 			CultureSelector.Instance.SynchronizeThreadCulture(true);
 
