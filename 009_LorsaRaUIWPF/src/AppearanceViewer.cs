@@ -110,7 +110,7 @@ namespace LorsaRa.UI.WPF
 					if(appearance.Uri == null)
 						return false;
 
-					return appearance.Uri.ToString().Contains(uriMask, FindTextTypes.CaseSensitive);
+					return appearance.Uri.ToString().Contains(uriMask, FindTextTypes.Plain, true);
 				};
 			}
 

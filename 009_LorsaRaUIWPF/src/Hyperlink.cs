@@ -16,7 +16,7 @@ namespace LorsaRa.UI.WPF {
 	/// Hyperlink that navigates only after a real click or DoClickEx, and opens its target through
 	/// the shell rather than in a frame.
 	/// </summary>
-	public class HyperlinkEx : Hyperlink
+	public class HyperlinkEx : System.Windows.Documents.Hyperlink
 	{
         private bool _canNavigate;
 
@@ -110,7 +110,7 @@ namespace LorsaRa.UI.WPF {
                         // the file.
                         if (uri.IsSiteOfOriginUri())
                         {
-                            originalUri = uri.GetPath();
+                            originalUri = PackStreamHelper.GetPath(uri);
                         }
                         processInfo = new ProcessStartInfo(originalUri, null);
                         Process.Start(processInfo);

@@ -55,7 +55,7 @@ namespace LorsaRa.UI.WPF
             {
                 if (_imageSource == null)
                 {
-                    Uri uri = PackStreamHelper.CreateApplicationUri(_imageName, _assemblyName);
+                    Uri uri = PackStreamHelper.CreateApplicationUri(_imageName, _assemblyName, false, false);
 					_imageSource = new BitmapImage(uri);
                     if (_imageSource.CanFreeze)
                     {

@@ -409,7 +409,7 @@ namespace LorsaRa.UI.WPF
             new MouseButtonEventHandler(OnItemClicked));
           object selectedItem = tvEx.SelectedItem;
           // When switching to single mode, only the current SelectedItem remains in SelectedItems.
-          tvEx.SelectedItems.Remove(o => o != selectedItem);
+          tvEx.SelectedItems.Remove(new Predicate<object>(o => o != selectedItem));
           break;
 
         case SelectionModes.Multiple:

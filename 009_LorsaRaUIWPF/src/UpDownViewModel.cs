@@ -160,8 +160,8 @@ namespace LorsaRa.UI.WPF
 		protected override void InitCommands()
         {
             Commands.Add<KeyEventArgs>(OnTextBoxKeyDown, null, "TextBoxKeyDown", "TextBoxKeyDown");
-            Commands.Add(OnUp, null, "Up");
-            Commands.Add(OnDown, null, "Down");
+            Commands.Add(OnUp, null, "Up", "Up");
+            Commands.Add(OnDown, null, "Down", "Down");
         }
 
         /// <summary>

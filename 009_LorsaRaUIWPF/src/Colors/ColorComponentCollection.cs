@@ -80,7 +80,7 @@ namespace LorsaRa.UI.WPF.Colors
 					componentsToInit = e.NewItems;
 					break;
 				case NotifyCollectionChangedAction.Reset:
-					componentsToInit = Items;
+					componentsToInit = (System.Collections.IList)Items;
 					break;
 			}
 			if (componentsToInit != null)

@@ -387,7 +387,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
             {
                 // Materialised into an array so the enabled check runs once here rather than on
                 // every enumeration of the view.
-                properties = properties.Where(p => LorsaRa.Common.Metadata.IsEnabled.GetValue(p.Metadata, owner.GetSubPropertyParentValue(p), context)).ToArray();
+                properties = properties.Where(p => LorsaRa.Common.Metadata.IsEnabled.GetValue(p.Metadata, LorsaRa.Common.PropertyDefinitions.Helper.GetSubPropertyParentValue(owner, p), context)).ToArray();
             }
 
             // The default view is shared per source instance; with filtering it belongs to the new
@@ -500,7 +500,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
         /// <param name="context">Current context.</param>
         /// <param name="appendQualityShortcut">If <c>true</c> AND value is double or string then quality shortcut will be converted to the string.</param>
         /// <param name="culture">Culture to use for formatting or app's CurrentCulture is used.</param>
-        public static object GetPropertyValue(IProperty property, object item, string context, bool appendQualityShortcut, CultureInfo culture = null)
+        public static object GetPropertyValue(this IProperty property, object item, string context, bool appendQualityShortcut, CultureInfo culture = null)
         {
             return FormatPropertyValue(property[item, null], property, item, context, appendQualityShortcut, culture);
         }
@@ -561,7 +561,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
                 {
                     if (appendQualityShortcut)
                     {
-                        return value + " " + quality.Shortcut.FormatQualityShortcut();
+                        return value + " " + LorsaRa.Common.Qualities.Helper.FormatQualityShortcut(quality.Shortcut);
                     }
                     else
                     {
@@ -577,9 +577,9 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
                     {
                         string valueFormat = LorsaRa.Common.Metadata.NumberFormat.GetValue(metadata, item, context);
                         if (valueFormat != null) {
-                            return doubleValue.ToString(valueFormat, culture) + " " + quality.Shortcut.FormatQualityShortcut();
+                            return doubleValue.ToString(valueFormat, culture) + " " + LorsaRa.Common.Qualities.Helper.FormatQualityShortcut(quality.Shortcut);
                         } else {
-                            return doubleValue.ToString(culture) + " " + quality.Shortcut.FormatQualityShortcut();
+                            return doubleValue.ToString(culture) + " " + LorsaRa.Common.Qualities.Helper.FormatQualityShortcut(quality.Shortcut);
                         }
                     }
                 }
@@ -834,7 +834,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
         {
             foreach (var property in properties)
             {
-                var t = property.ValueTypeSafe();
+                var t = property.ValueTypeSafe(null);
                 Func<DataTemplateInput, DataTemplate> factoryFunc;
                 // Only properties whose value type has a registered editor factory are changed;
                 // others keep their allocator.
@@ -918,7 +918,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
                 string contextPath = (items[2] is DependencyObject) ? (items[2] as DependencyObject).GetAbsoluteControlPath() : null;
                 // Items are expected as owner, property, and a control whose absolute path serves
                 // as context.
-                return property.IsNull() ? null : property.NameWithMetadata(items[0].GetSubPropertyParentValue(property), contextPath);
+                return property.IsNull() ? null : property.NameWithMetadata(LorsaRa.Common.PropertyDefinitions.Helper.GetSubPropertyParentValue(items[0], property), contextPath);
             }
         );
 
@@ -933,12 +933,12 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
         /// Returns the property row visibility condition - <see cref="Metadata{object}.Condition"/> metadata.
         /// </summary>
         public static readonly DelegateConverter PropertyConditionConverter = new DelegateConverter(
-            p => (p is IProperty) ? Metadata<object>.Condition.GetValue((p as IProperty).Metadata, null, null) : null
+            p => (p is IProperty) ? LorsaRa.Common.Metadata<object>.Condition.GetValue((p as IProperty).Metadata, null, null) : null
         );
         #endregion
 
         #region sub-classes
-        private class PropertyToDataGridColumnCollection : TranslatingObservableCollection<IProperty, DataGridColumn>
+        private class PropertyToDataGridColumnCollection : LorsaRa.Common.WPF.Collections.TranslatingObservableCollection<IProperty, DataGridColumn>
         {
             private bool _isReadOnly;
             private bool _showConditionEditor;

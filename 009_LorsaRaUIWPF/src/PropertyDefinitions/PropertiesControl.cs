@@ -327,7 +327,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       PropertyControl propertyControl = this.FindPropertyControl(property);
       if (TypeHelper.IsNull<PropertyControl>(propertyControl))
         return false;
-      Control control = Helper.FindFocusableChild((Control) propertyControl);
+      Control control = Helper.FindFocusableChild(propertyControl);
       if (TypeHelper.IsNull<Control>(control))
         return false;
       // Clear the pending request before focusing, so later retries do not steal focus back.

@@ -153,7 +153,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
                 Type ownerType = OwnerType;
                 MetadataCollection metadata = property.Metadata;
 
-                condition = Metadata<object>.Condition.GetValueForType(metadata, ownerType, context);
+                condition = LorsaRa.Common.Metadata<object>.Condition.GetValueForType(metadata, ownerType, context);
                 name = LorsaRa.Common.Metadata.Name.GetValueForType(metadata, ownerType, context);
                 quality = LorsaRa.Common.Metadata.Quality.GetValueForType(metadata, ownerType, context);
 

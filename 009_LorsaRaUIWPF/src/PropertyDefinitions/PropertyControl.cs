@@ -332,7 +332,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
                 }
             }
 
-            Setup();
+            Setup(null);
         }
 
         protected override void OnMouseEnter(MouseEventArgs e)

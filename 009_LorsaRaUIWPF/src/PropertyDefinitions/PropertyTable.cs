@@ -42,7 +42,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
             if (properties != null)
             {
                 var context = this.GetAbsoluteControlPath();
-                conditions.Add(properties.Select(p => Metadata<object>.Condition.GetValueForType(p.Metadata, ItemsType, context)).NonNull());
+                conditions.Add(properties.Select(p => LorsaRa.Common.Metadata<object>.Condition.GetValueForType(p.Metadata, ItemsType, context)).NonNull());
             }
         }
 

@@ -304,7 +304,7 @@ namespace LorsaRa.UI.WPF.Reports
 		/// A supplied allocator may return null to fall back to the default paragraph for the
 		/// value.
 		/// </summary>
-		protected static TableCell SetupCellWithContent(TableCell cell, DataTemplate contentTemplate, object contentDataContext, Type contentType, Func<object, Paragraph> paragraphAllocator)
+		protected static TableCell SetupCellWithContent(TableCell cell, DataTemplate contentTemplate, object contentDataContext, Type contentType = null, Func<object, Paragraph> paragraphAllocator = null)
 		{
 			//do not fallback to hard-coded templates. They do not handle IEnumerable.
 			if (contentTemplate != null)
