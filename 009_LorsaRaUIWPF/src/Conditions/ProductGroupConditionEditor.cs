@@ -178,7 +178,7 @@ namespace LorsaRa.UI.WPF.Conditions
 			}
 			if (SortGroupsByName)
 			{
-				dd.CustomSort = ComparisonHelper.ToComparer<Group>((a, b) => LorsaRa.Common.Collections.Helper.CompareCurrent(a.Name, b.Name, CompareOptions.None));
+				dd.CustomSort = (IComparer)ComparisonHelper.ToComparer<Group>((a, b) => LorsaRa.Common.Collections.Helper.CompareCurrent(a.Name, b.Name, CompareOptions.None));
 			}
 			else
 			{
