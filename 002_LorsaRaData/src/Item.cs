@@ -57,7 +57,7 @@ namespace LorsaRa.Data
             }
             set
             {
-                this.SetValue("Id", value != this._id, value, this._id, () =>
+                this.SetValue("Id", value != this._id, value, this._id, _ =>
                     {
                         this._id = value;
                     });
@@ -76,7 +76,7 @@ namespace LorsaRa.Data
             set
             {
                 // ItemOrigin is a struct, so the comparison never meets a null value.
-                this.SetValue("Origin", !value.Equals(this._origin), value, this._origin, () =>
+                this.SetValue("Origin", !value.Equals(this._origin), value, this._origin, _ =>
                     {
                         this._origin = value;
                     });
@@ -206,9 +206,9 @@ namespace LorsaRa.Data
         /// A clone gets a new Id, so it is never equal to its source item. Origin is kept, so
         /// OriginEquals still matches the two.
         /// </summary>
-        protected override object DoClone()
+        protected override object DoClone(object context)
         {
-            var item = base.DoClone() as Item<T>;
+            var item = base.DoClone(context) as Item<T>;
             item.Id = Guid.NewGuid();
 
             return item;
@@ -231,6 +231,20 @@ namespace LorsaRa.Data
                 // notifications. The saved Id replaces the one the constructor generated.
                 theItem._id = (Guid)data.GetPropertyValue("Id");
                 theItem._origin = (ItemOrigin<T, Guid>)data.GetPropertyValue("Origin");
+            }
+        }
+    }
+
+    /// <summary>
+    /// Item without a derived type of its own, the base of subjects.
+    /// </summary>
+    public class Item : Item<Item>
+    {
+        public new class Activator : Item<Item>.Activator
+        {
+            public override object CreateObject(IDeserializationData data)
+            {
+                return new Item();
             }
         }
     }

@@ -65,7 +65,7 @@ namespace LorsaRa.Data
                     return;
                 }
 
-                this.SetValue("Name", value, this._name, () =>
+                this.SetValue("Name", value, this._name, _ =>
                 {
                     this._name = value;
                 }, true);
@@ -97,7 +97,7 @@ namespace LorsaRa.Data
                     return;
                 }
 
-                this.SetValue("Description", value, this._description, () =>
+                this.SetValue("Description", value, this._description, _ =>
                 {
                     this._description = value;
                 }, true);
@@ -139,13 +139,13 @@ namespace LorsaRa.Data
         public override void Serialize(ISerializationData data)
         {
             base.Serialize(data);
-            data.Add(this._name, "Name", SerializationType.Default);
-            data.Add(this._description, "Description", SerializationType.Default);
+            data.Add(this._name, "Name", SerializationType.Unknown);
+            data.Add(this._description, "Description", SerializationType.Unknown);
         }
 
-        protected override object DoClone()
+        protected override object DoClone(object context)
         {
-            var item = base.DoClone() as ItemWithNameDescription<T>;
+            var item = base.DoClone(context) as ItemWithNameDescription<T>;
             // The clone gets its own copies, so editing the clone's name does not change the
             // original.
             item._name = this._name.CloneOrDefault();
