@@ -79,13 +79,13 @@ namespace LorsaRa.UI.WPF
 		}
 
 		/// <summary>
-		/// Closes the window that hosts the element, with the dialog result when it is shown as a
-		/// dialog; false when there is no such window.
+		/// Closes the window whose content the element is, with the dialog result when it is shown
+		/// as a dialog; false when no window hosts the element so.
 		/// </summary>
 		public static bool CloseParentWindow(DependencyObject element, bool? result)
 		{
-			Window window = element as Window ?? element.FindParent<Window>();
-			if (window == null)
+			Window window = element.FindParent<Window>();
+			if (window == null || window.Content != element)
 				return false;
 			if (result.HasValue)
 			{
@@ -387,9 +387,14 @@ namespace LorsaRa.UI.WPF
 			return new[] { d }.Concat(d.AllChildren(bothTrees));
 		}
 
-		/// <summary>The visual parent, else the logical one (popups, content elements).</summary>
+		/// <summary>
+		/// The visual parent, else the logical one (content elements); the child of a popup has the
+		/// popup as parent, which its visual tree does not reach.
+		/// </summary>
 		public static DependencyObject GetParent(DependencyObject d)
 		{
+			if (d is FrameworkElement fe && fe.Parent is System.Windows.Controls.Primitives.Popup popup)
+				return popup;
 			DependencyObject parent = (d is Visual || d is Visual3D) ? VisualTreeHelper.GetParent(d) : null;
 			return parent ?? LogicalTreeHelper.GetParent(d);
 		}
