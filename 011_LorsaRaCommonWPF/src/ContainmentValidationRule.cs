@@ -46,9 +46,9 @@ namespace LorsaRa.Common.WPF
             // A null value or one of another type can never be contained, so it fails with the
             // same message as an out-of-range value.
             if (!(value is T v))
-                return new ValidationResult(false, string.Format(Collections.ResourceValue<string>.GetValue("Validation_ValueContainmentFormat2"), GetContainmentText(cultureInfo)));
+                return new ValidationResult(false, string.Format(LorsaRa.Common.Collections.ResourceValue<string>.GetValue("Validation_ValueContainmentFormat2"), GetContainmentText(cultureInfo)));
             if (!_containment.Contains(v))
-                return new ValidationResult(false, string.Format(Collections.ResourceValue<string>.GetValue("Validation_ValueContainmentFormat2"), GetContainmentText(cultureInfo)));
+                return new ValidationResult(false, string.Format(LorsaRa.Common.Collections.ResourceValue<string>.GetValue("Validation_ValueContainmentFormat2"), GetContainmentText(cultureInfo)));
             return ValidationResult.ValidResult;
         }
 

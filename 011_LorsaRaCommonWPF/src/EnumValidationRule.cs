@@ -38,7 +38,7 @@ namespace LorsaRa.Common.WPF
             {
                 // Enum values are compared as enums first, so values from different enum types
                 // with the same number are not treated as equal here.
-                if (Collections.Helper.Contains<Enum>(_invalidValues, eValue, null))
+                if (LorsaRa.Common.Collections.Helper.Contains<Enum>(_invalidValues, eValue, null))
                     return new ValidationResult(false, ResourceValue<string>.GetValue("ValidationError_InvalidValue"));
                 return ValidationResult.ValidResult;
             }

@@ -508,6 +508,14 @@ namespace LorsaRa.Common.WPF
 		}
 
 		/// <summary>
+		/// Gets the union of the parts the partitioner splits the region into; Rect.Empty when there are none.
+		/// </summary>
+		public static Rect PartitionsBounds(this IRectPartitioner partitioner, Rect region)
+		{
+			return partitioner.Partition(region)?.Union() ?? Rect.Empty;
+		}
+
+		/// <summary>
 		/// Gets the rectangle which is the union of the specified <see cref="Rect3D"/> enumerable.
 		/// </summary>
 		/// <param name="boxes">Enumerable of boxes to get union of.</param>

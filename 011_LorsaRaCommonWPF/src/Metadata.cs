@@ -54,6 +54,11 @@ namespace LorsaRa.Common.WPF
         /// </summary>
         public static readonly IMetadataKey<string, System.Windows.Data.IValueConverter> ValueConverter = new StringMetadataKey<System.Windows.Data.IValueConverter>(nameof(Metadata.ValueConverter));
 
+        /// <summary>
+        /// Specifies the delay, in milliseconds, of a value binding.
+        /// </summary>
+        public static readonly IMetadataKey<string, int> BindingDelay = new StringMetadataKey<int>(nameof(Metadata.BindingDelay));
+
         #endregion
     }
 }

@@ -218,7 +218,7 @@ namespace LorsaRa.Common.WPF
         protected override IEnumerable<Rect> DoPartition(Rect region)
         {
             // Without a usable template the whole region is returned as a single part.
-            if (this.Template.HasArea().IsFalse())
+            if (!this.Template.HasArea())
             {
                 yield return region;
             }

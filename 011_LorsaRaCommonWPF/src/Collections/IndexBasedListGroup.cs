@@ -554,7 +554,7 @@ namespace LorsaRa.Common.WPF.Collections
     {
       // On a clear, the empty groups are dropped before the base handles the event, with their own
       // notifications suppressed.
-      if (ItemsChanges.Clear == e.Change)
+      if (ItemsChanges.Reset == e.Change)
       {
         using (this.SuppressChangeNotifications())
         {

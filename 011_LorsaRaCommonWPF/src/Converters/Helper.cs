@@ -96,7 +96,7 @@ namespace LorsaRa.Common.WPF.Converters
 			ValidationHelper.ValidateNonNullArgument(values, nameof(values));
 			// At least two values are required; a single bound value throws instead of returning
 			// true.
-			ValidationHelper.ValidateArgument(values.Length, 2, ComparisonOperators.GreaterThanAndEquality, "values.Length");
+			ValidationHelper.ValidateArgument(values.Length, 2, ComparisonOperators.GreaterThanOrEqual, "values.Length");
 			object first = values[0];
 			// Equality is checked against the first value only, with object.Equals, so a null
 			// first value matches only other nulls.
