@@ -86,7 +86,7 @@ namespace LorsaRa.Common.WPF
             {
                 // The resource text is a format string whose {0} receives the limit, e.g. a limit
                 // of 50 reads "... 50 ...".
-                return new ValidationResult(false, string.Format(ResourceValue<string>.GetValue("ValidationError_StringToLongFormat"), _maxLength));
+                return new ValidationResult(false, string.Format(ResourceValue<string>.GetValue("ValidationError_StringTooLongFormat"), _maxLength));
             }
 
             // Ok
