@@ -61,7 +61,7 @@ namespace LorsaRa.Common.WPF.Collections
             else Clear();
         }
 
-        public virtual TTarget TranslateItem(TSource item) => item.ConvertTo<TTarget>();
+        public virtual TTarget TranslateItem(TSource item) => TypeHelper.ConvertTo<TTarget>(item);
 
         protected virtual void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {

@@ -18,7 +18,7 @@ namespace LorsaRa.Common.WPF.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            IMultiCultureValue multiCultureValue = value as IMultiCultureValue;
+            IIndexerWithDefaultValue<CultureInfo> multiCultureValue = value as IMultiCultureValueBase as IIndexerWithDefaultValue<CultureInfo>;
 
             //check for explicit culture.
             if (Culture != null)
