@@ -49,7 +49,7 @@ namespace LorsaRa.Common.Qualities
       public IContextWithShortcut<Guid> Context
       {
          get { return _context; }
-         private set
+         protected set
          {
             value.ValidateNonNullArgument("Context");
             _context = value;

@@ -3,7 +3,6 @@ namespace LorsaRa.Common.Qualities
    using LorsaRa.Common.Collections;
    using Containments;
    using Contexts;
-   using Helpers;
    using XML;
    using System;
    using System.Collections.Generic;
@@ -28,6 +27,15 @@ namespace LorsaRa.Common.Qualities
          : base(defaultValue, containment)
       {
 
+      }
+
+      protected QualityModifier(IEnumerable<IQuality<T>> qualities, T defaultValue, IContainment<T> containment, IContextWithShortcut<Guid> context = null, IContextWithShortcut<Guid> baseContext = null)
+         : base(defaultValue, containment)
+      {
+         // Without given contexts, name, shortcut and id are derived from the modified qualities.
+         Qualities = qualities;
+         BaseContext = baseContext ?? new QualityBaseContext(this);
+         Context = context ?? new QualityContext(this);
       }
       #endregion Constructors
 

@@ -201,7 +201,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 		/// <summary>
 		/// Indexes refer to positions in Points.
 		/// </summary>
-		void Add(int[] pointIndexes);
+		void Add(params int[] pointIndexes);
 		void Add(System.Collections.Generic.IList<V> points);
 
 		bool Optimize(IMeshOptimizationParameters parameters);
@@ -274,6 +274,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 
 	public interface IParametricSurfaceMesher<V> : IParametricMesher<V> where V : struct, IVector<V, double>
 	{
+		IParametricSurface<V> ParametricSurface { get; }
+
+		Vector2 UV { get; }
+
 		bool Mesh(IParametricSurface<V> parametricSurface, IMesh<V> mesh, ISurfaceMeshParameters<V> parameters);
 	}
 

@@ -1,0 +1,6 @@
+namespace LorsaRa.Common.IO
+{
+    public interface IFileChecksumProvider : IChecksumProvider<string>
+    {
+    }
+}
