@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -11,6 +12,10 @@ namespace LorsaRa.Common.Collections
     public class ObservableCollectionEx<T> : ObservableCollection<T>
     {
         private int _suppressCount;
+
+        public ObservableCollectionEx() { }
+
+        public ObservableCollectionEx(IEnumerable<T> collection) : base(collection) { }
 
         public bool SuppressingChangeNotifications => _suppressCount > 0;
 
