@@ -4,7 +4,6 @@ namespace CalreLor.Core
 	using LorsaRa.Common.Conditions;
 	using LorsaRa.Common.MVVM;
 	using LorsaRa.Products;
-	using LorsaRa.Products.Common;
 	using LorsaRa.UI.WPF.Wizard;
 	using CalreLor.Core.Project;
 	using CalreLor.Core.ProductCatalogs;

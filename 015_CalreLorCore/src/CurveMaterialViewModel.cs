@@ -13,13 +13,10 @@ namespace CalreLor.Core
 
 	using LorsaRa.Math.LinearAlgebra.Geometry;
 	using LorsaRa.Modelling;
-	using LorsaRa.Modelling.Drawing.Nodes;
-	using LorsaRa.Modelling.Drawing.Symbols;
 	using LorsaRa.Modelling.Materials;
 	using LorsaRa.Modelling.Scene.Materials;
 	using LorsaRa.Modelling.Scene.Nodes;
 	using LorsaRa.Products;
-	using LorsaRa.Products.Editor;
 	using LorsaRa.UI.WPF;
 
 	public class CurveMaterialViewModel : SimpleViewModelBase<IGeometryNode<Vector2>[]>

@@ -1,14 +1,10 @@
-using LorsaRa.Catalog;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Extensions;
 using LorsaRa.Common.XML;
 using LorsaRa.Data;
 using LorsaRa.Math;
 using LorsaRa.Products;
-using LorsaRa.Products.Filters;
-using LorsaRa.UI.Products;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

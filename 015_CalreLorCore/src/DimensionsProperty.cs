@@ -1,13 +1,11 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.ViewModels;
 using LorsaRa.Products;
 using LorsaRa.UI.WPF.PropertyDefinitions;
 using System;
 using CalreLor.Core.Project;
 using CalreLor.Core.ProductCatalogs;
-using CalreLor.Core.CommonProperties;
 using CalreLor.Core.ServerServices;
 
 namespace CalreLor.Core

@@ -11,11 +11,9 @@ using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.WPF.Resources;
 using LorsaRa.Products;
 using LorsaRa.UI.WPF;
 using CalreLor.Core.Project;
-using CalreLor.Core.Resources;
 
 namespace CalreLor.Core
 {

@@ -4,9 +4,6 @@ namespace CalreLor.Core
 	using LorsaRa.Common.Collections;
 	using LorsaRa.Common.IO;
 	using LorsaRa.Common.MVVM;
-	using LorsaRa.Common.MVVM.Commands;
-	using LorsaRa.Common.Synchronization;
-	using LorsaRa.UI.WPF.Controls;
 	using CalreLor.Core.ServerServices;
 	using System;
 	using System.Linq;

@@ -3,15 +3,9 @@ namespace CalreLor.Core
     using System;
     using LorsaRa.Common;
     using LorsaRa.Common.Collections;
-    using LorsaRa.Common.Extensibility;
     using LorsaRa.Common.MVVM;
-    using LorsaRa.Documents;
     using LorsaRa.Math;
-    using LorsaRa.Products.MVVM;
-    using LorsaRa.Products.MVVM.Views;
-    using LorsaRa.Products.UI;
     using LorsaRa.Modelling.Materials;
-    using CalreLor.Core.Settings;
 
     /// <summary>
     /// Represents the view-model for a window

@@ -5,7 +5,6 @@ namespace CalreLor.Core
 	using LorsaRa.Common.MVVM;
 	using LorsaRa.Products;
 	using System.Collections.Generic;
-	using LorsaRa.Common.MVVM.Commands;
 
 	/// <summary>
 	/// A view model providing access to all standard norms supported by the portal.

@@ -1,7 +1,6 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Extensions;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Data;
@@ -10,7 +9,6 @@ using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Products.Generic.Helper;
 using LorsaRa.UI.WPF;
 using CalreLor.Core.Project;
 using System;

@@ -7,7 +7,6 @@ using LorsaRa.Data;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
-using LorsaRa.Math.LinearAlgebra.Transformations;
 using LorsaRa.Modelling;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Nodes;

@@ -1,16 +1,12 @@
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.MVVM;
-using LorsaRa.Common.MVVM.Dialogs;
 using LorsaRa.Data;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Modelling;
 using LorsaRa.Modelling.Scene;
-using LorsaRa.Modelling.Scene.Appearances;
 using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Nodes.Composite;
 using LorsaRa.Products;
-using CalreLor.Core.Ros;
 
 namespace CalreLor.Core.Macros
 {

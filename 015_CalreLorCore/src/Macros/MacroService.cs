@@ -6,7 +6,6 @@ using System.Linq;
 using CalreLor.Core.Documents;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Scene.Appearances;
 using LorsaRa.Data;
 using System.IO;
 

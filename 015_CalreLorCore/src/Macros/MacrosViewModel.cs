@@ -12,9 +12,7 @@ using LorsaRa.Modelling;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Editor;
 using LorsaRa.UI.WPF;
-using LorsaRa.Modelling.Editor.Products;
 using LorsaRa.Products;
 
 namespace CalreLor.Core.Macros

@@ -11,29 +11,13 @@ using System.Windows.Threading;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Conditions;
-using LorsaRa.Common.Controls;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Extensions;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.PropertyDefinitions.ValueConverters;
 using LorsaRa.Data;
-using LorsaRa.Math.Range;
 using LorsaRa.Physics;
 using LorsaRa.Products;
-using LorsaRa.Products.Commands;
 
 using CalreLor.Core.com.talratixTools.ws;
-using CalreLor.Core.Commands;
-using CalreLor.Core.Companies;
-using CalreLor.Core.Companies.Properties;
-using CalreLor.Core.CompanyCatalog;
-using CalreLor.Core.Conditions;
-using CalreLor.Core.Controls;
-using CalreLor.Core.Data;
-using CalreLor.Core.Productive;
-using CalreLor.Core.Projects;
-using CalreLor.Core.Selection;
-using CalreLor.Core.Utilities;
 
 using Group = LorsaRa.Data.Group;
 

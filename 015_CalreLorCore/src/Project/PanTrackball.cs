@@ -2,7 +2,6 @@ using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.UI.WPF.Extensions;
 
 namespace CalreLor.Core.Project
 {

@@ -7,36 +7,20 @@ using System.Windows;
 using System.Windows.Input;
 using LorsaRa.Common;
 using LorsaRa.Common.Colors;
-using LorsaRa.Common.CommandRegistration;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
 using LorsaRa.Common.MVVM;
-using LorsaRa.Common.MVVM.Commands;
-using LorsaRa.Common.MVVM.Data;
-using LorsaRa.Common.MVVM.Events;
-using LorsaRa.Common.UI.Converters;
-using LorsaRa.Common.UI.Settings;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.RTree;
-using LorsaRa.Math.LinearAlgebra.Geometry.TwoD;
-using LorsaRa.Math.LinearAlgebra.Optimization;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Factories;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Tools;
 using LorsaRa.Products;
-using CalreLor.Core.Editors;
-using CalreLor.Core.HMI;
-using MouseButtonEventArgs = LorsaRa.Common.MVVM.Events.MouseButtonEventArgs;
-using MouseEventArgs = LorsaRa.Common.MVVM.Events.MouseEventArgs;
 using Point = LorsaRa.Math.LinearAlgebra.Vector2;
-using MouseButtonStates = LorsaRa.Common.MVVM.Events.MouseButtonStates;
-using LorsaRa.Modelling.Data.Products;
 
 namespace CalreLor.Core.Project {
   public abstract partial class ProjectViewViewModel : SimpleViewModelBase<Project>, IWeakEventListener {

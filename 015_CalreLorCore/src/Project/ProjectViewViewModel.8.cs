@@ -5,25 +5,16 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using LorsaRa.Common;
-using LorsaRa.Common.Base;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.MathH;
 using LorsaRa.Common.MVVM;
 
-using LorsaRa.Common.Presenting;
-using LorsaRa.Common.UI.WPF;
 using LorsaRa.Common.WPF;
-using LorsaRa.Common.WPF.Media;
-using LorsaRa.Common.WPF.Media.Adorner;
-using LorsaRa.Common.WPF.UI;
 using LorsaRa.Data;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
-using LorsaRa.Math.LinearAlgebra.Interpolation;
-using LorsaRa.Math.LinearAlgebra.SpatialSubdivision;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Animations;
@@ -33,7 +24,6 @@ using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Products;
 
-using CalreLor.Core.CustomProducts.Busbars.PEspaciador;
 using Point = LorsaRa.Math.LinearAlgebra.Geometry.D2.Point;
 
 

@@ -12,27 +12,17 @@ using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.LinearAlgebra.Geometry.Shapes;
 using LorsaRa.Modelling;
-using LorsaRa.Modelling.D2;
-using LorsaRa.Modelling.D2.Shapes;
-using LorsaRa.Modelling.Elements;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Animations;
-using LorsaRa.Modelling.Scene.Collections;
 using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Factories;
-using LorsaRa.Modelling.Scene.Improvements;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Modelling.WorkingPlane;
-using CalreLor.Core.Electrotechnology;
 using LorsaRa.Products;
-using CalreLor.Core.ViewModel.Products;
-using CalreLor.Core.Template;
-using CalreLor.Core.Technology;
 
 namespace CalreLor.Core.Project
 {

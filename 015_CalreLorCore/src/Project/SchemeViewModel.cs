@@ -16,7 +16,6 @@ using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Products;
 using CalreLor.Core.AddGeneralSymbolWizard;
 using CalreLor.Core.AddLoadWizard;
-using CalreLor.Core.NodeFactories;
 using CalreLor.Core.SchemeDrafting;
 using System;
 using System.Collections.Generic;

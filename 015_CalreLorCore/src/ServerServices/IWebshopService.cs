@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using System.Web.Services.Protocols;
 using LorsaRa.Common;
-using LorsaRa.Common.Serialization;
-using CalreLor.Core.Serialization;
 
 namespace CalreLor.Core.ServerServices
 {

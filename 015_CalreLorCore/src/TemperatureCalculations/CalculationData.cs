@@ -17,7 +17,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
-using LorsaRa.Math.LinearAlgebra.Geometry.Extensions;
 using CalreLor.Core.TemperatureCalculations.Graphs;
 using Metadata = LorsaRa.Common.Metadata;
 using WPFMetadata = LorsaRa.Common.WPF.Metadata;

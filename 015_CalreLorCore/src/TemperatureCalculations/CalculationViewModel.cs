@@ -10,11 +10,9 @@ using LorsaRa.Common.MVVM;
 using LorsaRa.Data;
 using LorsaRa.UI.WPF;
 using LorsaRa.Products;
-using LorsaRa.UI.WPF.Collections;
 using CalreLor.Core.CabinetPropertiesWizard;
 using CalreLor.Core.ComponentSearchWizard;
 using CalreLor.Core.Project;
-using CalreLor.Core.SharedWizardClasses;
 
 namespace CalreLor.Core.TemperatureCalculations
 {

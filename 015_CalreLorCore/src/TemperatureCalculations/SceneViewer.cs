@@ -9,7 +9,6 @@ using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
-using LorsaRa.Modelling.Scene.Camera.D3;
 using LorsaRa.Modelling.Scene.D3;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Products;

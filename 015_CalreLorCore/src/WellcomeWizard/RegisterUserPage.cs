@@ -2,9 +2,6 @@ using LorsaRa.Common;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.MVVM.Validation;
 using LorsaRa.Common.ServerTools;
-using LorsaRa.Math.Backend;
-using LorsaRa.Physics.MeasurementSystem;
-using LorsaRa.Physics.Quantities;
 using System.Globalization;
 using System.Windows;
 

@@ -5,10 +5,8 @@ using LorsaRa.Common.XML;
 using LorsaRa.Common;
 using LorsaRa.Math;
 using LorsaRa.Common.Collections;
-using LorsaRa.Math.Collections;
 using LorsaRa.Math.Functions.Interpolations;
 using LorsaRa.UI.WPF;
-using LorsaRa.Modelling.Interaction;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Math.LinearAlgebra;
 
