@@ -31,7 +31,7 @@ using System.Web.Services.Description;
 using CalreLor.Core.AutomaticNumbering;
 using CalreLor.Core.Report;
 using LorsaRa.Physics;
-using CabinetOrientation = CalreLor.Core.AutomaticNumbering.CabinetOrientation;
+using CabinetOrientation = CalreLor.Core.CabinetOrientation;
 using LorsaRa.Modelling;
 using LorsaRa.Modelling.Scene.Nodes;
 
@@ -141,7 +141,7 @@ namespace CalreLor.Core
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<CalculationData.PlacementType>(writer);
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<CalculationData.TypesOfLoad>(writer);
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<ReportTemplateType>(writer);
-            LorsaRa.Common.XML.Helper.AddEnumXmlWriter<AutomaticNumbering.CabinetOrientation>(writer);
+            LorsaRa.Common.XML.Helper.AddEnumXmlWriter<CabinetOrientation>(writer);
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<ComponentDeploymentDirection>(writer);
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<CalculationData.MainFuseCurrent>(writer);            
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<ConductorArrangement>(writer);            

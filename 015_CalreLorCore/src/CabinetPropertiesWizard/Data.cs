@@ -57,7 +57,7 @@ namespace CalreLor.Core.CabinetPropertiesWizard
         }
 
 
-        public Data( Project.Project project, SwitchgearItem switchgearItem, Product cabinet, bool addingNewCabinet )
+        public Data( Project.Project project, SwitchgearItem switchgearItem, Product cabinet, bool addingNewCabinet = true )
         {
             ValidationHelper.ValidateNonNullArgument( cabinet, "cabinet" );
             ValidationHelper.ValidateNonNullArgument( switchgearItem, "switchgearItem" );

@@ -163,7 +163,7 @@ namespace CalreLor.Core.Documents
 			LorsaRa.Modelling.Helper.AddXMLSerializators(Writer);
 			LorsaRa.Modelling.WPF.Helper.AddXMLSerializators(Writer);
 
-			Project.Helper.AddXmlSerializators(Writer);
+			Core.Helper.AddXmlSerializators(Writer);
 
 			// CurveDashStyle values are compared with Equals, so equal styles count as one value.
 			Writer.EqualityComparers[typeof(LorsaRa.Modelling.Materials.CurveDashStyle)] = (a, b) => a.Equals(b);
@@ -182,7 +182,7 @@ namespace CalreLor.Core.Documents
 			LorsaRa.Modelling.WPF.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
 
 			LorsaRa.Products.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
-			Project.Helper.AddXmlActivators(reader);
+			Core.Helper.AddXmlActivators(reader);
 
 			Document<Project.Project>.Activator documentActivator = new Document<Project.Project>.Activator();
 

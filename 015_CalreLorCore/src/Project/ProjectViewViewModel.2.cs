@@ -20,7 +20,7 @@ using System.Xml.Serialization;
 
 namespace CalreLor.Core.Project
 {
-    public abstract partial class ProjectViewViewModel : SimpleViewModelBase<Model.Project>, IWeakEventListener
+    public abstract partial class ProjectViewViewModel : SimpleViewModelBase<Project>, IWeakEventListener
     {
         /// <summary>
         /// Places a new node into the current scene inside one undo transaction. It returns false

@@ -29,12 +29,12 @@ using CalreLor.Core.AutomaticNumbering;
 using CalreLor.Core.ShowPropertiesWizard;
 namespace CalreLor.Core.Project
 {
-  public abstract partial class ProjectViewViewModel : SimpleViewModelBase<LorsaRa.Products.Project>, IWeakEventListener
+  public abstract partial class ProjectViewViewModel : SimpleViewModelBase<Project>, IWeakEventListener
   {
     private void OnRemove()
     {
-      LorsaRa.Products.Project project = this.Model;
-      if (TypeHelper.IsNull<LorsaRa.Products.Project>(project) || LorsaRa.Common.MVVM.Helper.ShowMessageBox(NavigationService.Current, ResourceValue<string>.GetValue("RemoveItemQuestion"), ((AssemblyInfo) ApplicationInfo.Instance).Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.YesNo, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Question, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None) == LorsaRa.Common.MVVM.BradazaMessageBoxResult.No)
+      Project project = this.Model;
+      if (TypeHelper.IsNull<Project>(project) || LorsaRa.Common.MVVM.Helper.ShowMessageBox(NavigationService.Current, ResourceValue<string>.GetValue("RemoveItemQuestion"), ((AssemblyInfo) ApplicationInfo.Instance).Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.YesNo, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Question, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None) == LorsaRa.Common.MVVM.BradazaMessageBoxResult.No)
         return;
       ISceneNode<Vector2> scene = this._sceneEditor.Scene;
       ISceneNode<Vector2>[] nodesToRemove = this._sceneEditor.SceneManager.SelectedNodes.ToArray<ISceneNode<Vector2>>();
