@@ -32,7 +32,7 @@ namespace CalreLor.Core
             // Both ends start as NaN so the first click is treated as the first point.
             _lineNode = new GeometryNode<Line>(
                 new Line(Vector2.NaN, Vector2.NaN),
-                Helper.CreateCurvePreviewMaterial());
+                Project.Helper.CreateCurvePreviewMaterial());
         }
 
         /// <summary>
