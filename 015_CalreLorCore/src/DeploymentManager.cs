@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using LorsaRa.Common;
+using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
 using LorsaRa.Data;
 using CalreLor.Core.com.talratixTools.ws;

@@ -422,7 +422,7 @@ namespace CalreLor.Core
         /// Side-by-side cabinets must match in height and depth. Stacked cabinets must match in
         /// width and depth. Sizes may differ by up to 0.001.
         /// </summary>
-        public static bool CanCombineCabinets(Product cabinet, Product secondCabinet, AutomaticNumbering.CabinetOrientation orientation)
+        public static bool CanCombineCabinets(Product cabinet, Product secondCabinet, CabinetOrientation orientation)
         {
             switch (orientation)
             {

@@ -3,7 +3,6 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Common.Colors;
 using LorsaRa.Common.Conditions;
 using LorsaRa.Common.Qualities;
-using LorsaRa.Common.Qualities.SI;
 using LorsaRa.Common.Text;
 using LorsaRa.Data;
 using LorsaRa.Math.LinearAlgebra;

@@ -1,7 +1,7 @@
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Data.Project;
-using LorsaRa.Products.Helper;
+using static LorsaRa.Products.Helper;
 using SM = LorsaRa.Common.PropertyDefinitions;
 using SP = LorsaRa.Data.Project.Project;
 using System.Collections.Generic;

@@ -284,7 +284,7 @@ namespace CalreLor.Core.TemperatureCalculations
       var mat = lastModedNode.Transformation;
 
       Vector3 offset;
-      if (cabinetOrientation == CabinetOrientation.ToSide)
+      if (cabinetOrientation == CabinetOrientation.Horizontal)
       {
         // Side by side: the centres are one half width of each apart in X1, and the other axes are
         // lined up with the previous node.

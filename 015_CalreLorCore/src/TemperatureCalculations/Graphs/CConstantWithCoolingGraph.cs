@@ -1,6 +1,5 @@
 using System;
 using LorsaRa.Common.Qualities;
-using LorsaRa.Common.Qualities.SI;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.Collections;
 using LorsaRa.Math;

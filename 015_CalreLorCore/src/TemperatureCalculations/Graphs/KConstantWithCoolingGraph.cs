@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using LorsaRa.Common.Qualities;
-using LorsaRa.Common.Qualities.SI;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.Collections;
 using LorsaRa.Math;
