@@ -18,6 +18,7 @@ using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
+using CalreLor.Core.Project;
 
 namespace CalreLor.Core
 {

@@ -27,6 +27,9 @@ namespace CalreLor.Core.Documents
 				})
 		{ }
 
+		// Export only: the factory offers no type to open.
+		protected override IDocument DoOpen(Stream fileStream, ref bool readOnly) => throw new System.NotSupportedException();
+
 		protected override void DoSave(IDocument document, Stream fileStream)
 		{
 			var project = document.Data as CalreLor.Core.Project.Project;

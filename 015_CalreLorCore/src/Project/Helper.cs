@@ -3,7 +3,6 @@ using LorsaRa.Common.Actions;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Colors;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.Values;
 using LorsaRa.Data;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;

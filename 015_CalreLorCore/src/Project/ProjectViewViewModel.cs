@@ -161,8 +161,8 @@ namespace CalreLor.Core.Project
         observer.Subscribe(_sceneEditor);
       }
     }
-    public abstract void Activate();
-    public abstract void Deactivate();
+    public virtual void Activate() { }
+    public virtual void Deactivate() { }
     public ProjectViewModel ProjectViewModel => _projectViewModel;
     public bool PanCamera
     {

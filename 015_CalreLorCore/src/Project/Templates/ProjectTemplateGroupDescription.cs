@@ -11,7 +11,7 @@ namespace CalreLor.Core.Project.Templates
 /// Groups templates by the ancestors of their group. Each grouping level maps to one level of the
 /// ancestry.
 /// </summary>
-public class ProjectTemplateGroupDescription : GroupDescription
+public class ProjectTemplateGroupDescription : System.ComponentModel.GroupDescription
 {
     #region Public Methods
 
