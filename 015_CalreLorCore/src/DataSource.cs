@@ -561,7 +561,7 @@ namespace CalreLor.Core
         /// Keeps the favourite set in step with each product's IsFavorited value and marks it dirty
         /// for StoreIsFavoritedDatabase. It reacts only to that property.
         /// </summary>
-        private void OnProductPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnProductPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             string propertyName = e.SinglePropertyName();
             if (propertyName == "IsFavorited")

@@ -278,7 +278,7 @@ namespace CalreLor.Core
 
         }
 
-        private void OnThicknessViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnThicknessViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Ignores other properties and the values set while a model is loaded.
             if (e.PropertyName != nameof(ThicknessViewModel.Model) || _skipPropertyChange) return;

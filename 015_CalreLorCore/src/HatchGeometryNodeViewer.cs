@@ -21,7 +21,7 @@ namespace CalreLor.Core
     /// Draws a shape's hatch fill as a polyline mesh of separate two-point segments, one pair of
     /// points per hatch line.
     /// </summary>
-    public class HatchGeometryNodeViewer : GeometryNodeViewer<Vector2>
+    public class HatchGeometryNodeViewer : LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.GeometryNodeViewer<Vector2>
     {
 
         /// <summary>

@@ -328,7 +328,7 @@ namespace CalreLor.Core.CabinetPropertiesWizard
         #endregion
 
 
-        private void OnCalculationDataPropertyChanged( object sender, PropertyChangedEventArgs e )
+        private void OnCalculationDataPropertyChanged( object sender, System.ComponentModel.PropertyChangedEventArgs e )
         {
             var propertyName = e.SinglePropertyName();
             if ( propertyName == nameof( CalculationData.MinAmbientTemperature ) )

@@ -177,7 +177,7 @@ namespace CalreLor.Core.Macros
 			_projectViewViewModel.ActiveFactory = macroRecorder;
 		}
 
-		private void OnContentSelectorPropertyChanged(object sender, PropertyChangedEventArgs e)
+		private void OnContentSelectorPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			MacroContentSelector contentSelector = sender as MacroContentSelector;
 

@@ -246,7 +246,7 @@ namespace CalreLor.Core.ProductCatalogs
         /// A change to IsFavorited reloads the whole list, so a product that is unfavorited drops
         /// out at once.
         /// </summary>
-        private void OnProductPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnProductPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.SinglePropertyName() == "IsFavorited")
             {

@@ -954,7 +954,7 @@ namespace CalreLor.Core.ProductCatalogs
         /// <summary>
         /// Forwards the text filter of the favorited catalog to the user catalog.
         /// </summary>
-        private void OnFavoritedProductCatalogPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnFavoritedProductCatalogPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             FavoritedProductCatalog favoritedProductCatalog = sender as FavoritedProductCatalog;
 
@@ -971,7 +971,7 @@ namespace CalreLor.Core.ProductCatalogs
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">Event arguments.</param>
-        private void OnSearchMenuPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnSearchMenuPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             string propertyName = e.SinglePropertyName();
             

@@ -99,7 +99,7 @@ namespace CalreLor.Core.ProductCatalogs
             }
         }
 
-        private void OnProductPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnProductPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Toggling a favourite reloads the list so the result reflects the new state.
             if (e.SinglePropertyName() == "IsFavorited")

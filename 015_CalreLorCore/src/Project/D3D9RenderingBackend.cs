@@ -101,7 +101,7 @@ namespace CalreLor.Core.Project
 		/// Draws a rectangle over a product's bounding box when the product has a non-zero power
 		/// loss or is flagged overheated. Cabinets and untagged nodes are skipped.
 		/// </summary>
-		public class OverHeatingViewer : GeometryNodeViewer<Vector2>
+		public class OverHeatingViewer : LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.GeometryNodeViewer<Vector2>
 		{
 			public override bool IsCompatible(ISceneNode<Vector2> sceneNode)
 			{
@@ -164,7 +164,7 @@ namespace CalreLor.Core.Project
 						this._product = null;
 					}
 				}
-				private void OnProductPropertyChanged(object sender, PropertyChangedEventArgs e)
+				private void OnProductPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 				{
 					var propertyName = LorsaRa.Common.Events.Helper.SinglePropertyName(e);
 					if (propertyName == Core.Helper.IsOverheatedProperty)

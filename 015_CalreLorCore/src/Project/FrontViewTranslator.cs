@@ -102,7 +102,7 @@ namespace CalreLor.Core.Project
 			}
 		}
 
-		protected override void OnEditorDataPropertyChanged(object sender, PropertyChangedEventArgs e)
+		protected override void OnEditorDataPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			base.OnEditorDataPropertyChanged(sender, e);
 

@@ -1082,7 +1082,7 @@ namespace CalreLor.Core.Project
         /// The base is called first, so listeners are notified even when no undo action is
         /// recorded.
         /// </summary>
-        protected override void DoOnPropertyChanged(PropertyChangedEventArgs e)
+        protected override void DoOnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.DoOnPropertyChanged(e);
 

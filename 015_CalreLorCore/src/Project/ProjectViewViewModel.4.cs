@@ -182,7 +182,7 @@ namespace CalreLor.Core.Project
       this.Model.ActionStack.BeginTransaction(actionName);
     }
 
-    private void OnTranslateTranslatorPropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void OnTranslateTranslatorPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       // Only the switch of IsEnabled to false ends the move; any other property change is ignored.
       if (!(((EventArgs) e).SinglePropertyName() == "IsEnabled") || ((ObserverBase<Vector2>) this._translator).IsEnabled)

@@ -129,7 +129,7 @@ namespace CalreLor.Core.Project {
       _observers.Add(_panTrackball);
     }
 
-    private void OnTrackballPropertyChanged(object sender, PropertyChangedEventArgs e) {
+    private void OnTrackballPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
       if (e.PropertyName != nameof(_trackball.IsEnabled)) return;
 
       // Enabling the normal trackball turns pan mode off; disabling it does nothing here, because
@@ -139,7 +139,7 @@ namespace CalreLor.Core.Project {
       _panTrackball.IsEnabled = false;
     }
 
-    private void OnPanTrackballPropertyChanged(object sender, PropertyChangedEventArgs e) {
+    private void OnPanTrackballPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
       if (e.PropertyName != nameof(_panTrackball.IsEnabled)) return;
 
 
@@ -234,7 +234,7 @@ namespace CalreLor.Core.Project {
       ProjectViewModel.SkipSelectedNodesChange = false;
     }
 
-    private void OnTranslatorPropertyChanged(object sender, PropertyChangedEventArgs e) {
+    private void OnTranslatorPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
       if (e.PropertyName != "IsEnabled")
         return;
 

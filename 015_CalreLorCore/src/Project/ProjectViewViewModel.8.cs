@@ -319,7 +319,7 @@ namespace CalreLor.Core.Project
       }
     }
 
-    private void OnProjectViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void OnProjectViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       // Panels are rebuilt only when this view becomes the current one.
       if (e.SinglePropertyName() == "CurrentView" && _projectViewModel.CurrentViewViewModel == this)

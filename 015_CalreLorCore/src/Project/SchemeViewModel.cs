@@ -1083,7 +1083,7 @@ namespace CalreLor.Core.Project
 		/// <summary>
 		///  Shows preview lines from the dragged load to the nearest wires.
 		/// </summary>
-		protected override void OnSceneEditorPropertyChanged(object sender, PropertyChangedEventArgs e)
+		protected override void OnSceneEditorPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			base.OnSceneEditorPropertyChanged(sender, e);
 			if (e.PropertyName != "CursorPositionOnViewport")
@@ -1423,7 +1423,7 @@ namespace CalreLor.Core.Project
 		/// </summary>
 		/// <param name="sender">Sender of the event.</param>
 		/// <param name="e">Arguments of the event.</param>
-		private void OnEditorPropertyChanged(object sender, PropertyChangedEventArgs e)
+		private void OnEditorPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == nameof(ISceneViewerHost<Vector2>.CursorPositionOnViewport))
 				UpdateConnectedLines();
