@@ -31,6 +31,11 @@ using LorsaRa.Data;
 using LibHelper = LorsaRa.Modelling.WPF.Helper;
 using SharpDX.Direct3D9;
 using SharpDX;
+using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
+using Vector3 = LorsaRa.Math.LinearAlgebra.Vector3;
+using IGeometry = LorsaRa.Math.LinearAlgebra.Geometry.IGeometry;
+using Ellipse = LorsaRa.Math.LinearAlgebra.Geometry.D2.Ellipse;
+using TriangleMesh = LorsaRa.Math.LinearAlgebra.Geometry.D2.TriangleMesh;
 
 namespace CalreLor.Core.Project
 {
