@@ -53,6 +53,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
 using Color = System.Windows.Media.Color;
+using Metadata = LorsaRa.Common.Metadata;
 using Data = LorsaRa.Data;
 using Qualities = LorsaRa.Common.Qualities;
 using D2 = LorsaRa.Math.LinearAlgebra.Geometry.D2;

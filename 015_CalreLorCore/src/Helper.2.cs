@@ -21,6 +21,7 @@ using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Products;
 using CalreLor.Core.Project;
 using CalreLor.Core.Report;
+using Metadata = LorsaRa.Common.Metadata;
 
 namespace CalreLor.Core
 {

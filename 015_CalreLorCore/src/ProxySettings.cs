@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using LorsaRa.Common;
+using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.XML;

@@ -20,7 +20,7 @@ namespace CalreLor.Core.AutomaticNumbering
         static PrefixItem()
         {
             // The new value is edited in place in the grid without first activating the cell.
-            Metadata.ShowEditorDirectly[NewValueProperty.Metadata] = true;
+            LorsaRa.UI.WPF.PropertyDefinitions.Metadata.ShowEditorDirectly[NewValueProperty.Metadata] = true;
         }
 
         /// <summary>

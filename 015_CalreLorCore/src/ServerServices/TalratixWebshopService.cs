@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using LorsaRa.Common;
+using LorsaRa.Common.Collections;
 
 namespace CalreLor.Core.ServerServices
 {
