@@ -18,6 +18,7 @@ using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
+using LorsaRa.Math.WPF;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Materials;

@@ -94,7 +94,7 @@ namespace CalreLor.Core
             LorsaRa.Common.XML.Helper.AddNotifyChangeListActivator<NodeLink>(reader.Activators);
             reader.Activators[typeof(NodeLink).FullName] = new NodeLink.Activator();
 
-            LorsaRa.Common.XML.Helper.AddEnumParser<AutomaticNumbering.CabinetOrientation>(reader.XmlParsers);
+            LorsaRa.Common.XML.Helper.AddEnumParser<CabinetOrientation>(reader.XmlParsers);
             LorsaRa.Common.XML.Helper.AddEnumParser<ComponentDeploymentDirection>(reader.XmlParsers);
             LorsaRa.Common.XML.Helper.AddEnumParser<CalculationData.MainFuseCurrent>(reader.XmlParsers);            
             LorsaRa.Common.XML.Helper.AddEnumParser<ConductorArrangement>(reader.XmlParsers);            
@@ -427,7 +427,7 @@ namespace CalreLor.Core
             switch (orientation)
             {
 
-                case AutomaticNumbering.CabinetOrientation.Horizontal:
+                case CabinetOrientation.Horizontal:
                     {
                         const double precision = 0.001;
 
@@ -449,7 +449,7 @@ namespace CalreLor.Core
                     }
                     break;
 
-                case AutomaticNumbering.CabinetOrientation.Vertical:
+                case CabinetOrientation.Vertical:
                     {
                         const double precision = 0.001;
 

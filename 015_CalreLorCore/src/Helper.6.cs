@@ -3,6 +3,7 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Common.Colors;
 using LorsaRa.Common.Conditions;
 using LorsaRa.Common.Qualities;
+using static LorsaRa.Common.Qualities.SI;
 using LorsaRa.Common.Text;
 using LorsaRa.Data;
 using LorsaRa.Math.LinearAlgebra;
@@ -104,9 +105,9 @@ namespace CalreLor.Core
             #region //PowerLoss
 
             // Stored in watts and shown with one decimal, for example 12.345 W displays as 12.3.
-            PowerLossProperty = DynamicProperty.Register(nameof(PowerLoss), default(double), true);
+            PowerLossProperty = DynamicProperty.Register("PowerLoss", default(double), true);
             SetNumberFormatF1(PowerLossProperty);
-            Metadata.Name.SetValue(PowerLossProperty.Metadata, new ResourceValue<string>(nameof(PowerLoss)));
+            Metadata.Name.SetValue(PowerLossProperty.Metadata, new ResourceValue<string>("PowerLoss"));
             Metadata.IsReadOnly[PowerLossProperty.Metadata] = true;
             Metadata.Quality[PowerLossProperty.Metadata] = Derived.Watt;
             Metadata.Group[PowerLossProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
@@ -116,9 +117,9 @@ namespace CalreLor.Core
 
             #region //IsFavorited
 
-            IsFavoritedProperty = DynamicProperty.Register(nameof(IsFavorited), false, true);
+            IsFavoritedProperty = DynamicProperty.Register("IsFavorited", false, true);
             Metadata.IsEnabled[IsFavoritedProperty.Metadata] = false;
-            Metadata.Name.SetValue(IsFavoritedProperty.Metadata, new ResourceValue<string>(nameof(IsFavorited)));
+            Metadata.Name.SetValue(IsFavoritedProperty.Metadata, new ResourceValue<string>("IsFavorited"));
             UiMetadata.PropertyTableColumnWidth.SetValue(IsFavoritedProperty.Metadata, new DataGridLength(25));
             UiMetadata.ShowEditorDirectly[IsFavoritedProperty.Metadata] = true;
 
@@ -126,9 +127,9 @@ namespace CalreLor.Core
 
             #region //Diameter
 
-            DiameterProperty = DynamicProperty.Register(nameof(Diameter), default(double), true);
+            DiameterProperty = DynamicProperty.Register("Diameter", default(double), true);
             SetNumberFormatF1(DiameterProperty);
-            Metadata.Name.SetValue(DiameterProperty.Metadata, new ResourceValue<string>(nameof(Diameter)));
+            Metadata.Name.SetValue(DiameterProperty.Metadata, new ResourceValue<string>("Diameter"));
             Metadata.Quality[DiameterProperty.Metadata] = Base.Meter;
             Metadata.Group[DiameterProperty.Metadata] = ResourceValue<string>.GetValue("Group_Dimensions");
 
@@ -136,9 +137,9 @@ namespace CalreLor.Core
 
             #region //CrossSection
 
-            CrossSectionProperty = DynamicProperty.Register(nameof(CrossSection), default(double), true);
+            CrossSectionProperty = DynamicProperty.Register("CrossSection", default(double), true);
             SetNumberFormatF1(CrossSectionProperty);
-            Metadata.Name.SetValue(CrossSectionProperty.Metadata, new ResourceValue<string>(nameof(CrossSection)));
+            Metadata.Name.SetValue(CrossSectionProperty.Metadata, new ResourceValue<string>("CrossSection"));
             Metadata.IsReadOnly[CrossSectionProperty.Metadata] = true;
             Metadata.Quality[CrossSectionProperty.Metadata] = Derived.SquareMeter;
             // Stored in square metres and shown in square millimetres, for example 2.5e-6 m²
@@ -152,9 +153,9 @@ namespace CalreLor.Core
 
             // Registered without a value rather than with 0, so an unset fuse current stays
             // distinct from 0 A.
-            MainFuseCurrentProperty = DynamicProperty.RegisterUnset<double>(nameof(MainFuseCurrent), false, true);
+            MainFuseCurrentProperty = DynamicProperty.RegisterUnset<double>("MainFuseCurrent", false, true);
             SetNumberFormatF0(MainFuseCurrentProperty);
-            Metadata.Name.SetValue(MainFuseCurrentProperty.Metadata, new ResourceValue<string>(nameof(MainFuseCurrent)));
+            Metadata.Name.SetValue(MainFuseCurrentProperty.Metadata, new ResourceValue<string>("MainFuseCurrent"));
             Metadata.Quality[MainFuseCurrentProperty.Metadata] = Base.Ampere;
             Metadata.Group[MainFuseCurrentProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
 
@@ -163,7 +164,7 @@ namespace CalreLor.Core
             #region //MaxAmbientTemperature
 
             // The value is in kelvin (the quality is set further down): 343.15 K is 70 °C.
-            MaxAmbientTemperatureProperty = DynamicProperty.Register(nameof(MaxAmbientTemperature), 343.15, true);
+            MaxAmbientTemperatureProperty = DynamicProperty.Register("MaxAmbientTemperature", 343.15, true);
             // The editor steps by 5 K.
             Metadata.StepChange[MaxAmbientTemperatureProperty.Metadata] = 5;
             Metadata.IsReadOnly[MaxAmbientTemperatureProperty.Metadata] = true;
@@ -176,7 +177,7 @@ namespace CalreLor.Core
             #region //MinAmbientTemperature
 
             // 273.15 K is 0 °C.
-            MinAmbientTemperatureProperty = DynamicProperty.Register(nameof(MinAmbientTemperature), 273.15, true);
+            MinAmbientTemperatureProperty = DynamicProperty.Register("MinAmbientTemperature", 273.15, true);
             Metadata.StepChange[MinAmbientTemperatureProperty.Metadata] = 5;
             Metadata.IsReadOnly[MinAmbientTemperatureProperty.Metadata] = true;
             SetNumberFormatF1(MinAmbientTemperatureProperty);
@@ -189,7 +190,7 @@ namespace CalreLor.Core
             #region //CoolingPowerForIP54
 
             // Stored in W/K, so this is cooling power per kelvin of temperature difference.
-            CoolingPowerForIP54Property = DynamicProperty.Register<double>(nameof(CoolingPowerForIP54), default(double), true);
+            CoolingPowerForIP54Property = DynamicProperty.Register<double>("CoolingPowerForIP54", default(double), true);
             Metadata.Group[CoolingPowerForIP54Property.Metadata] = ResourceValue<string>.GetValue("Group_Technical");
             Metadata.Name[CoolingPowerForIP54Property.Metadata] = ResourceValue<string>.GetValue("CoolingPowerForIP54");
             Metadata.Quality[CoolingPowerForIP54Property.Metadata] = Derived.WattPerKelvin;
@@ -200,7 +201,7 @@ namespace CalreLor.Core
 
             #region //CoolingPowerForIP55
 
-            CoolingPowerForIP55Property = DynamicProperty.Register<double>(nameof(CoolingPowerForIP55), default(double), true);
+            CoolingPowerForIP55Property = DynamicProperty.Register<double>("CoolingPowerForIP55", default(double), true);
             Metadata.Group[CoolingPowerForIP55Property.Metadata] = ResourceValue<string>.GetValue("Group_Technical");
             Metadata.Name[CoolingPowerForIP55Property.Metadata] = ResourceValue<string>.GetValue("CoolingPowerForIP55");
             Metadata.Quality[CoolingPowerForIP55Property.Metadata] = Derived.WattPerKelvin;
@@ -215,7 +216,7 @@ namespace CalreLor.Core
 
             #region //AirVolumeFlowIP54
 
-            AirVolumeFlowIP54Property = DynamicProperty.Register<double>(nameof(AirVolumeFlowIP54), default(double), true);
+            AirVolumeFlowIP54Property = DynamicProperty.Register<double>("AirVolumeFlowIP54", default(double), true);
             Metadata.Group[AirVolumeFlowIP54Property.Metadata] = ResourceValue<string>.GetValue("Group_Technical");
             Metadata.Quality[AirVolumeFlowIP54Property.Metadata] = Derived.CubicMeterPerSecond;
             // Stored in m³/s and shown in m³/h, for example 0.01 m³/s displays as 36 m³/h.
@@ -228,7 +229,7 @@ namespace CalreLor.Core
 
             #region //AirVolumeFlowIP55
 
-            AirVolumeFlowIP55Property = DynamicProperty.Register<double>(nameof(AirVolumeFlowIP55), default(double), true);
+            AirVolumeFlowIP55Property = DynamicProperty.Register<double>("AirVolumeFlowIP55", default(double), true);
             Metadata.Group[AirVolumeFlowIP55Property.Metadata] = ResourceValue<string>.GetValue("Group_Technical");
             Metadata.Quality[AirVolumeFlowIP55Property.Metadata] = Derived.CubicMeterPerSecond;
             Metadata.DisplayQuality[AirVolumeFlowIP55Property.Metadata] = Units.CubicMeterPerHour;
@@ -245,21 +246,21 @@ namespace CalreLor.Core
 
             // Only number format is set here; name, quality, group and read-only state are set in
             // the node tree section below.
-            CUWeightPerMeterProperty = DynamicProperty.Register(nameof(CUWeightPerMeter), default(double), true);
+            CUWeightPerMeterProperty = DynamicProperty.Register("CUWeightPerMeter", default(double), true);
             SetNumberFormatF1(CUWeightPerMeterProperty);
 
             #endregion
 
             #region //CUWeight
 
-            CUWeightProperty = DynamicProperty.Register(nameof(CUWeight), default(double), true);
+            CUWeightProperty = DynamicProperty.Register("CUWeight", default(double), true);
             SetNumberFormatF1(CUWeightProperty);
 
             #endregion
 
             #region //ALWeight
 
-            ALWeightProperty = DynamicProperty.Register(nameof(ALWeight), default(double), true);
+            ALWeightProperty = DynamicProperty.Register("ALWeight", default(double), true);
             SetNumberFormatF1(ALWeightProperty);
 
             #endregion
@@ -268,7 +269,7 @@ namespace CalreLor.Core
 
             #region //ElectricDescription
 
-            ElectricDescriptionProperty = DynamicProperty.Register<string>(nameof(ElectricDescription), null, true);
+            ElectricDescriptionProperty = DynamicProperty.Register<string>("ElectricDescription", null, true);
             // Disabled by default. The next two calls enable it only in the named contexts, the
             // wizard and the report.
             Metadata.IsEnabled[ElectricDescriptionProperty.Metadata] = false;
@@ -282,7 +283,7 @@ namespace CalreLor.Core
             #region //ProductionDate
 
             // Unset until a date is assigned, so no default date is ever shown.
-            ProductionDateProperty = DynamicProperty.RegisterUnset<DateTime>(nameof(ProductionDate), false, true);
+            ProductionDateProperty = DynamicProperty.RegisterUnset<DateTime>("ProductionDate", false, true);
             Metadata.Name[ProductionDateProperty.Metadata] = ResourceValue<string>.GetValue("Production");
             // Read-only only in the type label context; elsewhere it stays editable.
             Metadata.IsReadOnly.SetValue(ProductionDateProperty.Metadata, true, null, "TypeLabel");
@@ -292,7 +293,7 @@ namespace CalreLor.Core
 
             #region //CheckDate
 
-            CheckDateProperty = DynamicProperty.RegisterUnset<DateTime>(nameof(CheckDate), false, true);
+            CheckDateProperty = DynamicProperty.RegisterUnset<DateTime>("CheckDate", false, true);
             Metadata.Name[CheckDateProperty.Metadata] = ResourceValue<string>.GetValue("CheckDate");
             Metadata.Group[CheckDateProperty.Metadata] = ResourceValue<string>.GetValue("Group_General");
 
@@ -300,7 +301,7 @@ namespace CalreLor.Core
 
             #region //VoltageSystem
 
-            VoltageSystemProperty = DynamicProperty.Register<string>(nameof(VoltageSystem), null, true);
+            VoltageSystemProperty = DynamicProperty.Register<string>("VoltageSystem", null, true);
             Metadata.Name[VoltageSystemProperty.Metadata] = ResourceValue<string>.GetValue("VoltageSystem");
             Metadata.Group[VoltageSystemProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
 
@@ -308,7 +309,7 @@ namespace CalreLor.Core
 
             #region //PhaseCount
 
-            PhaseCountProperty = DynamicProperty.RegisterUnset<int>(nameof(PhaseCount), false, true);
+            PhaseCountProperty = DynamicProperty.RegisterUnset<int>("PhaseCount", false, true);
             Metadata.Name[PhaseCountProperty.Metadata] = ResourceValue<string>.GetValue("Phase");
             Metadata.Group[PhaseCountProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
 
@@ -316,7 +317,7 @@ namespace CalreLor.Core
 
             #region //ControlVoltageAC
 
-            ControlVoltageACProperty = DynamicProperty.RegisterUnset<double>(nameof(ControlVoltageAC), false, true);
+            ControlVoltageACProperty = DynamicProperty.RegisterUnset<double>("ControlVoltageAC", false, true);
             Metadata.Name[ControlVoltageACProperty.Metadata] = ResourceValue<string>.GetValue("ControlVoltageAC");
             Metadata.Quality[ControlVoltageACProperty.Metadata] = Derived.Volt;
             Metadata.Group[ControlVoltageACProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
@@ -326,7 +327,7 @@ namespace CalreLor.Core
 
             #region //ControlVoltageDC
 
-            ControlVoltageDCProperty = DynamicProperty.RegisterUnset<double>(nameof(ControlVoltageDC), false, true);
+            ControlVoltageDCProperty = DynamicProperty.RegisterUnset<double>("ControlVoltageDC", false, true);
             Metadata.Name[ControlVoltageDCProperty.Metadata] = ResourceValue<string>.GetValue("ControlVoltageDC");
             Metadata.Quality[ControlVoltageDCProperty.Metadata] = Derived.Volt;
             Metadata.Group[ControlVoltageDCProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
@@ -349,7 +350,7 @@ namespace CalreLor.Core
 
             #region //EMVNorm
 
-            EMVNormProperty = DynamicProperty.RegisterUnset<string>(nameof(EMVNorm), false, true);
+            EMVNormProperty = DynamicProperty.RegisterUnset<string>("EMVNorm", false, true);
             Metadata.IsReadOnly[EMVNormProperty.Metadata] = false;
             Metadata.IsReadOnlyValue[EMVNormProperty.Metadata] = true;
             Metadata.IsReadOnlyValueAccess[EMVNormProperty.Metadata] = false;
@@ -361,7 +362,7 @@ namespace CalreLor.Core
 
             #region //ProtectionClass
 
-            ProtectionClassProperty = DynamicProperty.RegisterUnset<string>(nameof(ProtectionClass), false, true);
+            ProtectionClassProperty = DynamicProperty.RegisterUnset<string>("ProtectionClass", false, true);
             Metadata.Name[ProtectionClassProperty.Metadata] = ResourceValue<string>.GetValue("ProtectionClass");
             Metadata.Group[ProtectionClassProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
 
@@ -438,7 +439,7 @@ namespace CalreLor.Core
             #endregion //UsedLength
 
             #region //ReducedPowerLoss
-            ReducedPowerLossProperty = DynamicProperty.Register(nameof(ReducedPowerLoss), default(double), true);
+            ReducedPowerLossProperty = DynamicProperty.Register("ReducedPowerLoss", default(double), true);
             Metadata.Name[ReducedPowerLossProperty.Metadata] = ResourceValue<string>.GetValue("ReducedPowerLoss");
             Metadata.NumberFormat[ReducedPowerLossProperty.Metadata] = "F1";
             // Disabled by default but enabled for reports on a later line.
@@ -451,13 +452,13 @@ namespace CalreLor.Core
 
             #region //IsOverheated
 
-            IsOverheatedProperty = DynamicProperty.Register(nameof(IsOverheated), false, true);
+            IsOverheatedProperty = DynamicProperty.Register("IsOverheated", false, true);
 
             #endregion //IsOverheated
 
             #region //OrderNumber
 
-            OrderNumberProperty = DynamicProperty.Register<string>(nameof(OrderNumber), null, true);
+            OrderNumberProperty = DynamicProperty.Register<string>("OrderNumber", null, true);
             Metadata.Name.SetValue(OrderNumberProperty.Metadata, new ResourceValue<string>("OrderNumber"));
             Metadata.Group[OrderNumberProperty.Metadata] = ResourceValue<string>.GetValue("Group_General");
 
@@ -465,7 +466,7 @@ namespace CalreLor.Core
 
             #region //DeliveryAddress
 
-            DeliveryAddressProperty = DynamicProperty.Register<Address>(nameof(DeliveryAddress), null, true);
+            DeliveryAddressProperty = DynamicProperty.Register<Address>("DeliveryAddress", null, true);
             Metadata.Name.SetValue(DeliveryAddressProperty.Metadata, new ResourceValue<string>("Address"));
             Metadata.Group[DeliveryAddressProperty.Metadata] = ResourceValue<string>.GetValue("DeliveryAddress");
 
@@ -473,7 +474,7 @@ namespace CalreLor.Core
 
             #region //DeliveryAddressContactPerson
 
-            DeliveryAddressContactPersonProperty = DynamicProperty.Register<Person>(nameof(DeliveryAddressContactPerson), null, true);
+            DeliveryAddressContactPersonProperty = DynamicProperty.Register<Person>("DeliveryAddressContactPerson", null, true);
             Metadata.Name.SetValue(DeliveryAddressContactPersonProperty.Metadata, new ResourceValue<string>("ContactPerson"));
             Metadata.Group[DeliveryAddressContactPersonProperty.Metadata] = ResourceValue<string>.GetValue("DeliveryAddress");
 
@@ -481,7 +482,7 @@ namespace CalreLor.Core
 
             #region //DeliveryAddressPhoneNumber
 
-            DeliveryAddressPhoneNumberProperty = DynamicProperty.Register<PhoneNumber>(nameof(DeliveryAddressPhoneNumber), null, true);
+            DeliveryAddressPhoneNumberProperty = DynamicProperty.Register<PhoneNumber>("DeliveryAddressPhoneNumber", null, true);
             Metadata.Name.SetValue(DeliveryAddressPhoneNumberProperty.Metadata, new ResourceValue<string>("PhoneNumber"));
             Metadata.Group[DeliveryAddressPhoneNumberProperty.Metadata] = ResourceValue<string>.GetValue("DeliveryAddress");
 
@@ -756,7 +757,7 @@ namespace CalreLor.Core
 
             // Name, quality and group for the temperatures are added here, after the properties
             // were registered earlier in this method. Their values are kelvin.
-            Metadata.Name.SetValue(MaxAmbientTemperatureProperty.Metadata, new ResourceValue<string>(nameof(MaxAmbientTemperature)));
+            Metadata.Name.SetValue(MaxAmbientTemperatureProperty.Metadata, new ResourceValue<string>("MaxAmbientTemperature"));
             Metadata.Quality[MaxAmbientTemperatureProperty.Metadata] = Base.Kelvin;
             Metadata.Group[MaxAmbientTemperatureProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
 
@@ -764,7 +765,7 @@ namespace CalreLor.Core
 
             #region //MinAmbientTemperatureProperty
 
-            Metadata.Name.SetValue(MinAmbientTemperatureProperty.Metadata, new ResourceValue<string>(nameof(MinAmbientTemperature)));
+            Metadata.Name.SetValue(MinAmbientTemperatureProperty.Metadata, new ResourceValue<string>("MinAmbientTemperature"));
             Metadata.Quality[MinAmbientTemperatureProperty.Metadata] = Base.Kelvin;
             Metadata.Group[MinAmbientTemperatureProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
 
@@ -849,7 +850,7 @@ namespace CalreLor.Core
 
             #region //SaveReminderDelay
 
-            SaveReminderDelayProperty = DynamicProperty.Register(nameof(SaveReminderDelay), default(int), true);
+            SaveReminderDelayProperty = DynamicProperty.Register("SaveReminderDelay", default(int), true);
             Metadata.Group[SaveReminderDelayProperty.Metadata] = ResourceValue<string>.GetValue("Group_General");
             Metadata.Name[SaveReminderDelayProperty.Metadata] = ResourceValue<string>.GetValue("SaveReminderDelay");
 
@@ -901,13 +902,13 @@ namespace CalreLor.Core
 
             #region //PhaseWireTag
 
-            PhaseWireTagProperty = DynamicProperty.Register<string>(nameof(PhaseWireTag), default(string), true);
+            PhaseWireTagProperty = DynamicProperty.Register<string>("PhaseWireTag", default(string), true);
             Metadata.IsEnabled[PhaseWireTagProperty.Metadata] = false;
             #endregion //PhaseWireTag
 
             #region //PoleCount
 
-            PoleCountProperty = DynamicProperty.Register<string>(nameof(PoleCount), null, true);
+            PoleCountProperty = DynamicProperty.Register<string>("PoleCount", null, true);
             Metadata.Name.SetValue(PoleCountProperty.Metadata, new ResourceValue<string>("PoleCount"));
             Metadata.Group.SetValue(PoleCountProperty.Metadata, technicalGroupName);
 
@@ -916,7 +917,7 @@ namespace CalreLor.Core
 
             #region CabinetAvailablePositions
 
-            CabinetAvailablePositionsProperty = DynamicProperty.Register<Int32>(nameof(CabinetAvailablePositions), 0, true);
+            CabinetAvailablePositionsProperty = DynamicProperty.Register<Int32>("CabinetAvailablePositions", 0, true);
             Metadata.IsEnabled[CabinetAvailablePositionsProperty.Metadata] = false;
 
             #endregion //CabinetAvailablePositions
@@ -926,7 +927,7 @@ namespace CalreLor.Core
 
             // Starts at the zero vector. It is not serialized and is copied by reference on clone,
             // so it holds runtime state only.
-            OldCabinetCornerProperty = DynamicProperty.Register<Vector2>(nameof(OldCabinetCorner), Vector2.Zero, true);
+            OldCabinetCornerProperty = DynamicProperty.Register<Vector2>("OldCabinetCorner", Vector2.Zero, true);
             OldCabinetCornerProperty.SerializeValue = false;
             OldCabinetCornerProperty.CloneBehavior = DynamicProperty.CloneBehaviorModes.CopyReference;
 

@@ -110,7 +110,7 @@ namespace CalreLor.Core.ProductCatalogs
         #endregion IWeakEventListener
         public virtual void InitDataSource()
         {
-            DataSource = CalreLor.Core.ProductCatalogs.DataSource.Instance;
+            DataSource = CalreLor.Core.DataSource.Instance;
         }
 
         protected virtual void FillItemsProperties(IList<IProperty> itemsProperties)

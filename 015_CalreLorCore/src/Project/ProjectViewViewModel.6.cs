@@ -18,6 +18,7 @@ using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Modelling.Scene.Viewers;
+using LorsaRa.Products.Layouting.Data.D2;
 using CalreLor.Core;
 using CalreLor.Core.Project;
 using System;
