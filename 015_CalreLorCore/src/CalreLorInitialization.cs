@@ -585,7 +585,7 @@ namespace CalreLor.Core
       // metadata exists before InitProperties and the number formats configure it. If any member
       // is still null afterwards, InvalidOperationException stops the startup.
       if (Helper.MaxAmbientTemperatureProperty == null
-          || Project.Helper.ManipulationNodeTemplate == null
+          || Core.Helper.ManipulationNodeTemplate == null
           || Product.DoNotCloneSpecificationProperty == null
           || Data.Item.IdProperty == null
           || ItemWithNameDescription.NameProperty == null

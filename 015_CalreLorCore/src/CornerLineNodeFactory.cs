@@ -422,7 +422,7 @@ namespace CalreLor.Core
         private void AddSegmentCutPreview(Vector2 point, Vector2[] directions, Vector2 lineStart, Vector2 lineEnd, ITransformation<Vector2, double>? lineTransformation)
         {
             RemoveCutPreviewNode();
-            var curveMaterial = new CurveMaterial<Vector2>(3, new ColorBrush(Colors.Red), null, Project.Helper.MeshParameters2D);
+            var curveMaterial = new CurveMaterial<Vector2>(3, new ColorBrush(Colors.Red), null, Core.Helper.MeshParameters2D);
             
             // cut connected line
             if (CutLineStart(lineStart, lineEnd, directions, point))
@@ -487,7 +487,7 @@ namespace CalreLor.Core
                 // The current cursor node is saved so it can be put back when the tool is
                 // disabled.
                 _tmpCursorNode = Observable!.CursorNode;
-                var previewMaterial = Project.Helper.CreateCurvePreviewMaterial();
+                var previewMaterial = Core.Helper.CreateCurvePreviewMaterial();
                 _connectionPreviewNode = new GeometryNode<D2Polyline>(new D2Polyline(), previewMaterial);
                 Observable!.SceneManager.Root.Children.Add(_connectionPreviewNode);
                 SetCursorNode();
@@ -591,7 +591,7 @@ namespace CalreLor.Core
                     throw new InvalidOperationException($"Unknown corner type: {Corner}");
             }
 
-            var curveMaterial = new CurveMaterial<Vector2>(2, new ColorBrush(Colors.Red), null, Project.Helper.MeshParameters2D);
+            var curveMaterial = new CurveMaterial<Vector2>(2, new ColorBrush(Colors.Red), null, Core.Helper.MeshParameters2D);
             Observable.CursorNode = new PolylineMesh(cornerLinesPoints, new[] {new IndexPolyline(0, 1, 2)}).Node2D(curveMaterial);
         }
 

@@ -443,7 +443,7 @@ namespace CalreLor.Core
 								// a fresh one before their properties are applied.
 								if (!(m.Material is SurfaceMaterial<Vector2>))
 								{
-									m.Material = Project.Helper.CreateSurfaceMaterial(null);
+									m.Material = Core.Helper.CreateSurfaceMaterial(null);
 								}
 							}
 						}
@@ -506,7 +506,7 @@ namespace CalreLor.Core
 				{
 					// All shapes without a material get the same newly created curve material.
 					if (curveMaterial == null)
-						curveMaterial = Project.Helper.CreateCurveMaterial(this.WireColor, ThicknessViewModel.Model, DashStyle);
+						curveMaterial = Core.Helper.CreateCurveMaterial(this.WireColor, ThicknessViewModel.Model, DashStyle);
 					node.Material = curveMaterial;
 				}
 				else if (node.Material is CurveMaterial<Vector2>)
@@ -535,7 +535,7 @@ namespace CalreLor.Core
 							newCurveMaterial = surfaceMaterial.Wire.CloneWithChange(this.DashStyle, this.ThicknessViewModel.Model, wireBrush);
 							else
 							{
-                                newCurveMaterial = new CurveMaterial<Vector2>(this.ThicknessViewModel.Model, wireBrush, this.DashStyle, Project.Helper.MeshParameters2D);
+                                newCurveMaterial = new CurveMaterial<Vector2>(this.ThicknessViewModel.Model, wireBrush, this.DashStyle, Core.Helper.MeshParameters2D);
                             }
 							// FillMode.None makes the surface border-only; every other mode,
 							// including Border, sets it to Fill.

@@ -235,7 +235,7 @@ namespace CalreLor.Core
                             // Dimensions with no material all receive one newly created material.
                             if(customMaterial == null)
                             {
-                                customMaterial = Project.Helper.CreateSurfaceMaterial(Color);
+                                customMaterial = Core.Helper.CreateSurfaceMaterial(Color);
                             }
                             model.Material = customMaterial;
                         }
@@ -247,7 +247,7 @@ namespace CalreLor.Core
                             if(model.Material.Wire == null)
                             {
                                 // A missing wire is created with this colour and thickness 1.
-                                curveMaterial = Project.Helper.CreateCurveMaterial(Color, 1, null, 1);
+                                curveMaterial = Core.Helper.CreateCurveMaterial(Color, 1, null, 1);
                             }
                             else
                             {
@@ -294,7 +294,7 @@ namespace CalreLor.Core
                         // Dimensions without a wire all receive one newly created material.
                         if (customMaterial == null)
                         {
-                            customMaterial = Project.Helper.CreateSurfaceMaterial(null);
+                            customMaterial = Core.Helper.CreateSurfaceMaterial(null);
                         }
                         model.Material = customMaterial;
                     }

@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LorsaRa.Common;
-using Helper = CalreLor.Core.Project.Helper;
+using Helper = CalreLor.Core.Helper;
 
 namespace CalreLor.Core
 {
@@ -32,7 +32,7 @@ namespace CalreLor.Core
             // Both ends start as NaN so the first click is treated as the first point.
             _lineNode = new GeometryNode<Line>(
                 new Line(Vector2.NaN, Vector2.NaN),
-                Project.Helper.CreateCurvePreviewMaterial());
+                Core.Helper.CreateCurvePreviewMaterial());
         }
 
         /// <summary>

@@ -247,7 +247,7 @@ namespace CalreLor.Core
       // The factor passed to the reader is MeterToWPFPoint times 10.
       double num = LorsaRa.Common.Helper.MeterToWPFPoint * 10.0;
 
-      var result = LorsaRa.Modelling.IO.Dxf.Read(new LorsaRa.Modelling.IO.Dxf.InputData(fileName, CalreLor.Core.Project.Helper.MeshParameters3D, 0.001, num, true, false, true, false, true));
+      var result = LorsaRa.Modelling.IO.Dxf.Read(new LorsaRa.Modelling.IO.Dxf.InputData(fileName, CalreLor.Core.Helper.MeshParameters3D, 0.001, num, true, false, true, false, true));
 
       // A failed read gives an empty array, so callers can always iterate the result.
       if (result == null)
@@ -281,7 +281,7 @@ namespace CalreLor.Core
             {
               // Disabled source nodes are skipped. Groups each become their own appearance, and
               // loose nodes are gathered into one extra group.
-              ISceneNode<Vector2> node2 = CalreLor.Core.Project.Helper.ConvertTo2D(sceneNode, color);
+              ISceneNode<Vector2> node2 = CalreLor.Core.Helper.ConvertTo2D(sceneNode, color);
               if (!node2.IsNull())
               {
                 if (node2 is GroupNode)
@@ -444,7 +444,7 @@ namespace CalreLor.Core
       List<ISceneNode<Vector2>> list = new List<ISceneNode<Vector2>>(sceneNodes.Length);
       for (int i = 0; i < sceneNodes.Length; i++)
       {
-        ISceneNode<Vector2> sceneNode = CalreLor.Core.Project.Helper.ConvertTo2D(sceneNodes[i], color);
+        ISceneNode<Vector2> sceneNode = CalreLor.Core.Helper.ConvertTo2D(sceneNodes[i], color);
         if (!sceneNode.IsNull())
         {
           list.Add(sceneNode);

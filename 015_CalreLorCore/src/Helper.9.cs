@@ -141,7 +141,7 @@ namespace CalreLor.Core
                 container = null;
                 return false;
             }
-            var tag = Project.Helper.ProjectViewToFileProvider(projectView);
+            var tag = Core.Helper.ProjectViewToFileProvider(projectView);
             product = product.Container;
             while (product != null)
             {
@@ -306,7 +306,7 @@ namespace CalreLor.Core
                     using (_project.ActionStack.ResumeTransaction(_transaction))
                     {
                         Helper.ConvertAppearance(_project, _transaction, _product, _appearance, false, false, _color);
-                        Project.Helper.SetsProductAndContentPlaceholders(_product);
+                        Core.Helper.SetsProductAndContentPlaceholders(_product);
                     }
                 }
                 // References are dropped even on failure, so a second call after this one would

@@ -132,9 +132,9 @@ namespace CalreLor.Core
         public static DynamicProperty TmpThreeLineSchemeSceneProperty;
         public static DynamicProperty TmpFrontViewSceneProperty;
         public static DynamicProperty BackupFileNameProperty;
-        public static DynamicProperty PositionsTableProductTypesProperty;
-        public static DynamicProperty PositionsTableProductOrderProperty;
-        public static DynamicProperty FrontViewOrientationProperty;
+        public static DynamicProperty PositionsTableProductTypesProperty = DynamicProperty.Register<ProductType[]>("PositionsTableProductTypes", null, true);
+        public static DynamicProperty PositionsTableProductOrderProperty = DynamicProperty.Register("PositionsTableProductOrder", Report.PositionTableOrder.Alphabetical, true);
+        public static DynamicProperty FrontViewOrientationProperty = DynamicProperty.Register("FrontViewOrientation", LorsaRa.Common.Reports.PageOrientation.Portrait, true);
         public static DynamicProperty PhaseWireTagProperty;
 
         /// <summary>

@@ -92,9 +92,9 @@ namespace CalreLor.Core
     PageBorderNode(IColor textColor)
     {
       _textColor = textColor;
-      _textMaterial = Core.Project.Helper.CreatePageBorderTextMaterial(_textColor);
-      _textMaterial2 = Core.Project.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, _textColor);
-      _textMaterial3 = Core.Project.Helper.CreatePageBorderSmallTextMaterial(_textColor);
+      _textMaterial = Core.Helper.CreatePageBorderTextMaterial(_textColor);
+      _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, _textColor);
+      _textMaterial3 = Core.Helper.CreatePageBorderSmallTextMaterial(_textColor);
     }
 
     /// <summary>
@@ -117,15 +117,15 @@ namespace CalreLor.Core
 
       if (!reportOnly)
       {
-        _textMaterial = Core.Project.Helper.CreatePageBorderTextMaterial(_textColor);
-        _textMaterial2 = Core.Project.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, _textColor);
-        _textMaterial3 = Core.Project.Helper.CreatePageBorderSmallTextMaterial(_textColor);
+        _textMaterial = Core.Helper.CreatePageBorderTextMaterial(_textColor);
+        _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, _textColor);
+        _textMaterial3 = Core.Helper.CreatePageBorderSmallTextMaterial(_textColor);
       }
       else
       {
-        _textMaterial = Core.Project.Helper.CreatePageBorderTextMaterial(Colors.Black);
-        _textMaterial2 = Core.Project.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, Colors.Black);
-        _textMaterial3 = Core.Project.Helper.CreatePageBorderSmallTextMaterial(Colors.Black);
+        _textMaterial = Core.Helper.CreatePageBorderTextMaterial(Colors.Black);
+        _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, Colors.Black);
+        _textMaterial3 = Core.Helper.CreatePageBorderSmallTextMaterial(Colors.Black);
       }
 
       // Runs before RegisterProjectChanges, so the first build cannot be re-entered through
@@ -687,9 +687,9 @@ namespace CalreLor.Core
       }
       else if (propertyName == nameof(TextColor))
       {
-        _textMaterial = Core.Project.Helper.CreatePageBorderTextMaterial(_textColor);
-        _textMaterial2 = Core.Project.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, _textColor);
-        _textMaterial3 = Core.Project.Helper.CreatePageBorderSmallTextMaterial(_textColor);
+        _textMaterial = Core.Helper.CreatePageBorderTextMaterial(_textColor);
+        _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, _textColor);
+        _textMaterial3 = Core.Helper.CreatePageBorderSmallTextMaterial(_textColor);
         RegenerateContent();
       }
       else if (propertyName == "Parent")
@@ -1067,7 +1067,7 @@ namespace CalreLor.Core
       {
         logoSize.Width = logoSize.Height * logoRatio;
       }
-      var material = new SurfaceMaterial<Vector2>(new ImageSourceBrush(logo, 1, true), Core.Project.Helper.MeshParameters2DWithTextureCoordinates);
+      var material = new SurfaceMaterial<Vector2>(new ImageSourceBrush(logo, 1, true), Core.Helper.MeshParameters2DWithTextureCoordinates);
       var logoTextNode = new Rectangle(logoSize, OriginLocation.Center).Node2D(material);
       logoTextNode.Tag = SupplierLogoNodeTag;
       logoTextNode.Transform(MatrixD2.Translation(textXOffset, textYOffset));

@@ -86,7 +86,7 @@ namespace CalreLor.Core
 
     public static LorsaRa.Modelling.Scene.Nodes.D2.TextNode CreateMemoNode(Product product, string memo, Vector2 position)
     {
-      TextMaterial<Vector2> material = Project.Helper.CreateTextMaterial(10.0, "Arial", RelativePositions.Center, FontStyles.Normal,
+      TextMaterial<Vector2> material = Core.Helper.CreateTextMaterial(10.0, "Arial", RelativePositions.Center, FontStyles.Normal,
                                                                             FontWeights.Normal, LorsaRa.Common.Alignment.LeftBaseline, null);
       LorsaRa.Modelling.Scene.Nodes.D2.TextNode node = new LorsaRa.Modelling.Scene.Nodes.D2.TextNode(memo, material);
       node.Transform(MatrixD2.Translation(position));

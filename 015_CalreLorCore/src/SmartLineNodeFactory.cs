@@ -178,7 +178,7 @@ namespace CalreLor.Core
 					{
 						PolylineNode2D geometryNode =
 							ConnectionPreviewNode.Geometry.CloneOrDefault()
-							                     .Node2D(Project.Helper.CreateCurveMaterial());
+							                     .Node2D(Core.Helper.CreateCurveMaterial());
 
 						EditedNode = geometryNode;
 
@@ -241,7 +241,7 @@ namespace CalreLor.Core
 			{
 				// A new preview node is added to the scene root for each enable and removed on
 				// disable.
-				var material = Project.Helper.CreateCurvePreviewMaterial();
+				var material = Core.Helper.CreateCurvePreviewMaterial();
 				_connectionPreviewNode = new PolylineNode2D(new Polyline(), material);
 				Observable.SceneManager.Root.Children.Add(_connectionPreviewNode);
 			}

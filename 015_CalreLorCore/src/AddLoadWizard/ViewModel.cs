@@ -58,7 +58,7 @@ namespace CalreLor.Core.AddLoadWizard
         {
             // All sizes scale from the scheme grid step, so the symbol stays aligned to the grid
             // when that setting changes.
-            double schemeGridStep = ApplicationSettings.Instance.GetValue<double>(Project.Helper.SchemeGridStepProperty);
+            double schemeGridStep = ApplicationSettings.Instance.GetValue<double>(Core.Helper.SchemeGridStepProperty);
             double lineSize = schemeGridStep * 2;
             GroupNode node = new GroupNode();
 
@@ -73,12 +73,12 @@ namespace CalreLor.Core.AddLoadWizard
                     break;
                 case PoleCount.OneN:
                     AddLine(node, null, lineSize, 0, triangleSize);
-                    AddLine(node, Project.Helper.CreateCurveDashedMaterial(textColor), lineSize, 0 + schemeGridStep, triangleSize);
+                    AddLine(node, Core.Helper.CreateCurveDashedMaterial(textColor), lineSize, 0 + schemeGridStep, triangleSize);
                     break;
                 case PoleCount.OneNPE:
                     AddLine(node, null, lineSize, 0, triangleSize);
-                    AddLine(node, Project.Helper.CreateCurveDashedMaterial(textColor), lineSize, 0 + schemeGridStep, triangleSize);
-                    AddLine(node, Project.Helper.CreateCurveDashedDotMaterial(textColor), lineSize, 0 + schemeGridStep * 2, triangleSize);
+                    AddLine(node, Core.Helper.CreateCurveDashedMaterial(textColor), lineSize, 0 + schemeGridStep, triangleSize);
+                    AddLine(node, Core.Helper.CreateCurveDashedDotMaterial(textColor), lineSize, 0 + schemeGridStep * 2, triangleSize);
                     break;
                 case PoleCount.Two:
                     AddLine(node, null, lineSize, 0, triangleSize);
@@ -95,7 +95,7 @@ namespace CalreLor.Core.AddLoadWizard
                     AddLine(node, null, lineSize, 0 + schemeGridStep * 2, triangleSize);
                     // The neutral sits at the fourth position, three grid steps to the right of
                     // the first phase.
-                    AddLine(node, Project.Helper.CreateCurveDashedMaterial(textColor), lineSize, 0 + schemeGridStep * 3, triangleSize);
+                    AddLine(node, Core.Helper.CreateCurveDashedMaterial(textColor), lineSize, 0 + schemeGridStep * 3, triangleSize);
                     break;
                 case PoleCount.ThreePEN:
                     AddLine(node, null, lineSize, 0, triangleSize);
@@ -103,21 +103,21 @@ namespace CalreLor.Core.AddLoadWizard
                     AddLine(node, null, lineSize, 0 + schemeGridStep * 2, triangleSize);
                     // PEN is drawn with the dash-dot material, like PE, at the position N would
                     // otherwise take.
-                    AddLine(node, Project.Helper.CreateCurveDashedDotMaterial(textColor), lineSize, 0 + schemeGridStep * 3, triangleSize);
+                    AddLine(node, Core.Helper.CreateCurveDashedDotMaterial(textColor), lineSize, 0 + schemeGridStep * 3, triangleSize);
                     break;
                 case PoleCount.ThreeNPE:
                     AddLine(node, null, lineSize, 0, triangleSize);
                     AddLine(node, null, lineSize, 0 + schemeGridStep, triangleSize);
                     AddLine(node, null, lineSize, 0 + schemeGridStep * 2, triangleSize);
-                    AddLine(node, Project.Helper.CreateCurveDashedMaterial(textColor), lineSize, 0 + schemeGridStep * 3, triangleSize);
-                    AddLine(node, Project.Helper.CreateCurveDashedDotMaterial(textColor), lineSize, 0 + schemeGridStep * 4, triangleSize);
+                    AddLine(node, Core.Helper.CreateCurveDashedMaterial(textColor), lineSize, 0 + schemeGridStep * 3, triangleSize);
+                    AddLine(node, Core.Helper.CreateCurveDashedDotMaterial(textColor), lineSize, 0 + schemeGridStep * 4, triangleSize);
                     break;
             }
 
             // Null or empty text adds no label, so the bounding box covers only the conductors.
             if (!string.IsNullOrEmpty(text))
             {
-                TextMaterial<Vector2> textMaterial = Project.Helper.CreateTextMaterial(10, "Arial", RelativePositions.TopLeft, FontStyles.Normal, FontWeights.Normal,
+                TextMaterial<Vector2> textMaterial = Core.Helper.CreateTextMaterial(10, "Arial", RelativePositions.TopLeft, FontStyles.Normal, FontWeights.Normal,
                     Alignment.Center, textColor);
 
                 TextNode textNode = new TextNode(text, textMaterial);

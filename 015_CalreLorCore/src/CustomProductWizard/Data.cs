@@ -332,12 +332,12 @@ namespace CalreLor.Core.CustomProductWizard
             height = 0.005;
 
          List<ISceneNode<Vector2>> sceneNodes = new List<ISceneNode<Vector2>>();
-         sceneNodes.Add(LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(width, height, OriginLocation.Default), Project.Helper.CreateSurfaceMaterial()));
+         sceneNodes.Add(LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(width, height, OriginLocation.Default), Core.Helper.CreateSurfaceMaterial()));
 
          string posPrefix = product.Value(Helper.PositionPrefixProperty);
          if(!string.IsNullOrEmpty(posPrefix))
          {
-            var posPrefixMaterial = Project.Helper.CreateTextMaterial(11, "Arial", RelativePositions.RightTop);
+            var posPrefixMaterial = Core.Helper.CreateTextMaterial(11, "Arial", RelativePositions.RightTop);
             // The text is the prefix with a leading dash, e.g. "K" becomes "-K". It is rotated a
             // quarter turn and placed 0.001 above the top edge.
             TextNode posPrefixNode = new TextNode("-" + posPrefix, posPrefixMaterial);
@@ -581,7 +581,7 @@ namespace CalreLor.Core.CustomProductWizard
       private static ISceneNode<Vector2>[] GetSceneNodeAppearancesAndSetFileName(Product product, ProjectView projectView)
       {
          List<ISceneNode<Vector2>> result = new List<ISceneNode<Vector2>>();
-         string fileProvider = Project.Helper.ProjectViewToFileProvider(projectView);
+         string fileProvider = Core.Helper.ProjectViewToFileProvider(projectView);
 
          for(int i = 0; i < product.Appearances.Count; i++)
          {

@@ -17,7 +17,7 @@ using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.WPF;
 using LorsaRa.UI.WPF.Reports;
 
-using Helper = CalreLor.Core.Project.Helper;
+using Helper = CalreLor.Core.Helper;
 using Company = LorsaRa.Data.Company;
 
 namespace CalreLor.Core.Documents

@@ -7,7 +7,7 @@ using LorsaRa.Common.Documents;
 using LorsaRa.Products;
 using static LorsaRa.Common.Collections.Helper;
 
-using Helper = CalreLor.Core.Project.Helper;
+using Helper = CalreLor.Core.Helper;
 
 namespace CalreLor.Core.Documents
 {

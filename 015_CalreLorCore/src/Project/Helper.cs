@@ -18,6 +18,7 @@ using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Physics;
 using LorsaRa.Products;
 using LorsaRa.UI;
+using CalreLor.Core.Project;
 using CalreLor.Core.TemperatureCalculations;
 using System;
 using System.Collections.Generic;
@@ -42,9 +43,9 @@ using SimpleMesher3D = LorsaRa.Math.LinearAlgebra.Geometry.D3.SimpleMesher;
 using VECTOR2 = LorsaRa.Math.LinearAlgebra.Vector2;
 using VECTOR3 = LorsaRa.Math.LinearAlgebra.Vector3;
 
-namespace CalreLor.Core.Project
+namespace CalreLor.Core
 {
-    public static class Helper
+    public static partial class Helper
     {
         #region Static members
 
@@ -53,17 +54,17 @@ namespace CalreLor.Core.Project
         /// <summary>
         /// Surface mesh parameters of 2D content.
         /// </summary>
-        public static readonly SurfaceMeshParameters<VECTOR2> MeshParameters2D;
+        public static SurfaceMeshParameters<VECTOR2> MeshParameters2D;
 
         /// <summary>
         /// Surface mesh parameters of 2D content with texture coordinates.
         /// </summary>
-        public static readonly SurfaceMeshParameters<VECTOR2> MeshParameters2DWithTextureCoordinates;
+        public static SurfaceMeshParameters<VECTOR2> MeshParameters2DWithTextureCoordinates;
 
         /// <summary>
         /// Surface mesh parameters of 3D content.
         /// </summary>
-        public static readonly SurfaceMeshParameters<VECTOR3> MeshParameters3D;
+        public static SurfaceMeshParameters<VECTOR3> MeshParameters3D;
 
         #endregion
 
@@ -73,7 +74,7 @@ namespace CalreLor.Core.Project
         /// </summary>
         public static readonly MeshOptimizationParameters OptimizationParameters = new MeshOptimizationParameters(true, true, new LorsaRa.Math.Geometry.Tolerances(1e-6, AngleHelper.DegreeToRadian(1d), 0d));
 
-        public static readonly SceneViewMode<VECTOR3> DxfExportViewMode;
+        public static SceneViewMode<VECTOR3> DxfExportViewMode;
 
         /// <summary>
         /// Static field initializers run before the static constructor body, so this template must
@@ -88,7 +89,9 @@ namespace CalreLor.Core.Project
 
         #region Static initializer
 
-        static Helper()
+        private static readonly bool MeshParametersSet = SetMeshParameters();
+
+        private static bool SetMeshParameters()
         {
             // Curved elements are split into a fixed 50 segments. The last argument is 100 for 3D
             // content and 25 for plain 2D content.
@@ -109,6 +112,7 @@ namespace CalreLor.Core.Project
             CurveMaterial<VECTOR3> dxfWire = new CurveMaterial<VECTOR3>(1d, new ColorBrush(Colors.White), null, MeshParameters3D);
             DxfExportViewMode = new SceneViewMode<VECTOR3>(new SurfaceMaterial<VECTOR3>(SurfaceModes.FillAndWire, null, MeshParameters3D, dxfWire),
                 new TextMaterial<VECTOR3>("Arial", 22d, Colors.White));
+            return true;
         }
 
         #endregion
@@ -281,7 +285,7 @@ namespace CalreLor.Core.Project
         /// <summary>
         /// Component handling: Transforms and inserts the component at the index into project.
         /// </summary>
-        public static void AddComponent(Project project, Transaction transaction, Product container, Product component, int index)
+        public static void AddComponent(Project.Project project, Transaction transaction, Product container, Product component, int index)
         {
             ValidationHelper.ValidateNonNullArgument(project, "project");
             ValidationHelper.ValidateNonNullArgument(container, "container");
@@ -359,7 +363,7 @@ namespace CalreLor.Core.Project
 
         #region Helper methods
 
-        public static string ProjectViewToFileProvider(ProjectView projectView)
+        public static string ProjectViewToFileProvider(this ProjectView projectView)
         {
             switch (projectView)
             {

@@ -252,7 +252,7 @@ namespace CalreLor.Core.SchemeDrafting
 			}
 			Vector2 v1 = firstContactPosition + new Vector2(gridStep * contactIndex, 0);
 			var v2 = new Vector2(v1.X1, lpenWiresOffset.X2);
-			return LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(v1, v2), Project.Helper.CreateCurveMaterial());
+			return LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(v1, v2), Core.Helper.CreateCurveMaterial());
 		}
 		public static GeometryNode<Polyline> CreateSideWireConnection(Vector2 mcbFirstPolePosition, Vector2 rccbFirstPolePosition, 
 			string phase, int contactIndex, double gridStep, SchemeViewModel schemeViewModel, bool preferVerticalDirection)
@@ -414,7 +414,7 @@ namespace CalreLor.Core.SchemeDrafting
 					{
 						bestPoints.Insert(0, v1);
 					}
-					return LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Polyline(new NotifyChangeList<Vector2>(bestPoints, false)), Project.Helper.CreateCurveMaterial());
+					return LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Polyline(new NotifyChangeList<Vector2>(bestPoints, false)), Core.Helper.CreateCurveMaterial());
 				}
 			}
 			else
@@ -447,7 +447,7 @@ namespace CalreLor.Core.SchemeDrafting
 							points.Add(cv2);
 						}
 					}
-					return LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Polyline(new NotifyChangeList<Vector2>(points, false)), Project.Helper.CreateCurveMaterial());
+					return LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Polyline(new NotifyChangeList<Vector2>(points, false)), Core.Helper.CreateCurveMaterial());
 				}
 			}
 			return null;
@@ -790,7 +790,7 @@ namespace CalreLor.Core.SchemeDrafting
 							// the phase labels line up.
 							conPoint.X2 = conPoint.X2.FloorToMultiple(gridStep, 12);
 							outputConnectionPoints.Add(Tuple.Create(conPoint, phases[p]));
-							var line = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(multiPoleTargetOffset + new Vector2(p * gridStep, 0), outputConnectionPoints.Last().Item1), Project.Helper.CreateCurveMaterial());
+							var line = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(multiPoleTargetOffset + new Vector2(p * gridStep, 0), outputConnectionPoints.Last().Item1), Core.Helper.CreateCurveMaterial());
 							schemeViewModel.AddPointsAndChangeMaterial(new[] { line });
 							schemeViewModel.TrySetMaterialFromConnectedSymbolLine(line);
 							lastAddedScene.Children.Add(line);
@@ -841,7 +841,7 @@ namespace CalreLor.Core.SchemeDrafting
 
 									outputConnectionPoints.Add(Tuple.Create(outPoint + new Vector2(0, -gridStep * 10), phases[phaseIndex]));
 
-									var line = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(outPoint, outputConnectionPoints.Last().Item1), Project.Helper.CreateCurveMaterial());
+									var line = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(outPoint, outputConnectionPoints.Last().Item1), Core.Helper.CreateCurveMaterial());
 									schemeViewModel.AddPointsAndChangeMaterial(new[] { line });
 									schemeViewModel.TrySetMaterialFromConnectedSymbolLine(line);
 									lastAddedScene.Children.Add(line);
@@ -880,7 +880,7 @@ namespace CalreLor.Core.SchemeDrafting
 
 									outputConnectionPoints.Add(Tuple.Create(outPoint + new Vector2(0, -gridStep * 10), phase));
 
-									var line = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(outPoint, outputConnectionPoints.Last().Item1), Project.Helper.CreateCurveMaterial());
+									var line = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(outPoint, outputConnectionPoints.Last().Item1), Core.Helper.CreateCurveMaterial());
 									schemeViewModel.AddPointsAndChangeMaterial(new[] { line });
 									schemeViewModel.TrySetMaterialFromConnectedSymbolLine(line);
 									lastAddedScene.Children.Add(line);
@@ -1155,7 +1155,7 @@ namespace CalreLor.Core.SchemeDrafting
 			{
 				var connectFrom = drag + new Vector2(gridStep * p, 0);
 				var connectTo = sourceOffset + new Vector2(gridStep * p, 0);
-				var firstLastContactLine = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(connectFrom, connectTo), Project.Helper.CreateCurveMaterial());
+				var firstLastContactLine = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(connectFrom, connectTo), Core.Helper.CreateCurveMaterial());
 				AddConnectionLine(schemeViewModel, sceneManager.Scene, firstLastContactLine, null, null);
 			}
 			schemeViewModel.AddPointsAndChangeMaterial(outputNode.Children.OfType<IGeometryNode<Vector2>>());
@@ -1196,7 +1196,7 @@ namespace CalreLor.Core.SchemeDrafting
 						var points = new List<Vector2>();
 						if (SmartLineNodeFactory.GeneratePolylinePoints(schemeViewModel.Editor.SceneManager, v1, v2, preferVerticalDirection, points))
 						{
-							var node = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Polyline(new NotifyChangeList<Vector2>(points, true)), Project.Helper.CreateCurveMaterial());
+							var node = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Polyline(new NotifyChangeList<Vector2>(points, true)), Core.Helper.CreateCurveMaterial());
 							AddConnectionLine(schemeViewModel, scene, node, phase, errors);
 						}
 					}
@@ -1271,7 +1271,7 @@ namespace CalreLor.Core.SchemeDrafting
 						geometryNode.End = geometryNode.End + diff;
 					}
 				}
-				IGeometryNode<Vector2> ret = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(v1, v2), Project.Helper.CreateCurveMaterial());
+				IGeometryNode<Vector2> ret = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(v1, v2), Core.Helper.CreateCurveMaterial());
 				return ret;
 			}
 			// If nothing at the tap point has the phase, any busbar of that phase on the page is
@@ -1281,7 +1281,7 @@ namespace CalreLor.Core.SchemeDrafting
 			if (match != null)
 			{
 				var v3 = match.GlobalBoundingBox.MaxCorner;
-				return LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Polyline(new[] { v1, v2, v3 }), Project.Helper.CreateCurveMaterial());
+				return LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Polyline(new[] { v1, v2, v3 }), Core.Helper.CreateCurveMaterial());
 			}
 			return null;
 		}

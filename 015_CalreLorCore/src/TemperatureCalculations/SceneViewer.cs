@@ -36,7 +36,7 @@ namespace CalreLor.Core.TemperatureCalculations
       var refLineColor = new ColorSRGB(byte.Parse("212"), byte.Parse("181"), byte.Parse("39"));
       var floorMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray), meshParameters: curveParameters);
       var transparentCurveMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray, 0.75, true), meshParameters: curveParameters);
-      var defaultMaterial = CalreLor.Core.Project.Helper.CreateDefaultMaterial3D().MeshParameters;
+      var defaultMaterial = CalreLor.Core.Helper.CreateDefaultMaterial3D().MeshParameters;
 
       _cabinetMaterial = new SurfaceMaterial<Vector3>(
         brush: new ColorBrush(refLineColor, 0.75, true),
