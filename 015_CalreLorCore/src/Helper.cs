@@ -136,6 +136,7 @@ namespace CalreLor.Core
         public static DynamicProperty PositionsTableProductOrderProperty = DynamicProperty.Register("PositionsTableProductOrder", Report.PositionTableOrder.Alphabetical, true);
         public static DynamicProperty FrontViewOrientationProperty = DynamicProperty.Register("FrontViewOrientation", LorsaRa.Common.Reports.PageOrientation.Portrait, true);
         public static DynamicProperty PhaseWireTagProperty;
+        public static DynamicProperty CheckSelectivityWhenGeneratingSchemeProperty = DynamicProperty.Register("CheckSelectivityWhenGeneratingScheme", true, true);
 
         /// <summary>
         /// The converters are readonly, so bindings that reference them keep the same instance for

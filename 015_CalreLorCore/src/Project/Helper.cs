@@ -285,7 +285,7 @@ namespace CalreLor.Core
         /// <summary>
         /// Component handling: Transforms and inserts the component at the index into project.
         /// </summary>
-        public static void AddComponent(Project.Project project, Transaction transaction, Product container, Product component, int index)
+        public static void AddComponent(this Project.Project project, Transaction transaction, Product container, Product component, int index)
         {
             ValidationHelper.ValidateNonNullArgument(project, "project");
             ValidationHelper.ValidateNonNullArgument(container, "container");

@@ -348,12 +348,12 @@ namespace CalreLor.Core.Project
 				{
 					Product product = _cabinets[i];
 					string position = product.Position().CurrentOrDefault();
-					string memo = product.Value<IMultiCulture<string>>(Helper.MemoProperty).CurrentOrDefault();
+					string memo = product.Value<IMultiCulture<string>>(LorsaRa.Products.Helper.MemoProperty).CurrentOrDefault();
 					list.Add(Tuple.Create(product, position, memo));
 					foreach (IItemQuantity<Product, double> item in product.AllContent())
 					{
 						position = item.Item.GetPositionText();
-						memo = item.Item.Value<IMultiCulture<string>>(Helper.MemoProperty).CurrentOrDefault();
+						memo = item.Item.Value<IMultiCulture<string>>(LorsaRa.Products.Helper.MemoProperty).CurrentOrDefault();
 						if (!string.IsNullOrEmpty(position) || !string.IsNullOrEmpty(memo))
 						{
 							list.Add(Tuple.Create(item.Item, position, memo));
@@ -421,7 +421,7 @@ namespace CalreLor.Core.Project
 			{
 				list = ExcelExportViewModel.FilterProducts(list, productTypes);
 			}
-			if (order == PositionTableOrder.ByPositionsNumber)
+			if (order == PositionTableOrder.Alphabetical)
 			{
 				list.Sort(new ProductPositionTextComparer());
 			}
@@ -1034,7 +1034,7 @@ namespace CalreLor.Core.Project
 					BoundingBox boundingBoxOfGeometryNodes = item.GetBoundingBoxOfGeometryNodes(includeInvisible: false);
 					if (boundingBoxOfGeometryNodes != null)
 					{
-						OffsetDirection offsetDirection = ((CabinetOrientation == CabinetOrientation.Horizontal) ? OffsetDirection.Left : OffsetDirection.Up);
+						OffsetDirection offsetDirection = ((CabinetOrientation == CabinetOrientation.Horizontal) ? OffsetDirection.ToTheLeft : OffsetDirection.Above);
 						ITransformation<Vector2, double> nextTransformation = ProjectViewViewModel.GetTransformation(boundingBoxOfGeometryNodes, boundingBox, secondOnTop: false, offsetDirection);
 						boundingBox = boundingBoxOfGeometryNodes;
 						boundingBox.Transform(nextTransformation);

@@ -129,7 +129,7 @@ namespace CalreLor.Core.Project
 			var rootNode = Scene;
 			if (rootNode?.Tag is Product product && ProjectViewViewModel.CanDragSymbol(product, ProjectView))
 			{
-				if(ProjectView == ProjectView.ModelView)
+				if(ProjectView == ProjectView.Model)
 					return ApplicationSettings.Instance.GetValue<IColor>(Helper.ModelBackgroundColorProperty);
 				return ApplicationSettings.Instance.GetValue<IColor>(Helper.SchemeBackgroundColorProperty);
 			}

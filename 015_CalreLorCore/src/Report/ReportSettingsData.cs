@@ -326,7 +326,7 @@ namespace CalreLor.Core.Report
 
                 // A missing template type falls back to Cabinet, and a missing font size falls
                 // back to the current global setting.
-                settings._templateType = data.GetPropertyValue("ReportTemplateType", ReportTemplateType.Cabinet);
+                settings._templateType = data.GetPropertyValue("ReportTemplateType", ReportTemplateType.Documentation);
                 settings._frontViewPositionFontSize = data.GetPropertyValue("FrontViewPositionFontSize", ReportSettings.Instance.FrontViewPositionFontSize);
                 settings._items = data.GetPropertyValue<NotifyChangeList<Item>>(nameof(ReportSettingsData.Items), null);
                 // Data without an Items list is rebuilt from the single Print* flags. Each flag

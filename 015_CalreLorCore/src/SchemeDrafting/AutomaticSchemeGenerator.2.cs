@@ -226,7 +226,7 @@ namespace CalreLor.Core.SchemeDrafting
 
             // Within a row, the X1 comparison decides the order, reversed for right-to-left
             // placement.
-            if (_horizontalDirection == ComponentHorizontalDeploymentDirection.LeftToRight)
+            if (_horizontalDirection == ComponentHorizontalDeploymentDirection.FromLeftToRight)
             {
                 return a.X1.CompareTo(b.X1);
             }

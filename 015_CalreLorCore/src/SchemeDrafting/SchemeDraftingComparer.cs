@@ -82,7 +82,7 @@ namespace CalreLor.Core.SchemeDrafting
                 return compared;
             }
 
-            if (_horizontalDirection == ComponentHorizontalDeploymentDirection.LeftToRight)
+            if (_horizontalDirection == ComponentHorizontalDeploymentDirection.FromLeftToRight)
             {
                 return aPos.X1.CompareTo(bPos.X1);
             }
