@@ -167,6 +167,7 @@ namespace CalreLor.Core
                 if (configuration != null)
                 {
                     this.ApplyServerConfiguration(configuration);
+                    DeploymentManager.Instance.ServerConfiguration = configuration;
                     DeploymentManager.Instance.CheckForUpdatesAsync();
                 }
 
