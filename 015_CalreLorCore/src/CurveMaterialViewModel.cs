@@ -408,9 +408,8 @@ namespace CalreLor.Core
 			}
 			else if (propertyName == "FillMode")
 			{
-				// FillMode.Border matches none of these branches, so the visibility flags keep
-				// their current values.
-				if (this.FillMode == FillMode.None)
+				// Border shows neither fill colour nor hatch pattern.
+				if (this.FillMode == FillMode.Border)
 				{
 					this.ShowFillColor = false;
 					this.ShowHatchPattern = false;
@@ -537,9 +536,8 @@ namespace CalreLor.Core
 							{
                                 newCurveMaterial = new CurveMaterial<Vector2>(this.ThicknessViewModel.Model, wireBrush, this.DashStyle, Core.Helper.MeshParameters2D);
                             }
-							// FillMode.None makes the surface border-only; every other mode,
-							// including Border, sets it to Fill.
-							var newSurafceMaterial = surfaceMaterial.CloneWithChange(this.FillMode == FillMode.None ? SurfaceModes.Border : SurfaceModes.Fill, newCurveMaterial, fillBrush);
+							// FillMode.Border makes the surface border-only; every other mode sets it to Fill.
+							var newSurafceMaterial = surfaceMaterial.CloneWithChange(this.FillMode == FillMode.Border ? SurfaceModes.Border : SurfaceModes.Fill, newCurveMaterial, fillBrush);
 							surfaceDictionary[surfaceMaterial] = newSurafceMaterial;
 							node.Material = newSurafceMaterial;
 						}

@@ -207,7 +207,7 @@ namespace CalreLor.Core.SchemeDrafting
             // across several rows.
             if (!a.X2.Equal(b.X2, _gridStep))
             {
-                if (_verticalDirection == ComponentDeploymentDirection.TopToBottom)
+                if (_verticalDirection == ComponentDeploymentDirection.FromTopToBottom)
                 {
                     // For TopToBottom the larger X2 comes first; both branches negate the
                     // comparison in mirrored form.

@@ -62,7 +62,7 @@ namespace CalreLor.Core.SchemeDrafting
             // row, so small vertical offsets fall through to ordering by X1.
             if (!aPos.X2.Equal(bPos.X2, _gridStep))
             {
-                if (_verticalDirection == ComponentDeploymentDirection.Up)
+                if (_verticalDirection == ComponentDeploymentDirection.FromTopToBottom)
                 {
                     // With Up, a larger X2 comes first. The other branch negates the reversed
                     // comparison, which gives the same order, so both directions sort the same
