@@ -205,14 +205,14 @@ namespace CalreLor.Core.Project
                 var factory = new PointNodeFactory() { AutoReset = true };
                 // Points have no geometry cloning and use a default material; the other geometry
                 // factories get a null material creator.
-                AddGeometryNodeFactory(factory, () => Helper.DefaultPointMaterial);
+                AddGeometryNodeFactory(factory, () => Helper.CreateDefaultPointMaterial(DefaultColor));
             }
 
             {
                 var factory = new Dimension2Factory() { AutoReset = true };
                 factory.AddNodeToEditor = AddNodeToProject;
                 factory.CreateTextMaterial = () => CloneTextMaterial(RelativePositions.LineRight);
-                factory.CreateMaterial = () => Helper.DefaultDimensionMaterial.Clone();
+                factory.CreateMaterial = () => Helper.CreateDimensionMaterial(DefaultColor);
                 factory.DimensionEnd = DimensionEnd.None;
                 // These dimension sizes are in metres: 5/1000 gives 5 mm ends and 1/1000 gives a 1
                 // mm corner offset.
