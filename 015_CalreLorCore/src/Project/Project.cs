@@ -264,9 +264,9 @@ namespace CalreLor.Core.Project
                 // and take no part in material deduplication.
                 ClearMaterialIfPossible(geometryNodes, emptyMaterial);
 
-                Helper.DeduplicateGeometries(geometryNodes.ToList(), tols);
-                Helper.DeduplicateMaterials(geometryNodes.ToList());
-                Helper.DeduplicateMaterials(textNodes.ToList());
+                LorsaRa.Modelling.Scene.Nodes.Helper.DeduplicateGeometries(geometryNodes.ToList(), tols);
+                LorsaRa.Modelling.Scene.Nodes.Helper.DeduplicateMaterials(geometryNodes.ToList());
+                LorsaRa.Modelling.Scene.Nodes.Helper.DeduplicateMaterials(textNodes.ToList());
             }
         }
 
