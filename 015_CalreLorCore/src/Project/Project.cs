@@ -1061,7 +1061,7 @@ namespace CalreLor.Core.Project
                 }
             }
 
-            var border = new PolylineMesh(new List<Vector2>(32), new List<IndexPolyline>(17));
+            var border = new PolylineMesh(new List<Vector2>(32), new List<LorsaRa.Math.LinearAlgebra.Geometry.IndexPolyline>(17));
             PageBorderNode.CreateBorderGeometry(width, height, headerAtTheTop, border);
 
             _pageBorderGeometryCache.Add(new Tuple<double, double, bool, PolylineMesh>(width, height, headerAtTheTop, border));
@@ -1448,7 +1448,7 @@ namespace CalreLor.Core.Project
 
         private static void Optimize(ISceneNode<Vector2> root)
         {
-            IMeshOptimizationParameters mop = Helper.OptimizationParameters;
+            LorsaRa.Math.LinearAlgebra.Geometry.IMeshOptimizationParameters mop = Helper.OptimizationParameters;
 
             foreach (var geomertyNode in root.ThisAndAllChildren().OfType<IGeometryNode<Vector2>>())
             {
