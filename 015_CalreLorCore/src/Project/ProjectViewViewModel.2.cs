@@ -1,9 +1,6 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Extensions;
-using LorsaRa.Common.Interaction;
 using LorsaRa.Common.MVVM;
-using LorsaRa.Common.Security;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
@@ -14,13 +11,7 @@ using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Products;
-using CalreLor.Core.Dto;
-using CalreLor.Core.Handler;
-using CalreLor.Core.Localization;
-using CalreLor.Core.Project.Commands;
-using CalreLor.Core.Project.Scheme.Commands;
 using CalreLor.Core.Report;
-using CalreLor.Core.Service;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -29,7 +20,7 @@ using System.Xml.Serialization;
 
 namespace CalreLor.Core.Project
 {
-    public abstract partial class ProjectViewViewModel : SimpleViewModelBase<Model.Project>, IWeakEventListener
+    public abstract partial class ProjectViewViewModel : SimpleViewModelBase<Project>, IWeakEventListener
     {
         /// <summary>
         /// Places a new node into the current scene inside one undo transaction. It returns false
