@@ -115,7 +115,7 @@ namespace CalreLor.Core.WPF.Report
                 // Capping at 1 shrinks large drawings but never enlarges small ones; the padding
                 // then leaves a margin on both sides, e.g. padding 0.05 divides by 1.1.
                 double scaling = System.Math.Min(1, scale.AbsMinComponent);
-                scaling /= 1.0 + CalreLor.Core.Project.Helper.ScenePadding * 2.0;
+                scaling /= 1.0 + CalreLor.Core.Helper.ScenePadding * 2.0;
                 // The translation moves the box position onto the inner box centre before scaling
                 // about that same centre, so the drawing stays centred.
                 transformation.Append(MatrixD2.Scaling(new Vector2(scaling, scaling), innerBoxCenter));
