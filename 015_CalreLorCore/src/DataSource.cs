@@ -1,14 +1,10 @@
-using LorsaRa.Catalog;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Extensions;
 using LorsaRa.Common.XML;
 using LorsaRa.Data;
 using LorsaRa.Math;
 using LorsaRa.Products;
-using LorsaRa.Products.Filters;
-using LorsaRa.UI.Products;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -565,7 +561,7 @@ namespace CalreLor.Core
         /// Keeps the favourite set in step with each product's IsFavorited value and marks it dirty
         /// for StoreIsFavoritedDatabase. It reacts only to that property.
         /// </summary>
-        private void OnProductPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnProductPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             string propertyName = e.SinglePropertyName();
             if (propertyName == "IsFavorited")

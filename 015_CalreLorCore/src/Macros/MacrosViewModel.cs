@@ -12,9 +12,7 @@ using LorsaRa.Modelling;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Editor;
 using LorsaRa.UI.WPF;
-using LorsaRa.Modelling.Editor.Products;
 using LorsaRa.Products;
 
 namespace CalreLor.Core.Macros
@@ -179,7 +177,7 @@ namespace CalreLor.Core.Macros
 			_projectViewViewModel.ActiveFactory = macroRecorder;
 		}
 
-		private void OnContentSelectorPropertyChanged(object sender, PropertyChangedEventArgs e)
+		private void OnContentSelectorPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			MacroContentSelector contentSelector = sender as MacroContentSelector;
 

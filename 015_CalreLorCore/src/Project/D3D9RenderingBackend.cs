@@ -1,12 +1,10 @@
 using LorsaRa.Common;
-using LorsaRa.Common.Cast;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Colors;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Modelling.Icons;
 using LorsaRa.Modelling.Sharpdx;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Materials;
@@ -17,7 +15,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LorsaRa.Modelling.Scene.Views;
 using LorsaRa.Modelling.Sharpdx.Direct3D9;
-using LorsaRa.Modelling.Sharpdx.Direct3D9.Views.D2;
 using LorsaRa.Modelling.Sharpdx.Direct3D9.Views.D3;
 using LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers;
 using WPFHelper = LorsaRa.Modelling.WPF.Helper;
@@ -27,24 +24,18 @@ using LorsaRa.Modelling.Sharpdx.Direct3D9.Views;
 using System.ComponentModel;
 using LorsaRa.Common.Events;
 using LorsaRa.Modelling;
-using LorsaRa.Modelling.Scene.Helpers2D;
-using LorsaRa.Modelling.Sharpdx.Direct3D9.Views.D2.Helpers;
-using LorsaRa.Modelling.Scene.Helpers;
-using LorsaRa.Modelling.Scene.Viewers.NodeViewFinder;
-using LorsaRa.Modelling.Scene.Helpers.Pools;
 using System.Windows;
-using LorsaRa.Modelling.Scene.Helpers.Collections;
-using LorsaRa.Modelling.Scene.Helpers.Visibility;
-using LorsaRa.Modelling.Scene.Helpers.HitCheck;
-using LorsaRa.Modelling.Scene.Helpers.Canvas;
 using System.Drawing;
-using LorsaRa.Physics.Engineering;
-using CalreLor.UI.WPF.Controls.ProjectViewSlidingPanel;
 using LorsaRa.Products;
 using LorsaRa.Data;
 using LibHelper = LorsaRa.Modelling.WPF.Helper;
 using SharpDX.Direct3D9;
 using SharpDX;
+using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
+using Vector3 = LorsaRa.Math.LinearAlgebra.Vector3;
+using IGeometry = LorsaRa.Math.LinearAlgebra.Geometry.IGeometry;
+using Ellipse = LorsaRa.Math.LinearAlgebra.Geometry.D2.Ellipse;
+using TriangleMesh = LorsaRa.Math.LinearAlgebra.Geometry.D2.TriangleMesh;
 
 namespace CalreLor.Core.Project
 {
@@ -115,7 +106,7 @@ namespace CalreLor.Core.Project
 		/// Draws a rectangle over a product's bounding box when the product has a non-zero power
 		/// loss or is flagged overheated. Cabinets and untagged nodes are skipped.
 		/// </summary>
-		public class OverHeatingViewer : GeometryNodeViewer<Vector2>
+		public class OverHeatingViewer : LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.GeometryNodeViewer<Vector2>
 		{
 			public override bool IsCompatible(ISceneNode<Vector2> sceneNode)
 			{
@@ -178,7 +169,7 @@ namespace CalreLor.Core.Project
 						this._product = null;
 					}
 				}
-				private void OnProductPropertyChanged(object sender, PropertyChangedEventArgs e)
+				private void OnProductPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 				{
 					var propertyName = LorsaRa.Common.Events.Helper.SinglePropertyName(e);
 					if (propertyName == Core.Helper.IsOverheatedProperty)

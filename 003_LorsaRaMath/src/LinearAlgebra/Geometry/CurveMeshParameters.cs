@@ -1,7 +1,6 @@
 using LorsaRa.Common;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
-using LorsaRa.Math.LinearAlgebra.Geometry.Meshers;
 using System;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry
@@ -135,8 +134,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         public override void Serialize(ISerializationData data)
         {
             base.Serialize(data);
-            data.Add(CurveMesher, "CurveMesher", SerializationType.Reference);
-            data.Add(RequiredCurveChannels, "RequiredCurveChannels", SerializationType.Reference);
+            data.Add(CurveMesher, "CurveMesher", SerializationType.ReferenceType);
+            data.Add(RequiredCurveChannels, "RequiredCurveChannels", SerializationType.ReferenceType);
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
-using LorsaRa.Math.FunctionParsing;
 using LorsaRa.Math.Geometry;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
@@ -11,7 +10,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 	/// Sphere bounding region in 3D; Position is the centre and Diameter the full width, so the
 	/// radius is Diameter / 2.
 	/// </summary>
-	public class BoundingSphere : Geometry.BoundingSphere<Vector3>
+	public class BoundingSphere : Geometry.BoundingSphere<Vector3>, IBoundingRegion
 	{
 		public class Activator : Geometry.BoundingSphere<Vector3>.Activator
 		{
@@ -192,8 +191,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 			{
 				return null;
 			}
-			Vector3 geometricCenter = Helper.GeometricCenter(points);
-			double diameter = Helper.ComputeRadius(points, geometricCenter) * 2;
+			Vector3 geometricCenter = LinearAlgebra.Helper.GeometricCenter(points);
+			double diameter = LinearAlgebra.Helper.ComputeRadius(points, geometricCenter) * 2;
 			return new BoundingSphere(geometricCenter, diameter);
 		}
 	}
