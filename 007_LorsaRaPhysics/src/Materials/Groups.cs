@@ -3,7 +3,6 @@ using System;
 namespace LorsaRa.Physics.Materials
 {
     using LorsaRa.Common.Contexts;
-    using LorsaRa.Physics.Intervals;
 
     /// <summary>
     /// Built-in material groups. Each id is a fixed literal, so a group is the same in every run

@@ -15,7 +15,6 @@ namespace LorsaRa.Physics.Materials
     using LorsaRa.Common.Qualities;
 	using LorsaRa.Common.XML;
     using LorsaRa.Math;
-    using LorsaRa.Physics.Intervals;
 
     public static class Helper
     {

@@ -10,7 +10,6 @@ namespace LorsaRa.Physics.Materials
     using LorsaRa.Common.Contexts;
     using LorsaRa.Common.Qualities;
     using LorsaRa.Common.XML;
-    using LorsaRa.Physics.Intervals;
     
     /// <summary>
     /// A material with an id, a localized name and description, and a list of group contexts.
@@ -161,9 +160,8 @@ namespace LorsaRa.Physics.Materials
         /// Subscribes again to the groups, name and description as they are now, after the base
         /// handlers.
         /// </summary>
-        public override void RegisterEventHandlers()
+        public virtual void RegisterEventHandlers()
         {
-            base.RegisterEventHandlers();
             RegisterSubChange(true, _groups, "Groups");
             RegisterSubChange(true, _name, "Name");
             RegisterSubChange(true, _description, "Description");
@@ -240,10 +238,10 @@ namespace LorsaRa.Physics.Materials
 
         #region ICloneable Members
 
-        protected override Object DoClone()
+        protected override Object DoClone(Object context)
         {
             // The base clone keeps the same id, so the clone is equal to the original.
-            Material res = base.DoClone() as Material;
+            Material res = base.DoClone(context) as Material;
             res.Name = LorsaRa.Common.Helper.CloneOrDefault(Name);
             // A null description stays null instead of being cloned.
             if (Description != null)

@@ -1,7 +1,7 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Connections;
-using LorsaRa.Common.Metadata;
+using static LorsaRa.Common.Metadata;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Physics.Flows;
 using LorsaRa.Physics.Flows.Connections;

@@ -4,7 +4,6 @@ using LorsaRa.Common.Connections;
 using LorsaRa.Common.Events;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.XML;
-using LorsaRa.Math.Matrices;
 using LorsaRa.Physics.Flows;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LorsaRa.Common.Helper;
+using static LorsaRa.Common.Helper;
 using LorsaRa.Common.Qualities;
 
 #endregion Using

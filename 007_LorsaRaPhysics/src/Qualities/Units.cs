@@ -6,11 +6,11 @@ using LorsaRa.Math;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Common.Containments;
 
-using SI = LorsaRa.Physics.SI;
+using SI = LorsaRa.Common.Qualities.SI;
 using Quantities = LorsaRa.Physics.Qualities.Quantities;
 using Numbers = LorsaRa.Physics.Qualities.Units.Numbers;
 using QualityHelper = LorsaRa.Common.Qualities.Helper;
-using LorsaRa.Common.Helper;
+using static LorsaRa.Common.Helper;
 
 #endregion Using
 

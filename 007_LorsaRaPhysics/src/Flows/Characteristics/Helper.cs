@@ -1,8 +1,6 @@
 using LorsaRa.Common;
-using LorsaRa.Common.ChangeRecording;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Contexts;
-using LorsaRa.Common.Numbers;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Math.Functions;
 using LorsaRa.Math.Functions.Interpolations;

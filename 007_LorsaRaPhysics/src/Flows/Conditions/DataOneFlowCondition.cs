@@ -12,10 +12,8 @@ namespace LorsaRa.Physics.Flows.Conditions
     using LorsaRa.Common.Contexts;
     using LorsaRa.Common.PropertyDefinitions;
     using LorsaRa.Common.Qualities;
-    using LorsaRa.Common.Values;
     using LorsaRa.Common.XML;
     using LorsaRa.Math;
-    using LorsaRa.Math.LimitedValues;
     using LorsaRa.Physics.Flows;
     using LorsaRa.Physics.Flows.Connections;
     using LorsaRa.Physics.Flows.Intervals;
@@ -24,24 +22,24 @@ namespace LorsaRa.Physics.Flows.Conditions
     public abstract class DataOneFlowCondition : OneFlowCondition
     {
         public DataOneFlowCondition(IContext<string> context, IMultiFlowData data, string dataId)
-            : base(context, data, dataId)
+            : base(context.Name, context.Id, data, dataId)
         { }
 
         /// <summary>
         /// Every port set is reported as satisfied; the ports are never examined.
         /// </summary>
-        public override IAnswer IsSatisfied(IEnumerable<IConnectionPort> ports)
+        public override bool IsSatisfied(IEnumerable<IConnectionPort> ports)
         {
-            return Answer.One;
+            return true;
         }
 
         /// <summary>
         /// Output checks are likewise always satisfied, whatever port pairs and connections are
         /// passed.
         /// </summary>
-        public override IAnswer IsSatisfiedOutput(IEnumerable<Tuple<IConnectionPort,IConnectionPort, IList<IConnection>>> ports)
+        public override bool IsSatisfiedOutput(IEnumerable<ConnectionPath> ports)
         {
-            return Answer.One;
+            return true;
         }
     }
 }

@@ -4,7 +4,6 @@ using LorsaRa.Common.Conditions;
 using LorsaRa.Common.Connections;
 using LorsaRa.Common.Contexts;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Reflection;
 using LorsaRa.Common.XML;
 using LorsaRa.Physics.Flows.Conditions.Pressure;
 using LorsaRa.Physics.Flows.Connections;

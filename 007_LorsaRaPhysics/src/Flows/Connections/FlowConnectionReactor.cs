@@ -6,7 +6,7 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.Connections;
 using LorsaRa.Common.Qualities;
-using LorsaRa.Common.Qualities.SI;
+using static LorsaRa.Common.Qualities.SI;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.Functions;
 using LorsaRa.Math.Functions.Interpolations;

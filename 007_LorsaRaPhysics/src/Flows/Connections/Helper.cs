@@ -3,7 +3,6 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Common.Connections;
 using LorsaRa.Common.Events;
 using LorsaRa.Physics.Flows.Characteristics.Pressure;
-using LorsaRa.Physics.Flows.Characteristics.Volume;
 using LorsaRa.Physics.Flows.Connections;
 using LorsaRa.Physics.Flows.Intervals;
 using LorsaRa.Physics.Materials.Intervals;

@@ -5,6 +5,7 @@ namespace LorsaRa.Physics.Flows.Connections
 {
     using LorsaRa.Common;
     using LorsaRa.Common.Contexts;
+    using LorsaRa.Physics.Flows.Intervals;
     using LorsaRa.Common.Events;
 	using LorsaRa.Common.Connections;
 
@@ -53,7 +54,7 @@ namespace LorsaRa.Physics.Flows.Connections
             }
         }
 
-        public IFlow Input
+        public Flow Input
         {
             get 
             {
@@ -65,7 +66,7 @@ namespace LorsaRa.Physics.Flows.Connections
             }
         }
 
-        public IFlow Output
+        public Flow Output
         {
             get
             {
@@ -80,12 +81,12 @@ namespace LorsaRa.Physics.Flows.Connections
         /// <summary>
         /// Output minus input. This is null when either side has no flow in the current context.
         /// </summary>
-        public IFlow Difference
+        public Flow Difference
         {
             get
             {
-                IFlow input = Input;
-                IFlow output = Output;
+                Flow input = Input;
+                Flow output = Output;
                 if (input != null && output != null)
                 {
                     return output.Minus(input);
@@ -159,7 +160,7 @@ namespace LorsaRa.Physics.Flows.Connections
             RegisterPortsChange();
         }
 
-        protected override void DoOnPropertyChanged(PropertyChangedEventArgs e)
+        protected override void DoOnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.DoOnPropertyChanged(e);
             String name = LorsaRa.Common.Events.Helper.PropertyName(e);

@@ -6,6 +6,7 @@ namespace LorsaRa.Physics.Flows.Connections
     using LorsaRa.Common;
     using LorsaRa.Common.Connections;
     using LorsaRa.Common.Contexts;
+    using LorsaRa.Physics.Flows.Intervals;
     using LorsaRa.Common.Events;
     using LorsaRa.Common.XML;
 
@@ -49,7 +50,7 @@ namespace LorsaRa.Physics.Flows.Connections
             }
         }
         
-        public IFlow Flow
+        public Flow Flow
         {
             get
             {
@@ -113,7 +114,7 @@ namespace LorsaRa.Physics.Flows.Connections
             data.Add(_context, "Context", SerializationType.Name);
         }
 
-        protected override void DoOnPropertyChanged(PropertyChangedEventArgs e)
+        protected override void DoOnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.DoOnPropertyChanged(e);
             String name = e.PropertyName;

@@ -4,7 +4,6 @@ using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Notifications;
 using LorsaRa.Common.XML;
 using LorsaRa.Physics.Materials.Intervals;
 

@@ -3,8 +3,6 @@ using System.Linq;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
-using LorsaRa.Common.Functions;
-using LorsaRa.Common.Functions.Mapper;
 using LorsaRa.Common.IO;
 using LorsaRa.Common.XML;
 using LorsaRa.Math;

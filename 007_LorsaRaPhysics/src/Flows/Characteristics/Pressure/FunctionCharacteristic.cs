@@ -7,18 +7,12 @@ using LorsaRa.Physics.Flows.Characteristics;
 using LorsaRa.Physics.Flows.Connections;
 using LorsaRa.Common.Containments;
 using LorsaRa.Math;
-using LorsaRa.Physics.Flows.Connections.Fans;
-using LorsaRa.Common.Qualities.Values;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.Functions.Interpolations;
-using LorsaRa.Common.Qualities.Properties;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Common.XML;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Qualities.Dimensions;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Physics.PropertyDefinitions;
-using LorsaRa.Common.Undo;
 using LorsaRa.Physics.Properties;
 
 namespace LorsaRa.Physics.Flows.Characteristics.Pressure

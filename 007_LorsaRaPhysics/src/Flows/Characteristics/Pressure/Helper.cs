@@ -1,6 +1,5 @@
 using LorsaRa.Common.Contexts;
 using LorsaRa.Math.Functions;
-using LorsaRa.Physics.Flows.Connections.Fans;
 
 namespace LorsaRa.Physics.Flows.Characteristics.Pressure
 {

@@ -1,7 +1,6 @@
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
 using LorsaRa.Physics.Flows.Connections;
-using LorsaRa.Physics.Flows.Connections.Fans;
 using System;
 using System.Collections.Generic;
 

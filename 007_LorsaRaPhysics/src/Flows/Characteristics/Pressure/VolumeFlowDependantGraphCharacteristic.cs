@@ -4,20 +4,14 @@ using LorsaRa.Common.Containments;
 using LorsaRa.Common.Contexts;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.Qualities;
-using LorsaRa.Common.Qualities.Dimensions;
-using LorsaRa.Common.Qualities.Values;
 using LorsaRa.Math;
 using LorsaRa.Math.Functions.Interpolations;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Physics.Flows.Properties;
 using System;
 using System.Linq;
 using System.Text;
 using LorsaRa.Common.XML;
-using LorsaRa.Common.Qualities.Properties;
 using LorsaRa.Math.Functions;
-using LorsaRa.Physics.PropertyDefinitions;
-using LorsaRa.Physics.Flows.Connections.Fans;
 using SI = LorsaRa.Common.Qualities.SI;
 
 namespace LorsaRa.Physics.Flows.Characteristics.Pressure

@@ -1,6 +1,5 @@
-using LorsaRa.Common.ChangeRecording;
-using LorsaRa.Common.Qualities.SI.Base;
-using LorsaRa.Common.Qualities.SI.Derived;
+using static LorsaRa.Common.Qualities.SI.Base;
+using static LorsaRa.Common.Qualities.SI.Derived;
 using LorsaRa.Math;
 using LorsaRa.Math.Functions.Interpolations;
 using LorsaRa.Math.LinearAlgebra;

@@ -5,7 +5,6 @@ using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Connections;
 using LorsaRa.Physics.Flows.Connections;
-using LorsaRa.Physics.Flows.Units;
 
 namespace LorsaRa.Physics.Flows.Characteristics.Recuperation
 {
