@@ -85,5 +85,17 @@ namespace LorsaRa.Physics
     {
     }
     #endregion
+
+    #region Contexts
+    public static Common.Contexts.MultiCultureContext<T> Context<T>(T id, string name)
+    {
+      return new Common.Contexts.MultiCultureContext<T>(id, new ResourceValue<string>(name + "_Name"));
+    }
+
+    public static Common.Contexts.MultiCultureContextWithShortcut<T> ContextWithShortcut<T>(T id, string name)
+    {
+      return new Common.Contexts.MultiCultureContextWithShortcut<T>(id, new ResourceValue<string>(name + "_Name"), new ResourceValue<string>(name + "_Shortcut"));
+    }
+    #endregion
   }
 }

@@ -42,25 +42,25 @@ namespace LorsaRa.Physics.Materials
             // Defaults to 101325 Pa. With the kilo display quality this shows as 101.325 kPa.
             AtmosphericPressureProperty = DynamicProperty.Register<double>("AtmosphericPressure", typeof(DynamicProperties), 101325);
             Metadata.Name.SetValue(AtmosphericPressureProperty.Metadata, new ResourceValue<String>("AtmosphericPressure_Name"));
-            Metadata.Quality[AtmosphericPressureProperty.Metadata] = Physics.Qualities.SI.Derived.Pascal;
-            Metadata.DisplayQuality[AtmosphericPressureProperty.Metadata] = Physics.Qualities.SI.Derived.Pascal.Multiply(Physics.Qualities.SI.Prefixes.Kilo);
+            Metadata.Quality[AtmosphericPressureProperty.Metadata] = LorsaRa.Common.Qualities.SI.Derived.Pascal;
+            Metadata.DisplayQuality[AtmosphericPressureProperty.Metadata] = LorsaRa.Common.Qualities.SI.Derived.Pascal.Multiply(LorsaRa.Common.Qualities.SI.Prefixes.Kilo);
             
             // NaN is the unset marker for temperature, static pressure and humidity. Any
             // arithmetic on an unset value stays NaN.
             TemperatureProperty = DynamicProperty.Register<double>("Temperature", typeof(DynamicProperties), Double.NaN);
             Metadata.Name.SetValue(TemperatureProperty.Metadata, new ResourceValue<String>("Temperature_Name"));
             // Stored in kelvin. Convert before setting a value taken in Celsius or Fahrenheit.
-            Metadata.Quality[TemperatureProperty.Metadata] = Physics.Qualities.SI.Base.Kelvin;
+            Metadata.Quality[TemperatureProperty.Metadata] = LorsaRa.Common.Qualities.SI.Base.Kelvin;
             
             StaticPressureProperty = DynamicProperty.Register<double>("StaticPressure", typeof(DynamicProperties), Double.NaN);
             Metadata.Name.SetValue(StaticPressureProperty.Metadata, new ResourceValue<String>("StaticPressure_Name"));
             // Unlike atmospheric pressure, this has no separate display quality and is shown in
             // plain pascals.
-            Metadata.Quality[StaticPressureProperty.Metadata] = Physics.Qualities.SI.Derived.Pascal;
+            Metadata.Quality[StaticPressureProperty.Metadata] = LorsaRa.Common.Qualities.SI.Derived.Pascal;
 
             RelativeHumidityProperty = DynamicProperty.Register<Double>("RelativeHumidity", typeof(DynamicProperties), Double.NaN);
             Metadata.Name.SetValue(RelativeHumidityProperty.Metadata, new ResourceValue<String>("RelativeHumidity_Name"));
-            Metadata.Quality[RelativeHumidityProperty.Metadata] = Physics.Qualities.SI.Derived.RelativeHumidity;
+            Metadata.Quality[RelativeHumidityProperty.Metadata] = LorsaRa.Common.Qualities.SI.Derived.RelativeHumidity;
 
             AtmosphericPressureIProperty = LorsaRa.Common.Collections.Helper.Property(AtmosphericPressureProperty);
             TemperatureIProperty = LorsaRa.Common.Collections.Helper.Property(TemperatureProperty);

@@ -7,6 +7,7 @@ using LorsaRa.Common.Containments;
 using LorsaRa.Common.Contexts;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Common.XML;
+using LorsaRa.Math;
 using LorsaRa.Math.Functions.Interpolations;
 using LorsaRa.Math.LinearAlgebra;
 
