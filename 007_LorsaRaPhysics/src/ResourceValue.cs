@@ -59,6 +59,16 @@ namespace LorsaRa.Physics
         }
 
         /// <summary>
+        /// Value of the named resource: from the physics resources, else from every registered
+        /// resource set.
+        /// </summary>
+        public static T GetValue(string name)
+        {
+            object value = Resources.ResourceManager.GetObject(name);
+            return value != null ? (T)value : Common.Collections.ResourceValue<T>.GetValue(name);
+        }
+
+        /// <summary>
         /// Activates the value.
         /// </summary>
         public new class Activator : ResourceValueBase<T>.Activator

@@ -38,7 +38,7 @@ namespace LorsaRa.Physics.Flows
                 var f = new Flow();
                 var mat = data.GetPropertyValue("Material") as DynamicProperties;
                 // The false argument is passed through to CopyTo unchanged.
-                if (mat != null) mat.CopyTo(f, false);
+                if (mat != null) mat.CopyTo(f, false, null);
                 return f;
             }
         }

@@ -24,20 +24,20 @@ namespace LorsaRa.Physics.Flows
             // instead of a plausible zero.
             VolumeFlowProperty = DynamicProperty.Register<double>("VolumeFlow", double.NaN);
             Name.SetValue(VolumeFlowProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("VolumeFlow_Name"));
-            Quality[VolumeFlowProperty.Metadata] = SI.Derived.CubicMeterPerSecond;
+            Metadata.Quality[VolumeFlowProperty.Metadata] = SI.Derived.CubicMeterPerSecond;
 
             SpeedProperty = DynamicProperty.Register<double>("Speed", double.NaN);
             Name.SetValue(SpeedProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("Speed_Name"));
-            Quality[SpeedProperty.Metadata] = SI.Derived.MeterPerSecond;
+            Metadata.Quality[SpeedProperty.Metadata] = SI.Derived.MeterPerSecond;
 
             TotalPressureProperty = DynamicProperty.Register<double>("TotalPressure", double.NaN);
             Name.SetValue(TotalPressureProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("TotalPressure_Name"));
             Description[TotalPressureProperty.Metadata] = Common.Collections.ResourceValue<string>.GetValue("TotalPressure_Description");
-            Quality[TotalPressureProperty.Metadata] = SI.Derived.Pascal;
+            Metadata.Quality[TotalPressureProperty.Metadata] = SI.Derived.Pascal;
 
             DynamicPressureProperty = DynamicProperty.Register<double>("DynamicPressure", double.NaN);
             Name.SetValue(DynamicPressureProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("DynamicPressure_Name"));
-            Quality[DynamicPressureProperty.Metadata] = SI.Derived.Pascal;
+            Metadata.Quality[DynamicPressureProperty.Metadata] = SI.Derived.Pascal;
 
             StateProperty = DynamicProperty.Register<double>("State", 1.0, false);
             Name.SetValue(StateProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("State"));
@@ -49,21 +49,21 @@ namespace LorsaRa.Physics.Flows
             // Pressure is stored in pascals and shown in kilopascals.
             AtmosphericPressureProperty = DynamicProperty.Register<double>("AtmosphericPressure", 101325.0);
             Name.SetValue(AtmosphericPressureProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("AtmosphericPressure_Name"));
-            Quality[AtmosphericPressureProperty.Metadata] = SI.Derived.Pascal;
+            Metadata.Quality[AtmosphericPressureProperty.Metadata] = SI.Derived.Pascal;
             DisplayQuality[AtmosphericPressureProperty.Metadata]
                 = SI.Derived.Pascal.Multiply(SI.Prefixes.Kilo);
 
             TemperatureProperty = DynamicProperty.Register<double>("Temperature", double.NaN);
             Name.SetValue(TemperatureProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("Temperature_Name"));
-            Quality[TemperatureProperty.Metadata] = SI.Base.Kelvin;
+            Metadata.Quality[TemperatureProperty.Metadata] = SI.Base.Kelvin;
 
             StaticPressureProperty = DynamicProperty.Register<double>("StaticPressure", double.NaN);
             Name.SetValue(StaticPressureProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("StaticPressure_Name"));
-            Quality[StaticPressureProperty.Metadata] = SI.Derived.Pascal;
+            Metadata.Quality[StaticPressureProperty.Metadata] = SI.Derived.Pascal;
 
             RelativeHumidityProperty = DynamicProperty.Register<double>("RelativeHumidity", double.NaN);
             Name.SetValue(RelativeHumidityProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("RelativeHumidity_Name"));
-            Quality[RelativeHumidityProperty.Metadata] = SI.Derived.RelativeHumidity;
+            Metadata.Quality[RelativeHumidityProperty.Metadata] = SI.Derived.RelativeHumidity;
 
             // This property is registered without a default value, unlike the others.
             RequestedOutputTemperatureProperty

@@ -14,7 +14,6 @@ namespace LorsaRa.Physics.Materials
     using LorsaRa.Common.PropertyDefinitions;
     using LorsaRa.Common.Qualities;
 	using LorsaRa.Common.XML;
-    using LorsaRa.Math;
 
     public static class Helper
     {

@@ -50,7 +50,7 @@ namespace LorsaRa.Physics.Materials
         /// Copies the id, name and description from a group-style context. No groups are added.
         /// </summary>
         public Material(MultiCultureContext<Guid> context)
-            : this(context.Id, context.Name, context.Description)
+            : this(context.Id, context.Name)
         { }
 
         #endregion //Constructors
@@ -68,7 +68,7 @@ namespace LorsaRa.Physics.Materials
                 ValidateId(value);
                 if (_id != value)
                 {
-                    SetValue("Id", value, _id, () => 
+                    SetValue("Id", value, _id, _ => 
                     {
                         _id = value;
                     }, false);
@@ -89,7 +89,7 @@ namespace LorsaRa.Physics.Materials
                 ValidationHelper.ValidateNonNullArgument(value, "Name");
                 if (_name != value)
                 {
-                    SetValue("Name", value, _name, () =>
+                    SetValue("Name", value, _name, _ =>
                     {
                         _name = value;
                     });
@@ -115,7 +115,7 @@ namespace LorsaRa.Physics.Materials
             {
                 if (_description != value)
                 {
-                    SetValue("Description", value, _description, () =>
+                    SetValue("Description", value, _description, _ =>
                     {
                         _description = value;
                     });

@@ -12,6 +12,8 @@ using System.Linq;
 
 namespace LorsaRa.Physics.Noises
 {
+    using Math = System.Math;
+
     public static class Helper
     {
         #region Public members

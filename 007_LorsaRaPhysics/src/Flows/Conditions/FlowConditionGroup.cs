@@ -161,7 +161,7 @@ namespace LorsaRa.Physics.Flows.Conditions
 
     protected override LogicalMultaryOperators GetOperation()
     {
-      return LogicalMultaryOperators.LogicalAnd;
+      return LogicalMultaryOperators.And;
     }
 
     private void SetDataToCondition(ICondition<IEnumerable<IConnectionPort>> condition)

@@ -129,7 +129,7 @@ namespace LorsaRa.Physics.Flows.Connections
                 {
                     return;
                 }
-                SetValue("Context", value, _context, () => {
+                SetValue("Context", value, _context, _ => {
                     _context = value;
                 });
             }
@@ -145,7 +145,7 @@ namespace LorsaRa.Physics.Flows.Connections
                 if (_tag == value) {
                     return;
                 }
-                SetValue("Tag", value, _tag, () => {
+                SetValue("Tag", value, _tag, _ => {
                     _tag = value;
                 });
             }

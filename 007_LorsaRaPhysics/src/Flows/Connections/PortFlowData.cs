@@ -92,7 +92,7 @@ namespace LorsaRa.Physics.Flows.Connections
                 {
                     return;
                 }
-                SetValue("Context", value, _context, () =>
+                SetValue("Context", value, _context, _ =>
                 {
                     _context = value;
                 });

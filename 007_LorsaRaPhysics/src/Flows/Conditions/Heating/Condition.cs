@@ -34,7 +34,7 @@ namespace LorsaRa.Physics.Flows.Conditions.Heating
             // of 12, the value checked is 3.
             Double desired      = originalOut - input;
 
-            IToleranceContainment<Double> tTemperature  = Data.Tolerance.MaterialInterval.Tolerance(TemperatureProperty);
+            IToleranceContainment<Double> tTemperature  = Data.Tolerance.MaterialInterval.Tolerance<Double>(TemperatureProperty);
 
             return Common.Containments.Helper.WeightOf(tTemperature, desired - difference) > 0;
         }

@@ -121,7 +121,7 @@ namespace LorsaRa.Physics.Flows.Conditions.Pressure
             Double withLoss     = originalStaticPressure - externalPressureLoss;
 
             IToleranceContainment<Double> spTolerance   = Data.Tolerance.MaterialInterval.
-                                                        Tolerance(StaticPressureProperty);
+                                                        Tolerance<Double>(StaticPressureProperty);
 
             return Common.Containments.Helper.WeightOf(spTolerance, withLoss) > 0;
         }

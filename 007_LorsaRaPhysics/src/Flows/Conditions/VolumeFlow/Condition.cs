@@ -30,7 +30,7 @@ namespace LorsaRa.Physics.Flows.Conditions.VolumeFlow
 
             Double desired  = Flows.Helper.VolumeFlow(Data.Input);
 
-            IToleranceContainment<Double> vfTolerance   = Data.Tolerance.Tolerance
+            IToleranceContainment<Double> vfTolerance   = Data.Tolerance.Tolerance<Double>
                                                         (VolumeFlowProperty);
 
             // Deviation of actual from desired; an output port with no flow in this context counts

@@ -80,7 +80,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.Cooling.Water
 				}
 
                 Flows.Helper.SetVolumeFlow(inputFlow, 0.0);
-                Water.Helper.SetPressureGradient(waterProcessor, context, 0.0);
+                Helper.SetPressureGradient(waterProcessor, context, 0.0);
                 return 0.0;
             }
 
@@ -157,7 +157,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.Cooling.Water
                     ownerValues.Add(new PropertyValue("PerceptiblePower", pPower));
                 }
 
-                Water.Helper.SetPressureGradient(waterProcessor, context, waterPressureGradient);
+                Helper.SetPressureGradient(waterProcessor, context, waterPressureGradient);
 			}
 
             return resultGradient;
