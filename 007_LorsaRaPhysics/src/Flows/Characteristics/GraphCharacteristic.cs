@@ -63,9 +63,9 @@ namespace LorsaRa.Physics.Flows.Characteristics
 		{
 			IProperty property;
 
-			PageProperty = Common.PropertyDefinitions.Helper.PropertyOf<GraphCharacteristic>("Page", readOnly: false, isEnumerable: false, value: new ResourceValue<String>("Graph"));
+			PageProperty = Common.PropertyDefinitions.Helper.PropertyOf<GraphCharacteristic>("Page", false, false, new ResourceValue<String>("Graph"));
 
-			NameProperty = Common.PropertyDefinitions.Helper.PropertyOfReadOnly<GraphCharacteristic>("Name", value: new ResourceValue<String>("Name"));
+			NameProperty = Common.PropertyDefinitions.Helper.PropertyOfReadOnly<GraphCharacteristic>("Name", new ResourceValue<String>("Name"));
 
 			// The axis itself is editable as a property, but its value is exposed through
 			// read-only access.
@@ -108,7 +108,7 @@ namespace LorsaRa.Physics.Flows.Characteristics
 			Metadata.IsReadOnlyValue[property.Metadata] = true;
 			Metadata.IsReadOnlyValueAccess[property.Metadata] = false;
 
-			AxesProperty = Common.PropertyDefinitions.Helper.PropertyOf<GraphCharacteristic>("Axes", readOnly: false, isEnumerable: true);
+			AxesProperty = Common.PropertyDefinitions.Helper.PropertyOf<GraphCharacteristic>("Axes", false, true, (IValue<String>)null);
 		}
 
 		#endregion
@@ -354,7 +354,7 @@ namespace LorsaRa.Physics.Flows.Characteristics
 					list = list.Concat(0.0);
 				}
 				var array = list.ToArray();
-				return array.ToContainment();
+				return array.ToContainment<Double>();
 			}
 		}
 

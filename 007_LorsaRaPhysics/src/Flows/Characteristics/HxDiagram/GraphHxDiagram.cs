@@ -31,7 +31,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.HxDiagram
         static GraphHxDiagram()
         {
             Metadata.Quality[AtmosphericPressureProperty.Metadata] = SI.Derived.Pascal;
-            Metadata.DisplayQuality[AtmosphericPressureProperty.Metadata] = Common.Qualities.Helper.Multiply<Double>(SI.Derived.Pascal, SI.Prefixes.Kilo);
+            Metadata.DisplayQuality[AtmosphericPressureProperty.Metadata] = Common.Qualities.Helper.Multiply(SI.Derived.Pascal, SI.Prefixes.Kilo);
         }
 
         private GraphHxDiagram()

@@ -52,7 +52,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.Pressure
 					// An active characteristic can also be switched off, so it accepts both its
 					// own state and 0; otherwise only its own state is valid.
 					if (IsActive && _state != 0.0)
-						_validStates = Common.Containments.Helper.ToContainment(new double[] { _state, 0.0 });
+						_validStates = Common.Containments.Helper.ToContainment<double>(new double[] { _state, 0.0 });
 					else
 						_validStates = Common.Containments.Helper.ToContainment(_state);
 				}
