@@ -61,7 +61,7 @@ namespace LorsaRa.Physics
 
       // These list readers must be registered along with the element readers above, or lists of
       // processors and containments read as empty or fail.
-      Common.XML.Helper.AddNotifyChangeListActivator<Connections.IFlowProcessor>(activators);
+      Common.XML.Helper.AddNotifyChangeListActivator<Flows.Connections.IFlowProcessor>(activators);
       Common.XML.Helper.AddNotifyChangeListActivator<IContainment<Flow>>(activators);
       Common.XML.Helper.AddNotifyChangeListActivator<IContainment<DynamicProperties>>(activators);
 

@@ -68,7 +68,7 @@ namespace LorsaRa.Physics.Qualities
             // Builds both keys from the same English name, for example "Hour" becomes "Hour_Name"
             // and "Hour_Shortcut". These keys must exist in the resources for localized text to
             // replace them.
-            return value.Context(name: new ResourceValue<string>(name + "_Name"), shortcut: new ResourceValue<string>(name + "_Shortcut"), containment: null);
+            return value.Context(name: new ResourceValue<string>(name + "_Name"), shortcut: new ResourceValue<string>(name + "_Shortcut"));
         }
 
         /// <summary>
@@ -81,7 +81,11 @@ namespace LorsaRa.Physics.Qualities
         {
             // Same as ContextWithShortcut but sets no shortcut, so the resulting context has only
             // a localized name.
-            return value.Context(name: new ResourceValue<string>(name + "_Name"), shortcut: null, containment: null);
+            return value.Context(name: new ResourceValue<string>(name + "_Name"), shortcut: null);
+        }
+        public static Common.Contexts.MultiCultureContextWithShortcut<T> ContextWithShortcut<T>(this T id, string name)
+        {
+            return Physics.Helper.ContextWithShortcut(id, name);
         }
         #endregion Names
 

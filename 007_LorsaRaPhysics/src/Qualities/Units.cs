@@ -24,37 +24,37 @@ namespace LorsaRa.Physics.Qualities
         /// Minute. ::-::Min::-::1 Minute = 60 Seconds
         /// </summary>
         public static readonly Quality<double> Minute
-            = SI.Base.Second.Multiply(Numbers.N60, shortcut: new Guid().ContextWithShortcut("Minute"));
+            = SI.Base.Second.Multiply(Numbers.N60, baseContext: new Guid().ContextWithShortcut("Minute"));
 
         /// <summary>
         /// Hour. ::-::h::-::1 Hour = 60 Minutes = 3600 Seconds
         /// </summary>
         public static readonly Quality<double> Hour
-            = SI.Base.Second.Multiply(Numbers.N3600, shortcut: new Guid().ContextWithShortcut("Hour"));
+            = SI.Base.Second.Multiply(Numbers.N3600, baseContext: new Guid().ContextWithShortcut("Hour"));
 
         /// <summary>
         /// Day. ::-::d::-::
         /// </summary>
         public static readonly Quality<double> Day
-            = Hour.Multiply(QualityHelper.Context(24d, null, null, null), shortcut: new Guid().ContextWithShortcut("Day"));
+            = Hour.Multiply(QualityHelper.Context(24d, null, null), baseContext: new Guid().ContextWithShortcut("Day"));
 
         /// <summary>
         /// Week
         /// </summary>
         public static readonly Quality<double> Week
-            = Day.Multiply(QualityHelper.Context(7d, null, null, null), shortcut: new Guid().ContextWithShortcut("Week"));
+            = Day.Multiply(QualityHelper.Context(7d, null, null), baseContext: new Guid().ContextWithShortcut("Week"));
 
         /// <summary>
         /// Month
         /// </summary>
         public static readonly Quality<double> Month
-            = Day.Multiply(QualityHelper.Context(31d, null, null, null), shortcut: new Guid().ContextWithShortcut("Month"));
+            = Day.Multiply(QualityHelper.Context(31d, null, null), baseContext: new Guid().ContextWithShortcut("Month"));
 
         /// <summary>
         /// Year
         /// </summary>
         public static readonly Quality<double> Year
-            = Month.Multiply(QualityHelper.Context(12d, null, null, null), shortcut: new Guid().ContextWithShortcut("Year"));
+            = Month.Multiply(QualityHelper.Context(12d, null, null), baseContext: new Guid().ContextWithShortcut("Year"));
 
         #endregion Zeit
 
@@ -64,19 +64,19 @@ namespace LorsaRa.Physics.Qualities
         /// Grad. ::-::°::-::1 full circle = 360 ° = 2π rad = 6.283185307179586 rad
         /// </summary>
         public static readonly Quality<double> ArcDegree
-            = SI.Derived.Radian.Multiply(QualityHelper.Context(AngleHelper.PI180th, null, null, null), shortcut: new Guid().ContextWithShortcut("ArcDegree"));
+            = SI.Derived.Radian.Multiply(QualityHelper.Context(AngleHelper.PI180th, null, null), baseContext: new Guid().ContextWithShortcut("ArcDegree"));
 
         /// <summary>
         /// Arcminute. ::-::′::-::1 ArcDegree = 60 ArcMinutes
         /// </summary>
         public static readonly Quality<double> ArcMinute
-            = ArcDegree.Multiply(Numbers.N60th, shortcut: new Guid().ContextWithShortcut("ArcMinute"));
+            = ArcDegree.Multiply(Numbers.N60th, baseContext: new Guid().ContextWithShortcut("ArcMinute"));
 
         /// <summary>
         /// Bogensekunde ::-::′′::-::1 ArcMinute = 60 ArcSeconds
         /// </summary>
         public static readonly Quality<double> ArcSecond
-            = ArcMinute.Multiply(Numbers.N60th, shortcut: new Guid().ContextWithShortcut("ArcSecond"));
+            = ArcMinute.Multiply(Numbers.N60th, baseContext: new Guid().ContextWithShortcut("ArcSecond"));
 
         #endregion Winkel
 
@@ -90,13 +90,13 @@ namespace LorsaRa.Physics.Qualities
         /// Ar. ::-::a::-::1 a = 100 m²
         /// </summary>
         public static readonly Quality<double> Are
-            = SI.Derived.SquareMeter.Multiply(SI.Prefixes.Hecto, shortcut: new Guid().ContextWithShortcut("Are"));
+            = SI.Derived.SquareMeter.Multiply(SI.Prefixes.Hecto, baseContext: new Guid().ContextWithShortcut("Are"));
 
         /// <summary>
         /// Hectare. ::-::ha::-::1 ha = 10000 m²
         /// </summary>
         public static readonly Quality<double> Hectare
-            = Are.Multiply(SI.Prefixes.Hecto, shortcut: new Guid().ContextWithShortcut("Hectare"));
+            = Are.Multiply(SI.Prefixes.Hecto, baseContext: new Guid().ContextWithShortcut("Hectare"));
 
         #endregion Fläche
 
@@ -106,7 +106,7 @@ namespace LorsaRa.Physics.Qualities
         /// The Liter
         /// </summary>
         public static readonly Quality<double> Litre
-            = SI.Derived.CubicMeter.Multiply(SI.Prefixes.Milli, shortcut: new Guid().ContextWithShortcut("Litre"));
+            = SI.Derived.CubicMeter.Multiply(SI.Prefixes.Milli, baseContext: new Guid().ContextWithShortcut("Litre"));
 
         #endregion Volume
 
@@ -116,7 +116,7 @@ namespace LorsaRa.Physics.Qualities
         /// Tonne
         /// </summary>
         public static readonly Quality<double> Tonne
-            = SI.Base.Gram.Multiply(SI.Prefixes.Mega, shortcut: new Guid().ContextWithShortcut("Tonne"));
+            = SI.Base.Gram.Multiply(SI.Prefixes.Mega, baseContext: new Guid().ContextWithShortcut("Tonne"));
 
         #endregion Mass
 
@@ -126,7 +126,7 @@ namespace LorsaRa.Physics.Qualities
         /// Elektronvolt.
         /// </summary>
         public static readonly Quality<double> Electronvolt
-            = SI.Derived.Joule.Multiply(QualityHelper.Context(1.6021765314e-19, null, null, null), shortcut: new Guid().ContextWithShortcut("Electronvolt"));
+            = SI.Derived.Joule.Multiply(QualityHelper.Context(1.6021765314e-19, null, null), baseContext: new Guid().ContextWithShortcut("Electronvolt"));
 
         #endregion Energie
 
@@ -136,7 +136,7 @@ namespace LorsaRa.Physics.Qualities
         /// Atomic mass unit (Dalton). ::-::3u::-::
         /// </summary>
         public static readonly Quality<double> AtomicMassUnit
-            = SI.Base.Gram.Multiply(QualityHelper.Context(1.6605388628e-24, null, null, null), shortcut: new Guid().ContextWithShortcut("AtomicMassUnit"));
+            = SI.Base.Gram.Multiply(QualityHelper.Context(1.6605388628e-24, null, null), baseContext: new Guid().ContextWithShortcut("AtomicMassUnit"));
 
         #endregion Masse
 
@@ -146,19 +146,19 @@ namespace LorsaRa.Physics.Qualities
         /// Astronomical unit. AE
         /// </summary>
         public static readonly Quality<double> AstronomicalUnit
-            = SI.Base.Meter.Multiply(QualityHelper.Context(1.495978706916e11, null, null, null), shortcut: new Guid().ContextWithShortcut("AstronomicalUnit"));
+            = SI.Base.Meter.Multiply(QualityHelper.Context(1.495978706916e11, null, null), baseContext: new Guid().ContextWithShortcut("AstronomicalUnit"));
 
         /// <summary>
         /// Parsec. ::-::3pc::-::
         /// </summary>
         public static readonly Quality<double> Parsec
-            = SI.Base.Meter.Multiply(QualityHelper.Context(3.0857e16, null, null, null), shortcut: new Guid().ContextWithShortcut("Parsec"));
+            = SI.Base.Meter.Multiply(QualityHelper.Context(3.0857e16, null, null), baseContext: new Guid().ContextWithShortcut("Parsec"));
 
         /// <summary>
         /// Light year
         /// </summary>
         public static readonly Quality<double> LightYear
-            = SI.Base.Meter.Multiply(QualityHelper.Context(9.4605e15, null, null, null), shortcut: new Guid().ContextWithShortcut("LightYear"));
+            = SI.Base.Meter.Multiply(QualityHelper.Context(9.4605e15, null, null), baseContext: new Guid().ContextWithShortcut("LightYear"));
 
         #endregion
 
@@ -168,7 +168,7 @@ namespace LorsaRa.Physics.Qualities
         /// Angstrom. ::-::Å::-::
         /// </summary>
         public static readonly Quality<double> Angstrom
-            = SI.Base.Meter.Multiply(QualityHelper.Context(1E-10, null, null, null), shortcut: new Guid().ContextWithShortcut("Angstrom"));
+            = SI.Base.Meter.Multiply(QualityHelper.Context(1E-10, null, null), baseContext: new Guid().ContextWithShortcut("Angstrom"));
 
         #endregion Angstrom
 
@@ -178,7 +178,7 @@ namespace LorsaRa.Physics.Qualities
         /// Naut. Mile. ::-::Nautical mile::-::
         /// </summary>
         public static readonly Quality<double> NauticalMile
-            = SI.Base.Meter.Multiply(QualityHelper.Context(1852d, null, null, null), shortcut: new Guid().ContextWithShortcut("NauticalMile"));
+            = SI.Base.Meter.Multiply(QualityHelper.Context(1852d, null, null), baseContext: new Guid().ContextWithShortcut("NauticalMile"));
 
         #endregion Mile
 
@@ -188,19 +188,19 @@ namespace LorsaRa.Physics.Qualities
         /// Bar
         /// </summary>
         public static readonly Quality<double> Bar
-            = SI.Derived.Pascal.Multiply(QualityHelper.Context(100000d, null, null, null), shortcut: new Guid().ContextWithShortcut("Bar"));
+            = SI.Derived.Pascal.Multiply(QualityHelper.Context(100000d, null, null), baseContext: new Guid().ContextWithShortcut("Bar"));
 
         /// <summary className="pressure">
         /// Atmosphere (1013.25 hPa)
         /// </summary>
         public static readonly Quality<double> Atmosphere
-            = SI.Derived.Pascal.Multiply(QualityHelper.Context(101325d, null, null, null), shortcut: new Guid().ContextWithShortcut("Atmosphere"));
+            = SI.Derived.Pascal.Multiply(QualityHelper.Context(101325d, null, null), baseContext: new Guid().ContextWithShortcut("Atmosphere"));
 
         /// <summary className="pressure">
         /// mWs. ::-::m Water-column. ::-::hPa::-::
         /// </summary>
         public static readonly Quality<double> MeterOfWaterGauge
-            = SI.Derived.Pascal.Multiply(QualityHelper.Context(10000d, null, null, null), shortcut: new Guid().ContextWithShortcut("MeterOfWaterGauge"));
+            = SI.Derived.Pascal.Multiply(QualityHelper.Context(10000d, null, null), baseContext: new Guid().ContextWithShortcut("MeterOfWaterGauge"));
 
         #endregion Pressure
 
@@ -232,7 +232,7 @@ namespace LorsaRa.Physics.Qualities
         /// Revoluations per minute (U/min).
         /// </summary>
         public static readonly Quality<double> RevolutionsPerMinute
-            = Minute.Invert(Quantities.Frequency, shortcut: new Guid().ContextWithShortcut("RevolutionsPerMinute"), containment: new DoubleInterval(0d, true, false));
+            = Minute.Invert(Quantities.Frequency, baseContext: new Guid().ContextWithShortcut("RevolutionsPerMinute"), containment: new DoubleInterval(0d, true, false));
 
         #endregion Rotational frequency
         
@@ -309,7 +309,7 @@ namespace LorsaRa.Physics.Qualities
             /// <summary className="number">
             /// 1 / 60
             /// </summary>
-            public static readonly MultiCultureValueContext<double> N60th = QualityHelper.Context(1d / 60d, null, null, null);
+            public static readonly MultiCultureValueContext<double> N60th = QualityHelper.Context(1d / 60d, null, null);
             /// <summary className="number">
             /// 144
             /// </summary>
