@@ -98,7 +98,7 @@ namespace LorsaRa.Physics.Flows
             => item.SetValue(DynamicPressureProperty, value);
 
         public static bool SetIsDifference(this Flow flow, bool value)
-            => (flow as IHaveDynamicProperties).SetIsDifference(value) | flow.SetIsDifference(value);
+            => (flow as IHaveDynamicProperties).SetIsDifference(value);
 
         public static readonly DynamicProperty StateProperty;
 

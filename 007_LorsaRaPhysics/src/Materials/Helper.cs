@@ -61,10 +61,10 @@ namespace LorsaRa.Physics.Materials
             Metadata.Name.SetValue(RelativeHumidityProperty.Metadata, new ResourceValue<String>("RelativeHumidity_Name"));
             Metadata.Quality[RelativeHumidityProperty.Metadata] = LorsaRa.Common.Qualities.SI.Derived.RelativeHumidity;
 
-            AtmosphericPressureIProperty = LorsaRa.Common.Collections.Helper.Property(AtmosphericPressureProperty);
-            TemperatureIProperty = LorsaRa.Common.Collections.Helper.Property(TemperatureProperty);
-            RelativeHumidityIProperty = LorsaRa.Common.Collections.Helper.Property(RelativeHumidityProperty);
-            StaticPressureIProperty = LorsaRa.Common.Collections.Helper.Property(StaticPressureProperty);
+            AtmosphericPressureIProperty = AtmosphericPressureProperty.Property;
+            TemperatureIProperty = TemperatureProperty.Property;
+            RelativeHumidityIProperty = RelativeHumidityProperty.Property;
+            StaticPressureIProperty = StaticPressureProperty.Property;
         }
 
         #endregion //Constructors
