@@ -1,0 +1,52 @@
+using LorsaRa.Common.Collections;
+using LorsaRa.Physics.Flows;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using AirDensity = LorsaRa.Physics.Flows.Characteristics.AirDensity;
+using ElectricHeating = LorsaRa.Physics.Flows.Characteristics.Heating.Electric;
+
+namespace CalreLor.Tests.Physics
+{
+    [TestClass]
+    public class PhysicsTests
+    {
+        [TestMethod]
+        public void AirDensityFromTable()
+        {
+            var characteristic = AirDensity.Provider.Instance.GetCharacteristic();
+            // 10 °C lies halfway between 40 °C and -20 °C, so at 101400 Pa the density is the
+            // middle of 1.128..1.395 kg/m³.
+            Assert.AreEqual(1.2615, characteristic.AirDensity(283.15, 101400), 1e-9);
+            // 101325 Pa is nearest the 101400 Pa row; at 40 °C and above it gives the row's low end.
+            Assert.AreEqual(1.128, characteristic.AirDensity(323.15, 101325), 1e-9);
+        }
+
+        [TestMethod]
+        public void DensityOfDryAir()
+        {
+            // 0.001316 / 293.15 K · 2.65 · 101325 Pa = 1.20539 kg/m³, within 0.2 % of p / (R·T)
+            // with R = 287.05 J/(kg·K).
+            double density = Helper.DensityOfMoistAir(293.15, 101325, 0);
+            Assert.AreEqual(1.20539, density, 1e-5);
+            Assert.AreEqual(101325 / (287.05 * 293.15), density, 0.0025);
+        }
+
+        [TestMethod]
+        public void ElectricHeatingTemperatureRise()
+        {
+            var heater = new ElectricHeating.FormulaCharacteristic { Power = 2000 };
+            var flow = new Flow();
+            flow.SetVolumeFlow(0.5);
+            flow.SetTemperature(293.15);
+            flow.SetValue(Helper.AirDensityProperty, 1.2);
+            flow.SetValue(Helper.ThermalCapacityProperty, 1000.0);
+
+            // ΔT = state · P / (V̇ · ρ · c) = 2000 W / (0.5 m³/s · 1.2 kg/m³ · 1000 J/(kg·K)) = 3.333 K.
+            Assert.AreEqual(10.0 / 3.0, heater.FlowToTemperatureGradient(1.0, flow), 1e-9);
+            Assert.AreEqual(5.0 / 3.0, heater.FlowToTemperatureGradient(0.5, flow), 1e-9);
+
+            // A cap of 22 °C leaves a rise of 2 K.
+            heater.MaximalOutputTemperature = 295.15;
+            Assert.AreEqual(2.0, heater.FlowToTemperatureGradient(1.0, flow), 1e-9);
+        }
+    }
+}
