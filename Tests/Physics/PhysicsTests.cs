@@ -1,4 +1,3 @@
-using LorsaRa.Common.Collections;
 using LorsaRa.Physics.Flows;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using AirDensity = LorsaRa.Physics.Flows.Characteristics.AirDensity;
