@@ -85,7 +85,7 @@ namespace LorsaRa.Common.Connections
 		/// <param name="input">The input port.</param>
 		/// <param name="output">The output port.</param>
 		/// <returns>An array of connections or null if none is found.</returns>
-		public static IConnection[] ConnectionsBetweenPorts(IConnectionPort input, IConnectionPort output)
+		public static IConnection[] ConnectionsBetweenPorts(this IConnectionPort input, IConnectionPort output)
 		{
 			var retVal = FindConnectionsBetweenPorts(input, output).ToArray();
 			if (retVal.Length == 0)

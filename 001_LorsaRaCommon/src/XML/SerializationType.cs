@@ -21,6 +21,11 @@ namespace LorsaRa.Common.XML
         /// Items written inline through their serializers.
         /// </summary>
         Serializable,
-        Value = ValueType
+        Value = ValueType,
+        Xml = ReferenceType,
+        Attribute = ReferenceType,
+        Data = ReferenceType,
+        Name = ReferenceType,
+        Interface = ReferenceType
     }
 }
