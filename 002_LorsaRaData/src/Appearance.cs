@@ -22,12 +22,12 @@ namespace LorsaRa.Data
 
         static Appearance()
         {
-            NameProperty = PropertyOf<Appearance>(nameof(Name),
-                value: new ResourceValue<string>(nameof(Name)));
+            NameProperty = Common.PropertyDefinitions.Helper.PropertyOf<Appearance>(nameof(Name),
+                false, false, new ResourceValue<string>(nameof(Name)));
             // Sorting by name uses the name's current-culture text instead of the multi-culture
             // object.
             Metadata.SortPath[NameProperty.Metadata] = nameof(IMultiCulture<string>.Current);
-            ((IMetadataKey<string, object>)Metadata.Group)[NameProperty.Metadata] = ResourceValue<string>.GetValue("Group_General");
+            ((IMetadataKey<string, object>)Metadata.Group)[NameProperty.Metadata] = Common.Collections.ResourceValue<string>.GetValue("Group_General");
         }
 
         private object _tag;
@@ -44,6 +44,28 @@ namespace LorsaRa.Data
         public object Tag => _tag;
 
         public IMultiCulture<string> Name => _name;
+
+        private object _dependsOnObject;
+
+        /// <summary>
+        /// Whether the appearance follows DependsOnObject.
+        /// </summary>
+        public virtual bool IsDependent => this is IDependantAppearance;
+
+        public object DependsOnObject
+        {
+            get => _dependsOnObject;
+            set
+            {
+                var oldValue = _dependsOnObject;
+                _dependsOnObject = value;
+                DoOnPropertyChanged(nameof(DependsOnObject), value, oldValue);
+            }
+        }
+
+        protected virtual void DoOnPropertyChanged(string propertyName, object newValue = null, object oldValue = null)
+        {
+        }
 
         public virtual IEnumerable<IProperty> AvailableProperties
         {
@@ -70,7 +92,7 @@ namespace LorsaRa.Data
         protected virtual object DoClone()
         {
             Appearance clone = this.MemberwiseClone() as Appearance;
-            clone._name = CloneOrDefault(this._name);
+            clone._name = this._name.CloneOrDefault();
             return clone;
         }
 

@@ -329,8 +329,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         {
             base.Serialize(data);
 
-            data.AddArray(_points, "Points", false, SerializationType.Attribute);
-            data.AddArray(_childrenIndexes, "ChildrenIndexes", false, SerializationType.Attribute);
+            data.AddArray(_points, "Points", false, SerializationType.ValueType);
+            data.AddArray(_childrenIndexes, "ChildrenIndexes", false, SerializationType.ValueType);
         }
 
         public override void InvalidateCachedValues()
@@ -524,6 +524,27 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         #endregion // Static methods
         #region Protected methods
 
+        /// <summary>
+        /// Equal when the points match within the distance tolerance and the children have the same indexes.
+        /// </summary>
+        protected override bool DoEquals(IGeometryWithTransformation<V> other, Tolerances tolerances)
+        {
+            var mesh = other as Mesh<T, TI, V>;
+
+            if (mesh == null || mesh.Points.Count != Points.Count || mesh.ChildrenIndexes.Count != ChildrenIndexes.Count)
+                return false;
+
+            for (int i = 0; i < Points.Count; i++)
+                if (!Points[i].VectorEqual(mesh.Points[i], tolerances.DistanceTolerance))
+                    return false;
+
+            for (int i = 0; i < ChildrenIndexes.Count; i++)
+                if (!ChildrenIndexes[i].Equals(mesh.ChildrenIndexes[i]))
+                    return false;
+
+            return true;
+        }
+
         ///<inheritdoc/>
         protected override object DoClone(object context)
         {
@@ -685,7 +706,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 if (chi.Count == 0)
                     continue;
                            
-                Helper.MinMaxCoordinates(points, chi, out var min, out var max);
+                LinearAlgebra.Helper.MinMaxCoordinates(points, chi, out var min, out var max);
 
                 pointsInBox.Clear();
                 // The BVH returns faces whose boxes overlap this face's box widened by 0.001.

@@ -4,11 +4,8 @@ using LorsaRa.Common.Containments;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Common.XML;
-using LorsaRa.Math.Equations;
 using LorsaRa.Math.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Math.MathConstants;
-using LorsaRa.Math.Temporal;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -164,7 +161,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     }
 
                     // Sealed before it is published, so callers cannot change the cached cap.
-                    newBottom.Seal();
+                    SealingHelper.Seal(newBottom);
 
                     Interlocked.Exchange(ref _bottom, newBottom);
                 }
@@ -210,7 +207,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                         newTop.Flip();
                     }
 
-                    newTop.Seal();
+                    SealingHelper.Seal(newTop);
 
                     Interlocked.Exchange(ref _top, newTop);
                 }
@@ -246,7 +243,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     {
                         this.ExtrusionVector = this.ExtrusionVector.Normalized * v;
                     }
-                }, suspendChanges: false);
+                }, registerSubChangeNotifications: false);
             }
         }
 
@@ -691,7 +688,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     R4 = new Vector4(origin, 1)
                 };
 
-                var quad = new Rectangle(diffVector.Norm, height, OriginLocation.BottomMiddle, GeometryWithBorderModes.None, localTransformation);
+                var quad = new Rectangle(diffVector.Norm, height, OriginLocation.LeftBottom, GeometryWithBorderModes.All, localTransformation);
 
                 quad.Seal();
 
@@ -848,7 +845,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 {
                     uv[0] = point.X1;
 
-                    crv.Positions(transform: transform, t: uv, result: buffer);
+                    crv.Positions(transform: transform, t: uv, positions: buffer);
 
                     // The offset is (1 - v) times the extrusion. So v = 0 lies on the far end and
                     // v = 1 on the curve itself, and with (0,0,4), v = 0.25 gives a lift of 3.
@@ -868,7 +865,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 foreach (var point in uvs)
                 {
                     uv[0] = point.X1;
-                    crv.Tangents(transform: transform, t: uv, result: buffer);
+                    crv.Tangents(transform: transform, t: uv, tangents: buffer);
 
                     var normal1 = buffer[0].Normalized;
                     var normal2 = this._extrusionVector.Normalized;
@@ -973,7 +970,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             #region IEquatable
 
             /// <inheritdoc/>
-            public override bool Equals(IGeometry other, Tolerances tolerances)
+            public override bool Equals(Geometry.IGeometry other, Tolerances tolerances)
             {
                 throw new NotSupportedException();
             }
@@ -985,7 +982,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             /// <inheritdoc/>
             public override void Serialize(ISerializationData data)
             {
-                data.Add(this._bottom, "Bottom", SerializationType.Pointers);
+                data.Add(this._bottom, "Bottom", SerializationType.Unknown);
                 data.AddValueType(_extrusionVector, nameof(ExtrudedGeometryVector.ExtrusionVector));
             }
 
