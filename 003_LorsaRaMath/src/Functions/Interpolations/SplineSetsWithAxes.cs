@@ -675,6 +675,15 @@ namespace LorsaRa.Math.Functions.Interpolations
         /// <para>-or-</para>
         /// <para>One of the operands is <see cref="SplineSetInterpolation"/> and the other is <see cref="Axis"/>.</para>
         /// </returns>
+        /// <summary>
+        /// Evaluate with a spline set of one curve as the second operand; the curve is taken at its
+        /// own value.
+        /// </summary>
+        public IList<double> Evaluate(object resultKey, object key1, double value1, object key2)
+        {
+            return Evaluate(resultKey, key1, value1, key2, SplineSets[key2].Items[0].Value);
+        }
+
         public IList<double> Evaluate(object resultKey, object key1, double value1, object key2, double value2)
         {
             // This runs only for its side effect of throwing on an unknown result key before any

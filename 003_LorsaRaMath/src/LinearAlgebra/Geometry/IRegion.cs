@@ -3,7 +3,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     /// <summary>
     /// A planar shape that bounds an area, such as the opening of a connection port.
     /// </summary>
-    public interface IRegion
+    public interface IRegion : IArea
     {
     }
 }
