@@ -82,7 +82,7 @@ namespace LorsaRa.Common.Qualities
         {
             base.Validate(qualities);
             // A multiplication requires at least two factors; fewer than two throws.
-            ValidationHelper.ValidateArgument(qualities.Count(), 2, ComparisonOperators.Less, "qualities.Count");
+            ValidationHelper.ValidateArgument(qualities.Count(), 2, ComparisonOperators.GreaterOrEqual, "qualities.Count");
         }
 
         #endregion
