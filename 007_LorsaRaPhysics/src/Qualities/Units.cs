@@ -10,7 +10,6 @@ using SI = LorsaRa.Common.Qualities.SI;
 using Quantities = LorsaRa.Physics.Qualities.Quantities;
 using Numbers = LorsaRa.Physics.Qualities.Units.Numbers;
 using QualityHelper = LorsaRa.Common.Qualities.Helper;
-using static LorsaRa.Common.Helper;
 
 #endregion Using
 
