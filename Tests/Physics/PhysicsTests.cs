@@ -1,3 +1,5 @@
+using LorsaRa.Math.Functions.Interpolations;
+using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
 using LorsaRa.Physics.Flows;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using AirDensity = LorsaRa.Physics.Flows.Characteristics.AirDensity;
@@ -46,6 +48,21 @@ namespace CalreLor.Tests.Physics
             // A cap of 22 °C leaves a rise of 2 K.
             heater.MaximalOutputTemperature = 295.15;
             Assert.AreEqual(2.0, heater.FlowToTemperatureGradient(1.0, flow), 1e-9);
+        }
+
+        [TestMethod]
+        public void ElectricHeatingReadOffItsGraph()
+        {
+            // Axes 0..1000 m³/h and 0..20 K; the full-power curve falls linearly from 20 K at no
+            // flow to 5 K at 1000 m³/h, so 500 m³/h gives 12.5 K.
+            var heater = new ElectricHeating.GraphCharacteristic();
+            heater.Page = heater.CreatePage(1000, 20);
+            heater.VolumeFlowToTemperatureGradients.Items.Add(new SplineSetItem(new LinearSplineInterpolation(new Vector2(0, 1), new Vector2(1, 0.25)), 1.0));
+            var flow = new Flow();
+            flow.SetVolumeFlow(500 / 3600.0);
+
+            Assert.AreEqual(12.5, heater.FlowToTemperatureGradient(1.0, flow), 1e-9);
+            Assert.AreEqual(0.0, heater.FlowToTemperatureGradient(0.0, flow), 1e-9);
         }
     }
 }
