@@ -4,9 +4,6 @@ namespace CalreLor.Core
 	using LorsaRa.Common.Collections;
 	using LorsaRa.Common.IO;
 	using LorsaRa.Common.MVVM;
-	using LorsaRa.Common.MVVM.Commands;
-	using LorsaRa.Common.Synchronization;
-	using LorsaRa.UI.WPF.Controls;
 	using CalreLor.Core.ServerServices;
 	using System;
 	using System.Linq;
@@ -170,6 +167,7 @@ namespace CalreLor.Core
                 if (configuration != null)
                 {
                     this.ApplyServerConfiguration(configuration);
+                    DeploymentManager.Instance.ServerConfiguration = configuration;
                     DeploymentManager.Instance.CheckForUpdatesAsync();
                 }
 

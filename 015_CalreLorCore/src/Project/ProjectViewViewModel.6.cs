@@ -7,12 +7,6 @@ using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Dimensions;
-using LorsaRa.Modelling.Enclosures;
-using LorsaRa.Modelling.Enclosures.CustomModel;
-using LorsaRa.Modelling.Enclosures.Electrical;
-using LorsaRa.Modelling.Enclosures.Electrical.Data;
-using LorsaRa.Modelling.Enclosures.SchemeCommons;
-using LorsaRa.Modelling.Enclosures.SchemeCommons.Data;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Animations;
@@ -24,10 +18,6 @@ using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Modelling.Scene.Viewers;
-using LorsaRa.Modelling.Schemes.Electrical;
-using LorsaRa.Modelling.Schemes.Electrical.Commons;
-using LorsaRa.Modelling.Schemes.Electrical.Data;
-using LorsaRa.Modelling.Viewers;
 using LorsaRa.Products.Layouting.Data.D2;
 using CalreLor.Core;
 using CalreLor.Core.Project;
@@ -215,14 +205,14 @@ namespace CalreLor.Core.Project
                 var factory = new PointNodeFactory() { AutoReset = true };
                 // Points have no geometry cloning and use a default material; the other geometry
                 // factories get a null material creator.
-                AddGeometryNodeFactory(factory, () => Helper.DefaultPointMaterial);
+                AddGeometryNodeFactory(factory, () => Helper.CreateDefaultPointMaterial(DefaultColor));
             }
 
             {
                 var factory = new Dimension2Factory() { AutoReset = true };
                 factory.AddNodeToEditor = AddNodeToProject;
                 factory.CreateTextMaterial = () => CloneTextMaterial(RelativePositions.LineRight);
-                factory.CreateMaterial = () => Helper.DefaultDimensionMaterial.Clone();
+                factory.CreateMaterial = () => Helper.CreateDimensionMaterial(DefaultColor);
                 factory.DimensionEnd = DimensionEnd.None;
                 // These dimension sizes are in metres: 5/1000 gives 5 mm ends and 1/1000 gives a 1
                 // mm corner offset.
