@@ -9,14 +9,10 @@ using LorsaRa.Common;
 using LorsaRa.Common.Actions;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Colors;
-using LorsaRa.Common.Mvvm.WPF;
-using LorsaRa.Common.Notifications;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Common.Reports;
 using LorsaRa.Common.WPF;
 using LorsaRa.Common.WPF.Converters;
-using LorsaRa.Common.WPF.Documents.UI;
-using LorsaRa.Common.WPF.Utilities;
 using LorsaRa.Data;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Modelling;
@@ -25,6 +21,7 @@ using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Products;
 using CalreLor.Core.Project;
 using CalreLor.Core.Report;
+using Metadata = LorsaRa.Common.Metadata;
 
 namespace CalreLor.Core
 {

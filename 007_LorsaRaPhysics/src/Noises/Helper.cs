@@ -1,7 +1,7 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Connections;
-using LorsaRa.Common.Metadata;
+using static LorsaRa.Common.Metadata;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Physics.Flows;
 using LorsaRa.Physics.Flows.Connections;
@@ -12,6 +12,8 @@ using System.Linq;
 
 namespace LorsaRa.Physics.Noises
 {
+    using Math = System.Math;
+
     public static class Helper
     {
         #region Public members
