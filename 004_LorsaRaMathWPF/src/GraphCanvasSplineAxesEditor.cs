@@ -13,7 +13,6 @@ using LorsaRa.Math.Functions.Interpolations;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.UI.WPF;
 using System.Windows.Controls.Primitives;
-using LorsaRa.Math.Functions.Continuity;
 
 namespace LorsaRa.Math.WPF
 {

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using LorsaRa.Common;
-using LorsaRa.Common.Localization;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.UI.WPF;
 using System.Windows;
-using LorsaRa.Physics.Qualities.SI.Base;
-using LorsaRa.Physics.Qualities.Units;
-using LorsaRa.Physics.Qualities.SI.Derived;
+using static LorsaRa.Common.Qualities.Units;
+using static LorsaRa.Common.Qualities.SI.Derived;
 using LorsaRa.Math.GeometricAlgebra;
 
 namespace LorsaRa.Math.WPF
@@ -212,14 +210,14 @@ namespace LorsaRa.Math.WPF
         /// </summary>
         public static readonly IProperty AngleX1IProperty
             = Helper.PropertyOf<MatrixD3ViewModel>("AngleX1")
-                .MetadataSetter<MatrixD3ViewModel>(q => q.AngleX1, d => d.WithName("X").WithQuality(Radian.Instance).WithDisplayQuality(ArcDegree.Instance));
+                .MetadataSetter<MatrixD3ViewModel>(q => q.AngleX1, d => d.WithName("X").WithQuality(Radian).WithDisplayQuality(ArcDegree));
 
         public static readonly IProperty AngleX2IProperty
             = Helper.PropertyOf<MatrixD3ViewModel>("AngleX2")
-                .MetadataSetter<MatrixD3ViewModel>(q => q.AngleX2, d => d.WithName("Y").WithQuality(Radian.Instance).WithDisplayQuality(ArcDegree.Instance));
+                .MetadataSetter<MatrixD3ViewModel>(q => q.AngleX2, d => d.WithName("Y").WithQuality(Radian).WithDisplayQuality(ArcDegree));
 
         public static readonly IProperty AngleX3IProperty
             = Helper.PropertyOf<MatrixD3ViewModel>("AngleX3")
-                .MetadataSetter<MatrixD3ViewModel>(q => q.AngleX3, d => d.WithName("Z").WithQuality(Radian.Instance).WithDisplayQuality(ArcDegree.Instance));
+                .MetadataSetter<MatrixD3ViewModel>(q => q.AngleX3, d => d.WithName("Z").WithQuality(Radian).WithDisplayQuality(ArcDegree));
     }
 }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Physics.Qualities.SI.Base;
+using static LorsaRa.Common.Qualities.SI.Base;
 using LorsaRa.UI.WPF;
 using System.Windows;
 
@@ -55,9 +55,9 @@ namespace LorsaRa.Math.WPF
         /// Display names are localized resource keys; values carry the Meter quality.
         /// </summary>
         public static readonly IProperty WidthIProperty = Helper.PropertyOf<Size2ViewModel>("Width")
-            .MetadataSetter<Size2ViewModel>(p => p.Width, d => d.WithName(new ResourceValue<string>("Width")).WithQuality(Meter.Instance));
+            .MetadataSetter<Size2ViewModel>(p => p.Width, d => d.WithName(new ResourceValue<string>("Width")).WithQuality(Meter));
 
         public static readonly IProperty HeightIProperty = Helper.PropertyOf<Size2ViewModel>("Height")
-            .MetadataSetter<Size2ViewModel>(p => p.Height, d => d.WithName(new ResourceValue<string>("Height")).WithQuality(Meter.Instance));
+            .MetadataSetter<Size2ViewModel>(p => p.Height, d => d.WithName(new ResourceValue<string>("Height")).WithQuality(Meter));
     }
 }

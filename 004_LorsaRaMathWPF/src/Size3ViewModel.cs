@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Physics.Qualities.SI.Base;
+using static LorsaRa.Common.Qualities.SI.Base;
 using LorsaRa.UI.WPF;
 using System.Windows;
 
@@ -63,12 +63,12 @@ namespace LorsaRa.Math.WPF
         /// current localization; values carry the Meter quality.
         /// </summary>
         public static readonly IProperty WidthIProperty = Helper.PropertyOf<Size3ViewModel>("Width")
-            .MetadataSetter<Size3ViewModel>(p => p.Width, d => d.WithName(new ResourceValue<string>("Width")).WithQuality(Meter.Instance));
+            .MetadataSetter<Size3ViewModel>(p => p.Width, d => d.WithName(new ResourceValue<string>("Width")).WithQuality(Meter));
 
         public static readonly IProperty HeightIProperty = Helper.PropertyOf<Size3ViewModel>("Height")
-            .MetadataSetter<Size3ViewModel>(p => p.Height, d => d.WithName(new ResourceValue<string>("Height")).WithQuality(Meter.Instance));
+            .MetadataSetter<Size3ViewModel>(p => p.Height, d => d.WithName(new ResourceValue<string>("Height")).WithQuality(Meter));
 
         public static readonly IProperty DepthIProperty = Helper.PropertyOf<Size3ViewModel>("Depth")
-            .MetadataSetter<Size3ViewModel>(p => p.Depth, d => d.WithName(new ResourceValue<string>("Depth")).WithQuality(Meter.Instance));
+            .MetadataSetter<Size3ViewModel>(p => p.Depth, d => d.WithName(new ResourceValue<string>("Depth")).WithQuality(Meter));
     }
 }

@@ -6,7 +6,7 @@ using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Physics.Qualities;
-using LorsaRa.Physics.Qualities.SI;
+using static LorsaRa.Common.Qualities.SI;
 using LorsaRa.UI.WPF;
 
 namespace LorsaRa.Math.WPF

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using LorsaRa.Common;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.Qualities.WPF;
-using LorsaRa.Common.Settings;
-using LorsaRa.Common.Settings.WPF;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Physics.Qualities.SI;
+using static LorsaRa.Common.Qualities.SI;
 using LorsaRa.UI.WPF;
 
 namespace LorsaRa.Math.WPF

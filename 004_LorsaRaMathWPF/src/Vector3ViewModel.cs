@@ -3,7 +3,7 @@ using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.UI.WPF;
 using System.Windows;
-using LorsaRa.Physics.Qualities.SI.Base;
+using static LorsaRa.Common.Qualities.SI.Base;
 using LorsaRa.Common;
 
 namespace LorsaRa.Math.WPF
@@ -62,12 +62,12 @@ namespace LorsaRa.Math.WPF
         /// Names are the axis letters X, Y, Z; values carry the Meter quality.
         /// </summary>
         public static readonly IProperty X1IProperty = Helper.PropertyOf<Vector3ViewModel>("X1")
-            .MetadataSetter<Vector3ViewModel>(p => p.X1, d => d.WithName("X").WithQuality(Meter.Instance));
+            .MetadataSetter<Vector3ViewModel>(p => p.X1, d => d.WithName("X").WithQuality(Meter));
 
         public static readonly IProperty X2IProperty = Helper.PropertyOf<Vector3ViewModel>("X2")
-            .MetadataSetter<Vector3ViewModel>(p => p.X2, d => d.WithName("Y").WithQuality(Meter.Instance));
+            .MetadataSetter<Vector3ViewModel>(p => p.X2, d => d.WithName("Y").WithQuality(Meter));
 
         public static readonly IProperty X3IProperty = Helper.PropertyOf<Vector3ViewModel>("X3")
-            .MetadataSetter<Vector3ViewModel>(p => p.X3, d => d.WithName("Z").WithQuality(Meter.Instance));
+            .MetadataSetter<Vector3ViewModel>(p => p.X3, d => d.WithName("Z").WithQuality(Meter));
     }
 }
