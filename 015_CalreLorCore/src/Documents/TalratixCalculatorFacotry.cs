@@ -7,7 +7,7 @@ using LorsaRa.Common.Documents;
 using LorsaRa.Products;
 using static LorsaRa.Common.Collections.Helper;
 
-using Helper = CalreLor.Core.Project.Helper;
+using Helper = CalreLor.Core.Helper;
 
 namespace CalreLor.Core.Documents
 {
@@ -26,6 +26,9 @@ namespace CalreLor.Core.Documents
 					new DocumentType(ResourceValue<string>.GetValue("TalratixCalculatorFile"), ".TalratixS.txt")
 				})
 		{ }
+
+		// Export only: the factory offers no type to open.
+		protected override IDocument DoOpen(Stream fileStream, ref bool readOnly) => throw new System.NotSupportedException();
 
 		protected override void DoSave(IDocument document, Stream fileStream)
 		{

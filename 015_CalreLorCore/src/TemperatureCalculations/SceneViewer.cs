@@ -9,7 +9,6 @@ using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
-using LorsaRa.Modelling.Scene.Camera.D3;
 using LorsaRa.Modelling.Scene.D3;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Products;
@@ -37,7 +36,7 @@ namespace CalreLor.Core.TemperatureCalculations
       var refLineColor = new ColorSRGB(byte.Parse("212"), byte.Parse("181"), byte.Parse("39"));
       var floorMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray), meshParameters: curveParameters);
       var transparentCurveMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray, 0.75, true), meshParameters: curveParameters);
-      var defaultMaterial = CalreLor.Core.Project.Helper.CreateDefaultMaterial3D().MeshParameters;
+      var defaultMaterial = CalreLor.Core.Helper.CreateDefaultMaterial3D().MeshParameters;
 
       _cabinetMaterial = new SurfaceMaterial<Vector3>(
         brush: new ColorBrush(refLineColor, 0.75, true),
@@ -285,7 +284,7 @@ namespace CalreLor.Core.TemperatureCalculations
       var mat = lastModedNode.Transformation;
 
       Vector3 offset;
-      if (cabinetOrientation == CabinetOrientation.ToSide)
+      if (cabinetOrientation == CabinetOrientation.Horizontal)
       {
         // Side by side: the centres are one half width of each apart in X1, and the other axes are
         // lined up with the previous node.
