@@ -1,4 +1,5 @@
 using LorsaRa.Common.Containments;
+using LorsaRa.Common.Events;
 using LorsaRa.Math.Functions;
 
 namespace LorsaRa.Math
@@ -7,17 +8,32 @@ namespace LorsaRa.Math
     /// A graph axis: the <see cref="Range"/> of axis values and the function that maps an axis value to
     /// its plotted value. A null function plots values as they are.
     /// </summary>
-    public class Axis
+    public class Axis : NotifyPropertyChange
     {
         public Axis(IFunction1<double, double> axisFunction, IInterval<double> range)
         {
-            Function = axisFunction;
-            Range = range;
+            _function = axisFunction;
+            _range = range;
         }
 
-        public IFunction1<double, double> Function { get; }
+        private IFunction1<double, double> _function;
+        private IInterval<double> _range;
 
-        public IInterval<double> Range { get; set; }
+        /// <summary>
+        /// Changes of the function or the range, and changes inside them, are raised as
+        /// PropertyChanged.
+        /// </summary>
+        public IFunction1<double, double> Function
+        {
+            get { return _function; }
+            set { SetValue(nameof(Function), value, ref _function); }
+        }
+
+        public IInterval<double> Range
+        {
+            get { return _range; }
+            set { SetValue(nameof(Range), value, ref _range); }
+        }
 
         public bool FunctionIsInvertible { get { return Function == null || Function is IInvertibleFunction1<double, double>; } }
 
@@ -27,6 +43,7 @@ namespace LorsaRa.Math
         public IInterval<double> InverseRange
         {
             get { return new DoubleInterval(GetValue(Range.FromValue), Range.IncludingFrom, GetValue(Range.ToValue), Range.IncludingTo); }
+            set { Range = new DoubleInterval(GetInverseValue(value.FromValue), value.IncludingFrom, GetInverseValue(value.ToValue), value.IncludingTo); }
         }
 
         public double GetValue(double value)

@@ -354,7 +354,7 @@ namespace LorsaRa.Math.WPF
         /// Only one deferrer may exist at a time; if one already exists, this returns null.
         /// Disposing the deferrer ends the deferral and, if callCreateItems is true, rebuilds once.
         /// </summary>
-        public IDisposable DeferCreateItems(bool callCreateItems)
+        public IDisposable DeferCreateItems(bool callCreateItems = true)
         {
             if (IsCreateItemsDeferred)
             {

@@ -179,7 +179,7 @@ namespace LorsaRa.Math.WPF
             {
                 // The function style is based on the canvas style, so setters it leaves out fall
                 // back to FunctionStyle.
-                path.Style = function.Style.BaseOn(path.Style);
+                path.Style = function.Style.BaseOn(path.Style, false);
             }
             path.Data = pathGeometry;
             SetGraphItem(path, function);

@@ -98,7 +98,7 @@ namespace LorsaRa.Math.WPF
       // The circles go up to half the X range in steps of one tenth of it. With 0..1 that gives
       // radii 0, 0.1, ..., 0.5, though floating-point sums can drop the last one. Radii start at
       // Range.FromValue, so they stay centered at 0.5 only when the range starts at 0.
-      double arcSpan = Helper.Length(xAxis.Range) / 10;
+      double arcSpan = LorsaRa.Common.Containments.Helper.Length(xAxis.Range) / 10;
       double minArc = xAxis.Range.FromValue;
       double maxArc = xAxis.Range.ToValue / 2;
 
@@ -110,7 +110,7 @@ namespace LorsaRa.Math.WPF
       // Ten radial lines, 36 degrees apart; the strict < keeps the line at 2π from doubling the
       // one at 0.
       var xAngleInRange = new DoubleInterval(0, true, 2 * System.Math.PI, true);
-      double angleSpan = Helper.Length(xAngleInRange) / 10;
+      double angleSpan = LorsaRa.Common.Containments.Helper.Length(xAngleInRange) / 10;
       double minAngle = xAngleInRange.FromValue;
       double maxAngle = xAngleInRange.ToValue;
 

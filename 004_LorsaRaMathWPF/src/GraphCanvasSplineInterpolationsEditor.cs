@@ -110,7 +110,12 @@ namespace LorsaRa.Math.WPF
                             if (xRange == null)
                                 xRange = LorsaRa.Common.Containments.Helper.ToDoubleInterval(points.FullInterval);
                             else
-                                xRange.Value.Include(points.FullInterval);
+                            {
+                                // DoubleInterval is a struct: it is widened as a copy and stored back.
+                                DoubleInterval range = xRange.Value;
+                                range.Include(points.FullInterval, false);
+                                xRange = range;
+                            }
                         }
                     }          
                 }

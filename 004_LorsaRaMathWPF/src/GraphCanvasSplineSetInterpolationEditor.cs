@@ -397,7 +397,7 @@ public class GraphCanvasSplineSetInterpolationEditor : GraphCanvasSplineInterpol
 					{
 						foreach (SplineSetItem item in SplineSet.Items)
 						{
-							GraphItemFunction f = new GraphItemFunction(item.Spline, item);
+							GraphItemFunction f = new GraphItemFunction(item.Spline, item, null);
 							Functions.Add(f);
 						}
 					}
@@ -423,7 +423,7 @@ public class GraphCanvasSplineSetInterpolationEditor : GraphCanvasSplineInterpol
 					// here and storing the item in Info lets the next sync reuse the same item
 					// instead of creating a new one.
 					if (!(f.Info is SplineSetItem))
-						f.Info = new SplineSetItem(f.Function as SplineInterpolation);
+						f.Info = new SplineSetItem(f.Function as SplineInterpolation, 0.0);
 					SplineSetItem item = (f.Info as SplineSetItem)!;
 					SplineSet.Items.Add(item);
 				}

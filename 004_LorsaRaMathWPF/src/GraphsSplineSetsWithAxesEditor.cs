@@ -158,7 +158,7 @@ namespace LorsaRa.Math.WPF
 			DoubleIntervalEditor editor = new DoubleIntervalEditor
 				{ ViewModel = new IntervalEditorViewModel<double>() { Model = (xRange ? XYRange.XRange : XYRange.YRange) as IIntervalWritable<double> } };
 			itemEditor.Header = new HeaderedContentControl 
-				{ Header = xRange ? Resources.GraphsSplineSetsWithAxesEditor_XRange : Resources.GraphsSplineSetsWithAxesEditor_YRange, 
+				{ Header = xRange ? Properties.Resources.GraphsSplineSetsWithAxesEditor_XRange : Properties.Resources.GraphsSplineSetsWithAxesEditor_YRange, 
 				Content = editor };
 			return itemEditor;
 		}
@@ -197,21 +197,21 @@ namespace LorsaRa.Math.WPF
 			MenuItem menu;
 			if (SplineSetsWithAxes.XAxes.Count > 0)
 			{
-				menu = new MenuItem() { Header = Resources.GraphsSplineSetsWithAxesEditor_XAxis };
+				menu = new MenuItem() { Header = Properties.Resources.GraphsSplineSetsWithAxesEditor_XAxis };
 				ContextMenu.Items.Add(menu);
 				foreach (var axis in SplineSetsWithAxes.XAxes)
 					AddMenuItem(axis.Key, menu);
 			}
 			if (SplineSetsWithAxes.YAxes.Count > 0)
 			{
-				menu = new MenuItem() { Header = Resources.GraphsSplineSetsWithAxesEditor_YAxis };
+				menu = new MenuItem() { Header = Properties.Resources.GraphsSplineSetsWithAxesEditor_YAxis };
 				ContextMenu.Items.Add(menu);
 				foreach (var axis in SplineSetsWithAxes.YAxes)
 					AddMenuItem(axis.Key, menu);
 			}
 			if (SplineSetsWithAxes.SplineSets.Count > 0)
 			{
-				menu = new MenuItem() { Header = Resources.GraphsSplineSetsWithAxesEditor_SplineSet };
+				menu = new MenuItem() { Header = Properties.Resources.GraphsSplineSetsWithAxesEditor_SplineSet };
 				ContextMenu.Items.Add(menu);
 				foreach (var splineSet in SplineSetsWithAxes.SplineSets)
 					AddMenuItem(splineSet.Key, menu);
@@ -220,7 +220,7 @@ namespace LorsaRa.Math.WPF
 			ContextMenu.Items.Add(new Separator());
 
 			// allow out of range
-			menu = new MenuItem() { Header = Resources.GraphsSplineSetsWithAxesEditor_AllowOutOfRange };
+			menu = new MenuItem() { Header = Properties.Resources.GraphsSplineSetsWithAxesEditor_AllowOutOfRange };
 			Binding binding = new Binding("AllowOutOfRange");
 			binding.Source = SplineSetsWithAxes;
 			menu.SetBinding(MenuItem.IsCheckedProperty, binding);

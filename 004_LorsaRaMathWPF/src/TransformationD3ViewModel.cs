@@ -7,6 +7,7 @@ using LorsaRa.Common.Qualities;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Physics.Qualities;
 using static LorsaRa.Common.Qualities.SI;
+using Units = LorsaRa.Common.Qualities.Units;
 using LorsaRa.UI.WPF;
 
 namespace LorsaRa.Math.WPF
