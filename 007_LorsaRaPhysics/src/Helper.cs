@@ -61,7 +61,7 @@ namespace LorsaRa.Physics
 
       // These list readers must be registered along with the element readers above, or lists of
       // processors and containments read as empty or fail.
-      Common.XML.Helper.AddNotifyChangeListActivator<Connections.IFlowProcessor>(activators);
+      Common.XML.Helper.AddNotifyChangeListActivator<Flows.Connections.IFlowProcessor>(activators);
       Common.XML.Helper.AddNotifyChangeListActivator<IContainment<Flow>>(activators);
       Common.XML.Helper.AddNotifyChangeListActivator<IContainment<DynamicProperties>>(activators);
 
@@ -83,6 +83,18 @@ namespace LorsaRa.Physics
 
     public static void AddXMLSerializators(IWriter writer)
     {
+    }
+    #endregion
+
+    #region Contexts
+    public static Common.Contexts.MultiCultureContext<T> Context<T>(T id, string name)
+    {
+      return new Common.Contexts.MultiCultureContext<T>(id, new ResourceValue<string>(name + "_Name"));
+    }
+
+    public static Common.Contexts.MultiCultureContextWithShortcut<T> ContextWithShortcut<T>(T id, string name)
+    {
+      return new Common.Contexts.MultiCultureContextWithShortcut<T>(id, new ResourceValue<string>(name + "_Name"), new ResourceValue<string>(name + "_Shortcut"));
     }
     #endregion
   }
