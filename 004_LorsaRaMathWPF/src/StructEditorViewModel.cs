@@ -6,14 +6,12 @@ using LorsaRa.UI.WPF.MVVM;
 namespace LorsaRa.Math.WPF
 {
     /// <summary>
-    /// Edits a struct through one dependency property per field: a new Model fills the fields, an
-    /// edited field rebuilds Model.
+    /// Edits a struct through one dependency property per field: a new Model fills the fields, and
+    /// each changed field rebuilds Model.
     /// </summary>
     public abstract class StructEditorViewModel<M> : ViewModelBase<M>, IHaveAvailableProperties
         where M : struct
     {
-        protected bool SkipValuePropertyChanged { get; private set; }
-
         public abstract IEnumerable<IProperty> AvailableProperties { get; }
 
         protected override void InitCommands()
@@ -24,19 +22,12 @@ namespace LorsaRa.Math.WPF
         {
             base.OnModelChanged(e);
             if (e.NewValue is M)
-            {
-                // The fields are being filled from Model, not edited, so Model is not rebuilt from them.
-                SkipValuePropertyChanged = true;
                 FillValueProperties((M)e.NewValue);
-                SkipValuePropertyChanged = false;
-            }
         }
 
         protected static void OnValuePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var viewModel = (StructEditorViewModel<M>)d;
-            if (!viewModel.SkipValuePropertyChanged)
-                viewModel.SetValuePropertyToValue(e);
+            ((StructEditorViewModel<M>)d).SetValuePropertyToValue(e);
         }
 
         protected abstract void FillValueProperties(M value);
