@@ -9,9 +9,9 @@ using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.MVVM;
 using LorsaRa.UI.WPF;
+using LorsaRa.UI.WPF.PropertyDefinitions;
 using LorsaRa.Math;
 using CalreLor.Core.ProductCatalogs;
-using CalreLor.Core.Chapters;
 using CalreLor.Core.Project;
 
 namespace CalreLor.Core.WPF
@@ -41,7 +41,7 @@ namespace CalreLor.Core.WPF
 
 		private void OnListBoxItemDoubleClicked(object sender, RoutedEventArgs e)
 		{
-			var listBox = Helper.FindParent<ListBox>(sender as ListBoxItem);
+			var listBox = LorsaRa.UI.WPF.Helper.FindParent<ListBox>(sender as ListBoxItem);
 			var catalogsContainer = listBox.Tag as CatalogsContainer;
 			catalogsContainer.ExecuteCommand("SelectedItemsConfirmed");
 		}
@@ -62,7 +62,7 @@ namespace CalreLor.Core.WPF
 
 		private void OnProxyOkButtonClicked(object sender, RoutedEventArgs e)
 		{
-			var win = Helper.FindParent<Window>(sender as Button);
+			var win = LorsaRa.UI.WPF.Helper.FindParent<Window>(sender as Button);
 			if (!LorsaRa.Common.TypeHelper.IsNull(win))
 			{
 				win.DialogResult = true;
@@ -88,7 +88,7 @@ namespace CalreLor.Core.WPF
 		{
 			// Selects the item under the cursor before the context menu opens, so commands act on
 			// the clicked node.
-			var tvi = Helper.FindParent<TreeViewItem>(e.OriginalSource as DependencyObject);
+			var tvi = LorsaRa.UI.WPF.Helper.FindParent<TreeViewItem>(e.OriginalSource as DependencyObject);
 			if (tvi != null)
 				tvi.IsSelected = true;
 		}
@@ -127,7 +127,7 @@ namespace CalreLor.Core.WPF
 			// create new dynamic items
 			var addToGroupMenuItem = new MenuItem()
 			{
-				Header = ResourceValue<string>.GetValue("AddProductsToGroup"),
+				Header = LorsaRa.Common.Collections.ResourceValue<string>.GetValue("AddProductsToGroup"),
 				Tag = UserProductCatalog.UserGroupTag,
 			};
 
@@ -153,7 +153,7 @@ namespace CalreLor.Core.WPF
 			var addCustomGroupMenuItem = new MenuItem()
 			{
 				Command = LorsaRa.Common.AppInitialization<CalreLorInitialization>.Instance.CatalogsContainer.Commands.FirstOrDefault("AddProductsToGroup"),
-				Header = ResourceValue<string>.GetValue("AddCustomGroup"),
+				Header = LorsaRa.Common.Collections.ResourceValue<string>.GetValue("AddCustomGroup"),
 				Icon = new Image() { Source = IconProvider.Instance.GetIcon("Add", 16) },
 			};
 			addToGroupMenuItem.Items.Add(addCustomGroupMenuItem);
@@ -166,7 +166,7 @@ namespace CalreLor.Core.WPF
 				var removeMenuItem = new MenuItem()
 				{
 					Command = LorsaRa.Common.AppInitialization<CalreLorInitialization>.Instance.CatalogsContainer.Commands.FirstOrDefault("RemoveProductsFromGroup"),
-					Header = ResourceValue<string>.GetValue("Remove"),
+					Header = LorsaRa.Common.Collections.ResourceValue<string>.GetValue("Remove"),
 					Icon = new Image() { Source = IconProvider.Instance.GetIcon("Remove", 16) },
 					Tag = UserProductCatalog.UserGroupTag
 				};
@@ -215,7 +215,7 @@ namespace CalreLor.Core.WPF
 
 		private void OnVerticalSplitterMouseDoubleClick(object sender, MouseButtonEventArgs e)
 		{
-			var grid = Helper.FindParent<Grid>(sender as GridSplitter);
+			var grid = LorsaRa.UI.WPF.Helper.FindParent<Grid>(sender as GridSplitter);
 			if (grid != null)
 			{
 				var colDef = grid.ColumnDefinitions[0];
@@ -299,7 +299,7 @@ namespace CalreLor.Core.WPF
 			// every resize.
 			header.SizeChanged -= OnHeaderSizeChanged;
 
-			var pd = Helper.FindParent<PropertyTable>(header);
+			var pd = LorsaRa.UI.WPF.Helper.FindParent<PropertyTable>(header);
 			if (pd == null)
 				return;
 

@@ -6,10 +6,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Helper = LorsaRa.Common.UserSettings.Helper;
-
 namespace CalreLor.Core.WPF
 {
+    using Helper = LorsaRa.Common.UserSettings.Helper;
+    using UserSettings = LorsaRa.Common.UserSettings;
+
     /// <summary>
     /// A panel of help content that the user can close for good; its Id is stored in the
     /// "DisabledPanels" user setting so it stays hidden on later loads.

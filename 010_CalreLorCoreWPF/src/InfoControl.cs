@@ -14,6 +14,14 @@ namespace CalreLor.Core.WPF
         {
             public static readonly InfoKeyConverter Instance = new InfoKeyConverter();
 
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                object info = null;
+                if (value != null)
+                    LorsaRa.Common.AppInitialization<CalreLorInitialization>.Instance?.InfoDictionary?.TryGetValue(value, out info);
+                return info;
+            }
+
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
             {
                 throw new NotSupportedException();

@@ -1,4 +1,5 @@
 using LorsaRa.Common;
+using LorsaRa.Common.Collections;
 using LorsaRa.Common.StateMachine;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Modelling.Scene;

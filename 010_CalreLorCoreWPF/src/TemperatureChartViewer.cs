@@ -2,7 +2,7 @@ using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.Qualities;
-using LorsaRa.Common.Qualities.SI.Derived;
+using static LorsaRa.Common.Qualities.SI.Derived;
 using LorsaRa.Math;
 using LorsaRa.Math.Functions;
 using LorsaRa.Math.Functions.Interpolations;
@@ -97,8 +97,8 @@ namespace CalreLor.Core.WPF
       }
 
       GraphCanvasAxes axes = LorsaRa.UI.WPF.Helper.FindChild<GraphCanvasAxes>(graphs);
-      axes.XText = ResourceValue<string>.GetValue("TemperatureRise") + " [" + Celsius.Shortcut + "]";
-      axes.YText = ResourceValue<string>.GetValue("MultipleOfEnclosureHeight");
+      axes.XText = LorsaRa.Common.Collections.ResourceValue<string>.GetValue("TemperatureRise") + " [" + Celsius.Shortcut + "]";
+      axes.YText = LorsaRa.Common.Collections.ResourceValue<string>.GetValue("MultipleOfEnclosureHeight");
 
       // graph functions
       GraphCanvasFunctions functions = new GraphCanvasFunctions();

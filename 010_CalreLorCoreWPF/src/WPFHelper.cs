@@ -772,7 +772,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 			string result = String.Empty;
 			try
 			{
-				result = ResourceValue<string>.GetValue("Norm_" + s + "_Name");
+				result = LorsaRa.Common.Collections.ResourceValue<string>.GetValue("Norm_" + s + "_Name");
 			}
 			catch
 			{
@@ -798,7 +798,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 			if (v == null) return v;
 			try
 			{
-				return ResourceValue<string>.GetValue("Norm_" + s + "_Description");
+				return LorsaRa.Common.Collections.ResourceValue<string>.GetValue("Norm_" + s + "_Description");
 			}
 			catch
 			{
@@ -938,13 +938,13 @@ delegate ( DataContainer data,  DragDropOperation effects)
 		public static IValueConverter CabinetOrietationConverter = EnumToTextConverter.Create<CabinetOrientation>(
 			name =>
 			{
-				return new ResourceValue<string>(name);
+				return new LorsaRa.Common.Collections.ResourceValue<string>(name);
 			});
 
 		public static IValueConverter CabinetSearchOptionsConverter = EnumToTextConverter.Create<CabinetSearchViewModel.CabinetSearchOptions>(
 			name =>
 			{
-				return new ResourceValue<string>(name);
+				return new LorsaRa.Common.Collections.ResourceValue<string>(name);
 			});
 
 		/// <summary>
@@ -1044,7 +1044,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 			{
 				Source = new Uri("pack://application:,,,/CalreLor.Core.WPF;component/Themes/Icons.xaml")
 			};
-			IconProvider.Instance.InitResourceIcons(iconResources);
+			IconProvider.Instance.InitResourceIcons(iconResources, -1);
 			IconProvider.Instance.AddAliases("Print", "PrintLabels");
 			IconProvider.Instance.AddAliases("Save", "SaveAs");
 			IconProvider.Instance.AddAliases("Close", "Clear");

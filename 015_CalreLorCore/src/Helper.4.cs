@@ -409,6 +409,11 @@ namespace CalreLor.Core
             return group.Description is InvariantValue<string> v && UserProductCatalog.UserGroupTag.Equals(v.Value);
         }
 
+        public static bool IsImportedProductsUserGroup(Group group)
+        {
+            return group.Id == ImportedProductsDataSource.CustomProductGroupId;
+        }
+
         public static Group CreateUserGroup(string name)
         {
             return new Group

@@ -64,7 +64,7 @@ namespace CalreLor.Core.WPF.Report
 
             Vector2 boundingSize = boundingBox.HalfSize;
 
-            PageOrientation orientation = project.ReportSettings.Value(Helper.FrontViewOrientationProperty);
+            PageOrientation orientation = project.ReportSettings.Value<PageOrientation>(Helper.FrontViewOrientationProperty);
             // reportSettingsData is read here even when the lookup above gave null, so this
             // assumes a current report with matching settings.
             if(reportSettingsData.PageOrientation == PageOrientation.Landscape)

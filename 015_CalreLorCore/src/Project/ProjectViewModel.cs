@@ -2225,5 +2225,6 @@ public enum ProjectView
     /// <summary>
     /// One pole diagram editor.
     /// </summary>
-    Scheme
+    Scheme,
+    None
 }

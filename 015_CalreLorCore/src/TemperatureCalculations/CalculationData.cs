@@ -1404,6 +1404,7 @@ namespace CalreLor.Core.TemperatureCalculations
     {
       UpTo630A,
       UpTo1600A,
+      None,
     }
 
     public enum TypesOfLoad
