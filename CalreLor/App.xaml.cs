@@ -1,0 +1,50 @@
+using System.Windows;
+using System.Windows.Navigation;
+using LorsaRa.Common;
+using LorsaRa.Common.Bugs;
+using LorsaRa.UI.WPF.MVVM;
+using CalreLor.Core;
+using CalreLor.Core.WPF;
+
+namespace CalreLor
+{
+	/// <summary>
+	/// The program's start: sets up CalreLor, opens the main window with the projects, and clears
+	/// CalreLor on exit.
+	/// </summary>
+	public partial class App : Application
+	{
+		protected override void OnStartup(StartupEventArgs e)
+		{
+			base.OnStartup(e);
+
+			var initialization = new CalreLorInitialization(new EmailIssueReporter());
+			AppInitialization<CalreLorInitialization>.Instance = initialization;
+			// Init creates the navigation service and the projects view model, which the WPF
+			// set-ups below use; InitRenderWindowFactory reads the instance set above.
+			initialization.Init();
+			WPFHelper.InitNavigationService(LorsaRa.Common.MVVM.NavigationService.Current);
+			WPFHelper.InitIcons();
+			WPFHelper.InitRenderWindowFactory();
+			WPFHelper.InitConditionTemplates();
+			WPFHelper.SetAssumedLoadingFactorTemplate();
+
+			// The main window hosts a page, from which the print preview is navigated to and back.
+			var window = new NavigationWindow { ShowsNavigationUI = false, Width = 1280, Height = 800 };
+			initialization.ProjectsViewModel.SetupWindow(window);
+			window.Navigate(new MainPageBase { Content = new ViewHost(initialization.ProjectsViewModel) });
+			MainWindow = window;
+			window.Show();
+
+			// InitUI hides the main window while the welcome wizard runs, so it comes after Show.
+			initialization.InitUI();
+		}
+
+		protected override void OnExit(ExitEventArgs e)
+		{
+			// The projects view model's exit handler runs first (base.OnExit raises Exit).
+			base.OnExit(e);
+			AppInitialization<CalreLorInitialization>.Instance.Clear();
+		}
+	}
+}
