@@ -728,13 +728,13 @@ delegate ( DataContainer data,  DragDropOperation effects)
 
 		#region public Properties
 		/// <summary>
-		/// Symbols are hidden when there is no view model, when the project view is None, or when
-		/// the appearances contain the not-available marker node.
+		/// Symbols are hidden when there is no view model or when the appearances contain the
+		/// not-available marker node.
 		/// </summary>
 		public static IValueConverter CabinetSymbolsConverter = new DelegateConverter((v) =>
 		{
 			var model = v as CalreLor.Core.Project.ProductAppearanceViewModel;
-			if (model == null || model.ProjectView == CalreLor.Core.Project.ProjectView.None)
+			if (model == null)
 				return Visibility.Collapsed;
 			if (model.Appearances.Contains(CalreLor.Core.Project.ProductAppearanceViewModel.NotAvailableSceneNode))
 				return Visibility.Collapsed;
@@ -974,8 +974,8 @@ delegate ( DataContainer data,  DragDropOperation effects)
 			}); // NumberOfOutputsConverter
 
 		/// <summary>
-		/// Non-MainFuseCurrent values leave the target untouched through Binding.DoNothing. Only
-		/// None collapses the element; every other fuse current shows it.
+		/// Non-MainFuseCurrent values leave the target untouched through Binding.DoNothing; every
+		/// fuse current shows the element (MainFuseCurrent has no None).
 		/// </summary>
 		public static IValueConverter CalculationTypeToVisibilityConverter = new DelegateConverter((v, p) =>
 		{
@@ -983,9 +983,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 				return Binding.DoNothing;
 			} // if
 
-			return ((TemperatureCalculations.CalculationData.MainFuseCurrent) v == TemperatureCalculations.CalculationData.MainFuseCurrent.None) ?
-				Visibility.Collapsed:
-				Visibility.Visible;
+			return Visibility.Visible;
 		}); // CalculationTypeToVisibilityConverter
 
 		#endregion

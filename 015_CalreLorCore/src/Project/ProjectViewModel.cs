@@ -2225,6 +2225,5 @@ public enum ProjectView
     /// <summary>
     /// One pole diagram editor.
     /// </summary>
-    Scheme,
-    None
+    Scheme
 }

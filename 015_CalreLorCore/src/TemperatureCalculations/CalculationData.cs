@@ -1404,7 +1404,6 @@ namespace CalreLor.Core.TemperatureCalculations
     {
       UpTo630A,
       UpTo1600A,
-      None,
     }
 
     public enum TypesOfLoad
