@@ -728,13 +728,13 @@ delegate ( DataContainer data,  DragDropOperation effects)
 
 		#region public Properties
 		/// <summary>
-		/// Symbols are hidden when there is no view model, when the project view is None, or when
-		/// the appearances contain the not-available marker node.
+		/// Symbols are hidden when there is no view model or when the appearances contain the
+		/// not-available marker node.
 		/// </summary>
 		public static IValueConverter CabinetSymbolsConverter = new DelegateConverter((v) =>
 		{
 			var model = v as CalreLor.Core.Project.ProductAppearanceViewModel;
-			if (model == null || model.ProjectView == CalreLor.Core.Project.ProjectView.None)
+			if (model == null)
 				return Visibility.Collapsed;
 			if (model.Appearances.Contains(CalreLor.Core.Project.ProductAppearanceViewModel.NotAvailableSceneNode))
 				return Visibility.Collapsed;
@@ -772,7 +772,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 			string result = String.Empty;
 			try
 			{
-				result = ResourceValue<string>.GetValue("Norm_" + s + "_Name");
+				result = LorsaRa.Common.Collections.ResourceValue<string>.GetValue("Norm_" + s + "_Name");
 			}
 			catch
 			{
@@ -798,7 +798,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 			if (v == null) return v;
 			try
 			{
-				return ResourceValue<string>.GetValue("Norm_" + s + "_Description");
+				return LorsaRa.Common.Collections.ResourceValue<string>.GetValue("Norm_" + s + "_Description");
 			}
 			catch
 			{
@@ -938,13 +938,13 @@ delegate ( DataContainer data,  DragDropOperation effects)
 		public static IValueConverter CabinetOrietationConverter = EnumToTextConverter.Create<CabinetOrientation>(
 			name =>
 			{
-				return new ResourceValue<string>(name);
+				return new LorsaRa.Common.Collections.ResourceValue<string>(name);
 			});
 
 		public static IValueConverter CabinetSearchOptionsConverter = EnumToTextConverter.Create<CabinetSearchViewModel.CabinetSearchOptions>(
 			name =>
 			{
-				return new ResourceValue<string>(name);
+				return new LorsaRa.Common.Collections.ResourceValue<string>(name);
 			});
 
 		/// <summary>
@@ -974,8 +974,8 @@ delegate ( DataContainer data,  DragDropOperation effects)
 			}); // NumberOfOutputsConverter
 
 		/// <summary>
-		/// Non-MainFuseCurrent values leave the target untouched through Binding.DoNothing. Only
-		/// None collapses the element; every other fuse current shows it.
+		/// Non-MainFuseCurrent values leave the target untouched through Binding.DoNothing; every
+		/// fuse current shows the element (MainFuseCurrent has no None).
 		/// </summary>
 		public static IValueConverter CalculationTypeToVisibilityConverter = new DelegateConverter((v, p) =>
 		{
@@ -983,9 +983,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 				return Binding.DoNothing;
 			} // if
 
-			return ((TemperatureCalculations.CalculationData.MainFuseCurrent) v == TemperatureCalculations.CalculationData.MainFuseCurrent.None) ?
-				Visibility.Collapsed:
-				Visibility.Visible;
+			return Visibility.Visible;
 		}); // CalculationTypeToVisibilityConverter
 
 		#endregion
@@ -1044,7 +1042,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 			{
 				Source = new Uri("pack://application:,,,/CalreLor.Core.WPF;component/Themes/Icons.xaml")
 			};
-			IconProvider.Instance.InitResourceIcons(iconResources);
+			IconProvider.Instance.InitResourceIcons(iconResources, -1);
 			IconProvider.Instance.AddAliases("Print", "PrintLabels");
 			IconProvider.Instance.AddAliases("Save", "SaveAs");
 			IconProvider.Instance.AddAliases("Close", "Clear");
