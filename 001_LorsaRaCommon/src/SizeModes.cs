@@ -24,6 +24,10 @@ namespace LorsaRa.Common
     public enum SizeModes3D : byte
     {
         None = 0,
+        /// <summary>
+        /// Fits the whole scene bounding box into the view.
+        /// </summary>
+        SceneboundingBox = All,
         Width = 1,
         Height = 2,
         Depth = 4,

@@ -57,7 +57,7 @@ namespace LorsaRa.Modelling.WPF.Scene
         return Transform3D.Identity;
 
       if (transformation is MatrixD3)
-        return new MatrixTransform3D((transformation as MatrixD3).Convert());
+        return new MatrixTransform3D(((MatrixD3)transformation).Convert());
 
       // Any transformation type other than MatrixD3 is rejected rather than approximated.
       throw new System.ArgumentException("Only MatrixD3 is supported.", nameof(transformation));
@@ -75,7 +75,7 @@ namespace LorsaRa.Modelling.WPF.Scene
         return System.Windows.Media.Matrix.Identity;
 
       if (transformation is MatrixD2)
-        return (transformation as MatrixD2).Convert();
+        return ((MatrixD2)transformation).Convert();
 
       // Any transformation type other than MatrixD2 is rejected rather than approximated.
       throw new System.ArgumentException("Only MatrixD2 is supported.", nameof(transformation));

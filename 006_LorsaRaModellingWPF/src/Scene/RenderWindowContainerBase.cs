@@ -1,5 +1,6 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Events;
+using LorsaRa.Common.MVVM;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Viewers;
@@ -172,13 +173,13 @@ namespace LorsaRa.Modelling.WPF.Scene
     protected override void OnKeyDown(KeyEventArgs e)
     {
       base.OnKeyDown(e);
-      SceneViewerHost?.OnSceneViewerKeyDown(e.Key);
+      SceneViewerHost?.OnSceneViewerKeyDown((MVVMKey)e.Key);
     }
 
     protected override void OnKeyUp(KeyEventArgs e)
     {
       base.OnKeyUp(e);
-      SceneViewerHost?.OnSceneViewerKeyUp(e.Key);
+      SceneViewerHost?.OnSceneViewerKeyUp((MVVMKey)e.Key);
     }
 
     protected override void OnMouseWheel(MouseWheelEventArgs e)

@@ -91,7 +91,7 @@ namespace LorsaRa.Modelling.WPF.Scene
       if (_border == null || SceneViewerHost == null)
         return System.Windows.Size.Empty;
       var rw = SceneViewerHost?.CurrentRenderWindow;
-      if (SceneViewerHost.ContentViewMode == ContentViewMode.FitInViewport && rw != null)
+      if (SceneViewerHost.ContentViewMode == ContentViewMode.AutoSize && rw != null)
       {
         var size = System.Windows.Size.Empty;
         var aspectRatio = 1.0;
@@ -171,17 +171,17 @@ namespace LorsaRa.Modelling.WPF.Scene
         return;
       switch (contentViewMode)
       {
-        case ContentViewMode.FitInViewport:
+        case ContentViewMode.AutoSize:
           _border.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
           _border.VerticalAlignment = System.Windows.VerticalAlignment.Center;
           ScrollViewer.SetHorizontalScrollBarVisibility(_border, ScrollBarVisibility.Auto);
           ScrollViewer.SetVerticalScrollBarVisibility(_border, ScrollBarVisibility.Auto);
           this.InvalidateMeasure();
           break;
-        case ContentViewMode.Custom2D:
+        case ContentViewMode.Manual:
           this.InvalidateMeasure();
           break;
-        case ContentViewMode.FitInGivenSize:
+        case ContentViewMode.AutoZoom:
           _border.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
           _border.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
           ScrollViewer.SetHorizontalScrollBarVisibility(_border, ScrollBarVisibility.Disabled);

@@ -38,7 +38,7 @@ namespace LorsaRa.Modelling.WPF.Scene
 
 			try
 			{
-                double emSize = Helper.ComputeEmSize(fontSize);
+                double emSize = WPF.Helper.ComputeEmSize(fontSize);
                 if (emSize > MaxEmSize)
                 {
                     emSize = MaxEmSize;
@@ -53,13 +53,13 @@ namespace LorsaRa.Modelling.WPF.Scene
 				if (_lastUsedFontFamily != null && string.Equals(_lastUsedFontFamily.Source, fontFamily, System.StringComparison.InvariantCultureIgnoreCase))
 					fontFamilyWPF = _lastUsedFontFamily;
 				else
-					fontFamilyWPF = Helper.GetFontFamily(fontFamily);
+					fontFamilyWPF = WPF.Helper.GetFontFamily(fontFamily);
                 if (fontFamilyWPF == null)
                 {
 					// The fallback family is resolved once and cached; if it cannot be resolved
 					// the measurement is zero.
 					if (_fallbackFontFamily == null)
-						_fallbackFontFamily = Helper.GetFontFamily(_fallbackFont);
+						_fallbackFontFamily = WPF.Helper.GetFontFamily(_fallbackFont);
 
 					fontFamilyWPF = _fallbackFontFamily;
                     if (fontFamilyWPF == null)
@@ -68,8 +68,8 @@ namespace LorsaRa.Modelling.WPF.Scene
 				else
 					_lastUsedFontFamily = fontFamilyWPF;
 
-                var fontStretch = FontStretches.Normal;
-                Typeface typefaceWPF = new Typeface(fontFamilyWPF, Helper.Convert(fontStyle), Helper.Convert(fontWeight), fontStretch);
+                var fontStretch = System.Windows.FontStretches.Normal;
+                Typeface typefaceWPF = new Typeface(fontFamilyWPF, WPF.Helper.Convert(fontStyle), WPF.Helper.Convert(fontWeight), fontStretch);
                 FormattedText formattedText = new FormattedText(text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typefaceWPF, emSize, Brushes.Black, 1.0);
 
                 double textWidth = formattedText.Width;

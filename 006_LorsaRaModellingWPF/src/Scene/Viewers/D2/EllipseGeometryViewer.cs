@@ -45,9 +45,9 @@ namespace LorsaRa.Modelling.WPF.Scene.Viewers.D2
                 var startEnd = new List<Vector2>(2);
                 // Evaluates the ellipse at the interval's start and end parameters to get the arc
                 // endpoints.
-                ellipse.Positions(false, 
+                ((IParametricSurface<Vector2>)ellipse).Positions(false, new[] {
                     new Vector2(ellipse.ArcInterval.FromValue, 1.0),
-                    new Vector2(ellipse.ArcInterval.ToValue, 1.0),
+                    new Vector2(ellipse.ArcInterval.ToValue, 1.0) },
                     startEnd);
                 
                 var start = startEnd[0].Convert();

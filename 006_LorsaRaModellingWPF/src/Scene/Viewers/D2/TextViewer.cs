@@ -49,14 +49,14 @@ namespace LorsaRa.Modelling.WPF.Scene.Viewers.D2
 			if (_lastUsedFontFamily != null && String.Equals(_lastUsedFontFamily.Source, familyName, StringComparison.InvariantCultureIgnoreCase))
 				fontFamily = _lastUsedFontFamily;
 			else
-				fontFamily = Helper.GetFontFamily(familyName);
+				fontFamily = WPF.Helper.GetFontFamily(familyName);
 
 			if (fontFamily == null)
 			{
 				// The fallback is looked up once and cached; if it also is not found, nothing is
 				// drawn.
 				if (_fallbackFontFamily == null)
-					_fallbackFontFamily = Helper.GetFontFamily(_fallbackFontFamilyName);
+					_fallbackFontFamily = WPF.Helper.GetFontFamily(_fallbackFontFamilyName);
 
 				fontFamily = _fallbackFontFamily;
 
@@ -66,12 +66,12 @@ namespace LorsaRa.Modelling.WPF.Scene.Viewers.D2
 			else
 				_lastUsedFontFamily = fontFamily;
 
-			return CreateGeometry(textNode, textNode.Value, fontFamily, textNode.Material.Size, Helper.Convert(textNode.Material.Weight), Helper.Convert(textNode.Material.Style), Helper.Convert(textNode.Material.Box.HorizontalAlignment));
+			return CreateGeometry(textNode, textNode.Value, fontFamily, textNode.Material.Size, WPF.Helper.Convert(textNode.Material.Weight), WPF.Helper.Convert(textNode.Material.Style), WPF.Helper.Convert(textNode.Material.Box.HorizontalAlignment));
 		}
 
 		protected virtual System.Windows.Media.Geometry CreateGeometry(TextNode<Vector2> textNode, String value, FontFamily family, Double emSize, FontWeight fontWeight, FontStyle fontStyle, TextAlignment textAlignment)
 		{
-			return Helper.CreateText(family, value, emSize, fontWeight, fontStyle, textAlignment, 0.0d, 0.0d);
+			return WPF.Helper.CreateText(family, value, emSize, fontWeight, fontStyle, textAlignment, 0.0d, 0.0d);
 		}
 
 		protected override void FillMaterialData(Path path, ISceneNodeView<Vector2> nodeView)
