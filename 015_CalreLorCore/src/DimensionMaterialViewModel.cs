@@ -235,7 +235,7 @@ namespace CalreLor.Core
                             // Dimensions with no material all receive one newly created material.
                             if(customMaterial == null)
                             {
-                                customMaterial = Project.Helper.CreateSurfaceMaterial(Color);
+                                customMaterial = Core.Helper.CreateSurfaceMaterial(Color);
                             }
                             model.Material = customMaterial;
                         }
@@ -247,7 +247,7 @@ namespace CalreLor.Core
                             if(model.Material.Wire == null)
                             {
                                 // A missing wire is created with this colour and thickness 1.
-                                curveMaterial = Project.Helper.CreateCurveMaterial(Color, 1, null, 1);
+                                curveMaterial = Core.Helper.CreateCurveMaterial(Color, 1, null, 1);
                             }
                             else
                             {
@@ -278,7 +278,7 @@ namespace CalreLor.Core
 
         }
 
-        private void OnThicknessViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnThicknessViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Ignores other properties and the values set while a model is loaded.
             if (e.PropertyName != nameof(ThicknessViewModel.Model) || _skipPropertyChange) return;
@@ -294,7 +294,7 @@ namespace CalreLor.Core
                         // Dimensions without a wire all receive one newly created material.
                         if (customMaterial == null)
                         {
-                            customMaterial = Project.Helper.CreateSurfaceMaterial(null);
+                            customMaterial = Core.Helper.CreateSurfaceMaterial(null);
                         }
                         model.Material = customMaterial;
                     }

@@ -264,9 +264,9 @@ namespace CalreLor.Core.Project
                 // and take no part in material deduplication.
                 ClearMaterialIfPossible(geometryNodes, emptyMaterial);
 
-                Helper.DeduplicateGeometries(geometryNodes.ToList(), tols);
-                Helper.DeduplicateMaterials(geometryNodes.ToList());
-                Helper.DeduplicateMaterials(textNodes.ToList());
+                LorsaRa.Modelling.Scene.Nodes.Helper.DeduplicateGeometries(geometryNodes.ToList(), tols);
+                LorsaRa.Modelling.Scene.Nodes.Helper.DeduplicateMaterials(geometryNodes.ToList());
+                LorsaRa.Modelling.Scene.Nodes.Helper.DeduplicateMaterials(textNodes.ToList());
             }
         }
 
@@ -1061,7 +1061,7 @@ namespace CalreLor.Core.Project
                 }
             }
 
-            var border = new PolylineMesh(new List<Vector2>(32), new List<IndexPolyline>(17));
+            var border = new PolylineMesh(new List<Vector2>(32), new List<LorsaRa.Math.LinearAlgebra.Geometry.IndexPolyline>(17));
             PageBorderNode.CreateBorderGeometry(width, height, headerAtTheTop, border);
 
             _pageBorderGeometryCache.Add(new Tuple<double, double, bool, PolylineMesh>(width, height, headerAtTheTop, border));
@@ -1082,7 +1082,7 @@ namespace CalreLor.Core.Project
         /// The base is called first, so listeners are notified even when no undo action is
         /// recorded.
         /// </summary>
-        protected override void DoOnPropertyChanged(PropertyChangedEventArgs e)
+        protected override void DoOnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.DoOnPropertyChanged(e);
 
@@ -1448,7 +1448,7 @@ namespace CalreLor.Core.Project
 
         private static void Optimize(ISceneNode<Vector2> root)
         {
-            IMeshOptimizationParameters mop = Helper.OptimizationParameters;
+            LorsaRa.Math.LinearAlgebra.Geometry.IMeshOptimizationParameters mop = Helper.OptimizationParameters;
 
             foreach (var geomertyNode in root.ThisAndAllChildren().OfType<IGeometryNode<Vector2>>())
             {

@@ -1,18 +1,14 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.MVVM;
-using LorsaRa.Common.MVVM.Dialogs.Messages;
-using LorsaRa.Common.Undo;
 using LorsaRa.Data;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling;
 using LorsaRa.Modelling.Scene;
-using LorsaRa.Modelling.Scene.Appearances;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Products;
 using Prism.Events;
-using CalreLor.Core.Products;
 using CalreLor.Core.Project;
 using System;
 using System.Collections.Generic;
@@ -211,7 +207,7 @@ namespace CalreLor.Core.SchemeDrafting
             // across several rows.
             if (!a.X2.Equal(b.X2, _gridStep))
             {
-                if (_verticalDirection == ComponentDeploymentDirection.TopToBottom)
+                if (_verticalDirection == ComponentDeploymentDirection.FromTopToBottom)
                 {
                     // For TopToBottom the larger X2 comes first; both branches negate the
                     // comparison in mirrored form.
@@ -230,7 +226,7 @@ namespace CalreLor.Core.SchemeDrafting
 
             // Within a row, the X1 comparison decides the order, reversed for right-to-left
             // placement.
-            if (_horizontalDirection == ComponentHorizontalDeploymentDirection.LeftToRight)
+            if (_horizontalDirection == ComponentHorizontalDeploymentDirection.FromLeftToRight)
             {
                 return a.X1.CompareTo(b.X1);
             }
