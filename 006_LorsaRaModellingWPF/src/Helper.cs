@@ -182,6 +182,15 @@ namespace LorsaRa.Modelling.WPF
     }
 
     /// <summary>
+    /// One polyline per contour over a copy of the points.
+    /// </summary>
+    public static LorsaRa.Math.LinearAlgebra.Geometry.D2.PolylineMesh CreatePolylineMesh(this List<Vector2> points, List<Indices> indices)
+    {
+      return new LorsaRa.Math.LinearAlgebra.Geometry.D2.PolylineMesh(new List<Vector2>(points),
+        indices.Select(i => new IndexPolyline(Common.Collections.Helper.GenerateIndices(i.From, i.To))).ToList());
+    }
+
+    /// <summary>
     /// Triangulates the area the contours enclose (non-zero winding, so holes stay open): a
     /// Delaunay triangulation constrained to the contour edges, of which the triangles whose
     /// centre lies outside are dropped. Both outputs are null when nothing is enclosed.
@@ -198,7 +207,8 @@ namespace LorsaRa.Modelling.WPF
         if (to > contour.From && contourPoints[to] == contourPoints[contour.From])
           to--;
         for (int i = contour.From; i <= to; i++)
-          triangulation.Points.Add(contourPoints[i]);
+          if (triangulation.Points.Count == first || triangulation.Points[triangulation.Points.Count - 1] != contourPoints[i])
+            triangulation.Points.Add(contourPoints[i]);
         int last = triangulation.Points.Count - 1;
         if (last - first < 2)
           continue;
