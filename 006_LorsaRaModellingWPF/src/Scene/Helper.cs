@@ -165,9 +165,9 @@ namespace LorsaRa.Modelling.WPF.Scene
         typeof(Helper),
         new System.Windows.FrameworkPropertyMetadata(0,System.Windows.FrameworkPropertyMetadataOptions.Inherits));
 
-    public static bool GetRenderWindowIndex(System.Windows.DependencyObject obj)
+    public static int GetRenderWindowIndex(System.Windows.DependencyObject obj)
     {
-      return (bool)obj.GetValue(RenderWindowIndexProperty);
+      return (int)obj.GetValue(RenderWindowIndexProperty);
     }
 
     public static void SetRenderWindowIndex(System.Windows.DependencyObject obj, int value)
