@@ -3,11 +3,8 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.LinearAlgebra.VisualGeometry;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Data;
-using LorsaRa.Data.XML;
-using LorsaRa.Common.Rendering;
 using LorsaRa.Common;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 

@@ -8,13 +8,6 @@ using WW.Drawing;
 using WW.Math;
 using WW.Math.Geometry;
 
-namespace WW.Cad.IO { }
-namespace WW.Cad.IO.Tiff { }
-namespace WW.Cad.Interfaces { }
-namespace WW.Cad.Drawing.GDI { }
-namespace WW.Cad.Drawing.Colors { }
-namespace WW.Cad.Model.Objects { }
-namespace WW.Xml { }
 
 namespace WW.Cad.Model
 {

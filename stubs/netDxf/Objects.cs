@@ -105,8 +105,6 @@ namespace netDxf
     }
 }
 
-namespace netDxf.Collections { }
-
 namespace netDxf.Tables
 {
     public abstract class TableObject

@@ -8,7 +8,6 @@ using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.IO.WWCAD;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.D3;
-using LorsaRa.Modelling.Scene.Events;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D3;
 using LorsaRa.Modelling.Scene.Viewers;

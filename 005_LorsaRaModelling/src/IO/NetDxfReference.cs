@@ -2,7 +2,6 @@ using LorsaRa.Common;
 using LorsaRa.Modelling.IO.WWCAD;
 using LorsaRa.Math;
 using System;
-using netDxf.Collections;
 using netDxf.Entities;
 using netDxf.Tables;
 

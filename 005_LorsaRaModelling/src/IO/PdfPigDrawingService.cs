@@ -4,8 +4,6 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3.Meshes;
-using LorsaRa.Math.LinearAlgebra.Geometry.Helpers;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;

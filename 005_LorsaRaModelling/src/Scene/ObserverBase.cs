@@ -2,7 +2,6 @@ using LorsaRa.Common;
 using LorsaRa.Common.Events;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.Objects;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using LorsaRa.Modelling.Scene.Views;
 using LorsaRa.Modelling.Scene.Viewers;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
-using LorsaRa.Common.XML.DynamicTypes;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Common;

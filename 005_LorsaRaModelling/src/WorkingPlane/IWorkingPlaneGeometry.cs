@@ -1,5 +1,3 @@
-using LorsaRa.Common.PropertyDefinitions.Serialization;
-using LorsaRa.Common.Serialization;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;

@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using LorsaRa.Common;
-using LorsaRa.Common.Cloning;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.XML;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.Evaluation;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using ConcretePolygon = LorsaRa.Math.LinearAlgebra.Geometry.D2.Polygon;
 using ConcretePolyline = LorsaRa.Math.LinearAlgebra.Geometry.D2.Polyline;

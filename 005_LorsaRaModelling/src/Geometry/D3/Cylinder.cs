@@ -3,7 +3,6 @@ using System.Linq;
 using LorsaRa.Math;
 using System.Collections.Generic;
 using LorsaRa.Common.XML;
-using LorsaRa.Common.Helpers;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.PropertyDefinitions;

@@ -4,20 +4,14 @@ using System.ComponentModel;
 using System.Linq;
 
 using LorsaRa.Common;
-using LorsaRa.Common.CommandDefinitions;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.ExtensionMethods;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.ValueEditors;
-using LorsaRa.Common.ValueEvaluation;
-using LorsaRa.Common.ValueEvaluation.Evaluators;
 using LorsaRa.Common.XML;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.LinearAlgebra.ValueEditors;
 
 namespace LorsaRa.Modelling.Geometry.D3 {
 	/// <summary>

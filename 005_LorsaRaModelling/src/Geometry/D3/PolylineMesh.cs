@@ -7,7 +7,6 @@ using System.Linq;
 
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.MessageHandling;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.XML;
 
@@ -17,8 +16,6 @@ using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
 
 using LorsaRa.Physics;
-using LorsaRa.Physics.Units;
-using LorsaRa.Physics.Units.Length;
 
 using LorsaRa.Modelling.Geometry;
 

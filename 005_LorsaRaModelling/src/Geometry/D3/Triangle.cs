@@ -7,17 +7,13 @@ using MathHelper = LorsaRa.Math.LinearAlgebra.Geometry.D3.Helper;
 using MathTriangle = LorsaRa.Math.LinearAlgebra.Geometry.D3.Triangle;
 using PropertyHelper = LorsaRa.Common.PropertyDefinitions.Helper;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Common.Containments.Intervals;
-using LorsaRa.Common.ExtensionMethods;
 using LorsaRa.Common.Containments;
 using System.Linq;
-using LorsaRa.Math.LinearAlgebra.ValueCompositions;
 using IMesh = LorsaRa.Math.LinearAlgebra.Geometry.IMesh<LorsaRa.Math.LinearAlgebra.Vector3>;
 using ICurveMeshParameters = LorsaRa.Math.LinearAlgebra.Geometry.ICurveMeshParameters<LorsaRa.Math.LinearAlgebra.Vector3>;
 using ISurfaceMeshParameters = LorsaRa.Math.LinearAlgebra.Geometry.ISurfaceMeshParameters<LorsaRa.Math.LinearAlgebra.Vector3>;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Common.Patterns;
 using LorsaRa.Math.Properties;
 
 namespace LorsaRa.Modelling.Geometry.D3

@@ -1,6 +1,5 @@
 using LorsaRa.Common.Collections;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Scene.D3.Observables;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.Factories.D3;
 

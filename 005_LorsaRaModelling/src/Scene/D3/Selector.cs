@@ -7,9 +7,7 @@ using LorsaRa.Common.MVVM;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.LinearAlgebra.Structures;
 using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Viewers.Viewers3D;
 
 namespace LorsaRa.Modelling.Scene.D3
 {

@@ -1,7 +1,6 @@
 using LorsaRa.Common.Colors;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Modelling.Camera;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Views;
 using System;

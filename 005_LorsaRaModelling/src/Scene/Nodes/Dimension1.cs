@@ -5,7 +5,6 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Modelling.Scene.Meshes;
 using LorsaRa.Modelling.Scene.Materials;
 
 namespace LorsaRa.Modelling.Scene.Nodes

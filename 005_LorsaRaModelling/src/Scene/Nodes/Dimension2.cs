@@ -7,7 +7,6 @@ using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Modelling.Scene.Meshes;
 
 namespace LorsaRa.Modelling.Scene.Nodes
 {

@@ -4,8 +4,6 @@ using System.Linq;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Math.Geometry;
-using LorsaRa.Math.Geometry.D2;
-using LorsaRa.Math.Geometry.D3;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;

@@ -2,11 +2,9 @@ namespace LorsaRa.Modelling.Scene.Nodes
 {
 	using Common;
 	using Common.Collections;
-	using Common.Diagnostics;
 	using Common.Events;
 	using Common.PropertyDefinitions;
 	using Common.XML;
-	using Editing;
 	using Math.LinearAlgebra;
 	using Math.LinearAlgebra.Geometry;
 	using Math.LinearAlgebra.Geometry.D2;

@@ -6,7 +6,6 @@ using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Reports;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Scene.Geometry;
 using LorsaRa.Modelling.Scene.Views;
 
 namespace LorsaRa.Modelling.Scene.Viewers

@@ -4,7 +4,6 @@ using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Views;
-using LorsaRa.Modelling.Scene.Observing;
 
 namespace LorsaRa.Modelling.Scene.Viewers
 {

@@ -1,4 +1,3 @@
-using LorsaRa.Common.Resources;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.Scene.Nodes;

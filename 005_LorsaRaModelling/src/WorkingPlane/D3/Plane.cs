@@ -7,10 +7,6 @@ using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.ComponentModel;
-using LorsaRa.Common.ComponentModel.Metadata;
-using LorsaRa.Common.Collections.Adapters;
-using LorsaRa.Common.Names;
 using LorsaRa.Common.Qualities.Units;
 using LorsaRa.Common;
 

@@ -6,12 +6,8 @@ using LorsaRa.Math.LinearAlgebra.Geometry.D3;
 using LorsaRa.Common.XML.Helper;
 using LorsaRa.Common;
 using LorsaRa.Common.Qualities;
-using LorsaRa.Common.ExtensionMethods;
-using LorsaRa.Math.LinearAlgebra.Geometry.Operation.Functional;
-using LorsaRa.Common.Exceptions;
 using System;
 using System.Linq;
-using LorsaRa.Math.LinearAlgebra.ValueCompositions;
 using LorsaRa.Common.PropertyDefinitions;
 using PropertyHelper = LorsaRa.Common.PropertyDefinitions.Helper;
 

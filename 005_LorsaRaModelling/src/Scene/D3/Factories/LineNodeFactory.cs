@@ -3,18 +3,14 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
 	using LorsaRa.Math.LinearAlgebra.Geometry;
 	using LorsaRa.Math.LinearAlgebra.Geometry.D3;
 	using LorsaRa.Modelling.Scene.Factories;
-	using LorsaRa.Modelling.Scene.Metadata;
 	using LorsaRa.Modelling.Scene.Nodes;
 	using System.Collections.Generic;
 	using LorsaRa.Common;
 	using LorsaRa.Common.Events;
 	using LorsaRa.Common.Collections;
 	using LorsaRa.Common.PropertyDefinitions;
-	using LorsaRa.Common.PropertyDefinitions.Events;
 	using LorsaRa.Math.LinearAlgebra;
-	using LorsaRa.Math.LinearAlgebra.Randomization;
 	using LorsaRa.Modelling.Scene.Materials;
-	using LorsaRa.Common.MetadataProperties;
 	
 	using Vector3 = LorsaRa.Math.LinearAlgebra.Vector3;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.PropertyDefinitions.EditorProperties;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;

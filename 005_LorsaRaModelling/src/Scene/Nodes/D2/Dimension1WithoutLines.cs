@@ -5,8 +5,6 @@ using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
-using LorsaRa.Modelling.ArtificialIntelligence;
-using LorsaRa.Modelling.Components.Nodes;
 using LorsaRa.Modelling.Dimensions;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;

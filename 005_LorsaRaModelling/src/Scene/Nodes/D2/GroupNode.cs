@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LorsaRa.Common.Collections.Changed;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Modelling.Scene.Nodes;
