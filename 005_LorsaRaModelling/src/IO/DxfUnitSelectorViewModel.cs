@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Math.LinearAlgebra;

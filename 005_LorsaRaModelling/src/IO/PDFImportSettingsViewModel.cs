@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 using System.Linq;
 using System.Threading.Tasks;
 using LorsaRa.Common;
@@ -9,7 +10,7 @@ using LorsaRa.Common.Events;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.Qualities.SI;
+using static LorsaRa.Common.Qualities.SI;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.Scene;

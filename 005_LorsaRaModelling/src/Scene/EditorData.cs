@@ -3,7 +3,7 @@ using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.Qualities.SI;
+using static LorsaRa.Common.Qualities.SI;
 using LorsaRa.Math.LinearAlgebra;
 
 namespace LorsaRa.Modelling.Scene

@@ -8,6 +8,7 @@ using LorsaRa.Math.LinearAlgebra;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 using System.Linq;
 
 namespace LorsaRa.Modelling.Scene

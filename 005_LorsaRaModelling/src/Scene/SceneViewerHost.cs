@@ -41,7 +41,7 @@ namespace LorsaRa.Modelling.Scene
         /// <summary> 現在のレンダー ウィンドウ </summary>
         private RenderWindow<V> _currentRenderWindow;
         /// <summary> オブザーバーのリスト </summary>
-        private NotifyChangeList<IObserver<ISceneViewerHost<V>>> _observers;
+        private NotifyChangeList<LorsaRa.Common.IObserver<ISceneViewerHost<V>>> _observers;
         /// <summary> カーソルのシーン ノード </summary>
         private ISceneNode<Vector2> _cursorNode;
         /// <summary> スナップノードのシーン ノード </summary>
@@ -87,7 +87,7 @@ namespace LorsaRa.Modelling.Scene
             _contentViewMode = ContentViewMode.Manual;
             // An empty array rather than null, so loops over RenderWindows need no null check.
             _renderWindows = new RenderWindow<V>[0];
-            _observers = new NotifyChangeList<IObserver<ISceneViewerHost<V>>>(false);
+            _observers = new NotifyChangeList<LorsaRa.Common.IObserver<ISceneViewerHost<V>>>(false);
 
             // The scene manager must already be stored here, because the WorkingPlane setter adds
             // the plane to SceneManager.Root. This calls the abstract CreateDefaultWorkingPlane
@@ -635,7 +635,7 @@ namespace LorsaRa.Modelling.Scene
         /// <summary>
         /// オブザーバーのリストを取得します。
         /// </summary>
-        public NotifyChangeList<IObserver<ISceneViewerHost<V>>> Observers
+        public NotifyChangeList<LorsaRa.Common.IObserver<ISceneViewerHost<V>>> Observers
         {
             get { return _observers; }
         }

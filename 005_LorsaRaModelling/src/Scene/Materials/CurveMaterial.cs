@@ -15,7 +15,7 @@ namespace LorsaRa.Modelling.Scene.Materials
 	/// The material of a drawable curve.
 	/// </summary>
 	/// <typeparam name="V">The type of vector.</typeparam>
-	public sealed class CurveMaterial<V> : IMaterial<V> where V : struct, IVector<V, double>
+	public class CurveMaterial<V> : IMaterial<V> where V : struct, IVector<V, double>
 	{
 
 		/// <summary>
@@ -33,7 +33,7 @@ namespace LorsaRa.Modelling.Scene.Materials
 			/// Create a new <see cref="object"/> by a <see cref="IDeserializationData"/>.
 			/// </summary>
 			/// <param name="data">The deseriliaziation data.</param>
-			public object CreateObject(IDeserializationData data) {
+			public virtual object CreateObject(IDeserializationData data) {
 				// Fill and mesh parameters default to null, and the constructor throws on null, so
 				// a saved material must contain both; a missing style stays null and counts as
 				// solid.
@@ -112,7 +112,7 @@ namespace LorsaRa.Modelling.Scene.Materials
 			_meshParameters = meshParameters;
 		}
 
-		private CurveMaterial() { }
+		protected CurveMaterial() { }
 
 		#endregion
 

@@ -14,7 +14,7 @@ namespace LorsaRa.Modelling.Scene.Materials
   /// <summary>
   /// Immutable: the fields are set only by the constructors and by Activator.FillProperties.
   /// </summary>
-  public sealed class TextMaterial<V> : IMaterial<V>, ICloneable
+  public class TextMaterial<V> : IMaterial<V>, ICloneable
     where V : struct, IVector<V, Double>
   {
     public static readonly IProperty FamilyProperty;
@@ -293,7 +293,7 @@ namespace LorsaRa.Modelling.Scene.Materials
       /// Starts from the parameterless defaults (Arial, 24, black), which FillProperties then
       /// overwrites.
       /// </summary>
-      public object CreateObject(IDeserializationData data)
+      public virtual object CreateObject(IDeserializationData data)
       {
         return new TextMaterial<V>();
       }

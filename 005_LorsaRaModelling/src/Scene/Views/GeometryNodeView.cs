@@ -7,6 +7,7 @@ using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Viewers;
 using System;
 using System.ComponentModel;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 using System.Diagnostics.CodeAnalysis;
 
 namespace LorsaRa.Modelling.Scene.Views

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 using LorsaRa.Common;
 using LorsaRa.Common.Events;
 using LorsaRa.Math.LinearAlgebra;

@@ -7,7 +7,7 @@ using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.Qualities.Units;
+using static LorsaRa.Common.Qualities.Units;
 using LorsaRa.Common;
 
 namespace LorsaRa.Modelling.WorkingPlane.D3

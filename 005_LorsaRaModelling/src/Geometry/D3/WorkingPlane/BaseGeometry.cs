@@ -3,7 +3,7 @@ using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Common.XML.Helper;
+using static LorsaRa.Common.XML.Helper;
 using LorsaRa.Common;
 using LorsaRa.Common.Qualities;
 using System;

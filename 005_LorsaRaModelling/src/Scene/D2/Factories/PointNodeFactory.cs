@@ -7,7 +7,6 @@ using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Scene.Factories;
 using LorsaRa.Modelling.Scene.Nodes;
 using System.Collections.Generic;
-using static LorsaRa.Modelling.Scene.InputDeviceState;
 
 namespace LorsaRa.Modelling.Scene.D2.Factories
 {

@@ -3,7 +3,7 @@ using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
-using LorsaRa.Math.LinearAlgebra.Geometry.D2.Rectangle;
+using static LorsaRa.Math.LinearAlgebra.Geometry.D2.Rectangle;
 using LorsaRa.Modelling.Scene.Materials;
 using System.Collections.Generic;
 using static LorsaRa.Math.LinearAlgebra.Geometry.D2.Helper;

@@ -4,7 +4,7 @@ using LorsaRa.Common.XML;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3.Rectangle;
+using static LorsaRa.Math.LinearAlgebra.Geometry.D3.Rectangle;
 using LorsaRa.Modelling.Scene.Materials;
 
 namespace LorsaRa.Modelling.Scene.Nodes.D3
