@@ -89,13 +89,14 @@ namespace netDxf
                         if (e.Color != null) { P(62, e.Color.Index); if (e.Color.UseTrueColor) P(420, e.Color.ToTrueColor()); }
                         P(370, (short)e.Lineweight);
                         if (e.LinetypeScale != 1) D(48, e.LinetypeScale);
+                        if (e.Thickness != 0) D(39, e.Thickness);
                         if (!e.IsVisible) P(60, 1);
                     }
                     switch (e)
                     {
                         case Line l: Head("LINE"); V(10, l.StartPoint); V(11, l.EndPoint); V(210, l.Normal); break;
                         case LwPolyline p:
-                            Head("LWPOLYLINE"); P(90, p.Vertexes.Count); P(70, p.IsClosed ? 1 : 0); D(38, p.Elevation);
+                            Head("LWPOLYLINE"); P(90, p.Vertexes.Count); P(70, p.IsClosed ? 1 : 0); D(38, p.Elevation); D(43, p.ConstantWidth);
                             foreach (var v in p.Vertexes) { D(10, v.Position.X); D(20, v.Position.Y); if (v.Bulge != 0) D(42, v.Bulge); }
                             V(210, p.Normal); break;
                         case Polyline p:
@@ -121,7 +122,7 @@ namespace netDxf
                 P(0, "SECTION"); P(2, "BLOCKS");
                 foreach (var b in blocks)
                 {
-                    P(0, "BLOCK"); P(8, "0"); P(2, b.Name); P(70, 0); V(10, b.Origin); P(3, b.Name);
+                    P(0, "BLOCK"); P(8, "0"); P(2, b.Name); P(70, 0); V(10, b.Origin); P(3, b.Name); if (b.Description != null) P(4, b.Description);
                     foreach (var e in b.Entities) Entity(e);
                     P(0, "ENDBLK"); P(8, "0");
                 }
@@ -265,7 +266,7 @@ namespace netDxf
                     if (p.Value == "ENDSEC") return;
                     if (p.Value != "BLOCK") continue;
                     var r = Record();
-                    var b = new Block(S(r, 2, string.Empty)) { Origin = V(r, 10) };
+                    var b = new Block(S(r, 2, string.Empty)) { Origin = V(r, 10), Description = Has(r, 4) ? S(r, 4, null) : null };
                     b.Entities.AddRange(ReadEntities("ENDBLK"));
                     _blocks[b.Name] = b;
                 }
@@ -297,7 +298,7 @@ namespace netDxf
                             };
                             break;
                         case "LWPOLYLINE":
-                            var lw = new LwPolyline { IsClosed = (I(S(r, 70, "0")) & 1) != 0, Elevation = F(S(r, 38, "0")) };
+                            var lw = new LwPolyline { IsClosed = (I(S(r, 70, "0")) & 1) != 0, Elevation = F(S(r, 38, "0")), ConstantWidth = F(S(r, 43, "0")) };
                             foreach (var g in r)
                             {
                                 if (g.Code == 10) lw.Vertexes.Add(new LwPolylineVertex(new Vector2(F(g.Value), 0)));
@@ -334,6 +335,7 @@ namespace netDxf
                     e.Color = Has(r, 420) ? AciColor.FromTrueColor(I(S(r, 420, "0"))) : new AciColor((short)color);
                     e.Lineweight = (Lineweight)I(S(r, 370, "-1"));
                     e.LinetypeScale = F(S(r, 48, "1"));
+                    e.Thickness = F(S(r, 39, "0"));
                     e.IsVisible = S(r, 60, "0") != "1";
                     e.Normal = Has(r, 210) ? V(r, 210) : Vector3.UnitZ;
                     list.Add(e);

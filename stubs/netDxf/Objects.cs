@@ -153,6 +153,7 @@ namespace netDxf.Blocks
     {
         public Block(string name) : base(name) { }
         public Block(string name, IEnumerable<Entities.EntityObject> entities) : base(name) { Entities.AddRange(entities); }
+        public string Description { get; set; }
         public Vector3 Origin { get; set; }
         public List<Entities.EntityObject> Entities { get; } = new List<Entities.EntityObject>();
     }
@@ -173,6 +174,8 @@ namespace netDxf.Entities
         public AciColor Color { get; set; } = AciColor.ByLayer;
         public Lineweight Lineweight { get; set; } = Lineweight.ByLayer;
         public double LinetypeScale { get; set; } = 1;
+        /// <summary>Extrusion thickness along the normal.</summary>
+        public double Thickness { get; set; }
         public bool IsVisible { get; set; } = true;
         public Vector3 Normal { get; set; } = Vector3.UnitZ;
     }
@@ -196,6 +199,7 @@ namespace netDxf.Entities
     {
         public List<LwPolylineVertex> Vertexes { get; } = new List<LwPolylineVertex>();
         public double Elevation { get; set; }
+        public double ConstantWidth { get; set; }
         public bool IsClosed { get; set; }
     }
 
