@@ -193,6 +193,10 @@ namespace LorsaRa.Modelling.Scene
             OnPropertyChanged("AvailableProperties");
         }
 
+        protected virtual void OnBeginState() { }
+
+        protected virtual void OnEndState() { }
+
         protected void OnModellingFinished()
         {
             ModellingFinished?.Invoke(this, EventArgs.Empty);

@@ -543,6 +543,7 @@ namespace LorsaRa.Modelling.Scene
         public V CursorPositionNormal
         {
             get { return _cursorPositionNormal; }
+            set { SetValue(nameof(CursorPositionNormal), !LorsaRa.Math.LinearAlgebra.Helper.VectorEqual(value, _cursorPositionNormal, _tolerance), value, ref _cursorPositionNormal); }
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Scene.Nodes;
 using System;

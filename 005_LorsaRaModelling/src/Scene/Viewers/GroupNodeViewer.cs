@@ -16,7 +16,7 @@ namespace LorsaRa.Modelling.Scene.Viewers
       return sceneNode is GroupNode<V>;
     }
 
-    protected override ISceneNodeView<V> DoCreateView(ISceneNode<V> node, ISceneViewer<V> sceneViewer)
+    public override ISceneNodeView<V> CreateView(ISceneNode<V> node, ISceneViewer<V> sceneViewer)
     {
       // The view is built with this viewer as its node viewer. Child views are built inside the
       // view's own constructor.

@@ -10,9 +10,7 @@ namespace LorsaRa.Modelling.Scene.Viewers
     /// its inputs.
     /// </summary>
     public interface IViewer<V, I>: ICompatible<I>, ISuitable<I>
-        where V: IVector<V, double>
+        where V: struct, IVector<V, double>
     {
-        ElementChannels<V>              IncomingData { get; }
-        ElementChannels<V>              OutgoingData { get; }
     }
 }

@@ -300,6 +300,7 @@ namespace LorsaRa.Modelling.Scene.Viewers
             {
                 return _padding;
             }
+            set { SetValue(nameof(Padding), !_padding.Equals(value), value, ref _padding); }
         }
         public ITransformation<V, double> MeterToPixel
         {
@@ -589,6 +590,11 @@ namespace LorsaRa.Modelling.Scene.Viewers
         {
             if (RenderWindowHost != null)
                 RenderWindowHost.NeedsRedraw = true;
+        }
+        public void Zoom(IBoundingBox<V> boundingBox, SizeModes3D sizeMode, double aspectRatio)
+        {
+            if (Camera != null && boundingBox != null)
+                Camera.Zoom(boundingBox, Padding, sizeMode, aspectRatio);
         }
         public void ZoomScene(SizeModes3D sizeMode, double aspectRatio)
         {

@@ -79,6 +79,8 @@ namespace LorsaRa.Modelling.Scene.Views
       }
     }
 
+    public void SetMaterial(IMaterial<V> value) => Material = value;
+
     /// <inheritdoc />
     public ISceneViewer<V> SceneViewer
     {

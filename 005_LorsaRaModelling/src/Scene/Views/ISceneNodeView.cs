@@ -24,6 +24,7 @@ namespace LorsaRa.Modelling.Scene.Views
         ISceneViewer<V>                 SceneViewer { get; }
 
         void                            UpdateViews();
+        void                            EnsureViews();
         /// <summary>
         /// Marks geometry views stale without rebuilding them; UpdateViews rebuilds.
         /// </summary>

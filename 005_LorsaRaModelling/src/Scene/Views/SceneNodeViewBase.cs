@@ -116,10 +116,17 @@ namespace LorsaRa.Modelling.Scene.Views
 		/// A disabled or hidden node keeps no geometry views, so enabling it again builds them
 		/// afresh.
 		/// </summary>
-		public void UpdateViews()
+		public virtual void UpdateViews()
 		{
 			if(IsEnabled)
 				DoUpdateViews();
+			else
+				DisposeGeometryViews();
+		}
+		public virtual void EnsureViews()
+		{
+			if(IsEnabled)
+				EnsureGeometryViews();
 			else
 				DisposeGeometryViews();
 		}
@@ -192,7 +199,7 @@ namespace LorsaRa.Modelling.Scene.Views
 		/// this node, creates one when missing, and otherwise optionally asks the viewer to update
 		/// it. Views are matched to viewers by reference, at most one per viewer.
 		/// </summary>
-		protected virtual void EnsureGeometryViews(bool updateExistingViews)
+		protected virtual void EnsureGeometryViews(bool updateExistingViews = false)
 		{
 			var geometryViewers	=	SceneViewer.SceneViewMode.GeometryViewers;
 			if(geometryViewers == null)

@@ -129,6 +129,9 @@ namespace LorsaRa.Modelling.WorkingPlane.D2
             }
         }
 
+        /// <summary>The plane is the whole XY plane, so it has no normal within it.</summary>
+        Vector2 IWorkingPlaneGeometry<Vector2>.Normal => Vector2.Zero;
+
         public Vector2 ProjectPointOnPlane(Vector2 point)
         {
             return point;

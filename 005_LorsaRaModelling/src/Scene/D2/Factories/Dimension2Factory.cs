@@ -104,6 +104,14 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
         {
         }
 
+        bool IGeometryNodeFactory<Vector2>.CanEditGeometry(IGeometry<Vector2> geometry) => geometry is Line;
+
+        bool IGeometryNodeFactory<Vector2>.AddManipulationNodes(ISceneNode<Vector2> manipulatedNode, IGeometry<Vector2> geometry) => false;
+
+        ITransformation<Vector2, double> IGeometryNodeFactory<Vector2>.UpdateManipulatedNodeGeometry(ITransformation<Vector2, double> inverseGlobalTransformation,
+            ITransformation<Vector2, double> transformation, IGeometry<Vector2> geometry, List<ISceneNode<Vector2>> manipulationNodes, int changedNodeIndex)
+            => UpdateManipulatedNodeGeometry(inverseGlobalTransformation, transformation, geometry as Line, manipulationNodes, changedNodeIndex);
+
         public override ISceneNode<Vector2> CreateObject()
         {
             TextMaterial<Vector2> textMaterial = this.CreateTextMaterial != null ? this.CreateTextMaterial() : null;

@@ -13,10 +13,11 @@ using LorsaRa.Modelling.Scene.Factories;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D3;
 using LorsaRa.Modelling.WorkingPlane.D3;
-using Helper = LorsaRa.Modelling.Scene.D3.Factories.Helper;
+using Helper = LorsaRa.Modelling.Scene.Helper;
+using Plane = LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane;
 using PropertyHelper = LorsaRa.Common.PropertyDefinitions.Helper;
 using NodesHelper = LorsaRa.Modelling.Scene.Nodes.Helper;
-using ISceneViewerHost = LorsaRa.Modelling.Scene.Nodes.ISceneViewerHost<LorsaRa.Math.LinearAlgebra.Vector3>;
+using ISceneViewerHost = LorsaRa.Modelling.Scene.ISceneViewerHost<LorsaRa.Math.LinearAlgebra.Vector3>;
 
 namespace LorsaRa.Modelling.Scene.D3.Factories
 {
@@ -462,7 +463,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
             base.OnStateChanged(oldState, newState);
         }
 
-        protected override void DoUnsubscribe(ISceneViewerHost observable)
+        protected override void DoUnsubscribe(ISceneViewerHost<Vector3> observable)
         {
             // Removes the temporary extrusion plane even if drawing is aborted mid-height.
             Helper.RemoveHeightExtrusionWorkingPlane(this);

@@ -110,6 +110,12 @@ public class Dimension2Factory : SceneNodeFactory<Math.LinearAlgebra.Vector3>, I
     {
     }
 
+    bool IGeometryNodeFactory<Math.LinearAlgebra.Vector3>.CanEditGeometry(IGeometry<Math.LinearAlgebra.Vector3> geometry) => geometry is Line;
+
+    ITransformation<Math.LinearAlgebra.Vector3, double> IGeometryNodeFactory<Math.LinearAlgebra.Vector3>.UpdateManipulatedNodeGeometry(ITransformation<Math.LinearAlgebra.Vector3, double> inverseGlobalTransformation,
+        ITransformation<Math.LinearAlgebra.Vector3, double> transformation, IGeometry<Math.LinearAlgebra.Vector3> geometry, List<ISceneNode<Math.LinearAlgebra.Vector3>> manipulationNodes, int changedNodeIndex)
+        => UpdateManipulatedNodeGeometry(inverseGlobalTransformation, transformation, geometry as Line, manipulationNodes, changedNodeIndex, null);
+
     #endregion
 
     #region ISceneNodeFactory

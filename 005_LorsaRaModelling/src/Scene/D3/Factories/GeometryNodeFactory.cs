@@ -7,7 +7,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
 {
 	public abstract class GeometryNodeFactory<G>
 	       : LorsaRa.Modelling.Scene.Factories.GeometryNodeFactory<G, Vector3>
-	      where G : class, IGeometry
+	      where G : class, Math.LinearAlgebra.Geometry.D3.IGeometry
 	{
 		protected GeometryNodeFactory()
 		{

@@ -249,7 +249,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
         }
     }
     public class GeometryNode<T> : Nodes.GeometryNode<T, Vector3>, IGeometryNode, Scene.Nodes.IGeometryNode<Vector3>, IPlaneIntersectable
-        where T : class, IGeometry
+        where T : class, Math.LinearAlgebra.Geometry.D3.IGeometry
     {
         public GeometryNode(T geometry) : base(geometry)
         {
