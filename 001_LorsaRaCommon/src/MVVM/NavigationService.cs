@@ -1,4 +1,3 @@
-using LorsaRa.Common.Application;
 using LorsaRa.Common.Events;
 using System;
 using System.Collections.Generic;
@@ -93,7 +92,7 @@ namespace LorsaRa.Common.MVVM
             return _showOpenDialogImplementation(dialogData);
         }
 
-        public string ShowSelectFolderDialog(string title, bool showCreateNewFolderButton)
+        public string ShowSelectFolderDialog(string title = null, bool showCreateNewFolderButton = true)
         {
             return _showSelectFolderDialogImplementation(title, showCreateNewFolderButton);
         }
@@ -309,7 +308,7 @@ namespace LorsaRa.Common.MVVM
         public OpenDialogData(
             string title,
             string filter,
-            bool allowMultiSelection,
+            bool allowMultiSelection = false,
             string initialDirectory = null)
         {
             InitialDirectory = initialDirectory;
