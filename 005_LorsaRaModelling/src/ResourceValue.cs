@@ -10,6 +10,11 @@ namespace LorsaRa.Modelling
 		{
 		}
 
+		/// <summary>
+		/// The value of the named resource of this assembly in the current culture.
+		/// </summary>
+		public static new T GetValue(string name) => new ResourceValue<T>(name).Value;
+
 		#region ResourceValueBase<T> Members
 
 		/// <summary>

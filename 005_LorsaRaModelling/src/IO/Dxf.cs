@@ -129,7 +129,7 @@ namespace LorsaRa.Modelling.IO
             if (thickness <= 0)
                 return N.Lineweight.Default;
             var weights = Enum.GetValues(typeof(N.Lineweight)).Cast<N.Lineweight>().Where(w => (short)w >= 100 && (short)w <= 200).OrderBy(w => w).ToArray();
-            return weights.FirstOrDefault(w => (short)w >= thickness * 100 - 1e-9, weights[weights.Length - 1]);
+            return weights.Where(w => (short)w >= thickness * 100 - 1e-9).DefaultIfEmpty(weights[weights.Length - 1]).First();
         }
 
         /// <summary>An arc whose end angle lies below its start angle gets the end lifted by a full turn.</summary>

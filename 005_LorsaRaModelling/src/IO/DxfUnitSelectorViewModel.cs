@@ -5,7 +5,7 @@ using LorsaRa.Math.LinearAlgebra;
 using WW.Cad.Model;
 using static LorsaRa.Common.Qualities.SI.Base;
 using Helper = LorsaRa.Common.MVVM.Helper;
-using Properties = LorsaRa.Common.Properties.Resources;
+using CommonResources = LorsaRa.Common.Properties.Resources;
 using QualityHelper = LorsaRa.Common.Qualities.Helper;
 
 namespace LorsaRa.Modelling.IO;
@@ -177,40 +177,40 @@ public class DxfUnitSelectorViewModel : WindowViewModelBase<DrawingUnitDescripti
 		switch (unit)
 		{
 			case DrawingUnits.Unspecified:
-				name = Properties.UnspecifiedUnit;
+				name = CommonResources.UnspecifiedUnit;
 				break;
 			case DrawingUnits.Inch:
-				name = Properties.Inch_Name;
+				name = CommonResources.Inch_Name;
 				break;
 			case DrawingUnits.Foot:
-				name = Properties.Foot_Name;
+				name = CommonResources.Foot_Name;
 				break;
 			case DrawingUnits.Mile:
-				name = Properties.Mile_Name.ToLower();
+				name = CommonResources.Mile_Name.ToLower();
 				break;
 			case DrawingUnits.Millimeter:
-				name = Properties.Milli_Name + Properties.Meter_Name.ToLower();
+				name = CommonResources.Milli_Name + CommonResources.Meter_Name.ToLower();
 				break;
 			case DrawingUnits.Centimeter:
-				name = Properties.Centi_Name + Properties.Meter_Name.ToLower();
+				name = CommonResources.Centi_Name + CommonResources.Meter_Name.ToLower();
 				break;
 			case DrawingUnits.Meter:
-				name = Properties.Meter_Name;
+				name = CommonResources.Meter_Name;
 				break;
 			case DrawingUnits.Kilometer:
-				name = Properties.Kilo_Name + Properties.Meter_Name.ToLower();
+				name = CommonResources.Kilo_Name + CommonResources.Meter_Name.ToLower();
 				break;
 			case DrawingUnits.Microinch:
-				name = Properties.Micro_Name + Properties.Inch_Name.ToLower();
+				name = CommonResources.Micro_Name + CommonResources.Inch_Name.ToLower();
 				break;
 			case DrawingUnits.Yard:
-				name = Properties.Yard_Name;
+				name = CommonResources.Yard_Name;
 				break;
 			case DrawingUnits.Nanometer:
-				name = Properties.Nano_Name + Properties.Meter_Name.ToLower();
+				name = CommonResources.Nano_Name + CommonResources.Meter_Name.ToLower();
 				break;
 			case DrawingUnits.Decimeter:
-				name = Properties.Deci_Name + Properties.Meter_Name.ToLower();
+				name = CommonResources.Deci_Name + CommonResources.Meter_Name.ToLower();
 				break;
 			case DrawingUnits.Decameter:
 				break;
