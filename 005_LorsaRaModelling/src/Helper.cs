@@ -113,7 +113,7 @@ namespace LorsaRa.Modelling
 			#region Scene 3D
 			// GeometryNode D3
 
-			Add3DGeometryNodeActivator<IGeometry>(activators, null);
+			Add3DGeometryNodeActivator<LorsaRa.Math.LinearAlgebra.Geometry.D3.IGeometry>(activators, null);
 			Add3DGeometryNodeActivator<IPlanarGeometry>(activators, null);
 			Add3DGeometryNodeActivator<LorsaRa.Math.LinearAlgebra.Geometry.D3.CSGeometry>(activators, new LorsaRa.Math.LinearAlgebra.Geometry.D3.CSGeometry.Activator());
 			Add3DGeometryNodeActivator<Cuboid>(activators, new Cuboid.Activator());
@@ -124,7 +124,7 @@ namespace LorsaRa.Modelling
 			Add3DGeometryNodeActivator<ExtrudedGeometryPoint>(activators, new ExtrudedGeometryPoint.Activator());
 			Add3DGeometryNodeActivator<LorsaRa.Math.LinearAlgebra.Geometry.D3.Line>(activators, new LorsaRa.Math.LinearAlgebra.Geometry.D3.Line.Activator());
 			Add3DGeometryNodeActivator<LorsaRa.Math.LinearAlgebra.Geometry.D3.Polygon>(activators, new LorsaRa.Math.LinearAlgebra.Geometry.D3.Polygon.Activator());
-			Add3DGeometryNodeActivator<PolygonMesh>(activators, new PolygonMesh.Activator());
+			Add3DGeometryNodeActivator<LorsaRa.Math.LinearAlgebra.Geometry.D3.PolygonMesh>(activators, new LorsaRa.Math.LinearAlgebra.Geometry.D3.PolygonMesh.Activator());
 			Add3DGeometryNodeActivator<LorsaRa.Math.LinearAlgebra.Geometry.D3.Polyline>(activators, new LorsaRa.Math.LinearAlgebra.Geometry.D3.Polyline.Activator());
 			Add3DGeometryNodeActivator<LorsaRa.Math.LinearAlgebra.Geometry.D3.PolylineMesh>(activators, new LorsaRa.Math.LinearAlgebra.Geometry.D3.PolylineMesh.Activator());
 			Add3DGeometryNodeActivator<LorsaRa.Math.LinearAlgebra.Geometry.D3.Rectangle>(activators, new LorsaRa.Math.LinearAlgebra.Geometry.D3.Rectangle.Activator());

@@ -6,7 +6,7 @@ using LorsaRa.Common.Collections;
 namespace LorsaRa.Modelling.Dimensions
 {
   /// <summary>Data for the basic dimension that measures 2D distance between two points.</summary>
-  public class Dimension2Data<V> : DimensionData<V>
+  public class Dimension2Data<V> : DimensionData<V>, IDimension2Data<V>
     where V : struct, IVector<V, double>
   {
     /// <summary>Initializes a new instance of the <see cref="Dimension2Data{V}"/> class.</summary>
@@ -28,6 +28,8 @@ namespace LorsaRa.Modelling.Dimensions
 
     /// <summary>Gets the positions.</summary>
     public List<Dimension2Position<V>> Positions { get; private set; }
+
+    IEnumerable<Dimension2Position<V>> IDimension2Data<V>.Positions => Positions;
 
 
     /// <summary>

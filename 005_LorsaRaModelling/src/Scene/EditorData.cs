@@ -21,7 +21,7 @@ namespace LorsaRa.Modelling.Scene
 		public V Position => this._position;
 		public V LastConfirmedPosition => this._lastConfirmedPoint;
 		public bool IsPositionFixed => this._isPositionFixed;
-		public V Offset => this._offset;
+		public V Offset { get => this._offset; set => SetValue(nameof(Offset), !this._offset.Equals(value), value, ref _offset); }
 
 
 		public double Angle
@@ -160,7 +160,7 @@ namespace LorsaRa.Modelling.Scene
 		/// <summary>
 		/// Setting a position marks it as fixed, but it does not replace the last confirmed point.
 		/// </summary>
-		private void SetPosition(V v)
+		public void SetPosition(V v)
 		{
 			this._position = v;
 			this._isPositionFixed = true;

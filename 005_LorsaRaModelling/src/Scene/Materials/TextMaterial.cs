@@ -110,6 +110,7 @@ namespace LorsaRa.Modelling.Scene.Materials
     public CurveMaterial<V> Outline
     {
       get { return _outline; }
+      protected set { _outline = value; }
     }
 
     public IColor Color

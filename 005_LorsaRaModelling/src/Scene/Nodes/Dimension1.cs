@@ -30,7 +30,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
         /// </summary>
         public V TargetPoint { get { return _targetPoint; } }
 
-        public V OutgoingDirection { get { return _outgoingDirection; } }
+        public V OutgoingDirection { get { return _outgoingDirection; } set { SetValue("OutgoingDirection", !_outgoingDirection.Equals(value), value, ref _outgoingDirection); } }
 
         public V ValueDirection { get { return _valueDirection; } }
 

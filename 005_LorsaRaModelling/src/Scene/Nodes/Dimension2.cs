@@ -41,11 +41,11 @@ namespace LorsaRa.Modelling.Scene.Nodes
         /// <summary>
         /// Read-only here. Only the Activator sets the points and the direction.
         /// </summary>
-        public V PointA { get { return _pointA; } }
+        public V PointA { get { return _pointA; } set { SetValue("PointA", !_pointA.Equals(value), value, ref _pointA); } }
 
-        public V PointB { get { return _pointB; } }
+        public V PointB { get { return _pointB; } set { SetValue("PointB", !_pointB.Equals(value), value, ref _pointB); } }
 
-        public V OutgoingDirection { get { return _outgoingDirection; } }
+        public V OutgoingDirection { get { return _outgoingDirection; } set { SetValue("OutgoingDirection", !_outgoingDirection.Equals(value), value, ref _outgoingDirection); } }
 
         public bool InvertEnds
         {

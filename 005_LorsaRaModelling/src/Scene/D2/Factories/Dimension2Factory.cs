@@ -164,7 +164,7 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
             Line geometry, List<ISceneNode<Vector2>> manipulationNodes)
         {
             return
-                Helper.UpdateManipulationNodes(
+                Scene.Helper.UpdateManipulationNodes(
                     globalTransformation,
                     manipulationNodes,
                     new[] { geometry.Start, geometry.End });
@@ -286,7 +286,7 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
                 };
 
                 return
-                    Helper.UpdateManipulationNodes(
+                    Scene.Helper.UpdateManipulationNodes(
                         dimension.GlobalTransformation,
                         manipulationNodes,
                         points);

@@ -90,7 +90,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
 
 		protected override bool UpdateManipulationNodes(ITransformation<Vector3,double> globalTransformation, Line geometry, List<ISceneNode<Vector3>> manipulationNodes)
 		{
-			return Helper.UpdateManipulationNodes(globalTransformation, manipulationNodes, new[] { geometry.Start, geometry.End });
+			return Scene.Helper.UpdateManipulationNodes(globalTransformation, manipulationNodes, new[] { geometry.Start, geometry.End });
 		}
 
 		protected override string[] CreateStates()
