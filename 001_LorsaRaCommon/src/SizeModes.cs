@@ -34,6 +34,19 @@ namespace LorsaRa.Common
         /// Each combined member is the bitwise union of its single flags, for example WidthDepth is
         /// 1 | 4 = 5.
         /// </summary>
-        All = 7
+        All = 7,
+        /// <summary>
+        /// Zoom modes: the box is fitted inside the view (Contain) or fills it (Cover); with Swap the
+        /// box's proportions pick the fitting axis; Height also fits the depth planes.
+        /// </summary>
+        Contain = 8,
+        Cover = 16,
+        Swap = 32,
+        XY = Contain | Swap,
+        XYZ = Contain | Swap | Height,
+        Sum = XYZ,
+        LARGER = Contain | Swap,
+        FROM_SIZE1 = None,
+        FROM_SIZE3 = Height
     }
 }

@@ -51,7 +51,7 @@ namespace LorsaRa.Modelling
     {
       base.Serialize(data);
 
-      data.Add( _sceneNode, "SceneNode", SerializationType.Content);
+      data.Add( _sceneNode, "SceneNode", SerializationType.Unknown);
     }
     #endregion
 

@@ -49,7 +49,7 @@ namespace LorsaRa.Modelling.Materials
 		public override void Serialize(ISerializationData data)
 		{
 			base.Serialize(data);
-			data.Add(_color, "Color", SerializationType.Typed);
+			data.Add(_color, "Color", SerializationType.Unknown);
 		}
 
 		public class Activator : Brush.Activator

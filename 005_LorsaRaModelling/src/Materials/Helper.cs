@@ -75,8 +75,8 @@ namespace LorsaRa.Modelling.Materials
 		private static double GetOffset(Alignment textAlignment, double halfWidth)
 		{
 			switch(textAlignment) {
-				case Alignment.Left: return 0;
-				case Alignment.Right: return halfWidth * 2;
+				case Alignment.Near: return 0;
+				case Alignment.Far: return halfWidth * 2;
 				default: return halfWidth;
 			}
 		}

@@ -28,7 +28,7 @@ namespace LorsaRa.Modelling.Materials
 		public override void Serialize(ISerializationData data)
 		{
 			base.Serialize(data);
-			data.Add(_imageSource, "ImageSource", SerializationType.Typed);
+			data.Add(_imageSource, "ImageSource", SerializationType.Unknown);
 		}
 
 		public class Activator : Brush.Activator

@@ -21,7 +21,7 @@ namespace LorsaRa.Modelling.Materials
 		public override void Serialize(ISerializationData data)
 		{
 			base.Serialize(data);
-			data.Add(_uri, "Uri", SerializationType.Typed);
+			data.Add(_uri, "Uri", SerializationType.Unknown);
 		}
 	}
 }

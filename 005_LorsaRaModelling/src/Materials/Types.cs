@@ -227,6 +227,24 @@ namespace LorsaRa.Modelling.Materials
         Filled,
         FilledWithWires,
         Wires,
-        HiddenWires
+        HiddenWires,
+        Undefined,
+
+        Fill = Filled,
+        Solid = Filled,
+        Front = Filled,
+        Normal = Filled,
+        Mesh = Filled,
+        TwoSidedMesh = Filled,
+        Both = FilledWithWires,
+        FillAndWire = FilledWithWires,
+        SurfaceWire = FilledWithWires,
+        Wire = Wires,
+        Wireframe = Wires,
+        WireFrame = Wires,
+        Line = Wires,
+        Outline = Wires,
+        Border = Wires,
+        WireNoDepth = HiddenWires
     }
 }

@@ -270,16 +270,16 @@ namespace LorsaRa.Modelling.Scene
                 case Math.LinearAlgebra.Geometry.OriginLocation.Center:
                     offset = firstCompare + abs / 2.0;
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.LowerLeft:
+                case Math.LinearAlgebra.Geometry.OriginLocation.LeftBottom:
                     offset = firstCompare;
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.LowerRight:
+                case Math.LinearAlgebra.Geometry.OriginLocation.RightBottom:
                     offset = new Vector2(secondCompare.X1, firstCompare.X2);
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.UpperRight:
+                case Math.LinearAlgebra.Geometry.OriginLocation.RightTop:
                     offset = secondCompare;
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.UpperLeft:
+                case Math.LinearAlgebra.Geometry.OriginLocation.LeftTop:
                     offset = new Vector2(firstCompare.X1, secondCompare.X2);
                     break;
                 default:
@@ -309,18 +309,18 @@ namespace LorsaRa.Modelling.Scene
                 case Math.LinearAlgebra.Geometry.OriginLocation.Center:
                     offset = firstCompare + abs / 2.0;
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.LowerLeft:
+                case Math.LinearAlgebra.Geometry.OriginLocation.LeftBottom:
                     offset = firstCompare;
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.LowerRight:
+                case Math.LinearAlgebra.Geometry.OriginLocation.RightBottom:
                     // The corner offsets other than Center and LowerLeft drop Z to 0.0 and keep
                     // only X and Y of the corners.
                     offset = new Vector3(secondCompare.X1, firstCompare.X2, 0.0);
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.UpperRight:
+                case Math.LinearAlgebra.Geometry.OriginLocation.RightTop:
                     offset = new Vector3(secondCompare.X1, secondCompare.X2, 0.0);
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.UpperLeft:
+                case Math.LinearAlgebra.Geometry.OriginLocation.LeftTop:
                     offset = new Vector3(firstCompare.X1, secondCompare.X2, 0.0);
                     break;
                 default:
@@ -597,7 +597,7 @@ namespace LorsaRa.Modelling.Scene
 
             var width = dif.Norm;
             var closestPoint = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(third, second, normal,
-                Math.LinearAlgebra.Geometry.LineTypes.LineFragment);
+                Math.LinearAlgebra.Geometry.LineTypes.Segment);
             var depth = second.Distance(closestPoint);
             // Fixed sizes fall back to their unsigned value only when both the width and the depth
             // from the points are zero; Math.Sign(0) would otherwise give zero.
@@ -734,7 +734,7 @@ namespace LorsaRa.Modelling.Scene
             var width = dif.Norm;
             var originalThird = third;
             var closestPoint = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(third, second, normal,
-                LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.LineFragment);
+                LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.Segment);
             var depth = second.Distance(closestPoint);
             bool sizeFromPointsIsZero = width == 0.0 && depth == 0.0;
 
@@ -869,7 +869,7 @@ namespace LorsaRa.Modelling.Scene
 
             var width = dif.Norm;
             var originalThird = third;
-            var closestPoint = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(third, second, normal, LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.LineFragment);
+            var closestPoint = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(third, second, normal, LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.Segment);
             var heightHereIsDepth = second.Distance(closestPoint);
             bool sizeFromPointsIsZero = width == 0.0 && heightHereIsDepth == 0.0;
 

@@ -91,7 +91,7 @@ namespace LorsaRa.Modelling.Scene
             data.AddReferenceType(_description, nameof(Description));
             // Tag is stored as a reference, so a tag shared by several items stays shared after
             // loading.
-            data.Add(_tag, nameof(Tag), SerializationType.Reference);
+            data.Add(_tag, nameof(Tag), SerializationType.ReferenceType);
         }
 
         /// <summary>

@@ -10,7 +10,14 @@ namespace LorsaRa.Modelling.Scene
         Translation,
         Scaling,
         Rotation,
-        None
+        None,
+        ViewCenter,
+
+        Pan = Translation,
+        Rotate = Rotation,
+        Orbit = Rotation,
+        RotateAroundCenter = Rotation,
+        RotateAroundSelf = Rotation
     }
 
     /// <summary>
@@ -24,6 +31,7 @@ namespace LorsaRa.Modelling.Scene
         ArrowKeys       = 4,
         PlusMinusKeys   = 8,
         PageUpDownKeys  = 16,
+        KeyDown         = ArrowKeys | PlusMinusKeys | PageUpDownKeys,
         All             = 255
     }
 }

@@ -41,7 +41,7 @@ namespace LorsaRa.Modelling.Scene.D2
 				// The larger absolute component is used, so a non-uniform view scale still gives a
 				// tolerance that covers both axes.
 				double absMaxHitTest = hitTestVector.AbsMaxComponent;
-				if (boxMode == BoxSelectionMode.Click)
+				if (boxMode == BoxSelectionMode.None)
 				{
 					Vector2 pickedLocation = Observable.CursorPositionInWorld;
 					Nodes.Helper.IntersectedNodes<Vector2>(sceneManager.BoundingVolumeHierarchy, pickedLocation, absMaxHitTest, false, SceneNodePredicate, _intersectionsBuffer);
@@ -160,14 +160,14 @@ namespace LorsaRa.Modelling.Scene.D2
 			List<Nodes.ISceneNode<Vector2>> statementOneBuffer = new List<Nodes.ISceneNode<Vector2>>();
 			// The hierarchy gives bounding-volume candidates only; each one is checked again
 			// against its own geometry below.
-			bvh.AddIntersectables(statementOneBuffer, ref lineStart, ref lineDirection, Geometry.LineTypes.OpenEnded, tolerance);
+			bvh.AddIntersectables(statementOneBuffer, ref lineStart, ref lineDirection, Geometry.LineTypes.Line, tolerance);
 			for (int i = 0; i < statementOneBuffer.Count; i++)
 			{
 				Nodes.ISceneNode<Vector2> node = statementOneBuffer[i];
 				if (!nodes.Contains(node))
 				{
 					Geometry.IIntersectable<Vector2> intersectable = node.GetIntersectable();
-					if (intersectable != null && intersectable.Intersects(lineStart, lineDirection, Geometry.LineTypes.OpenEnded, tolerance))
+					if (intersectable != null && intersectable.Intersects(lineStart, lineDirection, Geometry.LineTypes.Line, tolerance))
 					{
 						nodes.Add(node);
 					}

@@ -327,7 +327,7 @@ namespace LorsaRa.Modelling.Scene.D3
 			{
 				Ellipse geometry = new Ellipse
 				{
-					ArcMode = ArcModes.Angle
+					ArcMode = ArcModes.ClosedByCenter
 				};
 				ArcNode = geometry.Node3D(ArcMaterial);
 				Observable.SceneManager.Root.Children.Add(ArcNode);

@@ -37,7 +37,7 @@ namespace LorsaRa.Modelling.Scene.D3
                     }
                     // Both ends must lie in the plane within 1e-12; any edge crossing or off the
                     // plane gives no lines.
-                    if (global::LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane.Intersection(workingPlaneNormal, workingPlaneD, point, 1e-12) == PlaneIntersection.Inside && global::LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane.Intersection(workingPlaneNormal, workingPlaneD, point2, 1e-12) == PlaneIntersection.Inside)
+                    if (global::LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane.Intersection(workingPlaneNormal, workingPlaneD, point, 1e-12) == PlaneIntersection.Intersects && global::LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane.Intersection(workingPlaneNormal, workingPlaneD, point2, 1e-12) == PlaneIntersection.Intersects)
                     {
                         Vector3 direction = point2 - point;
                         // A zero-length edge leaves no usable direction for the rays.

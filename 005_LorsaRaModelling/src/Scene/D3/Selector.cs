@@ -97,7 +97,7 @@ namespace LorsaRa.Modelling.Scene.D3
 					// accepts only nodes that intersect them.
 					if (boxSelectionState == BoxSelectionMode.Intersect)
 					{
-						foreach (var node in Nodes.Helper.NodePlanesIntersection(sceneManager.Scene, planes, 0, PlaneIntersection.Intersect, PlaneIntersection.Cross))
+						foreach (var node in Nodes.Helper.NodePlanesIntersection(sceneManager.Scene, planes, 0, PlaneIntersection.FrontSide, PlaneIntersection.Intersects))
 						{
 							if (node.IsEnabledInStructure && node.IsVisibleInStructure())
 								nodes.Add(node);
@@ -105,7 +105,7 @@ namespace LorsaRa.Modelling.Scene.D3
 					}
 					else
 					{
-						foreach (var node in Nodes.Helper.NodePlanesIntersection(sceneManager.Scene, planes, 0, PlaneIntersection.Intersect))
+						foreach (var node in Nodes.Helper.NodePlanesIntersection(sceneManager.Scene, planes, 0, PlaneIntersection.FrontSide))
 						{
 							if (node.IsEnabledInStructure && node.IsVisibleInStructure())
 								nodes.Add(node);

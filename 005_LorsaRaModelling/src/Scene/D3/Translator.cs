@@ -102,7 +102,7 @@ namespace LorsaRa.Modelling.Scene.D3
 			// restore them.
 			host.ModellingHelper.PushValue<WorkingPlane<Vector3>>("Translator.WorkingPlane", host.WorkingPlane);
 			// The working line passes through the cursor along the old plane's normal.
-			Line newWPGeometry = new Line(host.CursorPositionInWorld, currentWP.Normal, LineTypes.GeneralLine);
+			Line newWPGeometry = new Line(host.CursorPositionInWorld, currentWP.Normal, LineTypes.Line);
 			host.WorkingPlane = new LorsaRa.Modelling.Scene.Nodes.D3.WorkingPlane(newWPGeometry);
 
 			Snapper snapper = Observable.Observers.FirstOrDefault(o => o is Snapper) as Snapper;

@@ -47,8 +47,8 @@ namespace LorsaRa.Modelling.Scene.Materials
 				// parameterless constructor.
 				ContentBox<V> item0 = item as ContentBox<V>;
 				(item as ContentBox<V>)._size = data.GetPropertyValue("Size", new Size2());
-				item0._horizontalAlignment = data.GetPropertyValue("HorizontalAlignment", Alignment.Left);
-				item0._verticalAlignment = data.GetPropertyValue("VerticalAlignment", Alignment.Left);
+				item0._horizontalAlignment = data.GetPropertyValue("HorizontalAlignment", Alignment.Near);
+				item0._verticalAlignment = data.GetPropertyValue("VerticalAlignment", Alignment.Near);
 				item0._background = data.GetPropertyValue("Background", (SurfaceMaterial<V>)null);
 				item0._padding = data.GetPropertyValue("Padding", 0d);
 			}

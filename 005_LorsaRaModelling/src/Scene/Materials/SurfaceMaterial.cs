@@ -114,8 +114,8 @@ namespace LorsaRa.Modelling.Scene.Materials
     public virtual void Serialize(ISerializationData data)
     {
       data.AddValueType(this.Mode, "Mode");
-      data.Add(this.Fill, "Fill", SerializationType.Property);
-      data.Add(this.MeshParameters, "MeshParameters", SerializationType.Property);
+      data.Add(this.Fill, "Fill", SerializationType.Unknown);
+      data.Add(this.MeshParameters, "MeshParameters", SerializationType.Unknown);
       data.AddReferenceType(this.Wire, "Wire");
     }
     #endregion

@@ -273,7 +273,7 @@ namespace LorsaRa.Modelling.Scene.Materials
       data.AddValueType(_style, "Style");
       data.AddValueType(_weight, "Weight");
       data.AddValueType(_decoration, "Decoration");
-      data.Add(_color, "Color", SerializationType.Property);
+      data.Add(_color, "Color", SerializationType.Unknown);
       data.AddReferenceType(_outline, "Outline");
       data.AddReferenceType(_box, "Box");
     }

@@ -148,7 +148,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
                 // When Inside is an accepted side, the group matches if any child with a box
                 // matches. Otherwise all children with a box must match, and a group with none of
                 // them matches because All is true on an empty set.
-                if (validPlaneSides.Contains(PlaneIntersection.Inside))
+                if (validPlaneSides.Contains(PlaneIntersection.Intersects))
                 {
                     if (node.AllChildren().Where(n => { return n.GetGlobalBoundingBoxOfThisNode() != null; }).Any(child => NodePlanesIntersection(child, planes, tolerance, validPlaneSides).Any()))
                     {

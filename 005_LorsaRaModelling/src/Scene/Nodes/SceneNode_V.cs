@@ -537,9 +537,9 @@ namespace LorsaRa.Modelling.Scene.Nodes
 		public override void Serialize (ISerializationData data)
 		{
 			base.Serialize (data);
-			data.Add (this._layer, "Layer", SerializationType.ReferencesValues);
-			data.AddArray (this._children, "Children", true, SerializationType.ReferencesValues);
-			data.Add (this._transformation, "Transformation", SerializationType.ReferencesValues);
+			data.Add (this._layer, "Layer", SerializationType.ReferenceType);
+			data.AddArray (this._children, "Children", true, SerializationType.ReferenceType);
+			data.Add (this._transformation, "Transformation", SerializationType.ReferenceType);
 			// The flags are written only when false. Loading defaults them to true, so the default
 			// state takes no space.
 			if (!this._isEnabled)

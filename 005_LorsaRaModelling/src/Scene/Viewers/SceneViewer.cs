@@ -932,9 +932,9 @@ namespace LorsaRa.Modelling.Scene.Viewers
 
             switch (args.Change)
             {
-                case ItemsChanges.Added:
-                case ItemsChanges.Removed:
-                case ItemsChanges.Set:
+                case ItemsChanges.Add:
+                case ItemsChanges.Remove:
+                case ItemsChanges.Replace:
                     var oldNode = args.OldValue as ISceneNode<V>;
                     if (oldNode != null)
                     {
@@ -943,7 +943,7 @@ namespace LorsaRa.Modelling.Scene.Viewers
                         SetIsSelected(_viewsBuffer, false);
                         _viewsBuffer.Clear();
 
-                        if (args.Change == ItemsChanges.Set || args.Change == ItemsChanges.Removed)
+                        if (args.Change == ItemsChanges.Replace || args.Change == ItemsChanges.Remove)
                         {
                             // Deselecting a parent can clear flags on child views that other
                             // selected nodes also cover, so those nodes are selected again.
@@ -963,7 +963,7 @@ namespace LorsaRa.Modelling.Scene.Viewers
                     ForceRedraw();
                     break;
 
-                case ItemsChanges.Clear:
+                case ItemsChanges.Reset:
                     // Clear resets every view and then applies the current selection again,
                     // because the event gives no list of the removed items.
                     foreach(ISceneNodeView<V> view in AllSceneNodeViews)
@@ -991,9 +991,9 @@ namespace LorsaRa.Modelling.Scene.Viewers
 
             switch (args.Change)
             {
-                case ItemsChanges.Added:
-                case ItemsChanges.Removed:
-                case ItemsChanges.Set:
+                case ItemsChanges.Add:
+                case ItemsChanges.Remove:
+                case ItemsChanges.Replace:
 
                     var oldNode = args.OldValue as ISceneNode<V>;
                     if (oldNode != null)
@@ -1015,7 +1015,7 @@ namespace LorsaRa.Modelling.Scene.Viewers
                     ForceRedraw();
                     break;
 
-                case ItemsChanges.Clear:
+                case ItemsChanges.Reset:
 
                     foreach (ISceneNodeView<V> view in AllSceneNodeViews)
                         view.IsHighlighted = false;
@@ -1176,10 +1176,10 @@ namespace LorsaRa.Modelling.Scene.Viewers
         private void OnNodeChildrenChanged(ISceneNode<V> sceneNode, IndexedItemsChangedEventArgs<int> e)
         {
             // Reordering children keeps the same views, so nothing is rebuilt.
-            if (e.Change == ItemsChanges.Moved)
+            if (e.Change == ItemsChanges.Move)
                 return;
 
-            if (e.Change == ItemsChanges.Clear)
+            if (e.Change == ItemsChanges.Reset)
             {
                 ClearChildrenViews(sceneNode, false);
                 AddAllChildrenViews(sceneNode);

@@ -21,7 +21,7 @@ namespace LorsaRa.Modelling.WorkingPlane.D3
     #endregion
 
     #region constructors
-    public Line() : base( Vector3.Zero, Vector3.E2, true, LineTypes.OpenStart)
+    public Line() : base( Vector3.Zero, Vector3.E2, true, LineTypes.Ray)
     {
       _snapPointsStep = 0.1;
       // Scratch buffer for the two grid points that bracket the cursor, refilled on every snap
@@ -29,7 +29,7 @@ namespace LorsaRa.Modelling.WorkingPlane.D3
       _snapPoints = new Vector3[2];
     }
 
-    public Line(Vector3 start, Vector3 normal, LineTypes lineType = LineTypes.OpenStart) : base( start, normal, true, lineType)
+    public Line(Vector3 start, Vector3 normal, LineTypes lineType = LineTypes.Ray) : base( start, normal, true, lineType)
     {
       _snapPointsStep = 0.1;
       _snapPoints = new Vector3[2];
@@ -95,7 +95,7 @@ namespace LorsaRa.Modelling.WorkingPlane.D3
       Vector3 intersectionPoint = Vector3.Zero;
       // The ray is intersected in the line's local frame; when no point comes back there is
       // nothing to snap to.
-      if (!LinesIntersectionPoint( Start, Direction, Type, rayStart, rayDirection, LineTypes.OpenStart, double.MaxValue, out intersectionPoint))
+      if (!LinesIntersectionPoint( Start, Direction, Type, rayStart, rayDirection, LineTypes.Ray, double.MaxValue, out intersectionPoint))
         return false;                 
 
       // Must run before intersectionPoint is moved to world space, because the grid is computed in

@@ -129,7 +129,7 @@ namespace LorsaRa.Modelling.WorkingPlane.D3
 
       Vector3 intersectionPoint;
       // The ray is intersected in the plane's local frame, so the snap points are built there too.
-      if(!IntersectionPoint( this.Normal, this.D, rayStart, rayDirection, LineTypes.OpenStart, 0, out intersectionPoint))
+      if(!IntersectionPoint( this.Normal, this.D, rayStart, rayDirection, LineTypes.Ray, 0, out intersectionPoint))
         return false;
 
       Vector3[] snapPoints;

@@ -336,7 +336,7 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
                 }
 
                 var p = (dimension.PointA + dimension.PointB) / 2;
-                node2 = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(node2, p, outgoing, LineTypes.Infinite);
+                node2 = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(node2, p, outgoing, LineTypes.Line);
 
                 SetThirdPoint(dimension, dimension.PointB + (node2 - p) + outgoing.Normalized * this.CornersOffset);
             }

@@ -346,7 +346,7 @@ public class Dimension2Factory : SceneNodeFactory<Math.LinearAlgebra.Vector3>, I
                     outgoing.Negate();
             }
             var offsetPoint = (dimension.PointA + dimension.PointB) / 2.0;
-            point3 = Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(point3, offsetPoint, outgoing, LineTypes.Unbounded);
+            point3 = Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(point3, offsetPoint, outgoing, LineTypes.Line);
             // The offset handle's move is applied from PointB, plus CornersOffset along the
             // outgoing axis.
             var point3Next = dimension.PointB + (point3 - offsetPoint) + outgoing.Normalized * CornersOffset;

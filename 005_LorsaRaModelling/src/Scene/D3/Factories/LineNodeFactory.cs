@@ -104,7 +104,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
 			// than a bounded segment.
 			return new Line
 			{
-				Type = LineTypes.Infinite
+				Type = LineTypes.Line
 			};
 		}
 

@@ -166,7 +166,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 			data.AddValueType(WidthStep, nameof(WidthStep));
 			data.AddValueType(AngleStep, nameof(AngleStep));
 			data.AddValueType(InnerPadding, nameof(InnerPadding));
-			data.Add(_itemRotation, nameof(ItemRotation), SerializationType.Reference);
+			data.Add(_itemRotation, nameof(ItemRotation), SerializationType.ReferenceType);
 		}
 
 		#endregion

@@ -152,7 +152,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 			data.AddValueType(Width, nameof(Width));
 			data.AddValueType(Height, nameof(Height));
 
-			data.Add(_itemRotation, nameof(ItemRotation), SerializationType.Reference);
+			data.Add(_itemRotation, nameof(ItemRotation), SerializationType.ReferenceType);
 		}
 
 		#endregion

@@ -24,7 +24,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
         public override void Serialize(ISerializationData data)
         {
             base.Serialize(data);
-            data.Add(_template, nameof(Template), SerializationType.Reference);
+            data.Add(_template, nameof(Template), SerializationType.ReferenceType);
         }
 
         public void Regenerate()

@@ -21,7 +21,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories.D3
         public override void Serialize(ISerializationData data)
         {
             base.Serialize(data);
-            data.Add(Polyline, nameof(Polyline), SerializationType.Reference);
+            data.Add(Polyline, nameof(Polyline), SerializationType.ReferenceType);
         }
 
         protected override void DoRegenerate()
