@@ -1,8 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using LorsaRa.Common;
 using LorsaRa.Common.Colors;
 using LorsaRa.Common.Collections;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
+using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
@@ -247,9 +252,9 @@ public class PdfPigDrawingService : IPDFDrawingService
             else if (command is PdfSubpath.BezierCurve curve)
             {
                 // Each Bézier curve becomes n straight segments.
-                foreach (PdfSubpath.Line line in curve.ToLines(n))
+                foreach (PdfSubpath.Line segment in curve.ToLines(n))
                 {
-                    reducedPath.LineTo(line.To.X, line.To.Y);
+                    reducedPath.LineTo(segment.To.X, segment.To.Y);
                 }
             }
         }

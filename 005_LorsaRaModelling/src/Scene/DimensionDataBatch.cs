@@ -22,7 +22,7 @@ namespace LorsaRa.Modelling.Scene
         {
             // The allocator is required and cannot be replaced after construction, because only a
             // getter exposes it.
-            _ = ValidationHelper.ValidateNonNullArgument(dimensionAllocator, nameof(dimensionAllocator));
+            ValidationHelper.ValidateNonNullArgument(dimensionAllocator, nameof(dimensionAllocator));
 
             // Distances here are in the units of the placement search. Placement starts at
             // MinimalDistance and advances by Step up to MaxSteps times, so the default reach is

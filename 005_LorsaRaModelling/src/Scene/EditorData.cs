@@ -168,28 +168,28 @@ namespace LorsaRa.Modelling.Scene
 		}
 
 
-		public static readonly IProperty PositionProperty = Helper.PropertyOf<EditorData<V>>(nameof(Position), true, false,
+		public static readonly IProperty PositionProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<EditorData<V>>(nameof(Position), true, false,
 			new ResourceValue<string>("Point"));
 
-		public static readonly IProperty DistanceProperty = Helper.PropertyOf<EditorData<V>>(nameof(Distance), true, false,
+		public static readonly IProperty DistanceProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<EditorData<V>>(nameof(Distance), true, false,
 			new ResourceValue<string>("Length"));
 
-		public static readonly IProperty WidthProperty = Helper.PropertyOf<EditorData<V>>(nameof(Width), true, false,
+		public static readonly IProperty WidthProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<EditorData<V>>(nameof(Width), true, false,
 			new ResourceValue<string>("Width"));
 
-		public static readonly IProperty HeightProperty = Helper.PropertyOf<EditorData<V>>(nameof(Height), true, false,
+		public static readonly IProperty HeightProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<EditorData<V>>(nameof(Height), true, false,
 			new ResourceValue<string>("Height"));
 
-		public static readonly IProperty DepthProperty = Helper.PropertyOf<EditorData<V>>(nameof(Depth), true, false,
+		public static readonly IProperty DepthProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<EditorData<V>>(nameof(Depth), true, false,
 			new ResourceValue<string>("Depth"));
 
-		public static readonly IProperty AngleProperty = Helper.PropertyOf<EditorData<V>>(nameof(Angle), true, false,
+		public static readonly IProperty AngleProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<EditorData<V>>(nameof(Angle), true, false,
 			new ResourceValue<string>("Rotation"));
 
-		public static readonly IProperty OffsetProperty = Helper.PropertyOf<EditorData<V>>(nameof(Offset), true, false,
+		public static readonly IProperty OffsetProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<EditorData<V>>(nameof(Offset), true, false,
 			new ResourceValue<string>("Translation"));
 
-		public static readonly IProperty RadiusProperty = Helper.PropertyOf<EditorData<V>>(nameof(Radius), true, false,
+		public static readonly IProperty RadiusProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<EditorData<V>>(nameof(Radius), true, false,
 			new ResourceValue<string>("Radius"));
 
 

@@ -38,6 +38,12 @@ namespace LorsaRa.Modelling.Scene
 		private V _mouseUpCursorPositionInWorld;
 		#endregion
 
+		protected Snapper(SnapperSettings<V> settings)
+		{
+			ValidationHelper.ValidateNonNullArgument(settings, "settings");
+			_settings = settings;
+		}
+
 		#region Properties
 		public ISnapParameters<V> SnapParameters
 		{

@@ -44,7 +44,7 @@ namespace LorsaRa.Modelling.Scene.D3
                         direction.Normalize();
                         // First ray starts at Point2 and points away from Point1.
                         Line geometry = new Line(point2, direction, true, LineTypes.Ray);
-                        GeometryNode<Line> geometryNode = geometry.Node3D(material);
+                        var geometryNode = geometry.Node3D(material);
                         geometryNode.SetValueFast(global::LorsaRa.Modelling.Scene.Nodes.Helper.IsSnapLineProperty, (object)true);
                         geometryNode.IsVisible = false;
                         Root.Children.Add(geometryNode);

@@ -139,7 +139,7 @@ namespace LorsaRa.Modelling.Scene.D3
 			double ro = p2.X1;
 			double bo = p2.X2;
 			double to = p1.X2;
-			return Scene.D3.Helper.IntersectionPlanes(rw.SceneViewer, lo, ro, bo, to);
+			return Scene.Helper.IntersectionPlanes(rw.SceneViewer, lo, ro, bo, to);
 		}
 
 		private static void AddIntersectedNodes(BoundingVolumeHierarchy<ISceneNode<Vector3>, Vector3> bvh,
@@ -164,7 +164,7 @@ namespace LorsaRa.Modelling.Scene.D3
 								// The buffer is reused per node, so it must be emptied before each
 								// intersection query.
 								points.Clear();
-								((ILineIntersectable<Vector3>)intersectable).IntersectionPoints(points, lineStart, lineDirection, lineType, tolerance);
+								((LorsaRa.Math.LinearAlgebra.Geometry.ILineIntersectable<Vector3>)intersectable).IntersectionPoints(points, lineStart, lineDirection, lineType, tolerance);
 								if (points.Count > 0)
 									nodes.Add(new KeyValuePair<ISceneNode<Vector3>, PointIntersection<Vector3>[]>(node, points.ToArray()));
 							}

@@ -53,7 +53,7 @@ namespace LorsaRa.Modelling.Scene.Factories
             }
             // Finishing is refused while points are still being added, even if the shape would
             // already be valid.
-            if (StateMachine.State == ObservableWithStateMachine<V>.AddPointState)
+            if (StateMachine.State == AddPointState)
             {
                 return false;
             }
@@ -211,7 +211,7 @@ namespace LorsaRa.Modelling.Scene.Factories
         {
             // Handles are not updated for nodes that are disabled or hidden anywhere up the scene
             // structure.
-            if (!manipulatedNode.IsEnabledInStructure || !Helper.IsVisibleInStructure(manipulatedNode))
+            if (!manipulatedNode.IsEnabledInStructure || !Nodes.Helper.IsVisibleInStructure(manipulatedNode))
             {
                 return false;
             }

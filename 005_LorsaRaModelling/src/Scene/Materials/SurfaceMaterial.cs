@@ -59,14 +59,14 @@ namespace LorsaRa.Modelling.Scene.Materials
     /// </summary>
     static SurfaceMaterial()
     {
-      ModeProperty = Helper.PropertyOf<SurfaceMaterial<V>>("Mode", true, false);
+      ModeProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SurfaceMaterial<V>>("Mode", true, false);
       Metadata.IsReadOnly[ModeProperty.Metadata] = false;
       Metadata.IsReadOnlyValue[ModeProperty.Metadata] = true;
       Metadata.IsReadOnlyValueAccess[ModeProperty.Metadata] = false;
 
-      FillProperty = Helper.PropertyOf<SurfaceMaterial<V>>("Fill", false, false, new ResourceValue<string>("Fill"));
+      FillProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SurfaceMaterial<V>>("Fill", false, false, new ResourceValue<string>("Fill"));
 
-      WireProperty = Helper.PropertyOf<SurfaceMaterial<V>>("Wire", true, false);
+      WireProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SurfaceMaterial<V>>("Wire", true, false);
       Metadata.IsReadOnly[WireProperty.Metadata] = false;
       Metadata.IsReadOnlyValue[WireProperty.Metadata] = false;
       Metadata.IsReadOnlyValueAccess[WireProperty.Metadata] = false;

@@ -131,38 +131,38 @@ namespace LorsaRa.Modelling.Scene.Materials
     /// </summary>
     static TextMaterial()
     {
-      SizeProperty = Helper.PropertyOf<TextMaterial<V>>("Size", true, true, new ResourceValue<String>("Size"));
-      ColorProperty = Helper.PropertyOf<TextMaterial<V>>("Color", true, true, new ResourceValue<String>("Color"));
+      SizeProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<TextMaterial<V>>("Size", true, true, new ResourceValue<String>("Size"));
+      ColorProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<TextMaterial<V>>("Color", true, true, new ResourceValue<String>("Color"));
 
-      FamilyProperty = Helper.PropertyOf<TextMaterial<V>>("Family", true, true, new ResourceValue<String>("Property_TextBase_FontFamily_DisplayName"));
-      StretchProperty = Helper.PropertyOf<TextMaterial<V>>("Stretch", true, false);
+      FamilyProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<TextMaterial<V>>("Family", true, true, new ResourceValue<String>("Property_TextBase_FontFamily_DisplayName"));
+      StretchProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<TextMaterial<V>>("Stretch", true, false);
       Metadata.IsReadOnly[StretchProperty.Metadata] = true;
       Metadata.IsReadOnlyValue[StretchProperty.Metadata] = true;
       Metadata.IsReadOnlyValueAccess[StretchProperty.Metadata] = true;
 
-      StyleProperty = Helper.PropertyOf<TextMaterial<V>>("Style", true, false);
+      StyleProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<TextMaterial<V>>("Style", true, false);
       Metadata.IsReadOnly[StyleProperty.Metadata] = true;
       Metadata.IsReadOnlyValue[StyleProperty.Metadata] = true;
       Metadata.IsReadOnlyValueAccess[StyleProperty.Metadata] = true;
 
-      WeightProperty = Helper.PropertyOf<TextMaterial<V>>("Weight", true, false);
+      WeightProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<TextMaterial<V>>("Weight", true, false);
       Metadata.IsReadOnly[WeightProperty.Metadata] = false;
       Metadata.IsReadOnlyValue[WeightProperty.Metadata] = true;
       Metadata.IsReadOnlyValueAccess[WeightProperty.Metadata] = false;
 
-      DecorationProperty = Helper.PropertyOf<TextMaterial<V>>("Decoration", true, false);
+      DecorationProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<TextMaterial<V>>("Decoration", true, false);
       Metadata.IsReadOnly[DecorationProperty.Metadata] = false;
       Metadata.IsReadOnlyValue[DecorationProperty.Metadata] = true;
       Metadata.IsReadOnlyValueAccess[DecorationProperty.Metadata] = false;
 
-      BoxProperty = Helper.PropertyOf<TextMaterial<V>>("Box", true, false);
+      BoxProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<TextMaterial<V>>("Box", true, false);
       Metadata.IsReadOnly[BoxProperty.Metadata] = false;
       Metadata.IsReadOnlyValue[BoxProperty.Metadata] = false;
       Metadata.IsReadOnlyValueAccess[BoxProperty.Metadata] = false;
 
       // Anchor is exposed as a sub-property reached through Box, not as a direct member of this
       // type.
-      AnchorProperty = Helper.SubProperty(BoxProperty, Helper.PropertyOf<ContentBox<V>>("Anchor", true, false));
+      AnchorProperty = Helper.SubProperty(BoxProperty, LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ContentBox<V>>("Anchor", true, false));
       Metadata.IsReadOnly[AnchorProperty.Metadata] = false;
       Metadata.IsReadOnlyValue[AnchorProperty.Metadata] = true;
       Metadata.IsReadOnlyValueAccess[AnchorProperty.Metadata] = false;

@@ -139,7 +139,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
         /// Yields the nodes whose relation to every plane is one of validPlaneSides. Each plane is
         /// a (normal-like vector, offset) pair handed straight to Intersection.
         /// </summary>
-        public static IEnumerable<ISceneNode<Vector3>> NodePlanesIntersection(this ISceneNode<Vector3> node, IEnumerable<Tuple<Vector3, double>> planes, double tolerance, PlaneIntersection[] validPlaneSides)
+        public static IEnumerable<ISceneNode<Vector3>> NodePlanesIntersection(this ISceneNode<Vector3> node, IEnumerable<Tuple<Vector3, double>> planes, double tolerance, params PlaneIntersection[] validPlaneSides)
         {
             // A group is judged only through its children and is never tested against its own box.
             // Its descendants are not yielded from this branch.

@@ -39,22 +39,22 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
                 if (this.StateMachine.State == BeginState)
                 {
                     yield return
-                        this.EditorDataProperty.SubProperty(ED.PositionProperty);
+                        EditorDataProperty.SubProperty(ED.PositionProperty);
                 }
 
                 else if (this.StateMachine.State == SecondPointState)
                 {
                     yield return
-                        this.EditorDataProperty.SubProperty(ED.DistanceProperty);
+                        EditorDataProperty.SubProperty(ED.DistanceProperty);
 
                     yield return
-                        this.EditorDataProperty.SubProperty(ED.PositionProperty);
+                        EditorDataProperty.SubProperty(ED.PositionProperty);
                 }
 
                 else
                 {
                     yield return
-                        this.EditorDataProperty.SubProperty(ED.DistanceProperty);
+                        EditorDataProperty.SubProperty(ED.DistanceProperty);
                 }
             }
         }
