@@ -8,7 +8,6 @@ using LorsaRa.Math.LinearAlgebra;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 using System.Linq;
 
 namespace LorsaRa.Modelling.Scene
@@ -237,7 +236,7 @@ namespace LorsaRa.Modelling.Scene
 
         protected abstract void PointMoved();
 
-        protected virtual void OnEditorDataPropertyChanged(object sender, PropertyChangedEventArgs e)
+        protected virtual void OnEditorDataPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
         }
 
@@ -253,7 +252,7 @@ namespace LorsaRa.Modelling.Scene
             PointConfirmed(EditorData.Point);
         }
 
-        private void OnSceneViewerPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnSceneViewerPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(Observable.CursorPositionInWorld))
             {
@@ -261,7 +260,7 @@ namespace LorsaRa.Modelling.Scene
             }
         }
 
-        private void OnStateMachinePropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnStateMachinePropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             PropertyChangedEventArgs<string> args = (e as PropertyChangedEventArgs<string>);
             if (e.PropertyName == nameof(SequentialStateMachine<string>.State) && (args != null))

@@ -300,6 +300,32 @@ namespace LorsaRa.Modelling.Scene
         }
 
         /// <summary>
+        /// Builds the hierarchy over the global boxes of the scene's nodes (each node's own extent,
+        /// without its children) and of the root snap nodes; with observeScene, scene changes
+        /// invalidate it again.
+        /// </summary>
+        private void BuildBVH(bool observeScene)
+        {
+            _nodesBVHBuffer.Clear();
+            _boxesBVHBuffer.Clear();
+            var nodes = Scene == null ? _rootSnapNodes : Scene.AllChildren().Concat(_rootSnapNodes);
+            foreach (var node in nodes)
+            {
+                V min = default(V), max = default(V);
+                min.Set(double.NaN);
+                max.Set(double.NaN);
+                node.GrowBoundingBoxByThisNode(ref min, ref max, node.GlobalTransformation);
+                if (min.IsNaN())
+                    continue;
+                _nodesBVHBuffer.Add(node);
+                _boxesBVHBuffer.Add(new PointTuple<V>(min, max));
+            }
+            if (observeScene && Scene != null)
+                RegisterSubChange(true, Scene, nameof(Scene));
+            _bvh = CreateBoundingVolumeHierarchy(_nodesBVHBuffer, _boxesBVHBuffer);
+        }
+
+        /// <summary>
         /// Does nothing when no hierarchy exists, so snap data and snap lines survive then.
         /// Otherwise stops listening to the given scene.
         /// </summary>
@@ -369,7 +395,7 @@ namespace LorsaRa.Modelling.Scene
 
             // Changes to the list of available properties do not alter geometry, so they do not
             // invalidate.
-            if (Events.Helper.LastSubArguments(e).PropertyName() == nameof(ISceneNode<V>.AvailableProperties))
+            if (LorsaRa.Common.Events.Helper.LastSubArguments(e).PropertyName() == nameof(ISceneNode<V>.AvailableProperties))
             {
                 return;
             }

@@ -91,7 +91,7 @@ namespace LorsaRa.Modelling.Scene.Materials
     /// <summary>
     /// Gets the wire frame
     /// </summary>
-    public CurveMaterial<V> Wire { get; private set; }
+    public CurveMaterial<V> Wire { get; protected set; }
     #endregion
 
     /// <summary>
@@ -124,7 +124,7 @@ namespace LorsaRa.Modelling.Scene.Materials
     /// <summary>
     /// Returns the same instance, not a copy.
     /// </summary>
-    object ICloneable.Clone()
+    public object Clone()
     {
       return this;
     }

@@ -121,7 +121,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
                 {
                     if (!onlyVisible || node.IsVisibleInStructure())
                     {
-                        ILineIntersectable<V> lineInt = node as ILineIntersectable<V>;
+                        LorsaRa.Math.LinearAlgebra.Geometry.ILineIntersectable<V> lineInt = node as LorsaRa.Math.LinearAlgebra.Geometry.ILineIntersectable<V>;
                         if (lineInt != null)
                         {
                             if (lineInt.Intersects(lineStart, lineDirection, lineType, tolerance))

@@ -99,7 +99,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
 			{
 				// Measures once and keeps the result until InvalidateCachedValues resets it to
 				// NaN.
-				if (_size.IsNaN)
+				if (_size.IsNaN())
 				{
 					// With no measurement service set, the size is zero rather than NaN, so it
 					// stays cached as zero until the next invalidation.
@@ -119,7 +119,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
 			get
 			{
 				// Built from Size, so reading this also fills the plain size cache.
-				if (_sizeWithContentBox.IsNaN)
+				if (_sizeWithContentBox.IsNaN())
 				{
 					_sizeWithContentBox = Size;
 					var box = Material.Box;
