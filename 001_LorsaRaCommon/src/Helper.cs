@@ -751,6 +751,13 @@ namespace LorsaRa.Common
 		/// <summary>
 		/// Gets instances suitable in the given collection and removes every incompatible or unsuitable.
 		/// </summary>
+		public static List<I> GetSuitableInstances<I, C>(this IList<I> list, C obj) where I : ICompatible<C>, ISuitable<C> where C : class
+		{
+			var suitableItems = new List<I>();
+			GetSuitableInstances(list, obj, suitableItems);
+			return suitableItems;
+		}
+
 		public static void GetSuitableInstances<I, C>(this IList<I> list, C obj, List<I> suitableItems) where I : ICompatible<C>, ISuitable<C> where C : class
 		{
 			if (obj == null || list == null)

@@ -20,6 +20,7 @@ namespace LorsaRa.Modelling.Scene
         TextMaterial<V>             DefaultTextMaterial     { get; }
         ISceneNodeViewer<V>[]       NodeViewers             { get; }
         IGeometryViewer<V>[]        GeometryViewers         { get; }
+        System.Collections.Generic.IList<IBrushViewer<V>> BrushViewers { get; }
 
         /// <summary>
         /// Raised after SetViewers replaces the node or geometry viewer arrays, so views built with

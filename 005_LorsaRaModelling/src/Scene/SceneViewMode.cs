@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Views;
@@ -67,6 +68,8 @@ namespace LorsaRa.Modelling.Scene
         public ISceneNodeViewer<V>[] NodeViewers { get; private set; }
 
         public IGeometryViewer<V>[] GeometryViewers { get; private set; }
+
+        public IList<IBrushViewer<V>> BrushViewers { get; private set; } = new List<IBrushViewer<V>>();
 
         /// <summary>
         /// The <see cref="IMaterial{V}">IMaterial&lt;V&gt;</see> used for displaying the SceneProxy.
@@ -199,6 +202,7 @@ namespace LorsaRa.Modelling.Scene
             cloned._defaultTextMaterial = _defaultTextMaterial.Clone() as TextMaterial<V>;
             cloned.GeometryViewers = GeometryViewers == null ? null : GeometryViewers.ToArray();
             cloned.NodeViewers = NodeViewers == null ? null : NodeViewers.ToArray();
+            cloned.BrushViewers = BrushViewers.ToList();
             // Handlers attached to the source must not fire for changes made on the clone, so the
             // copied event field is cleared.
             cloned.ViewerSetsChanged = null;
