@@ -36,6 +36,15 @@ namespace LorsaRa.Modelling.Materials
       }
     }
 
+    /// <summary>
+    /// Brushes raise no change events, so a changed value is only stored.
+    /// </summary>
+    private static void SetValue<T>(string propertyName, bool valueChanged, T newValue, T oldValue, System.Action set)
+    {
+      if (valueChanged)
+        set();
+    }
+
     public override void Serialize(ISerializationData data)
     {
       base.Serialize(data);

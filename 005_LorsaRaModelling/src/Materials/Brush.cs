@@ -14,7 +14,7 @@ namespace LorsaRa.Modelling.Materials
 	/// </summary>
 	public abstract class Brush : IBrush, ISerializable, IHaveAvailableProperties
 	{
-		public static readonly IProperty OpacityProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<Brush>("Opacity", isDefault: true, nameDisplayValue: new ResourceValue<string>("Opacity"));
+		public static readonly IProperty OpacityProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<Brush>("Opacity", false, false, new ResourceValue<string>("Opacity"));
 
 		private double _opacity;
 		private bool _enableDepthTest;

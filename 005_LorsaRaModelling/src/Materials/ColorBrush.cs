@@ -15,7 +15,7 @@ namespace LorsaRa.Modelling.Materials
 	public sealed class ColorBrush : Brush
 	{
 		public static readonly IProperty ColorProperty =
-			LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ColorBrush>("Color", nameDisplayValue: new ResourceValue<string>("Color"));
+			LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ColorBrush>("Color", false, false, new ResourceValue<string>("Color"));
 
 		private IColor _color;
 

@@ -402,7 +402,7 @@ namespace LorsaRa.Modelling.Scene
 #pragma warning disable 660
 
             // A node is a factory manipulation node when it has a value for the factory property.
-            return sceneNode.DP.Value(SceneNodeFactory<V>.SceneNodeFactoryProperty) != null;
+            return sceneNode.DP.Value<object>(SceneNodeFactory<V>.SceneNodeFactoryProperty) != null;
 #pragma warning restore 660
         }
 

@@ -262,10 +262,10 @@ namespace LorsaRa.Modelling.Scene
 
         private void OnStateMachinePropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            PropertyChangedEventArgs<string> args = (e as PropertyChangedEventArgs<string>);
+            LorsaRa.Common.Events.PropertyChangedEventArgs args = e as LorsaRa.Common.Events.PropertyChangedEventArgs;
             if (e.PropertyName == nameof(SequentialStateMachine<string>.State) && (args != null))
             {
-                OnStateChanged(args.OldValue, args.NewValue);
+                OnStateChanged(args.OldValue as string, args.NewValue as string);
             }
         }
 

@@ -257,7 +257,7 @@ namespace LorsaRa.Modelling.Scene
 
 			//if selector observer has selected items
 			//leave that to selector
-			if (selector != null && selector.BoxSelectionState != BoxSelectionState.NotStarted) { return; }
+			if (selector != null && selector.BoxSelectionState != BoxSelectionMode.None) { return; }
 
 			// While any enabled node factory is active, highlighting is left unchanged.
 			for (int i = 0; i < Observable.Observers.Count; i++)

@@ -164,6 +164,31 @@ namespace LorsaRa.Modelling.Scene
       DoTranslation(temPosition);
     }
 
+    /// <summary>
+    /// Moves every translated node by the offset.
+    /// </summary>
+    protected void DoTranslation(V offset)
+    {
+      foreach (ISceneNode<V> node in TranslatedNodes)
+        node.Transform(CreateTranslation(offset));
+    }
+
+    /// <summary>
+    /// The typed offset counts from the press point; the part the mouse already applied (up to
+    /// the previous position) is taken off, and the previous position moves to the typed end.
+    /// </summary>
+    V GetAbsoluteTranslationOffset()
+    {
+      V applied = PreviousPosition;
+      applied.Minus(MouseDownPosition);
+      V offset = EditorData.Offset;
+      offset.Minus(applied);
+      V end = MouseDownPosition;
+      end.Plus(EditorData.Offset);
+      PreviousPosition = end;
+      return offset;
+    }
+
     protected abstract ITransformation<V, double> CreateTranslation(V nodeOffset);
 
     protected override void OnIsEnabledChanged()

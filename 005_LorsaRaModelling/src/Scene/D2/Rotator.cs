@@ -53,7 +53,7 @@ namespace LorsaRa.Modelling.Scene.D2
                 return 0.0;
 
             var angle =
-                Angle(rotationStartPointVectorToCenter, cursorPositionVectorToCenter);
+                rotationStartPointVectorToCenter.Angle(cursorPositionVectorToCenter);
 
             // The z component of the cross product of the vectors lifted into 3D gives the
             // rotation sense. A negative value means clockwise, so the angle is negated. For

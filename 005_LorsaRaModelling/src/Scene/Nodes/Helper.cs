@@ -425,7 +425,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
         #region ManipulationPointMoveConstraint
         public static Vector3 ManipulationPointMoveConstraint(this ISceneNode<Vector3> sceneNode)
         {
-            return sceneNode.Value(Helper.ManipulationPointMoveConstraintD3Property);
+            return sceneNode.Value<Vector3>(Helper.ManipulationPointMoveConstraintD3Property);
         }
         #endregion
 
@@ -433,7 +433,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
         #region IsGenerated
         public static bool IsGenerated<V>(this ISceneNode<V> sceneNode) where V : struct, IVector<V, double>
         {
-            return sceneNode.Value(SceneNode<V>.IsGeneratedProperty);
+            return sceneNode.Value<bool>(SceneNode<V>.IsGeneratedProperty);
         }
         public static void SetIsGenerated<V>(this ISceneNode<V> sceneNode, bool isGenerated) where V : struct, IVector<V, double>
         {
