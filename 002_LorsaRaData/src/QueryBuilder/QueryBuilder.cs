@@ -1383,7 +1383,7 @@ namespace LorsaRa.Data.QueryBuilder
     {
       lock (_syncLock)
       {
-        _selectedColumns.RemoveRange(columns);
+        _selectedColumns.Remove(columns);
       }
     }
 
@@ -1532,7 +1532,7 @@ namespace LorsaRa.Data.QueryBuilder
     /// <summary>
     /// Hanldes property change.
     /// </summary>
-    protected override void DoOnPropertyChanged(PropertyChangedEventArgs e)
+    protected override void DoOnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
     {
       // Any property change, including changes raised by the registered child lists, marks the
       // query for rebuilding on the next read of Query.
@@ -1628,7 +1628,7 @@ namespace LorsaRa.Data.QueryBuilder
     /// </summary>
     protected virtual ISQLValueFormatter CreateDefaultSQLValueFormatter()
     {
-      return new SQLValueFormatter(CultureInfoHelper.GetCurrentCulture(ThreadCultureModes.Inherit));
+      return new SQLValueFormatter(CultureInfoHelper.GetCurrentCulture(ThreadCultureModes.CurrentCulture));
     }
     #endregion
 

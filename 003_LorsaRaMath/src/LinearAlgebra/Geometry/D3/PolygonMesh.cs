@@ -5,13 +5,12 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
   using System.Linq;
   using LorsaRa.Math.Geometry;
   using Common.Collections;
-  using Common.Extensions;
   using PolygonMeshArea = System.Tuple<Vector3, double, System.Collections.Generic.List<int>>;
 
   /// <summary>
   /// Class Polygon mesh.
   /// </summary>
-  public class PolygonMesh : Mesh<Polygon, IndexPolygon, Vector3>, IPolygonMesh<Vector3>, I2DCollapsible
+  public class PolygonMesh : Mesh<Polygon, IndexPolygon, Vector3>, IPolygonMesh<Vector3>, I2DCollapsible, ISurface<Vector3>
   {
     /// <summary>
     /// Initializes a new instance of the <see cref="PolygonMesh" /> class.
@@ -101,7 +100,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     public override void Add(params int[] pointIndexes)
     {
       // A polygon needs at least three vertices; fewer throws through the argument check.
-      pointIndexes.Length.ValidateArgumentIsGreaterThanOrEqual(3, "pointIndexes.Length");
+      LorsaRa.Common.ValidationHelper.ValidateArgument(pointIndexes.Length, 3, LorsaRa.Common.ComparisonOperators.GreaterThanEqualTo, "pointIndexes.Length");
       ChildrenIndexes.Add(new IndexPolygon(pointIndexes));
     }
 
@@ -110,7 +109,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// </summary>
     public override void Add(List<int> pointIndexes)
     {
-      pointIndexes.Count.ValidateArgumentIsGreaterThanOrEqual(3, "pointIndexes.Count");
+      LorsaRa.Common.ValidationHelper.ValidateArgument(pointIndexes.Count, 3, LorsaRa.Common.ComparisonOperators.GreaterThanEqualTo, "pointIndexes.Count");
       ChildrenIndexes.Add(new IndexPolygon(pointIndexes));
     }
 
@@ -289,7 +288,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// </summary>
     public void RemoveColinearEdges()
     {
-      RemoveColinearEdges(Points, ChildrenIndexes);
+      RemoveColinearEdges(Points, ChildrenIndexes, true);
     }
 
 
@@ -479,7 +478,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             if (TryConnect(currentPolygon1.Data, otherPolygon.Data))
             {
               // remove unnecessary points
-              RemoveColinearEdges(Points, new[] { currentPolygon1 });
+              RemoveColinearEdges(Points, new[] { currentPolygon1 }, true);
 
               // check concavity
               list1.Clear();
@@ -622,7 +621,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
       if (this.Points.Count != newPoints.Count)
       {
         this.Points.Clear();
-        newPoints.CopyTo(this.Points);
+        foreach (var point in newPoints) this.Points.Add(point);
       }
     }
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.ComponentModel;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.XML;
@@ -14,7 +13,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 	/// Triangle in space. The plane normal, the plane offset and the circumference are cached
 	/// lazily, so every way of changing a point must reset them.
 	/// </summary>
-	public class Triangle : Geometry<Vector3>, IPlanarGeometry
+	public class Triangle : Geometry<Vector3>, IPlanarGeometry, IParametricCurve<Vector3>, ISurface<Vector3>
 	{
 		public class Activator : Geometry<Vector3>.Activator
 		{
