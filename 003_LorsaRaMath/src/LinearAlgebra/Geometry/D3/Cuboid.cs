@@ -21,7 +21,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// in and doubled on the way out, so the stored value is never the full size.
     /// </summary>
     public class Cuboid : GeometryWithTransformation<Vector3>, ISurface<Vector3>, IGeometryWithSurfaceBorder, IIntersectableSource<Vector3>,
-        IMeshable<ISurfaceMeshParameters<Vector3>, Vector3>, ISolid, IGeometryWithBorderMode, IPlaneIntersectable, IArea, IGeometryWithHalfSize3
+        IMeshable<ISurfaceMeshParameters<Vector3>, Vector3>, ISolid, IGeometryWithBorderMode, IPlaneIntersectable, IArea, IGeometryWithHalfSize3, IGeometry
     {
         public class Activator : GeometryWithTransformation<Vector3>.Activator
         {

@@ -9,7 +9,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// Ellipsoid geometry is a 3D ellipsoid. The property <see cref="HalfSize"/>
     /// defines the size of the ellipsoid.
     /// </summary>
-    public class Ellipsoid : GeometryWithTransformation<Vector3>, ISurface<Vector3>, IParametricSurface<Vector3>, ISolid, IGeometryWithSurfaceBorder, IGeometryWithBorderMode, IPlaneIntersectable, IArea, IGeometryWithHalfSize3
+    public class Ellipsoid : GeometryWithTransformation<Vector3>, ISurface<Vector3>, IParametricSurface<Vector3>, ISolid, IGeometryWithSurfaceBorder, IGeometryWithBorderMode, IPlaneIntersectable, IArea, IGeometryWithHalfSize3, IGeometry
     {
         #region Fields
 
