@@ -111,6 +111,12 @@ namespace LorsaRa.Common.Collections
                 OnItemsReset();
         }
 
+        /// <summary>
+        /// Adds the items without raising any change event, for example while an object is rebuilt
+        /// from saved data.
+        /// </summary>
+        public void AddRangeWithoutNotifications(IEnumerable<T> items) => _items.AddRange(items);
+
         public void RemoveRange(int index, int count)
         {
             var old = _items.GetRange(index, count);

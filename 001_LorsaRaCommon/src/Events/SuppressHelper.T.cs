@@ -19,7 +19,7 @@ namespace LorsaRa.Common.Events
             _notify = notify;
         }
 
-        internal bool IsSuppressedInternal => _count > 0;
+        public bool IsSuppressedInternal => _count > 0;
 
         public static void Suppress(object sender, ref SuppressHelper<TSender, TData> helper, TData data, Action<TData> notify)
         {

@@ -162,7 +162,7 @@ namespace LorsaRa.Modelling.Scene.Materials
 
       // Anchor is exposed as a sub-property reached through Box, not as a direct member of this
       // type.
-      AnchorProperty = Helper.SubProperty(BoxProperty, LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ContentBox<V>>("Anchor", true, false));
+      AnchorProperty = LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(BoxProperty, LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ContentBox<V>>("Anchor", true, false));
       Metadata.IsReadOnly[AnchorProperty.Metadata] = false;
       Metadata.IsReadOnlyValue[AnchorProperty.Metadata] = true;
       Metadata.IsReadOnlyValueAccess[AnchorProperty.Metadata] = false;

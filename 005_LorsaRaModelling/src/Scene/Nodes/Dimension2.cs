@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using LorsaRa.Common;
 using LorsaRa.Common.Actions;
 using LorsaRa.Common.Collections;
@@ -114,6 +115,53 @@ namespace LorsaRa.Modelling.Scene.Nodes
         public V CornerB { get { return _cornerB; } }
 
         protected abstract void UpdateNodes();
+
+        /// <summary>
+        /// The corners are the measured points moved by the outgoing direction.
+        /// </summary>
+        private void UpdateCorners()
+        {
+            _cornerA = _pointA;
+            _cornerA.Plus(_outgoingDirection);
+            _cornerB = _pointB;
+            _cornerB.Plus(_outgoingDirection);
+        }
+
+        /// <summary>
+        /// Adds the two extension lines (from each point moved by positionOffset to its corner moved
+        /// by cornersOffset) and the dimension line between the corners. With inverted ends the
+        /// dimension line runs two end sizes past each corner, and past B also by the text length
+        /// when the text is put to the right.
+        /// </summary>
+        protected static void GeneratePoints(IList<V> points, IList<IndexPolyline> indexes, V pointA, V pointB, V cornerA, V cornerB,
+            V positionOffset, V cornersOffset, double endSize, double textLength, bool invertEnds, bool invertEndsTextToRight)
+        {
+            void Line(V from, V to)
+            {
+                indexes.Add(new IndexPolyline(points.Count, points.Count + 1));
+                points.Add(from);
+                points.Add(to);
+            }
+            V Moved(V point, V offset, double factor)
+            {
+                offset.Product(factor);
+                point.Plus(offset);
+                return point;
+            }
+
+            Line(Moved(pointA, positionOffset, 1), Moved(cornerA, cornersOffset, 1));
+            Line(Moved(pointB, positionOffset, 1), Moved(cornerB, cornersOffset, 1));
+            V start = cornerA, end = cornerB;
+            if (invertEnds)
+            {
+                V direction = cornerB;
+                direction.Minus(cornerA);
+                direction = direction.Normalized;
+                start = Moved(cornerA, direction, -2 * endSize);
+                end = Moved(cornerB, direction, 2 * endSize + (invertEndsTextToRight ? textLength : 0));
+            }
+            Line(start, end);
+        }
 
         public override void Serialize(ISerializationData data)
         {

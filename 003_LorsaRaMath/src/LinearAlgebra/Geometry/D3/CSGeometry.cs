@@ -13,7 +13,7 @@ using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 {
-    public class CSGeometry : GeometryWithTransformation<Vector3>, ISurface<Vector3>, ISolid, IGeometryWithSurfaceBorder, IPlaneIntersectable
+    public class CSGeometry : GeometryWithTransformation<Vector3>, ISurface<Vector3>, ISolid, IGeometryWithSurfaceBorder, IPlaneIntersectable, IGeometry
     {
         #region Static fields
 

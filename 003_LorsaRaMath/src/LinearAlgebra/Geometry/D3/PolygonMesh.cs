@@ -10,7 +10,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
   /// <summary>
   /// Class Polygon mesh.
   /// </summary>
-  public class PolygonMesh : Mesh<Polygon, IndexPolygon, Vector3>, IPolygonMesh<Vector3>, I2DCollapsible, ISurface<Vector3>
+  public class PolygonMesh : Mesh<Polygon, IndexPolygon, Vector3>, IPolygonMesh<Vector3>, I2DCollapsible, ISurface<Vector3>, IGeometry
   {
     /// <summary>
     /// Initializes a new instance of the <see cref="PolygonMesh" /> class.
