@@ -583,7 +583,7 @@ namespace LorsaRa.Modelling.Scene
                         // The cursor node is moved on every pointer move, so cached geometry would
                         // be rebuilt constantly. Caching is turned off for this node and every
                         // geometry node below it.
-                        geometryNode.Geometry.DisableCacheForGeometry();
+                        MeshCacheBase.DisableCacheForGeometry(geometryNode.Geometry);
                     }
 
                     if (scene != null)
@@ -1052,7 +1052,7 @@ namespace LorsaRa.Modelling.Scene
             {
                 foreach (var geometryNode in _cursorNode.ThisAndAllChildren().OfType<IGeometryNode<Vector2>>())
                 {
-                    geometryNode.Geometry.EnableCacheForGeometry();
+                    MeshCacheBase.EnableCacheForGeometry(geometryNode.Geometry);
                 }
             }
         }

@@ -11,6 +11,50 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     public static class Helper
     {
         /// <summary>
+        /// The point at parameter t on the line from start along direction.
+        /// </summary>
+        public static V LinePoint<V>(double t, V start, V direction) where V : struct, IVector<V, double>
+        {
+            direction.Product(t);
+            start.Plus(direction);
+            return start;
+        }
+
+        /// <summary>
+        /// A geometry is valid as the curve, surface and solid it is: any of them is enough, and with
+        /// strict all of them must be valid. A geometry of none of these kinds counts as valid.
+        /// </summary>
+        public static bool IsValid<V>(this IGeometry<V> geometry, bool strict = false) where V : struct, IVector<V, double>
+        {
+            if (geometry == null)
+                return false;
+            var checks = new List<bool>();
+            if (geometry is ICurve<V> curve)
+                checks.Add(curve.IsValidCurve);
+            if (geometry is ISurface<V> surface)
+                checks.Add(surface.IsValidSurface);
+            if (geometry is ISolid<V> solid)
+                checks.Add(solid.IsValid);
+            return checks.Count == 0 || (strict ? !checks.Contains(false) : checks.Contains(true));
+        }
+
+        /// <summary>
+        /// A copy of the first box grown by all the others; null when there is none.
+        /// </summary>
+        public static IBoundingBox<V> MergeGeneric<V>(IEnumerable<IBoundingBox<V>> boxes) where V : struct, IVector<V, double>
+        {
+            IBoundingBox<V> result = null;
+            foreach (var box in boxes)
+            {
+                if (result == null)
+                    result = (IBoundingBox<V>)box.Clone();
+                else
+                    result.Include(box);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// True when <paramref name="point"/> lies within <paramref name="tolerance"/> of the line, ray or
         /// segment from <paramref name="lineStart"/> along <paramref name="lineDirection"/>.
         /// </summary>

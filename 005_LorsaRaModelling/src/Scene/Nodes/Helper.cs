@@ -61,7 +61,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
                                 IIntersectable<V> intersectable = node.GetIntersectable<V>();
                                 // Every IIntersectableSource's intersectable must also be an
                                 // IPointIntersectable, or this cast throws.
-                                if (intersectable != null && ((IPointIntersectable<V>)intersectable).Intersects(point, tolerance))
+                                if (intersectable != null && ((LorsaRa.Math.LinearAlgebra.Geometry.IPointIntersectable<V>)intersectable).Intersects(point, tolerance))
                                 {
                                     buffer.Add(node);
                                 }
@@ -100,7 +100,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
                     continue;
                 }
                 IIntersectable<V> inters = node.GetIntersectable<V>();
-                if (inters == null || !((IPointIntersectable<V>)inters).Intersects(point, tolerance))
+                if (inters == null || !((LorsaRa.Math.LinearAlgebra.Geometry.IPointIntersectable<V>)inters).Intersects(point, tolerance))
                 {
                     buffer.RemoveAt(i);
                     continue;

@@ -95,7 +95,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D2
 
       var origin = Vector2.Zero;
       var halfSize = Vector2.Zero;
-      BoundingBox.FromPoints(corners, ref origin, ref halfSize);
+      Math.LinearAlgebra.Geometry.D2.BoundingBox.FromPoints(corners, ref origin, ref halfSize);
 
       if (!padding.IsZero)
       {

@@ -91,8 +91,8 @@ namespace LorsaRa.Modelling.Scene.Nodes.D2
 			Size2 halfSize = SizeWithContentBox / 2;
 			// Corners are built around the shifted centre so the anchor point stays at the node
 			// origin.
-			IList<Vector2> points = BoundingBox.CreateCorners(GetCenterOffset(Material.Box.Anchor, halfSize), halfSize);
-			Grow(points, ref minCorner, ref maxCorner, transformation);
+			IList<Vector2> points = Math.LinearAlgebra.Geometry.D2.BoundingBox.CreateCorners(GetCenterOffset(Material.Box.Anchor, halfSize), new Vector2(halfSize.Width, halfSize.Height));
+			points.Grow(ref minCorner, ref maxCorner, transformation);
 		}
 
 		/// <summary>
@@ -109,7 +109,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D2
 			// Unlike CreateIntersectable, the node's GlobalTransformation is not appended here;
 			// only the given transformation is.
 			if (transformation != null) totalTransformation = totalTransformation.Append(transformation);
-			return new OrientedBoundingBox(halfSize, totalTransformation);
+			return new OrientedBoundingBox(new Vector2(halfSize.Width, halfSize.Height), totalTransformation);
 		}
 
 

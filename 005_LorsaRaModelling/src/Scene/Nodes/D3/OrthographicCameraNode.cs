@@ -106,7 +106,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
 			Vector3 min = Vector3.Zero;
 			Vector3 max = Vector3.Zero;
 
-			BoundingBox.FromPoints(corners, ref min, ref max);
+			Math.LinearAlgebra.Geometry.D3.BoundingBox.FromPoints(corners, ref min, ref max);
 
 			if(!padding.IsZero)
 			{

@@ -100,7 +100,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
 				Vector3 min = Vector3.Zero;
 				Vector3 max = Vector3.Zero;
 
-				BoundingBox.FromPoints(corners, ref min, ref max);
+				Math.LinearAlgebra.Geometry.D3.BoundingBox.FromPoints(corners, ref min, ref max);
 
 				if (!padding.IsZero)
 				{
@@ -148,7 +148,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
 
 				View?.TransformPoints(corners);
 
-				BoundingBox.FromPoints(corners, ref min, ref max);
+				Math.LinearAlgebra.Geometry.D3.BoundingBox.FromPoints(corners, ref min, ref max);
 
 				Double epsilon = 5e-3;
 				Double newFarPlaneDistance = -min.X3 + max.X3 + epsilon + (max.X3 * padding.X3);
