@@ -1115,7 +1115,7 @@ namespace LorsaRa.Modelling.Scene
                 }
                 else
                 {
-                    plane.SetupFrom(first, planeNormal);
+                    plane.SetupFrom(first, planeNormal, true);
                 }
 
                 return;
@@ -1130,7 +1130,7 @@ namespace LorsaRa.Modelling.Scene
                 }
                 else
                 {
-                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E1);
+                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E1, true);
                 }
             }
 
@@ -1143,7 +1143,7 @@ namespace LorsaRa.Modelling.Scene
                 }
                 else
                 {
-                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E2);
+                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E2, true);
                 }
             }
 
@@ -1156,7 +1156,7 @@ namespace LorsaRa.Modelling.Scene
                 }
                 else
                 {
-                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E3);
+                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E3, true);
                 }
             }
         }
@@ -1167,7 +1167,7 @@ namespace LorsaRa.Modelling.Scene
             // Size calculation space maps E2 onto the plane normal, so the plane's in-plane
             // coordinates are X1 and X3.
             var transformation = MatrixD3.Rotation(LorsaRa.Math.LinearAlgebra.Vector3.E2, planeNormal);
-            var r1 = transformation.R1;
+            var r1 = new LorsaRa.Math.LinearAlgebra.Vector3(transformation.R1.X1, transformation.R1.X2, transformation.R1.X3);
             var maxAbsCompIndex = r1.AbsMaxComponentIndex;
 
             // When the rotated first row is close to a world axis, the frame is turned about the
@@ -1177,7 +1177,7 @@ namespace LorsaRa.Modelling.Scene
                 //Rotate 180 degrees about the third transformed axis - To make it always positive direction.
                 if (maxAbsCompIndex == 0)
                 {
-                    if (transformation.R3.AbsMaxComponentIndex == 1)
+                    if (new LorsaRa.Math.LinearAlgebra.Vector3(transformation.R3.X1, transformation.R3.X2, transformation.R3.X3).AbsMaxComponentIndex == 1)
                     {
                         if (transformation.R3.X2 > 0.0)
                         {

@@ -105,7 +105,7 @@ namespace LorsaRa.Modelling.Scene.D3
 			{
 				EnsureArcAnglesCW(ref num, ref num2);
 			}
-			ArcNode.Geometry.ArcInterval = new DoubleInterval(num, isMinInclusive: true, num2, isMaxInclusive: true, true);
+			ArcNode.Geometry.ArcInterval = new DoubleInterval(num, true, num2, true, true);
 			UpdateAngleValueNode(angle);
 		}
 

@@ -95,7 +95,7 @@ namespace LorsaRa.Modelling.WorkingPlane.D3
       Vector3 intersectionPoint = Vector3.Zero;
       // The ray is intersected in the line's local frame; when no point comes back there is
       // nothing to snap to.
-      if (!LinesIntersectionPoint( Start, Direction, Type, rayStart, rayDirection, LineTypes.Ray, double.MaxValue, out intersectionPoint))
+      if (!LinesIntersectionPoint( Start, Direction, Type, rayStart, rayDirection, LineTypes.Ray, double.MaxValue, ref intersectionPoint))
         return false;                 
 
       // Must run before intersectionPoint is moved to world space, because the grid is computed in

@@ -127,9 +127,9 @@ namespace LorsaRa.Modelling.WorkingPlane.D3
         snapParameters.ToWorldTransformation.Inverse.TransformLine(ref rayStart, ref rayDirection);
       }
 
-      Vector3 intersectionPoint;
+      Vector3 intersectionPoint = Vector3.Zero;
       // The ray is intersected in the plane's local frame, so the snap points are built there too.
-      if(!IntersectionPoint( this.Normal, this.D, rayStart, rayDirection, LineTypes.Ray, 0, out intersectionPoint))
+      if(!IntersectionPoint( this.Normal, this.D, rayStart, rayDirection, LineTypes.Ray, 0, ref intersectionPoint))
         return false;
 
       Vector3[] snapPoints;

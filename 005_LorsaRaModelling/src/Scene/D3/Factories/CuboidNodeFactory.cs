@@ -590,7 +590,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
                     // In the height state the working plane is expected to be a Line, the
                     // extrusion axis. Height is the cursor's distance from its start, so it is
                     // never negative.
-                    var line = Observable.WorkingPlane.Geometry as Line;
+                    var line = Observable.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
 
                     Vector3 start = line.Start;
 
