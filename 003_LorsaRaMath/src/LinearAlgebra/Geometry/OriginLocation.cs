@@ -58,6 +58,37 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     /// ~0 sets every bit, including bits no named flag uses yet, so All also matches any flag added
     /// later.
     /// </summary>
-    All                = ~0
+    All                = ~0,
+
+    /// <summary>
+    /// Kinds found only while snapping in the scene: polar (angle) steps, a line, the view border,
+    /// a parallel.
+    /// </summary>
+    Polar              = 0b10000_000000,
+    IncompletePolar    = 0b100000_000000,
+    Line               = 0b1000000_000000,
+    ViewBorder         = 0b10000000_000000,
+    Parallel           = 0b100000000_000000,
+
+    /// <summary>
+    /// The names the scene code uses for the kinds above.
+    /// </summary>
+    ALL                = All,
+    Point              = WorkingPlanePoint,
+    GridNode           = WorkingPlanePoint,
+    InsertionPoint     = WorkingPlanePoint,
+    WPCorner           = WorkingPlanePoint,
+    WorkingPlane       = WorkingPlanePoint,
+    Grid               = WorkingPlaneEdge,
+    Anchor             = WorkingPlaneEdge,
+    EndPoint           = WorkingPlaneEdge,
+    SceneNodeCenter    = Center,
+    SceneNodeCorner    = Corner,
+    SceneNodeEdge      = EdgePoint,
+    SceneNodeEdgeOnParallel = Edge,
+    IntersectionPoint  = Intersection,
+    Manipulator        = ManipulationPoint,
+    IsWorkingPlane     = WorkingPlaneEdge | WorkingPlanePoint,
+    IsSceneNode        = Center | Edge | EdgePoint | EdgeCenter | Intersection | Corner
   }
 }
