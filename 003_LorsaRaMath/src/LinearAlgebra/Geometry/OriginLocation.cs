@@ -19,13 +19,21 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     LeftBottom = 1,
     RightBottom = 2,
     RightTop   = 3,
-    LeftTop    = 4
+    LeftTop    = 4,
+    /// <summary>
+    /// The corner a rectangle was drawn from, which its positive size extends away from.
+    /// </summary>
+    FirstCorner = LeftBottom
   }
   
   [Serializable]
   public enum OriginLocation3D : byte {
     Center         = 0,
     LeftFrontBottom,
+    /// <summary>
+    /// At the minimum X and Y corner, on the reference plane at the maximum Z.
+    /// </summary>
+    SidesCenterOnReferencePlane,
   }
   
   [FlagsAttribute]
