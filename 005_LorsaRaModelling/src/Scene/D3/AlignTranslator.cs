@@ -88,7 +88,7 @@ namespace LorsaRa.Modelling.Scene.D3
 				}
 				foreach (var planar in bordered.Border.OfType<IPlanarGeometry>())
 				{
-					if (planar.CreateIntersectable().SurfaceContains(cursorPosition, 1e-6))
+					if (planar.CreateIntersectable(null).SurfaceContains(cursorPosition, 1e-6))
 					{
 						planarGeometry = planar;
 						break;

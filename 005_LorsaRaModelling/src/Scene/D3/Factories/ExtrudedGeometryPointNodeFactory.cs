@@ -569,7 +569,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
                 var normal = vector.CrossProduct(cursorPositionNormal);
 
                 _intersectionsBuffer.Clear();
-                _plane.CreateIntersectable().IntersectionPoints(_intersectionsBuffer, point, normal);
+                _plane.CreateIntersectable(null).IntersectionPoints(_intersectionsBuffer, point, normal, LineTypes.Line, 0);
                 return _intersectionsBuffer.First().Point;
             }
             return point;

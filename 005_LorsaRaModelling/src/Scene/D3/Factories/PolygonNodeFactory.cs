@@ -525,7 +525,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
                 Vector3 dummyP = helpV.CrossProduct(viewerNormal);
 
                 _intersectionsBuffer.Clear();
-                _plane.CreateIntersectable().IntersectionPoints(_intersectionsBuffer, point, dummyP);
+                _plane.CreateIntersectable(null).IntersectionPoints(_intersectionsBuffer, point, dummyP, LineTypes.Line, 0);
                 return _intersectionsBuffer.First().Point;
             }
 
