@@ -39,6 +39,18 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         }
 
         /// <summary>
+        /// Snaps to the nearest corner on the viewport; see SnapPoint.GetSnapCorner.
+        /// </summary>
+        public static bool GetSnapCorner<V>(IList<V> corners, ISnapParameters<V> parameters, ref SnapPoint<V> snapPoint) where V : struct, IVector<V, double> =>
+            SnapPoint<V>.GetSnapCorner(corners, parameters, ref snapPoint);
+
+        /// <summary>
+        /// Snaps to the nearest edge point on the viewport; see SnapPoint.GetSnapPoint.
+        /// </summary>
+        public static bool GetSnapPoint<V>(IList<PointTuple<V>> edges, ISnapParameters<V> parameters, ref SnapPoint<V> snapPoint) where V : struct, IVector<V, double> =>
+            SnapPoint<V>.GetSnapPoint(edges, 0, parameters, ref snapPoint);
+
+        /// <summary>
         /// A copy of the first box grown by all the others; null when there is none.
         /// </summary>
         public static IBoundingBox<V> MergeGeneric<V>(IEnumerable<IBoundingBox<V>> boxes) where V : struct, IVector<V, double>
