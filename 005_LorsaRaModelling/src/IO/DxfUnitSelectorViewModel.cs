@@ -104,7 +104,7 @@ public class DxfUnitSelectorViewModel : WindowViewModelBase<DrawingUnitDescripti
 
 	#region SimpleViewModelBase
 
-	protected override void InitCommands() => Helper.AddOKCommand(Commands, OnOK, OnCanOK);
+	protected override void InitCommands() => Commands.AddOKCommand(OnOK, OnCanOK);
 
 	protected override void OnModelChanged(DrawingUnitDescription newValue, DrawingUnitDescription oldValue)
 	{

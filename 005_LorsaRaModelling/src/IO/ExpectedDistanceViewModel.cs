@@ -25,7 +25,7 @@ public class ExpectedDistanceViewModel : WindowViewModelBase<double>
 	/// <summary>
 	/// OK has no can-execute check, so any entered distance is accepted.
 	/// </summary>
-	protected override void InitCommands() => Helper.AddOKCommand(Commands, OnOk);
+	protected override void InitCommands() => Commands.AddOKCommand(OnOk);
 
 	private void OnOk()
 	{

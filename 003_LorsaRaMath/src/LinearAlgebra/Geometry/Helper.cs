@@ -51,6 +51,68 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             SnapPoint<V>.GetSnapPoint(edges, 0, parameters, ref snapPoint);
 
         /// <summary>
+        /// Whether two segments of the polyline that do not follow each other (with closed, the
+        /// segment from the last point back to the first counts too) come within the tolerance.
+        /// </summary>
+        public static bool SegmentsIntersects<V>(this IList<V> points, bool closed, double tolerance = 0) where V : struct, IVector<V, double>
+        {
+            int count = points.Count, segments = closed ? count : count - 1;
+            for (int i = 0; i < segments; i++)
+                for (int j = i + 2; j < segments; j++)
+                {
+                    if (closed && i == 0 && j == segments - 1)
+                        continue;
+                    if (SegmentsDistance(points[i], points[(i + 1) % count], points[j], points[(j + 1) % count]) <= tolerance)
+                        return true;
+                }
+            return false;
+        }
+
+        /// <summary>
+        /// The shortest distance between the segments p1-q1 and p2-q2.
+        /// </summary>
+        public static double SegmentsDistance<V>(V p1, V q1, V p2, V q2) where V : struct, IVector<V, double>
+        {
+            V d1 = q1, d2 = q2, r = p1;
+            d1.Minus(p1);
+            d2.Minus(p2);
+            r.Minus(p2);
+            double a = d1.DotProduct(d1), e = d2.DotProduct(d2), f = d2.DotProduct(r), s = 0, t = 0;
+            double Clamp(double x) => System.Math.Max(0, System.Math.Min(1, x));
+            if (a <= double.Epsilon && e <= double.Epsilon)
+                return p1.Distance(p2);
+            if (a <= double.Epsilon)
+                t = Clamp(f / e);
+            else
+            {
+                double c = d1.DotProduct(r);
+                if (e <= double.Epsilon)
+                    s = Clamp(-c / a);
+                else
+                {
+                    double b = d1.DotProduct(d2), denominator = a * e - b * b;
+                    s = denominator != 0 ? Clamp((b * f - c * e) / denominator) : 0;
+                    t = (b * s + f) / e;
+                    if (t < 0)
+                    {
+                        t = 0;
+                        s = Clamp(-c / a);
+                    }
+                    else if (t > 1)
+                    {
+                        t = 1;
+                        s = Clamp((b - c) / a);
+                    }
+                }
+            }
+            d1.Product(s);
+            d2.Product(t);
+            p1.Plus(d1);
+            p2.Plus(d2);
+            return p1.Distance(p2);
+        }
+
+        /// <summary>
         /// A copy of the first box grown by all the others; null when there is none.
         /// </summary>
         public static IBoundingBox<V> MergeGeneric<V>(IEnumerable<IBoundingBox<V>> boxes) where V : struct, IVector<V, double>

@@ -666,6 +666,53 @@ namespace LorsaRa.Modelling.Scene.Factories
             RemoveNodeFromEditor(EditedNode, Observable.SceneManager);
         }
 
+        /// <summary>
+        /// Shows where a point would be inserted: the point of the polyline (closed: including the
+        /// segment from the last point to the first) nearest the cursor, in the geometry's space. The
+        /// segment's start index is kept for AddNewPointToList.
+        /// </summary>
+        protected void SetupNewPointManipulationNode(IList<V> points, bool closed)
+        {
+            if (points == null || points.Count < 2 || ManipulationNodeTemplate.IsNull() || Observable.IsNull())
+                return;
+            var geometry = ((EditedNode as IGeometryNode<V>)?.Geometry) as IGeometryWithTransformation<V>;
+            V cursor = CursorPositionInEditedNodeSpace();
+            geometry?.InverseTransformation?.TransformPoint(ref cursor);
+            double best = double.MaxValue;
+            V nearest = default(V);
+            int segments = closed ? points.Count : points.Count - 1;
+            for (int i = 0; i < segments; i++)
+            {
+                V start = points[i], along = points[(i + 1) % points.Count], toCursor = cursor;
+                along.Minus(start);
+                toCursor.Minus(start);
+                double lengthSquared = along.DotProduct(along);
+                along.Product(lengthSquared > 0 ? System.Math.Max(0, System.Math.Min(1, toCursor.DotProduct(along) / lengthSquared)) : 0);
+                start.Plus(along);
+                double distance = start.DistanceSquared(cursor);
+                if (distance < best)
+                {
+                    best = distance;
+                    nearest = start;
+                    _closestIndex = i;
+                }
+            }
+            _closestPoints.Clear();
+            _closestPoints.Add(points[_closestIndex]);
+            _closestPoints.Add(points[(_closestIndex + 1) % points.Count]);
+            geometry?.Transformation?.TransformPoint(ref nearest);
+            EditedNode?.GlobalTransformation?.TransformPoint(ref nearest);
+            if (_newPointNode == null)
+            {
+                _newPointNode = (ISceneNode<V>)ManipulationNodeTemplate.Clone();
+                Observable.SceneManager.Root.Children.Add(_newPointNode);
+            }
+            if (_newPointNode is ISceneNode<Vector3> node3)
+                Scene.Helper.UpdateManipulationNodes(null, new List<ISceneNode<Vector3>> { node3 }, new[] { (Vector3)(object)nearest });
+            else if (_newPointNode is ISceneNode<Vector2> node2)
+                Scene.Helper.UpdateManipulationNodes(null, new List<ISceneNode<Vector2>> { node2 }, new[] { (Vector2)(object)nearest });
+        }
+
         protected void RemoveNewPointNode()
         {
             // This is called even when there is no preview node. In that case null is passed to
