@@ -12,7 +12,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
   /// <summary>
   /// Polygon in 3d space
   /// </summary>
-  public class Polygon : PolylineBase, IRegion, ISurface<Vector3>
+  public class Polygon : PolylineBase, IRegion, ISurface<Vector3>, IExtrudable
   {
     [ThreadStatic]
     private static D2.GridMesher _gridMesher;

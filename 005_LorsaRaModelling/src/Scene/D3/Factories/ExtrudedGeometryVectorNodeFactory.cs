@@ -619,7 +619,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
             {
                 var direction = normal.CrossProduct(cursorDir);
                 _intersectionsBuffer.Clear();
-                _plane.CreateIntersectable().IntersectionPoints(_intersectionsBuffer, point, direction);
+                _plane.CreateIntersectable(null).IntersectionPoints(_intersectionsBuffer, point, direction, LineTypes.Line, 0);
                 // First() throws if the plane yields no intersection.
                 return _intersectionsBuffer.First().Point;
             }
