@@ -142,6 +142,27 @@ namespace LorsaRa.Common.PropertyDefinitions
             return result;
         }
 
+        /// <summary>Sets the display name of the property and returns it.</summary>
+        public static T Name<T>(this T property, string name) where T : IProperty
+        {
+            Metadata.Name[property.Metadata] = name;
+            return property;
+        }
+
+        /// <summary>Marks the property as read-only (or not) and returns it.</summary>
+        public static T ReadOnly<T>(this T property, bool isReadOnly = true) where T : IProperty
+        {
+            Metadata.IsReadOnly[property.Metadata] = isReadOnly;
+            return property;
+        }
+
+        /// <summary>Marks the property's value as read-only (or not) and returns it.</summary>
+        public static T Value<T>(this T property, bool isReadOnlyValue) where T : IProperty
+        {
+            Metadata.IsReadOnlyValue[property.Metadata] = isReadOnlyValue;
+            return property;
+        }
+
         public static SubProperty SubProperty(this IProperty parent, IProperty child, MetadataCollection metadata = null)
         {
             return new SubProperty(parent, child, metadata);

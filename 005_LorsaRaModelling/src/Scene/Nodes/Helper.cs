@@ -450,7 +450,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
         /// <summary>
         /// Marks the node and its whole subtree the same way, using the fast setter throughout.
         /// </summary>
-        public static void SetIsGeneratedRecursively<V>(ISceneNode<V> node, bool value) where V : struct, IVector<V, double>
+        public static void SetIsGeneratedRecursively<V>(this ISceneNode<V> node, bool value) where V : struct, IVector<V, double>
         {
             ((IHaveDynamicProperties)node).DP.SetValueFast(SceneNode<V>.IsGeneratedProperty, value);
 

@@ -13,11 +13,11 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
     public abstract class SceneNodeFactory<V> : SceneNode<V>
         where V : struct, IVector<V, double>
     {
-        public static readonly IProperty TemplateProperty = PropertyOf<SceneNodeFactory<V>>(nameof(Template));
+        public static readonly IProperty TemplateProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SceneNodeFactory<V>>(nameof(Template));
         private ISceneNode<V> _template;
         private bool _skipRegeneration = false;
 
-        public ISceneNode<V> Template { get => _template; set => SetValue(ref _template, value); }
+        public ISceneNode<V> Template { get => _template; set => SetValue(nameof(Template), value, ref _template); }
         public override IEnumerable<IProperty> AvailableProperties => base.AvailableProperties.Concat(TemplateProperty);
         public bool SkipRegeneration { get => _skipRegeneration; set => _skipRegeneration = value; }
 

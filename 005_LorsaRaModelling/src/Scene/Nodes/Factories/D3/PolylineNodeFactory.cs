@@ -11,11 +11,11 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories.D3
 {
     public class PolylineNodeFactory : Factories.PolylineNodeFactory<Vector3>
     {
-        public static readonly IProperty PointsProperty = PropertyOf<PolylineNodeFactory>(nameof(Polyline)).
-            SubProperty(IMath.Polyline.PointsProperty).Name(IMath.Polyline.Resources.Points).ReadOnly().Value(false);
+        public static readonly IProperty PointsProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<PolylineNodeFactory>(nameof(Polyline)).
+            SubProperty(IMath.Polyline.PointsProperty).Name(LorsaRa.Math.Properties.Resources.Points).ReadOnly().Value(false);
         private IMath.Polyline _polyline;
 
-        public IMath.Polyline Polyline { get => _polyline; set => SetValue(ref _polyline, value); }
+        public IMath.Polyline Polyline { get => _polyline; set => SetValue(nameof(Polyline), value, ref _polyline); }
         public override IEnumerable<IProperty> AvailableProperties => base.AvailableProperties.Concat(PointsProperty);
 
         public override void Serialize(ISerializationData data)
