@@ -553,11 +553,13 @@ namespace LorsaRa.Modelling.IO
                     case Line line:
                         Add(new NE.Line(V(m.TransformPoint(line.Start) * Scale), V(m.TransformPoint(line.End) * Scale)));
                         return;
+                    case Ellipse ellipse when WriteEllipse(ellipse, m, Add):
+                        return;
                     case PolylineMesh mesh:
                         Collect(mesh, points, chains);
                         break;
                     case IMeshable<ICurveMeshParameters<Vector3>, Vector3> meshable when meshParameters != null:
-                        var meshed = new PolylineMesh(new List<Vector3>());
+                        var meshed = new PolylineMesh(new List<Vector3>(), new List<IndexPolyline>());
                         meshable.Mesh(meshed, meshParameters);
                         Collect(meshed, points, chains);
                         break;
@@ -580,6 +582,33 @@ namespace LorsaRa.Modelling.IO
                     else
                         Add(new NE.Polyline(chain.Select(V), closed));
                 }
+            }
+
+            /// <summary>
+            /// Writes an ellipse (or arc of one) as an ELLIPSE entity; false when its placement shears
+            /// it, so it cannot be one.
+            /// </summary>
+            private bool WriteEllipse(Ellipse ellipse, MatrixD3 m, Action<NE.EntityObject> add)
+            {
+                var t = ellipse.Transformation.ToMatrixD3() * m;
+                Vector3 center = t.TransformPoint(Vector3.Zero), major = t.TransformVector(Vector3.E1 * ellipse.HalfSize.Width), minor = t.TransformVector(Vector3.E2 * ellipse.HalfSize.Height);
+                if (major.IsZero || minor.IsZero || System.Math.Abs(major.DotProduct(minor)) > 1e-9 * major.Norm * minor.Norm)
+                    return false;
+                double from = ellipse.ArcInterval?.FromValue ?? 0, to = ellipse.ArcInterval?.ToValue ?? 2 * System.Math.PI;
+                if (minor.Norm > major.Norm)
+                {
+                    // The longer axis must be the major one: with it the parameter runs a quarter turn behind.
+                    var longer = minor;
+                    minor = -major;
+                    major = longer;
+                    from -= System.Math.PI / 2;
+                    to -= System.Math.PI / 2;
+                }
+                add(new NE.Ellipse(V(center * Scale), V(major * Scale), minor.Norm / major.Norm)
+                {
+                    Normal = V(major.CrossProduct(minor).Normalized), StartParameter = from, EndParameter = to
+                });
+                return true;
             }
 
             /// <summary>Copies the polylines of a mesh (in the mesh's own placement) as runs of points; a polyline ending on its first index is closed.</summary>
