@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using LorsaRa.Common;
 using LorsaRa.Common.WPF;
-using LorsaRa.Common.WPF.Command;
 using LorsaRa.Data;
 using LorsaRa.Common.Text;
 
@@ -111,7 +110,7 @@ namespace LorsaRa.UI.WPF
 					if(appearance.Uri == null)
 						return false;
 
-					return appearance.Uri.ToString().Contains(uriMask, FindTextTypes.CaseSensitive);
+					return appearance.Uri.ToString().Contains(uriMask, FindTextTypes.Plain, true);
 				};
 			}
 

@@ -18,7 +18,7 @@ using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
-using LorsaRa.Math.MVVM;
+using LorsaRa.Math.WPF;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Materials;
@@ -54,6 +54,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
 using Color = System.Windows.Media.Color;
+using Metadata = LorsaRa.Common.Metadata;
 using Data = LorsaRa.Data;
 using Qualities = LorsaRa.Common.Qualities;
 using D2 = LorsaRa.Math.LinearAlgebra.Geometry.D2;
@@ -584,7 +585,7 @@ namespace CalreLor.Core
       // metadata exists before InitProperties and the number formats configure it. If any member
       // is still null afterwards, InvalidOperationException stops the startup.
       if (Helper.MaxAmbientTemperatureProperty == null
-          || Project.Helper.ManipulationNodeTemplate == null
+          || Core.Helper.ManipulationNodeTemplate == null
           || Product.DoNotCloneSpecificationProperty == null
           || Data.Item.IdProperty == null
           || ItemWithNameDescription.NameProperty == null

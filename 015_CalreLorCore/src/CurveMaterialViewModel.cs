@@ -13,13 +13,10 @@ namespace CalreLor.Core
 
 	using LorsaRa.Math.LinearAlgebra.Geometry;
 	using LorsaRa.Modelling;
-	using LorsaRa.Modelling.Drawing.Nodes;
-	using LorsaRa.Modelling.Drawing.Symbols;
 	using LorsaRa.Modelling.Materials;
 	using LorsaRa.Modelling.Scene.Materials;
 	using LorsaRa.Modelling.Scene.Nodes;
 	using LorsaRa.Products;
-	using LorsaRa.Products.Editor;
 	using LorsaRa.UI.WPF;
 
 	public class CurveMaterialViewModel : SimpleViewModelBase<IGeometryNode<Vector2>[]>
@@ -411,9 +408,8 @@ namespace CalreLor.Core
 			}
 			else if (propertyName == "FillMode")
 			{
-				// FillMode.Border matches none of these branches, so the visibility flags keep
-				// their current values.
-				if (this.FillMode == FillMode.None)
+				// Border shows neither fill colour nor hatch pattern.
+				if (this.FillMode == FillMode.Border)
 				{
 					this.ShowFillColor = false;
 					this.ShowHatchPattern = false;
@@ -446,7 +442,7 @@ namespace CalreLor.Core
 								// a fresh one before their properties are applied.
 								if (!(m.Material is SurfaceMaterial<Vector2>))
 								{
-									m.Material = Project.Helper.CreateSurfaceMaterial(null);
+									m.Material = Core.Helper.CreateSurfaceMaterial(null);
 								}
 							}
 						}
@@ -509,7 +505,7 @@ namespace CalreLor.Core
 				{
 					// All shapes without a material get the same newly created curve material.
 					if (curveMaterial == null)
-						curveMaterial = Project.Helper.CreateCurveMaterial(this.WireColor, ThicknessViewModel.Model, DashStyle);
+						curveMaterial = Core.Helper.CreateCurveMaterial(this.WireColor, ThicknessViewModel.Model, DashStyle);
 					node.Material = curveMaterial;
 				}
 				else if (node.Material is CurveMaterial<Vector2>)
@@ -538,11 +534,10 @@ namespace CalreLor.Core
 							newCurveMaterial = surfaceMaterial.Wire.CloneWithChange(this.DashStyle, this.ThicknessViewModel.Model, wireBrush);
 							else
 							{
-                                newCurveMaterial = new CurveMaterial<Vector2>(this.ThicknessViewModel.Model, wireBrush, this.DashStyle, Project.Helper.MeshParameters2D);
+                                newCurveMaterial = new CurveMaterial<Vector2>(this.ThicknessViewModel.Model, wireBrush, this.DashStyle, Core.Helper.MeshParameters2D);
                             }
-							// FillMode.None makes the surface border-only; every other mode,
-							// including Border, sets it to Fill.
-							var newSurafceMaterial = surfaceMaterial.CloneWithChange(this.FillMode == FillMode.None ? SurfaceModes.Border : SurfaceModes.Fill, newCurveMaterial, fillBrush);
+							// FillMode.Border makes the surface border-only; every other mode sets it to Fill.
+							var newSurafceMaterial = surfaceMaterial.CloneWithChange(this.FillMode == FillMode.Border ? SurfaceModes.Border : SurfaceModes.Fill, newCurveMaterial, fillBrush);
 							surfaceDictionary[surfaceMaterial] = newSurafceMaterial;
 							node.Material = newSurafceMaterial;
 						}

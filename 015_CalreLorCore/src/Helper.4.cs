@@ -4,7 +4,6 @@ using System.Linq;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.XML;
-using LorsaRa.Common.XML.Arrays;
 using LorsaRa.Data;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
@@ -21,8 +20,6 @@ using Rect = System.Windows.Rect;
 using Size = System.Windows.Size;
 using Vector = LorsaRa.Math.LinearAlgebra.Vector2;
 using Point = System.Windows.Point;
-using LorsaRa.Products.Serialization;
-using LorsaRa.Common.XML.Binary;
 using LorsaRa.UI.WPF;
 using LorsaRa.UI.WPF.XML;
 using System.Windows.Media.Imaging;
@@ -32,11 +29,9 @@ using System.Windows;
 using LorsaRa.Common.WPF;
 using System.Web.Services.Description;
 using CalreLor.Core.AutomaticNumbering;
-using CalreLor.Core.FunctionalLayout;
 using CalreLor.Core.Report;
 using LorsaRa.Physics;
-using CalreLor.Core.Constraints;
-using CabinetOrientation = CalreLor.Core.AutomaticNumbering.CabinetOrientation;
+using CabinetOrientation = CalreLor.Core.CabinetOrientation;
 using LorsaRa.Modelling;
 using LorsaRa.Modelling.Scene.Nodes;
 
@@ -99,7 +94,7 @@ namespace CalreLor.Core
             LorsaRa.Common.XML.Helper.AddNotifyChangeListActivator<NodeLink>(reader.Activators);
             reader.Activators[typeof(NodeLink).FullName] = new NodeLink.Activator();
 
-            LorsaRa.Common.XML.Helper.AddEnumParser<AutomaticNumbering.CabinetOrientation>(reader.XmlParsers);
+            LorsaRa.Common.XML.Helper.AddEnumParser<CabinetOrientation>(reader.XmlParsers);
             LorsaRa.Common.XML.Helper.AddEnumParser<ComponentDeploymentDirection>(reader.XmlParsers);
             LorsaRa.Common.XML.Helper.AddEnumParser<CalculationData.MainFuseCurrent>(reader.XmlParsers);            
             LorsaRa.Common.XML.Helper.AddEnumParser<ConductorArrangement>(reader.XmlParsers);            
@@ -146,7 +141,7 @@ namespace CalreLor.Core
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<CalculationData.PlacementType>(writer);
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<CalculationData.TypesOfLoad>(writer);
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<ReportTemplateType>(writer);
-            LorsaRa.Common.XML.Helper.AddEnumXmlWriter<AutomaticNumbering.CabinetOrientation>(writer);
+            LorsaRa.Common.XML.Helper.AddEnumXmlWriter<CabinetOrientation>(writer);
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<ComponentDeploymentDirection>(writer);
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<CalculationData.MainFuseCurrent>(writer);            
             LorsaRa.Common.XML.Helper.AddEnumXmlWriter<ConductorArrangement>(writer);            
@@ -414,6 +409,11 @@ namespace CalreLor.Core
             return group.Description is InvariantValue<string> v && UserProductCatalog.UserGroupTag.Equals(v.Value);
         }
 
+        public static bool IsImportedProductsUserGroup(Group group)
+        {
+            return group.Id == ImportedProductsDataSource.CustomProductGroupId;
+        }
+
         public static Group CreateUserGroup(string name)
         {
             return new Group
@@ -427,12 +427,12 @@ namespace CalreLor.Core
         /// Side-by-side cabinets must match in height and depth. Stacked cabinets must match in
         /// width and depth. Sizes may differ by up to 0.001.
         /// </summary>
-        public static bool CanCombineCabinets(Product cabinet, Product secondCabinet, AutomaticNumbering.CabinetOrientation orientation)
+        public static bool CanCombineCabinets(Product cabinet, Product secondCabinet, CabinetOrientation orientation)
         {
             switch (orientation)
             {
 
-                case AutomaticNumbering.CabinetOrientation.Horizontal:
+                case CabinetOrientation.Horizontal:
                     {
                         const double precision = 0.001;
 
@@ -454,7 +454,7 @@ namespace CalreLor.Core
                     }
                     break;
 
-                case AutomaticNumbering.CabinetOrientation.Vertical:
+                case CabinetOrientation.Vertical:
                     {
                         const double precision = 0.001;
 

@@ -10,7 +10,6 @@ namespace LorsaRa.Physics.Materials
     using LorsaRa.Common.Contexts;
     using LorsaRa.Common.Qualities;
     using LorsaRa.Common.XML;
-    using LorsaRa.Physics.Intervals;
     
     /// <summary>
     /// A material with an id, a localized name and description, and a list of group contexts.
@@ -51,7 +50,7 @@ namespace LorsaRa.Physics.Materials
         /// Copies the id, name and description from a group-style context. No groups are added.
         /// </summary>
         public Material(MultiCultureContext<Guid> context)
-            : this(context.Id, context.Name, context.Description)
+            : this(context.Id, context.Name)
         { }
 
         #endregion //Constructors
@@ -69,7 +68,7 @@ namespace LorsaRa.Physics.Materials
                 ValidateId(value);
                 if (_id != value)
                 {
-                    SetValue("Id", value, _id, () => 
+                    SetValue("Id", value, _id, _ => 
                     {
                         _id = value;
                     }, false);
@@ -90,7 +89,7 @@ namespace LorsaRa.Physics.Materials
                 ValidationHelper.ValidateNonNullArgument(value, "Name");
                 if (_name != value)
                 {
-                    SetValue("Name", value, _name, () =>
+                    SetValue("Name", value, _name, _ =>
                     {
                         _name = value;
                     });
@@ -116,7 +115,7 @@ namespace LorsaRa.Physics.Materials
             {
                 if (_description != value)
                 {
-                    SetValue("Description", value, _description, () =>
+                    SetValue("Description", value, _description, _ =>
                     {
                         _description = value;
                     });
@@ -161,9 +160,8 @@ namespace LorsaRa.Physics.Materials
         /// Subscribes again to the groups, name and description as they are now, after the base
         /// handlers.
         /// </summary>
-        public override void RegisterEventHandlers()
+        public virtual void RegisterEventHandlers()
         {
-            base.RegisterEventHandlers();
             RegisterSubChange(true, _groups, "Groups");
             RegisterSubChange(true, _name, "Name");
             RegisterSubChange(true, _description, "Description");
@@ -240,10 +238,10 @@ namespace LorsaRa.Physics.Materials
 
         #region ICloneable Members
 
-        protected override Object DoClone()
+        protected override Object DoClone(Object context)
         {
             // The base clone keeps the same id, so the clone is equal to the original.
-            Material res = base.DoClone() as Material;
+            Material res = base.DoClone(context) as Material;
             res.Name = LorsaRa.Common.Helper.CloneOrDefault(Name);
             // A null description stays null instead of being cloned.
             if (Description != null)

@@ -291,7 +291,7 @@ namespace LorsaRa.UI.WPF.MVVM
       // and then registered again for the new one.
       if (viewHost._windowClosingRegistered)
       {
-        Window window = Helper.FindParent<Window>(viewHost);
+        Window window = WPF.Helper.FindParent<Window>(viewHost);
         if (window != null)
           window.Closing -= viewHost.OnWindowClosing;
         viewHost._windowClosingRegistered = false;
@@ -421,12 +421,12 @@ namespace LorsaRa.UI.WPF.MVVM
     /// </summary>
     private void OnViewModelNavigateBackRequested(object sender, ValueEventArgs<bool?> e)
     {
-      // ShowDialog and Modal navigation close the hosting window or popup with the given result;
+      // Modal and window navigation close the hosting window or popup with the given result;
       // any other navigation type goes back through the NavigationService.
       var navigationType = (sender as IViewModel).NavigationConfiguration.NavigationType;
 
-      if (navigationType == Common.MVVM.NavigationType.ShowDialog ||
-        navigationType == Common.MVVM.NavigationType.Modal)
+      if (navigationType == Common.MVVM.NavigationType.ModalWindow ||
+        navigationType == Common.MVVM.NavigationType.Window)
       {
         // The ViewModel is hosted by a window.
         CloseParentWindowOrPopup(e.Value);
@@ -441,10 +441,10 @@ namespace LorsaRa.UI.WPF.MVVM
     {
       // A popup is closed only when no window was closed; the dialog result has no effect on a
       // popup.
-      if (!Helper.CloseParentWindow(this, result))
+      if (!WPF.Helper.CloseParentWindow(this, result))
       {
         // The Window is not hosting this ViewModel, maybe the ViewModel is navigated to via Popup in the visual tree.
-        var popup = Helper.FindParent<Popup>(this);
+        var popup = WPF.Helper.FindParent<Popup>(this);
         if (popup != null)
         {
           popup.IsOpen = false;
@@ -457,7 +457,7 @@ namespace LorsaRa.UI.WPF.MVVM
     private void GoBack()
     {
       // Does nothing when the host is not inside a navigation host.
-      NavigationService.GetNavigationService(this)?.GoBack();
+      System.Windows.Navigation.NavigationService.GetNavigationService(this)?.GoBack();
     }
     
     #endregion

@@ -1,6 +1,5 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Logger;
 using LorsaRa.Common.PropertyDefinitions;
 using LorsaRa.Common.WPF;
 using LorsaRa.UI.WPF.Colors;
@@ -328,7 +327,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       PropertyControl propertyControl = this.FindPropertyControl(property);
       if (TypeHelper.IsNull<PropertyControl>(propertyControl))
         return false;
-      Control control = Helper.FindFocusableChild((Control) propertyControl);
+      Control control = Helper.FindFocusableChild(propertyControl);
       if (TypeHelper.IsNull<Control>(control))
         return false;
       // Clear the pending request before focusing, so later retries do not steal focus back.
@@ -701,7 +700,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       /// </summary>
       public override DataTemplate SelectTemplate(object item, DependencyObject container)
       {
-        if (this._propertiesControl.UseRowGroups && ((IMetadataKey<string, object>) Metadata.RowGroup)[(item as IProperty).Metadata] != null)
+        if (this._propertiesControl.UseRowGroups && ((IMetadataKey<string, object>) LorsaRa.Common.Metadata.RowGroup)[(item as IProperty).Metadata] != null)
           return Application.Current.FindResource(PropertiesControl.ItemDataTemplateSelector.PropertyVerticalTemplateKey) as DataTemplate;
         return Application.Current.FindResource(PropertiesControl.ItemDataTemplateSelector.PropertyHorizontalTemplateKey) as DataTemplate;
       }

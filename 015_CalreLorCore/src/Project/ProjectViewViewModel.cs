@@ -10,15 +10,10 @@ using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Animations;
-using LorsaRa.Modelling.Scene.Attributes;
-using LorsaRa.Modelling.Scene.Bvh;
 using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
-using LorsaRa.Modelling.Scene.State;
-using CalreLor.Core.Curve2D;
-using CalreLor.Framework.Interface;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -166,8 +161,8 @@ namespace CalreLor.Core.Project
         observer.Subscribe(_sceneEditor);
       }
     }
-    public abstract void Activate();
-    public abstract void Deactivate();
+    public virtual void Activate() { }
+    public virtual void Deactivate() { }
     public ProjectViewModel ProjectViewModel => _projectViewModel;
     public bool PanCamera
     {
