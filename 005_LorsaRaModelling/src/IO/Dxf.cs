@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LorsaRa.Common;
 using LorsaRa.Common.Colors;
+using LorsaRa.Common.Containments;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
@@ -121,15 +122,15 @@ namespace LorsaRa.Modelling.IO
         #region helpers
 
         /// <summary>
-        /// The nearest line weight at or above the thickness (millimetres), from 1 mm to 2 mm; a
-        /// thickness of zero or less gives the default weight.
+        /// The line weight for a thickness (millimetres): up to 1 mm W100, up to 1.2 W120, up to 1.4
+        /// W140, up to 1.6 W158, above that W200; a thickness of zero or less gives the default weight.
         /// </summary>
         public static N.Lineweight ToLineWeight(double thickness)
         {
             if (thickness <= 0)
                 return N.Lineweight.Default;
-            var weights = Enum.GetValues(typeof(N.Lineweight)).Cast<N.Lineweight>().Where(w => (short)w >= 100 && (short)w <= 200).OrderBy(w => w).ToArray();
-            return weights.Where(w => (short)w >= thickness * 100 - 1e-9).DefaultIfEmpty(weights[weights.Length - 1]).First();
+            return thickness <= 1 ? N.Lineweight.W100 : thickness <= 1.2 ? N.Lineweight.W120 : thickness <= 1.4 ? N.Lineweight.W140
+                : thickness <= 1.6 ? N.Lineweight.W158 : N.Lineweight.W200;
         }
 
         /// <summary>An arc whose end angle lies below its start angle gets the end lifted by a full turn.</summary>
@@ -247,6 +248,10 @@ namespace LorsaRa.Modelling.IO
                             break;
                         case NE.Text t when _data.ImportTexts:
                             items.Add(ReadText(t, m, insert));
+                            break;
+                        case NE.Circle _ when insert == null:
+                        case NE.Ellipse _ when insert == null:
+                            items.Add(ReadEllipse(e, m));
                             break;
                         default:
                             var chains = Chains(e);
@@ -430,6 +435,43 @@ namespace LorsaRa.Modelling.IO
                     _materials.Add(key, new CurveMaterial<Vector3>(thickness, new ColorBrush(new ColorSRGB(color.R, color.G, color.B)), style, _data.MeshParameters));
                 }
                 return key;
+            }
+
+            /// <summary>
+            /// A circle, arc or ellipse outside blocks stays an exact ellipse geometry.
+            /// </summary>
+            private ISceneNode<Vector3> ReadEllipse(NE.EntityObject e, MatrixD3 m)
+            {
+                Vector3 center, major, normal = V(e.Normal).Normalized;
+                double ratio = 1, from = 0, to = 2 * System.Math.PI;
+                if (e is NE.Ellipse ellipse)
+                {
+                    center = P(ellipse.Center);
+                    major = P(ellipse.MajorAxis);
+                    ratio = ellipse.Ratio;
+                    from = ellipse.StartParameter;
+                    to = ellipse.EndParameter;
+                }
+                else
+                {
+                    var circle = (NE.Circle)e;
+                    center = Ocs(circle.Normal, circle.Center);
+                    Dxf.Ocs(normal, out var ax, out _);
+                    major = ax * circle.Radius * _scale;
+                    if (circle is NE.Arc arc)
+                    {
+                        from = arc.StartAngle * System.Math.PI / 180;
+                        to = arc.EndAngle * System.Math.PI / 180;
+                    }
+                }
+                ConvertArcInterval(ref from, ref to);
+                Vector3 minor = normal.CrossProduct(major).Normalized;
+                var placement = new MatrixD3 { R1 = new Vector4(major.Normalized, 0), R2 = new Vector4(minor, 0), R3 = new Vector4(normal, 0), R4 = new Vector4(center, 1) } * m;
+                IInterval<double> interval = to - from >= 2 * System.Math.PI - 1e-12 || to == from ? null : new DoubleInterval(from, true, to, true);
+                var geometry = new Ellipse(new Size2(2 * major.Norm, 2 * major.Norm * ratio), GeometryWithBorderModes.Border, interval, placement);
+                var node = new Scene.Nodes.D3.GeometryNode<Ellipse>(geometry, _materials[Key(e, null)]) { Layer = Layer(e.Layer) };
+                Hide(node, e);
+                return node;
             }
 
             private ISceneNode<Vector3> ReadText(NE.Text t, MatrixD3 m, NE.Insert insert)
