@@ -37,14 +37,14 @@ namespace LorsaRa.Modelling.Scene.D3
                     }
                     // Both ends must lie in the plane within 1e-12; any edge crossing or off the
                     // plane gives no lines.
-                    if (global::LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane.Intersection(workingPlaneNormal, workingPlaneD, point, 1e-12) == PlaneIntersection.Inside && global::LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane.Intersection(workingPlaneNormal, workingPlaneD, point2, 1e-12) == PlaneIntersection.Inside)
+                    if (global::LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane.Intersection(workingPlaneNormal, workingPlaneD, point, 1e-12) == PlaneIntersection.Intersects && global::LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane.Intersection(workingPlaneNormal, workingPlaneD, point2, 1e-12) == PlaneIntersection.Intersects)
                     {
                         Vector3 direction = point2 - point;
                         // A zero-length edge leaves no usable direction for the rays.
                         direction.Normalize();
                         // First ray starts at Point2 and points away from Point1.
                         Line geometry = new Line(point2, direction, true, LineTypes.Ray);
-                        GeometryNode<Line> geometryNode = geometry.Node3D(material);
+                        var geometryNode = geometry.Node3D(material);
                         geometryNode.SetValueFast(global::LorsaRa.Modelling.Scene.Nodes.Helper.IsSnapLineProperty, (object)true);
                         geometryNode.IsVisible = false;
                         Root.Children.Add(geometryNode);

@@ -2,11 +2,11 @@ using System;
 using LorsaRa.Common;
 using LorsaRa.Common.Actions;
 using LorsaRa.Common.Collections;
+using LorsaRa.Common.Events;
 using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Modelling.Scene.Meshes;
 
 namespace LorsaRa.Modelling.Scene.Nodes
 {

@@ -4,8 +4,6 @@ using System.Linq;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Math.Geometry;
-using LorsaRa.Math.Geometry.D2;
-using LorsaRa.Math.Geometry.D3;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
@@ -63,7 +61,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
                                 IIntersectable<V> intersectable = node.GetIntersectable<V>();
                                 // Every IIntersectableSource's intersectable must also be an
                                 // IPointIntersectable, or this cast throws.
-                                if (intersectable != null && ((IPointIntersectable<V>)intersectable).Intersects(point, tolerance))
+                                if (intersectable != null && ((LorsaRa.Math.LinearAlgebra.Geometry.IPointIntersectable<V>)intersectable).Intersects(point, tolerance))
                                 {
                                     buffer.Add(node);
                                 }
@@ -102,7 +100,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
                     continue;
                 }
                 IIntersectable<V> inters = node.GetIntersectable<V>();
-                if (inters == null || !((IPointIntersectable<V>)inters).Intersects(point, tolerance))
+                if (inters == null || !((LorsaRa.Math.LinearAlgebra.Geometry.IPointIntersectable<V>)inters).Intersects(point, tolerance))
                 {
                     buffer.RemoveAt(i);
                     continue;
@@ -123,7 +121,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
                 {
                     if (!onlyVisible || node.IsVisibleInStructure())
                     {
-                        ILineIntersectable<V> lineInt = node as ILineIntersectable<V>;
+                        LorsaRa.Math.LinearAlgebra.Geometry.ILineIntersectable<V> lineInt = node as LorsaRa.Math.LinearAlgebra.Geometry.ILineIntersectable<V>;
                         if (lineInt != null)
                         {
                             if (lineInt.Intersects(lineStart, lineDirection, lineType, tolerance))
@@ -141,7 +139,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
         /// Yields the nodes whose relation to every plane is one of validPlaneSides. Each plane is
         /// a (normal-like vector, offset) pair handed straight to Intersection.
         /// </summary>
-        public static IEnumerable<ISceneNode<Vector3>> NodePlanesIntersection(this ISceneNode<Vector3> node, IEnumerable<Tuple<Vector3, double>> planes, double tolerance, PlaneIntersection[] validPlaneSides)
+        public static IEnumerable<ISceneNode<Vector3>> NodePlanesIntersection(this ISceneNode<Vector3> node, IEnumerable<Tuple<Vector3, double>> planes, double tolerance, params PlaneIntersection[] validPlaneSides)
         {
             // A group is judged only through its children and is never tested against its own box.
             // Its descendants are not yielded from this branch.
@@ -150,7 +148,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
                 // When Inside is an accepted side, the group matches if any child with a box
                 // matches. Otherwise all children with a box must match, and a group with none of
                 // them matches because All is true on an empty set.
-                if (validPlaneSides.Contains(PlaneIntersection.Inside))
+                if (validPlaneSides.Contains(PlaneIntersection.Intersects))
                 {
                     if (node.AllChildren().Where(n => { return n.GetGlobalBoundingBoxOfThisNode() != null; }).Any(child => NodePlanesIntersection(child, planes, tolerance, validPlaneSides).Any()))
                     {
@@ -427,7 +425,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
         #region ManipulationPointMoveConstraint
         public static Vector3 ManipulationPointMoveConstraint(this ISceneNode<Vector3> sceneNode)
         {
-            return sceneNode.Value(Helper.ManipulationPointMoveConstraintD3Property);
+            return sceneNode.Value<Vector3>(Helper.ManipulationPointMoveConstraintD3Property);
         }
         #endregion
 
@@ -435,7 +433,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
         #region IsGenerated
         public static bool IsGenerated<V>(this ISceneNode<V> sceneNode) where V : struct, IVector<V, double>
         {
-            return sceneNode.Value(SceneNode<V>.IsGeneratedProperty);
+            return sceneNode.Value<bool>(SceneNode<V>.IsGeneratedProperty);
         }
         public static void SetIsGenerated<V>(this ISceneNode<V> sceneNode, bool isGenerated) where V : struct, IVector<V, double>
         {
@@ -452,7 +450,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
         /// <summary>
         /// Marks the node and its whole subtree the same way, using the fast setter throughout.
         /// </summary>
-        public static void SetIsGeneratedRecursively<V>(ISceneNode<V> node, bool value) where V : struct, IVector<V, double>
+        public static void SetIsGeneratedRecursively<V>(this ISceneNode<V> node, bool value) where V : struct, IVector<V, double>
         {
             ((IHaveDynamicProperties)node).DP.SetValueFast(SceneNode<V>.IsGeneratedProperty, value);
 

@@ -7,11 +7,7 @@ using LorsaRa.Common.XML;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.ComponentModel;
-using LorsaRa.Common.ComponentModel.Metadata;
-using LorsaRa.Common.Collections.Adapters;
-using LorsaRa.Common.Names;
-using LorsaRa.Common.Qualities.Units;
+using static LorsaRa.Common.Qualities.Units;
 using LorsaRa.Common;
 
 namespace LorsaRa.Modelling.WorkingPlane.D3
@@ -131,9 +127,9 @@ namespace LorsaRa.Modelling.WorkingPlane.D3
         snapParameters.ToWorldTransformation.Inverse.TransformLine(ref rayStart, ref rayDirection);
       }
 
-      Vector3 intersectionPoint;
+      Vector3 intersectionPoint = Vector3.Zero;
       // The ray is intersected in the plane's local frame, so the snap points are built there too.
-      if(!IntersectionPoint( this.Normal, this.D, rayStart, rayDirection, LineTypes.OpenStart, 0, out intersectionPoint))
+      if(!IntersectionPoint( this.Normal, this.D, rayStart, rayDirection, LineTypes.Ray, 0, ref intersectionPoint))
         return false;
 
       Vector3[] snapPoints;
