@@ -25,9 +25,9 @@ namespace LorsaRa.Common
     {
         None = 0,
         /// <summary>
-        /// Fits the whole scene bounding box into the view.
+        /// Fits the whole scene bounding box into the view (2D: width and height; 3D: contained).
         /// </summary>
-        SceneboundingBox = All,
+        SceneboundingBox = All | XY,
         Width = 1,
         Height = 2,
         Depth = 4,
