@@ -7,9 +7,7 @@ using LorsaRa.Common.MVVM;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.LinearAlgebra.Structures;
 using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Viewers.Viewers3D;
 
 namespace LorsaRa.Modelling.Scene.D3
 {
@@ -99,7 +97,7 @@ namespace LorsaRa.Modelling.Scene.D3
 					// accepts only nodes that intersect them.
 					if (boxSelectionState == BoxSelectionMode.Intersect)
 					{
-						foreach (var node in Nodes.Helper.NodePlanesIntersection(sceneManager.Scene, planes, 0, PlaneIntersection.Intersect, PlaneIntersection.Cross))
+						foreach (var node in Nodes.Helper.NodePlanesIntersection(sceneManager.Scene, planes, 0, PlaneIntersection.FrontSide, PlaneIntersection.Intersects))
 						{
 							if (node.IsEnabledInStructure && node.IsVisibleInStructure())
 								nodes.Add(node);
@@ -107,7 +105,7 @@ namespace LorsaRa.Modelling.Scene.D3
 					}
 					else
 					{
-						foreach (var node in Nodes.Helper.NodePlanesIntersection(sceneManager.Scene, planes, 0, PlaneIntersection.Intersect))
+						foreach (var node in Nodes.Helper.NodePlanesIntersection(sceneManager.Scene, planes, 0, PlaneIntersection.FrontSide))
 						{
 							if (node.IsEnabledInStructure && node.IsVisibleInStructure())
 								nodes.Add(node);
@@ -141,7 +139,7 @@ namespace LorsaRa.Modelling.Scene.D3
 			double ro = p2.X1;
 			double bo = p2.X2;
 			double to = p1.X2;
-			return Scene.D3.Helper.IntersectionPlanes(rw.SceneViewer, lo, ro, bo, to);
+			return Scene.Helper.IntersectionPlanes(rw.SceneViewer, lo, ro, bo, to);
 		}
 
 		private static void AddIntersectedNodes(BoundingVolumeHierarchy<ISceneNode<Vector3>, Vector3> bvh,
@@ -166,7 +164,7 @@ namespace LorsaRa.Modelling.Scene.D3
 								// The buffer is reused per node, so it must be emptied before each
 								// intersection query.
 								points.Clear();
-								((ILineIntersectable<Vector3>)intersectable).IntersectionPoints(points, lineStart, lineDirection, lineType, tolerance);
+								((LorsaRa.Math.LinearAlgebra.Geometry.ILineIntersectable<Vector3>)intersectable).IntersectionPoints(points, lineStart, lineDirection, lineType, tolerance);
 								if (points.Count > 0)
 									nodes.Add(new KeyValuePair<ISceneNode<Vector3>, PointIntersection<Vector3>[]>(node, points.ToArray()));
 							}

@@ -59,14 +59,14 @@ namespace LorsaRa.Modelling.Scene.Materials
     /// </summary>
     static SurfaceMaterial()
     {
-      ModeProperty = Helper.PropertyOf<SurfaceMaterial<V>>("Mode", true, false);
+      ModeProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SurfaceMaterial<V>>("Mode", true, false);
       Metadata.IsReadOnly[ModeProperty.Metadata] = false;
       Metadata.IsReadOnlyValue[ModeProperty.Metadata] = true;
       Metadata.IsReadOnlyValueAccess[ModeProperty.Metadata] = false;
 
-      FillProperty = Helper.PropertyOf<SurfaceMaterial<V>>("Fill", false, false, new ResourceValue<string>("Fill"));
+      FillProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SurfaceMaterial<V>>("Fill", false, false, new ResourceValue<string>("Fill"));
 
-      WireProperty = Helper.PropertyOf<SurfaceMaterial<V>>("Wire", true, false);
+      WireProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SurfaceMaterial<V>>("Wire", true, false);
       Metadata.IsReadOnly[WireProperty.Metadata] = false;
       Metadata.IsReadOnlyValue[WireProperty.Metadata] = false;
       Metadata.IsReadOnlyValueAccess[WireProperty.Metadata] = false;
@@ -91,7 +91,7 @@ namespace LorsaRa.Modelling.Scene.Materials
     /// <summary>
     /// Gets the wire frame
     /// </summary>
-    public CurveMaterial<V> Wire { get; private set; }
+    public CurveMaterial<V> Wire { get; protected set; }
     #endregion
 
     /// <summary>
@@ -114,8 +114,8 @@ namespace LorsaRa.Modelling.Scene.Materials
     public virtual void Serialize(ISerializationData data)
     {
       data.AddValueType(this.Mode, "Mode");
-      data.Add(this.Fill, "Fill", SerializationType.Property);
-      data.Add(this.MeshParameters, "MeshParameters", SerializationType.Property);
+      data.Add(this.Fill, "Fill", SerializationType.Unknown);
+      data.Add(this.MeshParameters, "MeshParameters", SerializationType.Unknown);
       data.AddReferenceType(this.Wire, "Wire");
     }
     #endregion
@@ -124,7 +124,7 @@ namespace LorsaRa.Modelling.Scene.Materials
     /// <summary>
     /// Returns the same instance, not a copy.
     /// </summary>
-    object ICloneable.Clone()
+    public object Clone()
     {
       return this;
     }

@@ -39,22 +39,22 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
                 if (this.StateMachine.State == BeginState)
                 {
                     yield return
-                        this.EditorDataProperty.SubProperty(ED.PositionProperty);
+                        EditorDataProperty.SubProperty(ED.PositionProperty);
                 }
 
                 else if (this.StateMachine.State == SecondPointState)
                 {
                     yield return
-                        this.EditorDataProperty.SubProperty(ED.DistanceProperty);
+                        EditorDataProperty.SubProperty(ED.DistanceProperty);
 
                     yield return
-                        this.EditorDataProperty.SubProperty(ED.PositionProperty);
+                        EditorDataProperty.SubProperty(ED.PositionProperty);
                 }
 
                 else
                 {
                     yield return
-                        this.EditorDataProperty.SubProperty(ED.DistanceProperty);
+                        EditorDataProperty.SubProperty(ED.DistanceProperty);
                 }
             }
         }
@@ -103,6 +103,14 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
         public void CreateManipulationNodes(ITransformation<Vector2, double> globalTransformation, Line geometry, List<ISceneNode<Vector2>> manipulationNodes)
         {
         }
+
+        bool IGeometryNodeFactory<Vector2>.CanEditGeometry(IGeometry<Vector2> geometry) => geometry is Line;
+
+        bool IGeometryNodeFactory<Vector2>.AddManipulationNodes(ISceneNode<Vector2> manipulatedNode, IGeometry<Vector2> geometry) => false;
+
+        ITransformation<Vector2, double> IGeometryNodeFactory<Vector2>.UpdateManipulatedNodeGeometry(ITransformation<Vector2, double> inverseGlobalTransformation,
+            ITransformation<Vector2, double> transformation, IGeometry<Vector2> geometry, List<ISceneNode<Vector2>> manipulationNodes, int changedNodeIndex)
+            => UpdateManipulatedNodeGeometry(inverseGlobalTransformation, transformation, geometry as Line, manipulationNodes, changedNodeIndex);
 
         public override ISceneNode<Vector2> CreateObject()
         {
@@ -156,7 +164,7 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
             Line geometry, List<ISceneNode<Vector2>> manipulationNodes)
         {
             return
-                Helper.UpdateManipulationNodes(
+                Scene.Helper.UpdateManipulationNodes(
                     globalTransformation,
                     manipulationNodes,
                     new[] { geometry.Start, geometry.End });
@@ -278,7 +286,7 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
                 };
 
                 return
-                    Helper.UpdateManipulationNodes(
+                    Scene.Helper.UpdateManipulationNodes(
                         dimension.GlobalTransformation,
                         manipulationNodes,
                         points);
@@ -328,7 +336,7 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
                 }
 
                 var p = (dimension.PointA + dimension.PointB) / 2;
-                node2 = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(node2, p, outgoing, LineTypes.Infinite);
+                node2 = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(node2, p, outgoing, LineTypes.Line);
 
                 SetThirdPoint(dimension, dimension.PointB + (node2 - p) + outgoing.Normalized * this.CornersOffset);
             }

@@ -9,15 +9,15 @@ using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Modelling.Scene.D3.Editors;
 using LorsaRa.Modelling.Scene.Factories;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D3;
 using LorsaRa.Modelling.WorkingPlane.D3;
-using Helper = LorsaRa.Modelling.Scene.D3.Factories.Helper;
+using Helper = LorsaRa.Modelling.Scene.Helper;
+using Plane = LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane;
 using PropertyHelper = LorsaRa.Common.PropertyDefinitions.Helper;
 using NodesHelper = LorsaRa.Modelling.Scene.Nodes.Helper;
-using ISceneViewerHost = LorsaRa.Modelling.Scene.Nodes.ISceneViewerHost<LorsaRa.Math.LinearAlgebra.Vector3>;
+using ISceneViewerHost = LorsaRa.Modelling.Scene.ISceneViewerHost<LorsaRa.Math.LinearAlgebra.Vector3>;
 
 namespace LorsaRa.Modelling.Scene.D3.Factories
 {
@@ -463,7 +463,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
             base.OnStateChanged(oldState, newState);
         }
 
-        protected override void DoUnsubscribe(ISceneViewerHost observable)
+        protected override void DoUnsubscribe(ISceneViewerHost<Vector3> observable)
         {
             // Removes the temporary extrusion plane even if drawing is aborted mid-height.
             Helper.RemoveHeightExtrusionWorkingPlane(this);
@@ -590,7 +590,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
                     // In the height state the working plane is expected to be a Line, the
                     // extrusion axis. Height is the cursor's distance from its start, so it is
                     // never negative.
-                    var line = Observable.WorkingPlane.Geometry as Line;
+                    var line = Observable.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
 
                     Vector3 start = line.Start;
 
