@@ -6,7 +6,8 @@ using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
 using D2 = LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.LinearAlgebra.Geometry.Tesselated;
+using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
+using Vector3 = LorsaRa.Math.LinearAlgebra.Vector3;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Materials;
@@ -1129,7 +1130,7 @@ namespace LorsaRa.Modelling.Sharpdx
 
 			if (curveMaterial == null)
 			{
-				curveMaterial = Scene.Helper.DefaultCurveMaterial<V>(view.SceneViewer.SceneViewMode);
+				curveMaterial = Modelling.Scene.Helper.DefaultCurveMaterial<V>(view.SceneViewer.SceneViewMode);
 			}
 
 			if (curveMaterial == null)

@@ -1,7 +1,7 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Colors;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Log;
+using Size2 = LorsaRa.Math.LinearAlgebra.Size2;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Viewers;

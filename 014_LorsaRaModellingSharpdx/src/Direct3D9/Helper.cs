@@ -133,7 +133,7 @@ public static class Helper
     /// Packs all text items into rows of one render-target texture and writes each item's offset
     /// and size in texture coordinates.
     /// </summary>
-    public static Texture CreateTextTexture<V>(IList<TextsMesh<V>.TextItem> texts, SceneViewer<V> sceneViewer, double fontRatio) where V : struct, IVector<V, double>
+    public static Texture CreateTextTexture<V>(IList<TextsMesh<V>.TextItem> texts, Viewers.SceneViewer<V> sceneViewer, double fontRatio) where V : struct, IVector<V, double>
     {
         int width = 0;
         int height = 0;

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using LorsaRa.Common;
 using LorsaRa.Common.Colors;
 using LorsaRa.Modelling.Scene.Viewers;
-using LorsaRa.Modelling.WPF.Controls;
 
 using SharpDX;
 using SharpDX.Direct3D9;

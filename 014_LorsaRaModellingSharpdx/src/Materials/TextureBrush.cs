@@ -1,5 +1,4 @@
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Geometries;
 using LorsaRa.Modelling.Materials;
 using SharpDX.Direct3D9;
 

@@ -4,11 +4,10 @@ using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.Materials;
-using LorsaRa.Modelling.Mathematics;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Viewers;
 using LorsaRa.Modelling.Sharpdx.Direct3D9.Views;
-using LorsaRa.Modelling.Viewers;
+using LorsaRa.Modelling.Scene.Views;
 using SharpDX;
 using SharpDX.Direct3D9;
 using SharpDX.Mathematics.Interop;
@@ -17,6 +16,7 @@ using System.Buffers;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Media.Media3D;
+using VertexDeclaration = LorsaRa.Modelling.Scene.Viewers.VertexDeclaration;
 
 namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers
 {

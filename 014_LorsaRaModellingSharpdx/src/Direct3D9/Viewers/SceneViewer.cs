@@ -15,15 +15,10 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers
 	using LorsaRa.Modelling.Scene.Viewers;
 	using LorsaRa.Modelling.Scene;
 	using LorsaRa.Modelling.Sharpdx.Direct3D9.Views;
-	using LorsaRa.Modelling.Viewers;
 
-	using System.Reflection.Metadata.Ecma335;
-	using SharpDX.Direct3D9.XFile;
-	using LorsaRa.Math.LinearAlgebra.Geometry.AdditionalInfos;
 	using System.Windows.Controls;
 	using System.Windows.Media.Media3D;
 	using LorsaRa.Common.Collections;
-	using LorsaRa.Common.Wpf.DependencyObjects;
 	using SharpDX.Mathematics.Interop;
 	using LorsaRa.Math.LinearAlgebra.Geometry;
 	using System.Linq.Expressions;

@@ -5,11 +5,10 @@ using LorsaRa.Math.Geometry;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.Materials;
-using LorsaRa.Modelling.Mathematics;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Viewers;
 using LorsaRa.Modelling.Sharpdx.Direct3D9.Views;
-using LorsaRa.Modelling.Viewers;
+using LorsaRa.Modelling.Scene.Views;
 using LorsaRa.Modelling.WPF;
 using SharpDX;
 using SharpDX.Direct3D9;
@@ -18,8 +17,9 @@ using System;
 using System.Buffers;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Reflection.Metadata.Ecma335;
 using System.Windows.Media;
+using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
+using VertexDeclaration = LorsaRa.Modelling.Scene.Viewers.VertexDeclaration;
 
 namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers
 {

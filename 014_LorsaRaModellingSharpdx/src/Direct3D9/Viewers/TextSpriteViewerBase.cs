@@ -17,6 +17,7 @@ using Color = System.Windows.Media.Color;
 using Device = SharpDX.Direct3D9.Device;
 using Font = System.Windows.Media.FontFamily;
 using VertexDeclaration = LorsaRa.Modelling.Scene.Viewers.VertexDeclaration;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 
 namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers;
 
@@ -127,6 +128,35 @@ public abstract class TextSpriteViewerBase<V> : GeometryViewer<V> where V : stru
         meshParameters = null;
     }
 
+
+    /// <summary>
+    /// One point sprite per text item: position, point size in pixels, size ratio, anchor and the item's part of the texture.
+    /// </summary>
+    protected override void GetGeometryData(IGeometry geometry, IMaterial<V> material, IMeshParameters<V> meshParameters, ISceneViewer<V> sceneViewer, out byte[] vertices, out int usedVerticesLength,
+        out byte[] indices, out int usedIndicesLength, out int singleIndexSize, out PrimitiveType primitiveType)
+    {
+        var items = ((Geometry)geometry).Data;
+        int stride = VertexDeclaration.Stride;
+        usedVerticesLength = items.Count * stride;
+        vertices = System.Buffers.ArrayPool<byte>.Shared.Rent(usedVerticesLength);
+        for (int i = 0, offset = 0; i < items.Count; i++, offset += stride)
+        {
+            var item = items[i];
+            if (item.Position is Vector3 position3)
+                LorsaRa.Modelling.Sharpdx.Helper.GetBytesAsFloats(position3, vertices, offset);
+            else if (item.Position is Vector2 position2)
+                LorsaRa.Modelling.Sharpdx.Helper.GetBytesAsFloatsWithZeroX3(position2, vertices, offset);
+            FastBitConverter.GetBytes((float)(item.PointSize * FontRatio * sceneViewer.MeterToPixelRatio), vertices, offset + 12);
+            LorsaRa.Modelling.Sharpdx.Helper.GetBytesAsFloats(item.SizeRatio, vertices, offset + 16);
+            LorsaRa.Modelling.Sharpdx.Helper.GetBytesAsFloats(item.Anchor, vertices, offset + 24);
+            LorsaRa.Modelling.Sharpdx.Helper.GetBytesAsFloats(item.TextureOffset, vertices, offset + 32);
+            LorsaRa.Modelling.Sharpdx.Helper.GetBytesAsFloats(item.TexturePart, vertices, offset + 40);
+        }
+        indices = null;
+        usedIndicesLength = 0;
+        singleIndexSize = 0;
+        primitiveType = PrimitiveType.PointList;
+    }
 
     protected override void CreateMesh(ISceneNodeView<V> view, IGeometry geometry, IMaterial<V> material, ref Views.Mesh<V> mesh)
     {

@@ -77,7 +77,7 @@ public class TextMeshNodeView<V>
             {
                 // Resolved lazily and cached; a Material change clears the cache so the next read
                 // resolves it again.
-                _actualMaterial = Scene.Materials.Helper.GetActualMaterial<V>(this,
+                _actualMaterial = Modelling.Scene.Materials.Helper.GetActualMaterial<V>(this,
                                                               GetMaterial(SceneNode, true));
             }
             return (_actualMaterial);
@@ -280,7 +280,7 @@ public class TextMeshNodeView<V>
     private void UpdateActualMaterial(bool update)
     {
         SetActualMaterial(
-                          Scene.Materials.Helper.GetActualMaterial<V>(this,
+                          Modelling.Scene.Materials.Helper.GetActualMaterial<V>(this,
                                                       GetMaterial(SceneNode, true)),
                           update);
     }

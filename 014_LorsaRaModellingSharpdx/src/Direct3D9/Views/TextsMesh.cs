@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using LorsaRa.Common;
 using LorsaRa.Math.LinearAlgebra;
@@ -136,7 +137,7 @@ public partial class TextsMesh<V>
         // UpdateTextItems.
         SetMaterial(new SurfaceMaterial<V>(SurfaceModes.Normal,
                                           new TextureBrush(null),
-                                          (Scene.Materials.Helper.MeshParameters(sceneNodeView.SceneViewer.SceneViewMode.DefaultMaterial) 
+                                          (Modelling.Scene.Materials.Helper.MeshParameters(sceneNodeView.SceneViewer.SceneViewMode.DefaultMaterial) 
                                           as ISurfaceMeshParameters<V>)));
         // Must run after the material is set, as it rebuilds the texture from the items.
         UpdateTextItems(textItems);

@@ -1,4 +1,6 @@
+using System.Buffers;
 using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
@@ -50,6 +52,19 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
       color.A = (float) colorBrush.Opacity;
       effect.SetValue<RawMatrix>(Helper.WorldHandle, this.GetTransformation(mesh));
       effect.SetValue<RawColor4>(Helper.ColorHandle, color);
+    }
+
+    protected override void GetGeometryData(IGeometry geometry, IMaterial<Vector2> material, IMeshParameters<Vector2> meshParameters, ISceneViewer<Vector2> sceneViewer,
+      out byte[] vertices, out int usedVerticesLength, out byte[] indices, out int usedIndicesLength, out int singleIndexSize, out PrimitiveType primitiveType)
+    {
+      PolylineMesh mesh = WireGeometryViewer.CreateGeometryMesh(geometry, meshParameters);
+      usedVerticesLength = LorsaRa.Modelling.Sharpdx.Helper.GetSegmentVerticesCount(mesh) * 12 * 2;
+      vertices = ArrayPool<byte>.Shared.Rent(usedVerticesLength);
+      LorsaRa.Modelling.Sharpdx.Helper.UpdateThinWireWithoutDashGeometryPoints2D2(mesh, vertices);
+      primitiveType = PrimitiveType.LineList;
+      indices = null;
+      usedIndicesLength = 0;
+      singleIndexSize = 0;
     }
 
     protected override string GetTechniqueName(SharpDXControl sharpDXControl) => "ColorLineWithoutDash";

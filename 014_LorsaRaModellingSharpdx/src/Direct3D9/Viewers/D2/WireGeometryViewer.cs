@@ -6,7 +6,6 @@ using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Materials;
-using LorsaRa.Modelling.Scene.AttributeValues;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Modelling.Scene.Viewers;
@@ -120,7 +119,7 @@ public class WireGeometryViewer : WireGeometryViewer<Vector2>
 
         // Only curve materials with a solid colour brush are drawn with parameters; anything else
         // leaves the effect unchanged.
-        if (style == null || Scene.Materials.Helper.Brush(style) is not ColorBrush brush)
+        if (style == null || Modelling.Scene.Materials.Helper.Brush(style) is not ColorBrush brush)
             return;
 
         var color = brush.Color;

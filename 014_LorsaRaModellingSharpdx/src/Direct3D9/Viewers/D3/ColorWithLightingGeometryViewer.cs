@@ -4,6 +4,7 @@ using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
+using IGeometry = LorsaRa.Math.LinearAlgebra.Geometry.IGeometry;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Viewers;

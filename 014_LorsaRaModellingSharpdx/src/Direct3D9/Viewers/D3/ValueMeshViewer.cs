@@ -1,5 +1,4 @@
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Scene.Ambiants;
 using LorsaRa.Modelling.Scene.Viewers;
 using LorsaRa.Modelling.Sharpdx.Direct3D9.Views;
 using System;

@@ -3,6 +3,7 @@ using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
+using IGeometry = LorsaRa.Math.LinearAlgebra.Geometry.IGeometry;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Viewers;
 using LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers;
@@ -88,7 +89,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3
         protected override void GetGeometryData(IGeometry geometry,
             IMaterial<Vector3> material,
             IMeshParameters<Vector3> meshParameters,
-            Scene.Viewers.ISceneViewer<Vector3> sceneViewer, out byte[] vertices,
+            Modelling.Scene.Viewers.ISceneViewer<Vector3> sceneViewer, out byte[] vertices,
             out int usedVerticesLength, out byte[] indices,
             out int usedIndicesLength, out int singleIndexSize,
             out PrimitiveType primitiveType)
@@ -139,7 +140,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3
             // Returns without setting anything unless the material is a CurveMaterial whose brush
             // is a ColorBrush.
             if (!((mesh.Material is CurveMaterial<Vector3> curveMaterial
-                    ? Scene.Materials.Helper.Brush(curveMaterial) : null) is LorsaRa.Modelling.Materials.ColorBrush colorBrush))
+                    ? Modelling.Scene.Materials.Helper.Brush(curveMaterial) : null) is LorsaRa.Modelling.Materials.ColorBrush colorBrush))
                     return;
             var rawColor = colorBrush.Color.ToSharpDXColor();
             // The brush opacity replaces the colour's alpha.
