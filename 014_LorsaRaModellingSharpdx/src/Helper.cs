@@ -69,11 +69,11 @@ namespace LorsaRa.Modelling.Sharpdx
 				new RawColorBGRA(0,0,0,0)
 			};
 
-			PositionsElement2D = new Vector2VertexElement3D("Positions", ElementUsage.Position, ChannelBind.Parent);
-			PositionsElement = new Vector3VertexElement("Positions", ElementUsage.Position);
-			NormalsElement = new Vector3VertexElement("Normals", ElementUsage.Normal);
-			TextureCoordinatesElement = new Vector2VertexElement("TextureCoordinates", ElementUsage.TextureCoordinate);
-			ColorsElement = new VertexElement<ColorScRGB, RawVector3>("Colors", ElementUsage.Color, ChannelBind.Parent, GetBytes);
+			PositionsElement2D = new Vector2VertexElement3D("Positions", ElementUsage.Position, ChannelBind.Points);
+			PositionsElement = new Vector3VertexElement("Positions", ElementUsage.Position, ChannelBind.Points);
+			NormalsElement = new Vector3VertexElement("Normals", ElementUsage.Normal, ChannelBind.Points);
+			TextureCoordinatesElement = new Vector2VertexElement("TextureCoordinates", ElementUsage.TextureCoordinate, ChannelBind.Points);
+			ColorsElement = new VertexElement<ColorScRGB, RawVector3>("Colors", ElementUsage.Color, ChannelBind.Points, GetBytes);
 		}
 		#endregion
 
@@ -976,7 +976,7 @@ namespace LorsaRa.Modelling.Sharpdx
 			if (source.HasTransformation)
 			{
 				source = Common.Helper.CloneOrDefault(source);
-				source.ApplyTransformation();
+				source.ApplyTransformation(false);
 			}
 
 			if (vertexDeclaration.HasPerChildrenElements())

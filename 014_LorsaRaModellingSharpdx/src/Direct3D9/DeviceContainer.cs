@@ -190,7 +190,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9
       }
       // Returns false without raising DeviceInitialized when Direct3D itself is unavailable; the
       // format check failures below do raise it.
-      if (direct3DContainer.DirectXStatus != DirectXStatus.Ok)
+      if (direct3DContainer.DirectXStatus != DirectXStatus.Available)
       {
         return false;
       }

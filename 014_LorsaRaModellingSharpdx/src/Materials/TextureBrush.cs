@@ -13,10 +13,8 @@ namespace LorsaRa.Modelling.Sharpdx.Materials
             get { return _texture; }
             set
             {
-                // SetValue receives whether the value changed, the new and old textures, and the
-                // setter to run; a reference comparison means assigning the same texture instance
-                // counts as no change.
-                SetValue("Texture", value != _texture, value, _texture, () => { _texture = value; }, false);
+                // A reference comparison: assigning the same texture instance counts as no change.
+                if (value != _texture) _texture = value;
             }
         }
     }

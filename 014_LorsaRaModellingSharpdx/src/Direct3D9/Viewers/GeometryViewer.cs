@@ -14,6 +14,8 @@ using SharpDX;
 using SharpDX.Direct3D9;
 using SharpDX.Mathematics.Interop;
 using VertexDeclaration = LorsaRa.Modelling.Scene.Viewers.VertexDeclaration;
+using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
+using Vector3 = LorsaRa.Math.LinearAlgebra.Vector3;
 namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers;
 
 

@@ -1,5 +1,6 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
+using LorsaRa.Common.Events;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
@@ -17,6 +18,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Media.Media3D;
 using VertexDeclaration = LorsaRa.Modelling.Scene.Viewers.VertexDeclaration;
+using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 
 namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers
 {
@@ -188,7 +191,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers
 		static VertexDeclaration _vertexDeclaration = new VertexDeclaration
 		(
 			Sharpdx.Helper.PositionsElement,
-			new VertexElement<Vector2, RawVector2>("SizeAndShape", ElementUsage.TexCoord, 0, (value, buffer) => { })
+			new VertexElement<Vector2, RawVector2>("SizeAndShape", ElementUsage.TextureCoordinate, 0, (value, buffer) => { })
 		);
 		#endregion
 
@@ -210,7 +213,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers
 				FastBitConverter.GetBytes(position.Y, _bytes, 4);
 				FastBitConverter.GetBytes(position.Z, _bytes, 8);
 				FastBitConverter.GetBytes((float)material.Size, _bytes, 12);
-				_bytes[16] = material.Shape;
+				_bytes[16] = (byte)material.Shape;
 			}
 			public bool Equals(ICacheKey? other)
 			{

@@ -101,7 +101,7 @@ public class TextMeshOutlineGeometryViewer<V> : WireGeometryViewer<V> where V : 
         // The anchor offset is taken from half the box size in text units and then scaled, so it
         // matches the scaled points.
         var halfSize = inputData.SizeWithContentBox / 2;
-        var offset = Materials.Helper.GetTextGeometryOffset(inputData.Anchor, WPF.Helper.Convert(inputData.TextAlignment), halfSize);
+        var offset = Modelling.Materials.Helper.GetTextGeometryOffset(inputData.Anchor, WPF.Helper.Convert(inputData.TextAlignment), halfSize);
         offset *= scale;
 
         polylines = new IndexPolyline[indicesBuffer.Count];

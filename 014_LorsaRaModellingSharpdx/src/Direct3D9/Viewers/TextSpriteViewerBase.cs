@@ -52,9 +52,9 @@ public abstract class TextSpriteViewerBase<V> : GeometryViewer<V> where V : stru
         var propName = e.SinglePropertyName();
         // Changes to text, size or colour alter the texture, so they are reported as needing a
         // rebuild.
-        if (propName == nameof(ITextMaterial.Text)
-            || propName == nameof(ITextMaterial.Size)
-            || propName == nameof(ITextMaterial.Color)
+        if (propName == nameof(NodeTextPropertyView<V>.Text)
+            || propName == nameof(TextMaterial<V>.Size)
+            || propName == nameof(TextMaterial<V>.Color)
             )
         {
             return true;

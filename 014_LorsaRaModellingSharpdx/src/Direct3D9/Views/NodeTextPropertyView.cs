@@ -141,7 +141,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Views
         {
             _text = null;
             // Geometry is rebuilt for the new text, but GPU resources are kept for reuse.
-            InvalidateGeometryViews(freeResources: false);
+            InvalidateGeometryViews(false);
         }
         #endregion ------------------------------------------------------
     }

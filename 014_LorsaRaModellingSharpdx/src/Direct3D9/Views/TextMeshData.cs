@@ -76,10 +76,10 @@ public class TextMeshData
     {
         // The material family is tried first, then the fallback; if neither resolves, null is
         // returned and callers must treat that as "no mesh".
-        var fontFamily = Helper.GetFontFamily(material.Family);
+        var fontFamily = WPF.Helper.GetFontFamily(material.Family);
         if (fontFamily == null)
         {
-            fontFamily = Helper.GetFontFamily(fallbackFontFamily);
+            fontFamily = WPF.Helper.GetFontFamily(fallbackFontFamily);
             if (fontFamily == null)
             {
                 return null;
@@ -95,9 +95,9 @@ public class TextMeshData
                 material.Box.Anchor,
                 sizeWithContentBox,
                 fontFamily,
-                Helper.Convert(material.Weight),
-                Helper.Convert(material.Style),
-                Helper.Convert(material.Box.HorizontalAlignment),
+                WPF.Helper.Convert(material.Weight),
+                WPF.Helper.Convert(material.Style),
+                WPF.Helper.Convert(material.Box.HorizontalAlignment),
                 interpolationTolerance,
                 createOutline);
     }

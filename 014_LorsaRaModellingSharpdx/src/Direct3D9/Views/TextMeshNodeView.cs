@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using LorsaRa.Common;
 using LorsaRa.Math.LinearAlgebra;
@@ -133,7 +134,7 @@ public class TextMeshNodeView<V>
         var height = size.Height;
         // finalScale comes from the text creation and is applied to both the offset and the points
         // below.
-        var geometry = Helper.CreateText(
+        var geometry = WPF.Helper.CreateText(
                                          fontFamily,
                                          value,
                                          fontSize,
@@ -153,7 +154,7 @@ public class TextMeshNodeView<V>
         var points = new List<Vector2>();
         var indices = new List<Indices>();
 
-        Helper.ConvertGeometry(
+        WPF.Helper.ConvertGeometry(
             geometry, 
             points,
             indices,
@@ -164,7 +165,7 @@ public class TextMeshNodeView<V>
         var boxSize2 = inputData.SizeWithContentBox / 2;
         var xyOffset = Modelling.Materials.Helper.GetTextGeometryOffset(
                  inputData.Anchor,
-                 Helper.Convert(inputData.TextAlignment),
+                 WPF.Helper.Convert(inputData.TextAlignment),
                  boxSize2);
         // The offset is scaled with the same factor as the glyphs, keeping the anchor aligned
         // after scaling.
@@ -177,7 +178,7 @@ public class TextMeshNodeView<V>
 
         if (inputData.Outline)
         {
-            var polylineMesh = Helper.CreatePolylineMesh(points, indices);
+            var polylineMesh = WPF.Helper.CreatePolylineMesh(points, indices);
 
             matrix.TransformPoints(polylineMesh.Points);
 
@@ -185,7 +186,7 @@ public class TextMeshNodeView<V>
         }
         else
         {
-            Helper.CreateTriangleMesh(
+            WPF.Helper.CreateTriangleMesh(
                 points,
                 indices,
                 out var tPointsElements,

@@ -138,7 +138,7 @@ public partial class TextsMesh<V>
         SetMaterial(new SurfaceMaterial<V>(SurfaceModes.Normal,
                                           new TextureBrush(null),
                                           (Modelling.Scene.Materials.Helper.MeshParameters(sceneNodeView.SceneViewer.SceneViewMode.DefaultMaterial) 
-                                          as ISurfaceMeshParameters<V>)));
+                                          as ISurfaceMeshParameters<V>), null));
         // Must run after the material is set, as it rebuilds the texture from the items.
         UpdateTextItems(textItems);
     }
@@ -151,6 +151,17 @@ public partial class TextsMesh<V>
         // is called again.
         _textItems = items;
         UpdateTexture();
+    }
+
+    /// <summary>
+    /// Renders the items into a new texture, which the material's texture brush then paints with.
+    /// </summary>
+    private void UpdateTexture()
+    {
+        _texture?.Dispose();
+        _texture = _textItems == null || _textItems.Count == 0 ? null : Direct3D9.Helper.CreateTextTexture(_textItems, SceneNodeView.SceneViewer as Viewers.SceneViewer<V>, _ratio);
+        var material = (SurfaceMaterial<V>)Material;
+        SetMaterial(new SurfaceMaterial<V>(material.Mode, new TextureBrush(_texture), material.MeshParameters, material.Wire));
     }
 
     /// <summary>

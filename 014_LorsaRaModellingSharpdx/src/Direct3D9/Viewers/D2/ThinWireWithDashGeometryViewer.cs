@@ -1,5 +1,6 @@
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
+using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
@@ -25,7 +26,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
     /// <summary>
     /// Each vertex is a 2D position followed by two floats of dash parameters, 16 bytes in total.
     /// </summary>
-    private static readonly VertexDeclaration _vertexDeclaration = new VertexDeclaration((IVertexElement) LorsaRa.Modelling.Sharpdx.Helper.PositionsElement2D, (IVertexElement) new VertexElement<float, float>(string.Empty, ElementUsage.DashParameters));
+    private static readonly VertexDeclaration _vertexDeclaration = new VertexDeclaration((IVertexElement) LorsaRa.Modelling.Sharpdx.Helper.PositionsElement2D, (IVertexElement) new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.Points, null));
 
     public ThinWireWithDashGeometryViewer(string effectPath, int sortOrder, bool useWithTransparency)
       : base(ThinWireWithDashGeometryViewer._vertexDeclaration, effectPath, sortOrder, useWithTransparency)

@@ -156,8 +156,8 @@ public class WireGeometryViewer : WireGeometryViewer<Vector2>
     private readonly static VertexDeclaration _vertexDeclaration = new(
         Modelling.Sharpdx.Helper.PositionsElement2D,
         Modelling.Sharpdx.Helper.PositionsElement2D,
-        new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.None, Modelling.Sharpdx.Helper.GetBytes),
-        new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.None, Modelling.Sharpdx.Helper.GetBytes));
+        new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.Points, Modelling.Sharpdx.Helper.GetBytes),
+        new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.Points, Modelling.Sharpdx.Helper.GetBytes));
 
     #endregion
 }

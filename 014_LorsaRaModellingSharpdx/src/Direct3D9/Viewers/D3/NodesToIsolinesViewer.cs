@@ -23,7 +23,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3
         {
             // Only the value getter is checked; a null material or an empty iso value list is
             // accepted.
-            ValidateNonNullArgument(valueGetter, nameof(valueGetter));
+            valueGetter.ValidateNonNullArgument(nameof(valueGetter));
 
             ObservedPropertyName = observedPropertyName;
             ValueGetter = valueGetter;

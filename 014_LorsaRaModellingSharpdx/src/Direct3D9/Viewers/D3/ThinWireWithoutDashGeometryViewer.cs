@@ -20,9 +20,9 @@ public class ThinWireWithoutDashGeometryViewer : WireGeometryViewer<Vector3>
 {
     private static readonly VertexDeclaration _vertexDeclaration = new(
         Sharpdx.Helper.PositionsElement,
-        new VertexElement<float, float>("", ElementUsage.BlendWeight, ChannelBind.MinimumValues, Sharpdx.Helper.GetBytes),
-        new VertexElement<Vector3, SDX.Mathematics.Interop.RawVector3>("PolygonNormals", ElementUsage.Normal, ChannelBind.Other, Sharpdx.Helper.GetBytesAsFloats),
-        new VertexElement<Vector3, SDX.Mathematics.Interop.RawVector3>("PolygonNormals", ElementUsage.Normal, ChannelBind.Other, Sharpdx.Helper.GetBytesAsFloats));
+        new VertexElement<float, float>("", ElementUsage.BlendWeight, ChannelBind.Points, Sharpdx.Helper.GetBytes),
+        new VertexElement<Vector3, SDX.Mathematics.Interop.RawVector3>("PolygonNormals", ElementUsage.Normal, ChannelBind.Polygon, Sharpdx.Helper.GetBytesAsFloats),
+        new VertexElement<Vector3, SDX.Mathematics.Interop.RawVector3>("PolygonNormals", ElementUsage.Normal, ChannelBind.Polygon, Sharpdx.Helper.GetBytesAsFloats));
 
     public ThinWireWithoutDashGeometryViewer(string effectPath, int sortOrder, bool useWithTransparency) : base(_vertexDeclaration, effectPath, sortOrder, useWithTransparency) { }
 
@@ -112,7 +112,7 @@ public class ThinWireWithoutDashGeometryViewer : WireGeometryViewer<Vector3>
         // The pooled buffer may be longer than requested; only usedVerticesLength bytes are
         // meaningful.
         vertices = System.Buffers.ArrayPool<byte>.Shared.Rent(usedVerticesLength);
-        geometryMesh.UpdateThinWireWithDashGeometryPoints3D(vertices);
+        Sharpdx.Helper.UpdateThinWireWithDashGeometryPoints3D(geometryMesh, vertices);
 
         // A line list is drawn without an index buffer, so the index outputs stay empty.
         indices = null!;

@@ -44,17 +44,17 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3
                 LorsaRa.Modelling.Sharpdx.Helper.PositionsElement,
                 LorsaRa.Modelling.Sharpdx.Helper.PositionsElement,
                 new VertexElement<float, float>(string.Empty, ElementUsage.Color,
-                    ChannelBind.Undefined, LorsaRa.Modelling.Sharpdx.Helper.GetBytes),
+                    ChannelBind.Points, LorsaRa.Modelling.Sharpdx.Helper.GetBytes),
                 new VertexElement<float, float>(string.Empty, ElementUsage.Color,
-                    ChannelBind.Undefined, LorsaRa.Modelling.Sharpdx.Helper.GetBytes),
+                    ChannelBind.Points, LorsaRa.Modelling.Sharpdx.Helper.GetBytes),
                 new VertexElement<float, float>(string.Empty, ElementUsage.Color,
-                    ChannelBind.Undefined, LorsaRa.Modelling.Sharpdx.Helper.GetBytes),
+                    ChannelBind.Points, LorsaRa.Modelling.Sharpdx.Helper.GetBytes),
                 new VertexElement<Vector3, SharpDX.Mathematics.Interop.RawVector3>("PolygonNormals",
                     ElementUsage.Normal, 
-                    ChannelBind.GenericIndex, LorsaRa.Modelling.Sharpdx.Helper.GetBytesAsFloats),
+                    ChannelBind.Polygon, LorsaRa.Modelling.Sharpdx.Helper.GetBytesAsFloats),
                 new VertexElement<Vector3, SharpDX.Mathematics.Interop.RawVector3>("PolygonNormals",
                     ElementUsage.Normal,
-                    ChannelBind.GenericIndex, LorsaRa.Modelling.Sharpdx.Helper.GetBytesAsFloats),
+                    ChannelBind.Polygon, LorsaRa.Modelling.Sharpdx.Helper.GetBytesAsFloats),
             });
 
         public override void SetData(Device device, Effect effect, SceneViewer<Vector3> sceneViewer, int pass)
