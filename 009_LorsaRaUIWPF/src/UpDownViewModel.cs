@@ -42,7 +42,7 @@ namespace LorsaRa.UI.WPF
 
             // Constructors start with Step at default, so buttons stay collapsed until a non-zero
             // step is set.
-            NavigationConfiguration.NavigationType = Common.MVVM.NavigationType.Reset;
+            NavigationConfiguration.NavigationType = Common.MVVM.NavigationType.Page;
         }
 
         protected UpDownViewModel(string formatedValue)
@@ -52,7 +52,7 @@ namespace LorsaRa.UI.WPF
 
             _formatedValue = formatedValue;
 
-            NavigationConfiguration.NavigationType = Common.MVVM.NavigationType.Reset;
+            NavigationConfiguration.NavigationType = Common.MVVM.NavigationType.Page;
         }
 
 
@@ -143,10 +143,10 @@ namespace LorsaRa.UI.WPF
             {
                 if (quality is Quality<double> && displayQuality is Quality<double>)
                 {
-                    step = Helper.Convert(
+                    step = LorsaRa.Common.Qualities.Helper.Convert(
                         step,
-                        Helper.Difference(quality as Quality<double>),
-                        Helper.Difference(displayQuality as Quality<double>));
+                        LorsaRa.Common.Qualities.Helper.Difference(quality as Quality<double>),
+                        LorsaRa.Common.Qualities.Helper.Difference(displayQuality as Quality<double>));
                 }
             }
 
@@ -160,8 +160,8 @@ namespace LorsaRa.UI.WPF
 		protected override void InitCommands()
         {
             Commands.Add<KeyEventArgs>(OnTextBoxKeyDown, null, "TextBoxKeyDown", "TextBoxKeyDown");
-            Commands.Add(OnUp, null, "Up");
-            Commands.Add(OnDown, null, "Down");
+            Commands.Add(OnUp, null, "Up", "Up");
+            Commands.Add(OnDown, null, "Down", "Down");
         }
 
         /// <summary>

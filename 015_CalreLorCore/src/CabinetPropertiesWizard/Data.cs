@@ -57,7 +57,7 @@ namespace CalreLor.Core.CabinetPropertiesWizard
         }
 
 
-        public Data( Project.Project project, SwitchgearItem switchgearItem, Product cabinet, bool addingNewCabinet )
+        public Data( Project.Project project, SwitchgearItem switchgearItem, Product cabinet, bool addingNewCabinet = true )
         {
             ValidationHelper.ValidateNonNullArgument( cabinet, "cabinet" );
             ValidationHelper.ValidateNonNullArgument( switchgearItem, "switchgearItem" );
@@ -328,7 +328,7 @@ namespace CalreLor.Core.CabinetPropertiesWizard
         #endregion
 
 
-        private void OnCalculationDataPropertyChanged( object sender, PropertyChangedEventArgs e )
+        private void OnCalculationDataPropertyChanged( object sender, System.ComponentModel.PropertyChangedEventArgs e )
         {
             var propertyName = e.SinglePropertyName();
             if ( propertyName == nameof( CalculationData.MinAmbientTemperature ) )
