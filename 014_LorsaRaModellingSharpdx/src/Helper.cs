@@ -1130,7 +1130,7 @@ namespace LorsaRa.Modelling.Sharpdx
 
 			if (curveMaterial == null)
 			{
-				curveMaterial = Modelling.Scene.Helper.DefaultCurveMaterial<V>(view.SceneViewer.SceneViewMode);
+				curveMaterial = Scene.Helper.DefaultCurveMaterial<V>(view.SceneViewer.SceneViewMode);
 			}
 
 			if (curveMaterial == null)

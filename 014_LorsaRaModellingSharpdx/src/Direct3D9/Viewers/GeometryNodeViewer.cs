@@ -11,7 +11,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers;
 /// Creates the Direct3D 9 view for geometry nodes; a node that is not an IGeometryNode is passed as
 /// null.
 /// </summary>
-public class GeometryNodeViewer<V> : Modelling.Scene.Viewers.GeometryNodeViewer<V> where V : struct, IVector<V,Double> {
+public class GeometryNodeViewer<V> : Scene.Viewers.GeometryNodeViewer<V> where V : struct, IVector<V,Double> {
 	public override ISceneNodeView<V> CreateView(ISceneNode<V> node, ISceneViewer<V> sceneViewer) {
 		return new GeometryNodeView<V>(node as IGeometryNode<V>, this, sceneViewer);
 	}

@@ -9,7 +9,7 @@ using LorsaRa.Modelling.Scene.Viewers;
 
 namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Views
 {
-    public class GeometryNodeView<V> : Modelling.Scene.Views.GeometryNodeView<Mesh<V>, V>
+    public class GeometryNodeView<V> : Scene.Views.GeometryNodeView<Mesh<V>, V>
         where V : struct, IVector<V, double>
     {
         public GeometryNodeView(IGeometryNode<V> geometryNode, ISceneNodeViewer<V> sceneNodeViewer, ISceneViewer<V> sceneViewer)

@@ -20,7 +20,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Views
     {
         private VerticesStorage _verticesStorage;
 
-        public Mesh(IMaterial<V> material, ISceneNodeView<V> sceneNodeView, GeometryViewer<V> viewer, Modelling.Scene.Viewers.VertexDeclaration vertexDeclaration)
+        public Mesh(IMaterial<V> material, ISceneNodeView<V> sceneNodeView, GeometryViewer<V> viewer, Scene.Viewers.VertexDeclaration vertexDeclaration)
             : base(material, sceneNodeView, viewer, vertexDeclaration)
         {
         }

@@ -10,7 +10,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Views
     /// Base for text labels that are drawn per node. Text and the resolved material are computed
     /// when first read and cached until they are invalidated.
     /// </summary>
-    public abstract class NodeTextPropertyView<V> : Modelling.Scene.Views.SceneNodeViewBase<V>
+    public abstract class NodeTextPropertyView<V> : Scene.Views.SceneNodeViewBase<V>
         where V : struct, IVector<V, double>
     {
         private string _text;
@@ -22,7 +22,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Views
             : base(sceneNode, sceneNodeViewer, sceneViewer)
         {
             Material = material;
-            _actualMaterial = Modelling.Scene.Materials.Helper.GetActualMaterial(this, material);
+            _actualMaterial = Scene.Materials.Helper.GetActualMaterial(this, material);
         }
 
         protected abstract string TextValue
@@ -81,7 +81,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Views
             {
                 if (_actualMaterial == null)
                 {
-                    _actualMaterial = Modelling.Scene.Materials.Helper.GetActualMaterial(this, Material);
+                    _actualMaterial = Scene.Materials.Helper.GetActualMaterial(this, Material);
                 }
                 return _actualMaterial;
             }

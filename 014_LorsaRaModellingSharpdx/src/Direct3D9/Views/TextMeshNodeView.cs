@@ -78,7 +78,7 @@ public class TextMeshNodeView<V>
             {
                 // Resolved lazily and cached; a Material change clears the cache so the next read
                 // resolves it again.
-                _actualMaterial = Modelling.Scene.Materials.Helper.GetActualMaterial<V>(this,
+                _actualMaterial = Scene.Materials.Helper.GetActualMaterial<V>(this,
                                                               GetMaterial(SceneNode, true));
             }
             return (_actualMaterial);
@@ -281,7 +281,7 @@ public class TextMeshNodeView<V>
     private void UpdateActualMaterial(bool update)
     {
         SetActualMaterial(
-                          Modelling.Scene.Materials.Helper.GetActualMaterial<V>(this,
+                          Scene.Materials.Helper.GetActualMaterial<V>(this,
                                                       GetMaterial(SceneNode, true)),
                           update);
     }

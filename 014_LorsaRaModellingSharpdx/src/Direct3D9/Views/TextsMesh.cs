@@ -137,7 +137,7 @@ public partial class TextsMesh<V>
         // UpdateTextItems.
         SetMaterial(new SurfaceMaterial<V>(SurfaceModes.Normal,
                                           new TextureBrush(null),
-                                          (Modelling.Scene.Materials.Helper.MeshParameters(sceneNodeView.SceneViewer.SceneViewMode.DefaultMaterial) 
+                                          (Scene.Materials.Helper.MeshParameters(sceneNodeView.SceneViewer.SceneViewMode.DefaultMaterial) 
                                           as ISurfaceMeshParameters<V>), null));
         // Must run after the material is set, as it rebuilds the texture from the items.
         UpdateTextItems(textItems);

@@ -52,7 +52,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
         }
 
         protected override void GetGeometryData(IGeometry geometry, IMaterial<Vector2> material, IMeshParameters<Vector2> meshParameters, 
-        Modelling.Scene.Viewers.ISceneViewer<Vector2> sceneViewer,
+        Scene.Viewers.ISceneViewer<Vector2> sceneViewer,
             out byte[] vertices, out int usedVerticesLength, out byte[] indices, out int usedIndicesLength, out int singleIndexSize, out PrimitiveType primitiveType)
         {
             var triangles = ToTriangles(geometry, meshParameters);

@@ -42,7 +42,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
         public override void UpdateParametersBlock(Views.Mesh<Vector2> mesh, Effect effect)
         {
             // Materials whose brush is not an ImageSourceBrush leave the effect unchanged.
-            if (!(Modelling.Scene.Materials.Helper.Brush(mesh.Material) is ImageSourceBrush imageSourceBrush))
+            if (!(Scene.Materials.Helper.Brush(mesh.Material) is ImageSourceBrush imageSourceBrush))
                 return;
             // The texture cache lives in the device container, so textures are shared per device
             // and never used on another one.
@@ -123,7 +123,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
         ]);
 
         protected override void GetGeometryData(IGeometry geometry, IMaterial<Vector2> material, IMeshParameters<Vector2> meshParameters, 
-        Modelling.Scene.Viewers.ISceneViewer<Vector2> sceneViewer,
+        Scene.Viewers.ISceneViewer<Vector2> sceneViewer,
             out byte[] vertices, out int usedVerticesLength, out byte[] indices, out int usedIndicesLength, out int singleIndexSize, out PrimitiveType primitiveType)
         {
             var triangles = ToTriangles(geometry, meshParameters);

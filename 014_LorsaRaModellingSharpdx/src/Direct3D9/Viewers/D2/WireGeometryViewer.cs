@@ -119,7 +119,7 @@ public class WireGeometryViewer : WireGeometryViewer<Vector2>
 
         // Only curve materials with a solid colour brush are drawn with parameters; anything else
         // leaves the effect unchanged.
-        if (style == null || Modelling.Scene.Materials.Helper.Brush(style) is not ColorBrush brush)
+        if (style == null || Scene.Materials.Helper.Brush(style) is not ColorBrush brush)
             return;
 
         var color = brush.Color;

@@ -89,7 +89,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3
         protected override void GetGeometryData(IGeometry geometry,
             IMaterial<Vector3> material,
             IMeshParameters<Vector3> meshParameters,
-            Modelling.Scene.Viewers.ISceneViewer<Vector3> sceneViewer, out byte[] vertices,
+            Scene.Viewers.ISceneViewer<Vector3> sceneViewer, out byte[] vertices,
             out int usedVerticesLength, out byte[] indices,
             out int usedIndicesLength, out int singleIndexSize,
             out PrimitiveType primitiveType)
@@ -140,7 +140,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3
             // Returns without setting anything unless the material is a CurveMaterial whose brush
             // is a ColorBrush.
             if (!((mesh.Material is CurveMaterial<Vector3> curveMaterial
-                    ? Modelling.Scene.Materials.Helper.Brush(curveMaterial) : null) is LorsaRa.Modelling.Materials.ColorBrush colorBrush))
+                    ? Scene.Materials.Helper.Brush(curveMaterial) : null) is LorsaRa.Modelling.Materials.ColorBrush colorBrush))
                     return;
             var rawColor = colorBrush.Color.ToSharpDXColor();
             // The brush opacity replaces the colour's alpha.
