@@ -192,6 +192,10 @@ namespace LorsaRa.Modelling.Scene
             OnPropertyChanged("AvailableProperties");
         }
 
+        protected virtual void OnBeginState() { }
+
+        protected virtual void OnEndState() { }
+
         protected void OnModellingFinished()
         {
             ModellingFinished?.Invoke(this, EventArgs.Empty);
@@ -232,7 +236,7 @@ namespace LorsaRa.Modelling.Scene
 
         protected abstract void PointMoved();
 
-        protected virtual void OnEditorDataPropertyChanged(object sender, PropertyChangedEventArgs e)
+        protected virtual void OnEditorDataPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
         }
 
@@ -248,7 +252,7 @@ namespace LorsaRa.Modelling.Scene
             PointConfirmed(EditorData.Point);
         }
 
-        private void OnSceneViewerPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnSceneViewerPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(Observable.CursorPositionInWorld))
             {
@@ -256,12 +260,12 @@ namespace LorsaRa.Modelling.Scene
             }
         }
 
-        private void OnStateMachinePropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void OnStateMachinePropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            PropertyChangedEventArgs<string> args = (e as PropertyChangedEventArgs<string>);
+            LorsaRa.Common.Events.PropertyChangedEventArgs args = e as LorsaRa.Common.Events.PropertyChangedEventArgs;
             if (e.PropertyName == nameof(SequentialStateMachine<string>.State) && (args != null))
             {
-                OnStateChanged(args.OldValue, args.NewValue);
+                OnStateChanged(args.OldValue as string, args.NewValue as string);
             }
         }
 

@@ -105,7 +105,7 @@ namespace LorsaRa.Modelling.Scene.D3
 			{
 				EnsureArcAnglesCW(ref num, ref num2);
 			}
-			ArcNode.Geometry.ArcInterval = new DoubleInterval(num, isMinInclusive: true, num2, isMaxInclusive: true, true);
+			ArcNode.Geometry.ArcInterval = new DoubleInterval(num, true, num2, true, true);
 			UpdateAngleValueNode(angle);
 		}
 
@@ -327,7 +327,7 @@ namespace LorsaRa.Modelling.Scene.D3
 			{
 				Ellipse geometry = new Ellipse
 				{
-					ArcMode = ArcModes.Angle
+					ArcMode = ArcModes.ClosedByCenter
 				};
 				ArcNode = geometry.Node3D(ArcMaterial);
 				Observable.SceneManager.Root.Children.Add(ArcNode);
