@@ -6,7 +6,6 @@ using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Materials;
-using LorsaRa.Modelling.Scene.AttributeValues;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Modelling.Scene.Viewers;
@@ -157,8 +156,8 @@ public class WireGeometryViewer : WireGeometryViewer<Vector2>
     private readonly static VertexDeclaration _vertexDeclaration = new(
         Modelling.Sharpdx.Helper.PositionsElement2D,
         Modelling.Sharpdx.Helper.PositionsElement2D,
-        new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.None, Modelling.Sharpdx.Helper.GetBytes),
-        new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.None, Modelling.Sharpdx.Helper.GetBytes));
+        new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.Points, Modelling.Sharpdx.Helper.GetBytes),
+        new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.Points, Modelling.Sharpdx.Helper.GetBytes));
 
     #endregion
 }
