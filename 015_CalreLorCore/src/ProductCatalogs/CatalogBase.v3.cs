@@ -93,7 +93,7 @@ namespace CalreLor.Core.ProductCatalogs
             }
             private set 
             {
-                SetValue("SelectedItems", _selectedItems != value, value, ref _selectedItems, isFromInside: true); 
+                SetValue("SelectedItems", _selectedItems != value, value, ref _selectedItems); 
             }
         }
 
@@ -108,6 +108,12 @@ namespace CalreLor.Core.ProductCatalogs
             return true;
         }
         #endregion IWeakEventListener
+        private void EnsureAutoLoadProducts()
+        {
+            if (AutoLoadItems && DataSource != null && DataSource.IsAvailable)
+                LoadItems();
+        }
+
         public virtual void InitDataSource()
         {
             DataSource = CalreLor.Core.DataSource.Instance;
