@@ -22,7 +22,7 @@ namespace CalreLor.Core
     /// <summary>
     /// Constructor
     /// </summary>
-    public ImportedProductsDataSource(WriteFormat writeFormat) : base(writeFormat, Path.Combine(DeploymentManager.Instance.DataDirectory, "UserDatabase.db"))
+    public ImportedProductsDataSource(WriteFormat writeFormat = WriteFormat.None) : base(writeFormat, Path.Combine(DeploymentManager.Instance.DataDirectory, "UserDatabase.db"))
     {
       // Readers are always set up. Writers are set up only when a write format is requested, so a
       // WriteFormat.None source stays read-only.

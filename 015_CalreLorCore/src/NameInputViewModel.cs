@@ -25,7 +25,7 @@ namespace CalreLor.Core
         /// </summary>
         /// <param name="title">The title of this window.</param>
         /// <param name="usedToEditExistingItem">Name of the group is editing existing group</param>
-        public NameInputViewModel(String title, Boolean usedToEditExistingItem)
+        public NameInputViewModel(String title, Boolean usedToEditExistingItem = false)
         {
             this.WindowTitle = title;
             _usedToEditExistingItem = usedToEditExistingItem;
@@ -65,12 +65,12 @@ namespace CalreLor.Core
             if (_usedToEditExistingItem)
 
                 Commands.Add(this.OnFinish, this.OnCanFinish,
-                            CommandId.GoNextOrFinish,
-                            resourceValue: ResourceValue<String>.GetValue("SaveAndClose"));
+                            "GoNextOrFinish",
+                            ResourceValue<String>.GetValue("SaveAndClose"));
             else
                 Commands.Add(this.OnFinish, this.OnCanFinish,
-                            CommandId.GoNextOrFinish,
-                            resourceValue: ResourceValue<String>.GetValue("Add"));
+                            "GoNextOrFinish",
+                            ResourceValue<String>.GetValue("Add"));
         }
 
         void OnCancel()
@@ -109,7 +109,7 @@ namespace CalreLor.Core
                 // accepted; a null array disables the check entirely.
                 if(UsedGroupNames!= null && Array.IndexOf( UsedGroupNames,GroupName) >= 0)
                 {
-                    this.InvalidityDescription = ResourceValue<String>.GetValue(Strings.Property_NameAlreadyUsed_Validity);
+                    this.InvalidityDescription = ResourceValue<String>.GetValue("GroupNameAlreadyUsed");
                 }
                 else
                 {

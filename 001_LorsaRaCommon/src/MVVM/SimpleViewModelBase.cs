@@ -177,6 +177,16 @@ namespace LorsaRa.Common.MVVM
             }
         }
 
+        /// <summary>
+        /// Sets the value as the base does; with refreshCommandStatus a change also fires CanExecuteChanged on every command.
+        /// </summary>
+        protected void SetValue<T>(string propertyName, bool valueChanged, T newValue, ref T oldValue, bool registerSubChangeNotifications = true, bool refreshCommandStatus = false)
+        {
+            base.SetValue(propertyName, valueChanged, newValue, ref oldValue, registerSubChangeNotifications);
+            if (valueChanged && refreshCommandStatus && _commands != null)
+                Commands.FireCanExecuteChanged();
+        }
+
         protected virtual void OnModelChanged(M newValue, M oldValue)
         {
 

@@ -207,7 +207,7 @@ namespace CalreLor.Core.ProductCatalogs
         {
             // NonNull drops a missing AdditionalCondition or text condition, so the favorite check
             // alone can make up the group.
-            Condition = new[] { new IsFavoritedCondition(), AdditionalCondition, CreateTextCondition() }.NonNull().ToArray().AsGroup();
+            Condition = new ConditionGroup<Product>(new[] { new IsFavoritedCondition(), AdditionalCondition, CreateTextCondition() }.NonNull().ToArray());
             if (canLoadItems)
             {
                 LoadItems();
@@ -375,7 +375,7 @@ namespace CalreLor.Core.ProductCatalogs
                 Condition = conditions[0];
                 return;
             }
-            Condition = conditions.AsGroup();
+            Condition = new ConditionGroup<Product>(conditions);
         }
 
         /// <summary>

@@ -242,10 +242,10 @@ namespace CalreLor.Core.ProductCatalogs
             _favoritedProductCatalog.Cancel();
             _userProductCatalog.Cancel();
 
-            (_productCatalog.DataSource as IDataSourceClosable)?.Close();
-            (_importedProductCatalog.DataSource as IDataSourceClosable)?.Close();
-            (_favoritedProductCatalog.DataSource as IDataSourceClosable)?.Close();
-            (_userProductCatalog.DataSource as IDataSourceClosable)?.Close();
+            (_productCatalog.DataSource as LorsaRa.Data.IDataSourceClosable)?.Close();
+            (_importedProductCatalog.DataSource as LorsaRa.Data.IDataSourceClosable)?.Close();
+            (_favoritedProductCatalog.DataSource as LorsaRa.Data.IDataSourceClosable)?.Close();
+            (_userProductCatalog.DataSource as LorsaRa.Data.IDataSourceClosable)?.Close();
 
             _productCatalog.DataSource = null;
             _importedProductCatalog.DataSource = null;

@@ -75,7 +75,7 @@ namespace CalreLor.Core.Project
 
             set
             {
-                SetValue(nameof(Quantity), _quantity != value, value, ref _quantity, notify: true);
+                SetValue(nameof(Quantity), _quantity != value, value, ref _quantity);
             }
         }
 
@@ -88,7 +88,7 @@ namespace CalreLor.Core.Project
 
             set
             {
-                SetValue(nameof(RemainingQuantity), _remainingQuantity != value, value, ref _remainingQuantity, notify: true);
+                SetValue(nameof(RemainingQuantity), _remainingQuantity != value, value, ref _remainingQuantity);
             }
         }
 
@@ -101,7 +101,7 @@ namespace CalreLor.Core.Project
 
             set
             {
-                SetValue(nameof(ProjectView), _projectView != value, value, ref _projectView, notify: true);
+                SetValue(nameof(ProjectView), _projectView != value, value, ref _projectView);
             }
         }
 
@@ -122,7 +122,7 @@ namespace CalreLor.Core.Project
 
             set
             {
-                SetValue(nameof(QuantityText), _quantityText != value, value, ref _quantityText, notify: true);
+                SetValue(nameof(QuantityText), _quantityText != value, value, ref _quantityText);
             }
         }
 

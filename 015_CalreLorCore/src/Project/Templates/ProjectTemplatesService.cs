@@ -34,7 +34,7 @@ public class ProjectTemplatesService : IProjectTemplatesService
 		string target = Path.Combine(Path.GetTempPath(), DateTime.Now.Ticks.ToString());
 		target = Path.ChangeExtension(target, srcExt);
 
-		bool success = await DownloadFile(uri, target, ResourceValue<string>.GetValue(nameof(AsyncStrings.DownloadingProjectTemplate)));
+		bool success = await DownloadFile(uri, target, ResourceValue<string>.GetValue("DownloadingProjectTemplate"));
 		if (!success)
 			return null;
 
@@ -50,7 +50,7 @@ public class ProjectTemplatesService : IProjectTemplatesService
 		if (IsRemoteFile(templatesDefinitionFile.HostNameType))
 		{
 			localSource = Path.GetTempFileName();
-			if (!await DownloadFile(templatesDefinitionFile, localSource, ResourceValue<string>.GetValue(nameof(AsyncStrings.DownloadingProjectTemplate))))
+			if (!await DownloadFile(templatesDefinitionFile, localSource, ResourceValue<string>.GetValue("DownloadingProjectTemplate")))
 			{
 				return null;
 			}
@@ -161,7 +161,7 @@ public class ProjectTemplatesService : IProjectTemplatesService
 
 		if (e.Error != null && !e.Cancelled)
 		{
-			NavigationService.Current.ShowErrorMessageBox(ResourceValue<string>.GetValue(nameof(AsyncStrings.DownloadingFailed)));
+			NavigationService.Current.ShowErrorMessageBox(ResourceValue<string>.GetValue("DownloadingFailed"));
 		}
 	}
 
