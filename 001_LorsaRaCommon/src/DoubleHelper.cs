@@ -34,11 +34,11 @@ namespace LorsaRa.Common
         }
 
         /// <summary>
-        /// True when the two values differ by no more than tolerance, both ends included.
+        /// True when the two values differ by no more than precision, both ends included.
         /// </summary>
-        public static bool Equal(this double value1, double value2, double tolerance)
+        public static bool Equal(this double value1, double value2, double precision = 1e-9)
         {
-            return (value1 - value2).Equal0(tolerance);
+            return (value1 - value2).Equal0(precision);
         }
 
         public static bool Equal0(this double value, double tolerance)

@@ -19,7 +19,7 @@ namespace LorsaRa.Common
       /// <param name="commandText">command text</param>
       /// <param name="group">command group</param>
       /// <param name="shortCut">command short cut</param>
-      public KeyboardShortCutItem(string commandName, string commandText, string group, string shortCut)
+      public KeyboardShortCutItem(string commandName, string commandText, string group, string shortCut = null)
       {
          // Only CommandName and ShortCut are fixed after construction; Group and CommandText can
          // be changed later.

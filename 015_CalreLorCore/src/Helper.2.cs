@@ -47,7 +47,7 @@ namespace CalreLor.Core
             item.SetValue(PositionProperty, position);
         }
 
-        public static void AddSceneNodeAppearances(Product product, ProjectView projectView, List<ISceneNode<Vector2>> appearanceNodes)
+        public static void AddSceneNodeAppearances(this Product product, ProjectView projectView, List<ISceneNode<Vector2>> appearanceNodes)
         {
             // With no appearances, the list passed in is left unchanged.
             if (product.Appearances.Count == 0)

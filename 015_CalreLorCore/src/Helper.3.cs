@@ -23,7 +23,7 @@ namespace CalreLor.Core
 {
   public static partial class Helper
   {
-    public static void ReloadAppearanceNodeContent(Product product, ISceneNode<Vector2> sceneNode, IColor color)
+    public static void ReloadAppearanceNodeContent(this Product product, ISceneNode<Vector2> sceneNode, IColor color)
     {
       ValidationHelper.ValidateNonNullArgument(product, "product");
       ValidationHelper.ValidateNonNullArgument(sceneNode, "sceneNode");
@@ -139,7 +139,7 @@ namespace CalreLor.Core
     }
 
 
-    public static string GetPositionText(Product product)
+    public static string GetPositionText(this Product product)
     {
       string text = product.Value<string>(PositionPrefixProperty);
       IMultiCulture<string> value = Position(product);
@@ -159,7 +159,7 @@ namespace CalreLor.Core
       return text;
     }
 
-    public static void UpdateProductPositionAppearance(Product product)
+    public static void UpdateProductPositionAppearance(this Product product)
     {
       string positionText = Helper.GetPositionText(product);
       UpdateProductAppearance(product, SymbolTag, positionText);

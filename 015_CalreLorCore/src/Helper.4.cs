@@ -249,7 +249,7 @@ namespace CalreLor.Core
         /// A negative power loss marks a product as a cabinet; CreateDefaultCabinet relies on this
         /// by setting -1.
         /// </summary>
-        public static bool IsCabinet(Product product)
+        public static bool IsCabinet(this Product product)
         {
             return product.Value<double>(PowerLossProperty) < 0;
         }
@@ -273,7 +273,7 @@ namespace CalreLor.Core
         /// A default cabinet is a cabinet with no catalogue number that is not in the custom
         /// product group. A cabinet with no groups counts as default.
         /// </summary>
-        public static bool IsDefaultCabinet(Product product)
+        public static bool IsDefaultCabinet(this Product product)
         {
             if (!IsCabinet(product))
             {
@@ -303,7 +303,7 @@ namespace CalreLor.Core
             return false;
         }
 
-        public static bool IsBusbar(Product product)
+        public static bool IsBusbar(this Product product)
         {
             // A null product or a missing product type gives false here rather than throwing. The
             // same holds for the other type-id checks below.
@@ -333,18 +333,18 @@ namespace CalreLor.Core
         /// <summary>
         /// Only busbars, wiring ducts and DIN rails may be cut to length.
         /// </summary>
-        public static bool AllowCuttingLength(Product product)
+        public static bool AllowCuttingLength(this Product product)
         {
             return IsBusbar(product) || IsWiringDucts(product) || IsDINRail(product);
         }
 
-        public static bool IsVentilation(Product product)
+        public static bool IsVentilation(this Product product)
         {
             var productType = product?.Value<ProductType>(Helper.ProductTypeProperty);
             return "31276" == (productType?.Id)/* ventilation */;
         }
 
-        public static bool IsFrontplate(Product product)
+        public static bool IsFrontplate(this Product product)
         {
             var productType = product?.Value<ProductType>(Helper.ProductTypeProperty);
             return "31774" == (productType?.Id)/* frontplate */;
@@ -355,7 +355,7 @@ namespace CalreLor.Core
             return sceneNode.Tag is Product p && IsFrontplate(p);
         }
 
-        public static bool IsMeterBox(Product product)
+        public static bool IsMeterBox(this Product product)
         {
             var productType = product?.Value<ProductType>(Helper.ProductTypeProperty);
             return "31775" == (productType?.Id)/* meter box */;
@@ -366,13 +366,13 @@ namespace CalreLor.Core
             return sceneNode.Tag is Product p && IsMeterBox(p);
         }
 
-        public static bool IsHeating(Product product)
+        public static bool IsHeating(this Product product)
         {
             var productType = product?.Value<ProductType>(Helper.ProductTypeProperty);
             return "31277" == (productType?.Id)/* heating */;
         }
 
-        public static bool IsRCCB(Product product)
+        public static bool IsRCCB(this Product product)
         {
             var productType = product?.Value<ProductType>(Helper.ProductTypeProperty);
             return "31935" == (productType?.Id)/* RCCB */;
@@ -384,25 +384,25 @@ namespace CalreLor.Core
             return "31937" == (productType?.Id)/* RCCB MCB set */;
         }
 
-        public static bool IsMCB(Product product)
+        public static bool IsMCB(this Product product)
         {
             var productType = product?.Value<ProductType>(Helper.ProductTypeProperty);
             return "31936" == (productType?.Id)/* MCB */;
         }
 
-        public static bool IsMainFuse(Product product)
+        public static bool IsMainFuse(this Product product)
         {
             var productType = product?.Value<ProductType>(Helper.ProductTypeProperty);
             return "32373" == (productType?.Id)/* MainFuse */;
         }
 
-        public static bool IsContactor(Product product)
+        public static bool IsContactor(this Product product)
         {
             var productType = product?.Value<ProductType>(Helper.ProductTypeProperty);
             return "32374" == (productType?.Id)/* Contactor */;
         }
 
-        public static bool IsUserGroup(Group group)
+        public static bool IsUserGroup(this Group group)
         {
             // User groups are recognised by the tag stored as an invariant description, as set by
             // CreateUserGroup; a culture-specific description never matches.

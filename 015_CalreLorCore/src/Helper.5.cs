@@ -114,7 +114,7 @@ namespace CalreLor.Core
             });
         }
 
-        public static bool IsVentilationUsableWithCabinet(Product ventilation, Product cabinet)
+        public static bool IsVentilationUsableWithCabinet(this Product ventilation, Product cabinet)
         {
             // The ventilation must be at least 0.1 shallower than the cabinet, in the units Depth
             // returns; with a cabinet depth of 400 a unit of depth 399.9 passes and 400 fails. A
@@ -199,7 +199,7 @@ namespace CalreLor.Core
             }
         }
 
-        public static bool HasSetComponents(Product product)
+        public static bool HasSetComponents(this Product product)
         {
             // Both null and an empty list count as having no set components.
             return !LorsaRa.Common.Collections.Helper.Value<List<Tuple<string, double>>>(product, ComponentsSetProperty).IsNullOrEmpty();

@@ -29,7 +29,7 @@ namespace CalreLor.Core
 		/// and stores them, sorted from top to bottom, in the ComponentPlaceHoldersProperty of the scene nodes.
 		/// </summary>
 		/// <param name="cabinet">The cabinet.</param>
-		public static void SetsComponentPlaceholders(Product cabinet)
+		public static void SetsComponentPlaceholders(this Product cabinet)
 		{
 			// A null cabinet is ignored and no property is written.
 			if (cabinet == null)

@@ -23,9 +23,9 @@ namespace LorsaRa.Common.Containments
 		/// With swapIfRequired false, bounds given in descending order are stored as given and
 		/// IsSwapped is still set.
 		/// </summary>
-		public Interval( T value1, Boolean including1, T value2, Boolean including2, Boolean swapIfRequired = false )
+		public Interval( T from, Boolean includedFrom, T to, Boolean includedTo, Boolean swapIfRequired = false )
 		{
-			this.SetWithoutNotify( value1, including1, value2, including2, swapIfRequired );
+			this.SetWithoutNotify( from, includedFrom, to, includedTo, swapIfRequired );
 		}
 
 		public Interval( IInterval<T> interval )

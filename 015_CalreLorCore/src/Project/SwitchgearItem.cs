@@ -506,22 +506,22 @@ namespace CalreLor.Core.Project
 			ValidationHelper.ValidateNonNullOrEmptyArgument(cabinets, "cabinets");
 			ValidationHelper.ValidateNonNullArgument(cables, "cables");
 			_cabinets = cabinets;
-			RegisterSubChanged(inWeakMode: true, _cabinets, "Cabinets");
+			RegisterSubChanged(true, _cabinets, "Cabinets");
 			_items = new ComponentItemCollection(this, cabinets[0].Content);
 			_cables = cables;
-			RegisterSubChanged(inWeakMode: true, _cables, "Cables");
+			RegisterSubChanged(true, _cables, "Cables");
 			_id = id;
 		}
 
 		private SwitchgearItem(Product cabinet, string id)
 		{
 			ValidationHelper.ValidateNonNullArgument(cabinet, "cabinet");
-			_cabinets = new NotifyChangeList<Product>(inWeakRelation: true);
+			_cabinets = new NotifyChangeList<Product>(true);
 			_cabinets.Add(cabinet);
-			RegisterSubChanged(inWeakMode: true, _cabinets, "Cabinets");
+			RegisterSubChanged(true, _cabinets, "Cabinets");
 			_items = new ComponentItemCollection(this, cabinet.Content);
 			_cables = new NotifyChangeList<Cable>();
-			RegisterSubChanged(inWeakMode: true, _cables, "Cables");
+			RegisterSubChanged(true, _cables, "Cables");
 			_id = id;
 		}
 
@@ -532,18 +532,18 @@ namespace CalreLor.Core.Project
 		public SwitchgearItem(Product cabinet)
 		{
 			ValidationHelper.ValidateNonNullArgument(cabinet, "cabinet");
-			_cabinets = new NotifyChangeList<Product>(inWeakRelation: true);
-			RegisterSubChanged(inWeakMode: true, _cabinets, "Cabinets");
+			_cabinets = new NotifyChangeList<Product>(true);
+			RegisterSubChanged(true, _cabinets, "Cabinets");
 			_cabinets.Add(cabinet);
 			_scheme = new SceneNode<Vector2>();
 			_threePoleScheme = new SceneNode<Vector2>();
 			_model = new SceneNode<Vector2>();
 			_items = new ComponentItemCollection(this, cabinet.Content);
-			RegisterSubChanged(inWeakMode: true, _scheme, "Scheme");
-			RegisterSubChanged(inWeakMode: true, _threePoleScheme, "ThreePoleScheme");
-			RegisterSubChanged(inWeakMode: true, _model, "Model");
+			RegisterSubChanged(true, _scheme, "Scheme");
+			RegisterSubChanged(true, _threePoleScheme, "ThreePoleScheme");
+			RegisterSubChanged(true, _model, "Model");
 			_cables = new NotifyChangeList<Cable>();
-			RegisterSubChanged(inWeakMode: true, _cables, "Cables");
+			RegisterSubChanged(true, _cables, "Cables");
 			CreateTemperatureCalculationData();
 			_id = DateTime.Now.Ticks.ToString();
 			SupressIdRegeneration = true;
@@ -662,7 +662,7 @@ namespace CalreLor.Core.Project
 				// 288.15 K and 308.15 K are 15 °C and 35 °C.
 				_calculationData = new CalculationData(this, 288.15, 308.15, CalculationData.PlacementType.FreeStanding);
 				_calculationData.Calculate();
-				RegisterSubChanged(inWeakMode: true, _calculationData, "CalculationData");
+				RegisterSubChanged(true, _calculationData, "CalculationData");
 			}
 		}
 
@@ -1159,9 +1159,9 @@ namespace CalreLor.Core.Project
 
 		public void OnActivated(IReader reader)
 		{
-			RegisterSubChanged(inWeakMode: true, _scheme, "Scheme");
-			RegisterSubChanged(inWeakMode: true, _threePoleScheme, "ThreePoleScheme");
-			RegisterSubChanged(inWeakMode: true, _model, "Model");
+			RegisterSubChanged(true, _scheme, "Scheme");
+			RegisterSubChanged(true, _threePoleScheme, "ThreePoleScheme");
+			RegisterSubChanged(true, _model, "Model");
 			// Files below version 50 stored localized norm names. Each one is mapped back to its
 			// key by checking that norm's name in every usable culture, and a missing check date
 			// is filled in with today.
