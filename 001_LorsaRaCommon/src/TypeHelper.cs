@@ -16,6 +16,16 @@ namespace LorsaRa.Common
 			return value == null;
 		}
 
+		public static bool IsNotNull<T>(this T value)
+		{
+			return value != null;
+		}
+
+		public static T As<T>(this object value) where T : class
+		{
+			return value as T;
+		}
+
 		public static bool IsDefault<T>(T value)
 		{
 			return EqualityComparer<T>.Default.Equals(value, default(T));

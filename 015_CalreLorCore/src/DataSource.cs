@@ -200,7 +200,7 @@ namespace CalreLor.Core
                             {
                                 if (Helper.IsUserGroup(group))
                                 {
-                                    dataSource.Store(Tuple.Create(product.Value(Helper.CatalogNumberProperty), group));
+                                    dataSource.Store(Tuple.Create(product.Value<string>(Helper.CatalogNumberProperty), group));
                                     // Only the first user group of each product is stored. A
                                     // product in several user groups is saved with just one of
                                     // them.
@@ -475,7 +475,7 @@ namespace CalreLor.Core
 
                 foreach (var product in _products)
                 {
-                    if (_favoritedProductCatalogNumbers.Contains(product.Value(Helper.CatalogNumberProperty)))
+                    if (_favoritedProductCatalogNumbers.Contains(product.Value<string>(Helper.CatalogNumberProperty)))
                         product.SetValueFast(Helper.IsFavoritedProperty, true);
                 }
             }
@@ -518,7 +518,7 @@ namespace CalreLor.Core
                     {
                         var product = _products[i];
 
-                        if (string.Equals(entry.Item1, product.Value(Helper.CatalogNumberProperty)))
+                        if (string.Equals(entry.Item1, product.Value<string>(Helper.CatalogNumberProperty)))
                         {
                             if (product.Groups != null && product.Groups.Any(g => Helper.IsUserGroup(g)))
                             {
@@ -568,10 +568,10 @@ namespace CalreLor.Core
             {
                 Product product = sender as Product;
 
-                if (product.Value(Helper.IsFavoritedProperty))
-                    _favoritedProductCatalogNumbers.AddNotContained(product.Value(Helper.CatalogNumberProperty));
+                if (product.Value<bool>(Helper.IsFavoritedProperty))
+                    _favoritedProductCatalogNumbers.AddNotContained(product.Value<string>(Helper.CatalogNumberProperty));
                 else
-                    _favoritedProductCatalogNumbers.Remove(product.Value(Helper.CatalogNumberProperty));
+                    _favoritedProductCatalogNumbers.Remove(product.Value<string>(Helper.CatalogNumberProperty));
 
                 _favoritedProductsChanged = true;
             }
@@ -1041,7 +1041,7 @@ namespace CalreLor.Core
                 //benötigte Zubehöre
                 reader.Read();
                 reader.Read();
-                var list = product.Value(Helper.MandatoryAccessoriesProperty);
+                var list = product.Value<List<Tuple<string, double>>>(Helper.MandatoryAccessoriesProperty);
                 if (list == null)
                 {
                     list = new List<Tuple<string, double>>(1);

@@ -26,6 +26,13 @@ namespace LorsaRa.Common.XML
         Attribute = ReferenceType,
         Data = ReferenceType,
         Name = ReferenceType,
-        Interface = ReferenceType
+        Interface = ReferenceType,
+        Reference = ReferenceType,
+        ResolvableObject = ReferenceType,
+        Child = Unknown,
+        Element = Unknown,
+        ElementSerialization = Unknown,
+        Property = Unknown,
+        String = Unknown
     }
 }

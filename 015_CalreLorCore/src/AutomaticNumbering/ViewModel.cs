@@ -268,7 +268,7 @@ namespace CalreLor.Core.AutomaticNumbering
                     // place.
                     if(data.Any(i => i.Item1 == (Item)product))
                         continue;
-                    String group = product.Value(Helper.PositionPrefixProperty);
+                    String group = product.Value<string>(Helper.PositionPrefixProperty);
                     if (group == null)
                         group = String.Empty;
 
@@ -363,7 +363,7 @@ namespace CalreLor.Core.AutomaticNumbering
                 if (product.IsNull())
                     continue;
 
-                String prefix = product.Value(Helper.PositionPrefixProperty);
+                String prefix = product.Value<string>(Helper.PositionPrefixProperty);
                 if (prefix == null)
                     prefix = String.Empty;
 

@@ -234,7 +234,7 @@ namespace CalreLor.Core.CustomProductWizard
          // and 0 becomes -1. A value that is already negative is left as is.
          if(ProductType == ProductType.Cabinet)
          {
-            double powerLoss = Product.Value(Helper.PowerLossProperty);
+            double powerLoss = Product.Value<double>(Helper.PowerLossProperty);
             if(powerLoss >= 0)
             {
                if(powerLoss > 0)
@@ -334,7 +334,7 @@ namespace CalreLor.Core.CustomProductWizard
          List<ISceneNode<Vector2>> sceneNodes = new List<ISceneNode<Vector2>>();
          sceneNodes.Add(LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(width, height, OriginLocation.Default), Core.Helper.CreateSurfaceMaterial()));
 
-         string posPrefix = product.Value(Helper.PositionPrefixProperty);
+         string posPrefix = product.Value<string>(Helper.PositionPrefixProperty);
          if(!string.IsNullOrEmpty(posPrefix))
          {
             var posPrefixMaterial = Core.Helper.CreateTextMaterial(11, "Arial", RelativePositions.RightTop);

@@ -308,7 +308,7 @@ namespace CalreLor.Core.ProductCatalogs
                 // With no text filter, only empty products are hidden. NonNull drops
                 // AdditionalCondition when it is null.
                 SetCondition(
-                    new[] { new PredicateCondition<Product>(p => !p.Value(Helper.IsEmptyProductProperty)), AdditionalCondition }
+                    new[] { new PredicateCondition<Product>(p => !p.Value<bool>(Helper.IsEmptyProductProperty)), AdditionalCondition }
                         .NonNull().ToArray());
                 if (canLoadItems)
                 {
@@ -409,7 +409,7 @@ namespace CalreLor.Core.ProductCatalogs
 
                 var conditions = new[]
                 {
-                    new PredicateCondition<Product>(p => !p.Value(Helper.IsEmptyProductProperty)), AdditionalCondition,
+                    new PredicateCondition<Product>(p => !p.Value<bool>(Helper.IsEmptyProductProperty)), AdditionalCondition,
                     new ArticleNumberCondition(articleNumbers)
                 };
                 SetCondition(conditions.NonNull().ToArray());
@@ -446,7 +446,7 @@ namespace CalreLor.Core.ProductCatalogs
             var textCondition = CreateTextCondition();
             var conditions = new ICondition<Product>[]
             {
-                new PredicateCondition<Product>(p => !p.Value(Helper.IsEmptyProductProperty)), AdditionalCondition,
+                new PredicateCondition<Product>(p => !p.Value<bool>(Helper.IsEmptyProductProperty)), AdditionalCondition,
                 textCondition
             };
             SetCondition(conditions.NonNull().ToArray());

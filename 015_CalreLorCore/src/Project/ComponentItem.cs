@@ -58,7 +58,7 @@ namespace CalreLor.Core.Project
         /// accessories, ventilation parts and heating parts are tracked per product instance rather
         /// than pooled by catalog number.
         /// </summary>
-        public bool IsAlwaysSignle => this.Item.Value(Helper.MandatoryAccessoryOwnerProperty) != null | (this.Item.IsVentilation() || this.Item.IsHeating());
+        public bool IsAlwaysSignle => this.Item.Value<List<Tuple<string, double>>>(Helper.MandatoryAccessoryOwnerProperty) != null | (this.Item.IsVentilation() || this.Item.IsHeating());
 
         public int GetUnusedQuantity(ProjectView projectView, List<Product>? components = null)
         {
@@ -71,7 +71,7 @@ namespace CalreLor.Core.Project
             {
                 // Callers that query several rows can pass a precomputed product list to avoid
                 // walking the cabinet again.
-                components ??= GetAllProducts(cabinet, this.CatalogNumberPath, this.Item.Value(Helper.IsComponentProperty), this.Group);
+                components ??= GetAllProducts(cabinet, this.CatalogNumberPath, this.Item.Value<bool>(Helper.IsComponentProperty), this.Group);
 
                 int unusedQuantity = 0;
                 List<ISceneNode<Vector2>> componentAppearances = new List<ISceneNode<Vector2>>();
@@ -255,7 +255,7 @@ namespace CalreLor.Core.Project
                     // ungrouped row.
                     if (groupValue == null)
                     {
-                        if (GetGroupDescriptionValue(comp.Value(Helper.MandatoryAccessoryOwnerProperty) ?? comp) != null)
+                        if (GetGroupDescriptionValue(comp.Value<List<Tuple<string, double>>>(Helper.MandatoryAccessoryOwnerProperty) ?? comp) != null)
                         {
                             continue;
                         }
@@ -332,7 +332,7 @@ namespace CalreLor.Core.Project
             // Starts at the product itself, so a non-component product returns itself.
             for (Product? container = product; container != null; container = container.Container)
             {
-                if (!container.Value(Helper.IsComponentProperty))
+                if (!container.Value<bool>(Helper.IsComponentProperty))
                 {
                     return container;
                 }
@@ -342,7 +342,7 @@ namespace CalreLor.Core.Project
         }
         private static GroupDescription? CreateGroupDescription(Product component, Product cabinet)
         {
-            Product? accessoryOwner = component.Value(Helper.MandatoryAccessoryOwnerProperty);
+            Product? accessoryOwner = component.Value<List<Tuple<string, double>>>(Helper.MandatoryAccessoryOwnerProperty);
 
             if (accessoryOwner != null)
             {
@@ -353,7 +353,7 @@ namespace CalreLor.Core.Project
             // The index is the position among top-level cabinet contents of the same product type.
             // Example: two fans before this one gives index 2. If the product is not found there,
             // the index equals that count.
-            IEnumerable<IItemQuantity<Product, double>> productsInCabinetWithType = cabinet.Content.Where(pi => pi.Item.Value(Helper.ProductTypeProperty) == productType);
+            IEnumerable<IItemQuantity<Product, double>> productsInCabinetWithType = cabinet.Content.Where(pi => pi.Item.Value<ProductType>(Helper.ProductTypeProperty) == productType);
             int index = 0;
 
             foreach (IItemQuantity<Product, double> prodInCabinetWithType in productsInCabinetWithType)
@@ -376,7 +376,7 @@ namespace CalreLor.Core.Project
             // and stay ungrouped.
             if (component.IsVentilation() || component.IsHeating())
             {
-                value = component.Value(Helper.ProductTypeProperty);
+                value = component.Value<ProductType>(Helper.ProductTypeProperty);
             }
 
             return value;

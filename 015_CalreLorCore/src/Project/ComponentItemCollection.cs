@@ -110,11 +110,11 @@ namespace CalreLor.Core.Project
         /// </summary>
         public ComponentItem? FirstOrDefault(Product product)
         {
-            string catalogNumber = product.Value(Helper.CatalogNumberProperty);
+            string catalogNumber = product.Value<string>(Helper.CatalogNumberProperty);
 
             for (int i = 0; i < this.Count; i++)
             {
-                if (this[i].Item.Value(Helper.CatalogNumberProperty) == catalogNumber)
+                if (this[i].Item.Value<string>(Helper.CatalogNumberProperty) == catalogNumber)
                 {
                     return this[i];
                 }

@@ -53,7 +53,7 @@ namespace CalreLor.Core.Project
             ShowQuantityText = showQuantityText;
 
             List<Product> components = ComponentItem.GetAllProducts(componentItem.SwitchgearItem.Cabinet, componentItem.CatalogNumberPath,
-                                                                     componentItem.Item.Value(CalreLor.Core.Helper.IsComponentProperty), componentItem.Group);
+                                                                     componentItem.Item.Value<bool>(CalreLor.Core.Helper.IsComponentProperty), componentItem.Group);
 
             // The text is built once with notify false, then appearances are built, then listeners
             // are attached for the products found here.
@@ -164,7 +164,7 @@ namespace CalreLor.Core.Project
                 if(Model != null)
                 {
                     List<LorsaRa.Products.Product> components = ComponentItem.GetAllProducts(Model.SwitchgearItem.Cabinet, Model.CatalogNumberPath,
-                                                                                              Model.Item.Value(CalreLor.Core.Helper.IsComponentProperty), Model.Group);
+                                                                                              Model.Item.Value<bool>(CalreLor.Core.Helper.IsComponentProperty), Model.Group);
 
                     // Appearances are rebuilt before the count, so both use the same product list
                     // fetched just above.
@@ -211,7 +211,7 @@ namespace CalreLor.Core.Project
             if (oldValue != null)
             {
                 List<Product> components = ComponentItem.GetAllProducts(oldValue.SwitchgearItem.Cabinet, oldValue.CatalogNumberPath,
-                                                                        oldValue.Item.Value(CalreLor.Core.Helper.IsComponentProperty), oldValue.Group);
+                                                                        oldValue.Item.Value<bool>(CalreLor.Core.Helper.IsComponentProperty), oldValue.Group);
 
                 RegisterUsedAppearancesEvents(oldValue, components, register: false);
                 RegisterProductAppearanceChanges(components, register: false);
@@ -220,7 +220,7 @@ namespace CalreLor.Core.Project
             if (newValue != null)
             {
                 List<Product> components = ComponentItem.GetAllProducts(newValue.SwitchgearItem.Cabinet, newValue.CatalogNumberPath,
-                                                                        newValue.Item.Value(CalreLor.Core.Helper.IsComponentProperty), newValue.Group);
+                                                                        newValue.Item.Value<bool>(CalreLor.Core.Helper.IsComponentProperty), newValue.Group);
 
                 RegisterProductAppearanceChanges(components, register: true);
                 RegenerateAppearances(components);
@@ -250,7 +250,7 @@ namespace CalreLor.Core.Project
                 if(propertyName == nameof(Quantity))
                 {
                     List<Product> components = ComponentItem.GetAllProducts(Model.SwitchgearItem.Cabinet, Model.CatalogNumberPath,
-                                                                            Model.Item.Value(CalreLor.Core.Helper.IsComponentProperty), Model.Group);
+                                                                            Model.Item.Value<bool>(CalreLor.Core.Helper.IsComponentProperty), Model.Group);
 
                     RegenerateAppearances(components);
                     UpdateRemainingQuantity(components);
@@ -258,7 +258,7 @@ namespace CalreLor.Core.Project
                 else if(propertyName == nameof(ProjectView))
                 {
                     List<Product> components = ComponentItem.GetAllProducts(Model.SwitchgearItem.Cabinet, Model.CatalogNumberPath,
-                                                                            Model.Item.Value(CalreLor.Core.Helper.IsComponentProperty), Model.Group);
+                                                                            Model.Item.Value<bool>(CalreLor.Core.Helper.IsComponentProperty), Model.Group);
 
                     RegenerateAppearances(components);
                     UpdateRemainingQuantity(components);
@@ -534,7 +534,7 @@ namespace CalreLor.Core.Project
                     {
                         var projectView = (ProjectView)values[1];
 
-                        if(projectView == ProjectView.VW)
+                        if(projectView == ProjectView.Model)
                         {
                             return null;
                         }

@@ -17,8 +17,8 @@ namespace CalreLor.Core.Project
 
 		public int Compare(Product x, Product y)
 		{
-			string xPosition = x.Value(Helper.PositionProperty)?.Value ?? string.Empty;
-			string yPosition = y.Value(Helper.PositionProperty)?.Value ?? string.Empty;
+			string xPosition = x.Value<IMultiCulture<string>>(Helper.PositionProperty)?.Value ?? string.Empty;
+			string yPosition = y.Value<IMultiCulture<string>>(Helper.PositionProperty)?.Value ?? string.Empty;
 
 			bool xLargerThanY;
 			double xVal;
@@ -40,7 +40,7 @@ namespace CalreLor.Core.Project
 			if (comparisonResult == 0)
 			{
 				// Compare as strings
-				comparisonResult = string.Compare(x.Value(Helper.PositionPrefixProperty), y.Value(Helper.PositionPrefixProperty));
+				comparisonResult = string.Compare(x.Value<string>(Helper.PositionPrefixProperty), y.Value<string>(Helper.PositionPrefixProperty));
 
 				if (comparisonResult == 0)
 				{

@@ -391,7 +391,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
             var product = batch[i];
             if (Helper.IsMainFuse(product))
             {
-                var polesCount = PhaseConnection.GetPolesCount(product.Value(CalreLor.Core.Helper.PoleCountProperty));
+                var polesCount = PhaseConnection.GetPolesCount(product.Value<string>(CalreLor.Core.Helper.PoleCountProperty));
                 polesCount = PhaseConnection.LimitPolesCountAccToMultiLineSymbol(product, polesCount);
                 if (polesCount == 1)
                 {
@@ -667,7 +667,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
                                             // The load output text is the product memo. An empty
                                             // or missing memo becomes a single space, so the text
                                             // is never empty.
-                                            var memo = draftingViewModel.Model.Value(LorsaRa.Products.Helper.MemoProperty)?.Current;
+                                            var memo = draftingViewModel.Model.Value<IMultiCulture<string>>(LorsaRa.Products.Helper.MemoProperty)?.Current;
                                             if (string.IsNullOrEmpty(memo))
                                             {
                                                 memo = " ";
@@ -720,7 +720,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
                 {
                     // Nodes not tagged with a product, such as memo texts, are mapped to the
                     // product that owns them.
-                    model = selectedNode.Value(Helper.MemoOwnerProperty);
+                    model = selectedNode.Value<Product>(Helper.MemoOwnerProperty);
                 }
                 if (!TypeHelper.IsNull(model))
                 {
@@ -1160,7 +1160,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
 			return;
 		}
 		// Placeholder products marked as empty are never added.
-		var products = items.OfType<Product>().Where(p => !p.Value(CalreLor.Core.Helper.IsEmptyProductProperty)).ToArray();
+		var products = items.OfType<Product>().Where(p => !p.Value<bool>(CalreLor.Core.Helper.IsEmptyProductProperty)).ToArray();
 		if (products.Length == 0)
 		{
 			return;
@@ -1227,7 +1227,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
                 if (!Core.Helper.IsDefaultCabinet(cabinet))
                 {
 					var matchingDbProduct = FindProduct(allProducts, allImportedProducts,
-                        (cabinet.Value(Core.Helper.CatalogNumberProperty), cabinet.Name?.Current));
+                        (cabinet.Value<string>(Core.Helper.CatalogNumberProperty), cabinet.Name?.Current));
 					if (matchingDbProduct == null)
 					{
 						removedEnclosures.Add(new ProductsUpdateViewModel.Item(switchgearItem, cabinet, false));
@@ -1248,7 +1248,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
                 }
 			}
 			// Group products with same catalog number and name to avoid search the whole product catalog again and again
-			var groupedProducts = switchgearItem.Cabinet.AllContent().Select(i => i.Item).ToArray().GroupBy(p => (p.Value(Core.Helper.CatalogNumberProperty), p.Name?.Current));
+			var groupedProducts = switchgearItem.Cabinet.AllContent().Select(i => i.Item).ToArray().GroupBy(p => (p.Value<string>(Core.Helper.CatalogNumberProperty), p.Name?.Current));
 			foreach (var group in groupedProducts)
 			{
 				// Groups with neither a catalog number nor a name cannot be matched and are
@@ -1866,7 +1866,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
 		{
 			return false;
 		}
-		if (selectedComponentItem.Item.Value(Core.Helper.IsComponentProperty))
+		if (selectedComponentItem.Item.Value<bool>(Core.Helper.IsComponentProperty))
 		{
 			return false;
 		}
@@ -1887,12 +1887,12 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
             return;
         }
 
-        var catalogNumber = selectedComponentItem.Item.Value(Core.Helper.CatalogNumberProperty);
+        var catalogNumber = selectedComponentItem.Item.Value<string>(Core.Helper.CatalogNumberProperty);
 
 		// Replacement candidates exclude products with the same catalog number and all cabinets.
 		var condition = new PredicateCondition<Product>(p =>
 		{
-			if (string.Equals(catalogNumber, p.Value(Core.Helper.CatalogNumberProperty)))
+			if (string.Equals(catalogNumber, p.Value<string>(Core.Helper.CatalogNumberProperty)))
 			{
 				return false;
 			}
@@ -1927,7 +1927,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
 		{
 			return false;
 		}
-		if (product.Value(Core.Helper.IsComponentProperty))
+		if (product.Value<bool>(Core.Helper.IsComponentProperty))
 		{
 			return false;
 		}
@@ -2018,7 +2018,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
         var forbiddenPlaces = new List<Rectangle>();
         foreach (var cabinetFrontViewSymbol in cabinetSymbols)
         {
-            var forbidden = cabinetFrontViewSymbol.Value(Helper.ComponentPlaceHoldersProperty);
+            var forbidden = cabinetFrontViewSymbol.Value<Rectangle[]>(Helper.ComponentPlaceHoldersProperty);
             if (!forbidden.IsNullOrEmpty()) forbiddenPlaces.Add(forbidden);
         }
 
@@ -2161,7 +2161,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
     {
         // Looks up by catalog number in the main catalog first. If that fails, it looks up by name
         // in the imported catalog only. Both use the first match.
-        var productFound = products.FirstOrDefault(p => p.Value(Core.Helper.CatalogNumberProperty) == catalogNumberAndName.Item1);
+        var productFound = products.FirstOrDefault(p => p.Value<string>(Core.Helper.CatalogNumberProperty) == catalogNumberAndName.Item1);
         
         // if the CatalogNumber is not updated yet, search by name
         if (productFound == null)

@@ -124,7 +124,7 @@ namespace CalreLor.Core.Project
             // A cabinet can be dragged outside the electrical scheme tab only if none of its
             // content has an appearance already placed under a parent node. The check runs item by
             // item and stops at the first item that has one.
-            if(Helper.IsCabinet(product) && projectView != ProjectView.ElectricalSchemeProjectTab)
+            if(Helper.IsCabinet(product) && projectView != ProjectView.Scheme)
             {
                 List<ISceneNode<Vector2>> nodes = new List<ISceneNode<Vector2>>();
                 foreach(var item in product.AllContent())
@@ -143,7 +143,7 @@ namespace CalreLor.Core.Project
                 Product parentProduct;
                 if (product.HasParentWithApperances(projectView, out parentProduct))
                 {
-                    if(Helper.IsCabinet(parentProduct) && projectView != ProjectView.ElectricalSchemeProjectTab)
+                    if(Helper.IsCabinet(parentProduct) && projectView != ProjectView.Scheme)
                     {
                         List<ISceneNode<Vector2>> nodes = new List<ISceneNode<Vector2>>();
                         Helper.AddSceneNodeAppearances(parentProduct, projectView, nodes);
