@@ -89,7 +89,7 @@ namespace CalreLor.Core
         /// <summary>
         /// converts appearance tags and download respective appearance
         /// </summary>
-        public static void ConvertAppearances(Project.Project project, Transaction transaction, Product product, bool canDownloadFilesAsync)
+        public static void ConvertAppearances(Project.Project project, Transaction transaction, Product product, bool canDownloadFilesAsync = true)
         {
             // Walks the list backwards, so an appearance that ConvertAppearance removes or appends
             // during the loop does not shift the entries still to be visited.

@@ -173,7 +173,7 @@ namespace CalreLor.Core
             }
         }
 
-        public static void AddMandatoryAccessories(Project.Project project, Product product, Product cabinet)
+        public static void AddMandatoryAccessories(Project.Project project, Product product, Product cabinet = null)
         {
             // Only ventilation and heating products carry mandatory accessories here; anything
             // else returns before the property is read.
@@ -266,7 +266,7 @@ namespace CalreLor.Core
             AddXmlSerializators(dataSource.Writer);
         }
 
-        public static BoundingBox GetBoundingBoxOfGeometryNodes(this ISceneNode<Vector2> node, bool includeTextNodes, bool getGlobalBounding)
+        public static BoundingBox GetBoundingBoxOfGeometryNodes(this ISceneNode<Vector2> node, bool includeTextNodes = false, bool getGlobalBounding = true)
         {
             if (node == null)
                 return null;

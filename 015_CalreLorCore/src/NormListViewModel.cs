@@ -89,7 +89,7 @@ namespace CalreLor.Core
 		/// </summary>
 		/// <param name="cabinet">The cabinet.</param>
 		/// <returns>A list of the standard norms and the norms defined on the cabinet.</returns>
-		public static NotifyChangeList<string> CreateAllNormsList(Product cabinet)
+		public static NotifyChangeList<string> CreateAllNormsList(Product cabinet = null)
 		{
 			var allNorms = new NotifyChangeList<string>(new[] { "EN61439_1", "EN61439_2", "EN61439_3", "OVE_IM12_1980", "OVE_ONORMEN60670_24" });
 			if (cabinet != null)
@@ -110,9 +110,9 @@ namespace CalreLor.Core
 		/// </summary>
 		protected override void InitCommands()
 		{
-			this.Commands.Add(this.OnSelectionChanged, "SelectionChanged");
-			this.Commands.Add(OnLoaded, "Loaded");
-			this.Commands.Add(Unloaded, "Unloaded");
+			this.Commands.Add(this.OnSelectionChanged, null, "SelectionChanged", "SelectionChanged");
+			this.Commands.Add(OnLoaded, null, "Loaded", "Loaded");
+			this.Commands.Add(Unloaded, null, "Unloaded", "Unloaded");
 		}
 		/// <summary>
 		/// Clears the commonproperties.

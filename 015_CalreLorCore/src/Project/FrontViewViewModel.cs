@@ -191,7 +191,7 @@ namespace CalreLor.Core.Project
 						return true;
 					}
 				)
-				.Select(n => GetBoundingBoxOfGeometryNodes(n, false, true))
+				.Select(n => Helper.GetBoundingBoxOfGeometryNodes(n, false, true))
 				.ToArray();
 			var bottomTopPoint = SelectDragPoint(sceneNode);
 			// One step of 0.0175 along X1. Its sign is flipped for right-to-left deployment.
@@ -949,7 +949,7 @@ namespace CalreLor.Core.Project
 		private bool OnCanTranslateEnclosures()
 		{
 			var sw = Model?.EnclosureItems.Current;
-			return (sw != null && !IsDefaultCabinet(sw.Cabinet));
+			return (sw != null && !Helper.IsDefaultCabinet(sw.Cabinet));
 		}
 		private void OnTranslateEnclosures()
 		{
@@ -970,7 +970,7 @@ namespace CalreLor.Core.Project
 			}
 			foreach (var node in nodes)
 			{
-				if (node.Tag is Product && IsCabinet(node.Tag as Product))
+				if (node.Tag is Product && Helper.IsCabinet(node.Tag as Product))
 				{
 					return false;
 				}

@@ -652,7 +652,7 @@ namespace CalreLor.Core.Project
 			{
 				cabinet.AddSceneNodeAppearances(ProjectView.Model, list);
 			}
-			return list.Select((ISceneNode<Vector2> n) => n.GetBoundingBoxOfGeometryNodes(includeInvisible: false)).ToList().Merge();
+			return list.Select((ISceneNode<Vector2> n) => n.GetBoundingBoxOfGeometryNodes()).ToList().Merge();
 		}
 
 		public void CreateTemperatureCalculationData()
@@ -1022,7 +1022,7 @@ namespace CalreLor.Core.Project
 				{
 					if (boundingBox == null)
 					{
-						boundingBox = item.GetBoundingBoxOfGeometryNodes(includeInvisible: false);
+						boundingBox = item.GetBoundingBoxOfGeometryNodes();
 						if (cabinet.Contains(Helper.OldCabinetCornerProperty) && boundingBox != null)
 						{
 							MatrixD2 transformation = MatrixD2.Translation(cabinet.Value<Vector2>(Helper.OldCabinetCornerProperty) - new Vector2(boundingBox.MinCorner.X1, boundingBox.MaxCorner.X2));
@@ -1031,11 +1031,11 @@ namespace CalreLor.Core.Project
 						}
 						continue;
 					}
-					BoundingBox boundingBoxOfGeometryNodes = item.GetBoundingBoxOfGeometryNodes(includeInvisible: false);
+					BoundingBox boundingBoxOfGeometryNodes = item.GetBoundingBoxOfGeometryNodes();
 					if (boundingBoxOfGeometryNodes != null)
 					{
 						OffsetDirection offsetDirection = ((CabinetOrientation == CabinetOrientation.Horizontal) ? OffsetDirection.ToTheLeft : OffsetDirection.Above);
-						ITransformation<Vector2, double> nextTransformation = ProjectViewViewModel.GetTransformation(boundingBoxOfGeometryNodes, boundingBox, secondOnTop: false, offsetDirection);
+						ITransformation<Vector2, double> nextTransformation = ProjectViewViewModel.GetTransformation(boundingBoxOfGeometryNodes, boundingBox, false, offsetDirection);
 						boundingBox = boundingBoxOfGeometryNodes;
 						boundingBox.Transform(nextTransformation);
 						item.Transform(nextTransformation);
