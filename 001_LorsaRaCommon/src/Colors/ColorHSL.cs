@@ -6,7 +6,7 @@ namespace LorsaRa.Common.Colors
 	/// <summary>
 	/// http://en.wikipedia.org/wiki/HSL_and_HSV
 	/// </summary>
-	public struct ColorHSL : IColorScRGBWritable
+	public struct ColorHSL : IColorScRGBWritable, IColor
 	{
 		/// <summary>
 		/// H is handled as a fraction of a turn; the ColorScRGB getter offsets it by thirds. HDeg

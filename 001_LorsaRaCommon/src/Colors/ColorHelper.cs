@@ -89,7 +89,7 @@ namespace LorsaRa.Common.Colors
 			return contrastColorLab.ColorScRGB;
 		}
 
-		public static ColorScRGB GetContrastColor(ColorScRGB colorFrom)
+		public static ColorScRGB GetContrastColor(this ColorScRGB colorFrom)
 		{
 			// Uses a threshold of 0.7 for lightness, chroma and hue.
 			return GetContrastColor(colorFrom, 0.7, 0.7, 0.7);
