@@ -50,70 +50,70 @@ namespace CalreLor.Core.TemperatureCalculations
       ComponentPowerLossSumProperty = PropertyHelper.PropertyOf<CalculationData>(
         nameof(ComponentsPowerLossSum), true, true,
         new ResourceValue<string>("ComponentPowerLossSum"));
-      ComponentPowerLossSumProperty.Metadata[Metadata.Quality] = SI.Derived.Watt;
-      ComponentPowerLossSumProperty.Metadata[Metadata.NumberFormat] = "F1";
+      Metadata.Quality[ComponentPowerLossSumProperty.Metadata] = SI.Derived.Watt;
+      Metadata.NumberFormat[ComponentPowerLossSumProperty.Metadata] = "F1";
 
       MaxAmbientTemperatureProperty = PropertyHelper.PropertyOf<CalculationData>(
         nameof(MaxAmbientTemperature), true, false, 
         new ResourceValue<string>("MaxAmbientTemperature"));
-      MaxAmbientTemperatureProperty.Metadata[Metadata.Quality] = SI.Base.Kelvin;
-      MaxAmbientTemperatureProperty.Metadata[Metadata.StepChange] = 1.0;
-      MaxAmbientTemperatureProperty.Metadata[WPFMetadata.ValidationRule] = 
-        new AmbientTemperatureValidationRule(isCurrent: true);
+      Metadata.Quality[MaxAmbientTemperatureProperty.Metadata] = SI.Base.Kelvin;
+      Metadata.StepChange[MaxAmbientTemperatureProperty.Metadata] = 1.0;
+      WPFMetadata.ValidationRule[MaxAmbientTemperatureProperty.Metadata] = 
+        new AmbientTemperatureValidationRule(true);
 
       MinAmbientTemperatureProperty = PropertyHelper.PropertyOf<CalculationData>(
         nameof(MinAmbientTemperature), true, false, 
         new ResourceValue<string>("MinAmbientTemperature"));
-      MinAmbientTemperatureProperty.Metadata[Metadata.Quality] = SI.Base.Kelvin;
-      MinAmbientTemperatureProperty.Metadata[Metadata.StepChange] = 1.0;
-      MinAmbientTemperatureProperty.Metadata[WPFMetadata.ValidationRule] = 
-        new AmbientTemperatureValidationRule(isCurrent: false);
+      Metadata.Quality[MinAmbientTemperatureProperty.Metadata] = SI.Base.Kelvin;
+      Metadata.StepChange[MinAmbientTemperatureProperty.Metadata] = 1.0;
+      WPFMetadata.ValidationRule[MinAmbientTemperatureProperty.Metadata] = 
+        new AmbientTemperatureValidationRule(false);
 
       PlacementProperty = PropertyHelper.PropertyOf<CalculationData>(nameof(Placement), true, 
         false, new ResourceValue<string>("Placement"));
-      PlacementProperty.Metadata[UIMetadata.ToTextConverter] = EnumToTextConverter.Create<PlacementType>(
-        (name) => new ResourceValue<string>(name));
+      UIMetadata.ToTextConverter[PlacementProperty.Metadata] = EnumToTextConverter.Create<PlacementType>(
+        (name) => new LorsaRa.Common.Collections.ResourceValue<string>(name));
 
       MaxTemperatureRiseProperty = PropertyHelper.PropertyOf<CalculationData>(
         nameof(MaxTemperatureRise), true, true, 
         new ResourceValue<string>("MaxTemperatureRise"));
-      MaxTemperatureRiseProperty.Metadata[Metadata.NumberFormat] = "F1";
-      MaxTemperatureRiseProperty.Metadata[Metadata.Quality] = SI.Derived.KelvinDifference;
+      Metadata.NumberFormat[MaxTemperatureRiseProperty.Metadata] = "F1";
+      Metadata.Quality[MaxTemperatureRiseProperty.Metadata] = SI.Derived.KelvinDifference;
 
       MaxTemperatureProperty = PropertyHelper.PropertyOf<CalculationData>(
         nameof(MaxTemperature), true, true, 
         new ResourceValue<string>(nameof(MaxTemperature)));
-      MaxTemperatureProperty.Metadata[Metadata.NumberFormat] = "F1";
-      MaxTemperatureProperty.Metadata[Metadata.Quality] = SI.Base.Kelvin;
+      Metadata.NumberFormat[MaxTemperatureProperty.Metadata] = "F1";
+      Metadata.Quality[MaxTemperatureProperty.Metadata] = SI.Base.Kelvin;
 
       AssumedLoadingFactorProperty = PropertyHelper.PropertyOf<CalculationData>(
         nameof(AssumedLoadingFactor), true, false, 
         new ResourceValue<string>("AssumedLoadingFactor"));
-      AssumedLoadingFactorProperty.Metadata[WPFMetadata.ValidationRule] =
+      WPFMetadata.ValidationRule[AssumedLoadingFactorProperty.Metadata] =
         new RangeValidationRule<double>(0, 1, false, true);
-      AssumedLoadingFactorProperty.Metadata[Metadata.StepChange] = 0.05;
-      AssumedLoadingFactorProperty.Metadata[Metadata.NumberFormat] = "F3";
+      Metadata.StepChange[AssumedLoadingFactorProperty.Metadata] = 0.05;
+      Metadata.NumberFormat[AssumedLoadingFactorProperty.Metadata] = "F3";
 
       MaxAllowedTemperatureProperty = PropertyHelper.PropertyOf<CalculationData>(
         nameof(MaxAllowedTemperature), true, true, 
         new ResourceValue<string>("MaximalAllowedTemperature"));
-      MaxAllowedTemperatureProperty.Metadata[Metadata.NumberFormat] = "F1";
-      MaxAllowedTemperatureProperty.Metadata[Metadata.Quality] = SI.Base.Kelvin;
+      Metadata.NumberFormat[MaxAllowedTemperatureProperty.Metadata] = "F1";
+      Metadata.Quality[MaxAllowedTemperatureProperty.Metadata] = SI.Base.Kelvin;
 
       RemainingPowerLossCapacityProperty = PropertyHelper.PropertyOf<CalculationData>(
         nameof(RemainingPowerLossCapacity), true, true, 
         new ResourceValue<string>("RemainingPowerLossCapacity"));
-      RemainingPowerLossCapacityProperty.Metadata[Metadata.NumberFormat] = "F1";
-      RemainingPowerLossCapacityProperty.Metadata[Metadata.Quality] = SI.Derived.Watt;
+      Metadata.NumberFormat[RemainingPowerLossCapacityProperty.Metadata] = "F1";
+      Metadata.Quality[RemainingPowerLossCapacityProperty.Metadata] = SI.Derived.Watt;
 
       AdditionalPowerLossProperty = PropertyHelper.PropertyOf<CalculationData>(
         nameof(AdditionalPowerLoss), true, false, 
         new ResourceValue<string>("AdditionalPowerLoss"));
-      AdditionalPowerLossProperty.Metadata[Metadata.NumberFormat] = "F1";
-      AdditionalPowerLossProperty.Metadata[Metadata.Quality] = SI.Derived.Watt;
-      AdditionalPowerLossProperty.Metadata[WPFMetadata.ValidationRule] = 
+      Metadata.NumberFormat[AdditionalPowerLossProperty.Metadata] = "F1";
+      Metadata.Quality[AdditionalPowerLossProperty.Metadata] = SI.Derived.Watt;
+      WPFMetadata.ValidationRule[AdditionalPowerLossProperty.Metadata] = 
         new RangeValidationRule<double>(0, double.PositiveInfinity, true, false);
-      AdditionalPowerLossProperty.Metadata[Metadata.StepChange] = 1.0;
+      Metadata.StepChange[AdditionalPowerLossProperty.Metadata] = 1.0;
 
       MaxMainFuseCurrentProperty = PropertyHelper.PropertyOf<CalculationData>(nameof(MaxMainFuseCurrent), true, false,
         new ResourceValue<string>("MaxMainFuseCurrent"));
