@@ -728,7 +728,7 @@ namespace LorsaRa.Common
 			XML.Helper.AddDictionarySerializator<string, IEnumerable<LorsaRa.Common.UserSettings.IUserSettings>>(writer);
 		}
 
-		public static void AddXMLBasicTypeSerializators(IWriter writer)
+		public static void AddXMLBasicTypeSerializators(this IWriter writer)
 		{
 			writer.XmlWriters[typeof(byte[])] = new ByteArrayWriter();
 			writer.XmlWriters[typeof(DateTime)] = XML.Helper.CreateDateTimeSerializator();

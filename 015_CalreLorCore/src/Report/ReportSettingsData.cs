@@ -37,11 +37,11 @@ namespace CalreLor.Core.Report
             // Each descriptor registers a property with the resource key used as its display name,
             // and then places it in the "ReportPageContentGroup" group. The descriptor has to
             // exist before its Metadata can be assigned a group.
-            SchemeViewerDataProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ReportSettingsData>(nameof(SchemeViewerData), true, false, new LorsaRa.Common.Collections.ResourceValue<string>(OnePoleScheme));
+            SchemeViewerDataProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ReportSettingsData>("SchemeViewerData", true, false, new LorsaRa.Common.Collections.ResourceValue<string>(OnePoleScheme));
             LorsaRa.Common.Metadata.Group[SchemeViewerDataProperty.Metadata] = LorsaRa.Common.Collections.ResourceValue<string>.GetValue("ReportPageContentGroup");
-            ThreePoleSchemeViewerDataProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ReportSettingsData>(nameof(ThreePoleSchemeViewerData), true, false, new LorsaRa.Common.Collections.ResourceValue<string>(ThreePoleScheme));
+            ThreePoleSchemeViewerDataProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ReportSettingsData>("ThreePoleSchemeViewerData", true, false, new LorsaRa.Common.Collections.ResourceValue<string>(ThreePoleScheme));
             LorsaRa.Common.Metadata.Group[ThreePoleSchemeViewerDataProperty.Metadata] = LorsaRa.Common.Collections.ResourceValue<string>.GetValue("ReportPageContentGroup");
-            ModelViewerDataProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ReportSettingsData>(nameof(ModelViewerData), true, false, new LorsaRa.Common.Collections.ResourceValue<string>(Model));
+            ModelViewerDataProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ReportSettingsData>("ModelViewerData", true, false, new LorsaRa.Common.Collections.ResourceValue<string>(Model));
             LorsaRa.Common.Metadata.Group[ModelViewerDataProperty.Metadata] = LorsaRa.Common.Collections.ResourceValue<string>.GetValue("ReportPageContentGroup");
             // The template type is labelled with the generic "Type" resource, not a key named
             // after the property.
@@ -327,23 +327,23 @@ namespace CalreLor.Core.Report
                 // A missing template type falls back to Cabinet, and a missing font size falls
                 // back to the current global setting.
                 settings._templateType = data.GetPropertyValue("ReportTemplateType", ReportTemplateType.Documentation);
-                settings._frontViewPositionFontSize = data.GetPropertyValue("FrontViewPositionFontSize", ReportSettings.Instance.FrontViewPositionFontSize);
+                settings._frontViewPositionFontSize = data.GetPropertyValue("FrontViewPositionFontSize", settings._frontViewPositionFontSize);
                 settings._items = data.GetPropertyValue<NotifyChangeList<Item>>(nameof(ReportSettingsData.Items), null);
                 // Data without an Items list is rebuilt from the single Print* flags. Each flag
                 // that is missing counts as false, so such a page is not printed.
                 if (settings._items == null)
                 {
-                    var printScheme = data.GetPropertyValue(nameof(ReportSettings.PrintScheme), false);
-                    var printThreePoleScheme = data.GetPropertyValue(nameof(ReportSettings.PrintThreePoleScheme), false);
+                    var printScheme = data.GetPropertyValue("PrintScheme", false);
+                    var printThreePoleScheme = data.GetPropertyValue("PrintThreePoleScheme", false);
                     // The model page flag is read under the PrintModelExclusion name.
-                    var printModel = data.GetPropertyValue(nameof(ReportSettings.PrintModelExclusion), false);
-                    var printTitlePage = data.GetPropertyValue(nameof(ReportSettings.PrintTitlePage), false);
-                    var printProjectSpecification = data.GetPropertyValue(nameof(ReportSettings.PrintProjectSpecification), false);
-                    var printTemperatureCalculationData = data.GetPropertyValue(nameof(ReportSettings.PrintTemperatureCalculationData), false);
-                    var printCabinetTypePlate = data.GetPropertyValue(nameof(ReportSettings.PrintCabinetTypePlate), false);
-                    var printComponentsWithPositions = data.GetPropertyValue(nameof(ReportSettings.PrintComponentsWithPositions), false);
-                    var printPositionsTable = data.GetPropertyValue(nameof(ReportSettings.PrintPositionsTable), false);
-                    var printConformityCertificate = data.GetPropertyValue(nameof(ReportSettings.PrintConformityCertificate), false);
+                    var printModel = data.GetPropertyValue("PrintModelExclusion", false);
+                    var printTitlePage = data.GetPropertyValue("PrintTitlePage", false);
+                    var printProjectSpecification = data.GetPropertyValue("PrintProjectSpecification", false);
+                    var printTemperatureCalculationData = data.GetPropertyValue("PrintTemperatureCalculationData", false);
+                    var printCabinetTypePlate = data.GetPropertyValue("PrintCabinetTypePlate", false);
+                    var printComponentsWithPositions = data.GetPropertyValue("PrintComponentsWithPositions", false);
+                    var printPositionsTable = data.GetPropertyValue("PrintPositionsTable", false);
+                    var printConformityCertificate = data.GetPropertyValue("PrintConformityCertificate", false);
                     settings._items = CreateItems(printTitlePage, printModel, printScheme, printThreePoleScheme, printProjectSpecification, printCabinetTypePlate, printTemperatureCalculationData, printConformityCertificate, printComponentsWithPositions, printPositionsTable);
                 }
                 // The constructor registered the list that was just replaced, so the new list must
