@@ -175,7 +175,7 @@ namespace CalreLor.Core
       InitProperties();
       InitPropertiesComparer();
 
-      Graphs.LoadFromDatabase();
+      TemperatureCalculations.Graphs.Graphs.LoadFromDatabase();
 
       InitApplicationSettings();
       InitInfoKeys();

@@ -399,7 +399,7 @@ namespace CalreLor.Core
 
             #region //MandatoryAccessoryOwner
 
-            MandatoryAccessoryOwnerProperty = DynamicProperty.Register<List<Tuple<string, double>>>("MandatoryAccessoryOwner", null, true);
+            MandatoryAccessoryOwnerProperty = DynamicProperty.Register<Product>("MandatoryAccessoryOwner", null, true);
             Metadata.IsEnabled[MandatoryAccessoryOwnerProperty.Metadata] = false;
             // CopyReference makes clones share the owner list with the source instead of getting a
             // new one.

@@ -58,7 +58,7 @@ namespace CalreLor.Core.Project
         /// accessories, ventilation parts and heating parts are tracked per product instance rather
         /// than pooled by catalog number.
         /// </summary>
-        public bool IsAlwaysSignle => this.Item.Value<List<Tuple<string, double>>>(Helper.MandatoryAccessoryOwnerProperty) != null | (this.Item.IsVentilation() || this.Item.IsHeating());
+        public bool IsAlwaysSignle => this.Item.Value<Product>(Helper.MandatoryAccessoryOwnerProperty) != null | (this.Item.IsVentilation() || this.Item.IsHeating());
 
         public int GetUnusedQuantity(ProjectView projectView, List<Product>? components = null)
         {
@@ -255,7 +255,7 @@ namespace CalreLor.Core.Project
                     // ungrouped row.
                     if (groupValue == null)
                     {
-                        if (GetGroupDescriptionValue(comp.Value<List<Tuple<string, double>>>(Helper.MandatoryAccessoryOwnerProperty) ?? comp) != null)
+                        if (GetGroupDescriptionValue(comp.Value<Product>(Helper.MandatoryAccessoryOwnerProperty) ?? comp) != null)
                         {
                             continue;
                         }
@@ -342,7 +342,7 @@ namespace CalreLor.Core.Project
         }
         private static GroupDescription? CreateGroupDescription(Product component, Product cabinet)
         {
-            Product? accessoryOwner = component.Value<List<Tuple<string, double>>>(Helper.MandatoryAccessoryOwnerProperty);
+            Product? accessoryOwner = component.Value<Product>(Helper.MandatoryAccessoryOwnerProperty);
 
             if (accessoryOwner != null)
             {

@@ -614,7 +614,7 @@ namespace CalreLor.Core.Project
             // The old bounds are read before the swap, while the old cabinet's nodes are still in
             // the scene.
             BoundingBox oldNodesBounds = oldNodes.FirstOrDefault()?.GetBoundingBoxOfGeometryNodes();
-            switchgearItem.AddCabinet(newCabinet, switchgearItem.Cabinets.IndexOf(oldCabinet));
+            switchgearItem.AddCabinet(newCabinet, switchgearItem.Cabinets.ToList().IndexOf(oldCabinet));
             switchgearItem.RemoveCabinet(oldCabinet);
 
             // Alignment is only done when each cabinet has exactly one front-view node.
@@ -923,20 +923,20 @@ namespace CalreLor.Core.Project
 
                 project.ReportSettings = new ReportSettingsData
                 {
-                    PageMargin = new LorsaRa.Common.Reports.Margin(28.34)
+                    PageMargin = new LorsaRa.Common.Reports.Margin(28.34, 28.34, 28.34, 28.34)
                 };
 
                 // Always call this to ensure that we have deafult Supplier from Settings.
                 // If user didn't overwrite the values.
                 project.SetupFromSettings();
 
-                Helper.SetValue(project, Helper.DeliveryAddressProperty, new Address
+                project.SetValue(Helper.DeliveryAddressProperty, new Address
                 {
                     City = new MultiCulture<string>(),
                     Street = new MultiCulture<string>(),
                 });
-                Helper.SetValue(project, Helper.DeliveryAddressContactPersonProperty, new Person());
-                Helper.SetValue(project, Helper.DeliveryAddressPhoneNumberProperty, new PhoneNumber());
+                project.SetValue(Helper.DeliveryAddressContactPersonProperty, new Person());
+                project.SetValue(Helper.DeliveryAddressPhoneNumberProperty, new PhoneNumber());
             }
 
             project.ActionStack.Clear();
@@ -1009,7 +1009,7 @@ namespace CalreLor.Core.Project
             if (sceneProperty == null)
                 return null;
 
-            var tmpRoot = Value<ISceneNode<Vector2>>(sceneProperty);
+            var tmpRoot = LorsaRa.Common.Collections.Helper.Value<ISceneNode<Vector2>>(this, sceneProperty);
             if (tmpRoot == null)
             {
                 tmpRoot = new SceneNode<Vector2>
