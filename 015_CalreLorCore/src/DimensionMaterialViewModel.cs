@@ -39,6 +39,15 @@ namespace CalreLor.Core
         string _family;
         string _text;
 
+        public DimensionMaterialViewModel(ActionStack actionStack)
+        {
+            ValidationHelper.ValidateNonNullArgument(actionStack, "actionStack");
+            _actionStack = actionStack;
+            _thicknessViewModel = new UpDownDoubleViewModel();
+            _thicknessViewModel.Step = 0.5;
+            _thicknessViewModel.PropertyChanged += OnThicknessViewModelPropertyChanged;
+        }
+
         public DimensionEnd[] DimensionEnds { get => _dimensionEnds; }
         public UpDownDoubleViewModel ThicknessViewModel { get => _thicknessViewModel; }
 

@@ -65,7 +65,7 @@ namespace CalreLor.Core
             Metadata.Group[EanCodeProperty.Metadata] = ResourceValue<string>.GetValue("Group_General");
             // The filter condition is a text "contains" match on the EAN code, with no search text
             // set at registration.
-            Metadata<object>.Condition[EanCodeProperty.Metadata] = new PropertyCondition<object, string>(EanCodeProperty.Property, new TextCondition(null, FindTextTypes.Contains));
+            Metadata<object>.Condition[EanCodeProperty.Metadata] = new PropertyCondition<object, string>(EanCodeProperty.Property, new TextCondition(null, FindTextTypes.Plain));
 
             #endregion
 
@@ -83,7 +83,7 @@ namespace CalreLor.Core
             Metadata.Name.SetValue(ProductGroupProperty.Metadata, new ResourceValue<string>("ProductGroup"));
             Metadata.IsReadOnly[ProductGroupProperty.Metadata] = true;
             Metadata.Group[ProductGroupProperty.Metadata] = ResourceValue<string>.GetValue("Group_General");
-            Metadata<object>.Condition[ProductGroupProperty.Metadata] = new PropertyCondition<object, string>(ProductGroupProperty.Property, new TextCondition(null, FindTextTypes.Contains));
+            Metadata<object>.Condition[ProductGroupProperty.Metadata] = new PropertyCondition<object, string>(ProductGroupProperty.Property, new TextCondition(null, FindTextTypes.Plain));
 
             #endregion
 
@@ -778,7 +778,7 @@ namespace CalreLor.Core
             Metadata.Name.SetValue(CUWeightPerMeterProperty.Metadata, new ResourceValue<string>("CUWeight"));
             // Stored in kg/m and shown in kg/km, for example 0.5 kg/m displays as 500 kg/km.
             Metadata.Quality[CUWeightPerMeterProperty.Metadata] = QualityHelper.Divide(Base.Kilogram, Base.Meter);
-            Metadata.DisplayQuality[CUWeightPerMeterProperty.Metadata] = QualityHelper.Divide(Base.Kilogram, Units.KiloMeter);
+            Metadata.DisplayQuality[CUWeightPerMeterProperty.Metadata] = QualityHelper.Divide(Base.Kilogram, LorsaRa.Common.Qualities.Units.KiloMeter);
             Metadata.Group[CUWeightPerMeterProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
             Metadata.IsReadOnly[CUWeightPerMeterProperty.Metadata] = true;
             #endregion//CU Weight/Length
@@ -805,7 +805,7 @@ namespace CalreLor.Core
             Metadata.Name.SetValue(ALWeightProperty.Metadata, new ResourceValue<string>("ALWeight"));
             // Unlike the copper weight, the aluminium weight quality itself is kg/km, with no
             // separate display unit.
-            Metadata.Quality[ALWeightProperty.Metadata] = QualityHelper.Divide(Base.Kilogram, Units.KiloMeter);
+            Metadata.Quality[ALWeightProperty.Metadata] = QualityHelper.Divide(Base.Kilogram, LorsaRa.Common.Qualities.Units.KiloMeter);
             Metadata.Group[ALWeightProperty.Metadata] = ResourceValue<string>.GetValue("Group_Electrical");
             Metadata.IsReadOnly[ALWeightProperty.Metadata] = true;
 

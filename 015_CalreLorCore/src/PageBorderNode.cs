@@ -93,7 +93,7 @@ namespace CalreLor.Core
     {
       _textColor = textColor;
       _textMaterial = Core.Helper.CreatePageBorderTextMaterial(_textColor);
-      _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, _textColor);
+      _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Center, _textColor);
       _textMaterial3 = Core.Helper.CreatePageBorderSmallTextMaterial(_textColor);
     }
 
@@ -118,13 +118,13 @@ namespace CalreLor.Core
       if (!reportOnly)
       {
         _textMaterial = Core.Helper.CreatePageBorderTextMaterial(_textColor);
-        _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, _textColor);
+        _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Center, _textColor);
         _textMaterial3 = Core.Helper.CreatePageBorderSmallTextMaterial(_textColor);
       }
       else
       {
         _textMaterial = Core.Helper.CreatePageBorderTextMaterial(Colors.Black);
-        _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, Colors.Black);
+        _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Center, Colors.Black);
         _textMaterial3 = Core.Helper.CreatePageBorderSmallTextMaterial(Colors.Black);
       }
 
@@ -688,7 +688,7 @@ namespace CalreLor.Core
       else if (propertyName == nameof(TextColor))
       {
         _textMaterial = Core.Helper.CreatePageBorderTextMaterial(_textColor);
-        _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Vertical, _textColor);
+        _textMaterial2 = Core.Helper.CreateTextMaterial(10, "Arial", LorsaRa.Common.RelativePositions.MiddleCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Center, _textColor);
         _textMaterial3 = Core.Helper.CreatePageBorderSmallTextMaterial(_textColor);
         RegenerateContent();
       }

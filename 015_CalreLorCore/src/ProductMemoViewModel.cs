@@ -87,7 +87,7 @@ namespace CalreLor.Core
     public static LorsaRa.Modelling.Scene.Nodes.D2.TextNode CreateMemoNode(Product product, string memo, Vector2 position)
     {
       TextMaterial<Vector2> material = Core.Helper.CreateTextMaterial(10.0, "Arial", RelativePositions.Center, FontStyles.Normal,
-                                                                            FontWeights.Normal, LorsaRa.Common.Alignment.LeftBaseline, null);
+                                                                            FontWeights.Normal, LorsaRa.Common.Alignment.Near, null);
       LorsaRa.Modelling.Scene.Nodes.D2.TextNode node = new LorsaRa.Modelling.Scene.Nodes.D2.TextNode(memo, material);
       node.Transform(MatrixD2.Translation(position));
       node.DP.SetValueFast(Helper.MemoOwnerProperty, product);

@@ -202,7 +202,7 @@ namespace CalreLor.Core.ProductCatalogs
 
             foreach (var word in words)
             {
-                var rule = new TextCondition(word, FindTextTypes.StartsWith);
+                var rule = new TextCondition("^" + System.Text.RegularExpressions.Regex.Escape(word), FindTextTypes.RegularExpression);
 
                 var descriptionCondition = new PropertyCondition<Product, IMultiCulture<string>>(ItemWithNameDescription.NameProperty,
                     new MultiCultureValueCondition<string>(rule));

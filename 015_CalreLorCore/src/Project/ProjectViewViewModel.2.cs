@@ -119,7 +119,7 @@ namespace CalreLor.Core.Project
 
             camera.Zoom(boundingBox, 
                         currentRenderWindow.SceneViewer.Padding, 
-                        SizeModes3D.Wide, 
+                        SizeModes3D.WidthHeight, 
                         currentRenderWindow.Host.AspectRatio);
 
             ResetTrackball(currentRenderWindow.SceneViewer, camera);

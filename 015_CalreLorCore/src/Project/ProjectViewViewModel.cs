@@ -105,7 +105,7 @@ namespace CalreLor.Core.Project
       // Front views and schemes take different default backgrounds from the project. The same
       // check decides DefaultColor.
       IColor backgroundColor = this is FrontViewViewModel ? projectViewModel.Model.DefaultFrontViewColor : projectViewModel.Model.DefaultSchemeColor;
-      var sceneViewMode = new SceneViewMode(Helper.CreateSurfaceMaterial(backgroundColor), Helper.CreateTextMaterial(10.0, "Arial", RelativePositions.RightCenter, FontStyles.Normal, FontWeights.Normal, Alignment.CenterCenter, backgroundColor));
+      var sceneViewMode = new SceneViewMode(Helper.CreateSurfaceMaterial(backgroundColor), Helper.CreateTextMaterial(10.0, "Arial", RelativePositions.RightCenter, LorsaRa.Modelling.Materials.FontStyles.Normal, LorsaRa.Modelling.Materials.FontWeights.Normal, Alignment.Center, backgroundColor));
 
       _sceneEditor = new SceneEditor(sceneViewMode, _animationManager);
       _sceneEditor.SceneViewerMouseLeftButtonDown += OnSceneViewerMouseLeftButtonDown;

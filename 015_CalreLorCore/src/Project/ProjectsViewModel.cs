@@ -978,7 +978,7 @@ namespace CalreLor.Core.Project
 			{
 				var boundingBox       = frontEditor.Scene.GlobalBoundingBox;
 				var camera            = renderWindow.SceneViewer.Camera.CloneOrDefault();
-				camera.Zoom(boundingBox, renderWindow.SceneViewer.Padding, SizeModes3D.Total, renderWindow.Host.AspectRatio);
+				camera.Zoom(boundingBox, renderWindow.SceneViewer.Padding, SizeModes3D.All, renderWindow.Host.AspectRatio);
 				this._savingCamera = renderWindow.SceneViewer.Camera;
 				renderWindow.SceneViewer.Camera = camera;
 				this._savingProjectViewModel.FrontViewViewModel.Editor.CurrentRenderWindow.SceneViewer2D.SceneManager.Scene.IsVisible = false;

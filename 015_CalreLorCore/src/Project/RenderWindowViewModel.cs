@@ -18,7 +18,7 @@ namespace CalreLor.Core.Project
 		{
 			ValidationHelper.ValidateNonNullArgument(projectViewModel, nameof(projectViewModel));
 			this.ProjectViewModel = projectViewModel;
-			this.NavigationConfiguration.NavigationType = NavigationType.AlwaysNew;
+			this.NavigationConfiguration.NavigationType = NavigationType.Window;
 		}
 
 		public ProjectViewModel ProjectViewModel

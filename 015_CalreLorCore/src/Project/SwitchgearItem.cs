@@ -1240,19 +1240,19 @@ namespace CalreLor.Core.Project
 			{
 				// Removing the first cabinet hands its non-component content to the new first
 				// cabinet, since Items is always built on _cabinets[0].Content.
-				if (cabinetsChange.Change == ItemsChanges.Removed && cabinetsChange.OldIndex == 0)
+				if (cabinetsChange.Change == ItemsChanges.Remove && cabinetsChange.OldIndex == 0)
 				{
 					Product oldCabinet = cabinetsChange.OldValue as Product;
 					Product newCabinet = _cabinets[0];
 					MoveCabinetContent(oldCabinet, newCabinet);
 				}
-				else if (cabinetsChange.Change == ItemsChanges.Added && cabinetsChange.NewIndex == 0 && _cabinets.Count > 1)
+				else if (cabinetsChange.Change == ItemsChanges.Add && cabinetsChange.NewIndex == 0 && _cabinets.Count > 1)
 				{
 					Product replacedCabinet = _cabinets[1];
 					Product addedCabinet = _cabinets[0];
 					MoveCabinetContent(replacedCabinet, addedCabinet);
 				}
-				else if (cabinetsChange.Change == ItemsChanges.Moved && cabinetsChange.NewIndex == 0)
+				else if (cabinetsChange.Change == ItemsChanges.Move && cabinetsChange.NewIndex == 0)
 				{
 					Product previousFirstCabinet = _cabinets[cabinetsChange.OldIndex];
 					Product movedCabinet = _cabinets[0];

@@ -98,8 +98,8 @@ namespace CalreLor.Core.TemperatureCalculations
       // the floor, back wall and neighbouring cabinets.
       var boundingBox = LorsaRa.Math.LinearAlgebra.Geometry.Helper.Merge(n.Children.Where(x => Equals(x.Tag, "Cabinet")).Select(x => x.GlobalBoundingBox));
       var aspectRatio = renderWindow.Host.AspectRatio;
-      renderWindow.SceneViewer.Camera.Zoom(boundingBox, zoomMargin: new Vector3(0.2, 0.2, 0.2),
-        smode: SizeModes3D.ZoomVerticalHorizontalMargin, aspectRatio: aspectRatio);
+      renderWindow.SceneViewer.Camera.Zoom(boundingBox, new Vector3(0.2, 0.2, 0.2),
+        SizeModes3D.WidthHeight, aspectRatio);
     }
 
     protected override void DoOnPropertyChanged(string propertyName, object newValue = null, object oldValue = null)
