@@ -716,7 +716,7 @@ namespace CalreLor.Core
 
             #region //LoginData
 
-            LoginDataProperty = DynamicProperty.Register<object>("LoginData", null, true);
+            LoginDataProperty = DynamicProperty.Register<object>("LoginData", (object)null, true);
             Metadata.Group[LoginDataProperty.Metadata] = ResourceValue<string>.GetValue("Group_General");
             Metadata.Name.SetValue(LoginDataProperty.Metadata, new ResourceValue<string>("LoginData"));
 

@@ -229,7 +229,7 @@ namespace CalreLor.Core.ComponentReplaceWizard
         /// </summary>
         private static void AddTransformAppearanceNodes(FrontViewViewModel frontViewViewModel, Product oldComponent, Product newComponent)
         {
-            ComponentDeploymentDirection direction = ApplicationSettings.Instance.GetValue<ComponentDeploymentDirection>(Helper.ComponentVerticalDeploymentDirectionProperty);
+            ComponentHorizontalDeploymentDirection direction = ApplicationSettings.Instance.GetValue<ComponentHorizontalDeploymentDirection>(Helper.ComponentHorizontalDeploymentDirectionProperty);
 
             foreach (IAppearance a in oldComponent.Appearances)
             {
@@ -277,7 +277,7 @@ namespace CalreLor.Core.ComponentReplaceWizard
                             // The placeholders are ordered to start at the replaced node and run
                             // in the deployment direction. Right-to-left keeps index pii onward.
                             // Otherwise placeholders 0..pii are reversed so pii comes first.
-                            if (direction == ComponentDeploymentDirection.RightToLeft)
+                            if (direction == ComponentHorizontalDeploymentDirection.FromRightToLeft)
                             {
                                 placeHolders = placeHolders.Skip(pii).ToArray();
                             }

@@ -8,7 +8,6 @@ using LorsaRa.Common.MVVM;
 using LorsaRa.Products;
 using LorsaRa.UI.WPF;
 
-using NotifyPropertyChangedBase = LorsaRa.Common.MVVM.BindableBase;
 
 namespace CalreLor.Core.ProductWizard
 {

@@ -45,7 +45,7 @@ namespace CalreLor.Core.Project
 		{
 			base.Clear();
 
-            (QuantityViewModel as ISimpleViewModel<double>).Clear();
+            QuantityViewModel.Clear();
 			// Nulling the quantity model after clearing it also makes OnCanOK return false from
 			// then on.
 			this.QuantityViewModel = null;
@@ -65,7 +65,7 @@ namespace CalreLor.Core.Project
 		private bool OnCanOK()
 		{
 			return this.QuantityViewModel != null &&
-				(this.QuantityViewModel as ISimpleViewModel<double>).Model > 0;
+				this.QuantityViewModel.Model > 0;
         }
 
 		private void OnOK()

@@ -153,7 +153,7 @@ namespace CalreLor.Core.SchemeDrafting
                 ? projectViewModel.ThreePoleSchemeViewModel
                 : projectViewModel.OnePoleSchemeViewModel;
             var contactNames = SchemeDraftingViewModel.CreateDefaultPhases(projectView);
-            List<List<Product>> enclosureBatches = SchemeDraftingViewModel.SplitToBatches(products);
+            List<List<Product>> enclosureBatches = SchemeDraftingViewModel.SplitToBatches(products.ToList());
 
             var wasPhaseResetPerformedFor = GetResetPhaseProducts(relevantNodes,
                 projectViewModel.Model, projectViewModel.FrontViewViewModel.Editor.Scene.Children);

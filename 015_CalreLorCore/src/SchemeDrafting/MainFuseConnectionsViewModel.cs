@@ -57,8 +57,8 @@ namespace CalreLor.Core.SchemeDrafting
 
     protected override void InitCommands()
     {
-      Helper.AddCancelCommand(Commands, OnCancel);
-      Helper.AddOKCommand(Commands, OnOk);
+      LorsaRa.Common.MVVM.Helper.AddCancelCommand(Commands, OnCancel);
+      LorsaRa.Common.MVVM.Helper.AddOKCommand(Commands, OnOk);
     }
 
     #endregion

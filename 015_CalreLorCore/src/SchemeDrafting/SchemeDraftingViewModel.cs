@@ -95,6 +95,19 @@ namespace CalreLor.Core.SchemeDrafting
 				ComponentConnection = null;
 			}
 		}
+		/// <summary>
+		/// Selects the scheme node of the current switchgear's first main fuse, as the generators do for a batch with one.
+		/// </summary>
+		public void SetPageBorderSelectionNodeFromMainFuse()
+		{
+			var mainFuse = _projectViewModel.Model.EnclosureItems.Current?.FlatComponentList.FirstOrDefault(p => Helper.IsMainFuse(p));
+			if (mainFuse == null)
+				return;
+			var mainFuseNodes = new List<ISceneNode<Vector2>>();
+			Helper.AddSceneNodeAppearances(mainFuse, ProjectView, mainFuseNodes);
+			PageBorderSelectionNode = mainFuseNodes.FirstOrDefault();
+		}
+
 		public static string[] CreateDefaultPhases(ProjectView projectView)
 		{
 			if (projectView == ProjectView.ThreePoleScheme)

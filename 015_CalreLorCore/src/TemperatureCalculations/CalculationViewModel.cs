@@ -382,14 +382,14 @@ namespace CalreLor.Core.TemperatureCalculations
 		{
 			if ( _busbarPage == null ) return false;
 
-			return !Helper.IsNullOrEmpty ( _busbarPage.SelectedBusbars );
+			return !LorsaRa.Common.Collections.Helper.IsNullOrEmpty ( _busbarPage.SelectedBusbars );
 		}
 
 		private bool OnCanSetUsedLenghtFromCabinetDimesions ( object parameter )
 		{
 			if ( _busbarPage == null ) return false;
 
-			return !Helper.IsNullOrEmpty ( _busbarPage.SelectedBusbars );
+			return !LorsaRa.Common.Collections.Helper.IsNullOrEmpty ( _busbarPage.SelectedBusbars );
 		}
 
 		private void OnSetUsedLenghtFromCabinetDimesions ( object parameter )
@@ -522,7 +522,7 @@ namespace CalreLor.Core.TemperatureCalculations
 
 			Product cabinet = switchgearItem.Cabinet;
 
-			var wizardData = new Data ( ResourceValue<string>.GetValue ( "SelectVentilation" ), _project,
+			var wizardData = new ComponentSearchWizard.Data ( ResourceValue<string>.GetValue ( "SelectVentilation" ), _project,
 				new PredicateCondition<Product> ( p => p.IsVentilation () && p.IsVentilationUsableWithCabinet ( cabinet ) ), false );
 			Product product = null;
 			if ( NavigationService.Current.NavigateTo ( wizardData, false ) == true )
@@ -582,7 +582,7 @@ namespace CalreLor.Core.TemperatureCalculations
 		private bool OnCanUseRecomendedVentilation1 ()
 		{
 			return _ventilationPage?.RecomendedVentilation != null && !_ventilationPage.RecommendedVentilationIsUsed &&
-					Helper.IsNullOrEmpty ( CalculationData.SwitchgearItem.VentilationComponents );
+					LorsaRa.Common.Collections.Helper.IsNullOrEmpty ( CalculationData.SwitchgearItem.VentilationComponents );
 		}
 
 		private void OnUseRecomendedVentilation1 ()
