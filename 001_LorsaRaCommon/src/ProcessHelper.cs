@@ -68,7 +68,7 @@ namespace LorsaRa.Common
 
     public static Process StartNewInstanceOfCurrentProcess() { return StartNewInstanceOf(Process.GetCurrentProcess()); }
 
-    public static bool CloseCurrentProcess(bool forceIt, Predicate<Process> alternativeCloseMainWindow) { return Close(Process.GetCurrentProcess(), forceIt, alternativeCloseMainWindow); }
+    public static bool CloseCurrentProcess(bool forceIt, Predicate<Process> alternativeCloseMainWindow = null) { return Close(Process.GetCurrentProcess(), forceIt, alternativeCloseMainWindow); }
 
     public static bool RestartCurrentProcess(bool forceIt, Predicate<Process> alternativeCloseMainWindow) { return Restart(Process.GetCurrentProcess(), forceIt, alternativeCloseMainWindow); }
 

@@ -392,7 +392,7 @@ namespace LorsaRa.Common.Collections
     /// <remarks>
     /// <para>This method respects the <see cref="ClearValue(DynamicProperty)"/> and <see cref="SetValue(DynamicProperty, object)"/>.</para>
     /// </remarks>
-    public void CopyTo(DynamicProperties target, bool clone, Predicate<DynamicProperty> propertyFilter)
+    public void CopyTo(DynamicProperties target, bool clone = false, Predicate<DynamicProperty> propertyFilter = null)
     {
       ValidationHelper.ValidateNonNullArgument(target, nameof(target));
       if (!HasProperties)

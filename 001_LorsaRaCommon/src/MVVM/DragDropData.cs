@@ -7,7 +7,7 @@ namespace LorsaRa.Common.MVVM
     /// </summary>
     public class DragDropData
     {
-        public DragDropData(DataContainer data, object item, int index = -1)
+        public DragDropData(DataContainer data, object item = null, int index = -1)
         {
             Data = data;
             Item = item;

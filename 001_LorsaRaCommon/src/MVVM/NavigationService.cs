@@ -307,7 +307,7 @@ namespace LorsaRa.Common.MVVM
     {
         public OpenDialogData(
             string title,
-            string filter,
+            string filter = null,
             bool allowMultiSelection = false,
             string initialDirectory = null)
         {

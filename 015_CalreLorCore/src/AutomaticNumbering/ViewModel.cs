@@ -266,7 +266,7 @@ namespace CalreLor.Core.AutomaticNumbering
                         continue;
                     // A product reached through more than one node is numbered once, at its first
                     // place.
-                    if(data.Any(i => i.Item1 == (Item)product))
+                    if(data.Any(i => i.Item1 == product))
                         continue;
                     String group = product.Value<string>(Helper.PositionPrefixProperty);
                     if (group == null)

@@ -147,7 +147,7 @@ namespace CalreLor.Core.Project
             // Top-level rows use a multiplier of 1. Child quantities are multiplied by the
             // parent's. Example: 2 per unit under a parent of 3 gives 6.
             double parentQuantity = this._parentItem == null ? 1 : this._parentItem.Quantity;
-            IItemQuantity<Product, double>[] productsSum = this._containerContent.Sum(false, Helper.CatalogNumberAndIsComponentAndNameAndIsVentilationOrHeatingComparer).ToArray();
+            IItemQuantity<Product, double>[] productsSum = ((IEnumerable<IItemQuantity<Product, double>>)this._containerContent).Sum(false, Helper.CatalogNumberAndIsComponentAndNameAndIsVentilationOrHeatingComparer).ToArray();
             List<ComponentItem> items = new List<ComponentItem>(this.Count);
 
             AddItems(items, parentQuantity, this._switchgearItem, this._parentItem, productsSum);

@@ -1446,7 +1446,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
                     var missing = item.GetUnusedQuantity(CurrentView, null) - data.QuantityViewModel.Model;
                     if (missing < 0)
                     {
-                        missingProducts.Add(Tuple.Create(item, System.Math.Abs(System.Convert.ToInt32(missing))));
+                        missingProducts.Add(System.Tuple.Create(item, System.Math.Abs(System.Convert.ToInt32(missing))));
                     }
                 }
 

@@ -45,7 +45,7 @@ namespace CalreLor.Core.Project
             }
 
             DisableFactoriesAndPanTrackball();
-            var actionName = Helper.GetActionName(Resource.Translator, sceneNode);
+            var actionName = Helper.GetActionName(ResourceValue<string>.GetValue("Translator"), sceneNode);
             using (ActionStack.BeginTransaction(actionName))
             {
                 var currentTransformation = sceneNode.Transformation;

@@ -47,7 +47,7 @@ namespace CalreLor.Core.Project
         foreach (ISceneNode<Vector2> node in nodesToRemove)
         {
           LorsaRa.Products.Product tag = node.Tag as LorsaRa.Products.Product;
-          if (!((Item) tag == (Item) null))
+          if (!(tag == null))
           {
             hashSet2.Add(tag);
             if (!Helper.IsCabinet(tag))
@@ -106,7 +106,7 @@ namespace CalreLor.Core.Project
           foreach (ISceneNode<Vector2> sceneNode in nodesToRemove)
           {
             LorsaRa.Products.Product tag = sceneNode.Tag as LorsaRa.Products.Product;
-            if ((Item) tag != (Item) null && Helper.IsCabinet(tag))
+            if (tag != null && Helper.IsCabinet(tag))
             {
               project.RemoveCabinet(tag, modifierItem);
               break;
@@ -142,7 +142,7 @@ namespace CalreLor.Core.Project
     {
       node.RemoveFromParent<Vector2>();
       LorsaRa.Products.Product product = node.Tag as LorsaRa.Products.Product;
-      if ((Item) product == (Item) null)
+      if (product == null)
         return;
       // Walked backwards because removing a child shifts the later indices; this drops every scene
       // child whose memo owner is the removed product.
