@@ -140,9 +140,9 @@ namespace CalreLor.Core
             // get the nodes
             nodesBuffer.Clear();
             pointsBuffer.Clear();
-            // LineTypes.Infinity collects nodes on both sides of center. Points behind the cursor
+            // LineTypes.Line collects nodes on both sides of center. Points behind the cursor
             // can therefore also be returned if they are the closest.
-            bvh.AddIntersectables(nodesBuffer, ref center, ref direction, LineTypes.Infinity, MinimalSegmentLengthSquared);
+            bvh.AddIntersectables(nodesBuffer, ref center, ref direction, LineTypes.Line, MinimalSegmentLengthSquared);
             var result = Vector2.NaN;
             foreach (var node in nodesBuffer.SelectMany(n => n.ThisAndAllChildren()).OfType<IGeometryNode<Vector2>>())
             {
@@ -255,12 +255,12 @@ namespace CalreLor.Core
                     // and they are tested against the infinite line.
                     var major = new Vector2(0, ellipse.HalfSize.Height);
                     var minor = new Vector2(0, -ellipse.HalfSize.Height);
-                    if (GeometryHelper.LineContains(major, point, direction, LineTypes.Infinity, tolerance))
+                    if (GeometryHelper.LineContains(major, point, direction, LineTypes.Line, tolerance))
                     {
                         points.Add(major);
                     }
 
-                    if (GeometryHelper.LineContains(minor, point, direction, LineTypes.Infinity, tolerance))
+                    if (GeometryHelper.LineContains(minor, point, direction, LineTypes.Line, tolerance))
                     {
                         points.Add(minor);
                     }
@@ -785,12 +785,12 @@ namespace CalreLor.Core
                 return;
             }
             
-            if (GeometryHelper.LineContains(lineStart, point, direction, LineTypes.Infinity, tolerance))
+            if (GeometryHelper.LineContains(lineStart, point, direction, LineTypes.Line, tolerance))
             {
                 points.Add(lineStart);
             }
 
-            if (GeometryHelper.LineContains(lineEnd, point, direction, LineTypes.Infinity, tolerance))
+            if (GeometryHelper.LineContains(lineEnd, point, direction, LineTypes.Line, tolerance))
             {
                 points.Add(lineEnd);
             }

@@ -437,7 +437,7 @@ namespace CalreLor.Core
 							var supportsMode = m.Geometry as IGeometryWithBorderMode;
 							if (supportsMode != null)
 							{
-								supportsMode.Mode = GeometryWithBorderModes.Filled;
+								supportsMode.Mode = GeometryWithBorderModes.All;
 								// Filling needs a surface material; shapes that had none are given
 								// a fresh one before their properties are applied.
 								if (!(m.Material is SurfaceMaterial<Vector2>))
@@ -450,7 +450,7 @@ namespace CalreLor.Core
 						{
 							var supportsMode = m.Geometry as IGeometryWithBorderMode;
 							if (supportsMode != null)
-								supportsMode.Mode = GeometryWithBorderModes.Curve;
+								supportsMode.Mode = GeometryWithBorderModes.Border;
 						}
 
 						// This rewrites the whole selection on each pass of the loop, so the work

@@ -110,7 +110,7 @@ namespace CalreLor.Core
 									// The rectangle is built from its size with its bottom-left
 									// corner at the origin, and the transforms below then place it
 									// in the scene node's coordinates.
-									Rectangle rectangle = new Rectangle(new Size2(halfSize.X1, halfSize.X2), OriginLocation.BottomLeft);
+									Rectangle rectangle = new Rectangle(new Size2(halfSize.X1, halfSize.X2), OriginLocation.LeftBottom);
 									rectangle.Transform(matrix);
 
 									// transformation propre au mesh
@@ -160,7 +160,7 @@ namespace CalreLor.Core
 							halfSize.Abs();
 							if (DoubleHelper.Equal(ComponentPlaceHolderHeight, halfSize.X2, 0.005) && halfSize.X1 > DefaultComponentWidth * 5)
 							{
-								Rectangle rectangle = new Rectangle(new Size2(halfSize.X1, halfSize.X2), OriginLocation.BottomLeft);
+								Rectangle rectangle = new Rectangle(new Size2(halfSize.X1, halfSize.X2), OriginLocation.LeftBottom);
 
 								// translation vers le minCoord
 								rectangle.Transform(MatrixD2.Translation(minCoord));

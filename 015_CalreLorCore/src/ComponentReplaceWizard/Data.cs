@@ -362,7 +362,7 @@ namespace CalreLor.Core.ComponentReplaceWizard
             Vector2 origin = oldNodeBB.Position;
             Vector2 direction = Vector2.E1;
 
-            sceneManager.BoundingVolumeHierarchy.AddIntersectables(intersectables, ref origin, ref direction, LineTypes.LineRay, 1e-06);
+            sceneManager.BoundingVolumeHierarchy.AddIntersectables(intersectables, ref origin, ref direction, LineTypes.Ray, 1e-06);
 
             // Cabinets, front plates, meter boxes and nodes without a product are never shifted.
             intersectables.Remove(n => Ignore(n.FindComponentRootNode()?.Tag as Product));

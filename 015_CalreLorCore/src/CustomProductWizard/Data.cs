@@ -332,7 +332,7 @@ namespace CalreLor.Core.CustomProductWizard
             height = 0.005;
 
          List<ISceneNode<Vector2>> sceneNodes = new List<ISceneNode<Vector2>>();
-         sceneNodes.Add(LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(width, height, OriginLocation.Default), Core.Helper.CreateSurfaceMaterial()));
+         sceneNodes.Add(LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new LorsaRa.Math.LinearAlgebra.Geometry.D2.Rectangle(width, height, OriginLocation.Center), Core.Helper.CreateSurfaceMaterial()));
 
          string posPrefix = product.Value<string>(Helper.PositionPrefixProperty);
          if(!string.IsNullOrEmpty(posPrefix))

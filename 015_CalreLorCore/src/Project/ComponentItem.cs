@@ -242,7 +242,7 @@ namespace CalreLor.Core.Project
             ValidationHelper.ValidateNonNullOrEmptyArgument(catalogNumberPath, nameof(catalogNumberPath));
 
             List<Product> products = new List<Product>();
-            ProductType? groupValue = group?.Value as ProductType?;
+            ProductType? groupValue = group?.Value as ProductType;
 
             // AllContent(1) combined with the cabinet itself also lets the cabinet match its own
             // path.

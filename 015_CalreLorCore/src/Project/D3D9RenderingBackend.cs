@@ -341,7 +341,7 @@ namespace CalreLor.Core.Project
 			public EllipsePointViewer(string effectPath, int sortOrder, bool useWithTransparency)
 				: base(effectPath, sortOrder, useWithTransparency)
 			{
-				_ellipse = new Ellipse(0.002, GeometryWithBorderModes.Filled);
+				_ellipse = new Ellipse(0.002, GeometryWithBorderModes.All);
 				_triangleMesh = LorsaRa.Math.LinearAlgebra.Geometry.D2.Helper.ToTriangles(_ellipse, Helper.MeshParameters2D);
 				_ellipse.Mesh(_triangleMesh, Helper.MeshParameters2D);
 			}

@@ -241,7 +241,7 @@ namespace CalreLor.Core.Project
 							// (its width less 0.001) no longer overlaps an already placed product.
 							// The 0.001 nudge in the step direction keeps an item that only
 							// touches the edge from counting as a collision.
-							while (placeHolders.Any(b => b.Intersects(leftPoint + new Vector2(0.001 * System.Math.Sign(horizontalStep.X1), 0), new Vector2(otherCornerOffsetWithOffset, 0), LineTypes.FullSize, 1e-06)))
+							while (placeHolders.Any(b => b.Intersects(leftPoint + new Vector2(0.001 * System.Math.Sign(horizontalStep.X1), 0), new Vector2(otherCornerOffsetWithOffset, 0), LineTypes.Segment, 1e-06)))
 							{
 								leftPoint += horizontalStep;
 								// The returned transformation must follow leftPoint, so every step
@@ -272,7 +272,7 @@ namespace CalreLor.Core.Project
 								// in one frame.
 								var testedPoint = GetStartingPoint(phBoundingBox, horizontalDirection, width) + new Vector2(0, 0.045);
 								node.GlobalTransformation?.TransformPoint(ref testedPoint);
-								while (placeHolders.Any(b => b.Intersects(testedPoint, new Vector2(otherCornerOffsetWithOffset, 0), LineTypes.FullSize, 0.0001)))
+								while (placeHolders.Any(b => b.Intersects(testedPoint, new Vector2(otherCornerOffsetWithOffset, 0), LineTypes.Segment, 0.0001)))
 								{
 									testedPoint += horizontalStep;
 								}

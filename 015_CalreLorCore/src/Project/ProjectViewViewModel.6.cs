@@ -477,11 +477,11 @@ namespace CalreLor.Core.Project
                     {
                         if (oldNode is GeometryNode<Rectangle>)
                         {
-                            ((oldNode as GeometryNode<Rectangle>).Geometry).Mode = GeometryWithBorderModes.BorderD;
+                            ((oldNode as GeometryNode<Rectangle>).Geometry).Mode = GeometryWithBorderModes.Border;
                         }
                         else if (oldNode is GeometryNode<Ellipse>)
                         {
-                            ((oldNode as GeometryNode<Ellipse>).Geometry).Mode = GeometryWithBorderModes.BorderD;
+                            ((oldNode as GeometryNode<Ellipse>).Geometry).Mode = GeometryWithBorderModes.Border;
                         }
                     }
 

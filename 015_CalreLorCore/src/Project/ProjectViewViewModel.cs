@@ -334,7 +334,7 @@ namespace CalreLor.Core.Project
                 // CutMesh trims the mesh in place and returns the part beyond the cut in
                 // otherClippingResult. An empty result means nothing crosses the line, so no new
                 // node is added.
-                Helper.CutMesh(mesh, cutPosition, cutLine, LineTypes.Default, out var otherClippingResult);
+                Helper.CutMesh(mesh, cutPosition, cutLine, LineTypes.Line, out var otherClippingResult);
                 if (otherClippingResult != null && otherClippingResult.ChildrenIndexes.Count > 0)
                 {
                   var newlineNode = otherClippingResult.Node2D(((IGeometryNode<Vector2>)node).Material);
@@ -348,7 +348,7 @@ namespace CalreLor.Core.Project
                 // the cut produces a far part, the original child is replaced by the clipped near
                 // part.
                 PolylineMesh clippingResult = ((IMeshable<ICurveMeshParameters<Vector2>, Vector2>)geometry).ToPolylines(Helper.MeshParameters2D);
-                Helper.CutMesh(clippingResult, cutPosition, cutLine, LineTypes.Default, out var otherClippingResult);
+                Helper.CutMesh(clippingResult, cutPosition, cutLine, LineTypes.Line, out var otherClippingResult);
                 if (otherClippingResult != null && otherClippingResult.ChildrenIndexes.Count > 0)
                 {
                   // The far part gets a cloned material so that both halves do not share one

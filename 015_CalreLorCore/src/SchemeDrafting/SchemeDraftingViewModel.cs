@@ -352,7 +352,7 @@ namespace CalreLor.Core.SchemeDrafting
 					var crossingPhaseWiresCount = 0;
 					for (int i = 0; i < points.Count; i++)
 					{
-						if (points[i].LineContains(lineAtMCBHeight, Vector2.E1Negated, LineTypes.LineSegment, 0.001))
+						if (points[i].LineContains(lineAtMCBHeight, Vector2.E1Negated, LineTypes.Segment, 0.001))
 						{
 							crossingPhaseWiresCount++;
 						}
@@ -365,7 +365,7 @@ namespace CalreLor.Core.SchemeDrafting
 						if (geometryNode?.Intersectable != null)
 						{
 							var intersectionCountWithoutTargetLineVertical = pointIntersections.Count;
-							geometryNode.Intersectable.IntersectionPoints(pointIntersections, cv1, Vector2.E2, LineTypes.LineSegment, 0.001);
+							geometryNode.Intersectable.IntersectionPoints(pointIntersections, cv1, Vector2.E2, LineTypes.Segment, 0.001);
 							if (pointIntersections.Count > intersectionCountWithoutTargetLineVertical)
 							{
 								var targetLineHorizontal = pointIntersections[intersectionCountWithoutTargetLineVertical];
@@ -382,7 +382,7 @@ namespace CalreLor.Core.SchemeDrafting
 									pointIntersections.RemoveToEnd(intersectionCountWithoutTargetLineVertical);
 								}
 							}
-							geometryNode.Intersectable.IntersectionPoints(pointIntersections, lineAtMCBHeight, Vector2.E1Negated, LineTypes.LineSegment, 0.001);
+							geometryNode.Intersectable.IntersectionPoints(pointIntersections, lineAtMCBHeight, Vector2.E1Negated, LineTypes.Segment, 0.001);
 						}
 					}
 					var points1 = new List<Vector2>();

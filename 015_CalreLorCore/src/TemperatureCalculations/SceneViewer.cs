@@ -223,7 +223,7 @@ namespace CalreLor.Core.TemperatureCalculations
 
       // The centred, 75% transparent rectangle fills the recess, so the front shows as a separate
       // door panel.
-      var rect1 = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(x: cabinetWidth * 0.9, y: cabinetHeight * 0.9) { OriginLocation = OriginLocation.Centroid }, _doorMaterial);
+      var rect1 = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(x: cabinetWidth * 0.9, y: cabinetHeight * 0.9) { OriginLocation = OriginLocation.Center }, _doorMaterial);
       rect1.Transform(MatrixD3.Translation(0.0, 0.0, cabinetDepth / 2.0));
 
       var group = new SceneNode<Vector3>();
