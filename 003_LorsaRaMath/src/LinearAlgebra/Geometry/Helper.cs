@@ -39,6 +39,25 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         }
 
         /// <summary>
+        /// The smallest box holding all the given boxes (null ones skipped); null when there is none.
+        /// </summary>
+        public static IBoundingBox<V> Merge<V>(this IEnumerable<IBoundingBox<V>> boundingBoxes)
+            where V : struct, IVector<V, double>
+        {
+            IBoundingBox<V> result = null;
+            foreach (var boundingBox in boundingBoxes)
+            {
+                if (boundingBox == null)
+                    continue;
+                if (result == null)
+                    result = (IBoundingBox<V>)boundingBox.Clone();
+                else
+                    result.Include(boundingBox);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Barycentric coordinates down to minus this still count as inside a triangle.
         /// </summary>
         public const double BaricentricTolerance = 1e-9;
