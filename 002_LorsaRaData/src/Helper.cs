@@ -1,12 +1,34 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using LorsaRa.Common;
+using LorsaRa.Common.XML;
 
 namespace LorsaRa.Data
 {
     public static class Helper
     {
+        /// <summary>
+        /// Registers the readers of this assembly's saved types, keyed by their type names.
+        /// </summary>
+        public static void AddXMLActivators(int version, IDictionary<string, IObjectActivator> activators, IDictionary<string, IXmlParser> parsers)
+        {
+            activators[typeof(Item).ToString()] = new Item.Activator();
+            activators[typeof(Group).ToString()] = new Group.Activator();
+            activators[typeof(Person).ToString()] = new Person.Activator();
+            activators[typeof(Company).ToString()] = new Company.Activator();
+            activators[typeof(Address).ToString()] = new Address.Activator();
+            activators[typeof(Email).ToString()] = new Email.Activator();
+            activators[typeof(PhoneNumber).ToString()] = new PhoneNumber.Activator();
+            activators[typeof(WebSite).ToString()] = new WebSite.Activator();
+            activators[typeof(VATRegistrationNumber).ToString()] = new VATRegistrationNumber.Activator();
+            activators[typeof(CompanyRegistrationNumber).ToString()] = new CompanyRegistrationNumber.Activator();
+            activators[typeof(ImageAppearance).ToString()] = new ImageAppearance.Activator();
+            activators[typeof(Project.Project).ToString()] = new Project.Project.Activator();
+            activators[typeof(ResourceValue<string>).ToString()] = new ResourceValue<string>.Activator();
+        }
+
         /// <summary>
         /// Stores every item of the sequence into the data source.
         /// </summary>
