@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using LorsaRa.Common.Collections;
+using LorsaRa.Common.XML;
 
 namespace LorsaRa.Math
 {
@@ -12,6 +14,37 @@ namespace LorsaRa.Math
         /// Marks dynamic properties that hold a change between two states rather than a state.
         /// </summary>
         public static readonly DynamicProperty IsDifferenceProperty = DynamicProperty.Register<bool>("IsDifference", false);
+
+        /// <summary>
+        /// Registers the readers of this assembly's saved types under their type names: the nested Activator of each
+        /// closed type and each nested parser marked AutoRegisteredXmlParser.
+        /// </summary>
+        public static void AddXMLActivators(int version, IDictionary<string, IObjectActivator> activators, IDictionary<string, IXmlParser> parsers)
+        {
+            foreach (var type in typeof(Helper).Assembly.GetTypes())
+            {
+                var owner = type.DeclaringType;
+                if (owner == null || type.ContainsGenericParameters || type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null)
+                    continue;
+                if (type.Name == "Activator" && typeof(IObjectActivator).IsAssignableFrom(type))
+                    activators[owner.ToString()] = (IObjectActivator)System.Activator.CreateInstance(type);
+                else if (type.IsDefined(typeof(AutoRegisteredXmlParserAttribute), false) && typeof(IXmlParser).IsAssignableFrom(type))
+                    parsers[owner.ToString()] = (IXmlParser)System.Activator.CreateInstance(type);
+            }
+        }
+
+        /// <summary>
+        /// Registers each nested writer marked AutoRegisteredXmlWriter for the type it is declared in.
+        /// </summary>
+        public static void AddXMLSerializators(IWriter writer)
+        {
+            foreach (var type in typeof(Helper).Assembly.GetTypes())
+            {
+                if (type.DeclaringType != null && !type.ContainsGenericParameters && !type.IsAbstract
+                    && type.IsDefined(typeof(AutoRegisteredXmlWriterAttribute), false) && typeof(IXmlWriter).IsAssignableFrom(type))
+                    writer.XmlWriters[type.DeclaringType] = (IXmlWriter)System.Activator.CreateInstance(type);
+            }
+        }
 
         public static bool SetIsDifference(this IHaveDynamicProperties item, bool value)
         {
