@@ -30,9 +30,9 @@ namespace CalreLor.Core.TemperatureCalculations
     {
       ContentViewMode = ContentViewMode.AutoZoom;
 
-      var curveParameters = new CurveMeshParameters<Vector3>(meshingMethod: SimpleMesher.FixedCount(25),
-        channelSetDeclaration: new ChannelSetDeclaration<Vector3>(CommonChannelsD3.Position),
-        approximatedLength: 100);
+      var curveParameters = new CurveMeshParameters<Vector3>(SimpleMesher.FixedCount(25, 1d),
+        new ChannelSetDeclaration<Vector3>(CommonChannelsD3.Position),
+        100);
       var refLineColor = new ColorSRGB(byte.Parse("212"), byte.Parse("181"), byte.Parse("39"));
       var floorMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray), meshParameters: curveParameters);
       var transparentCurveMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray, 0.75, true), meshParameters: curveParameters);
@@ -213,17 +213,17 @@ namespace CalreLor.Core.TemperatureCalculations
 
     private ISceneNode<Vector3> CreateMainCabinet(double cabinetWidth, double cabinetHeight, double cabinetDepth)
     {
-      var body = new Cuboid(x: cabinetWidth, y: cabinetHeight, z: cabinetDepth);
+      var body = new Cuboid(cabinetWidth, cabinetHeight, cabinetDepth);
 
       // The door is 90% of the width and height and 5% of the depth, centred on the front face at
       // z = depth/2, so the difference cuts a shallow recess in the body.
-      var door = new Cuboid(x: cabinetWidth * 0.9, y: cabinetHeight * 0.9, z: cabinetDepth * 0.05);
+      var door = new Cuboid(cabinetWidth * 0.9, cabinetHeight * 0.9, cabinetDepth * 0.05);
       door.Transform(MatrixD3.Translation(0.0, 0.0, z: cabinetDepth * 0.5));
-      var body1 = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new CSGeometry(body, door, CSGOperation.Difference));
+      var body1 = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new CSGeometry(body, door, CSGOperation.Subtract));
 
       // The centred, 75% transparent rectangle fills the recess, so the front shows as a separate
       // door panel.
-      var rect1 = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(x: cabinetWidth * 0.9, y: cabinetHeight * 0.9) { OriginLocation = OriginLocation.Center }, _doorMaterial);
+      var rect1 = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(cabinetWidth * 0.9, cabinetHeight * 0.9) { OriginLocation = OriginLocation.Center }, _doorMaterial);
       rect1.Transform(MatrixD3.Translation(0.0, 0.0, cabinetDepth / 2.0));
 
       var group = new SceneNode<Vector3>();
@@ -241,7 +241,7 @@ namespace CalreLor.Core.TemperatureCalculations
       var pos = switchgearBounding.Position;
       var dim = switchgearBounding.Size;
 
-      var body = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Cuboid(x: dim.X1, y: dim.X2, z: dim.X3), _cabinetMaterial);
+      var body = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Cuboid(dim.X1, dim.X2, dim.X3), _cabinetMaterial);
       // Moves the copy by one full size along the given direction; with E1Negated the X1 shift is
       // -dim.X1, so the copy sits flush against that side.
       body.Transform(MatrixD3.Translation(pos.X1 + dim.X1 * direction.X1, pos.X2 + dim.X2 * direction.X2, pos.X3 + dim.X3 * direction.X3));

@@ -28,7 +28,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
         /// <summary>
         /// The X axis unit is square centimetres. Evaluate converts to it from square metres.
         /// </summary>
-        private CConstantWithCoolingGraph(String name) : base(name, LorsaRa.Common.Qualities.SI.Derived.SquareCentiMeter)
+        private CConstantWithCoolingGraph(String name) : base(name, LorsaRa.Common.Qualities.SI.Derived.SquareCentiMeter, null)
         {
 
         }
@@ -50,13 +50,13 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
         public double Evaluate(double f, double areaOfCoolingSurface)
         {
             var splines = SplineSetsWithAxes.Function(
-                            XAxis: XAxis,
-                            YAxis: YAxis,
-                            splineSetInterpolation: SplineSetInterpolation,
-                            value: f,
-                            xFunction: value => value.Convert(SquareMeter, XAxisQuality),
-                            invXFunction: value => value.Convert(XAxisQuality, SquareMeter),
-                            invYFunction: value => value);
+                            XAxis,
+                            YAxis,
+                            SplineSetInterpolation,
+                            f,
+                            value => value.Convert(SquareMeter, XAxisQuality),
+                            value => value.Convert(XAxisQuality, SquareMeter),
+                            value => value);
 
             return splines.Evaluate(areaOfCoolingSurface);
         }
@@ -91,7 +91,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
             splines.XAxes[Graphs.CoolingAreaSurface] = new Axis(
                     range: new Interval<double>(from: minXValue, includedFrom: true, to: maxXValue, includedTo: true),
                     axisFunction: new LinearSplineInterpolation(
-                        vectors: new Vector2[]
+                        new Vector2[]
                         {
                             new Vector2(minXValue, 0.00),
                             new Vector2(maxXValue, 1.00)
@@ -100,7 +100,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
             splines.YAxes[Graphs.KAxisKey] = new Axis(
                     range: new Interval<double>(from: minYValue, includedFrom: true, to: maxYValue, includedTo: true),
                     axisFunction: new LinearSplineInterpolation(
-                        vectors: new Vector2[]
+                        new Vector2[]
                         {
                             new Vector2(minYValue, 0.00),
                             new Vector2(maxYValue, 1.00)

@@ -353,7 +353,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
                     stateValues = stateValues.Concat(0d);
                 }
 
-                return stateValues.ToArray().ToContainment();
+                return stateValues.ToArray().ToContainment<double>();
             }
         }
 

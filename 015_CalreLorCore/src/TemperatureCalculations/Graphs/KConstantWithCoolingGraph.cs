@@ -23,7 +23,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
         /// Public, so Activator and CreateDefault both use this single constructor. The X unit is
         /// square centimetres.
         /// </summary>
-        public KConstantWithCoolingGraph():base(name: $"{ResourceValue<string>.GetValue("ConstantK_Name")} Ae > 1.25", unit: LorsaRa.Common.Qualities.SI.Derived.SquareCentiMeter)
+        public KConstantWithCoolingGraph():base($"{ResourceValue<string>.GetValue("ConstantK_Name")} Ae > 1.25", LorsaRa.Common.Qualities.SI.Derived.SquareCentiMeter, null)
         {
             
         }
@@ -38,13 +38,13 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
         public double Evaluate(double ae, double areaOfVentilationOpenings)
         {
             var splines = SplineSetsWithAxes.Function(
-                            XAxis: XAxis,
-                            YAxis: YAxis,
-                            splineSetInterpolation: SplineSetInterpolation,
-                            value: ae,
-                            xFunction: value => value.Convert(SquareMeter, XAxisQuality),
-                            invXFunction: value => value.Convert(XAxisQuality, SquareMeter),
-                            invYFunction: value => value);
+                            XAxis,
+                            YAxis,
+                            SplineSetInterpolation,
+                            ae,
+                            value => value.Convert(SquareMeter, XAxisQuality),
+                            value => value.Convert(XAxisQuality, SquareMeter),
+                            value => value);
 
             return splines.Evaluate(areaOfVentilationOpenings);
 
@@ -79,7 +79,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
             splines.XAxes[Graphs.CoolingAreaSurface] = new Axis(
                     range: new Interval<double>(from: minXValue, includedFrom: true, to: maxXValue, includedTo: true),
                     axisFunction: new LinearSplineInterpolation(
-                        vectors: new Vector2[]
+                        new Vector2[]
                         {
                             new Vector2(minXValue, 0.00),
                             new Vector2(maxXValue, 1.00)
@@ -88,7 +88,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
             splines.YAxes[Graphs.KAxisKey] = new Axis(
                     range: new Interval<double>(from: minYValue, includedFrom: true, to: maxYValue, includedTo: true),
                     axisFunction: new LinearSplineInterpolation(
-                        vectors: new Vector2[]
+                        new Vector2[]
                         {
                             new Vector2(minYValue, 0.00),
                             new Vector2(maxYValue, 1.00)

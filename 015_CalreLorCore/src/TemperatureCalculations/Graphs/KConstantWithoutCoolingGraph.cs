@@ -27,7 +27,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
         /// <summary>
         /// The X axis unit is square metres, so Ae is read as given.
         /// </summary>
-        private KConstantWithoutCoolingGraph(String name) : base(name, LorsaRa.Common.Qualities.SI.Derived.SquareMeter)
+        private KConstantWithoutCoolingGraph(String name) : base(name, LorsaRa.Common.Qualities.SI.Derived.SquareMeter, null)
         {
 
         }
@@ -39,13 +39,13 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
         public double Evaluate(double ae)
         {
             var splines = SplineSetsWithAxes.Function(
-                            XAxis: XAxis,
-                            YAxis: YAxis,
-                            splineSetInterpolation: SplineSetInterpolation,
-                            value: 1,
-                            xFunction: value => value,
-                            invXFunction: value => value,
-                            invYFunction: value => value);
+                            XAxis,
+                            YAxis,
+                            SplineSetInterpolation,
+                            1,
+                            value => value,
+                            value => value,
+                            value => value);
 
             return splines.Evaluate(ae);
 
@@ -100,7 +100,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
             splines.XAxes[Graphs.AeAxisKey] = new Axis(
                     range: new Interval<double>(from: minXValue, includedFrom: true, to: maxXValue, includedTo: true),
                     axisFunction: new LinearSplineInterpolation(
-                        vectors: new Vector2[]
+                        new Vector2[]
                         {
                             new Vector2(minXValue, 0.00),
                             new Vector2(maxXValue, 1.00)
@@ -109,7 +109,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
             splines.YAxes[Graphs.KAxisKey] = new Axis(
                     range: new Interval<double>(from: minYValue, includedFrom: true, to: maxYValue, includedTo: true),
                     axisFunction: new LinearSplineInterpolation(
-                        vectors: new Vector2[]
+                        new Vector2[]
                         {
                             new Vector2(minYValue, 0.00),
                             new Vector2(maxYValue, 1.00)
