@@ -606,7 +606,7 @@ namespace CalreLor.Core
 				{
 					intersectable = (result[i] as IGeometryNode<Vector2>)?.Intersectable;
 					if (intersectable == null)
-						intersectable = (result[i] as TextNode<Vector2>)?.CreateIntersectable();
+						intersectable = (result[i] as TextNode<Vector2>)?.CreateIntersectable(null);
 				}
 				
 				if (intersectable != null && intersectable.Intersects(point, tolerance))

@@ -1102,6 +1102,23 @@ namespace LorsaRa.Common.Collections
 			return source == null || source.Count == 0;
 		}
 
+		/// <summary>
+		/// Removes every item that matches, last first; returns how many were removed.
+		/// </summary>
+		public static int RemoveWhere<T>(this IList<T> source, Predicate<T> match)
+		{
+			int removed = 0;
+			for (int i = source.Count - 1; i >= 0; i--)
+			{
+				if (match(source[i]))
+				{
+					source.RemoveAt(i);
+					removed++;
+				}
+			}
+			return removed;
+		}
+
 		public static bool IsEmpty(this IEnumerable source)
 		{
 			ValidationHelper.ValidateNonNullArgument(source, "source");

@@ -536,7 +536,7 @@ namespace CalreLor.Core.Project
 					// 'node' can go outside page boundaries (symbol).
 					// We remove it if its intersectable doesn't intersect any edge of the page border.
 					IIntersectable<Vector2> intersectable = ((node as IGeometryNode<Vector2>)?.Intersectable
-						?? (node as IIntersectableSource<Vector2>)?.CreateIntersectable());
+						?? (node as IIntersectableSource<Vector2>)?.CreateIntersectable(null));
 					if (intersectable == null || !intersectable.Intersects(corners[0], corners[1] - corners[0], LineTypes.Segment, 1e-06)
 						&& !intersectable.Intersects(corners[1], corners[2] - corners[1], LineTypes.Segment, 1e-06)
 						&& !intersectable.Intersects(corners[2], corners[3] - corners[2], LineTypes.Segment, 1e-06)

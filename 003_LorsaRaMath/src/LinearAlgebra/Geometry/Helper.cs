@@ -132,7 +132,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         /// <summary>
         /// A transformed clone of <paramref name="item"/>, or the item itself when there is no transformation.
         /// </summary>
-        public static T TransformClone<T, V>(T item, ITransformation<V, double> transformation)
+        public static T TransformClone<T, V>(this T item, ITransformation<V, double> transformation)
             where T : class, ICloneable, ITransformable<V>
             where V : struct, IVector<V, double>
         {
