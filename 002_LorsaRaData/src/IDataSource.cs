@@ -9,7 +9,7 @@ namespace LorsaRa.Data
     /// Contract for a data source identified by a Guid. SetItemOrigin and Equals let the source
     /// manage items from its own data.
     /// </summary>
-    public interface IDataSource : IId<Guid>, INotifyPropertyChanged
+    public interface IDataSource : IId<Guid>, INotifyPropertyChanged, LorsaRa.Common.IDataSource
     {
         string Name { get; }
         string Description { get; }

@@ -5,7 +5,7 @@ namespace LorsaRa.Data
     /// <summary>
     /// Data source that can also store and remove items.
     /// </summary>
-    public interface IDataSourceWritable : IDataSource
+    public interface IDataSourceWritable : IDataSource, LorsaRa.Common.IDataSourceWritable
     {
         bool IsAvailableForWriting { get; }
         void Store(object item);

@@ -25,7 +25,7 @@ namespace LorsaRa.Data
             _uri = uri;
         }
 
-        public IUri Uri => _uri;
+        public IUri Uri { get => _uri; set => _uri = value; }
 
         public override IEnumerable<IProperty> AvailableProperties
         {
