@@ -15,7 +15,7 @@ namespace LorsaRa.Modelling.Materials
 	public sealed class ColorBrush : Brush
 	{
 		public static readonly IProperty ColorProperty =
-			LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ColorBrush>("Color", nameDisplayValue: new ResourceValue<string>("Color"));
+			LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ColorBrush>("Color", false, false, new ResourceValue<string>("Color"));
 
 		private IColor _color;
 
@@ -49,7 +49,7 @@ namespace LorsaRa.Modelling.Materials
 		public override void Serialize(ISerializationData data)
 		{
 			base.Serialize(data);
-			data.Add(_color, "Color", SerializationType.Typed);
+			data.Add(_color, "Color", SerializationType.Unknown);
 		}
 
 		public class Activator : Brush.Activator
