@@ -192,7 +192,7 @@ namespace CalreLor.Core
 		/// </summary>
 		/// <param name="node"></param>
 		/// <returns></returns>
-		public static int SumPlaceHolderPositions(ISceneNode<Vector2> node)
+		public static int SumPlaceHolderPositions(this ISceneNode<Vector2> node)
 		{
 			ValidationHelper.ValidateNonNullArgument(node, "node");
 

@@ -12,7 +12,7 @@ namespace CalreLor.Core.AddGeneralSymbolWizard
     {
         public SymbolViewer()
         {
-            ContentViewMode = ContentViewMode.ZoomToFit;
+            ContentViewMode = ContentViewMode.AutoZoom;
         }
 
         public override RenderWindow<Vector2> CreateRenderWindow()

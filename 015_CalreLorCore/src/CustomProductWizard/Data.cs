@@ -68,9 +68,9 @@ namespace CalreLor.Core.CustomProductWizard
 
          _productType = ProductType.Miscellaneous;
 
-         OnePoleSchemeHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.FitAll };
-         ThreePoleSchemeHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.FitAll };
-         FrontViewHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.FitAll };
+         OnePoleSchemeHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.AutoZoom };
+         ThreePoleSchemeHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.AutoZoom };
+         FrontViewHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.AutoZoom };
 
          // A new product gets default min and max ambient temperatures; an edited product keeps
          // its own values.

@@ -121,7 +121,7 @@ namespace CalreLor.Core
 
         public static PointMaterial<VECTOR2> CreateManipulationNodeMaterial()
         {
-            return new PointMaterial<VECTOR2>(10d, PointShape.Cross, new ColorBrush(Colors.LightGreen));
+            return new PointMaterial<VECTOR2>(10d, PointMaterial<VECTOR2>.Shapes.Square, new ColorBrush(Colors.LightGreen));
         }
 
         /// <summary>
@@ -194,12 +194,12 @@ namespace CalreLor.Core
 
         public static TextMaterial<VECTOR2> CreatePageBorderTextMaterial(IColor color)
         {
-            return new TextMaterial<VECTOR2>(fontSize_: 8d, color_: color, content_: new ContentBox<VECTOR2>(anchor_: RelativePositions.SouthWest));
+            return new TextMaterial<VECTOR2>("Arial", 8d, FontStretches.Normal, FontStyles.Normal, FontWeights.Normal, TextDecorations.None, null, color, new ContentBox<VECTOR2>(Size2.Zero, RelativePositions.SouthWest));
         }
 
         public static TextMaterial<VECTOR2> CreatePageBorderSmallTextMaterial(IColor color)
         {
-            return new TextMaterial<VECTOR2>(fontSize_: 6d, color_: color, content_: new ContentBox<VECTOR2>(anchor_: RelativePositions.SouthWest));
+            return new TextMaterial<VECTOR2>("Arial", 6d, FontStretches.Normal, FontStyles.Normal, FontWeights.Normal, TextDecorations.None, null, color, new ContentBox<VECTOR2>(Size2.Zero, RelativePositions.SouthWest));
         }
 
         public static SurfaceMaterial<VECTOR2> CreateSelectorBoxIntersectionMaterial()
@@ -217,7 +217,7 @@ namespace CalreLor.Core
             // Red when overheated, green otherwise. In both cases it is drawn as a wire at 0.8
             // opacity.
             ColorSRGB color = isOverheated ? new ColorSRGB(254, 39, 18) : new ColorSRGB(102, 176, 50);
-            return new SurfaceMaterial<VECTOR2>(SurfaceModes.Wire, new ColorBrush(color, 0.8, true), MeshParameters2D);
+            return new SurfaceMaterial<VECTOR2>(SurfaceModes.Wire, new ColorBrush(color, 0.8, true), MeshParameters2D, null);
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace CalreLor.Core
 
         public static PointMaterial<VECTOR2> CreateDefaultPointMaterial(IColor color)
         {
-            return new PointMaterial<VECTOR2>(7d, PointShape.Circle, new ColorBrush(color));
+            return new PointMaterial<VECTOR2>(7d, PointMaterial<VECTOR2>.Shapes.Circle, new ColorBrush(color));
         }
 
         public static int FindAppearanceIndex(Product product, ProjectView projectView, ISceneNode<VECTOR2> node)
@@ -279,7 +279,7 @@ namespace CalreLor.Core
         /// </summary>
         public static TextMaterial<VECTOR3> CreateDefaultTextMaterial3D()
         {
-            return new TextMaterial<VECTOR3>(fontSize_: 16d);
+            return new TextMaterial<VECTOR3>("Arial", 16d);
         }
 
         /// <summary>
@@ -486,7 +486,7 @@ namespace CalreLor.Core
             {
                 var typed = material as TextMaterial<VECTOR3>;
                 var box3D = typed.Box;
-                var box2D = new ContentBox<VECTOR2>(box3D.Size, box3D.Anchor, box3D.HorizontalAlignment, box3D.VerticalAlignment, box3D.Padding);
+                var box2D = new ContentBox<VECTOR2>(box3D.Size, box3D.Anchor, box3D.HorizontalAlignment, box3D.VerticalAlignment, box3D.Padding, null);
                 // The 3D box background is not carried over. The text colour is always replaced by
                 // the given one.
                 return new TextMaterial<VECTOR2>(typed.Family, typed.Size, typed.Stretch, typed.Style, typed.Weight, typed.Decoration, null, color, box2D);
@@ -624,15 +624,15 @@ namespace CalreLor.Core
             {
                 var typed = material as TextMaterial<VECTOR2>;
                 var box2D = typed.Box;
-                var box3D = new ContentBox<VECTOR3>(box2D.Size, box2D.Anchor, box2D.HorizontalAlignment, box2D.VerticalAlignment, box2D.Padding, background_: ConvertTo3D(box2D.Background) as SurfaceMaterial<VECTOR3>);
-                return new TextMaterial<VECTOR3>(typed.Family, typed.Size, typed.Stretch, typed.Style, typed.Weight, typed.Decoration, color_: typed.Color, content_: box3D);
+                var box3D = new ContentBox<VECTOR3>(box2D.Size, box2D.Anchor, box2D.HorizontalAlignment, box2D.VerticalAlignment, box2D.Padding, ConvertTo3D(box2D.Background) as SurfaceMaterial<VECTOR3>);
+                return new TextMaterial<VECTOR3>(typed.Family, typed.Size, typed.Stretch, typed.Style, typed.Weight, typed.Decoration, null, typed.Color, box3D);
             }
             else if (material is PointMaterial<VECTOR2>)
             {
                 var typed = material as PointMaterial<VECTOR2>;
                 // The point colour is not kept. Every converted point becomes white, and only size
                 // and shape are preserved.
-                return new PointMaterial<VECTOR3>(typed.Size, typed.Shape, defaultFill);
+                return new PointMaterial<VECTOR3>(typed.Size, (PointMaterial<VECTOR3>.Shapes)typed.Shape, defaultFill);
             }
 
             throw new InvalidOperationException(string.Format("Unable to convert to 3d material: {0}.", material.GetType().Name));

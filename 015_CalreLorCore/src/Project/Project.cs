@@ -1381,9 +1381,9 @@ namespace CalreLor.Core.Project
                 // Patterns with exactly two dash entries become plain dashes, and every other
                 // pattern becomes dash-dot. Materials without a style are filtered out above.
                 if (g.Material.Style.Dashes.Length == 2)
-                    g.Node.Material = g.Material.CloneWithChange(CurveDashStyles.Dash, -1, null);
+                    g.Node.Material = g.Material.CloneWithChange(LorsaRa.Modelling.Materials.CurveDashStyles.Dash, -1, null);
                 else
-                    g.Node.Material = g.Material.CloneWithChange(CurveDashStyles.DashDot, -1, null);
+                    g.Node.Material = g.Material.CloneWithChange(LorsaRa.Modelling.Materials.CurveDashStyles.DashDot, -1, null);
             }
         }
 

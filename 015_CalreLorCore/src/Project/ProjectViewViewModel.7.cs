@@ -416,7 +416,7 @@ namespace CalreLor.Core.Project {
 
       // Clicking a node selects every scene node of the same product; a box selection keeps just
       // the nodes it hits.
-      if (_selector.BoxSelectionState == BoxSelectionMode.NoBoxSelection &&
+      if (_selector.BoxSelectionState == BoxSelectionMode.None &&
           !LorsaRa.Common.Collections.Helper.IsNullOrEmpty(e.NewItems)) {
         AddAllNodesOfReleatedProductToSelectedNodes(e.NewItems.OfType<ISceneNode<Point>>());
       }

@@ -52,7 +52,7 @@ namespace CalreLor.Core.Project
 		private ICameraNode<Vector2> _savingCamera;
 		private ISceneNode<Vector2>[] _savingSelectedNodes;
 		private bool _saveAs;
-		private static SceneNodeCloningContext _nodeCloningContext = new SceneNodeCloningContext();
+		private static SceneNodeCloningContext _nodeCloningContext = new SceneNodeCloningContext(true, false);
 		private IWebshopService _webshopService;
 
 		#endregion

@@ -119,7 +119,7 @@ namespace CalreLor.Core.Project
                     var wire = new CurveMaterial<Vector2>(1d, SelectingBrush, SelectedCurveStyle, Helper.MeshParameters2D);
 
                     return surfaceMaterial.CloneWithChange(SurfaceModes.SurfaceWire, wire,
-                                                           new ImageSourceBrush(imageSourceBrush.ImageSource, 0.5, absoluteSize: true));
+                                                           new ImageSourceBrush(imageSourceBrush.ImageSource, 0.5));
                 }
                 else if(surfaceMaterial.Wire != null)
                 {

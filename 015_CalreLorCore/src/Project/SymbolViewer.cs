@@ -22,7 +22,7 @@ namespace CalreLor.Core.Project
 		public SymbolViewer()
 			: base(new LorsaRa.Modelling.Scene.D2.SceneManager())
 		{
-			ContentViewMode = ContentViewMode.UniformScale;
+			ContentViewMode = ContentViewMode.AutoZoom;
 		}
 		public ProjectView ProjectView
 		{

@@ -34,21 +34,15 @@ namespace CalreLor.Core.TemperatureCalculations
         new ChannelSetDeclaration<Vector3>(CommonChannelsD3.Position),
         100);
       var refLineColor = new ColorSRGB(byte.Parse("212"), byte.Parse("181"), byte.Parse("39"));
-      var floorMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray), meshParameters: curveParameters);
-      var transparentCurveMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray, 0.75, true), meshParameters: curveParameters);
+      var floorMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray), null, curveParameters);
+      var transparentCurveMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray, 0.75, true), null, curveParameters);
       var defaultMaterial = CalreLor.Core.Helper.CreateDefaultMaterial3D().MeshParameters;
 
-      _cabinetMaterial = new SurfaceMaterial<Vector3>(
-        brush: new ColorBrush(refLineColor, 0.75, true),
-        outlines: transparentCurveMaterial,
-        meshParameters: defaultMaterial);
+      _cabinetMaterial = new SurfaceMaterial<Vector3>(SurfaceModes.FilledWithWires, new ColorBrush(refLineColor, 0.75, true), defaultMaterial, transparentCurveMaterial);
 
 
-      _floorMaterial = new SurfaceMaterial<Vector3>(brush: new ColorBrush(Colors.LightGray), outlines: floorMaterial, meshParameters: defaultMaterial);
-      _doorMaterial = new SurfaceMaterial<Vector3>(
-        brush: new ColorBrush(Colors.LightGray, 0.25, true),
-        outlines: floorMaterial,
-        meshParameters: defaultMaterial);
+      _floorMaterial = new SurfaceMaterial<Vector3>(SurfaceModes.FilledWithWires, new ColorBrush(Colors.LightGray), defaultMaterial, floorMaterial);
+      _doorMaterial = new SurfaceMaterial<Vector3>(SurfaceModes.FilledWithWires, new ColorBrush(Colors.LightGray, 0.25, true), defaultMaterial, floorMaterial);
     }
 
     public SwitchgearItem SwitchgearItem
@@ -75,8 +69,8 @@ namespace CalreLor.Core.TemperatureCalculations
       if (!result.IsNull())
       {
         result.Host.BackgroundColor = Colors.White;
-        result.SceneViewer.Camera = new PerspectiveCameraNode(center: Vector3.Zero, view: new Vector3(-0.55, -0.4, -1.0),
-          up: Vector3.E2, fov: 45.0, minDistance: 0.125, maxDistance: 1000.0);
+        result.SceneViewer.Camera = new PerspectiveCameraNode(Vector3.Zero, new Vector3(-0.55, -0.4, -1.0),
+          Vector3.E2, 45.0, 0.125, 1000.0);
       }
       return result;
     }

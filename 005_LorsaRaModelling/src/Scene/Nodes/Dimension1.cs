@@ -26,13 +26,13 @@ namespace LorsaRa.Modelling.Scene.Nodes
         #region IDimensionNode Members
 
         /// <summary>
-        /// Read-only here. Only the Activator sets these vectors.
+        /// Each change redraws the dimension.
         /// </summary>
-        public V TargetPoint { get { return _targetPoint; } }
+        public V TargetPoint { get { return _targetPoint; } set { SetValue("TargetPoint", !_targetPoint.Equals(value), value, ref _targetPoint); } }
 
         public V OutgoingDirection { get { return _outgoingDirection; } set { SetValue("OutgoingDirection", !_outgoingDirection.Equals(value), value, ref _outgoingDirection); } }
 
-        public V ValueDirection { get { return _valueDirection; } }
+        public V ValueDirection { get { return _valueDirection; } set { SetValue("ValueDirection", !_valueDirection.Equals(value), value, ref _valueDirection); } }
 
         protected ISceneNode<V> LineNode
         {
