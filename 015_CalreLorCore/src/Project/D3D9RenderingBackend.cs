@@ -59,7 +59,7 @@ namespace CalreLor.Core.Project
 
 			TextMeshNodeViewer = new TextMeshNodeViewer<Vector2>(0.01, false, "Calibri", 1.0);
             _sceneNodeViewers2D = new List<ISceneNodeViewer<Vector2>>();
-            _sceneNodeViewers2D.Add(new GeometryNodeViewer<Vector2>());
+            _sceneNodeViewers2D.Add(new LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.GeometryNodeViewer<Vector2>());
             _sceneNodeViewers2D.Add(TextMeshNodeViewer);
 			_sceneNodeViewers2D.Add(new HatchGeometryNodeViewer());
 		}
@@ -172,7 +172,7 @@ namespace CalreLor.Core.Project
 				private void OnProductPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 				{
 					var propertyName = LorsaRa.Common.Events.Helper.SinglePropertyName(e);
-					if (propertyName == Core.Helper.IsOverheatedProperty)
+					if (propertyName == Core.Helper.IsOverheatedProperty.Name)
 					{
                             base.Material = Helper.CreateOverheatedMaterial(this._product.Value<bool>(Core.Helper.IsOverheatedProperty));
                     }
@@ -282,13 +282,13 @@ namespace CalreLor.Core.Project
 
 				_geometryViewers2D.Add(new TextMeshFilledGeometryViewer<Vector2>(colorWithtoutLightingsPath, 0, false));
 
-				_geometryViewers2D.Add(new ColorWithoutLightingGeometryViewer(colorWithtoutLightingsPath, 1, false,
+				_geometryViewers2D.Add(new LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2.ColorWithoutLightingGeometryViewer(colorWithtoutLightingsPath, 1, false,
 					new LorsaRa.Modelling.Scene.Viewers.VertexDeclaration(LorsaRa.Modelling.Sharpdx.Helper.PositionsElement2D)));
-				_geometryViewers2D.Add(new ColorWithoutLightingGeometryViewer(colorWithtoutLightingsPath, 10, true,
+				_geometryViewers2D.Add(new LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2.ColorWithoutLightingGeometryViewer(colorWithtoutLightingsPath, 10, true,
 					new LorsaRa.Modelling.Scene.Viewers.VertexDeclaration(LorsaRa.Modelling.Sharpdx.Helper.PositionsElement2D)));
 
 				// Elements lines
-				_geometryViewers2D.Add(new WireGeometryViewer(colorLinePath, 105, false)
+				_geometryViewers2D.Add(new LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2.WireGeometryViewer(colorLinePath, 105, false)
 				{
 					IsSuitable = sceneNodeView =>
 					{
@@ -306,7 +306,7 @@ namespace CalreLor.Core.Project
 							&& thin;
 					}
 				});
-				_geometryViewers2D.Add(new ThinWireWithoutDashGeometryViewer(colorSimpleLinePath, 100, false)
+				_geometryViewers2D.Add(new LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2.ThinWireWithoutDashGeometryViewer(colorSimpleLinePath, 100, false)
 				{
 					IsSuitable = sceneNodeView =>
 					{
@@ -331,6 +331,25 @@ namespace CalreLor.Core.Project
 
 			viewMode.SetViewers(_sceneNodeViewers2D.ToArray(), _geometryViewers2D.ToArray());
 		}
+		/// <summary>
+		/// The 3D counterpart of InitViewers: lit surfaces (opaque 1, transparent 10) and thin wires (100), the
+		/// list built once and shared.
+		/// </summary>
+		public static void AddDefaultViewers(ISceneViewMode<Vector3> viewMode)
+		{
+			if (_geometryViewers3D == null)
+			{
+				_geometryViewers3D = new List<IGeometryViewer<Vector3>>();
+				var colorWithLightingsPath = LorsaRa.Modelling.Sharpdx.Direct3D9.Helper.GetShaderPath(@"D3D9\Color_Lighting");
+				var colorSimpleLinePath = LorsaRa.Modelling.Sharpdx.Direct3D9.Helper.GetShaderPath(@"D3D9\ColorSimpleLine");
+				_geometryViewers3D.Add(new ColorWithLightingGeometryViewer(colorWithLightingsPath, 1, false));
+				_geometryViewers3D.Add(new ColorWithLightingGeometryViewer(colorWithLightingsPath, 10, true));
+				_geometryViewers3D.Add(new LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3.ThinWireWithoutDashGeometryViewer(colorSimpleLinePath, 100, false));
+			}
+
+			viewMode.SetViewers(new ISceneNodeViewer<Vector3>[] { new LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.GeometryNodeViewer<Vector3>() }, _geometryViewers3D.ToArray());
+		}
+
 		/// <summary>
 		/// Draws any node carrying a PointMaterial as a small filled ellipse. The ellipse is meshed
 		/// once in the constructor and shared by all such views; only the fill colour is taken from
