@@ -213,7 +213,7 @@ namespace CalreLor.Core.Project
                 factory.AddNodeToEditor = AddNodeToProject;
                 factory.CreateTextMaterial = () => CloneTextMaterial(RelativePositions.LineRight);
                 factory.CreateMaterial = () => Helper.CreateDimensionMaterial(DefaultColor);
-                factory.DimensionEnd = DimensionEnd.None;
+                factory.DimensionEnd = DimensionEnd.Thin;
                 // These dimension sizes are in metres: 5/1000 gives 5 mm ends and 1/1000 gives a 1
                 // mm corner offset.
                 factory.DimensionEndSize = 5 / 1000.0;
