@@ -47,7 +47,7 @@ namespace CalreLor.Core
             item.SetValue(PositionProperty, position);
         }
 
-        public static void AddSceneNodeAppearances(Product product, ProjectView projectView, List<ISceneNode<Vector2>> appearanceNodes)
+        public static void AddSceneNodeAppearances(this Product product, ProjectView projectView, List<ISceneNode<Vector2>> appearanceNodes)
         {
             // With no appearances, the list passed in is left unchanged.
             if (product.Appearances.Count == 0)
@@ -89,7 +89,7 @@ namespace CalreLor.Core
         /// <summary>
         /// converts appearance tags and download respective appearance
         /// </summary>
-        public static void ConvertAppearances(Project.Project project, Transaction transaction, Product product, bool canDownloadFilesAsync)
+        public static void ConvertAppearances(Project.Project project, Transaction transaction, Product product, bool canDownloadFilesAsync = true)
         {
             // Walks the list backwards, so an appearance that ConvertAppearance removes or appends
             // during the loop does not shift the entries still to be visited.

@@ -68,9 +68,9 @@ namespace CalreLor.Core.CustomProductWizard
 
          _productType = ProductType.Miscellaneous;
 
-         OnePoleSchemeHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.FitAll };
-         ThreePoleSchemeHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.FitAll };
-         FrontViewHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.FitAll };
+         OnePoleSchemeHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.AutoZoom };
+         ThreePoleSchemeHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.AutoZoom };
+         FrontViewHost = new D2.SceneViewerHost { ContentViewMode = ContentViewMode.AutoZoom };
 
          // A new product gets default min and max ambient temperatures; an edited product keeps
          // its own values.
@@ -234,7 +234,7 @@ namespace CalreLor.Core.CustomProductWizard
          // and 0 becomes -1. A value that is already negative is left as is.
          if(ProductType == ProductType.Cabinet)
          {
-            double powerLoss = Product.Value(Helper.PowerLossProperty);
+            double powerLoss = Product.Value<double>(Helper.PowerLossProperty);
             if(powerLoss >= 0)
             {
                if(powerLoss > 0)
@@ -332,9 +332,9 @@ namespace CalreLor.Core.CustomProductWizard
             height = 0.005;
 
          List<ISceneNode<Vector2>> sceneNodes = new List<ISceneNode<Vector2>>();
-         sceneNodes.Add(LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(width, height, OriginLocation.Default), Core.Helper.CreateSurfaceMaterial()));
+         sceneNodes.Add(LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new LorsaRa.Math.LinearAlgebra.Geometry.D2.Rectangle(width, height, OriginLocation.Center), Core.Helper.CreateSurfaceMaterial()));
 
-         string posPrefix = product.Value(Helper.PositionPrefixProperty);
+         string posPrefix = product.Value<string>(Helper.PositionPrefixProperty);
          if(!string.IsNullOrEmpty(posPrefix))
          {
             var posPrefixMaterial = Core.Helper.CreateTextMaterial(11, "Arial", RelativePositions.RightTop);

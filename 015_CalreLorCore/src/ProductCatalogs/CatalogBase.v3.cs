@@ -93,7 +93,7 @@ namespace CalreLor.Core.ProductCatalogs
             }
             private set 
             {
-                SetValue("SelectedItems", _selectedItems != value, value, ref _selectedItems, isFromInside: true); 
+                SetValue("SelectedItems", _selectedItems != value, value, ref _selectedItems); 
             }
         }
 
@@ -108,6 +108,12 @@ namespace CalreLor.Core.ProductCatalogs
             return true;
         }
         #endregion IWeakEventListener
+        private void EnsureAutoLoadProducts()
+        {
+            if (AutoLoadItems && DataSource != null && DataSource.IsAvailable)
+                LoadItems();
+        }
+
         public virtual void InitDataSource()
         {
             DataSource = CalreLor.Core.DataSource.Instance;
@@ -196,7 +202,7 @@ namespace CalreLor.Core.ProductCatalogs
 
             foreach (var word in words)
             {
-                var rule = new TextCondition(word, FindTextTypes.StartsWith);
+                var rule = new TextCondition("^" + System.Text.RegularExpressions.Regex.Escape(word), FindTextTypes.RegularExpression);
 
                 var descriptionCondition = new PropertyCondition<Product, IMultiCulture<string>>(ItemWithNameDescription.NameProperty,
                     new MultiCultureValueCondition<string>(rule));

@@ -191,7 +191,7 @@ namespace CalreLor.Core.Project
 						return true;
 					}
 				)
-				.Select(n => GetBoundingBoxOfGeometryNodes(n, false, true))
+				.Select(n => Helper.GetBoundingBoxOfGeometryNodes(n, false, true))
 				.ToArray();
 			var bottomTopPoint = SelectDragPoint(sceneNode);
 			// One step of 0.0175 along X1. Its sign is flipped for right-to-left deployment.
@@ -241,7 +241,7 @@ namespace CalreLor.Core.Project
 							// (its width less 0.001) no longer overlaps an already placed product.
 							// The 0.001 nudge in the step direction keeps an item that only
 							// touches the edge from counting as a collision.
-							while (placeHolders.Any(b => b.Intersects(leftPoint + new Vector2(0.001 * System.Math.Sign(horizontalStep.X1), 0), new Vector2(otherCornerOffsetWithOffset, 0), LineTypes.FullSize, 1e-06)))
+							while (placeHolders.Any(b => b.Intersects(leftPoint + new Vector2(0.001 * System.Math.Sign(horizontalStep.X1), 0), new Vector2(otherCornerOffsetWithOffset, 0), LineTypes.Segment, 1e-06)))
 							{
 								leftPoint += horizontalStep;
 								// The returned transformation must follow leftPoint, so every step
@@ -272,7 +272,7 @@ namespace CalreLor.Core.Project
 								// in one frame.
 								var testedPoint = GetStartingPoint(phBoundingBox, horizontalDirection, width) + new Vector2(0, 0.045);
 								node.GlobalTransformation?.TransformPoint(ref testedPoint);
-								while (placeHolders.Any(b => b.Intersects(testedPoint, new Vector2(otherCornerOffsetWithOffset, 0), LineTypes.FullSize, 0.0001)))
+								while (placeHolders.Any(b => b.Intersects(testedPoint, new Vector2(otherCornerOffsetWithOffset, 0), LineTypes.Segment, 0.0001)))
 								{
 									testedPoint += horizontalStep;
 								}
@@ -949,7 +949,7 @@ namespace CalreLor.Core.Project
 		private bool OnCanTranslateEnclosures()
 		{
 			var sw = Model?.EnclosureItems.Current;
-			return (sw != null && !IsDefaultCabinet(sw.Cabinet));
+			return (sw != null && !Helper.IsDefaultCabinet(sw.Cabinet));
 		}
 		private void OnTranslateEnclosures()
 		{
@@ -970,7 +970,7 @@ namespace CalreLor.Core.Project
 			}
 			foreach (var node in nodes)
 			{
-				if (node.Tag is Product && IsCabinet(node.Tag as Product))
+				if (node.Tag is Product && Helper.IsCabinet(node.Tag as Product))
 				{
 					return false;
 				}

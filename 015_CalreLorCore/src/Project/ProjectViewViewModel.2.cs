@@ -45,7 +45,7 @@ namespace CalreLor.Core.Project
             }
 
             DisableFactoriesAndPanTrackball();
-            var actionName = Helper.GetActionName(Resource.Translator, sceneNode);
+            var actionName = Helper.GetActionName(ResourceValue<string>.GetValue("Translator"), sceneNode);
             using (ActionStack.BeginTransaction(actionName))
             {
                 var currentTransformation = sceneNode.Transformation;
@@ -119,7 +119,7 @@ namespace CalreLor.Core.Project
 
             camera.Zoom(boundingBox, 
                         currentRenderWindow.SceneViewer.Padding, 
-                        SizeModes3D.Wide, 
+                        SizeModes3D.WidthHeight, 
                         currentRenderWindow.Host.AspectRatio);
 
             ResetTrackball(currentRenderWindow.SceneViewer, camera);

@@ -506,22 +506,22 @@ namespace CalreLor.Core.Project
 			ValidationHelper.ValidateNonNullOrEmptyArgument(cabinets, "cabinets");
 			ValidationHelper.ValidateNonNullArgument(cables, "cables");
 			_cabinets = cabinets;
-			RegisterSubChanged(inWeakMode: true, _cabinets, "Cabinets");
+			RegisterSubChanged(true, _cabinets, "Cabinets");
 			_items = new ComponentItemCollection(this, cabinets[0].Content);
 			_cables = cables;
-			RegisterSubChanged(inWeakMode: true, _cables, "Cables");
+			RegisterSubChanged(true, _cables, "Cables");
 			_id = id;
 		}
 
 		private SwitchgearItem(Product cabinet, string id)
 		{
 			ValidationHelper.ValidateNonNullArgument(cabinet, "cabinet");
-			_cabinets = new NotifyChangeList<Product>(inWeakRelation: true);
+			_cabinets = new NotifyChangeList<Product>(true);
 			_cabinets.Add(cabinet);
-			RegisterSubChanged(inWeakMode: true, _cabinets, "Cabinets");
+			RegisterSubChanged(true, _cabinets, "Cabinets");
 			_items = new ComponentItemCollection(this, cabinet.Content);
 			_cables = new NotifyChangeList<Cable>();
-			RegisterSubChanged(inWeakMode: true, _cables, "Cables");
+			RegisterSubChanged(true, _cables, "Cables");
 			_id = id;
 		}
 
@@ -532,18 +532,18 @@ namespace CalreLor.Core.Project
 		public SwitchgearItem(Product cabinet)
 		{
 			ValidationHelper.ValidateNonNullArgument(cabinet, "cabinet");
-			_cabinets = new NotifyChangeList<Product>(inWeakRelation: true);
-			RegisterSubChanged(inWeakMode: true, _cabinets, "Cabinets");
+			_cabinets = new NotifyChangeList<Product>(true);
+			RegisterSubChanged(true, _cabinets, "Cabinets");
 			_cabinets.Add(cabinet);
 			_scheme = new SceneNode<Vector2>();
 			_threePoleScheme = new SceneNode<Vector2>();
 			_model = new SceneNode<Vector2>();
 			_items = new ComponentItemCollection(this, cabinet.Content);
-			RegisterSubChanged(inWeakMode: true, _scheme, "Scheme");
-			RegisterSubChanged(inWeakMode: true, _threePoleScheme, "ThreePoleScheme");
-			RegisterSubChanged(inWeakMode: true, _model, "Model");
+			RegisterSubChanged(true, _scheme, "Scheme");
+			RegisterSubChanged(true, _threePoleScheme, "ThreePoleScheme");
+			RegisterSubChanged(true, _model, "Model");
 			_cables = new NotifyChangeList<Cable>();
-			RegisterSubChanged(inWeakMode: true, _cables, "Cables");
+			RegisterSubChanged(true, _cables, "Cables");
 			CreateTemperatureCalculationData();
 			_id = DateTime.Now.Ticks.ToString();
 			SupressIdRegeneration = true;
@@ -652,7 +652,7 @@ namespace CalreLor.Core.Project
 			{
 				cabinet.AddSceneNodeAppearances(ProjectView.Model, list);
 			}
-			return list.Select((ISceneNode<Vector2> n) => n.GetBoundingBoxOfGeometryNodes(includeInvisible: false)).ToList().Merge();
+			return list.Select((ISceneNode<Vector2> n) => n.GetBoundingBoxOfGeometryNodes()).ToList().Merge();
 		}
 
 		public void CreateTemperatureCalculationData()
@@ -662,7 +662,7 @@ namespace CalreLor.Core.Project
 				// 288.15 K and 308.15 K are 15 °C and 35 °C.
 				_calculationData = new CalculationData(this, 288.15, 308.15, CalculationData.PlacementType.FreeStanding);
 				_calculationData.Calculate();
-				RegisterSubChanged(inWeakMode: true, _calculationData, "CalculationData");
+				RegisterSubChanged(true, _calculationData, "CalculationData");
 			}
 		}
 
@@ -1022,7 +1022,7 @@ namespace CalreLor.Core.Project
 				{
 					if (boundingBox == null)
 					{
-						boundingBox = item.GetBoundingBoxOfGeometryNodes(includeInvisible: false);
+						boundingBox = item.GetBoundingBoxOfGeometryNodes();
 						if (cabinet.Contains(Helper.OldCabinetCornerProperty) && boundingBox != null)
 						{
 							MatrixD2 transformation = MatrixD2.Translation(cabinet.Value<Vector2>(Helper.OldCabinetCornerProperty) - new Vector2(boundingBox.MinCorner.X1, boundingBox.MaxCorner.X2));
@@ -1031,11 +1031,11 @@ namespace CalreLor.Core.Project
 						}
 						continue;
 					}
-					BoundingBox boundingBoxOfGeometryNodes = item.GetBoundingBoxOfGeometryNodes(includeInvisible: false);
+					BoundingBox boundingBoxOfGeometryNodes = item.GetBoundingBoxOfGeometryNodes();
 					if (boundingBoxOfGeometryNodes != null)
 					{
 						OffsetDirection offsetDirection = ((CabinetOrientation == CabinetOrientation.Horizontal) ? OffsetDirection.ToTheLeft : OffsetDirection.Above);
-						ITransformation<Vector2, double> nextTransformation = ProjectViewViewModel.GetTransformation(boundingBoxOfGeometryNodes, boundingBox, secondOnTop: false, offsetDirection);
+						ITransformation<Vector2, double> nextTransformation = ProjectViewViewModel.GetTransformation(boundingBoxOfGeometryNodes, boundingBox, false, offsetDirection);
 						boundingBox = boundingBoxOfGeometryNodes;
 						boundingBox.Transform(nextTransformation);
 						item.Transform(nextTransformation);
@@ -1159,9 +1159,9 @@ namespace CalreLor.Core.Project
 
 		public void OnActivated(IReader reader)
 		{
-			RegisterSubChanged(inWeakMode: true, _scheme, "Scheme");
-			RegisterSubChanged(inWeakMode: true, _threePoleScheme, "ThreePoleScheme");
-			RegisterSubChanged(inWeakMode: true, _model, "Model");
+			RegisterSubChanged(true, _scheme, "Scheme");
+			RegisterSubChanged(true, _threePoleScheme, "ThreePoleScheme");
+			RegisterSubChanged(true, _model, "Model");
 			// Files below version 50 stored localized norm names. Each one is mapped back to its
 			// key by checking that norm's name in every usable culture, and a missing check date
 			// is filled in with today.
@@ -1240,19 +1240,19 @@ namespace CalreLor.Core.Project
 			{
 				// Removing the first cabinet hands its non-component content to the new first
 				// cabinet, since Items is always built on _cabinets[0].Content.
-				if (cabinetsChange.Change == ItemsChanges.Removed && cabinetsChange.OldIndex == 0)
+				if (cabinetsChange.Change == ItemsChanges.Remove && cabinetsChange.OldIndex == 0)
 				{
 					Product oldCabinet = cabinetsChange.OldValue as Product;
 					Product newCabinet = _cabinets[0];
 					MoveCabinetContent(oldCabinet, newCabinet);
 				}
-				else if (cabinetsChange.Change == ItemsChanges.Added && cabinetsChange.NewIndex == 0 && _cabinets.Count > 1)
+				else if (cabinetsChange.Change == ItemsChanges.Add && cabinetsChange.NewIndex == 0 && _cabinets.Count > 1)
 				{
 					Product replacedCabinet = _cabinets[1];
 					Product addedCabinet = _cabinets[0];
 					MoveCabinetContent(replacedCabinet, addedCabinet);
 				}
-				else if (cabinetsChange.Change == ItemsChanges.Moved && cabinetsChange.NewIndex == 0)
+				else if (cabinetsChange.Change == ItemsChanges.Move && cabinetsChange.NewIndex == 0)
 				{
 					Product previousFirstCabinet = _cabinets[cabinetsChange.OldIndex];
 					Product movedCabinet = _cabinets[0];

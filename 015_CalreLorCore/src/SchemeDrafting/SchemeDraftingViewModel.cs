@@ -95,6 +95,19 @@ namespace CalreLor.Core.SchemeDrafting
 				ComponentConnection = null;
 			}
 		}
+		/// <summary>
+		/// Selects the scheme node of the current switchgear's first main fuse, as the generators do for a batch with one.
+		/// </summary>
+		public void SetPageBorderSelectionNodeFromMainFuse()
+		{
+			var mainFuse = _projectViewModel.Model.EnclosureItems.Current?.FlatComponentList.FirstOrDefault(p => Helper.IsMainFuse(p));
+			if (mainFuse == null)
+				return;
+			var mainFuseNodes = new List<ISceneNode<Vector2>>();
+			Helper.AddSceneNodeAppearances(mainFuse, ProjectView, mainFuseNodes);
+			PageBorderSelectionNode = mainFuseNodes.FirstOrDefault();
+		}
+
 		public static string[] CreateDefaultPhases(ProjectView projectView)
 		{
 			if (projectView == ProjectView.ThreePoleScheme)
@@ -339,7 +352,7 @@ namespace CalreLor.Core.SchemeDrafting
 					var crossingPhaseWiresCount = 0;
 					for (int i = 0; i < points.Count; i++)
 					{
-						if (points[i].LineContains(lineAtMCBHeight, Vector2.E1Negated, LineTypes.LineSegment, 0.001))
+						if (points[i].LineContains(lineAtMCBHeight, Vector2.E1Negated, LineTypes.Segment, 0.001))
 						{
 							crossingPhaseWiresCount++;
 						}
@@ -352,7 +365,7 @@ namespace CalreLor.Core.SchemeDrafting
 						if (geometryNode?.Intersectable != null)
 						{
 							var intersectionCountWithoutTargetLineVertical = pointIntersections.Count;
-							geometryNode.Intersectable.IntersectionPoints(pointIntersections, cv1, Vector2.E2, LineTypes.LineSegment, 0.001);
+							geometryNode.Intersectable.IntersectionPoints(pointIntersections, cv1, Vector2.E2, LineTypes.Segment, 0.001);
 							if (pointIntersections.Count > intersectionCountWithoutTargetLineVertical)
 							{
 								var targetLineHorizontal = pointIntersections[intersectionCountWithoutTargetLineVertical];
@@ -369,7 +382,7 @@ namespace CalreLor.Core.SchemeDrafting
 									pointIntersections.RemoveToEnd(intersectionCountWithoutTargetLineVertical);
 								}
 							}
-							geometryNode.Intersectable.IntersectionPoints(pointIntersections, lineAtMCBHeight, Vector2.E1Negated, LineTypes.LineSegment, 0.001);
+							geometryNode.Intersectable.IntersectionPoints(pointIntersections, lineAtMCBHeight, Vector2.E1Negated, LineTypes.Segment, 0.001);
 						}
 					}
 					var points1 = new List<Vector2>();

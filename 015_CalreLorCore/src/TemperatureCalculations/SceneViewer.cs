@@ -30,25 +30,19 @@ namespace CalreLor.Core.TemperatureCalculations
     {
       ContentViewMode = ContentViewMode.AutoZoom;
 
-      var curveParameters = new CurveMeshParameters<Vector3>(meshingMethod: SimpleMesher.FixedCount(25),
-        channelSetDeclaration: new ChannelSetDeclaration<Vector3>(CommonChannelsD3.Position),
-        approximatedLength: 100);
+      var curveParameters = new CurveMeshParameters<Vector3>(SimpleMesher.FixedCount(25, 1d),
+        new ChannelSetDeclaration<Vector3>(CommonChannelsD3.Position),
+        100);
       var refLineColor = new ColorSRGB(byte.Parse("212"), byte.Parse("181"), byte.Parse("39"));
-      var floorMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray), meshParameters: curveParameters);
-      var transparentCurveMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray, 0.75, true), meshParameters: curveParameters);
+      var floorMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray), null, curveParameters);
+      var transparentCurveMaterial = new CurveMaterial<Vector3>(1.0, new ColorBrush(Colors.LightGray, 0.75, true), null, curveParameters);
       var defaultMaterial = CalreLor.Core.Helper.CreateDefaultMaterial3D().MeshParameters;
 
-      _cabinetMaterial = new SurfaceMaterial<Vector3>(
-        brush: new ColorBrush(refLineColor, 0.75, true),
-        outlines: transparentCurveMaterial,
-        meshParameters: defaultMaterial);
+      _cabinetMaterial = new SurfaceMaterial<Vector3>(SurfaceModes.FilledWithWires, new ColorBrush(refLineColor, 0.75, true), defaultMaterial, transparentCurveMaterial);
 
 
-      _floorMaterial = new SurfaceMaterial<Vector3>(brush: new ColorBrush(Colors.LightGray), outlines: floorMaterial, meshParameters: defaultMaterial);
-      _doorMaterial = new SurfaceMaterial<Vector3>(
-        brush: new ColorBrush(Colors.LightGray, 0.25, true),
-        outlines: floorMaterial,
-        meshParameters: defaultMaterial);
+      _floorMaterial = new SurfaceMaterial<Vector3>(SurfaceModes.FilledWithWires, new ColorBrush(Colors.LightGray), defaultMaterial, floorMaterial);
+      _doorMaterial = new SurfaceMaterial<Vector3>(SurfaceModes.FilledWithWires, new ColorBrush(Colors.LightGray, 0.25, true), defaultMaterial, floorMaterial);
     }
 
     public SwitchgearItem SwitchgearItem
@@ -75,8 +69,8 @@ namespace CalreLor.Core.TemperatureCalculations
       if (!result.IsNull())
       {
         result.Host.BackgroundColor = Colors.White;
-        result.SceneViewer.Camera = new PerspectiveCameraNode(center: Vector3.Zero, view: new Vector3(-0.55, -0.4, -1.0),
-          up: Vector3.E2, fov: 45.0, minDistance: 0.125, maxDistance: 1000.0);
+        result.SceneViewer.Camera = new PerspectiveCameraNode(Vector3.Zero, new Vector3(-0.55, -0.4, -1.0),
+          Vector3.E2, 45.0, 0.125, 1000.0);
       }
       return result;
     }
@@ -98,8 +92,8 @@ namespace CalreLor.Core.TemperatureCalculations
       // the floor, back wall and neighbouring cabinets.
       var boundingBox = LorsaRa.Math.LinearAlgebra.Geometry.Helper.Merge(n.Children.Where(x => Equals(x.Tag, "Cabinet")).Select(x => x.GlobalBoundingBox));
       var aspectRatio = renderWindow.Host.AspectRatio;
-      renderWindow.SceneViewer.Camera.Zoom(boundingBox, zoomMargin: new Vector3(0.2, 0.2, 0.2),
-        smode: SizeModes3D.ZoomVerticalHorizontalMargin, aspectRatio: aspectRatio);
+      renderWindow.SceneViewer.Camera.Zoom(boundingBox, new Vector3(0.2, 0.2, 0.2),
+        SizeModes3D.WidthHeight, aspectRatio);
     }
 
     protected override void DoOnPropertyChanged(string propertyName, object newValue = null, object oldValue = null)
@@ -213,17 +207,17 @@ namespace CalreLor.Core.TemperatureCalculations
 
     private ISceneNode<Vector3> CreateMainCabinet(double cabinetWidth, double cabinetHeight, double cabinetDepth)
     {
-      var body = new Cuboid(x: cabinetWidth, y: cabinetHeight, z: cabinetDepth);
+      var body = new Cuboid(cabinetWidth, cabinetHeight, cabinetDepth);
 
       // The door is 90% of the width and height and 5% of the depth, centred on the front face at
       // z = depth/2, so the difference cuts a shallow recess in the body.
-      var door = new Cuboid(x: cabinetWidth * 0.9, y: cabinetHeight * 0.9, z: cabinetDepth * 0.05);
+      var door = new Cuboid(cabinetWidth * 0.9, cabinetHeight * 0.9, cabinetDepth * 0.05);
       door.Transform(MatrixD3.Translation(0.0, 0.0, z: cabinetDepth * 0.5));
-      var body1 = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new CSGeometry(body, door, CSGOperation.Difference));
+      var body1 = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new CSGeometry(body, door, CSGOperation.Subtract));
 
       // The centred, 75% transparent rectangle fills the recess, so the front shows as a separate
       // door panel.
-      var rect1 = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(x: cabinetWidth * 0.9, y: cabinetHeight * 0.9) { OriginLocation = OriginLocation.Centroid }, _doorMaterial);
+      var rect1 = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(cabinetWidth * 0.9, cabinetHeight * 0.9) { OriginLocation = OriginLocation.Center }, _doorMaterial);
       rect1.Transform(MatrixD3.Translation(0.0, 0.0, cabinetDepth / 2.0));
 
       var group = new SceneNode<Vector3>();
@@ -241,7 +235,7 @@ namespace CalreLor.Core.TemperatureCalculations
       var pos = switchgearBounding.Position;
       var dim = switchgearBounding.Size;
 
-      var body = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Cuboid(x: dim.X1, y: dim.X2, z: dim.X3), _cabinetMaterial);
+      var body = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Cuboid(dim.X1, dim.X2, dim.X3), _cabinetMaterial);
       // Moves the copy by one full size along the given direction; with E1Negated the X1 shift is
       // -dim.X1, so the copy sits flush against that side.
       body.Transform(MatrixD3.Translation(pos.X1 + dim.X1 * direction.X1, pos.X2 + dim.X2 * direction.X2, pos.X3 + dim.X3 * direction.X3));
