@@ -124,10 +124,10 @@ namespace LorsaRa.Modelling.Tests
       // The null material casts choose the overload taking a material.
       return new ISceneNode<Vector2>[]
       {
-        Scene.Nodes.Helper.Node2D(
+        Modelling.Scene.Nodes.Helper.Node2D(
           new Line(Vector2.Zero, new Vector2(0, a / 2)),
           (IMaterial<Vector2>)null),
-        Scene.Nodes.Helper.Node2D(
+        Modelling.Scene.Nodes.Helper.Node2D(
           new Polyline(new NotifyChangeList<Vector2>(points, false)),
           (IMaterial<Vector2>)null),
       };

@@ -2,7 +2,7 @@ using LorsaRa.Common;
 using LorsaRa.Common.Colors;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.Qualities;
-using LorsaRa.Common.Qualities.SI;
+using static LorsaRa.Common.Qualities.SI;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;

@@ -5,7 +5,6 @@ using LorsaRa.Common.Properties;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
-using LorsaRa.Math.LinearAlgebra.Transformations.D2;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;

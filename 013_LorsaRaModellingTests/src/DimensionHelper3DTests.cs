@@ -147,7 +147,7 @@ namespace LorsaRa.Modelling.Tests
 			sv3D.Camera = new OrthographicCameraNode(cameraPosition, Vector3.E3.Negated, Vector3.E2, 10, .125, 1000);
 			sv2D.Camera = new CameraNode(10);
 
-			var host = new Scene.D3.SceneViewerHost(new Scene.D3.SceneManager());
+			var host = new Modelling.Scene.D3.SceneViewerHost(new Modelling.Scene.D3.SceneManager());
 			host.WorkingPlane.IsEnabled = true;
 			host.WorkingPlane.IsVisible = true;
 			// The host size of 1200 by 800 feeds into the projection, so changing it changes the

@@ -1,5 +1,4 @@
 using LorsaRa.Modelling;
-using LorsaRa.Modelling.Formatting;
 using LorsaRa.Modelling.Properties;
 using LorsaRa.Modelling.Scene;
 using Microsoft.VisualStudio.TestTools.UnitTesting;

@@ -1,4 +1,3 @@
-using LorsaRa.DataTypes.Collections;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.Scene;
@@ -20,32 +19,32 @@ namespace LorsaRa.Modelling.Tests
 
       // With no anchor chosen, the reference point is the centre: midpoint of (-1,-1) and (1,1) is
       // (0,0).
-      r = Scene.Helper.GetSize( sc1, sc2, nol, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( sc1, sc2, nol, out oLocation );
       Assert.AreEqual( new Vector2( 2, 2 ), r );
       Assert.AreEqual( new Vector2( 0, 0 ), oLocation );
 
       // Swapping the corners must give the same size and centre, so corner order does not matter.
-      r = Scene.Helper.GetSize( sc2, sc1, nol, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( sc2, sc1, nol, out oLocation );
       Assert.AreEqual( new Vector2( 2, 2 ), r );
       Assert.AreEqual( new Vector2( 0, 0 ), oLocation );
 
       // In normal case use the given location
-      r = Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), nol, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), nol, out oLocation );
       // Size is the absolute difference per axis: |2-(-1)| = 3, |0-(-3)| = 3; centre is ((2-1)/2,
       // (0-3)/2) = (0.5,-1.5).
       Assert.AreEqual( new Vector2( 3, 3 ), r );
       Assert.AreEqual( new Vector2( 0.5, -1.5 ), oLocation );
 
-      r = Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.BottomLeft, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.BottomLeft, out oLocation );
       Assert.AreEqual( new Vector2( 3, 3 ), r );
       // BottomLeft takes the smaller x and the smaller y.
       Assert.AreEqual( new Vector2( -1, -3 ), oLocation );
 
-      r = Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.BottomRight, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.BottomRight, out oLocation );
       Assert.AreEqual( new Vector2( 3, 3 ), r );
       Assert.AreEqual( new Vector2( 2, -3 ), oLocation );
 
-      r = Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.TopLeft, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.TopLeft, out oLocation );
       Assert.AreEqual( new Vector2( 3, 3 ), r );
       // TopLeft is expected at (2,0), the larger x and the larger y.
       Assert.AreEqual( new Vector2( 2, 0 ), oLocation );
@@ -60,11 +59,11 @@ namespace LorsaRa.Modelling.Tests
       Vector3 c2 = new Vector3( 1, 1, 1 );
       OriginLocation3D nol = OriginLocation3D.Undefined;
 
-      r = Scene.Helper.GetSize( c1, c2, nol, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( c1, c2, nol, out oLocation );
       Assert.AreEqual( new Vector3( 2, 2, 2 ), r );
       Assert.AreEqual( new Vector3( 0, 0, 0 ), oLocation );
 
-      r = Scene.Helper.GetSize( c1, c2, OriginLocation3D.BottomLeftFront, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( c1, c2, OriginLocation3D.BottomLeftFront, out oLocation );
       Assert.AreEqual( new Vector3( 2, 2, 2 ), r );
       // BottomLeftFront takes the smaller x and y but the larger z.
       Assert.AreEqual( new Vector3( -1, -1, 1 ), oLocation );

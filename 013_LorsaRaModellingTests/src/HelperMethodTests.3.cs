@@ -1,10 +1,7 @@
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Modelling.Scene.Commands;
 using LorsaRa.Modelling.Scene.D3;
 using LorsaRa.Modelling.Scene.D3.Factories;
-using LorsaRa.Modelling.Scene.D3.SceneGraph;
-using LorsaRa.Modelling.Scene.Display;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D3;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -18,7 +15,7 @@ namespace LorsaRa.Modelling.Tests
         {
             // Each test builds its own scene editor, so the camera and working plane state do not
             // carry over between tests.
-            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Scene.RenderWindow<Vector3> renderWindow);
+            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Modelling.Scene.RenderWindow<Vector3> renderWindow);
 
             // set camera view: view direction same as extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
@@ -43,10 +40,10 @@ namespace LorsaRa.Modelling.Tests
             // This call replaces the host's working plane with line geometry, and the cast below
             // relies on that. Without a line, the cast yields null and the property reads that
             // follow would throw instead of failing an assertion.
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            var extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            var extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             // The start point is expected to equal the point passed in, unchanged by the scene
             // translation.
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
@@ -68,10 +65,10 @@ namespace LorsaRa.Modelling.Tests
 
             // prepare the height extrusion working plane
             extrusionVector = Vector3.E2;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
             // The same view direction with the up vector flipped to +Z flips the expected guide
             // direction to -X, so a change that ignores the camera's up vector fails here.
@@ -88,10 +85,10 @@ namespace LorsaRa.Modelling.Tests
 
             // prepare the height extrusion working plane
             extrusionVector = Vector3.E2;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
             // An up vector tilted 45 degrees, (-1, 0, 1) normalized, still gives -X, the same
             // result as the vertical +Z up vector.
@@ -108,10 +105,10 @@ namespace LorsaRa.Modelling.Tests
 
             // prepare the height extrusion working plane
             extrusionVector = Vector3.E1;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
             // With the view along -X and up +Y, the extrusion vector E1 lies on the view axis, and
             // the expected guide direction is -Z, perpendicular to both the view and the
@@ -129,10 +126,10 @@ namespace LorsaRa.Modelling.Tests
 
             // prepare the height extrusion working plane
             extrusionVector = Vector3.E3;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
             // With the view along -Z and up +Y, the extrusion vector E3 lies on the view axis, and
             // the expected guide direction is +X.
@@ -143,7 +140,7 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void PrepareHeightExtrusionWorkingPlaneWithCameraViewDifferentToExtrusionVector()
         {
-            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Scene.RenderWindow<Vector3> renderWindow);
+            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Modelling.Scene.RenderWindow<Vector3> renderWindow);
 
             // set camera view: view direction different to extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
@@ -163,10 +160,10 @@ namespace LorsaRa.Modelling.Tests
 
             // prepare the height extrusion working plane
             var extrusionVector = Vector3.E2;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            var extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            var extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
             // The view direction (-1, -1, -1) is not parallel to the extrusion vector, and the
             // guide is expected to run along the extrusion vector E2 itself.
@@ -177,7 +174,7 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void PrepareHeightExtrusionWorkingPlaneWillCacheSnapperSettings()
         {
-            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Scene.RenderWindow<Vector3> renderWindow);
+            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Modelling.Scene.RenderWindow<Vector3> renderWindow);
 
             // set camera view: view direction same as extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
@@ -206,7 +203,7 @@ namespace LorsaRa.Modelling.Tests
 
             // prepare the height extrusion working plane
             var extrusionVector = Vector3.E2;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // Preparing the guide must swap in a different working plane; if this assertion held
             // trivially, the restore check below would prove nothing.
@@ -217,7 +214,7 @@ namespace LorsaRa.Modelling.Tests
             Assert.IsTrue(sceneEditorHost.ModellingHelper.ContainsValue("CuboidNodeFactory.SnapToWorkingPlane"));
 
             // restore working plane
-            Scene.Helper.RemoveHeightExtrusionWorkingPlane(cuboidNodeFactory);
+            Modelling.Scene.Helper.RemoveHeightExtrusionWorkingPlane(cuboidNodeFactory);
 
             // Removing the guide is expected to restore the original working plane captured before
             // the guide was prepared.

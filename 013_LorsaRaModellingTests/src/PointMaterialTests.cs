@@ -4,7 +4,6 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Modelling.Tests.TestProperties;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace LorsaRa.Modelling.Tests

@@ -23,7 +23,7 @@ namespace LorsaRa.Modelling.Tests {
 	{
 		[TestMethod]
 		public void SceneViewerClearingParentChildrenWillRemoveThoseChildrenFromViewRecreationQueue() {
-			var n1 = Scene.Nodes.Helper.Node2D(new Rectangle(2),null);
+			var n1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2),null);
 			var sceneViewModeDefault2D = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(),
 				                                                     new TextMaterial<Vector2>());
 			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() });
@@ -59,7 +59,7 @@ namespace LorsaRa.Modelling.Tests {
 
 		[TestMethod]
 		public void ViewerRootNodeViewIsHighlighted() {
-			var n1 = Scene.Nodes.Helper.Node2D(new Rectangle(2),null);
+			var n1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2),null);
 			var sceneViewModeDefault2D = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(),
 				                                                     new TextMaterial<Vector2>());
 			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() });

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using LorsaRa.Common.Events;
-using LorsaRa.Modelling.Gdi;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.D2;
-using LorsaRa.Modelling.Scene.Drawing;
-using LorsaRa.Modelling.Scene.Exporting;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
@@ -31,8 +28,8 @@ namespace LorsaRa.Modelling.Tests
 
             // The node joins the scene after the views are first built, so its view must be
             // created when it is added to the children.
-            var node = Scene.Nodes.Helper.Node2D(new Math.LinearAlgebra.Geometry.D2.Rectangle(2), null);
-            Scene.Nodes.Helper.SetIsGenerated(node, true);
+            var node = Modelling.Scene.Nodes.Helper.Node2D(new Math.LinearAlgebra.Geometry.D2.Rectangle(2), null);
+            Modelling.Scene.Nodes.Helper.SetIsGenerated(node, true);
             viewer.SceneManager.Scene.Children.Add(node);
             viewer.SceneManager.HighlightedNodes.Add(node);
 
@@ -80,8 +77,8 @@ namespace LorsaRa.Modelling.Tests
             viewer.CreateRootView();
             viewer.RecreateViews();
 
-            var node = Scene.Nodes.Helper.Node2D(new Math.LinearAlgebra.Geometry.D2.Rectangle(2), null);
-            Scene.Nodes.Helper.SetIsGenerated(node, true);
+            var node = Modelling.Scene.Nodes.Helper.Node2D(new Math.LinearAlgebra.Geometry.D2.Rectangle(2), null);
+            Modelling.Scene.Nodes.Helper.SetIsGenerated(node, true);
             viewer.SceneManager.Scene.Children.Add(node);
             viewer.SceneManager.SelectedNodes.Add(node);
 
@@ -126,9 +123,9 @@ namespace LorsaRa.Modelling.Tests
             viewer.CreateRootView();
             viewer.RecreateViews();
 
-            var parentNode = Scene.Nodes.Helper.Node2D(new Math.LinearAlgebra.Geometry.D2.Rectangle(2), null);
-            var node = Scene.Nodes.Helper.Node2D(new Math.LinearAlgebra.Geometry.D2.Rectangle(2), null);
-            Scene.Nodes.Helper.SetIsGenerated(node, true);
+            var parentNode = Modelling.Scene.Nodes.Helper.Node2D(new Math.LinearAlgebra.Geometry.D2.Rectangle(2), null);
+            var node = Modelling.Scene.Nodes.Helper.Node2D(new Math.LinearAlgebra.Geometry.D2.Rectangle(2), null);
+            Modelling.Scene.Nodes.Helper.SetIsGenerated(node, true);
             parentNode.Children.Add(node);
             viewer.SceneManager.Scene.Children.Add(parentNode);
 

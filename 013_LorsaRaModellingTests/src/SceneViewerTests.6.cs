@@ -10,7 +10,6 @@ using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Modelling.Scene.Viewers;
-using LorsaRa.Modelling.Scene.Viewers.D2;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace LorsaRa.Modelling.Tests
@@ -20,18 +19,18 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void ViewerViewNewGeneratedChildIsHighlightedAndSelected()
         {
-            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Scene.Materials.TextMaterial<Vector2>());
+            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Modelling.Scene.Materials.TextMaterial<Vector2>());
             viewMode.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
-            var viewer = new Scene.UnitTestSceneViewer2D(viewMode);
-            viewer.SceneManager = new Scene.D2.SceneManager();
-            viewer.SceneManager.Scene = new Scene.Nodes.SceneNode<Vector2>();
+            var viewer = new Modelling.Scene.UnitTestSceneViewer2D(viewMode);
+            viewer.SceneManager = new Modelling.Scene.D2.SceneManager();
+            viewer.SceneManager.Scene = new Modelling.Scene.Nodes.SceneNode<Vector2>();
             viewer.CreateRootView();
             // Views are rebuilt while the scene is still empty, so the view checked below must
             // come from the later add.
             viewer.RecreateViews();
             // add a new node
-            var child = Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
-            Scene.Nodes.Helper.SetIsGenerated(child, true);
+            var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            Modelling.Scene.Nodes.Helper.SetIsGenerated(child, true);
 
             // Highlight and selection are set before the node joins the scene, so the view must
             // take its initial state from the manager when it is created.
@@ -56,12 +55,12 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void SceneChildrenCleared()
         {
-            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Scene.Materials.TextMaterial<Vector2>());
+            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Modelling.Scene.Materials.TextMaterial<Vector2>());
             viewMode.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
-            var viewer = new Scene.UnitTestSceneViewer2D(viewMode);
-            viewer.SceneManager = new Scene.D2.SceneManager();
-            var child = Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
-            viewer.SceneManager.Scene = new Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { new Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { child }) });
+            var viewer = new Modelling.Scene.UnitTestSceneViewer2D(viewMode);
+            viewer.SceneManager = new Modelling.Scene.D2.SceneManager();
+            var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            viewer.SceneManager.Scene = new Modelling.Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { new Modelling.Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { child }) });
             // No views exist until CreateRootView is called, even with a scene already assigned.
             Assert.IsTrue(viewer.AllSceneNodeViews.IsNullOrEmpty());
             viewer.CreateRootView();
@@ -81,12 +80,12 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void RootChildrenCleared()
         {
-            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Scene.Materials.TextMaterial<Vector2>());
+            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Modelling.Scene.Materials.TextMaterial<Vector2>());
             viewMode.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
-            var viewer = new Scene.UnitTestSceneViewer2D(viewMode);
-            viewer.SceneManager = new Scene.D2.SceneManager();
-            var child = Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
-            viewer.SceneManager.Root.Children.Add(new Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { new Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { child }) }));
+            var viewer = new Modelling.Scene.UnitTestSceneViewer2D(viewMode);
+            viewer.SceneManager = new Modelling.Scene.D2.SceneManager();
+            var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            viewer.SceneManager.Root.Children.Add(new Modelling.Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { new Modelling.Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { child }) }));
             Assert.IsTrue(viewer.AllSceneNodeViews.IsNullOrEmpty());
             viewer.CreateRootView();
             Assert.IsFalse(viewer.AllSceneNodeViews.IsNullOrEmpty());
@@ -104,19 +103,19 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void SceneViewerUpdateRequestEvent()
         {
-            var sphere1 = Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
-            var sphere2 = Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            var sphere1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            var sphere2 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
             var child = new SceneNode<Vector2>();
             var child2 = new SceneNode<Vector2>();
             child2.Children.Add(child);
             child.Children.Add(sphere1);
             child.Children.Add(sphere2);
 
-            var manager = new Scene.D2.SceneManager();
-            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Scene.Materials.TextMaterial<Vector2>());
+            var manager = new Modelling.Scene.D2.SceneManager();
+            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Modelling.Scene.Materials.TextMaterial<Vector2>());
             viewMode.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
-            var viewer = new Scene.UnitTestSceneViewer2D(viewMode);
-            viewer.SceneManager = new Scene.D2.SceneManager();
+            var viewer = new Modelling.Scene.UnitTestSceneViewer2D(viewMode);
+            viewer.SceneManager = new Modelling.Scene.D2.SceneManager();
             viewer.SceneManager.Scene = child2;
 
             bool requestCalled = false;
@@ -169,12 +168,12 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void GeometryChangeWillCauseViewUpdate()
         {
-            var sphere1 = Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            var sphere1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
 
-            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Scene.Materials.TextMaterial<Vector2>());
+            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Modelling.Scene.Materials.TextMaterial<Vector2>());
             viewMode.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
-            var viewer = new Scene.UnitTestSceneViewer2D(viewMode);
-            viewer.SceneManager = new Scene.D2.SceneManager();
+            var viewer = new Modelling.Scene.UnitTestSceneViewer2D(viewMode);
+            viewer.SceneManager = new Modelling.Scene.D2.SceneManager();
             viewer.SceneManager.Scene = sphere1;
 
             viewer.CreateRootView();

@@ -25,7 +25,7 @@ namespace LorsaRa.Modelling.Tests
             var curveMeshParameters = new CurveMeshParameters<Vector2>(new UniformParametricCurveMesher(), 100);
             var curveMaterial = new CurveMaterial<Vector2>(1, new ColorBrush(Common.Colors.Colors.White), meshParameters: curveMeshParameters);
 
-            var geometryNode = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: curveMaterial);
+            var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: curveMaterial);
             // The view mode's own default materials differ from the node's material; the node
             // keeps curveMaterial.
             var sceneViewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
@@ -83,7 +83,7 @@ namespace LorsaRa.Modelling.Tests
         {
             var sceneViewer = PrepareSceneViewer();
 
-            var geometryNode = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+            var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
 
             AssertViewsCount(sceneViewer, geometryNode, 0);
 
@@ -101,7 +101,7 @@ namespace LorsaRa.Modelling.Tests
         {
             var sceneViewer = PrepareSceneViewer();
 
-            var geometryNode = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+            var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
 
             Assert.IsTrue(sceneViewer.AllSceneNodeViews.IsNullOrEmpty());
 
@@ -121,7 +121,7 @@ namespace LorsaRa.Modelling.Tests
         {
             var sceneViewer = PrepareSceneViewer();
 
-            var geometryNode = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+            var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
 
             Assert.IsTrue(sceneViewer.AllSceneNodeViews.IsNullOrEmpty());
 
@@ -181,14 +181,14 @@ namespace LorsaRa.Modelling.Tests
 
             for (int i = 0; i < 5; i++)
             {
-                var child = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+                var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
                 child.SetIsGenerated(true);
                 node.Children.Add(child);
             }
 
             for (int i = 0; i < 5; i++)
             {
-                node.Children.Add(Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null));
+                node.Children.Add(Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null));
             }
 
             return node;
@@ -202,7 +202,7 @@ namespace LorsaRa.Modelling.Tests
         private static void TestRecursiveViewUpdate(bool canBeAsync)
         {
             var sceneHost = new UnitTestSceneViewHost(new Size2(1200, 800)) { CanBeAsync = canBeAsync };
-            var geometry = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+            var geometry = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
             var viewMode1 = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
             viewMode1.SetViewers(new[] {new RecursiveGeometryNodeViewer()});
 

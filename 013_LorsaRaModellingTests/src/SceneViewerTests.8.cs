@@ -1,30 +1,12 @@
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System.Runtime;
 
-using LorsaRa.Common.Controls;
-using LorsaRa.Common.Graphics;
-using LorsaRa.Common.Math;
-using LorsaRa.Common.Math.Raw;
-using LorsaRa.Common.Mvvm;
 using LorsaRa.Common.MVVM;
-using LorsaRa.Common.View;
-using LorsaRa.Common.View.Controls;
 
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Models;
-using LorsaRa.Modelling.Scene.Content;
-using LorsaRa.Modelling.Scene.Content.Boxes;
-using LorsaRa.Modelling.Scene.Content.Grids;
-using LorsaRa.Modelling.Scene.Content.Points;
-using LorsaRa.Modelling.Scene.Content.PolyLines;
-using LorsaRa.Modelling.Scene.Models;
 using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Scenes;
 using LorsaRa.Modelling.Scene.Viewers;
 using LorsaRa.Modelling.Scene.Views;
-using LorsaRa.Modelling.Viewers;
-using LorsaRa.Common.IO.FileSystem;
-using LorsaRa.Common.Graphics.Colors;
 
 namespace LorsaRa.Modelling.Tests
 {

@@ -8,13 +8,9 @@ using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 
 using LorsaRa.Common.Colors;
-using LorsaRa.Common.Mvvm;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Common.HexaRenderer.Controls;
-using LorsaRa.Common.Synchronization;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Graphics.View;
 
 namespace LorsaRa.Modelling.Tests
 {

@@ -3,11 +3,7 @@ using System;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Math;
-using LorsaRa.Modelling.Scene.Models;
-using LorsaRa.Modelling.Scene.Scenes;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Mvvm;
-using LorsaRa.Common.IO.FileSystem;
 
 namespace LorsaRa.Modelling.Tests
 {

@@ -1,6 +1,5 @@
 using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Nodes.Structure;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 using System;

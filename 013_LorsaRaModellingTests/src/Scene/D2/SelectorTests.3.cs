@@ -5,8 +5,6 @@ using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
-using LorsaRa.Modelling.Scene.RectangleSelection;
-using LorsaRa.Modelling.Scene.Selection;
 using LorsaRa.Common.MVVM;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System.Linq;

@@ -8,8 +8,6 @@ using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
-using LorsaRa.Modelling.Scene.Systems;
-using LorsaRa.Modelling.Scene.Systems.Drawing.D2;
 using LorsaRa.Modelling.Tests.Scene.D2;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 

@@ -9,7 +9,6 @@ using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Modelling.Scene.Nodes.D3;
-using LorsaRa.Modelling.Scene.SharpDx;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using LinearAlgebraHelper = LorsaRa.Math.LinearAlgebra.Helper;
 using SceneHelper = LorsaRa.Modelling.Scene.Helper;

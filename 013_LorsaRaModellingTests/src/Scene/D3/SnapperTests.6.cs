@@ -3,19 +3,13 @@ using System;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3.Rays;
-using LorsaRa.Modelling.Graphics.GraphicsPrimitives;
 using LorsaRa.Modelling.Scene;
-using LorsaRa.Modelling.Scene.Commands;
 using LorsaRa.Modelling.Scene.D3;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Modelling.Scene.Nodes.D3;
-using LorsaRa.Modelling.Scene.Nodes.Styles;
-using LorsaRa.Modelling.Tests.Renderer;
 
-using LorsaRa.Testing;
 
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 

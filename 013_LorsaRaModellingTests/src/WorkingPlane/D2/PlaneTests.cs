@@ -4,8 +4,6 @@ using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
 using LorsaRa.Modelling.Scene.Nodes.D2;
-using LorsaRa.Math.LinearAlgebra.Geometry.RenderModels;
-using LorsaRa.Common.Base64;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Scene;
 using Plane = LorsaRa.Modelling.WorkingPlane.D2.Plane;

@@ -3,8 +3,6 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.Scene.Nodes.D3;
-using LorsaRa.Math.LinearAlgebra.Geometry.RenderModels;
-using LorsaRa.Common.Base64;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using LorsaRa.Modelling.Scene;

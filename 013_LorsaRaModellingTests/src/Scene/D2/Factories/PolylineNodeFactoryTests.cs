@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LorsaRa.Modelling.Scene;
-using LorsaRa.Modelling.Scene.Cameras;
 using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.D2.Factories;
 using LorsaRa.Modelling.Scene.Materials;

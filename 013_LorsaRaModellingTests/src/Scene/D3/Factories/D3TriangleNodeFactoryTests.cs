@@ -1,17 +1,13 @@
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Guard;
 using LorsaRa.Common.StateMachine;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.D1;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.D3;
 using LorsaRa.Modelling.Scene.D3.Factories;
-using LorsaRa.Modelling.Scene.D3.Resources;
-using LorsaRa.Modelling.Scene.Manipulators;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D3;

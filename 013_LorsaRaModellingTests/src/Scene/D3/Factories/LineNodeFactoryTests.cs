@@ -5,7 +5,6 @@ using LorsaRa.Modelling.Scene.D3;
 using LorsaRa.Modelling.Scene.D3.Factories;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D3;
-using LorsaRa.Modelling.Scene.Tools;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
@@ -17,7 +16,6 @@ using System.Linq;
 using static LorsaRa.Math.LinearAlgebra.Helper;
 using static LorsaRa.Modelling.Scene.Helper;
 using static LorsaRa.Modelling.Scene.Nodes.Helper;
-using LorsaRa.Modelling.Scene.Nodes.Definitions;
 using LorsaRa.Modelling.Scene.Factories;
 using LorsaRa.Common.Collections;
 

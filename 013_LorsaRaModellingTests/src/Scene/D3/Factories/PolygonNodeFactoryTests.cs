@@ -195,7 +195,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 			Assert.IsTrue(factory.Subscribe(sceneEditorHost));
 
 			Polygon polygon = new Polygon(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0) });
-			GeometryNode<Polygon> node = Nodes.Helper.Node3D<Polygon>(polygon);
+			GeometryNode<Polygon> node = Modelling.Scene.Nodes.Helper.Node3D<Polygon>(polygon);
 			// The translation is applied to the node only; the polygon points stay in local
 			// coordinates, which is what the assertions below compare against.
 			node.Transform(MatrixD3.Translation(1, 2, 0));
@@ -227,7 +227,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 			Assert.IsTrue(factory.Subscribe(sceneEditorHost));
 
 			Polygon polygon = new Polygon(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0) });
-			GeometryNode<Polygon> node = Nodes.Helper.Node3D<Polygon>(polygon);
+			GeometryNode<Polygon> node = Modelling.Scene.Nodes.Helper.Node3D<Polygon>(polygon);
 
 			Assert.IsTrue(factory.AddManipulationNodes(node));
 			ISceneNode<Vector3>[] manipulationNodes = sceneManager.Root.Children.Where(n => Modelling.Scene.Helper.IsFactoryManipulationNode(n)).ToArray();
@@ -282,7 +282,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 			Assert.IsTrue(factory.Subscribe(sceneEditorHost));
 
 			Polygon polygon = new Polygon(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0) });
-			GeometryNode<Polygon> node = Nodes.Helper.Node3D<Polygon>(polygon);
+			GeometryNode<Polygon> node = Modelling.Scene.Nodes.Helper.Node3D<Polygon>(polygon);
 
 			// Action.
 			Assert.IsTrue(factory.AddManipulationNodes(node));
@@ -323,7 +323,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 			factory.EdgeMidPointTemplate = new SceneNode<Vector3>();
 			Assert.IsTrue(factory.Subscribe(sceneEditorHost));
 
-			GeometryNode<Polygon> polygonNode = Nodes.Helper.Node3D<Polygon>(new Polygon());
+			GeometryNode<Polygon> polygonNode = Modelling.Scene.Nodes.Helper.Node3D<Polygon>(new Polygon());
 
 			// Action.
 			Assert.IsFalse(factory.AddManipulationNodes(polygonNode));
@@ -433,7 +433,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 			Assert.IsTrue(factory.Subscribe(sceneEditorHost));
 
 			Polygon polygon = new Polygon(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0) });
-			GeometryNode<Polygon> node = Nodes.Helper.Node3D<Polygon>(polygon);
+			GeometryNode<Polygon> node = Modelling.Scene.Nodes.Helper.Node3D<Polygon>(polygon);
 			node.Transform(MatrixD3.Translation(1, 2, 0));
 
 			Assert.IsTrue(factory.AddManipulationNodes(node));

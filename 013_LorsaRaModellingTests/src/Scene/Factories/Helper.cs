@@ -1,0 +1,6 @@
+namespace LorsaRa.Modelling.Tests.Scene.Factories
+{
+    public static class Helper
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace LorsaRa.Modelling.Tests
+{
+    public static class TestHelper
+    {
+    }
+}
