@@ -78,7 +78,7 @@ namespace LorsaRa.Modelling.Tests
         [ClassInitialize()]
         public static void InitResources(TestContext context)
         {
-            ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
         }
 
         private static TextMaterial CreateTextMaterial(RelativePositions anchor)

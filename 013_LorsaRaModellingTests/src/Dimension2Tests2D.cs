@@ -323,7 +323,7 @@ namespace LorsaRa.Modelling.Tests
 		public static void InitResources(TestContext context)
 		{
 			// make sure the resources can be loaded at test time
-			ResourceValue<string>.AddResourceSet(Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Resources.ResourceManager);
 		}
 
 		private static TextMaterial<Vector2> CreateTextMaterial() => new TextMaterial<Vector2>("Arial", 16);

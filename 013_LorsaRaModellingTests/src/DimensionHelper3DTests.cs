@@ -230,7 +230,7 @@ namespace LorsaRa.Modelling.Tests
 		{
 			// Resource lookups need this resource set registered once before any test in the class
 			// runs.
-			ResourceValue<string>.AddResourceSet(Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Resources.ResourceManager);
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace LorsaRa.Modelling.Tests
     using LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers;
     using Microsoft.VisualStudio.TestTools.UnitTesting;
 
-    public static class Helper
+    public static partial class Helper
     {
         public static RenderWindow<Vector2> AddRenderWindow(this ISceneViewerHost<Vector2> host)
         {

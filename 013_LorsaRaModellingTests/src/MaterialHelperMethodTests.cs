@@ -31,7 +31,7 @@ namespace LorsaRa.Modelling.Tests
         public static void InitResources(TestContext context)
         {
             // Registers the shared resource strings once for the class before any test runs.
-            ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace LorsaRa.Modelling.Tests
         [ClassInitialize]
         public static void InitResources(TestContext context)
         {
-            ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
         }
     }
 }

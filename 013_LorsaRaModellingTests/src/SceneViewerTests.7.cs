@@ -148,7 +148,7 @@ namespace LorsaRa.Modelling.Tests
         public static void InitResources(TestContext context)
         {
             // Registers string resources once for the class before any test runs.
-            ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
         }
 
         private static UnitTestSceneViewer2D PrepareSceneViewer()

@@ -132,7 +132,7 @@ namespace LorsaRa.Modelling.Tests
             CurveDashStyles.Init(1, 0.1);
             // Loads the common resource strings that the material types read through
             // ResourceValue.
-            ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
         }
     }
 }

@@ -20,9 +20,9 @@ namespace LorsaRa.Modelling.Tests
         public void Initialize()
         {
             // Runs before every test, so resource sets are added again each time.
-            ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
-            ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
-            ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
 
             //Mock navigation service
             NavigationService navigationService = new NavigationService();

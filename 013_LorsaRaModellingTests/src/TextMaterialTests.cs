@@ -194,7 +194,7 @@ namespace LorsaRa.Modelling.Tests {
             CurveDashStyles.Init(1, 0.1);
             // Registers the common resource strings so that ResourceValue<string> lookups succeed
             // during the tests.
-            ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
         }
 
         #endregion

@@ -974,7 +974,7 @@ namespace LorsaRa.Math.LinearAlgebra
       AssertAreEqual(expected.X3, actual.X3, tolerance, nameof(expected.X3));
     }//AssertSituationEqual
 
-    public static void AssertAreEqual(this Vector3 expected, Vector3 actual, double tolerance)
+    public static void AssertAreEqual(this Vector3 expected, Vector3 actual, double tolerance = 1e-12)
     {
       AssertAreEqual(expected.X1, actual.X1, tolerance, nameof(expected.X1));
       AssertAreEqual(expected.X2, actual.X2, tolerance, nameof(expected.X2));
@@ -990,7 +990,7 @@ namespace LorsaRa.Math.LinearAlgebra
       }//if
     }//AssertAreNotEqual
 
-    public static void AssertAreEqual(this Vector2 expected, Vector2 actual, double tolerance)
+    public static void AssertAreEqual(this Vector2 expected, Vector2 actual, double tolerance = 1e-12)
     {
       AssertAreEqual(expected.X1, actual.X1, tolerance, nameof(expected.X1));
       AssertAreEqual(expected.X2, actual.X2, tolerance, nameof(expected.X2));

@@ -38,7 +38,7 @@ namespace LorsaRa.Modelling.Tests.Scene
         {
             // The resource set is registered once for the class, before any test builds the scene
             // viewer.
-            ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
         }
 
         [TestMethod]

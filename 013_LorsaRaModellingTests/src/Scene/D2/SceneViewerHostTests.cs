@@ -403,7 +403,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
     public static void InitResources(TestContext context)
     {
       // Registers the shared resource set once for the class, before any test creates a host.
-      ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+      LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
     }
   }
 }

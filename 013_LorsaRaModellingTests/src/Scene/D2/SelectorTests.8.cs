@@ -104,7 +104,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
     {
       // Runs once for the class, before any test, so text resources looked up through
       // ResourceValue are available to every test.
-      ResourceValue<string>.AddResourceSet(Resources.ResourceManager);
+      LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Resources.ResourceManager);
     }
 
     #endregion

@@ -20,7 +20,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
         [ClassInitialize]
         public static void InitResources(TestContext context)
         {
-            ResourceValue<string>.AddResourceSet(Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Resources.ResourceManager);
         }
 
         [TestMethod]

@@ -456,9 +456,9 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
         {
             // Resource sets are registered once per class so that the resource-backed strings used
             // by the tested code can be looked up.
-            ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
-            ResourceValue<string>.AddResourceSet(Math.Properties.Resources.ResourceManager);
-            ResourceValue<string>.AddResourceSet(Modelling.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Math.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Modelling.Properties.Resources.ResourceManager);
         }
         #endregion
     }

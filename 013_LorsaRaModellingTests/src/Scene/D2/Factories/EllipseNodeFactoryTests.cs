@@ -387,9 +387,9 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories {
         public void Init() {
             // The resource sets are cleared and reloaded before each test, so the Message
             // comparisons resolve against these managers only.
-            ResourceValue<string>.ClearResources();
-            ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
-            ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
         }
     }
 }

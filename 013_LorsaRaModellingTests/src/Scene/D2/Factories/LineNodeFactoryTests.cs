@@ -255,10 +255,10 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
 		{
 			// Resources are static, so they are cleared and re-registered before each test to
 			// avoid leaking state between tests.
-			ResourceValue<string>.ClearResources();
-			ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
-			ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
-			ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
 		}
 	}
 }

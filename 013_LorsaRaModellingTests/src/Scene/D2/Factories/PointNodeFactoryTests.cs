@@ -23,7 +23,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
         {
             // This registration runs once per class, but Init clears all resources before each
             // test, so it has no effect during the tests themselves.
-            ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
         }
 
         [TestInitialize]
@@ -31,9 +31,9 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
         {
             // Resource sets are cleared and reloaded before every test, so one test cannot leave
             // registered resources behind for the next.
-            ResourceValue<string>.ClearResources();
-            ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
-            ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
         }
 
         [TestMethod]

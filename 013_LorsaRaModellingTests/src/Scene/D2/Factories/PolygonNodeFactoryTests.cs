@@ -841,12 +841,12 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
 		public void Init()
 		{
 			// Clear resources to ensure a possible changes in the texts are updated
-			ResourceValue<string>.ClearResources();
+			LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
 			// All resources are cleared first and the sets are then added one by one, so each test
 			// sees the current texts of the Modelling, Math and Common libraries.
-			ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
-			ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
-			ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
 		}
 	}
 }

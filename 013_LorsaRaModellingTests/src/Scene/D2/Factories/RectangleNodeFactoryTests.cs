@@ -361,11 +361,11 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
 		public void Init()
 		{
 			// Add test resources.
-			ResourceValue<string>.ClearResources();
+			LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
 			// Resources are cleared and re-registered for each test so that resource sets left by
 			// other tests do not leak in.
-			ResourceValue<string>.AddResourceSet(Modelling.Properties.Resources.ResourceManager);
-			ResourceValue<string>.AddResourceSet(Math.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Modelling.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Math.Properties.Resources.ResourceManager);
 		}
 
 		#endregion

@@ -303,9 +303,9 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
         {
             // Resource sets are static, so they are cleared and reloaded before each test to keep
             // tests from affecting one another.
-            ResourceValue<string>.ClearResources();
-            ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
-            ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
         }
     }
 }

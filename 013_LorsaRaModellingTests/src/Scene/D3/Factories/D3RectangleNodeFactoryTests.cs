@@ -647,9 +647,9 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		{
 			// Resource sets are cleared first, so every test starts with exactly these two sets
 			// and none left over from an earlier test.
-			ResourceValue<string>.ClearResources();
-			ResourceValue<string>.AddResourceSet(Modelling.Properties.Resources.ResourceManager);
-			ResourceValue<string>.AddResourceSet(Math.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Modelling.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Math.Properties.Resources.ResourceManager);
 		}
 		#endregion
 	}

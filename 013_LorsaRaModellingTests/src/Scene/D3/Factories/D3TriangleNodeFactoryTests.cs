@@ -398,9 +398,9 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
     {
       // Resources are static. Clearing and adding them again before each test keeps lookups the
       // same whatever order the tests run in.
-      ResourceValue<string>.ClearResources();
-      ResourceValue<string>.AddResourceSet(Modelling.Properties.Resources.ResourceManager);
-      ResourceValue<string>.AddResourceSet(Math.Properties.Resources.ResourceManager);
+      LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
+      LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Modelling.Properties.Resources.ResourceManager);
+      LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Math.Properties.Resources.ResourceManager);
     }
   }
 }

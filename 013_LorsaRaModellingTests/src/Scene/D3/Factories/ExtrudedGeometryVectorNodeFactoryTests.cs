@@ -26,9 +26,9 @@ public class ExtrudedGeometryVectorNodeFactoryTests : TestBase
     [ClassInitialize]
     public static void InitResources( TestContext context )
     {
-        ResourceValue<string>.AddResourceSet( CommonResources.ResourceManager );
-        ResourceValue<string>.AddResourceSet( MathResources.ResourceManager );
-        ResourceValue<string>.AddResourceSet( TestResources.ResourceManager );
+        LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet( CommonResources.ResourceManager );
+        LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet( MathResources.ResourceManager );
+        LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet( TestResources.ResourceManager );
     }
 
     [TestMethod]

@@ -360,9 +360,9 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		{
 			// The resource sets are static, so they are cleared first to keep sets from other
 			// tests out. The modelling set is added before the math set.
-			ResourceValue<string>.ClearResources();
-			ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
-			ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
 		}
 	}
 }

@@ -214,9 +214,9 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
         {
             // Resource sets are static, so they are cleared and reloaded for every test to avoid
             // duplicates piling up across runs.
-            ResourceValue<string>.ClearResources();
-            ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
-            ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
         }
     }
 }

@@ -193,7 +193,7 @@ namespace LorsaRa.Modelling.Tests.Scene.Nodes.D3
         public static void InitResources(TestContext context)
         {
             // The resource set is registered once for the whole class, before any test runs.
-            ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
         }
 
         #endregion

@@ -1,0 +1,42 @@
+namespace LorsaRa.Modelling.Tests
+{
+    using LorsaRa.Common.Colors;
+    using LorsaRa.Math.LinearAlgebra;
+    using LorsaRa.Modelling.Scene;
+    using M = LorsaRa.Math.LinearAlgebra.Helper;
+
+    public static partial class Helper
+    {
+        /// <summary>
+        /// Tolerance of the comparisons that name none.
+        /// </summary>
+        public const double Tolerance = 1e-12;
+
+        public static void AssertAreEqual(Vector2 expected, Vector2 actual, double tolerance = Tolerance) => M.AssertAreEqual(expected, actual, tolerance);
+        public static void AssertAreEqual(Vector3 expected, Vector3 actual, double tolerance = Tolerance) => M.AssertAreEqual(expected, actual, tolerance);
+        public static void AssertAreEqual(Vector4 expected, Vector4 actual, double tolerance = Tolerance) => M.AssertAreEqual(expected, actual, tolerance);
+        public static void AssertAreEqual(MatrixD2 expected, MatrixD2 actual, double tolerance = Tolerance) => M.AssertAreEqual(expected, actual, tolerance);
+        public static void AssertAreEqual(MatrixD3 expected, MatrixD3 actual, double tolerance = Tolerance) => M.AssertAreEqual(expected, actual, tolerance);
+        public static void AssertAreEqual(Size2 expected, Size2 actual, double tolerance = Tolerance) => M.AssertAreEqual(expected, actual, tolerance);
+        public static void AssertAreEqual(Size3 expected, Size3 actual, double tolerance = Tolerance) => M.AssertAreEqual(expected, actual, tolerance);
+        public static void AssertAreEqual(ColorScRGB expected, ColorScRGB actual, double tolerance = Tolerance) => expected.AssertAreEqual(actual, tolerance);
+        public static void AssertOffsetsAreEqual(Vector3 expected, ITransformation<Vector3, double> transformation, double tolerance = Tolerance) => M.AssertOffsetsAreEqual(expected, transformation, tolerance);
+
+        /// <summary>
+        /// Puts the cursor of the host's current render window over the world position.
+        /// </summary>
+        public static void MoveCursor<V>(this ISceneViewerHost<V> host, V position)
+            where V : struct, IVector<V, double>
+        {
+            V p = host.CurrentRenderWindow.SceneViewer.WorldToViewport.TransformPoint(position);
+            host.CursorPositionOnViewportWithoutSnap = new Vector2(p[0], p[1]);
+        }
+
+        public static void MoveCursorAndClick<V>(this ISceneViewerHost<V> host, V position)
+            where V : struct, IVector<V, double>
+        {
+            host.MoveCursor(position);
+            host.OnSceneViewerMouseLeftButtonClick();
+        }
+    }
+}
