@@ -55,7 +55,7 @@ namespace LorsaRa.Modelling.Tests
     public void BoundingBox()
     {
       // merge all bounding boxes
-      var bbox = Math.LinearAlgebra.Geometry.Helper.Merge(GenerateNodes().Take(1).ToArray().Select(n => n.GlobalBoundingBox).ToArray());
+      var bbox = Math.LinearAlgebra.Geometry.Helper.MergeGeneric(GenerateNodes().Take(1).ToArray().Select(n => n.GlobalBoundingBox).ToArray());
 
       // create a group node with these
       var target = new GroupNode(GenerateNodes().Take(1).ToArray());
@@ -67,7 +67,7 @@ namespace LorsaRa.Modelling.Tests
       Math.LinearAlgebra.Helper.AssertAreEqual(bbox.MaxCorner, target.GlobalBoundingBox.MaxCorner, 1e-12);
 
       // do it again
-      bbox = Math.LinearAlgebra.Geometry.Helper.Merge(GenerateNodes().Skip(1).ToArray().Select(n => n.GlobalBoundingBox).ToArray());
+      bbox = Math.LinearAlgebra.Geometry.Helper.MergeGeneric(GenerateNodes().Skip(1).ToArray().Select(n => n.GlobalBoundingBox).ToArray());
       // Fresh nodes are generated for the group so its children are not the instances already
       // measured for the expected box.
       target = new GroupNode(GenerateNodes().Skip(1).ToArray());
@@ -76,7 +76,7 @@ namespace LorsaRa.Modelling.Tests
       Math.LinearAlgebra.Helper.AssertAreEqual(bbox.MaxCorner, target.GlobalBoundingBox.MaxCorner, 1e-12);
 
       // do it again with all
-      bbox = Math.LinearAlgebra.Geometry.Helper.Merge(GenerateNodes().Select(n => n.GlobalBoundingBox).ToArray());
+      bbox = Math.LinearAlgebra.Geometry.Helper.MergeGeneric(GenerateNodes().Select(n => n.GlobalBoundingBox).ToArray());
       // Covers both children together, the line and the polyline, so the merge spans both shapes.
       target = new GroupNode(GenerateNodes());
 

@@ -2,7 +2,10 @@ namespace LorsaRa.Modelling.Tests
 {
     using LorsaRa.Common.Colors;
     using LorsaRa.Math.LinearAlgebra;
+    using LorsaRa.Math.LinearAlgebra.Geometry;
     using LorsaRa.Modelling.Scene;
+    using LorsaRa.Modelling.Scene.Materials;
+    using LorsaRa.Modelling.Scene.Nodes;
     using M = LorsaRa.Math.LinearAlgebra.Helper;
 
     public static partial class Helper
@@ -20,6 +23,8 @@ namespace LorsaRa.Modelling.Tests
         public static void AssertAreEqual(Size2 expected, Size2 actual, double tolerance = Tolerance) => M.AssertAreEqual(expected, actual, tolerance);
         public static void AssertAreEqual(Size3 expected, Size3 actual, double tolerance = Tolerance) => M.AssertAreEqual(expected, actual, tolerance);
         public static void AssertAreEqual(ColorScRGB expected, ColorScRGB actual, double tolerance = Tolerance) => expected.AssertAreEqual(actual, tolerance);
+        public static Modelling.Scene.Nodes.D2.GeometryNode<T> Node2D<T>(T geometry, IMaterial<Vector2> material = null) where T : class, IGeometry<Vector2> => geometry.Node2D(material);
+        public static Modelling.Scene.Nodes.D3.GeometryNode<T> Node3D<T>(T geometry, IMaterial<Vector3> material = null) where T : class, Math.LinearAlgebra.Geometry.D3.IGeometry => geometry.Node3D(material);
         public static void AssertOffsetsAreEqual(Vector3 expected, ITransformation<Vector3, double> transformation, double tolerance = Tolerance) => M.AssertOffsetsAreEqual(expected, transformation, tolerance);
 
         /// <summary>

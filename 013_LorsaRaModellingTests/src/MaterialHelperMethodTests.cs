@@ -1,3 +1,4 @@
+using LorsaRa.Common;
 using LorsaRa.Common.Colors;
 using LorsaRa.Common.Collections;
 using LorsaRa.Math.LinearAlgebra;

@@ -1016,7 +1016,7 @@ namespace LorsaRa.Math.LinearAlgebra
       }//for i
     }//AssertAreEqual
 
-    public static void AssertAreEqual(this MatrixD3 expected, MatrixD3 actual, double tolerance)
+    public static void AssertAreEqual(this MatrixD3 expected, MatrixD3 actual, double tolerance = 1e-12)
     {
       // Compares 4 rows by 3 columns, matching the offset row of an affine 3D matrix.
       for (int i = 0; i < 4; i++)
@@ -1041,7 +1041,7 @@ namespace LorsaRa.Math.LinearAlgebra
       AssertAreEqual(expected.AngleX3, actual.AngleX3, tolerance, nameof(expected.AngleX3));
     }//AssertAreEqual
 
-    public static void AssertAreEqual(this Size2 expected, Size2 actual, double tolerance)
+    public static void AssertAreEqual(this Size2 expected, Size2 actual, double tolerance = 1e-12)
     {
       AssertAreEqual(expected.Width, actual.Width, tolerance, nameof(expected.Width));
       AssertAreEqual(expected.Height, actual.Height, tolerance, nameof(expected.Height));

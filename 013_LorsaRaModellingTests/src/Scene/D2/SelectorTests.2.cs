@@ -36,8 +36,8 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			sl.IsEnabled = true;
 
 			sm.Scene = new SceneNode<Vector2>();
-			GeometryNode<Line> l1 = Node2D(new Line(new Vector2(-2, -3), new Vector2(2, -3)));
-			GeometryNode<Line> l2 = Node2D(new Line(new Vector2(-2, +3), new Vector2(2, +3)));
+			GeometryNode<Line> l1 = Helper.Node2D(new Line(new Vector2(-2, -3), new Vector2(2, -3)));
+			GeometryNode<Line> l2 = Helper.Node2D(new Line(new Vector2(-2, +3), new Vector2(2, +3)));
 			GroupNode g = new GroupNode(l1, l2);
 			sm.Scene.Children.Add(g);
 
@@ -93,7 +93,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			sl.IsEnabled = true;
 
 			sm.Scene = new SceneNode<Vector2>();
-			GeometryNode<Line> l1 = Node2D(new Line(new Vector2(-2, -3), new Vector2(2, -3)));
+			GeometryNode<Line> l1 = Helper.Node2D(new Line(new Vector2(-2, -3), new Vector2(2, -3)));
 			GroupNode g = new GroupNode(l1);
 			GroupNode g2 = new GroupNode(g);
 			sm.Scene.Children.Add(g2);

@@ -26,13 +26,13 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             SceneManager sceneManager;
             SceneEditorHost sceneInputHost;
             RenderWindow<Vector2> renderWindow;
-            Helper.InitSceneViewer(out sceneManager, out sceneInputHost, out renderWindow);
+            Tests.Helper.InitSceneViewer(out sceneManager, out sceneInputHost, out renderWindow);
 
             var snapper = new Snapper();
             snapper.Subscribe(sceneInputHost);
             snapper.IsEnabled = true;
 
-            var sceneViewMode = Helper.CreateDefaultSceneViewMode2D();
+            var sceneViewMode = Modelling.Scene.Helper.CreateDefaultSceneViewMode2D();
             var material = sceneViewMode.DefaultMaterial;
             var selector = new Selector(material, material);
             // A near-zero tolerance keeps hits from reaching past the boxes, so a line ending
@@ -44,14 +44,14 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 
             sceneManager.Scene = new SceneNode<Vector2>();
 
-            GeometryNode<Line> lineNode = Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(1, 0)));
-            GeometryNode<Line> lineNode2 = Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(0, 1)));
+            GeometryNode<Line> lineNode = Tests.Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(1, 0)));
+            GeometryNode<Line> lineNode2 = Tests.Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(0, 1)));
             GroupNode group = new GroupNode(lineNode, lineNode2);
             // Fresh line instances are built for the second group rather than reusing the first
             // pair, so each leaf has exactly one parent; the first group keeps the nodes created
             // above.
-            lineNode = Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(1, 0)));
-            lineNode2 = Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(0, 1)));
+            lineNode = Tests.Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(1, 0)));
+            lineNode2 = Tests.Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(0, 1)));
             GroupNode group2 = new GroupNode(lineNode, lineNode2);
             // After translation the first group's lines span x -3..-2 and the second group's x
             // 3..4, both with y 0..1, leaving a gap from x -2 to 3 with no geometry.
@@ -63,11 +63,11 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             sceneManager.Scene.Children.Add(supergroup);
 
             // Act1
-            Helper.MoveCursor(sceneInputHost, new Vector2(-4, -1));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-4, -1));
             sceneInputHost.OnSceneViewerMouseLeftButtonDown();
             // Dragging left to right gives Enclosing mode. This box covers only the first group, x
             // -4..-1.
-            Helper.MoveCursor(sceneInputHost, new Vector2(-1, 1));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-1, 1));
 
             // Assert1
             Assert.AreEqual(BoxSelectionMode.Enclosing, selector.BoxSelectionState);
@@ -79,11 +79,11 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Assert.AreEqual(0, sceneManager.SelectedNodes.Count);
 
             // Arrange2
-            Helper.MoveCursor(sceneInputHost, new Vector2(-4, -1));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-4, -1));
             sceneInputHost.OnSceneViewerMouseLeftButtonDown();
             // The box reaches x 4 and y 1, exactly the far end of the second group's horizontal
             // line and the top of its vertical lines, so every leaf counts as enclosed.
-            Helper.MoveCursor(sceneInputHost, new Vector2(4, 1));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(4, 1));
 
             // Assert3
             Assert.AreEqual(BoxSelectionMode.Enclosing, selector.BoxSelectionState);
@@ -96,12 +96,12 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Assert.AreEqual(supergroup, sceneManager.SelectedNodes[0]);
 
             // Arrange3
-            Helper.MoveCursor(sceneInputHost, new Vector2(-1, 1));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-1, 1));
             sceneInputHost.OnSceneViewerMouseLeftButtonDown();
             // Dragging right to left gives Enclosed mode. The same x -4..-1 box that selected
             // nothing in Enclosing mode now selects the supergroup, because touching one leaf is
             // enough.
-            Helper.MoveCursor(sceneInputHost, new Vector2(-4, -1));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-4, -1));
 
             // Assert5
             Assert.AreEqual(BoxSelectionMode.Enclosed, selector.BoxSelectionState);
@@ -114,11 +114,11 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Assert.AreEqual(supergroup, sceneManager.SelectedNodes[0]);
 
             // Arrange4
-            Helper.MoveCursor(sceneInputHost, new Vector2(2, 1));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(2, 1));
             sceneInputHost.OnSceneViewerMouseLeftButtonDown();
             // This right-to-left box spans x -1..2, inside the gap between the two groups, so even
             // the touching rule finds nothing.
-            Helper.MoveCursor(sceneInputHost, new Vector2(-1, -1));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-1, -1));
 
             // Assert7
             Assert.AreEqual(BoxSelectionMode.Enclosed, selector.BoxSelectionState);
@@ -130,10 +130,10 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Assert.AreEqual(0, sceneManager.SelectedNodes.Count);
 
             // Arrange5
-            Helper.MoveCursor(sceneInputHost, new Vector2(-1, 1));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-1, 1));
             sceneInputHost.OnSceneViewerMouseLeftButtonDown();
             // This is the same gap region dragged left to right, and it also selects nothing.
-            Helper.MoveCursor(sceneInputHost, new Vector2(2, -1));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(2, -1));
 
             // Assert9
             Assert.AreEqual(BoxSelectionMode.Enclosing, selector.BoxSelectionState);
@@ -153,13 +153,13 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             SceneManager sceneManager;
             SceneEditorHost sceneInputHost;
             RenderWindow<Vector2> renderWindow;
-            Helper.InitSceneViewer(out sceneManager, out sceneInputHost, out renderWindow);
+            Tests.Helper.InitSceneViewer(out sceneManager, out sceneInputHost, out renderWindow);
 
             var snapper = new Snapper();
             snapper.Subscribe(sceneInputHost);
             snapper.IsEnabled = true;
 
-            var sceneViewMode = Helper.CreateDefaultSceneViewMode2D();
+            var sceneViewMode = Modelling.Scene.Helper.CreateDefaultSceneViewMode2D();
             var material = sceneViewMode.DefaultMaterial;
             var selector = new Selector(material, material);
             selector.HitTestTolerance = 1e-12; // Circumvening the tolerance range.
@@ -168,19 +168,19 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 
             sceneManager.Scene = new SceneNode<Vector2>();
 
-            GeometryNode<Line> lineNode = Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(1, 0)));
-            GeometryNode<Line> lineNode2 = Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(0, 1)));
+            GeometryNode<Line> lineNode = Tests.Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(1, 0)));
+            GeometryNode<Line> lineNode2 = Tests.Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(0, 1)));
             // Both lines are direct children of the scene, so each one is selected on its own
             // rather than through a group.
             sceneManager.Scene.Children.Add(lineNode);
             sceneManager.Scene.Children.Add(lineNode2);
 
             // Act1
-            Helper.MoveCursor(sceneInputHost, new Vector2(-5, -5));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-5, -5));
             sceneInputHost.OnSceneViewerMouseLeftButtonDown();
             // The box from -5 to 5 fully contains both lines, which run from the origin to (1, 0)
             // and (0, 1).
-            Helper.MoveCursor(sceneInputHost, new Vector2(5, 5));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(5, 5));
 
             // Assert1
             Assert.AreEqual(BoxSelectionMode.Enclosing, selector.BoxSelectionState);
@@ -193,9 +193,9 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 
             // Arrange2
             selector.SceneNodePredicate = (n) => n != lineNode; // Filter away lineNode from being selectable.
-            Helper.MoveCursor(sceneInputHost, new Vector2(-5, -5));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-5, -5));
             sceneInputHost.OnSceneViewerMouseLeftButtonDown();
-            Helper.MoveCursor(sceneInputHost, new Vector2(5, 5));
+            Tests.Helper.MoveCursor(sceneInputHost, new Vector2(5, 5));
 
             // Assert3
             Assert.AreEqual(BoxSelectionMode.Enclosing, selector.BoxSelectionState);

@@ -72,7 +72,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			// Replacing the scene and adding a node fills SnapData, so the snapper can pick up the
 			// line's endpoints.
 			d2SceneManager.Scene = new LorsaRa.Modelling.Scene.Nodes.SceneNode<Vector2>();
-			GeometryNode<Line> node = Node2D(new Line(new Vector2(-2, -3), new Vector2(3, 2)));
+			GeometryNode<Line> node = Helper.Node2D(new Line(new Vector2(-2, -3), new Vector2(3, 2)));
 			d2SceneManager.Scene.Children.Add(node);
 			Assert.IsTrue(d2SceneManager.SnapData.ContainsKey(node));
 			// World (-2, -3) maps to viewport (360, 760): 600 - 2*120 = 360 and 400 + 3*120 = 760.
@@ -114,7 +114,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			d2Snapper.Settings.SnapToWorkingPlane = false;
 
 			d2SceneManager.Scene = new LorsaRa.Modelling.Scene.Nodes.SceneNode<Vector2>();
-			GeometryNode<Line> node = Node2D(new Line(new Vector2(-2, -3), new Vector2(3, 2)));
+			GeometryNode<Line> node = Helper.Node2D(new Line(new Vector2(-2, -3), new Vector2(3, 2)));
 			d2SceneManager.Scene.Children.Add(node);
 			d2Snapper.Settings.IgnoredNodes.Add(node);
 			Assert.IsTrue(d2SceneManager.SnapData.ContainsKey(node));
@@ -159,7 +159,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			d2Snapper.Settings.SnapToWorkingPlane = false;
 
 			d2SceneManager.Scene = new LorsaRa.Modelling.Scene.Nodes.SceneNode<Vector2>();
-			GeometryNode<Line> node = Node2D(new Line(new Vector2(-2, -3), new Vector2(3, 2)));
+			GeometryNode<Line> node = Helper.Node2D(new Line(new Vector2(-2, -3), new Vector2(3, 2)));
 			// Root nodes are not in Scene, so AddRootSnapNode is what gives them snap data.
 			d2SceneManager.Root.Children.Add(node);
 			d2SceneManager.AddRootSnapNode(node);
@@ -202,8 +202,8 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 
 			d2SceneManager.Scene = new LorsaRa.Modelling.Scene.Nodes.SceneNode<Vector2>();
 
-			GeometryNode<Line> firstNode = Node2D(new Line(new Vector2(0, 0), new Vector2(1, 0)));
-			GeometryNode<Line> secondNode = Node2D(new Line(new Vector2(0, 0), new Vector2(1, 0)));
+			GeometryNode<Line> firstNode = Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(1, 0)));
+			GeometryNode<Line> secondNode = Helper.Node2D(new Line(new Vector2(0, 0), new Vector2(1, 0)));
 			d2SceneManager.Scene.Children.Add(firstNode);
 			d2SceneManager.Scene.Children.Add(secondNode);
 

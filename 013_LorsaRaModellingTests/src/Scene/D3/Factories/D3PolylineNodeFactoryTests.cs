@@ -249,7 +249,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 
 			var geometry = new Polyline(new Vector3(0, 0, 0), new Vector3(1, 0, 0),
 			                            new Vector3(1, 1, 0));
-			var node = Node3D(geometry, null);
+			var node = Helper.Node3D(geometry, null);
 			// The translation moves only the node. The geometry points stay in local coordinates,
 			// which is why the asserts below still expect (0, 0, 0) and (1, 1, 0).
 			node.Transform(MatrixD3.Translation(1, 2, 3));
@@ -281,7 +281,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 
 			var geometry = new Polyline(new Vector3(0, 0, 0), new Vector3(1, 0, 0),
 			                            new Vector3(1, 1, 0));
-			var node = Node3D(geometry, null);
+			var node = Helper.Node3D(geometry, null);
 			Assert.IsTrue(factory.AddManipulationNodes(node));
 
 			var prevNodes = sceneManager.Root.Children.Where(n => Modelling.Scene.Helper.IsFactoryManipulationNode(n)).ToArray();
@@ -337,7 +337,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 
 			var geometry = new Polyline(new Vector3(0, 0, 0), new Vector3(1, 0, 0),
 			                            new Vector3(1, 1, 0));
-			var node = Node3D(geometry, null);
+			var node = Helper.Node3D(geometry, null);
 			node.Transform(MatrixD3.Translation(1, 2, 0));
 			Assert.IsTrue(factory.AddManipulationNodes(node));
 
@@ -388,7 +388,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 
 			Assert.IsTrue(factory.Subscribe(sceneEditor));
 
-			var node = Node3D(new Polygon(), null);
+			var node = Helper.Node3D(new Polygon(), null);
 			// A polygon with no points yields no handles, and the call reports failure.
 			Assert.IsFalse(factory.AddManipulationNodes(node));
 

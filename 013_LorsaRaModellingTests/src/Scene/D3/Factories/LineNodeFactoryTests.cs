@@ -34,7 +34,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		[TestMethod]
 		public void LineNodeFactoryInitialization()
 		{
-			AssertDefaultFactoryValues<Line, Vector3>(
+			Helper.AssertDefaultFactoryValues<Line, Vector3>(
 				new LineNodeFactory(), 
 				LineNodeFactory.EndState, 
 				3, 1);
@@ -46,7 +46,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		[TestMethod]
 		public void LineNodeFactoryStateMachine()
 		{
-			InitSceneEditor3D(
+			Helper.InitSceneEditor3D(
 				out SceneManager manager,
 				out SceneEditorHost editor,
 				out _);
@@ -86,7 +86,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 			// The new node is placed at the first snapped point, so the line is stored relative to
 			// it. That is why Start is the origin and End is the offset to the second snapped
 			// point.
-			AssertAreEqual(
+			Helper.AssertAreEqual(
 				new MatrixD3(
 					1,0,0,0,
 					0,1,0,0,
@@ -95,10 +95,10 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 				geometryNode.GlobalTransformation.ToMatrixD3(),
 				0.0001);
 
-			AssertAreEqual(new Vector3(0, 0, 0), line.Start, 1e-12);
+			Helper.AssertAreEqual(new Vector3(0, 0, 0), line.Start, 1e-12);
 			// 0.9 and 0.8 are the second snapped point minus the first. They hold only while the
 			// snapper and the viewport set up by InitSceneEditor3D stay the same.
-			AssertAreEqual(new Vector3(0.9, 0, 0.8), line.End, 1e-12);
+			Helper.AssertAreEqual(new Vector3(0.9, 0, 0.8), line.End, 1e-12);
 		}
 
 
@@ -108,7 +108,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		[TestMethod]
 		public void LineNodeFactoryDisablingFactoryClearsEditedNode()
 		{
-			InitSceneEditor3D(
+			Helper.InitSceneEditor3D(
 				out SceneManager manager,
 				out SceneEditorHost editor,
 				out _);
@@ -146,7 +146,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		[TestMethod]
 		public void LineNodeFactoryDisablingWithAutoResetFactoryClearsEditedNode()
 		{
-			InitSceneEditor3D(
+			Helper.InitSceneEditor3D(
 				out SceneManager manager,
 				out SceneEditorHost editor,
 				out _);
@@ -186,7 +186,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		[TestMethod]
 		public void LineNodeFactoryStateMachineWithAutoReset()
 		{
-			InitSceneEditor3D(
+			Helper.InitSceneEditor3D(
 				out SceneManager manager,
 				out SceneEditorHost editor,
 				out _);
@@ -248,7 +248,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		[TestMethod]
 		public void LineNodeFactoryRemovePoint()
 		{
-			AssertRemovePointIsNotSupported(
+			Helper.AssertRemovePointIsNotSupported(
 				new LineNodeFactory(),
 				new Line(
 					new Vector3(0, 0, 0),
@@ -262,7 +262,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		[TestMethod]
 		public void LineNodeFactoryAddPoint()
 		{
-			InitSceneEditor3D(
+			Helper.InitSceneEditor3D(
 				out SceneManager sceneManager,
 				out SceneEditorHost editor,
 				out _);
@@ -272,7 +272,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 			factory.ManipulationNodeTemplate = new SceneNode<Vector3>();
 			Assert.IsTrue(factory.Subscribe(editor));
 
-			var geometryNode = Node3D(
+			var geometryNode = Helper.Node3D(
 				new Line(
 					new Vector3(0,0,0),
 					new Vector3(1,0,0)));
@@ -296,7 +296,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		[TestMethod]
 		public void LineNodeNodeFactoryManipulationNodeMoved()
 		{
-			InitSceneEditor3D(
+			Helper.InitSceneEditor3D(
 				out SceneManager sceneManager,
 				out SceneEditorHost editor,
 				out _);
@@ -310,7 +310,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 			var geometry = new Line(
 				new Vector3(0, 0, 0),
 				new Vector3(1, 1, 0));
-			var geometryNode = Node3D(
+			var geometryNode = Helper.Node3D(
 				geometry);
 
 			geometryNode.Transform(
@@ -326,15 +326,15 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 			manipulationNodes[0].Transform(MatrixD3.Translation(-0.01,-0.01,0));
 
 			// Moving the first handle must leave End untouched.
-			AssertAreEqual(new Vector3(-0.01,-0.01,0), geometry.Start, 1e-6);
-			AssertAreEqual(new Vector3(1,1,0), geometry.End, 1e-6);
+			Helper.AssertAreEqual(new Vector3(-0.01,-0.01,0), geometry.Start, 1e-6);
+			Helper.AssertAreEqual(new Vector3(1,1,0), geometry.End, 1e-6);
 
 			// End becomes (1, 1, 0) + (0.01, -0.01, 0) = (1.01, 0.99, 0), and Start keeps its
 			// earlier value.
 			manipulationNodes[1].Transform(MatrixD3.Translation(0.01,-0.01,0));
 
-			AssertAreEqual(new Vector3(-0.01,-0.01,0), geometry.Start, 1e-6);
-			AssertAreEqual(new Vector3(1.01,0.99,0), geometry.End, 1e-6);
+			Helper.AssertAreEqual(new Vector3(-0.01,-0.01,0), geometry.Start, 1e-6);
+			Helper.AssertAreEqual(new Vector3(1.01,0.99,0), geometry.End, 1e-6);
 		}
 
 
@@ -344,7 +344,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		[TestMethod]
 		public void CloneGeometryOnManipulationNodeMove()
 		{
-			AssertCloneGeometryOnManipulationNodeMove(
+			Helper.AssertCloneGeometryOnManipulationNodeMove(
 				new LineNodeFactory(),
 				new Line(
 					new Vector3(1,0,0),

@@ -67,7 +67,7 @@ namespace LorsaRa.Modelling.Tests.Scene.Nodes.D3
             factory.DepthCount = 3;
             factory.WidthStep = 1;
             factory.DepthStep = 1.5;
-            factory.Template = Node3D(rectangle, material);
+            factory.Template = Helper.Node3D(rectangle, material);
 
             // 2 x 3 = 6 copies are expected; the == checks demand the very same geometry and
             // material instances, not copies.
@@ -81,7 +81,7 @@ namespace LorsaRa.Modelling.Tests.Scene.Nodes.D3
 
             // With the geometry node wrapped in a plain scene node, each copy's geometry sits one
             // level down, in Children[0].
-            factory.Template = new SceneNode<Vector3>(Node3D(rectangle, material));
+            factory.Template = new SceneNode<Vector3>(Helper.Node3D(rectangle, material));
 
             Assert.AreEqual(6, factory.Children.Count);
             foreach (var ch in factory.Children)
@@ -97,8 +97,8 @@ namespace LorsaRa.Modelling.Tests.Scene.Nodes.D3
         {
             CurveMaterial<Vector3> material = new CurveMaterial<Vector3>(1, new ColorBrush(Colors.Red), CurveDashStyles.Solid, new CurveMeshParameters<Vector3>(new UniformParametricCurveMesher(1)));
             Rectangle rectangle = new Rectangle(1);
-            GeometryNode<Rectangle> templateNode = Node3D(rectangle, material);
-            templateNode.Children.Add(Node3D(rectangle.CloneOrDefault(), material.CloneOrDefault()));
+            GeometryNode<Rectangle> templateNode = Helper.Node3D(rectangle, material);
+            templateNode.Children.Add(Helper.Node3D(rectangle.CloneOrDefault(), material.CloneOrDefault()));
             GridNodeFactory factory = new GridNodeFactory();
             factory.WidthCount = 2;
             factory.DepthCount = 2;
@@ -131,7 +131,7 @@ namespace LorsaRa.Modelling.Tests.Scene.Nodes.D3
         public void DeployToHorizontalPlane()
         {
             GridNodeFactory factory = new GridNodeFactory();
-            factory.Template = Node3D(new Cuboid(1, 2, 3));
+            factory.Template = Helper.Node3D(new Cuboid(1, 2, 3));
 
             // Fitting 10 copies into 10 x 10 gives a 4 x 3 grid, which holds 12 slots, at least
             // 10, with width step 3.0 and depth step 3.5.
@@ -147,7 +147,7 @@ namespace LorsaRa.Modelling.Tests.Scene.Nodes.D3
         public void DeployToVerticalPlane()
         {
             GridNodeFactory factory = new GridNodeFactory(new Vector3(1, 0, 0), new Vector3(0, 1, 0));
-            factory.Template = Node3D(new Cuboid(1, 2, 3));
+            factory.Template = Helper.Node3D(new Cuboid(1, 2, 3));
 
             // Same template and request as the horizontal case; only the depth direction is
             // changed to Y, which changes the expected depth step from 3.5 to 4.0 while the counts
@@ -168,7 +168,7 @@ namespace LorsaRa.Modelling.Tests.Scene.Nodes.D3
         public void DepthDirectionWillCauseRegeneration()
         {
             GridNodeFactory factory = new GridNodeFactory(new Vector3(1, 0, 0), new Vector3(0, 1, 0));
-            factory.Template = Node3D(new Cuboid(1, 2, 3));
+            factory.Template = Helper.Node3D(new Cuboid(1, 2, 3));
             factory.WidthCount = 2;
             factory.DepthCount = 2;
 
