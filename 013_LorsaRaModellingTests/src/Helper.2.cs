@@ -28,6 +28,18 @@ namespace LorsaRa.Modelling.Tests
         public static void AssertOffsetsAreEqual(Vector3 expected, ITransformation<Vector3, double> transformation, double tolerance = Tolerance) => M.AssertOffsetsAreEqual(expected, transformation, tolerance);
 
         /// <summary>
+        /// True when both geometries fill the same value hash, so equal content counts, not identity.
+        /// </summary>
+        public static bool GeometryEqualUsingHash(this IGeometry geometry, IGeometry other)
+        {
+            var hash = new GeometryValueHash(geometry.GetType());
+            var otherHash = new GeometryValueHash(other.GetType());
+            geometry.FillGeometryHashCode(hash);
+            other.FillGeometryHashCode(otherHash);
+            return hash.Equals(otherHash);
+        }
+
+        /// <summary>
         /// Puts the cursor of the host's current render window over the world position.
         /// </summary>
         public static void MoveCursor<V>(this ISceneViewerHost<V> host, V position)

@@ -31,7 +31,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3 {
             snapper.SnapParameters.HitTestTolerance = 0.001;
             snapper.Subscribe(sceneViewerHost);
             snapper.IsEnabled = true;
-			GeometryNode<Rectangle> rectangleNode = new Rectangle(new Size2(6)) { OriginLocation = OriginLocation.BottomLeftFront }
+			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> rectangleNode = new Rectangle(new Size2(6)) { OriginLocation = OriginLocation.BottomLeftFront }
 				.Node3D<Rectangle>();
 			// Rotating E3 onto E2 lays the rectangle flat, facing the camera; the translation puts
 			// its corner at x 0.123, y 0.5, an offset off the 0.5 grid.

@@ -342,7 +342,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 			int changeCount = 0;
 			// Every state change raises PropertyChanged once, so this counter shows how many
 			// transitions took place.
-			target.StateMachine.PropertyChanged += delegate (object s, PropertyChangedEventArgs e) { changeCount++; };
+			target.StateMachine.PropertyChanged += delegate (object s, System.ComponentModel.PropertyChangedEventArgs e) { changeCount++; };
 			Assert.AreEqual(BeginState, target.StateMachine.State);
 
 			// Create rectangle with corners
