@@ -383,7 +383,7 @@ namespace LorsaRa.Modelling.Tests
                     {
                         // Only the centre anchors get centred horizontal alignment. All other
                         // anchors keep Undefined, which is the default in CreateTextMaterial.
-                        Alignment horizontalAlignment = Alignment.Undefined;
+                        Alignment horizontalAlignment = Alignment.Near;
                         switch (textAnchor)
                         {
                             case RelativePositions.BottomCenter:
@@ -763,7 +763,7 @@ namespace LorsaRa.Modelling.Tests
             items.Add(CreateCircleNode(MatrixD3.Translation(2D, 3D, 4D), 10D));
             // A 90 degree rotation about E3 keeps the circle's bounds unchanged. That checks that
             // the rotation does not distort the imported circle.
-            items.Add(CreateCircleNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.NinetyInRadians), 2D));
+            items.Add(CreateCircleNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIHalf), 2D));
 
             foreach (CurveMaterial<Vector3> material in _materials)
             {
@@ -798,10 +798,10 @@ namespace LorsaRa.Modelling.Tests
             List<IGeometryNode<Vector3>> items = new List<IGeometryNode<Vector3>>();
             items.Add(CreateEllipseNode(MatrixD3.Identity, 5D, 10D));
             items.Add(CreateEllipseNode(MatrixD3.Translation(2D, 3D, 4D), 5D, 10D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.FourtyFiveInRadians), 5D, 10D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.FourtyFiveInRadians), 5D, 10D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.NinetyInRadians), 5D, 10D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.NinetyInRadians), 5D, 10D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIQuarter), 5D, 10D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIQuarter), 5D, 10D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIHalf), 5D, 10D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIHalf), 5D, 10D));
             // These are 270 and 135 degrees in radians. Together with plus and minus 45 and 90,
             // they cover all quadrants for both orientations of the axis lengths.
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 4.71238898038469D), 5D, 10D));
@@ -810,10 +810,10 @@ namespace LorsaRa.Modelling.Tests
             // This repeats the entry with width 5 and height 10 rather than the swapped sizes. It
             // is the same case as the second item.
             items.Add(CreateEllipseNode(MatrixD3.Translation(2D, 3D, 4D), 5D, 10D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.FourtyFiveInRadians), 10D, 5D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.FourtyFiveInRadians), 10D, 5D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.NinetyInRadians), 10D, 5D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.NinetyInRadians), 10D, 5D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIQuarter), 10D, 5D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIQuarter), 10D, 5D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIHalf), 10D, 5D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIHalf), 10D, 5D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 4.71238898038469D), 10D, 5D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 2.356194490192345D), 10D, 5D));
 
@@ -854,19 +854,19 @@ namespace LorsaRa.Modelling.Tests
             items.Add(CreateEllipseNode(MatrixD3.Identity, 5D, 10D, 0D, 45D));
             // No angles are given, so this one is a full ellipse rather than an arc.
             items.Add(CreateEllipseNode(MatrixD3.Translation(2D, 3D, 4D), 5D, 10D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.FourtyFiveInRadians), 5D, 10D, 0D, 90D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.NinetyInRadians), 10D, 5D, 0D, 135D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.NinetyInRadians), 5D, 10D, 0D, 180D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.NinetyInRadians), 5D, 10D, 0D, 135D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIQuarter), 5D, 10D, 0D, 90D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIHalf), 10D, 5D, 0D, 135D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIHalf), 5D, 10D, 0D, 180D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIHalf), 5D, 10D, 0D, 135D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 4.71238898038469D), 5D, 10D, 90D, 180D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 2.356194490192345D), 5D, 10D, 90D, 180D));
 
             // Rotating about the negated E3 axis mirrors the arc's direction of travel. The
             // importer has to convert such arcs back into the same angular range.
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, AngleHelper.FourtyFiveInRadians), 5D, 10D, 0D, 90D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, -AngleHelper.NinetyInRadians), 10D, 5D, 0D, 135D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, AngleHelper.NinetyInRadians), 5D, 10D, 0D, 180D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, -AngleHelper.NinetyInRadians), 5D, 10D, 0D, 135D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, AngleHelper.PIQuarter), 5D, 10D, 0D, 90D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, -AngleHelper.PIHalf), 10D, 5D, 0D, 135D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, AngleHelper.PIHalf), 5D, 10D, 0D, 180D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, -AngleHelper.PIHalf), 5D, 10D, 0D, 135D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, 4.71238898038469D), 5D, 10D, 90D, 180D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, 2.356194490192345D), 5D, 10D, 90D, 180D));
 
@@ -908,24 +908,24 @@ namespace LorsaRa.Modelling.Tests
             Double endAngle;
 
             startAngle = 0D;
-            endAngle = AngleHelper.NinetyInRadians;
+            endAngle = AngleHelper.PIHalf;
             // ConvertArcInterval leaves intervals that already increase as they are. When the end
             // angle is below the start angle, as in 270 degrees to 0, the end is lifted by a full
             // turn to 2*pi. An interval of 0 to 0 stays 0 to 0 and does not become a full circle.
             LorsaRa.Modelling.IO.Dxf.ConvertArcInterval(ref startAngle, ref endAngle);
             Assert.AreEqual(0D, startAngle);
-            Assert.AreEqual(AngleHelper.NinetyInRadians, endAngle);
+            Assert.AreEqual(AngleHelper.PIHalf, endAngle);
 
-            startAngle = AngleHelper.NinetyInRadians;
-            endAngle = AngleHelper.OneHundredEightyInRadians;
+            startAngle = AngleHelper.PIHalf;
+            endAngle = AngleHelper.PI;
             LorsaRa.Modelling.IO.Dxf.ConvertArcInterval(ref startAngle, ref endAngle);
-            Assert.AreEqual(AngleHelper.NinetyInRadians, startAngle);
-            Assert.AreEqual(AngleHelper.OneHundredEightyInRadians, endAngle);
+            Assert.AreEqual(AngleHelper.PIHalf, startAngle);
+            Assert.AreEqual(AngleHelper.PI, endAngle);
 
-            startAngle = AngleHelper.OneHundredEightyInRadians;
+            startAngle = AngleHelper.PI;
             endAngle = 4.71238898038469D;
             LorsaRa.Modelling.IO.Dxf.ConvertArcInterval(ref startAngle, ref endAngle);
-            Assert.AreEqual(AngleHelper.OneHundredEightyInRadians, startAngle);
+            Assert.AreEqual(AngleHelper.PI, startAngle);
             Assert.AreEqual(4.71238898038469D, endAngle);
 
             startAngle = 4.71238898038469D;
@@ -1295,7 +1295,7 @@ namespace LorsaRa.Modelling.Tests
 
         private static TextMaterial<Vector3> CreateTextMaterial(
             RelativePositions anchor,
-            Alignment horizontalAlignment = Alignment.Undefined)
+            Alignment horizontalAlignment = Alignment.Near)
         {
             return new TextMaterial<Vector3>(
                 "Arial",

@@ -15,7 +15,7 @@ namespace LorsaRa.Modelling.Tests
       Vector2 r;
       Vector2 sc1 = new Vector2( -1, -1 );
       Vector2 sc2 = new Vector2( 1, 1 );
-      OriginLocation nol = OriginLocation.Undefined;
+      OriginLocation nol = OriginLocation.Center;
 
       // With no anchor chosen, the reference point is the centre: midpoint of (-1,-1) and (1,1) is
       // (0,0).
@@ -35,16 +35,16 @@ namespace LorsaRa.Modelling.Tests
       Assert.AreEqual( new Vector2( 3, 3 ), r );
       Assert.AreEqual( new Vector2( 0.5, -1.5 ), oLocation );
 
-      r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.BottomLeft, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.LeftBottom, out oLocation );
       Assert.AreEqual( new Vector2( 3, 3 ), r );
       // BottomLeft takes the smaller x and the smaller y.
       Assert.AreEqual( new Vector2( -1, -3 ), oLocation );
 
-      r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.BottomRight, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.RightBottom, out oLocation );
       Assert.AreEqual( new Vector2( 3, 3 ), r );
       Assert.AreEqual( new Vector2( 2, -3 ), oLocation );
 
-      r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.TopLeft, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.LeftTop, out oLocation );
       Assert.AreEqual( new Vector2( 3, 3 ), r );
       // TopLeft is expected at (2,0), the larger x and the larger y.
       Assert.AreEqual( new Vector2( 2, 0 ), oLocation );
@@ -57,13 +57,13 @@ namespace LorsaRa.Modelling.Tests
       Vector3 r;
       Vector3 c1 = new Vector3( -1, -1, -1 );
       Vector3 c2 = new Vector3( 1, 1, 1 );
-      OriginLocation3D nol = OriginLocation3D.Undefined;
+      OriginLocation3D nol = OriginLocation3D.Center;
 
       r = Modelling.Scene.Helper.GetSize( c1, c2, nol, out oLocation );
       Assert.AreEqual( new Vector3( 2, 2, 2 ), r );
       Assert.AreEqual( new Vector3( 0, 0, 0 ), oLocation );
 
-      r = Modelling.Scene.Helper.GetSize( c1, c2, OriginLocation3D.BottomLeftFront, out oLocation );
+      r = Modelling.Scene.Helper.GetSize( c1, c2, OriginLocation3D.LeftFrontBottom, out oLocation );
       Assert.AreEqual( new Vector3( 2, 2, 2 ), r );
       // BottomLeftFront takes the smaller x and y but the larger z.
       Assert.AreEqual( new Vector3( -1, -1, 1 ), oLocation );

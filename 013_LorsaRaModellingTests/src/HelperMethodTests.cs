@@ -52,19 +52,19 @@ namespace LorsaRa.Modelling.Tests
             // The expected x offsets follow one rule. With Left alignment, the Left, Center and
             // Right anchors give 0, -2 and -4. Center alignment adds 2 to each and Right alignment
             // adds 4.
-            Helper.AssertAreEqual(new Vector2(-2, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopCenter, Alignment.Left, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(0, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopLeft, Alignment.Left, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(-4, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopRight, Alignment.Left, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(-2, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopCenter, Alignment.Near, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(0, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopLeft, Alignment.Near, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(-4, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopRight, Alignment.Near, size), 1e-12);
 
             // The y offset depends only on the vertical part of the anchor: Top gives 2, Middle 1
             // and Bottom 0, whatever the alignment.
-            Helper.AssertAreEqual(new Vector2(-2, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleCenter, Alignment.Left, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(0, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleLeft, Alignment.Left, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(-4, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleRight, Alignment.Left, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(-2, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleCenter, Alignment.Near, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(0, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleLeft, Alignment.Near, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(-4, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleRight, Alignment.Near, size), 1e-12);
 
-            Helper.AssertAreEqual(new Vector2(-2, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomCenter, Alignment.Left, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(0, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomLeft, Alignment.Left, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(-4, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomRight, Alignment.Left, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(-2, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomCenter, Alignment.Near, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(0, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomLeft, Alignment.Near, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(-4, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomRight, Alignment.Near, size), 1e-12);
 
             Helper.AssertAreEqual(new Vector2(0, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopCenter, Alignment.Center, size), 1e-12);
             Helper.AssertAreEqual(new Vector2(2, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopLeft, Alignment.Center, size), 1e-12);
@@ -78,17 +78,17 @@ namespace LorsaRa.Modelling.Tests
             Helper.AssertAreEqual(new Vector2(2, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomLeft, Alignment.Center, size), 1e-12);
             Helper.AssertAreEqual(new Vector2(-2, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomRight, Alignment.Center, size), 1e-12);
 
-            Helper.AssertAreEqual(new Vector2(2, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopCenter, Alignment.Right, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(4, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopLeft, Alignment.Right, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(0, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopRight, Alignment.Right, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(2, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopCenter, Alignment.Far, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(4, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopLeft, Alignment.Far, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(0, 2), Materials.Helper.GetTextGeometryOffset(RelativePositions.TopRight, Alignment.Far, size), 1e-12);
 
-            Helper.AssertAreEqual(new Vector2(2, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleCenter, Alignment.Right, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(4, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleLeft, Alignment.Right, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(0, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleRight, Alignment.Right, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(2, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleCenter, Alignment.Far, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(4, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleLeft, Alignment.Far, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(0, 1), Materials.Helper.GetTextGeometryOffset(RelativePositions.MiddleRight, Alignment.Far, size), 1e-12);
 
-            Helper.AssertAreEqual(new Vector2(2, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomCenter, Alignment.Right, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(4, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomLeft, Alignment.Right, size), 1e-12);
-            Helper.AssertAreEqual(new Vector2(0, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomRight, Alignment.Right, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(2, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomCenter, Alignment.Far, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(4, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomLeft, Alignment.Far, size), 1e-12);
+            Helper.AssertAreEqual(new Vector2(0, 0), Materials.Helper.GetTextGeometryOffset(RelativePositions.BottomRight, Alignment.Far, size), 1e-12);
         }
 
         [TestMethod]

@@ -23,7 +23,7 @@ namespace LorsaRa.Modelling.Tests
         public void SceneViewerFindViews()
         {
             // Create scene node
-            var sceneNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2, OriginLocation.CenterCenter), null);
+            var sceneNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2, OriginLocation.Center), null);
             var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
             // Two viewers are registered on purpose: each one produces a view for the same
             // geometry node, which is why two views are expected below.
@@ -60,7 +60,7 @@ namespace LorsaRa.Modelling.Tests
         public void SceneViewerFindDeeperViews()
         {
             // Create scene node
-            var rectangleNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2, OriginLocation.CenterCenter), null);
+            var rectangleNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2, OriginLocation.Center), null);
             // The hierarchy is built before the scene is assigned, unlike the next test, which
             // adds children afterwards.
             var empty1 = new SceneNode<Vector2>();
@@ -102,7 +102,7 @@ namespace LorsaRa.Modelling.Tests
         public void SceneViewerFindDeeper2Views()
         {
             // Create scene node
-            var rectangleNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2, OriginLocation.CenterCenter), null);
+            var rectangleNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2, OriginLocation.Center), null);
             var empty1 = new SceneNode<Vector2>();
             var empty2 = new SceneNode<Vector2>();            
             var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
@@ -142,7 +142,7 @@ namespace LorsaRa.Modelling.Tests
             viewer.SceneManager = new SceneManager();
 
             // Create scene node
-            viewer.SceneManager.Scene = new SceneNode<Vector2>(Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2, OriginLocation.CenterCenter), null));
+            viewer.SceneManager.Scene = new SceneNode<Vector2>(Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2, OriginLocation.Center), null));
 
             // Assert viewer
             Assert.IsTrue(viewer.AllSceneNodeViews.IsNullOrEmpty());
@@ -160,7 +160,7 @@ namespace LorsaRa.Modelling.Tests
             Assert.AreEqual(1, viewer.FindViews(viewer.SceneManager.Scene.Children[0], true).Length);
 
             // Change scene
-            viewer.SceneManager.Scene = new SceneNode<Vector2>(Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2, OriginLocation.CenterCenter), null));
+            viewer.SceneManager.Scene = new SceneNode<Vector2>(Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2, OriginLocation.Center), null));
 
             // Assert views are fine
             Assert.AreEqual(1, viewer.FindViews(viewer.SceneManager.Scene.Children[0], true).Length);

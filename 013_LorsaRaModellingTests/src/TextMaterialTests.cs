@@ -56,99 +56,99 @@ namespace LorsaRa.Modelling.Tests {
             // so each failing assertion points at one field that Equals must compare.
             var data = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             // Despite its name, this variant changes the font size from 10 to 11, not the font
             // family.
             var dataFontFamily = new TextMaterial<Vector2>(
                 "Arial", 11, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             var dataFontStretches = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Expanded, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             var dataFontStyles = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Italic,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             var dataFontWeights = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Black, TextDecorations.Normal, materialA, Colors.Black,
+                FontWeights.Black, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             var dataFontDeco = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Underline, materialA, Colors.Black,
+                FontWeights.Normal, TextDecorations.Underline, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             var dataBrush = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialB, Colors.Black,
+                FontWeights.Normal, TextDecorations.None, materialB, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             var dataColor = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Orange,
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Orange,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             // A box size of (1, 0) against Size2.Zero checks that a change in one component alone
             // is enough to break equality.
             var dataSize = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(new Size2(1, 0), RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             var dataRP = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.BottomCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             var dataAH = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
-                new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Low, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
+                new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Near, Alignment.Center,
+                padding: 10, background: surfaceMaterial));
 
             var dataAV = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
-                new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.High,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
+                new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Far,
+                padding: 10, background: surfaceMaterial));
 
             var dataMargin = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 11, surfaceMaterial: surfaceMaterial));
+                padding: 11, background: surfaceMaterial));
 
             var dataSurface = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial2));
+                padding: 10, surfaceMaterial: surfaceMaterial2));
 
             // A separately constructed instance with identical arguments, so equality must compare
             // values rather than references.
             var dataEqual = new TextMaterial<Vector2>(
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
-                FontWeights.Regular, TextDecorations.Normal, materialA, Colors.Black,
+                FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                margin: 10, surfaceMaterial: surfaceMaterial));
+                padding: 10, background: surfaceMaterial));
 
             // The static Equals is called on TextMaterial rather than the instance method, so the
             // null cases below can be tested without dereferencing null.

@@ -41,7 +41,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			// A square of size 2 anchored at its bottom-left corner spans (0,0) to (2,2), so its
 			// max corner is (2,2).
 			Modelling.Scene.Nodes.D2.GeometryNode<Math.LinearAlgebra.Geometry.D2.Rectangle> node = Modelling.Scene.Nodes.Helper.Node2D<Math.LinearAlgebra.Geometry.D2.Rectangle>(
-				new Math.LinearAlgebra.Geometry.D2.Rectangle(2, Math.LinearAlgebra.Geometry.OriginLocation.BottomLeft, Math.LinearAlgebra.Geometry.GeometryWithBorderModes.All), null);
+				new Math.LinearAlgebra.Geometry.D2.Rectangle(2, Math.LinearAlgebra.Geometry.OriginLocation.LeftBottom, Math.LinearAlgebra.Geometry.GeometryWithBorderModes.All), null);
 			sceneManager.Scene.Children.Add(node);
 			sceneManager.SelectedNodes.Add(node);
 			Rotator observer = new Rotator();

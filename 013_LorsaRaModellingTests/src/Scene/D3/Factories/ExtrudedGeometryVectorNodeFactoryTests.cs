@@ -295,8 +295,8 @@ public class ExtrudedGeometryVectorNodeFactoryTests : TestBase
         factoryOpen.EdgeMidPointTemplate = new SceneNode<Vector3>();
         factoryOpen.Subscribe( viewerHost );
 
-        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Middle );
-        rec.OriginLocation = OriginLocation.LowerLeft;
+        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Center );
+        rec.OriginLocation = OriginLocation.LeftBottom;
         #pragma warning disable S3220
         var rectBase = rec;
         #pragma warning restore S3220
@@ -340,8 +340,8 @@ public class ExtrudedGeometryVectorNodeFactoryTests : TestBase
         factoryOpen.EdgeMidPointTemplate = new SceneNode<Vector3>();
         factoryOpen.Subscribe( viewerHost );
 
-        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Middle );
-        rec.OriginLocation = OriginLocation.LowerLeft;
+        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Center );
+        rec.OriginLocation = OriginLocation.LeftBottom;
         #pragma warning disable S3220
         var rectBase = rec;
         #pragma warning restore S3220
@@ -385,8 +385,8 @@ public class ExtrudedGeometryVectorNodeFactoryTests : TestBase
         factoryOpen.EdgeMidPointTemplate = new SceneNode<Vector3>();
         factoryOpen.Subscribe( viewerHost );
 
-        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Middle );
-        rec.OriginLocation = OriginLocation.LowerLeft;
+        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Center );
+        rec.OriginLocation = OriginLocation.LeftBottom;
         var polyBase = new Polygon( rec.Corners );
 
         #pragma warning disable S3220
@@ -420,8 +420,8 @@ public class ExtrudedGeometryVectorNodeFactoryTests : TestBase
         factoryOpen.EdgeMidPointTemplate = new SceneNode<Vector3>();
         factoryOpen.Subscribe( viewerHost );
 
-        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Middle );
-        rec.OriginLocation = OriginLocation.LowerLeft;
+        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Center );
+        rec.OriginLocation = OriginLocation.LeftBottom;
         var polyBase = new Polygon( rec.Corners );
 
         #pragma warning disable S3220
@@ -466,8 +466,8 @@ public class ExtrudedGeometryVectorNodeFactoryTests : TestBase
         factoryOpen.EdgeMidPointTemplate = new SceneNode<Vector3>();
         factoryOpen.Subscribe( viewerHost );
 
-        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Middle );
-        rec.OriginLocation = OriginLocation.LowerLeft;
+        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Center );
+        rec.OriginLocation = OriginLocation.LeftBottom;
         var polyBase = new Polygon( rec.Corners );
 
         #pragma warning disable S3220
@@ -538,8 +538,8 @@ public class ExtrudedGeometryVectorNodeFactoryTests : TestBase
         factoryOpen.EdgeMidPointTemplate = new SceneNode<Vector3>();
         Assert.IsTrue( factoryOpen.Subscribe( viewerHost ) );
 
-        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Middle );
-        rec.OriginLocation = OriginLocation.LowerLeft;
+        var rec = new Rectangle( new Size2( 1, 2 ), OriginLocation.Center );
+        rec.OriginLocation = OriginLocation.LeftBottom;
         var rectBase = rec;
 
         rectBase.Transform( MatrixD3.XYToXZ.Inverse );
@@ -628,7 +628,7 @@ public class ExtrudedGeometryVectorNodeFactoryTests : TestBase
         factoryOpen.EdgeMidPointTemplate = new SceneNode<Vector3>();
         Assert.IsTrue( factoryOpen.Subscribe( viewerHost ) );
 
-        var polyBase = new Polygon( new Rectangle( new Size2( 1, 2 ), OriginLocation.Middle ).Corners );
+        var polyBase = new Polygon( new Rectangle( new Size2( 1, 2 ), OriginLocation.Center ).Corners );
         #pragma warning disable S3220
         var rectBase = polyBase;
         #pragma warning restore S3220
