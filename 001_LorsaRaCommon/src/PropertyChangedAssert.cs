@@ -17,15 +17,15 @@ namespace LorsaRa.Common
       /// </summary>
       /// <param name="source">Object to observe</param>
       /// <param name="propertyName">Name of the property. If null the count parameter will be a sum of all properties.</param>
-      /// <param name="count">Numbers of time this property was changed. 0 if the property may not change.</param>
-      public PropertyChangedAssert(INotifyPropertyChanged source, string propertyName, int count)
+      /// <param name="expectedCount">Numbers of time this property was changed. 0 if the property may not change.</param>
+      public PropertyChangedAssert(INotifyPropertyChanged source, string propertyName, int expectedCount = 1)
       {
          // The instance must be disposed, usually with using, for the check to run and the handler
          // to be removed.
          ValidationHelper.ValidateNonNullArgument(source, nameof(source));
          _source = source;
          _propertyName = propertyName;
-         _requestedCount = count;
+         _requestedCount = expectedCount;
          source.PropertyChanged += OnPropertyChanged;
       }
 

@@ -48,14 +48,14 @@ namespace LorsaRa.Modelling.Tests
             Assert.AreEqual(21, nodeFactory.Children.Count);
             // A corner between segments must not yield an undefined orientation; NaN in any child
             // matrix would show that.
-            Assert.IsFalse(nodeFactory.Children.Any(ch => ch.Transformation.ToMatrixD3().IsNaN));
+            Assert.IsFalse(nodeFactory.Children.Any(ch => ch.Transformation.ToMatrixD3().IsNaN()));
 
             nodeFactory.Offset = 0.5;
 
             // With an offset of 0.5 the first copy sits at distance 0.5, leaving 1.5 of length: 15
             // intervals plus the first copy gives 16.
             Assert.AreEqual(16, nodeFactory.Children.Count);
-            Assert.IsFalse(nodeFactory.Children.Any(ch => ch.Transformation.ToMatrixD3().IsNaN));
+            Assert.IsFalse(nodeFactory.Children.Any(ch => ch.Transformation.ToMatrixD3().IsNaN()));
         }
 
         [TestMethod]
@@ -79,7 +79,7 @@ namespace LorsaRa.Modelling.Tests
             Assert.AreEqual(21, nodeFactory.Children.Count);
             // Zero-length segments have no direction, so this checks that no NaN leaks into the
             // child orientations from them.
-            Assert.IsFalse(nodeFactory.Children.Any(ch => ch.Transformation.ToMatrixD3().IsNaN));
+            Assert.IsFalse(nodeFactory.Children.Any(ch => ch.Transformation.ToMatrixD3().IsNaN()));
         }
 
         [TestMethod]

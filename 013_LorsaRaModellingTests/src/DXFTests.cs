@@ -1238,13 +1238,13 @@ namespace LorsaRa.Modelling.Tests
                 new Rectangle(
                     5D,
                     OriginLocation.BottomLeftFront,
-                    GeometryWithBorderModes.OutlineWithLines),
+                    GeometryWithBorderModes.Border),
                 material);
         }
 
         private static IGeometryNode<Vector3> CreateCircleNode(MatrixD3 transformation, Double diameter)
         {
-            Ellipse ellipse = new Ellipse(diameter, GeometryWithBorderModes.OutlineWithLines);
+            Ellipse ellipse = new Ellipse(diameter, GeometryWithBorderModes.Border);
             ellipse.Transform(transformation);
 
             return LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(ellipse);
@@ -1252,7 +1252,7 @@ namespace LorsaRa.Modelling.Tests
 
         private static IGeometryNode<Vector3> CreateEllipseNode(MatrixD3 transformation, Double width, Double height)
         {
-            Ellipse ellipse = new Ellipse(new Size2(width, height), GeometryWithBorderModes.OutlineWithLines);
+            Ellipse ellipse = new Ellipse(new Size2(width, height), GeometryWithBorderModes.Border);
             ellipse.Transform(transformation);
 
             return LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(ellipse);
@@ -1264,7 +1264,7 @@ namespace LorsaRa.Modelling.Tests
             Double fromAngle,
             Double toAngle)
         {
-            Ellipse ellipse = new Ellipse(new Size2(width, height), GeometryWithBorderModes.OutlineWithLines);
+            Ellipse ellipse = new Ellipse(new Size2(width, height), GeometryWithBorderModes.Border);
             // The angles are given in degrees and converted to radians, with both ends included in
             // the interval.
             ellipse.ArcInterval = new DoubleInterval(AngleHelper.DegreeToRadian(fromAngle), true, AngleHelper.DegreeToRadian(toAngle), true);

@@ -19,9 +19,9 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: view direction same as extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(0.0, -1.0, 0.0),
-                                                viewUp: new Vector3(0.0, 0.0, -1.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(0.0, -1.0, 0.0),
+                                                upDirection: new Vector3(0.0, 0.0, -1.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
@@ -57,9 +57,9 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: camera view vertical to extrusion vector (camera looking to down)
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(0.0, -1.0, 0.0),
-                                                viewUp: new Vector3(0.0, 0.0, 1.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(0.0, -1.0, 0.0),
+                                                upDirection: new Vector3(0.0, 0.0, 1.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
@@ -77,9 +77,9 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: camera view looking 45 degree angle down (camera looking to down)
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(0.0, -1.0, 0.0),
-                                                viewUp: new Vector3(-1.0, 0.0, 1.0).Normalized,
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(0.0, -1.0, 0.0),
+                                                upDirection: new Vector3(-1.0, 0.0, 1.0).Normalized,
                                                 45.0,
                                                 0.125, 1000.0);
 
@@ -97,9 +97,9 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: extrusion vector equal to view vector, and left view vector rotate extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(-1.0, 0.0, 0.0),
-                                                viewUp: new Vector3(0.0, 1.0, 0.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(-1.0, 0.0, 0.0),
+                                                upDirection: new Vector3(0.0, 1.0, 0.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
@@ -118,9 +118,9 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: extrusion vector equal to view vector, and left view vector rotate extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(0.0, 0.0, -1.0),
-                                                viewUp: new Vector3(0.0, 1.0, 0.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(0.0, 0.0, -1.0),
+                                                upDirection: new Vector3(0.0, 1.0, 0.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
@@ -144,9 +144,9 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: view direction different to extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(-1.0, -1.0, -1.0),
-                                                viewUp: new Vector3(0.0, 0.0, -1.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(-1.0, -1.0, -1.0),
+                                                upDirection: new Vector3(0.0, 0.0, -1.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
@@ -178,9 +178,9 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: view direction same as extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(0.0, -1.0, 0.0),
-                                                viewUp: new Vector3(0.0, 0.0, -1.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(0.0, -1.0, 0.0),
+                                                upDirection: new Vector3(0.0, 0.0, -1.0),
                                                 45.0,
                                                 0.125, 1000.0);
 

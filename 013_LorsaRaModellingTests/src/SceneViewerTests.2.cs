@@ -23,9 +23,9 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void SceneViewerVisibleNodePredicateViews()
         {
-            var node = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.None), null);
-            var node2 = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.None), null);
-            var node3 = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.None), null);
+            var node = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.All), null);
+            var node2 = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.All), null);
+            var node3 = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.All), null);
             node.Name = "SceneNode";
             node2.Name = "SceneNode2";
             node3.Name = "SceneNode3";
@@ -63,7 +63,7 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void SceneViewerEnqueViewUpdate()
         {
-            var node = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.None), null);
+            var node = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.All), null);
 
             var viewMode = new SceneViewMode<Vector2>(MaterialHelper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
 
@@ -108,7 +108,7 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void SceneViewerForceRecreateViews()
         {
-            var node = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.None), null);
+            var node = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.All), null);
 
             var viewMode = new SceneViewMode<Vector2>(MaterialHelper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
 
@@ -145,7 +145,7 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void SceneViewerForceRecreateViewsFromRootChild()
         {
-            var node = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.None), null);
+            var node = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.All), null);
 
             var viewMode = new SceneViewMode<Vector2>(MaterialHelper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
 
@@ -179,7 +179,7 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void SceneViewerForceRemovedNodesWillNotHaveTheirViesRecreated()
         {
-            var node = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.None), null);
+            var node = NodeHelper.Node2D(new Rectangle(2, OriginLocation.LeftBottom, GeometryWithBorderModes.All), null);
 
             var viewMode = new SceneViewMode<Vector2>(MaterialHelper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
 

@@ -29,7 +29,7 @@ namespace LorsaRa.Modelling.Tests
             // come from the later add.
             viewer.RecreateViews();
             // add a new node
-            var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.All), null);
             Modelling.Scene.Nodes.Helper.SetIsGenerated(child, true);
 
             // Highlight and selection are set before the node joins the scene, so the view must
@@ -59,7 +59,7 @@ namespace LorsaRa.Modelling.Tests
             viewMode.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
             var viewer = new Modelling.Scene.UnitTestSceneViewer2D(viewMode);
             viewer.SceneManager = new Modelling.Scene.D2.SceneManager();
-            var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.All), null);
             viewer.SceneManager.Scene = new Modelling.Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { new Modelling.Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { child }) });
             // No views exist until CreateRootView is called, even with a scene already assigned.
             Assert.IsTrue(viewer.AllSceneNodeViews.IsNullOrEmpty());
@@ -84,7 +84,7 @@ namespace LorsaRa.Modelling.Tests
             viewMode.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
             var viewer = new Modelling.Scene.UnitTestSceneViewer2D(viewMode);
             viewer.SceneManager = new Modelling.Scene.D2.SceneManager();
-            var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.All), null);
             viewer.SceneManager.Root.Children.Add(new Modelling.Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { new Modelling.Scene.Nodes.SceneNode<Vector2>(new ISceneNode<Vector2>[] { child }) }));
             Assert.IsTrue(viewer.AllSceneNodeViews.IsNullOrEmpty());
             viewer.CreateRootView();
@@ -103,8 +103,8 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void SceneViewerUpdateRequestEvent()
         {
-            var sphere1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
-            var sphere2 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            var sphere1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.All), null);
+            var sphere2 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.All), null);
             var child = new SceneNode<Vector2>();
             var child2 = new SceneNode<Vector2>();
             child2.Children.Add(child);
@@ -168,7 +168,7 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void GeometryChangeWillCauseViewUpdate()
         {
-            var sphere1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.DrawDiagnoal), null);
+            var sphere1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2.0, OriginLocation.Center, GeometryWithBorderModes.All), null);
 
             var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new Modelling.Scene.Materials.TextMaterial<Vector2>());
             viewMode.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);

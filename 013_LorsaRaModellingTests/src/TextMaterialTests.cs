@@ -140,7 +140,7 @@ namespace LorsaRa.Modelling.Tests {
                 "Arial", 10, FontStretches.Normal, FontStyles.Normal,
                 FontWeights.Normal, TextDecorations.None, materialA, Colors.Black,
                 new ContentBox<Vector2>(Size2.Zero, RelativePositions.MiddleCenter, Alignment.Center, Alignment.Center,
-                padding: 10, surfaceMaterial: surfaceMaterial2));
+                padding: 10, background: surfaceMaterial2));
 
             // A separately constructed instance with identical arguments, so equality must compare
             // values rather than references.

@@ -56,7 +56,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Helper.MoveCursor(viewer, new Vector2(-4.0, -1.0));
             viewer.OnSceneViewerMouseLeftButtonDown();
             Helper.MoveCursor(viewer, new Vector2(-1.0, 1.0));
-            Assert.AreEqual(BoxSelectionMode.LeftMode, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Overlap, selector.BoxSelectionState);
             viewer.OnSceneViewerMouseLeftButtonUp();
             Assert.AreEqual(1, manager.SelectedNodes.Count);
             Assert.AreEqual<ISceneNode<Vector2>>(group1, manager.SelectedNodes[0]);
@@ -66,7 +66,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Helper.MoveCursor(viewer, new Vector2(-4.0, -1.0));
             viewer.OnSceneViewerMouseLeftButtonDown();
             Helper.MoveCursor(viewer, new Vector2(4.0, 1.0));
-            Assert.AreEqual(BoxSelectionMode.LeftMode, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Overlap, selector.BoxSelectionState);
             viewer.OnSceneViewerMouseLeftButtonUp();
             Assert.AreEqual(2, manager.SelectedNodes.Count);
             Assert.AreEqual<ISceneNode<Vector2>>(group1, manager.SelectedNodes[0]);
@@ -77,7 +77,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Helper.MoveCursor(viewer, new Vector2(-1.0, 1.0));
             viewer.OnSceneViewerMouseLeftButtonDown();
             Helper.MoveCursor(viewer, new Vector2(-4.0, -1.0));
-            Assert.AreEqual(BoxSelectionMode.IntersectionMode, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Intersect, selector.BoxSelectionState);
             viewer.OnSceneViewerMouseLeftButtonUp();
             Assert.AreEqual(1, manager.SelectedNodes.Count);
             Assert.AreEqual<ISceneNode<Vector2>>(group1, manager.SelectedNodes[0]);
@@ -87,7 +87,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Helper.MoveCursor(viewer, new Vector2(3.5, 0.5));
             viewer.OnSceneViewerMouseLeftButtonDown();
             Helper.MoveCursor(viewer, new Vector2(3.2, -0.5));
-            Assert.AreEqual(BoxSelectionMode.IntersectionMode, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Intersect, selector.BoxSelectionState);
             viewer.OnSceneViewerMouseLeftButtonUp();
             Assert.AreEqual(1, manager.SelectedNodes.Count);
             Assert.AreEqual<ISceneNode<Vector2>>(group2, manager.SelectedNodes[0]);
@@ -97,7 +97,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Helper.MoveCursor(viewer, new Vector2(2.5, 0.5));
             viewer.OnSceneViewerMouseLeftButtonDown();
             Helper.MoveCursor(viewer, new Vector2(-1.2, -0.5));
-            Assert.AreEqual(BoxSelectionMode.IntersectionMode, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Intersect, selector.BoxSelectionState);
             viewer.OnSceneViewerMouseLeftButtonUp();
             Assert.AreEqual(0, manager.SelectedNodes.Count);
         }
@@ -133,7 +133,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Helper.MoveCursor(viewer, new Vector2(1.5, -0.5));
             viewer.OnSceneViewerMouseLeftButtonDown();
             Helper.MoveCursor(viewer, new Vector2(0.5, 1.5));
-            Assert.AreEqual(BoxSelectionMode.IntersectionMode, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Intersect, selector.BoxSelectionState);
             viewer.OnSceneViewerMouseLeftButtonUp();
             CollectionAssert.AreEqual(new GroupNode[] { group }, manager.SelectedNodes as System.Collections.ICollection);
 

@@ -54,7 +54,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			// Dragging left to right selects only shapes wholly inside the box. Both l12 lines (x
 			// -3 to -2, y 0 to 1) fit.
 			Helper.MoveCursor( host, new Vector2( -1, 1 ) );
-			Assert.AreEqual( BoxSelectionMode.MatchAllInVolume, selector.BoxSelectionState );
+			Assert.AreEqual( BoxSelectionMode.Overlap, selector.BoxSelectionState );
 			host.OnSceneViewerMouseLeftButtonUp();
 			Assert.AreEqual( 2, manager.SelectedNodes.Count );
 			Assert.AreEqual( l1, manager.SelectedNodes[0] );
@@ -65,7 +65,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			// l4's top end (3, 1) lies exactly on the box edge y = 1. Full-containment mode must
 			// count boundary points as inside, or only three nodes would be selected.
 			Helper.MoveCursor( host, new Vector2( 4, 1 ) );
-			Assert.AreEqual( BoxSelectionMode.MatchAllInVolume, selector.BoxSelectionState );
+			Assert.AreEqual( BoxSelectionMode.Overlap, selector.BoxSelectionState );
 			host.OnSceneViewerMouseLeftButtonUp();
 			// Selected nodes come back in scene order, group by group, not in hit order.
 			Assert.AreEqual( 4, manager.SelectedNodes.Count );
@@ -80,7 +80,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			// Dragging right to left (end x below start x) switches to touch mode. This box
 			// matches the first case, so the selection is replaced rather than added to: four
 			// nodes before, two now.
-			Assert.AreEqual( BoxSelectionMode.MatchAnyInVolume, selector.BoxSelectionState );
+			Assert.AreEqual( BoxSelectionMode.Intersect, selector.BoxSelectionState );
 			host.OnSceneViewerMouseLeftButtonUp();
 			Assert.AreEqual( 2, manager.SelectedNodes.Count );
 			Assert.AreEqual( l1, manager.SelectedNodes[0] );
@@ -91,7 +91,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			// The box spans x 3.2 to 3.5 and y -0.5 to 0.5. It crosses l3 (y 0, x 3 to 4 after
 			// translation) but not l4, which lies on x = 3.
 			Helper.MoveCursor( host, new Vector2( 3.2, -0.5 ) );
-			Assert.AreEqual( BoxSelectionMode.MatchAnyInVolume, selector.BoxSelectionState );
+			Assert.AreEqual( BoxSelectionMode.Intersect, selector.BoxSelectionState );
 			host.OnSceneViewerMouseLeftButtonUp();
 			Assert.AreEqual( 1, manager.SelectedNodes.Count );
 			Assert.AreEqual( l3, manager.SelectedNodes[0] );
@@ -101,7 +101,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			// The box spans x -1.2 to 2.5, the gap between l12 (ends at x -2) and l34 (starts at x
 			// 3), so even touch mode picks nothing.
 			Helper.MoveCursor( host, new Vector2( -1.2, -0.5 ) );
-			Assert.AreEqual( BoxSelectionMode.MatchAnyInVolume, selector.BoxSelectionState );
+			Assert.AreEqual( BoxSelectionMode.Intersect, selector.BoxSelectionState );
 			host.OnSceneViewerMouseLeftButtonUp();
 			Assert.AreEqual( 0, manager.SelectedNodes.Count );
 		}

@@ -70,7 +70,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-1, 1));
 
             // Assert1
-            Assert.AreEqual(BoxSelectionMode.Enclosing, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Overlap, selector.BoxSelectionState);
 
             // Act2
             sceneInputHost.OnSceneViewerMouseLeftButtonUp();
@@ -86,7 +86,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Tests.Helper.MoveCursor(sceneInputHost, new Vector2(4, 1));
 
             // Assert3
-            Assert.AreEqual(BoxSelectionMode.Enclosing, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Overlap, selector.BoxSelectionState);
 
             // Act3
             sceneInputHost.OnSceneViewerMouseLeftButtonUp();
@@ -104,7 +104,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-4, -1));
 
             // Assert5
-            Assert.AreEqual(BoxSelectionMode.Enclosed, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Intersect, selector.BoxSelectionState);
 
             // Act4
             sceneInputHost.OnSceneViewerMouseLeftButtonUp();
@@ -121,7 +121,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Tests.Helper.MoveCursor(sceneInputHost, new Vector2(-1, -1));
 
             // Assert7
-            Assert.AreEqual(BoxSelectionMode.Enclosed, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Intersect, selector.BoxSelectionState);
 
             // Act5
             sceneInputHost.OnSceneViewerMouseLeftButtonUp();
@@ -136,7 +136,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Tests.Helper.MoveCursor(sceneInputHost, new Vector2(2, -1));
 
             // Assert9
-            Assert.AreEqual(BoxSelectionMode.Enclosing, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Overlap, selector.BoxSelectionState);
 
             // Act6
             sceneInputHost.OnSceneViewerMouseLeftButtonUp();
@@ -183,7 +183,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Tests.Helper.MoveCursor(sceneInputHost, new Vector2(5, 5));
 
             // Assert1
-            Assert.AreEqual(BoxSelectionMode.Enclosing, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Overlap, selector.BoxSelectionState);
 
             // Act2
             sceneInputHost.OnSceneViewerMouseLeftButtonUp();
@@ -198,7 +198,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Tests.Helper.MoveCursor(sceneInputHost, new Vector2(5, 5));
 
             // Assert3
-            Assert.AreEqual(BoxSelectionMode.Enclosing, selector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Overlap, selector.BoxSelectionState);
 
             // Act3
             sceneInputHost.OnSceneViewerMouseLeftButtonUp();

@@ -119,7 +119,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 			svh.CursorPositionOnViewportWithoutSnap = new Vector2(vp8.X1, vp8.X2);
 			// Dragging from (-3,0,-4) to (+3,0,+4) makes the box expect items lying fully inside,
 			// and the state must read this way while the button is still down, before release.
-			Assert.AreEqual(BoxSelectionMode.BoxSelectAllFully, selector.BoxSelectionState);
+			Assert.AreEqual(BoxSelectionMode.Overlap, selector.BoxSelectionState);
 			svh.OnSceneViewerMouseLeftButtonUp();
 			Assert.AreEqual(2, sm.SelectedNodes.Count);
 			Assert.IsTrue(sm.SelectedNodes.Contains(node1));
@@ -130,7 +130,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 			svh.CursorPositionOnViewportWithoutSnap = new Vector2(vp7.X1, vp7.X2);
 			// Reversing the same drag, from (+3,0,+4) back to (-3,0,-4), switches the box to
 			// contact mode, so the drag direction alone decides the mode.
-			Assert.AreEqual(BoxSelectionMode.BoxSelectAllInContacts, selector.BoxSelectionState);
+			Assert.AreEqual(BoxSelectionMode.Intersect, selector.BoxSelectionState);
 			svh.OnSceneViewerMouseLeftButtonUp();
 			Assert.AreEqual(2, sm.SelectedNodes.Count);
 			Assert.IsTrue(sm.SelectedNodes.Contains(node1));
@@ -139,7 +139,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 			svh.CursorPositionOnViewportWithoutSnap = new Vector2(vp5.X1, vp5.X2);
 			svh.OnSceneViewerMouseLeftButtonDown();
 			svh.CursorPositionOnViewportWithoutSnap = new Vector2(vp6.X1, vp6.X2);
-			Assert.AreEqual(BoxSelectionMode.BoxSelectAllFully, selector.BoxSelectionState);
+			Assert.AreEqual(BoxSelectionMode.Overlap, selector.BoxSelectionState);
 			svh.OnSceneViewerMouseLeftButtonUp();
 			// The x range -1..+1 covers only the middle of each line, which spans -2..+2, so in
 			// fully mode neither line qualifies and the selection is cleared.
@@ -148,7 +148,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 			svh.CursorPositionOnViewportWithoutSnap = new Vector2(vp6.X1, vp6.X2);
 			svh.OnSceneViewerMouseLeftButtonDown();
 			svh.CursorPositionOnViewportWithoutSnap = new Vector2(vp5.X1, vp5.X2);
-			Assert.AreEqual(BoxSelectionMode.BoxSelectAllInContacts, selector.BoxSelectionState);
+			Assert.AreEqual(BoxSelectionMode.Intersect, selector.BoxSelectionState);
 			svh.OnSceneViewerMouseLeftButtonUp();
 			// The same narrow box dragged the other way touches both lines, so in contact mode
 			// both are selected.

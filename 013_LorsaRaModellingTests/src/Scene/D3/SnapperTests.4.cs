@@ -86,7 +86,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3 {
             snapper.IsEnabled = true;
             // All snap types except the two working plane ones stay enabled, so the rectangle is
             // still highlighted but no plane should be built.
-            snapper.EnabledSnapTypes = ~(SnapPointType.WorkingPlane | SnapPointType.WorkingPlaneGrid);
+            snapper.EnabledSnapTypes = ~(SnapPointType.WorkingPlane | SnapPointType.WorkingPlaneEdge);
             var rectangleNode =
 				new Rectangle(new Size2(1)).Node3D<Rectangle>();
 			rectangleNode.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2)).Transform(MatrixD3.Translation(0, 1, 0));

@@ -39,7 +39,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 			// relative to the camera.
 			snapper.HitTestOnlyIncomingNormal = false;
 
-			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(new Size2(1.0), OriginLocation.Center, GeometryWithBorderModes.None));
+			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(new Size2(1.0), OriginLocation.Center, GeometryWithBorderModes.All));
 			// Rotating E3 onto E2 makes the rectangle's normal point along +Y, parallel to the
 			// existing working plane's normal.
 			node.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2, Vector3.Zero));
@@ -78,7 +78,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 			snapper.IsEnabled = true;
 			snapper.HitTestOnlyIncomingNormal = false;
 
-			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(new Size2(1.0), OriginLocation.Center, GeometryWithBorderModes.None));
+			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(new Size2(1.0), OriginLocation.Center, GeometryWithBorderModes.All));
 			// The normal is turned to -Y here so that it faces this camera.
 			node.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2Negated, Vector3.Zero));
 			node.Transform(MatrixD3.Translation(0.0, 1.0, 0.0));
@@ -110,7 +110,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 			snapper.IsEnabled = true;
 			snapper.HitTestOnlyIncomingNormal = false;
 
-			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(new Size2(1.0), OriginLocation.Center, GeometryWithBorderModes.None));
+			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(new Size2(1.0), OriginLocation.Center, GeometryWithBorderModes.All));
 			node.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2Negated, Vector3.Zero));
 			// The offset (1, 2, 3) keeps the rectangle away from the default working plane, so a
 			// plane is generated for it.
@@ -149,7 +149,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 			snapper.IsEnabled = true;
 			snapper.HitTestOnlyIncomingNormal = false;
 
-			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(new Size2(1.0), OriginLocation.Center, GeometryWithBorderModes.None));
+			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Rectangle(new Size2(1.0), OriginLocation.Center, GeometryWithBorderModes.All));
 			node.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2Negated, Vector3.Zero));
 			node.Transform(MatrixD3.Translation(1.0, 2.0, 3.0));
 

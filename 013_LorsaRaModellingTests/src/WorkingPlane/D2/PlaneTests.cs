@@ -34,7 +34,7 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D2
             SnapParameters<Vector2> snapParameters = new SnapParameters<Vector2>();
             Size2 viewportSize = new Size2(1000, 1000);
 
-            CameraNode camera = new CameraNode(position: 10);
+            CameraNode camera = new CameraNode(10);
             var vpTransform = camera.View.Append(camera.Projection(viewportSize.Width / viewportSize.Height))
                                     .Append(MatrixD2.HomogenousToViewport(viewportSize));
 
@@ -62,25 +62,25 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D2
             snapParameters.RayStart = viewportToWorld.TransformPoint(snapParameters.CursorPosition);
             SnapPoint<Vector2> snapPoint = new SnapPoint<Vector2>();
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Helper.AssertAreEqual(new Vector2(1500, -500), snapPoint.WorldPosition, 0.001);
             Helper.AssertAreEqual(new Vector2(540, 513), snapPoint.OnViewportPosition, 0.5);
-            Assert.AreEqual(SnapPointType.GridPoint, snapPoint.Type);
+            Assert.AreEqual(SnapPointType.WorkingPlanePoint, snapPoint.Type);
 
             snapParameters.CursorPosition = rayStart + new Vector2(-40, 10);
             snapParameters.RayStart = viewportToWorld.TransformPoint(snapParameters.CursorPosition);
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Helper.AssertAreEqual(new Vector2(-1500, -500), snapPoint.WorldPosition, 0.001);
             Helper.AssertAreEqual(new Vector2(460, 513), snapPoint.OnViewportPosition, 0.5);
-            Assert.AreEqual(SnapPointType.GridPoint, snapPoint.Type);
+            Assert.AreEqual(SnapPointType.WorkingPlanePoint, snapPoint.Type);
 
             snapParameters.CursorPosition = rayStart + new Vector2(20, 2);
             snapParameters.RayStart = viewportToWorld.TransformPoint(snapParameters.CursorPosition);
             // With tolerance reduced to 2 px, only points nearly on an axis snap. A cursor 2 px
             // off the x axis is projected onto it as an EndPoint.
             snapParameters.Tolerance = 2;
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             // 20 px on screen is 755.905 world units, about 37.8 per pixel. That ratio matches
             // 2000 units at 52.917 px.
             Helper.AssertAreEqual(new Vector2(755.905, 0), snapPoint.WorldPosition, 0.001);
@@ -90,7 +90,7 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D2
             snapParameters.CursorPosition = rayStart + new Vector2(-2, 20);
             snapParameters.RayStart = viewportToWorld.TransformPoint(snapParameters.CursorPosition);
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Helper.AssertAreEqual(new Vector2(0, -755.905), snapPoint.WorldPosition, 0.001);
             Helper.AssertAreEqual(new Vector2(500, 520), snapPoint.OnViewportPosition, 0.5);
             Assert.AreEqual(SnapPointType.EndPoint, snapPoint.Type);
@@ -100,13 +100,13 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D2
 
             // At (20, 20) px no axis or grid point lies within 2 px: the nearest grid point sits
             // at 26.458 px. Snapping therefore fails unless AlwaysSnapToGrid is set.
-            Assert.IsFalse(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsFalse(plane.GetSnapPoint(snapParameters, ref snapPoint));
             // This flag stays on for the rest of the test and so also affects the last case.
             plane.AlwaysSnapToGrid = true;
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Helper.AssertAreEqual(new Vector2(1000, -1000), snapPoint.WorldPosition, 0.001);
             Helper.AssertAreEqual(new Vector2(526.458, 526.458), snapPoint.OnViewportPosition, 0.001);
-            Assert.AreEqual(SnapPointType.GridPoint, snapPoint.Type);
+            Assert.AreEqual(SnapPointType.WorkingPlanePoint, snapPoint.Type);
 
 
             // With AlwaysSnapToGrid on, 51 px right snaps to the nearest grid point, (2000, 0),
@@ -115,10 +115,10 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D2
             snapParameters.CursorPosition = rayStart + new Vector2(51, 0);
             snapParameters.RayStart = viewportToWorld.TransformPoint(snapParameters.CursorPosition);
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Helper.AssertAreEqual(new Vector2(2000, 0), snapPoint.WorldPosition, 0.001);
             Helper.AssertAreEqual(new Vector2(552.917, 500), snapPoint.OnViewportPosition, 0.001);
-            Assert.AreEqual(SnapPointType.GridPoint, snapPoint.Type);
+            Assert.AreEqual(SnapPointType.WorkingPlanePoint, snapPoint.Type);
 
         }
     }

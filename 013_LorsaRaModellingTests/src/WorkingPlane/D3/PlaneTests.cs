@@ -91,10 +91,10 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D3
 
             // Each case overwrites the same snapParameters and snapPoint, so the ray must be
             // recomputed after every cursor change, as the lines above do.
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Assert.AreEqual(new Vector3(0, 0, 0), snapPoint.WorldPosition);
             Assert.AreEqual(new Vector2(400, 200), snapPoint.OnViewportPosition);
-            Assert.AreEqual(SnapPointType.GridPoint, snapPoint.Type);
+            Assert.AreEqual(SnapPointType.WorkingPlanePoint, snapPoint.Type);
 
 
 
@@ -103,30 +103,30 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D3
             snapParameters.RayStart = rayStart;
             snapParameters.RayDirection = rayDirection;
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Assert.AreEqual(new Vector3(0, 0, 0), snapPoint.WorldPosition);
             Assert.AreEqual(new Vector2(400, 200), snapPoint.OnViewportPosition);
-            Assert.AreEqual(SnapPointType.GridPoint, snapPoint.Type);
+            Assert.AreEqual(SnapPointType.WorkingPlanePoint, snapPoint.Type);
 
             snapParameters.CursorPosition = new Vector2(396, 204);
             SceneHelper.RayFromViewportToWorld(viewportToWorld, snapParameters.CursorPosition, out rayStart, out rayDirection);
             snapParameters.RayStart = rayStart;
             snapParameters.RayDirection = rayDirection;
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Assert.AreEqual(new Vector3(0, 0, 0), snapPoint.WorldPosition);
             Assert.AreEqual(new Vector2(400, 200), snapPoint.OnViewportPosition);
-            Assert.AreEqual(SnapPointType.GridPoint, snapPoint.Type);
+            Assert.AreEqual(SnapPointType.WorkingPlanePoint, snapPoint.Type);
 
             snapParameters.CursorPosition = new Vector2(396, 196);
             SceneHelper.RayFromViewportToWorld(viewportToWorld, snapParameters.CursorPosition, out rayStart, out rayDirection);
             snapParameters.RayStart = rayStart;
             snapParameters.RayDirection = rayDirection;
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Assert.AreEqual(new Vector3(0, 0, 0), snapPoint.WorldPosition);
             Assert.AreEqual(new Vector2(400, 200), snapPoint.OnViewportPosition);
-            Assert.AreEqual(SnapPointType.GridPoint, snapPoint.Type);
+            Assert.AreEqual(SnapPointType.WorkingPlanePoint, snapPoint.Type);
 
             // Cursor is 55 px right and 8 px below the centre. The 8 px is within tolerance of the
             // x axis, so the point is projected onto the axis at (455, 200) as an EndPoint rather
@@ -136,7 +136,7 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D3
             snapParameters.RayStart = rayStart;
             snapParameters.RayDirection = rayDirection;
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             // About 0.00236 world units per pixel: 55 px gives 0.1299, 22 px gives 0.0519 and 33
             // px gives 0.0779.
             Helper.AssertAreEqual(new Vector3(0.1299, 0, 0), snapPoint.WorldPosition, 0.0001);
@@ -148,7 +148,7 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D3
             snapParameters.RayStart = rayStart;
             snapParameters.RayDirection = rayDirection;
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Helper.AssertAreEqual(new Vector3(0.0519, 0, 0), snapPoint.WorldPosition, 0.0001);
             Helper.AssertAreEqual(new Vector2(422, 200), snapPoint.OnViewportPosition, 0.0001);
             Assert.AreEqual(SnapPointType.EndPoint, snapPoint.Type);
@@ -160,7 +160,7 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D3
             snapParameters.RayStart = rayStart;
             snapParameters.RayDirection = rayDirection;
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Helper.AssertAreEqual(new Vector3(0, 0, 0.0779), snapPoint.WorldPosition, 0.0001);
             Helper.AssertAreEqual(new Vector2(400, 233), snapPoint.OnViewportPosition, 0.0001);
             Assert.AreEqual(SnapPointType.EndPoint, snapPoint.Type);
@@ -170,7 +170,7 @@ namespace LorsaRa.Modelling.Tests.WorkingPlane.D3
             snapParameters.RayStart = rayStart;
             snapParameters.RayDirection = rayDirection;
 
-            Assert.IsTrue(plane.GetSnapPoint(snapParameters, out snapPoint));
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
             Helper.AssertAreEqual(new Vector3(0, 0, 0.0519), snapPoint.WorldPosition, 0.0001);
             Helper.AssertAreEqual(new Vector2(400, 222), snapPoint.OnViewportPosition, 0.0001);
             Assert.AreEqual(SnapPointType.EndPoint, snapPoint.Type);

@@ -248,7 +248,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
 			// act / assert
 			Helper.AssertRemovePointIsNotSupported<Rectangle>(
 				new RectangleNodeFactory(),
-				new Rectangle(new Size2(1, 2), OriginLocation.Center, GeometryWithBorderModes.InnerResize));
+				new Rectangle(new Size2(1, 2), OriginLocation.Center, GeometryWithBorderModes.All));
 		}
 
 		/// <summary>Test of RectangleNodeFactory handling of add points.</summary>
@@ -266,7 +266,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
 
 			Assert.IsTrue(sut.Subscribe(sceneViewerHost));
 
-			var geometry = new Rectangle(new Size2(1, 2), OriginLocation.Center, GeometryWithBorderModes.InnerResize);
+			var geometry = new Rectangle(new Size2(1, 2), OriginLocation.Center, GeometryWithBorderModes.All);
 			var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(geometry);
 
 			// act / assert
@@ -299,7 +299,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
 			Assert.IsTrue(sut.Subscribe(sceneViewerHost));
 
 			// act & assert
-			var geometry = new Rectangle(new Size2(1, 2), OriginLocation.Center, GeometryWithBorderModes.InnerResize);
+			var geometry = new Rectangle(new Size2(1, 2), OriginLocation.Center, GeometryWithBorderModes.All);
 			var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(geometry);
 
 			// The node is translated before its handles are added, so the offsets below start from
@@ -353,7 +353,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
 			// act & assert
 			Helper.AssertCloneGeometryOnManipulationNodeMove(
 				new RectangleNodeFactory(),
-				new Rectangle(1, OriginLocation.Center, GeometryWithBorderModes.InnerResize));
+				new Rectangle(1, OriginLocation.Center, GeometryWithBorderModes.All));
 		}
 
 		/// <summary>Initialization of the test class.</summary>
