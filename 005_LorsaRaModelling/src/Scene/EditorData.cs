@@ -18,7 +18,7 @@ namespace LorsaRa.Modelling.Scene
 		public event EventHandler PointConfirmed;
 
 		public V Point => this._point;
-		public V Position => this._position;
+		public V Position { get => this._position; set => SetPosition(value); }
 		public V LastConfirmedPosition => this._lastConfirmedPoint;
 		public bool IsPositionFixed => this._isPositionFixed;
 		public V Offset => this._offset;
@@ -30,11 +30,11 @@ namespace LorsaRa.Modelling.Scene
 			set => base.SetValue(nameof(Angle), this._angle != value, value, ref _angle);
 		}
 
-		public double Radius => this._radius;
+		public double Radius { get => this._radius; set => SetFixed(nameof(Radius), value, this._radius, v => { this._radius = v; this._isRadiusFixed = true; }); }
 		public bool IsRadiusFixed => this._isRadiusFixed;
 
 
-		public double Distance => this._distance;
+		public double Distance { get => this._distance; set => SetFixed(nameof(Distance), value, this._distance, v => { this._distance = v; this._isDistanceFixed = true; }); }
 		public bool IsDistanceFixed => this._isDistanceFixed;
 
 		public double Width
@@ -153,6 +153,17 @@ namespace LorsaRa.Modelling.Scene
 			V temp = this._lastConfirmedPoint;
 			PointConfirmed?.Invoke(this, EventArgs.Empty);
 			this._lastConfirmedPoint = temp;
+		}
+
+		/// <summary>
+		/// A typed radius or distance is fixed and re-announces the position, leaving the last confirmed point as it is.
+		/// </summary>
+		private void SetFixed(string name, double value, double old, Action<double> set)
+		{
+			if (value == old)
+				return;
+			base.SetValue(name, value, old, set);
+			this.OnPointChanged(this._position, false);
 		}
 
 		private void SetDistance(double value) => SetValue(nameof(Distance), this._distance != value, value, ref _distance);
