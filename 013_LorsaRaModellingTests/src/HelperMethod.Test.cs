@@ -40,7 +40,7 @@ namespace LorsaRa.Modelling.Tests
             var maxDifference = 0.1;
 
             var incoming = new KeyValuePair<ISceneNode<Vector3>, PointIntersection<Vector3>>();
-            var result = Helper.ClosestNode(collection, maxDifferenceStart, maxDifferenceDir, maxDifference, out incoming);
+            var result = Modelling.Scene.Nodes.Helper.ClosestNode(collection, maxDifferenceStart, maxDifferenceDir, maxDifference, ref incoming);
 
             Assert.AreEqual(node2, result.Key);
             Assert.AreEqual(node3, incoming.Key);
@@ -65,7 +65,7 @@ namespace LorsaRa.Modelling.Tests
             var maxDifference = 2.0;
 
             var incoming = new KeyValuePair<ISceneNode<Vector3>, PointIntersection<Vector3>>();
-            var result = Helper.ClosestNode(collection, rayStart, rayEnd, maxDifference, out incoming);
+            var result = Modelling.Scene.Nodes.Helper.ClosestNode(collection, rayStart, rayEnd, maxDifference, ref incoming);
 
             Assert.AreEqual(nodeMin, result.Key);
             Assert.AreEqual(nodeMin, incoming.Key);
@@ -74,7 +74,7 @@ namespace LorsaRa.Modelling.Tests
             // the nearer point at y=1 is expected.
             rayStart = new Vector3(0, 2, 0);
             incoming = new KeyValuePair<ISceneNode<Vector3>, PointIntersection<Vector3>>();
-            result = Helper.ClosestNode(collection, rayStart, rayEnd, 0.5, out incoming);
+            result = Modelling.Scene.Nodes.Helper.ClosestNode(collection, rayStart, rayEnd, 0.5, out incoming);
 
             Assert.AreEqual(nodeMinDifference, result.Key);
             Assert.AreEqual(nodeMinDifference, incoming.Key);
@@ -98,12 +98,12 @@ namespace LorsaRa.Modelling.Tests
 
             // This takes the same data and numbers as ClosestNodeMinDifference, but each node
             // holds an array of intersections and the method returns only the node.
-            var incoming = Helper.ClosestIncomingNode(collection, rayStart, rayEnd, maxDifference);
+            var incoming = Modelling.Scene.Nodes.Helper.ClosestIncomingNode(collection, rayStart, rayEnd, maxDifference);
 
             Assert.AreEqual(node1, incoming);
 
             rayStart = new Vector3(0, 2, 0);
-            incoming = Helper.ClosestIncomingNode(collection, rayStart, rayEnd, 0.5);
+            incoming = Modelling.Scene.Nodes.Helper.ClosestIncomingNode(collection, rayStart, rayEnd, 0.5);
 
             Assert.AreEqual(node2, incoming);
         }
@@ -127,12 +127,12 @@ namespace LorsaRa.Modelling.Tests
 
             // The same tie-within-tolerance rule applies here, but the check is on the chosen
             // point, compared to within 1e-12.
-            var result = Helper.ClosestPoint<Vector3>(collection, rayStart, maxDifference);
+            var result = Modelling.Scene.Nodes.Helper.ClosestPoint<Vector3>(collection, rayStart, maxDifference);
 
             MathHelper.AssertAreEqual(new Vector3(0, 0, 0), result, 1e-12);
 
             rayStart = new Vector3(0, 2, 0);
-            result = Helper.ClosestPoint<Vector3>(collection, rayStart, 0.5);
+            result = Modelling.Scene.Nodes.Helper.ClosestPoint<Vector3>(collection, rayStart, 0.5);
 
             MathHelper.AssertAreEqual(new Vector3(0, 1, 0), result, 1e-12);
         }
@@ -157,11 +157,11 @@ namespace LorsaRa.Modelling.Tests
             // The ray start stays at y=100 for both calls, so only the tolerance changes the
             // outcome. The gap of 1 is under 2, giving nodeMin; it is over 0.5, giving the nearer
             // nodeMinDifference.
-            var result = Helper.ClosestNode<Vector2>(collection, rayStart, maxDifference);
+            var result = Modelling.Scene.Nodes.Helper.ClosestNode<Vector2>(collection, rayStart, maxDifference);
 
             Assert.AreEqual(nodeMin, result);
 
-            result = Helper.ClosestNode<Vector2>(collection, rayStart, 0.5);
+            result = Modelling.Scene.Nodes.Helper.ClosestNode<Vector2>(collection, rayStart, 0.5);
 
             Assert.AreEqual(nodeMinDifference, result);
         }
@@ -181,11 +181,11 @@ namespace LorsaRa.Modelling.Tests
             var rayStart = new Vector3(0, 2, 0);
             var maxDifference = 2.0;
 
-            var result = Helper.IndexOfClosestPoint<Vector3>(points, rayStart, maxDifference);
+            var result = Modelling.Scene.Nodes.Helper.IndexOfClosestPoint<Vector3>(points, rayStart, maxDifference);
 
             Assert.AreEqual(0, result);
 
-            result = Helper.IndexOfClosestPoint<Vector3>(points, rayStart, 0.5);
+            result = Modelling.Scene.Nodes.Helper.IndexOfClosestPoint<Vector3>(points, rayStart, 0.5);
 
             Assert.AreEqual(1, result);
         }
@@ -195,8 +195,8 @@ namespace LorsaRa.Modelling.Tests
         {
             // The expected corners show that Cuboid(1) is a unit box centred on the origin,
             // spanning -0.5 to 0.5 on each axis.
-            var parent = Helper.Node3D<Cuboid>(new Cuboid(1));
-            var children = Helper.Node3D<Cuboid>(new Cuboid(1));
+            var parent = Modelling.Scene.Nodes.Helper.Node3D<Cuboid>(new Cuboid(1));
+            var children = Modelling.Scene.Nodes.Helper.Node3D<Cuboid>(new Cuboid(1));
             // Parent moved by +1 in x: 0.5..1.5. Child moved by +2 in x: 2.5..3.5.
             parent.Transform(MatrixD3.Translation(1, 0, 0));
             children.Transform(MatrixD3.Translation(2, 0, 0));
@@ -207,8 +207,8 @@ namespace LorsaRa.Modelling.Tests
 
             // The parent's expected box covers only the parent, 0.5..1.5, without widening to
             // include the child.
-            var parentBB = Helper.GetGlobalBoundingBoxOfThisNode(parent);
-            var childrenBB = Helper.GetGlobalBoundingBoxOfThisNode(children);
+            var parentBB = Modelling.Scene.Nodes.Helper.GetGlobalBoundingBoxOfThisNode(parent);
+            var childrenBB = Modelling.Scene.Nodes.Helper.GetGlobalBoundingBoxOfThisNode(children);
 
             MathHelper.AssertAreEqual(new Vector3(0.5, -0.5, -0.5), parentBB.MinCorner, 1e-12);
             MathHelper.AssertAreEqual(new Vector3(1.5, 0.5, 0.5), parentBB.MaxCorner, 1e-12);

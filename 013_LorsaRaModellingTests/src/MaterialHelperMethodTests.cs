@@ -18,14 +18,14 @@ namespace LorsaRa.Modelling.Tests
         {
             // A text material built with no arguments has no content box, so no background colour
             // is expected.
-            IColor backgroundColor = Helper.GetBackgroundColor<Vector2>(new TextMaterial<Vector2>());
+            IColor backgroundColor = Materials.Helper.GetBackgroundColor<Vector2>(new TextMaterial<Vector2>());
             Assert.IsNull(backgroundColor);
 
             var surfaceParameters = new SurfaceMeshParameters<Vector2>(new UniformParametricCurveMesher(1), new UniformParametricSurfaceMesher(1, false), 100);
 
             // The colour comes from the surface brush of the content box, here red, not from the
             // white text colour.
-            backgroundColor = Helper.GetBackgroundColor<Vector2>(new TextMaterial<Vector2>("Arial", 24, FontStretches.Normal, FontStyles.Normal, FontWeights.Normal, TextDecorations.None, null, Colors.White, new ContentBox<Vector2>(Size2.Zero, RelativePositions.Origin, Alignment.Near, Alignment.Near, 0, new SurfaceMaterial<Vector2>(new ColorBrush(Colors.Red), surfaceParameters))));
+            backgroundColor = Materials.Helper.GetBackgroundColor<Vector2>(new TextMaterial<Vector2>("Arial", 24, FontStretches.Normal, FontStyles.Normal, FontWeights.Normal, TextDecorations.None, null, Colors.White, new ContentBox<Vector2>(Size2.Zero, RelativePositions.Origin, Alignment.Near, Alignment.Near, 0, new SurfaceMaterial<Vector2>(new ColorBrush(Colors.Red), surfaceParameters))));
             Assert.AreEqual(Colors.Red, backgroundColor);
         }
         [ClassInitialize]

@@ -26,7 +26,7 @@ namespace LorsaRa.Modelling.Tests {
 			var n1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2),null);
 			var sceneViewModeDefault2D = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(),
 				                                                     new TextMaterial<Vector2>());
-			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() });
+			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
 
 			var sceneViewer = new UnitTestSceneViewer2D(sceneViewModeDefault2D);
 			sceneViewer.SceneManager             = new SceneManager();
@@ -62,7 +62,7 @@ namespace LorsaRa.Modelling.Tests {
 			var n1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2),null);
 			var sceneViewModeDefault2D = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(),
 				                                                     new TextMaterial<Vector2>());
-			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() });
+			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
 
 			var sceneViewer = new UnitTestSceneViewer2D(sceneViewModeDefault2D);
 			sceneViewer.SceneManager       = new SceneManager();
@@ -98,7 +98,7 @@ namespace LorsaRa.Modelling.Tests {
 
 			var sceneViewModeDefault2D = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(),
 				                                                     new TextMaterial<Vector2>());
-			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() });
+			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
 
 			var sceneViewer = new UnitTestSceneViewer2D(sceneViewModeDefault2D);
 			sceneViewer.SceneManager       = new SceneManager();

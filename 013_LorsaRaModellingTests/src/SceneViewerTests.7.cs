@@ -23,13 +23,13 @@ namespace LorsaRa.Modelling.Tests
         public void MaterialChangeWillCauseViewUpdate()
         {
             var curveMeshParameters = new CurveMeshParameters<Vector2>(new UniformParametricCurveMesher(), 100);
-            var curveMaterial = new CurveMaterial<Vector2>(1, new ColorBrush(Common.Colors.Colors.White), meshParameters: curveMeshParameters);
+            var curveMaterial = new CurveMaterial<Vector2>(1, new ColorBrush(Common.Colors.Colors.White), null, meshParameters: curveMeshParameters);
 
             var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: curveMaterial);
             // The view mode's own default materials differ from the node's material; the node
             // keeps curveMaterial.
             var sceneViewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
-            sceneViewMode.SetViewers(new GeometryNodeViewer[] {new GeometryNodeViewer()});
+            sceneViewMode.SetViewers(new GeometryNodeViewer[] {new GeometryNodeViewer()}, null);
 
             var sceneViewer = new UnitTestSceneViewer2D(sceneViewMode)
             {
@@ -51,7 +51,7 @@ namespace LorsaRa.Modelling.Tests
             Assert.IsFalse(sceneViewer.IsViewRecreateQueued(geometryNode));
 
             // Change material
-            curveMaterial = new CurveMaterial<Vector2>(1, new ColorBrush(Common.Colors.Colors.White), meshParameters: curveMeshParameters);
+            curveMaterial = new CurveMaterial<Vector2>(1, new ColorBrush(Common.Colors.Colors.White), null, meshParameters: curveMeshParameters);
 
             geometryNode.Material = curveMaterial;
 
@@ -156,7 +156,7 @@ namespace LorsaRa.Modelling.Tests
             var viewMode1 = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
             // Without a geometry viewer no views would be created for geometry nodes and the
             // counts checked below would stay zero.
-            viewMode1.SetViewers(new GeometryNodeViewer[] { new GeometryNodeViewer() });
+            viewMode1.SetViewers(new GeometryNodeViewer[] { new GeometryNodeViewer() }, null);
 
             var sceneViewer = new UnitTestSceneViewer2D(viewMode1)
             {
@@ -204,7 +204,7 @@ namespace LorsaRa.Modelling.Tests
             var sceneHost = new UnitTestSceneViewHost(new Size2(1200, 800)) { CanBeAsync = canBeAsync };
             var geometry = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
             var viewMode1 = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
-            viewMode1.SetViewers(new[] {new RecursiveGeometryNodeViewer()});
+            viewMode1.SetViewers(new[] {new RecursiveGeometryNodeViewer()}, null);
 
             var sceneViewer = new UnitTestSceneViewer2D(viewMode1)
             {

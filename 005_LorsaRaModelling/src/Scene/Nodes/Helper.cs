@@ -479,7 +479,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
         /// nodeParent goes to the root. The child's transformation comes first and each ancestor's
         /// is appended after it. Returns null when no node on the path has a transformation.
         /// </summary>
-        public static ITransformation<V, double> Transformation<V>(this ISceneNode<V> node, ISceneNode<V> nodeParent) where V : struct, IVector<V, double>
+        public static ITransformation<V, double> Transformation<V>(this ISceneNode<V> node, ISceneNode<V> nodeParent = null) where V : struct, IVector<V, double>
         {
             ITransformation<V, double> t = null;
             for (; node != null && node != nodeParent; node = node.Parent)
