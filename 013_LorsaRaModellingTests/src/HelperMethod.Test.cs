@@ -74,7 +74,7 @@ namespace LorsaRa.Modelling.Tests
             // the nearer point at y=1 is expected.
             rayStart = new Vector3(0, 2, 0);
             incoming = new KeyValuePair<ISceneNode<Vector3>, PointIntersection<Vector3>>();
-            result = Modelling.Scene.Nodes.Helper.ClosestNode(collection, rayStart, rayEnd, 0.5, out incoming);
+            result = Modelling.Scene.Nodes.Helper.ClosestNode(collection, rayStart, rayEnd, 0.5, ref incoming);
 
             Assert.AreEqual(nodeMinDifference, result.Key);
             Assert.AreEqual(nodeMinDifference, incoming.Key);

@@ -382,7 +382,7 @@ namespace LorsaRa.Modelling.Tests
       Writer serializer = new Writer();
       // The basic type serializers must be registered before Serialize, which writes the node's
       // properties as attributes.
-      serializer.AddXMLBasicTypeSerializators();
+      LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(serializer);
       serializer.Serialize(node, SerializationType.Attribute);
       string xmlText = string.Empty;
       using (StringWriter sw = new StringWriter())

@@ -45,7 +45,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
             sceneManager.Scene.Children.Add(cuboidNode2);
 
             // Fit scene
-            renderWindow.SceneViewer.Camera.Zoom(sceneManager.Scene.BoundingBox, new Vector3(1), SizeModes3D.Fit, renderWindow.Host.AspectRatio);
+            renderWindow.SceneViewer.Camera.Zoom(sceneManager.Scene.BoundingBox, new Vector3(1), SizeModes3D.Contain, renderWindow.Host.AspectRatio);
 
             // Apply hint to top left node
             Helper.MoveCursor(sceneViewerHost, cuboidNode1.GlobalBoundingBox.Position);

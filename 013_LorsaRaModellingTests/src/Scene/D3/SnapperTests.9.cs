@@ -141,7 +141,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
             manager.Scene.Children.Add(origin);
             manager.Scene.Children.Add(box1);
 
-            window.SceneViewer.Camera.Zoom(manager.Scene.BoundingBox, new Vector3(1), SizeModes3D.Vertical, window.Host.AspectRatio);
+            window.SceneViewer.Camera.Zoom(manager.Scene.BoundingBox, new Vector3(1), SizeModes3D.Height, window.Host.AspectRatio);
 
 
             // snapping

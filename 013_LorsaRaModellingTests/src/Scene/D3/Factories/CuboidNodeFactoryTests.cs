@@ -147,7 +147,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
             Assert.AreEqual(Modelling.Scene.ObservableWithStateMachine<Vector3>.EndState, factory.StateMachine.State);
 
             var cuboidNode = sceneManager.Scene.Children.Where(
-                n => (n as IGeometryNode<Vector3>)?.Geometry is Cuboid).First() as IGeometryNode<Vector3>;
+                n => (n as Modelling.Scene.Nodes.IGeometryNode<Vector3>)?.Geometry is Cuboid).First() as Modelling.Scene.Nodes.IGeometryNode<Vector3>;
             Assert.IsNotNull(cuboidNode);
             var cuboid = cuboidNode.Geometry as Cuboid;
             // The box is 0.9 by 0.8 at the base and has Height 1, so the bounding box y of 0.5 and
@@ -231,7 +231,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
             Assert.AreEqual(Modelling.Scene.ObservableWithStateMachine<Vector3>.EndState, factory.StateMachine.State);
 
             var cuboidNode = sceneManager.Scene.Children.Where(
-                n => (n as IGeometryNode<Vector3>)?.Geometry is Cuboid).First() as IGeometryNode<Vector3>;
+                n => (n as Modelling.Scene.Nodes.IGeometryNode<Vector3>)?.Geometry is Cuboid).First() as Modelling.Scene.Nodes.IGeometryNode<Vector3>;
             Assert.IsNotNull(cuboidNode);
             var cuboid = cuboidNode.Geometry as Cuboid;
             // The values come from the projection, so they are checked to only 0.001.
