@@ -1236,8 +1236,8 @@ namespace LorsaRa.Modelling.Tests
         {
             return LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(
                 new Rectangle(
-                    5D,
-                    OriginLocation.BottomLeftFront,
+                    new Size2(5D),
+                    OriginLocation.LeftBottom,
                     GeometryWithBorderModes.Border),
                 material);
         }

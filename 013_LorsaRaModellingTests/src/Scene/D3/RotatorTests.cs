@@ -63,7 +63,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 			IBoundingBox<Vector3> viewBoundingBox = renderWindow.SceneViewer.SceneBoundingBox;
 			viewBoundingBox.Grow(2);
 
-			renderWindow.SceneViewer.Zoom(viewBoundingBox, SizeModes3D.Length, 1);
+			renderWindow.SceneViewer.Zoom(viewBoundingBox, SizeModes3D.All, 1);
 
 			IBoundingBox<Vector3> globalBoundingBox = node.GlobalBoundingBox;
 			LinearAlgebraHelper.AssertAreEqual(new Vector3(-1, -1, -1), globalBoundingBox.MinCorner, 1e-12);

@@ -199,7 +199,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
             // Test box on the upper working plane.
             var box = new Cuboid(.25, .25, .25)
             {
-                OriginLocation = OriginLocation3D.BottomMinBackCorner // Start point is on the working plane.
+                OriginLocation = OriginLocation3D.LeftFrontBottom // Start point is on the working plane.
             }.Node3D();
             // Moves the box so its bottom lies at Y = 1, on a plane between the camera at Y = 10
             // and the origin.

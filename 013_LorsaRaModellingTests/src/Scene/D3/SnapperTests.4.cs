@@ -31,11 +31,12 @@ namespace LorsaRa.Modelling.Tests.Scene.D3 {
             snapper.SnapParameters.HitTestTolerance = 0.001;
             snapper.Subscribe(sceneViewerHost);
             snapper.IsEnabled = true;
-			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> rectangleNode = new Rectangle(new Size2(6)) { OriginLocation = OriginLocation.BottomLeftFront }
+			Modelling.Scene.Nodes.D3.GeometryNode<Rectangle> rectangleNode = new Rectangle(new Size2(6)) { OriginLocation = OriginLocation.LeftBottom }
 				.Node3D<Rectangle>();
 			// Rotating E3 onto E2 lays the rectangle flat, facing the camera; the translation puts
 			// its corner at x 0.123, y 0.5, an offset off the 0.5 grid.
-			rectangleNode.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2)).Transform(MatrixD3.Translation(0.123, 0.5, 0));
+			rectangleNode.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2));
+			rectangleNode.Transform(MatrixD3.Translation(0.123, 0.5, 0));
 			sceneManager.Scene.Children.Add(rectangleNode);
             // Set snap step to smaller to not conflict with Node Snapping.
             sceneViewerHost.WorkingPlane.Geometry.SnapPointsStep = 0.5;
@@ -89,7 +90,8 @@ namespace LorsaRa.Modelling.Tests.Scene.D3 {
             snapper.EnabledSnapTypes = ~(SnapPointType.WorkingPlane | SnapPointType.WorkingPlaneEdge);
             var rectangleNode =
 				new Rectangle(new Size2(1)).Node3D<Rectangle>();
-			rectangleNode.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2)).Transform(MatrixD3.Translation(0, 1, 0));
+			rectangleNode.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2));
+			rectangleNode.Transform(MatrixD3.Translation(0, 1, 0));
 			sceneManager.Scene.Children.Add(rectangleNode);
             
             // Counting root children before hovering lets the assert below catch any snap node

@@ -107,7 +107,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
         }
 
         public V WidthDirection => _widthDirection;
-        public V DepthDirection => _depthDirection;
+        public V DepthDirection { get => _depthDirection; set => SetValue(nameof(DepthDirection), !_depthDirection.Equals(value), value, ref _depthDirection); }
 
         /// <summary>
         /// Changing this does not regenerate; RotateItems swaps the old rotation for the new one on
