@@ -270,16 +270,16 @@ namespace LorsaRa.Modelling.Scene
                 case Math.LinearAlgebra.Geometry.OriginLocation.Center:
                     offset = firstCompare + abs / 2.0;
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.LowerLeft:
+                case Math.LinearAlgebra.Geometry.OriginLocation.LeftBottom:
                     offset = firstCompare;
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.LowerRight:
+                case Math.LinearAlgebra.Geometry.OriginLocation.RightBottom:
                     offset = new Vector2(secondCompare.X1, firstCompare.X2);
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.UpperRight:
+                case Math.LinearAlgebra.Geometry.OriginLocation.RightTop:
                     offset = secondCompare;
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.UpperLeft:
+                case Math.LinearAlgebra.Geometry.OriginLocation.LeftTop:
                     offset = new Vector2(firstCompare.X1, secondCompare.X2);
                     break;
                 default:
@@ -309,18 +309,18 @@ namespace LorsaRa.Modelling.Scene
                 case Math.LinearAlgebra.Geometry.OriginLocation.Center:
                     offset = firstCompare + abs / 2.0;
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.LowerLeft:
+                case Math.LinearAlgebra.Geometry.OriginLocation.LeftBottom:
                     offset = firstCompare;
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.LowerRight:
+                case Math.LinearAlgebra.Geometry.OriginLocation.RightBottom:
                     // The corner offsets other than Center and LowerLeft drop Z to 0.0 and keep
                     // only X and Y of the corners.
                     offset = new Vector3(secondCompare.X1, firstCompare.X2, 0.0);
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.UpperRight:
+                case Math.LinearAlgebra.Geometry.OriginLocation.RightTop:
                     offset = new Vector3(secondCompare.X1, secondCompare.X2, 0.0);
                     break;
-                case Math.LinearAlgebra.Geometry.OriginLocation.UpperLeft:
+                case Math.LinearAlgebra.Geometry.OriginLocation.LeftTop:
                     offset = new Vector3(firstCompare.X1, secondCompare.X2, 0.0);
                     break;
                 default:
@@ -402,7 +402,7 @@ namespace LorsaRa.Modelling.Scene
 #pragma warning disable 660
 
             // A node is a factory manipulation node when it has a value for the factory property.
-            return sceneNode.DP.Value(SceneNodeFactory<V>.SceneNodeFactoryProperty) != null;
+            return sceneNode.DP.Value<object>(SceneNodeFactory<V>.SceneNodeFactoryProperty) != null;
 #pragma warning restore 660
         }
 
@@ -597,7 +597,7 @@ namespace LorsaRa.Modelling.Scene
 
             var width = dif.Norm;
             var closestPoint = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(third, second, normal,
-                Math.LinearAlgebra.Geometry.LineTypes.LineFragment);
+                Math.LinearAlgebra.Geometry.LineTypes.Segment);
             var depth = second.Distance(closestPoint);
             // Fixed sizes fall back to their unsigned value only when both the width and the depth
             // from the points are zero; Math.Sign(0) would otherwise give zero.
@@ -734,7 +734,7 @@ namespace LorsaRa.Modelling.Scene
             var width = dif.Norm;
             var originalThird = third;
             var closestPoint = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(third, second, normal,
-                LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.LineFragment);
+                LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.Segment);
             var depth = second.Distance(closestPoint);
             bool sizeFromPointsIsZero = width == 0.0 && depth == 0.0;
 
@@ -869,7 +869,7 @@ namespace LorsaRa.Modelling.Scene
 
             var width = dif.Norm;
             var originalThird = third;
-            var closestPoint = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(third, second, normal, LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.LineFragment);
+            var closestPoint = LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(third, second, normal, LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.Segment);
             var heightHereIsDepth = second.Distance(closestPoint);
             bool sizeFromPointsIsZero = width == 0.0 && heightHereIsDepth == 0.0;
 
@@ -1115,7 +1115,7 @@ namespace LorsaRa.Modelling.Scene
                 }
                 else
                 {
-                    plane.SetupFrom(first, planeNormal);
+                    plane.SetupFrom(first, planeNormal, true);
                 }
 
                 return;
@@ -1130,7 +1130,7 @@ namespace LorsaRa.Modelling.Scene
                 }
                 else
                 {
-                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E1);
+                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E1, true);
                 }
             }
 
@@ -1143,7 +1143,7 @@ namespace LorsaRa.Modelling.Scene
                 }
                 else
                 {
-                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E2);
+                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E2, true);
                 }
             }
 
@@ -1156,7 +1156,7 @@ namespace LorsaRa.Modelling.Scene
                 }
                 else
                 {
-                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E3);
+                    plane.SetupFrom(first, LorsaRa.Math.LinearAlgebra.Vector3.E3, true);
                 }
             }
         }
@@ -1167,7 +1167,7 @@ namespace LorsaRa.Modelling.Scene
             // Size calculation space maps E2 onto the plane normal, so the plane's in-plane
             // coordinates are X1 and X3.
             var transformation = MatrixD3.Rotation(LorsaRa.Math.LinearAlgebra.Vector3.E2, planeNormal);
-            var r1 = transformation.R1;
+            var r1 = new LorsaRa.Math.LinearAlgebra.Vector3(transformation.R1.X1, transformation.R1.X2, transformation.R1.X3);
             var maxAbsCompIndex = r1.AbsMaxComponentIndex;
 
             // When the rotated first row is close to a world axis, the frame is turned about the
@@ -1177,7 +1177,7 @@ namespace LorsaRa.Modelling.Scene
                 //Rotate 180 degrees about the third transformed axis - To make it always positive direction.
                 if (maxAbsCompIndex == 0)
                 {
-                    if (transformation.R3.AbsMaxComponentIndex == 1)
+                    if (new LorsaRa.Math.LinearAlgebra.Vector3(transformation.R3.X1, transformation.R3.X2, transformation.R3.X3).AbsMaxComponentIndex == 1)
                     {
                         if (transformation.R3.X2 > 0.0)
                         {

@@ -110,6 +110,12 @@ public class Dimension2Factory : SceneNodeFactory<Math.LinearAlgebra.Vector3>, I
     {
     }
 
+    bool IGeometryNodeFactory<Math.LinearAlgebra.Vector3>.CanEditGeometry(IGeometry<Math.LinearAlgebra.Vector3> geometry) => geometry is Line;
+
+    ITransformation<Math.LinearAlgebra.Vector3, double> IGeometryNodeFactory<Math.LinearAlgebra.Vector3>.UpdateManipulatedNodeGeometry(ITransformation<Math.LinearAlgebra.Vector3, double> inverseGlobalTransformation,
+        ITransformation<Math.LinearAlgebra.Vector3, double> transformation, IGeometry<Math.LinearAlgebra.Vector3> geometry, List<ISceneNode<Math.LinearAlgebra.Vector3>> manipulationNodes, int changedNodeIndex)
+        => UpdateManipulatedNodeGeometry(inverseGlobalTransformation, transformation, geometry as Line, manipulationNodes, changedNodeIndex, null);
+
     #endregion
 
     #region ISceneNodeFactory
@@ -340,7 +346,7 @@ public class Dimension2Factory : SceneNodeFactory<Math.LinearAlgebra.Vector3>, I
                     outgoing.Negate();
             }
             var offsetPoint = (dimension.PointA + dimension.PointB) / 2.0;
-            point3 = Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(point3, offsetPoint, outgoing, LineTypes.Unbounded);
+            point3 = Math.LinearAlgebra.Geometry.Helper.LineClosestPoint(point3, offsetPoint, outgoing, LineTypes.Line);
             // The offset handle's move is applied from PointB, plus CornersOffset along the
             // outgoing axis.
             var point3Next = dimension.PointB + (point3 - offsetPoint) + outgoing.Normalized * CornersOffset;
