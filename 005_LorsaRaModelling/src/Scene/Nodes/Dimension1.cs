@@ -25,10 +25,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
 
         #region IDimensionNode Members
 
-        /// <summary>
-        /// Read-only here. Only the Activator sets these vectors.
-        /// </summary>
-        public V TargetPoint { get { return _targetPoint; } }
+        public V TargetPoint { get { return _targetPoint; } set { SetValue("TargetPoint", !_targetPoint.Equals(value), value, ref _targetPoint); } }
 
         public V OutgoingDirection { get { return _outgoingDirection; } set { SetValue("OutgoingDirection", !_outgoingDirection.Equals(value), value, ref _outgoingDirection); } }
 

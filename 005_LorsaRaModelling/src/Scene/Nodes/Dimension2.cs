@@ -54,6 +54,14 @@ namespace LorsaRa.Modelling.Scene.Nodes
             set { SetValue<bool>("InvertEnds", value != _invertEnds, value, ref _invertEnds); }
         }
 
+        /// <summary>
+        /// Turns the ends outwards when the span between the points is shorter than the text and both ends.
+        /// </summary>
+        public void EnsureInvertEnds()
+        {
+            InvertEnds = PointA.Distance(PointB) < (TextNode != null ? TextNode.Size.Width : 0d) + 2d * DimensionEndSize;
+        }
+
         public bool InvertText
         {
             get { return _invertText; }
