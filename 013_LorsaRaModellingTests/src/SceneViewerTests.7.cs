@@ -22,7 +22,7 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void MaterialChangeWillCauseViewUpdate()
         {
-            var curveMeshParameters = new CurveMeshParameters<Vector2>(new UniformParametricCurveMesher(), 100);
+            var curveMeshParameters = new CurveMeshParameters<Vector2>(new UniformParametricCurveMesher(1), 100);
             var curveMaterial = new CurveMaterial<Vector2>(1, new ColorBrush(Common.Colors.Colors.White), null, meshParameters: curveMeshParameters);
 
             var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: curveMaterial);
