@@ -42,6 +42,25 @@ namespace LorsaRa.Modelling.Scene
 		{
 			ValidationHelper.ValidateNonNullArgument(settings, "settings");
 			_settings = settings;
+
+			// The markers are drawn red in the 2D overlay at the snap point, s = 0.003 from their centre as the cursor cross is.
+			var mesher = Math.LinearAlgebra.Geometry.D2.SimpleMesher.FixedCount(25, 1);
+			var meshParameters = new SurfaceMeshParameters<Vector2>(mesher, mesher, 100);
+			var brush = new Modelling.Materials.ColorBrush(Common.Colors.Colors.Red);
+			_snapNodeMaterial = new SurfaceMaterial<Vector2>(Modelling.Materials.SurfaceModes.Line, brush, meshParameters, new CurveMaterial<Vector2>(1, brush, null, meshParameters));
+			double s = 3 / 1000.0;
+			CornerSnapNode = Marker(new[] { new Vector2(-s, -s), new Vector2(s, -s), new Vector2(s, s), new Vector2(-s, s) }, new IndexPolyline(0, 1, 2, 3, 0));
+			CenterSnapNode = Marker(Enumerable.Range(0, 16).Select(i => new Vector2(s * System.Math.Cos(i * System.Math.PI / 8), s * System.Math.Sin(i * System.Math.PI / 8))).ToArray(),
+				new IndexPolyline(Enumerable.Range(0, 16).Concat(new[] { 0 }).ToArray()));
+			GridSnapNode = Marker(new[] { new Vector2(0, -s), new Vector2(s, 0), new Vector2(0, s), new Vector2(-s, 0) }, new IndexPolyline(0, 1, 2, 3, 0));
+			IntersectionSnapNode = Marker(new[] { new Vector2(-s, -s), new Vector2(s, s), new Vector2(-s, s), new Vector2(s, -s) }, new IndexPolyline(0, 1), new IndexPolyline(2, 3));
+			EdgeSnapNode = Marker(new[] { new Vector2(-s, -s / 2), new Vector2(s, -s / 2), new Vector2(-s, s / 2), new Vector2(s, s / 2) }, new IndexPolyline(0, 1), new IndexPolyline(2, 3));
+			EdgePointSnapNode = Marker(new[] { new Vector2(-s, -s), new Vector2(s, -s), new Vector2(0, s) }, new IndexPolyline(0, 1, 2, 0));
+		}
+
+		private IGeometryNode<Vector2> Marker(Vector2[] points, params IndexPolyline[] lines)
+		{
+			return Nodes.Helper.Node2D(new Math.LinearAlgebra.Geometry.D2.PolylineMesh(points, lines), _snapNodeMaterial);
 		}
 
 		#region Properties
