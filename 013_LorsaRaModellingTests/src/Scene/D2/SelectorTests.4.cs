@@ -115,7 +115,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             sceneHost.CursorPositionOnViewportWithoutSnap  = new Vector2(outerRight.X1, outerRight.X2);
             // Dragging from the lower-left corner to a point further right sets WindowCrossing
             // before the button is released. The mode is checked while the button is still held.
-            Assert.AreEqual(expected: BoxSelectionMode.Intersect, selector.BoxSelectionState);
+            Assert.AreEqual(expected: BoxSelectionMode.Overlap, selector.BoxSelectionState);
             sceneHost.OnSceneViewerMouseLeftButtonUp();
             Assert.AreEqual(expected: 2, sceneManager.SelectedNodes.Count);
 
@@ -127,7 +127,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             sceneHost.OnSceneViewerMouseLeftButtonDown();
             sceneHost.CursorPositionOnViewportWithoutSnap  = new Vector2(outerLeft.X1, outerLeft.X2);
             // Starting at the right corner and dragging left sets WindowContains.
-            Assert.AreEqual(expected: BoxSelectionMode.Overlap, selector.BoxSelectionState);
+            Assert.AreEqual(expected: BoxSelectionMode.Intersect, selector.BoxSelectionState);
             sceneHost.OnSceneViewerMouseLeftButtonUp();
             Assert.AreEqual(expected: 2, sceneManager.SelectedNodes.Count);
 
@@ -138,7 +138,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             sceneHost.CursorPositionOnViewportWithoutSnap = new Vector2(innerLeft.X1, innerLeft.X2);
             sceneHost.OnSceneViewerMouseLeftButtonDown();
             sceneHost.CursorPositionOnViewportWithoutSnap  = new Vector2(center.X1, center.X2);
-            Assert.AreEqual(expected: BoxSelectionMode.Intersect, selector.BoxSelectionState);
+            Assert.AreEqual(expected: BoxSelectionMode.Overlap, selector.BoxSelectionState);
             sceneHost.OnSceneViewerMouseLeftButtonUp();
             // The inner box spans x from -1 to 1 and y from -4 to 4, so it covers only the middle
             // of each line, whose x runs from -2 to 2. In WindowCrossing mode this test expects no
@@ -150,7 +150,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             sceneHost.CursorPositionOnViewportWithoutSnap = new Vector2(center.X1, center.X2);
             sceneHost.OnSceneViewerMouseLeftButtonDown();
             sceneHost.CursorPositionOnViewportWithoutSnap  = new Vector2(innerLeft.X1, innerLeft.X2);
-            Assert.AreEqual(expected: BoxSelectionMode.Overlap, selector.BoxSelectionState);
+            Assert.AreEqual(expected: BoxSelectionMode.Intersect, selector.BoxSelectionState);
             sceneHost.OnSceneViewerMouseLeftButtonUp();
             // The same inner box dragged right-to-left is expected to select both lines in
             // WindowContains mode, even though neither line lies fully inside it. Together with
