@@ -24,6 +24,10 @@ namespace LorsaRa.Common
     public enum SizeModes3D : byte
     {
         None = 0,
+        /// <summary>
+        /// Fits the whole scene bounding box into the view (2D: width and height; 3D: contained).
+        /// </summary>
+        SceneboundingBox = All | XY,
         Width = 1,
         Height = 2,
         Depth = 4,

@@ -104,18 +104,18 @@ namespace LorsaRa.Products.Conditions
 
         #region Methods
 
-        public override IAnswer IsSatisfied(IEnumerable<Group> item)
+        public override bool IsSatisfied(IEnumerable<Group> item)
         {
             // No configured groups means no restriction, so everything passes.
             if (Groups.IsNullOrEmpty())
-                return Answer.One;
+                return true;
 
             // With groups configured, an item with no groups never passes.
             if (item.IsNullOrEmpty())
-                return Answer.Zero;
+                return false;
 
             // Tests the expanded set, so membership of a child group matches its parent.
-            return _testedGroups.Any(group => item.Contains(group,true)).ToAnswer();
+            return _testedGroups.Any(group => item.Contains(group,true));
         }
 
         public override void Serialize(ISerializationData data)
@@ -139,7 +139,7 @@ namespace LorsaRa.Products.Conditions
             // Reference comparison; a new sequence with the same groups still counts as a change.
             var success = group != _group;
             if (success)
-              SetValue("Group", group, _group, () => _group = group, true);
+              SetValue("Group", group, _group, _ => _group = group, true);
             return success;
         }
 
@@ -149,7 +149,7 @@ namespace LorsaRa.Products.Conditions
             // Group and Groups call each other's setters, and this equality check stops that from
             // looping.
             if(success)
-                SetValue("Groups", groups, _groups, () =>
+                SetValue("Groups", groups, _groups, _ =>
                 {
                     _groups = groups;
                     if (_groups == null)

@@ -19,17 +19,17 @@ namespace LorsaRa.Products.Specifications.Flows
 	public class PressureData : ConnectionData
 	{
 		public static readonly IProperty PressureCharacteristicProperty =
-				PropertyDefinitions.Helper.PropertyOf<PressureData>(
+				Common.PropertyDefinitions.Helper.PropertyOf<PressureData>(
 					nameof(PressureCharacteristic), false, false,
 					new ResourceValue<string>("Pressure_Characteristic"), null
 				),
 			InputNoiseCharacteristicProperty =
-				PropertyDefinitions.Helper.PropertyOf<PressureData>(
+				Common.PropertyDefinitions.Helper.PropertyOf<PressureData>(
 					nameof(InputNoiseCharacteristic), false, false,
 					new ResourceValue<string>("NoiseInput_Characteristic"), null
 				),
 			OutputNoiseCharacteristicProperty =
-				PropertyDefinitions.Helper.PropertyOf<PressureData>(
+				Common.PropertyDefinitions.Helper.PropertyOf<PressureData>(
 					nameof(OutputNoiseCharacteristic), false, false,
 					new ResourceValue<string>("NoiseOutput_Characteristic"), null
 				);
@@ -131,11 +131,11 @@ namespace LorsaRa.Products.Specifications.Flows
 			// Backing fields are written directly so that serialization does not go through the
 			// setters or raise change events.
 			data.Add(_pressureCharacteristic, nameof(PressureCharacteristic),
-				SerializationType.AnonymousClass);
+				SerializationType.Unknown);
 			data.Add(_inputNoiseCharacteristic, nameof(InputNoiseCharacteristic),
-				SerializationType.AnonymousClass);
+				SerializationType.Unknown);
 			data.Add(_outputNoiseCharacteristic, nameof(OutputNoiseCharacteristic),
-				SerializationType.AnonymousClass);
+				SerializationType.Unknown);
 		}
 
 		protected override object DoClone(object context)

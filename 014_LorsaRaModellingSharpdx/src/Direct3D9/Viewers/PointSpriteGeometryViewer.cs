@@ -1,14 +1,14 @@
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
+using LorsaRa.Common.Events;
 using LorsaRa.Math;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.Materials;
-using LorsaRa.Modelling.Mathematics;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Viewers;
 using LorsaRa.Modelling.Sharpdx.Direct3D9.Views;
-using LorsaRa.Modelling.Viewers;
+using LorsaRa.Modelling.Scene.Views;
 using SharpDX;
 using SharpDX.Direct3D9;
 using SharpDX.Mathematics.Interop;
@@ -17,6 +17,9 @@ using System.Buffers;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Media.Media3D;
+using VertexDeclaration = LorsaRa.Modelling.Scene.Viewers.VertexDeclaration;
+using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 
 namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers
 {
@@ -188,7 +191,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers
 		static VertexDeclaration _vertexDeclaration = new VertexDeclaration
 		(
 			Sharpdx.Helper.PositionsElement,
-			new VertexElement<Vector2, RawVector2>("SizeAndShape", ElementUsage.TexCoord, 0, (value, buffer) => { })
+			new VertexElement<Vector2, RawVector2>("SizeAndShape", ElementUsage.TextureCoordinate, 0, (value, buffer) => { })
 		);
 		#endregion
 
@@ -210,7 +213,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers
 				FastBitConverter.GetBytes(position.Y, _bytes, 4);
 				FastBitConverter.GetBytes(position.Z, _bytes, 8);
 				FastBitConverter.GetBytes((float)material.Size, _bytes, 12);
-				_bytes[16] = material.Shape;
+				_bytes[16] = (byte)material.Shape;
 			}
 			public bool Equals(ICacheKey? other)
 			{

@@ -20,6 +20,7 @@ using BmpBitmapEncoder = System.Windows.Media.Imaging.BmpBitmapEncoder;
 using MemoryStream = System.IO.MemoryStream;
 using PixelFormat = System.Windows.Media.PixelFormat;
 using VertexDeclaration = LorsaRa.Modelling.Scene.Viewers.VertexDeclaration;
+using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
 
 namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
 {
