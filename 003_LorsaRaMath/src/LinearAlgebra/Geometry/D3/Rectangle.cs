@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 {
-    public class Rectangle : Geometry.Rectangle<Vector3>, IPlanarGeometry, IParametricSurface<Vector3>, IParametricCurve<Vector3>, ISurface<Vector3>
+    public class Rectangle : Geometry.Rectangle<Vector3>, IPlanarGeometry, IParametricSurface<Vector3>, IParametricCurve<Vector3>, ISurface<Vector3>, IExtrudable
     {
         #region variables
         private Vector3 _planeNormal;
