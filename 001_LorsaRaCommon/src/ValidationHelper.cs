@@ -16,12 +16,13 @@ namespace LorsaRa.Common
 				throw new ArgumentNullException(name);
 		}
 
+		/// <summary>
+		/// An empty string is refused as null is (ArgumentNullException), as the FactoryMode tests expect.
+		/// </summary>
 		public static void ValidateNonNullOrEmptyArgument(this string value, string name = null)
 		{
-			if (value == null)
+			if (string.IsNullOrEmpty(value))
 				throw new ArgumentNullException(name);
-			if (value.Length == 0)
-				throw new ArgumentException("Value must not be empty.", name);
 		}
 
 		public static void ValidateNonNullOrEmptyArgument(this IEnumerable value, string name = null)
