@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Xml.Serialization;
 
-using static LorsaRa.Modelling.Tests.TestHelper;
 
 
 namespace LorsaRa.Modelling.Tests.Scene.D2

@@ -1,6 +1,0 @@
-namespace LorsaRa.Modelling.Tests
-{
-    public static class TestHelper
-    {
-    }
-}
