@@ -5,7 +5,6 @@ using LorsaRa.Common.Properties;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
-using LorsaRa.Math.LinearAlgebra.Transformations.D2;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
@@ -324,7 +323,7 @@ namespace LorsaRa.Modelling.Tests
 		public static void InitResources(TestContext context)
 		{
 			// make sure the resources can be loaded at test time
-			ResourceValue<string>.AddResourceSet(Resources.ResourceManager);
+			LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Resources.ResourceManager);
 		}
 
 		private static TextMaterial<Vector2> CreateTextMaterial() => new TextMaterial<Vector2>("Arial", 16);

@@ -1,10 +1,7 @@
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Modelling.Scene.Commands;
 using LorsaRa.Modelling.Scene.D3;
 using LorsaRa.Modelling.Scene.D3.Factories;
-using LorsaRa.Modelling.Scene.D3.SceneGraph;
-using LorsaRa.Modelling.Scene.Display;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D3;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -18,13 +15,13 @@ namespace LorsaRa.Modelling.Tests
         {
             // Each test builds its own scene editor, so the camera and working plane state do not
             // carry over between tests.
-            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Scene.RenderWindow<Vector3> renderWindow);
+            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Modelling.Scene.RenderWindow<Vector3> renderWindow);
 
             // set camera view: view direction same as extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(0.0, -1.0, 0.0),
-                                                viewUp: new Vector3(0.0, 0.0, -1.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(0.0, -1.0, 0.0),
+                                                upDirection: new Vector3(0.0, 0.0, -1.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
@@ -43,10 +40,10 @@ namespace LorsaRa.Modelling.Tests
             // This call replaces the host's working plane with line geometry, and the cast below
             // relies on that. Without a line, the cast yields null and the property reads that
             // follow would throw instead of failing an assertion.
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            var extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            var extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             // The start point is expected to equal the point passed in, unchanged by the scene
             // translation.
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
@@ -60,18 +57,18 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: camera view vertical to extrusion vector (camera looking to down)
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(0.0, -1.0, 0.0),
-                                                viewUp: new Vector3(0.0, 0.0, 1.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(0.0, -1.0, 0.0),
+                                                upDirection: new Vector3(0.0, 0.0, 1.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
             // prepare the height extrusion working plane
             extrusionVector = Vector3.E2;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
             // The same view direction with the up vector flipped to +Z flips the expected guide
             // direction to -X, so a change that ignores the camera's up vector fails here.
@@ -80,18 +77,18 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: camera view looking 45 degree angle down (camera looking to down)
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(0.0, -1.0, 0.0),
-                                                viewUp: new Vector3(-1.0, 0.0, 1.0).Normalized,
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(0.0, -1.0, 0.0),
+                                                upDirection: new Vector3(-1.0, 0.0, 1.0).Normalized,
                                                 45.0,
                                                 0.125, 1000.0);
 
             // prepare the height extrusion working plane
             extrusionVector = Vector3.E2;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
             // An up vector tilted 45 degrees, (-1, 0, 1) normalized, still gives -X, the same
             // result as the vertical +Z up vector.
@@ -100,18 +97,18 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: extrusion vector equal to view vector, and left view vector rotate extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(-1.0, 0.0, 0.0),
-                                                viewUp: new Vector3(0.0, 1.0, 0.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(-1.0, 0.0, 0.0),
+                                                upDirection: new Vector3(0.0, 1.0, 0.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
             // prepare the height extrusion working plane
             extrusionVector = Vector3.E1;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
             // With the view along -X and up +Y, the extrusion vector E1 lies on the view axis, and
             // the expected guide direction is -Z, perpendicular to both the view and the
@@ -121,18 +118,18 @@ namespace LorsaRa.Modelling.Tests
 
             // set camera view: extrusion vector equal to view vector, and left view vector rotate extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(0.0, 0.0, -1.0),
-                                                viewUp: new Vector3(0.0, 1.0, 0.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(0.0, 0.0, -1.0),
+                                                upDirection: new Vector3(0.0, 1.0, 0.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
             // prepare the height extrusion working plane
             extrusionVector = Vector3.E3;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
             // With the view along -Z and up +Y, the extrusion vector E3 lies on the view axis, and
             // the expected guide direction is +X.
@@ -143,13 +140,13 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void PrepareHeightExtrusionWorkingPlaneWithCameraViewDifferentToExtrusionVector()
         {
-            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Scene.RenderWindow<Vector3> renderWindow);
+            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Modelling.Scene.RenderWindow<Vector3> renderWindow);
 
             // set camera view: view direction different to extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(-1.0, -1.0, -1.0),
-                                                viewUp: new Vector3(0.0, 0.0, -1.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(-1.0, -1.0, -1.0),
+                                                upDirection: new Vector3(0.0, 0.0, -1.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
@@ -163,10 +160,10 @@ namespace LorsaRa.Modelling.Tests
 
             // prepare the height extrusion working plane
             var extrusionVector = Vector3.E2;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // check the result
-            var extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as WorkingPlane.D3.Line;
+            var extrusionWorkingPlaneLine = sceneEditorHost.WorkingPlane.Geometry as Modelling.WorkingPlane.D3.Line;
             Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(1.0, 2.0, 3.0), extrusionWorkingPlaneLine.Start);
             // The view direction (-1, -1, -1) is not parallel to the extrusion vector, and the
             // guide is expected to run along the extrusion vector E2 itself.
@@ -177,13 +174,13 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void PrepareHeightExtrusionWorkingPlaneWillCacheSnapperSettings()
         {
-            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Scene.RenderWindow<Vector3> renderWindow);
+            Helper.InitSceneEditor3D(out SceneManager sceneManager, out SceneEditorHost sceneEditorHost, out Modelling.Scene.RenderWindow<Vector3> renderWindow);
 
             // set camera view: view direction same as extrusion vector
             renderWindow.SceneViewer.Camera = new PerspectiveCameraNode(
-                                                observerLocation: new Vector3(1.0, 2.0, 3.0),
-                                                viewDirection: new Vector3(0.0, -1.0, 0.0),
-                                                viewUp: new Vector3(0.0, 0.0, -1.0),
+                                                position: new Vector3(1.0, 2.0, 3.0),
+                                                lookDirection: new Vector3(0.0, -1.0, 0.0),
+                                                upDirection: new Vector3(0.0, 0.0, -1.0),
                                                 45.0,
                                                 0.125, 1000.0);
 
@@ -206,7 +203,7 @@ namespace LorsaRa.Modelling.Tests
 
             // prepare the height extrusion working plane
             var extrusionVector = Vector3.E2;
-            Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
+            Modelling.Scene.Helper.PrepareHeightExtrusionWorkingPlane(cuboidNodeFactory, new Vector3(1.0, 2.0, 3.0), extrusionVector);
 
             // Preparing the guide must swap in a different working plane; if this assertion held
             // trivially, the restore check below would prove nothing.
@@ -217,7 +214,7 @@ namespace LorsaRa.Modelling.Tests
             Assert.IsTrue(sceneEditorHost.ModellingHelper.ContainsValue("CuboidNodeFactory.SnapToWorkingPlane"));
 
             // restore working plane
-            Scene.Helper.RemoveHeightExtrusionWorkingPlane(cuboidNodeFactory);
+            Modelling.Scene.Helper.RemoveHeightExtrusionWorkingPlane(cuboidNodeFactory);
 
             // Removing the guide is expected to restore the original working plane captured before
             // the guide was prepared.

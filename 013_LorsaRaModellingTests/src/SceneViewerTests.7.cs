@@ -22,14 +22,14 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void MaterialChangeWillCauseViewUpdate()
         {
-            var curveMeshParameters = new CurveMeshParameters<Vector2>(new UniformParametricCurveMesher(), 100);
-            var curveMaterial = new CurveMaterial<Vector2>(1, new ColorBrush(Common.Colors.Colors.White), meshParameters: curveMeshParameters);
+            var curveMeshParameters = new CurveMeshParameters<Vector2>(new UniformParametricCurveMesher(1), 100);
+            var curveMaterial = new CurveMaterial<Vector2>(1, new ColorBrush(Common.Colors.Colors.White), null, meshParameters: curveMeshParameters);
 
-            var geometryNode = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: curveMaterial);
+            var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: curveMaterial);
             // The view mode's own default materials differ from the node's material; the node
             // keeps curveMaterial.
             var sceneViewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
-            sceneViewMode.SetViewers(new GeometryNodeViewer[] {new GeometryNodeViewer()});
+            sceneViewMode.SetViewers(new GeometryNodeViewer[] {new GeometryNodeViewer()}, null);
 
             var sceneViewer = new UnitTestSceneViewer2D(sceneViewMode)
             {
@@ -51,7 +51,7 @@ namespace LorsaRa.Modelling.Tests
             Assert.IsFalse(sceneViewer.IsViewRecreateQueued(geometryNode));
 
             // Change material
-            curveMaterial = new CurveMaterial<Vector2>(1, new ColorBrush(Common.Colors.Colors.White), meshParameters: curveMeshParameters);
+            curveMaterial = new CurveMaterial<Vector2>(1, new ColorBrush(Common.Colors.Colors.White), null, meshParameters: curveMeshParameters);
 
             geometryNode.Material = curveMaterial;
 
@@ -83,7 +83,7 @@ namespace LorsaRa.Modelling.Tests
         {
             var sceneViewer = PrepareSceneViewer();
 
-            var geometryNode = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+            var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
 
             AssertViewsCount(sceneViewer, geometryNode, 0);
 
@@ -101,7 +101,7 @@ namespace LorsaRa.Modelling.Tests
         {
             var sceneViewer = PrepareSceneViewer();
 
-            var geometryNode = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+            var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
 
             Assert.IsTrue(sceneViewer.AllSceneNodeViews.IsNullOrEmpty());
 
@@ -121,7 +121,7 @@ namespace LorsaRa.Modelling.Tests
         {
             var sceneViewer = PrepareSceneViewer();
 
-            var geometryNode = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+            var geometryNode = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
 
             Assert.IsTrue(sceneViewer.AllSceneNodeViews.IsNullOrEmpty());
 
@@ -148,7 +148,7 @@ namespace LorsaRa.Modelling.Tests
         public static void InitResources(TestContext context)
         {
             // Registers string resources once for the class before any test runs.
-            ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
         }
 
         private static UnitTestSceneViewer2D PrepareSceneViewer()
@@ -156,7 +156,7 @@ namespace LorsaRa.Modelling.Tests
             var viewMode1 = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
             // Without a geometry viewer no views would be created for geometry nodes and the
             // counts checked below would stay zero.
-            viewMode1.SetViewers(new GeometryNodeViewer[] { new GeometryNodeViewer() });
+            viewMode1.SetViewers(new GeometryNodeViewer[] { new GeometryNodeViewer() }, null);
 
             var sceneViewer = new UnitTestSceneViewer2D(viewMode1)
             {
@@ -181,14 +181,14 @@ namespace LorsaRa.Modelling.Tests
 
             for (int i = 0; i < 5; i++)
             {
-                var child = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+                var child = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
                 child.SetIsGenerated(true);
                 node.Children.Add(child);
             }
 
             for (int i = 0; i < 5; i++)
             {
-                node.Children.Add(Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null));
+                node.Children.Add(Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null));
             }
 
             return node;
@@ -202,9 +202,9 @@ namespace LorsaRa.Modelling.Tests
         private static void TestRecursiveViewUpdate(bool canBeAsync)
         {
             var sceneHost = new UnitTestSceneViewHost(new Size2(1200, 800)) { CanBeAsync = canBeAsync };
-            var geometry = Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+            var geometry = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
             var viewMode1 = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
-            viewMode1.SetViewers(new[] {new RecursiveGeometryNodeViewer()});
+            viewMode1.SetViewers(new[] {new RecursiveGeometryNodeViewer()}, null);
 
             var sceneViewer = new UnitTestSceneViewer2D(viewMode1)
             {

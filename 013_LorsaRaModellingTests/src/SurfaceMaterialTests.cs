@@ -8,13 +8,9 @@ using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D2;
 
 using LorsaRa.Common.Colors;
-using LorsaRa.Common.Mvvm;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Common.HexaRenderer.Controls;
-using LorsaRa.Common.Synchronization;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Graphics.View;
 
 namespace LorsaRa.Modelling.Tests
 {
@@ -136,7 +132,7 @@ namespace LorsaRa.Modelling.Tests
             CurveDashStyles.Init(1, 0.1);
             // Loads the common resource strings that the material types read through
             // ResourceValue.
-            ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
         }
     }
 }

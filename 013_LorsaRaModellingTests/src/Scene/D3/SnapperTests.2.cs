@@ -9,7 +9,6 @@ using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Modelling.Scene.Nodes.D3;
-using LorsaRa.Modelling.Scene.SharpDx;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using LinearAlgebraHelper = LorsaRa.Math.LinearAlgebra.Helper;
 using SceneHelper = LorsaRa.Modelling.Scene.Helper;
@@ -200,7 +199,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
             // Test box on the upper working plane.
             var box = new Cuboid(.25, .25, .25)
             {
-                OriginLocation = OriginLocation3D.BottomMinBackCorner // Start point is on the working plane.
+                OriginLocation = OriginLocation3D.LeftFrontBottom // Start point is on the working plane.
             }.Node3D();
             // Moves the box so its bottom lies at Y = 1, on a plane between the camera at Y = 10
             // and the origin.

@@ -1,17 +1,13 @@
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Events;
-using LorsaRa.Common.Guard;
 using LorsaRa.Common.StateMachine;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.D1;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.D3;
 using LorsaRa.Modelling.Scene.D3.Factories;
-using LorsaRa.Modelling.Scene.D3.Resources;
-using LorsaRa.Modelling.Scene.Manipulators;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D3;
@@ -402,9 +398,9 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
     {
       // Resources are static. Clearing and adding them again before each test keeps lookups the
       // same whatever order the tests run in.
-      ResourceValue<string>.ClearResources();
-      ResourceValue<string>.AddResourceSet(Modelling.Properties.Resources.ResourceManager);
-      ResourceValue<string>.AddResourceSet(Math.Properties.Resources.ResourceManager);
+      LorsaRa.Common.Collections.ResourceValue<string>.ClearResources();
+      LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Modelling.Properties.Resources.ResourceManager);
+      LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Math.Properties.Resources.ResourceManager);
     }
   }
 }
