@@ -18,7 +18,6 @@ using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
 using LorsaRa.Modelling.Scene.Viewers;
-using LorsaRa.Products.Layouting.Data.D2;
 using CalreLor.Core;
 using CalreLor.Core.Project;
 using System;
@@ -134,35 +133,16 @@ namespace CalreLor.Core.Project
         protected IEnumerable<ISceneNode<Vector2>> CreateLineNode(double length, double yOffset, string text,
             IMaterial<Vector2> lineMaterial = null)
         {
-            // vonal
-            var size = Model.Size;
-            int lineWidth = Model.Width;
-            // The assembly line's height is fixed at 2 units; its width is Model.Width.
-            int lineHeigth = 2;
-
-            var assemblyLine = ProductFactoryWrapper.CreateProduct<RectangleWrapper>();
-            assemblyLine.Width = lineWidth;
-            assemblyLine.Height = lineHeigth;
-
-            var assemblyLineNode = assemblyLine.ToSceneNode(size, this, false, lineMaterial);
-            assemblyLineNode.Tag = MakeSelectionOption(new ProductCategory[] { ProductCategory.AssemblyLine },
-                ProductCategory.AssemblyLine, assemblyLine);
-            // The line is shifted left by half the model width so it is centred on x = 0, then
-            // placed at y = -length. The label sits 7 units right, with yOffset added to its y.
-            assemblyLineNode.Transformation = Matrix.CreateTranslation(Vector2.Create(-0.5 * Model.Width, -length));
+            // vonal: the busbar of the phases in text, tagged with them, one row per yOffset
+            var assemblyLineNode = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(Vector2.Create(0, yOffset), Vector2.Create(length, yOffset)),
+                lineMaterial ?? Helper.CreateCurveMaterial(DefaultColor));
+            assemblyLineNode.DP.SetValueFast(Helper.PhaseWireTagProperty, text);
             yield return assemblyLineNode;
 
             // text
-            var layoutPosition = new TextWrapper
-            {
-                Text = text,
-                Width = 20,
-                Height = 2,
-                VerticalAlignment = Alignment.End,
-                HorizontalAlignment = Alignment.Center,
-                FontStyle = FontStyles.Italic,
-            }.ToSceneNode(this, size, CloneTextMaterial());
-            layoutPosition.Transformation = Matrix.CreateTranslation(Vector2.Create(7, -length + yOffset));
+            var layoutPosition = new TextNode(text, Helper.CreateTextMaterial(10, "Arial", RelativePositions.LineDown, FontStyles.Italic,
+                FontWeights.Normal, Alignment.Center, DefaultColor));
+            layoutPosition.Transformation = MatrixD2.Translation(Vector2.Create(0, yOffset));
             yield return layoutPosition;
         }
 
