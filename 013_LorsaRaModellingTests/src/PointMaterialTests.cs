@@ -4,7 +4,6 @@ using LorsaRa.Common.Collections;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Modelling.Tests.TestProperties;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace LorsaRa.Modelling.Tests
@@ -89,7 +88,7 @@ namespace LorsaRa.Modelling.Tests
         [ClassInitialize]
         public static void InitResources(TestContext context)
         {
-            ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(Common.Properties.Resources.ResourceManager);
         }
     }
 }

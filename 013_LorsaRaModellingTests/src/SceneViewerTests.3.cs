@@ -23,10 +23,10 @@ namespace LorsaRa.Modelling.Tests {
 	{
 		[TestMethod]
 		public void SceneViewerClearingParentChildrenWillRemoveThoseChildrenFromViewRecreationQueue() {
-			var n1 = Scene.Nodes.Helper.Node2D(new Rectangle(2),null);
+			var n1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2),null);
 			var sceneViewModeDefault2D = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(),
 				                                                     new TextMaterial<Vector2>());
-			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() });
+			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
 
 			var sceneViewer = new UnitTestSceneViewer2D(sceneViewModeDefault2D);
 			sceneViewer.SceneManager             = new SceneManager();
@@ -59,10 +59,10 @@ namespace LorsaRa.Modelling.Tests {
 
 		[TestMethod]
 		public void ViewerRootNodeViewIsHighlighted() {
-			var n1 = Scene.Nodes.Helper.Node2D(new Rectangle(2),null);
+			var n1 = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2),null);
 			var sceneViewModeDefault2D = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(),
 				                                                     new TextMaterial<Vector2>());
-			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() });
+			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
 
 			var sceneViewer = new UnitTestSceneViewer2D(sceneViewModeDefault2D);
 			sceneViewer.SceneManager       = new SceneManager();
@@ -98,7 +98,7 @@ namespace LorsaRa.Modelling.Tests {
 
 			var sceneViewModeDefault2D = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(),
 				                                                     new TextMaterial<Vector2>());
-			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() });
+			sceneViewModeDefault2D.SetViewers(new ISceneNodeViewer<Vector2>[] { new GeometryNodeViewer() }, null);
 
 			var sceneViewer = new UnitTestSceneViewer2D(sceneViewModeDefault2D);
 			sceneViewer.SceneManager       = new SceneManager();

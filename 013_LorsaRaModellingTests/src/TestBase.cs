@@ -3,11 +3,7 @@ using System;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using LorsaRa.Common.MVVM;
 using LorsaRa.Math;
-using LorsaRa.Modelling.Scene.Models;
-using LorsaRa.Modelling.Scene.Scenes;
 using LorsaRa.Common.Collections;
-using LorsaRa.Common.Mvvm;
-using LorsaRa.Common.IO.FileSystem;
 
 namespace LorsaRa.Modelling.Tests
 {
@@ -24,9 +20,9 @@ namespace LorsaRa.Modelling.Tests
         public void Initialize()
         {
             // Runs before every test, so resource sets are added again each time.
-            ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
-            ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
-            ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
 
             //Mock navigation service
             NavigationService navigationService = new NavigationService();

@@ -1,6 +1,5 @@
 using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Nodes.Structure;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 using System;
@@ -8,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Xml.Serialization;
 
-using static LorsaRa.Modelling.Tests.TestHelper;
 
 
 namespace LorsaRa.Modelling.Tests.Scene.D2
@@ -42,7 +40,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			// A square of size 2 anchored at its bottom-left corner spans (0,0) to (2,2), so its
 			// max corner is (2,2).
 			Modelling.Scene.Nodes.D2.GeometryNode<Math.LinearAlgebra.Geometry.D2.Rectangle> node = Modelling.Scene.Nodes.Helper.Node2D<Math.LinearAlgebra.Geometry.D2.Rectangle>(
-				new Math.LinearAlgebra.Geometry.D2.Rectangle(2, Math.LinearAlgebra.Geometry.OriginLocation.BottomLeft, Math.LinearAlgebra.Geometry.GeometryWithBorderModes.All), null);
+				new Math.LinearAlgebra.Geometry.D2.Rectangle(2, Math.LinearAlgebra.Geometry.OriginLocation.LeftBottom, Math.LinearAlgebra.Geometry.GeometryWithBorderModes.All), null);
 			sceneManager.Scene.Children.Add(node);
 			sceneManager.SelectedNodes.Add(node);
 			Rotator observer = new Rotator();

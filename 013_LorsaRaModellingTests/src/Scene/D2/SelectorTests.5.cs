@@ -8,8 +8,6 @@ using LorsaRa.Modelling.Scene.D2;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.D2;
-using LorsaRa.Modelling.Scene.Systems;
-using LorsaRa.Modelling.Scene.Systems.Drawing.D2;
 using LorsaRa.Modelling.Tests.Scene.D2;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
@@ -66,7 +64,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Helper.MoveCursor(iSceneViewerHost, new Vector2(10, 10));
             // The box mode is checked before the button is released, while the drag is still in
             // progress.
-            Assert.AreEqual(BoxSelectionMode.RightToLeftSelection, iSelector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Intersect, iSelector.BoxSelectionState);
             iSceneViewerHost.OnSceneViewerMouseLeftButtonUp();
             // Three hits means the group counts as one item, not its two child lines.
             Assert.AreEqual(3, iSceneManager.SelectedNodes.Count);
