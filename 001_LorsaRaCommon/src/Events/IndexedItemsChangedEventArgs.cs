@@ -16,6 +16,10 @@ namespace LorsaRa.Common.Events
             _oldIndex = oldIndex;
         }
 
+        public IndexedItemsChangedEventArgs(string propertyName, bool add, object value, T index)
+            : this(propertyName, add ? ItemsChanges.Add : ItemsChanges.Remove, add ? value : null, add ? null : value, index, index)
+        { }
+
         public IndexedItemsChangedEventArgs(string propertyName, object newValue, object oldValue, T index)
             : this(propertyName, ItemsChanges.Replace, newValue, oldValue, index, index)
         { }
