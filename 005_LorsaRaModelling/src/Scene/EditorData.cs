@@ -18,7 +18,7 @@ namespace LorsaRa.Modelling.Scene
 		public event EventHandler PointConfirmed;
 
 		public V Point => this._point;
-		public V Position { get => this._position; set => SetPosition(value); }
+		public V Position { get => this._position; set => FixPosition(value); }
 		public V LastConfirmedPosition => this._lastConfirmedPoint;
 		public bool IsPositionFixed => this._isPositionFixed;
 		public V Offset { get => this._offset; set => SetValue(nameof(Offset), !this._offset.Equals(value), value, ref _offset); }
@@ -111,6 +111,7 @@ namespace LorsaRa.Modelling.Scene
 		public void SetHeight(double value) => base.SetValue(nameof(Height), this._height != value, value, ref _height, false);
 		public void SetDepth(double value) => base.SetValue(nameof(Depth), this._depth != value, value, ref _depth, false);
 		public void SetRadius(double value) => base.SetValue(nameof(Radius), this._radius != value, value, ref _radius, false);
+		public void SetPosition(V value) => base.SetValue(nameof(Position), !this._position.Equals(value), value, ref _position, false);
 
 
 
@@ -171,7 +172,7 @@ namespace LorsaRa.Modelling.Scene
 		/// <summary>
 		/// Setting a position marks it as fixed, but it does not replace the last confirmed point.
 		/// </summary>
-		public void SetPosition(V v)
+		private void FixPosition(V v)
 		{
 			this._position = v;
 			this._isPositionFixed = true;
