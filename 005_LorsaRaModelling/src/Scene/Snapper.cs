@@ -44,6 +44,7 @@ namespace LorsaRa.Modelling.Scene
 			_settings = settings;
 			_snapParameters = new SnapParameters<V> { Tolerance = 10 };
 			_enabledSnapTypes = SnapPointType.All;
+			UpdateHighlightedNodesOnMouseMove = true;
 
 			// The markers are drawn red in the 2D overlay at the snap point, s = 0.003 from their centre as the cursor cross is.
 			var mesher = Math.LinearAlgebra.Geometry.D2.SimpleMesher.FixedCount(25, 1);
