@@ -217,6 +217,15 @@ namespace LorsaRa.Modelling.Scene
                 {
                     StateMachine.State = StateMachine.States.Last();
                 }
+
+                // A new tool starts without a mouse-up point, so the snapper's axis lock is off.
+                Snapper<V> snapper = Observable == null ? null : GetSnapper();
+                if (snapper != null)
+                {
+                    V nan = default(V);
+                    nan.Set(double.NaN);
+                    snapper.MouseUpCursorPositionInWorld = nan;
+                }
             }
         }
 
