@@ -194,7 +194,14 @@ namespace LorsaRa.Modelling.Scene
 
         protected virtual void OnBeginState() { }
 
-        protected virtual void OnEndState() { }
+        /// <summary>
+        /// With AutoReset the machine moves on from the end state to begin again.
+        /// </summary>
+        protected virtual void OnEndState()
+        {
+            if (AutoReset && IsEnabled && !SkipReset)
+                StateMachine.MoveStateForward();
+        }
 
         protected void OnModellingFinished()
         {

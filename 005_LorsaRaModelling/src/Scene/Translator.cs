@@ -174,18 +174,16 @@ namespace LorsaRa.Modelling.Scene
     }
 
     /// <summary>
-    /// The typed offset counts from the press point; the part the mouse already applied (up to
-    /// the previous position) is taken off, and the previous position moves to the typed end.
+    /// Without AutoReset the typed offset is where the (first) node's origin ends, in its parent's
+    /// space; the offset returned moves it there.
     /// </summary>
     V GetAbsoluteTranslationOffset()
     {
-      V applied = PreviousPosition;
-      applied.Minus(MouseDownPosition);
+      V origin = default(V);
+      if (TranslatedNodes.Count > 0)
+        TranslatedNodes[0].Transformation?.TransformPoint(ref origin);
       V offset = EditorData.Offset;
-      offset.Minus(applied);
-      V end = MouseDownPosition;
-      end.Plus(EditorData.Offset);
-      PreviousPosition = end;
+      offset.Minus(origin);
       return offset;
     }
 
