@@ -31,9 +31,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     Center         = 0,
     LeftFrontBottom,
     /// <summary>
-    /// At the minimum X and Y corner, on the reference plane at the maximum Z.
+    /// At the minimum X and Y corner, on the reference plane at the maximum Z: the same origin as
+    /// LeftFrontBottom (see Cuboid.NonTransformMiddle).
     /// </summary>
-    SidesCenterOnReferencePlane,
+    SidesCenterOnReferencePlane = LeftFrontBottom,
   }
   
   [FlagsAttribute]
