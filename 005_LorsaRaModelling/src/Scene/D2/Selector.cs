@@ -160,14 +160,14 @@ namespace LorsaRa.Modelling.Scene.D2
 			List<Nodes.ISceneNode<Vector2>> statementOneBuffer = new List<Nodes.ISceneNode<Vector2>>();
 			// The hierarchy gives bounding-volume candidates only; each one is checked again
 			// against its own geometry below.
-			bvh.AddIntersectables(statementOneBuffer, ref lineStart, ref lineDirection, Geometry.LineTypes.Line, tolerance);
+			bvh.AddIntersectables(statementOneBuffer, ref lineStart, ref lineDirection, Geometry.LineTypes.Segment, tolerance);
 			for (int i = 0; i < statementOneBuffer.Count; i++)
 			{
 				Nodes.ISceneNode<Vector2> node = statementOneBuffer[i];
 				if (!nodes.Contains(node))
 				{
 					Geometry.IIntersectable<Vector2> intersectable = node.GetIntersectable();
-					if (intersectable != null && intersectable.Intersects(lineStart, lineDirection, Geometry.LineTypes.Line, tolerance))
+					if (intersectable != null && intersectable.Intersects(lineStart, lineDirection, Geometry.LineTypes.Segment, tolerance))
 					{
 						nodes.Add(node);
 					}
