@@ -64,7 +64,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Helper.MoveCursor(iSceneViewerHost, new Vector2(10, 10));
             // The box mode is checked before the button is released, while the drag is still in
             // progress.
-            Assert.AreEqual(BoxSelectionMode.Intersect, iSelector.BoxSelectionState);
+            Assert.AreEqual(BoxSelectionMode.Overlap, iSelector.BoxSelectionState);
             iSceneViewerHost.OnSceneViewerMouseLeftButtonUp();
             // Three hits means the group counts as one item, not its two child lines.
             Assert.AreEqual(3, iSceneManager.SelectedNodes.Count);
