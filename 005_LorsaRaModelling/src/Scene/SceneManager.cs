@@ -300,7 +300,7 @@ namespace LorsaRa.Modelling.Scene
         }
 
         /// <summary>
-        /// Builds the hierarchy over the global boxes of the scene's nodes (each node's own extent,
+        /// Builds the hierarchy over the global boxes of the scene's nodes (the scene node and each descendant, each by its own extent,
         /// without its children) and of the root snap nodes; with observeScene, scene changes
         /// invalidate it again.
         /// </summary>
@@ -308,7 +308,7 @@ namespace LorsaRa.Modelling.Scene
         {
             _nodesBVHBuffer.Clear();
             _boxesBVHBuffer.Clear();
-            var nodes = Scene == null ? _rootSnapNodes : Scene.AllChildren().Concat(_rootSnapNodes);
+            var nodes = Scene == null ? _rootSnapNodes : Scene.ThisAndAllChildren().Concat(_rootSnapNodes);
             foreach (var node in nodes)
             {
                 V min = default(V), max = default(V);
