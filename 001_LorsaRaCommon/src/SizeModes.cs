@@ -47,7 +47,7 @@ namespace LorsaRa.Common
         Cover = 16,
         Swap = 32,
         XY = Contain | Swap,
-        XYZ = Contain | Swap | Height,
+        XYZ = Contain | Swap | All,
         Sum = XYZ,
         LARGER = Contain | Swap,
         FROM_SIZE1 = None,
