@@ -8,7 +8,7 @@ namespace LorsaRa.Modelling.Scene.Materials
 	/// The material a geometry is drawn with.
 	/// </summary>
 	/// <typeparam name="V">The vector type of the points in the geometry.</typeparam>
-	public interface IMaterial<V> : IHaveAvailableProperties, ISerializable where V : struct, IVector<V, double>
+	public interface IMaterial<V> : IHaveAvailableProperties, ISerializable, System.ICloneable where V : struct, IVector<V, double>
 	{
 	}
 }
