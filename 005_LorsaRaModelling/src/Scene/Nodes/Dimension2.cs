@@ -125,14 +125,22 @@ namespace LorsaRa.Modelling.Scene.Nodes
         protected abstract void UpdateNodes();
 
         /// <summary>
-        /// The corners are the measured points moved by the outgoing direction.
+        /// The corners are the measured points moved by the outgoing direction, less CornersOffset
+        /// along it (the extension lines reach past the dimension line by that much).
         /// </summary>
         private void UpdateCorners()
         {
+            V offset = _outgoingDirection;
+            if (!offset.IsZero)
+            {
+                offset = offset.Normalized;
+                offset.Product(-_cornersOffset);
+                offset.Plus(_outgoingDirection);
+            }
             _cornerA = _pointA;
-            _cornerA.Plus(_outgoingDirection);
+            _cornerA.Plus(offset);
             _cornerB = _pointB;
-            _cornerB.Plus(_outgoingDirection);
+            _cornerB.Plus(offset);
         }
 
         /// <summary>
