@@ -54,13 +54,13 @@ namespace LorsaRa.Modelling.Materials
 		{
 			Vector2 offset;
 			switch(anchor) {
-				case RelativePositions.TopLeft: offset = new Vector2(-halfSize.Width, halfSize.Height * 2); break;
-				case RelativePositions.Top: offset = new Vector2(0, halfSize.Height * 2); break;
+				case RelativePositions.TopLeft: offset = new Vector2(0, halfSize.Height * 2); break;
+				case RelativePositions.Top: offset = new Vector2(-halfSize.Width, halfSize.Height * 2); break;
 				case RelativePositions.TopRight: offset = new Vector2(-halfSize.Width * 2, halfSize.Height * 2); break;
 				case RelativePositions.Left: offset = new Vector2(0, halfSize.Height); break;
 				case RelativePositions.Right: offset = new Vector2(-halfSize.Width * 2, halfSize.Height); break;
-				case RelativePositions.BottomLeft: offset = new Vector2(-halfSize.Width, 0); break;
-				case RelativePositions.Bottom: offset = new Vector2(0, 0); break;
+				case RelativePositions.BottomLeft: offset = new Vector2(0, 0); break;
+				case RelativePositions.Bottom: offset = new Vector2(-halfSize.Width, 0); break;
 				case RelativePositions.BottomRight: offset = new Vector2(-halfSize.Width * 2, 0); break;
 				// Any other anchor, such as centre, uses (-halfWidth, halfHeight).
 				default: offset = new Vector2(-halfSize.Width, halfSize.Height); break;
