@@ -42,7 +42,7 @@ namespace LorsaRa.Modelling.Scene
 		{
 			ValidationHelper.ValidateNonNullArgument(settings, "settings");
 			_settings = settings;
-			_snapParameters = new SnapParameters<V> { Tolerance = 10 };
+			_snapParameters = new SnapParameters<V> { Tolerance = 8 };
 			_enabledSnapTypes = SnapPointType.All;
 			UpdateHighlightedNodesOnMouseMove = true;
 
