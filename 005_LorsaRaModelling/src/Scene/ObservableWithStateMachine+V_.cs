@@ -194,7 +194,14 @@ namespace LorsaRa.Modelling.Scene
 
         protected virtual void OnBeginState() { }
 
-        protected virtual void OnEndState() { }
+        /// <summary>
+        /// With AutoReset the machine moves on from the end state to begin again.
+        /// </summary>
+        protected virtual void OnEndState()
+        {
+            if (AutoReset && IsEnabled && !SkipReset)
+                StateMachine.MoveStateForward();
+        }
 
         protected void OnModellingFinished()
         {
@@ -216,6 +223,15 @@ namespace LorsaRa.Modelling.Scene
                 else
                 {
                     StateMachine.State = StateMachine.States.Last();
+                }
+
+                // A new tool starts without a mouse-up point, so the snapper's axis lock is off.
+                Snapper<V> snapper = Observable == null ? null : GetSnapper();
+                if (snapper != null)
+                {
+                    V nan = default(V);
+                    nan.Set(double.NaN);
+                    snapper.MouseUpCursorPositionInWorld = nan;
                 }
             }
         }
