@@ -14,9 +14,9 @@ namespace LorsaRa.Common
 		BottomLeft,
 		BottomCenter,
 		BottomRight,
-		Origin,
-		LineDown,
-		LineRight,
+		Origin = MiddleCenter,
+		LineDown = MiddleCenter,
+		LineRight = MiddleCenter,
 
 		Top = TopCenter,
 		Left = MiddleLeft,

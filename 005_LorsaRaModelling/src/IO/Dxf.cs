@@ -681,9 +681,9 @@ namespace LorsaRa.Modelling.IO
             private NE.Text WriteText(TextNode<Vector3> node, MatrixD3 m, N.Tables.Layer layer)
             {
                 var material = node.Material;
-                var anchor = material.Box?.Anchor.ToString() ?? "BottomLeft";
-                string vertical = anchor.Contains("Top") || anchor.Contains("North") ? "Top" : anchor.Contains("Bottom") || anchor.Contains("South") ? "Bottom" : "Middle";
-                string horizontal = anchor.Contains("Left") || anchor.Contains("West") ? "Left" : anchor.Contains("Right") || anchor.Contains("East") ? "Right" : "Center";
+                // By value: a position's name may come back as any of its aliases.
+                var anchor = (int)(material.Box?.Anchor ?? RelativePositions.BottomLeft);
+                string vertical = new[] { "Top", "Middle", "Bottom" }[anchor / 3], horizontal = new[] { "Left", "Center", "Right" }[anchor % 3];
                 Decompose(m, out var normal, out var angle, out var origin, out _);
                 Dxf.Ocs(normal, out var ax, out var ay);
                 origin *= Scale;
