@@ -70,7 +70,7 @@ namespace LorsaRa.Math.LinearAlgebra
 		public Vector2 Perpendicular { get { return new Vector2(-_x2, _x1); } }
 
 		public int AbsMaxComponentIndex { get { return System.Math.Abs(_x1) > System.Math.Abs(_x2) ? 0 : 1; } }
-		public int AbsMinComponentIndex { get { return System.Math.Abs(_x1) <= System.Math.Abs(_x2) ? 0 : 1; } }
+		public int AbsMinComponentIndex { get { return System.Math.Abs(_x1) < System.Math.Abs(_x2) ? 0 : 1; } }
 		public double AbsMaxComponent { get { return System.Math.Max(System.Math.Abs(_x1), System.Math.Abs(_x2)); } }
 		public double AbsMinComponent { get { return System.Math.Min(System.Math.Abs(_x1), System.Math.Abs(_x2)); } }
 		public double MaxComponent { get { return System.Math.Max(_x1, _x2); } }
