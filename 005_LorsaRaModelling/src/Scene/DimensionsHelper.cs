@@ -176,6 +176,45 @@ namespace LorsaRa.Modelling.Scene
 
         protected abstract void DoDeployDimensions();
 
+        /// <summary>
+        /// Adds one 2d dimension per outgoing direction of the position (one without leader when it has
+        /// none); directions that vanish on screen are skipped.
+        /// </summary>
+        protected void ConstructDimensions1(Dimension1Position<V> position, string value, object tag,
+            DimensionDataBatch<V> batch, IDimensionData<V> dimensionData, IList<Dimension1<Vector2>> result)
+        {
+            if (!RenderWindow.TryTransformPointTo2d(position.TargetPoint, out Vector2 targetPoint))
+                return;
+
+            foreach (V direction in position.OutgoingDirections.Count == 0 ? new V[1] : position.OutgoingDirections)
+            {
+                V end = position.TargetPoint;
+                end.Plus(direction);
+                if (!RenderWindow.TryTransformPointTo2d(end, out Vector2 outgoingDirection))
+                    continue;
+
+                outgoingDirection -= targetPoint;
+                if (!direction.IsZero && outgoingDirection.NormSquared < MinimalDimensionOutgoingVectorLengthSquared)
+                    continue;
+
+                var dimension = batch.DimensionAllocator(batch.TextMaterial ?? RenderWindow.SceneViewer2D.SceneViewMode.DefaultTextMaterial, dimensionData) as Dimension1<Vector2>;
+                using (dimension.SuppressUpdate())
+                {
+                    dimension.TargetPoint = targetPoint;
+                    dimension.OutgoingDirection = outgoingDirection;
+                    // The text runs horizontally, away from the target.
+                    dimension.ValueDirection = outgoingDirection.X1 < 0 ? Vector2.E1Negated : Vector2.E1;
+                    dimension.Material = batch.Material;
+                    dimension.DimensionEndSize = DimensionEndSize;
+                    dimension.Value = value;
+                    dimension.DimensionEnd = batch.DimensionEnd;
+                    dimension.Layer = batch.Layer;
+                    dimension.Tag = tag;
+                }
+                result.Add(dimension);
+            }
+        }
+
         public void Clear()
         {
             DimensionBatches.Clear();

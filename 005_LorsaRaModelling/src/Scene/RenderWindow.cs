@@ -26,5 +26,17 @@ namespace LorsaRa.Modelling.Scene
         public ISceneViewer<V> SceneViewer { get; }
         public ISceneViewer<Vector2> SceneViewer2D { get; }
 
+        /// <summary>
+        /// Maps a world point of SceneViewer through its viewport into the world of SceneViewer2D.
+        /// </summary>
+        public bool TryTransformPointTo2d(V point, out Vector2 point2d)
+        {
+            point2d = default(Vector2);
+            if (!SceneViewer.WorldToViewport.TryTransformPoint(ref point))
+                return false;
+            point2d = SceneViewer2D.ViewportToWorld.TransformPoint(new Vector2(point[0], point[1]));
+            return true;
+        }
+
     }
 }
