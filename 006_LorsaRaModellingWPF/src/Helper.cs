@@ -83,35 +83,9 @@ namespace LorsaRa.Modelling.WPF
       }
     }
 
-    public static TextAlignment Convert(Alignment alignment)
-    {
-      switch (alignment)
-      {
-        case Alignment.Far:
-          return TextAlignment.Right;
-        case Alignment.Center:
-          return TextAlignment.Center;
-        case Alignment.Stretch:
-          return TextAlignment.Justify;
-        default:
-          return TextAlignment.Left;
-      }
-    }
+    public static TextAlignment Convert(Alignment alignment) => LorsaRa.Common.WPF.Converters.TextAlignmentConverter.Convert(alignment);
 
-    public static Alignment Convert(this TextAlignment alignment)
-    {
-      switch (alignment)
-      {
-        case TextAlignment.Right:
-          return Alignment.Far;
-        case TextAlignment.Center:
-          return Alignment.Center;
-        case TextAlignment.Justify:
-          return Alignment.Stretch;
-        default:
-          return Alignment.Near;
-      }
-    }
+    public static Alignment Convert(this TextAlignment alignment) => LorsaRa.Common.WPF.Converters.TextAlignmentConverter.Convert(alignment);
 
     /// <summary>
     /// The outline of the text in WPF units (y down), scaled by the factor that fits it into a
