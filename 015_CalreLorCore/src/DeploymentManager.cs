@@ -249,6 +249,7 @@ namespace CalreLor.Core
                 if (result.Cancelled || result.Error != null)
                 {
                     TryDeleteFile(tempPath);
+                    dataSource.Open();
                     return;
                 }
 
