@@ -14,6 +14,7 @@ using LorsaRa.Common.Events;
 using LorsaRa.Data;
 using CalreLor.Core.com.talratixTools.ws;
 using CalreLor.Core.ServerServices;
+using CalreLor.Core.Translations;
 
 namespace CalreLor.Core
 {
@@ -142,8 +143,8 @@ namespace CalreLor.Core
         }
 
         /// <summary>
-        /// Refreshes the server configuration of the stored install id, then checks the product database
-        /// and the application for updates.
+        /// Refreshes the server configuration of the stored install id, downloads newer translations, then
+        /// checks the product database and the application for updates.
         /// </summary>
         public async Task CheckOnlineDataAsync()
         {
@@ -155,6 +156,17 @@ namespace CalreLor.Core
                 if (configuration != null)
                     ServerConfiguration = configuration;
                 ServerDataState = configuration != null ? ServerDataState.Valid : ServerDataState.Invalid;
+            }
+
+            try
+            {
+                var translations = CalreLorInitialization.Instance?.ServiceProvider?.GetService(typeof(ITranslationsUpdateService)) as ITranslationsUpdateService;
+                if (translations != null && await translations.IsNewVersionAvailable())
+                    await translations.Update();
+            }
+            catch (Exception ex)
+            {
+                ApplicationLog.Instance.AddException(ex);
             }
 
             await CheckForUpdatesAsync();
