@@ -41,7 +41,7 @@ namespace CalreLor.Core.WPF
 					var c = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(v as string);
 					return (IColor)new ColorSRGB(c.R, c.G, c.B);
 				}
-				catch (FormatException)
+				catch (Exception)
 				{
 					return Binding.DoNothing;
 				}
