@@ -692,6 +692,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
             SkipSelectedNodesChange = true;
             SelectedNodes = CurrentViewViewModel.Editor.SceneManager.SelectedNodes.ToArray();
             SkipSelectedNodesChange = false;
+            OnPropertyChanged(nameof(CurrentViewViewModel));
         }
         else if (propertyName == nameof(SelectedNodes))
         {
