@@ -343,9 +343,7 @@ namespace CalreLor.Core.ProductCatalogs
             {
                 // The local text filter is used when there is no install id or web search is off.
                 SetConditionFromTextFilter();
-                // Items load here only when canLoadItems is false; the other branches load only
-                // when it is true.
-                if (!canLoadItems)
+                if (canLoadItems)
                 {
                     LoadItems();
                 }
