@@ -64,7 +64,7 @@ namespace CalreLor.Core.AddGeneralSymbolWizard
 
         private void OnAdd()
         {
-            NavigateBack();
+            NavigateBack(true);
         }
 
         private void OnCancel()
@@ -86,7 +86,7 @@ namespace CalreLor.Core.AddGeneralSymbolWizard
                 }
             }
 
-            NavigateBack();
+            NavigateBack(true);
         }
     }
 }
