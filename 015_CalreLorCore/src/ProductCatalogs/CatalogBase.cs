@@ -303,7 +303,7 @@ namespace CalreLor.Core.ProductCatalogs
 
         protected override void ReconfigureConditionAndLoadItemsIfNecessary(bool canLoadItems)
         {
-            if (TextFilter.IsEmpty())
+            if (string.IsNullOrEmpty(TextFilter))
             {
                 // With no text filter, only empty products are hidden. NonNull drops
                 // AdditionalCondition when it is null.
