@@ -28,6 +28,12 @@ namespace CalreLor
 			WPFHelper.InitRenderWindowFactory();
 			WPFHelper.InitConditionTemplates();
 			WPFHelper.SetAssumedLoadingFactorTemplate();
+			// The property lists' value templates (text, numbers, multi-culture text, yes/no), which
+			// PropertyControl looks up by the value's type.
+			LorsaRa.UI.WPF.ValueControl.AddDefaultStringTemplate(Resources);
+			LorsaRa.UI.WPF.ValueControl.AddDefaultNumbersTemplate(Resources);
+			LorsaRa.UI.WPF.ValueControl.AddDefaultMultiCultureStringTemplate(Resources);
+			LorsaRa.UI.WPF.ValueControl.AddCheckBoxBoolTemplate(Resources);
 
 			// The main window hosts a page, from which the print preview is navigated to and back.
 			var window = new NavigationWindow { ShowsNavigationUI = false, Width = 1280, Height = 800 };
