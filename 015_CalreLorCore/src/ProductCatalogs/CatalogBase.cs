@@ -303,7 +303,7 @@ namespace CalreLor.Core.ProductCatalogs
 
         protected override void ReconfigureConditionAndLoadItemsIfNecessary(bool canLoadItems)
         {
-            if (TextFilter.IsEmpty())
+            if (string.IsNullOrEmpty(TextFilter))
             {
                 // With no text filter, only empty products are hidden. NonNull drops
                 // AdditionalCondition when it is null.
@@ -343,9 +343,7 @@ namespace CalreLor.Core.ProductCatalogs
             {
                 // The local text filter is used when there is no install id or web search is off.
                 SetConditionFromTextFilter();
-                // Items load here only when canLoadItems is false; the other branches load only
-                // when it is true.
-                if (!canLoadItems)
+                if (canLoadItems)
                 {
                     LoadItems();
                 }
