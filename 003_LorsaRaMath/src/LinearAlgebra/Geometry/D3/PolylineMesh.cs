@@ -13,7 +13,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     /// A set of polylines sharing one point list, each stored as an IndexPolyline of indices into
     /// Points.
     /// </summary>
-    public class PolylineMesh : Mesh<Polyline, IndexPolyline, Vector3>, ICurve<Vector3>, IGeometry
+    public class PolylineMesh : Mesh<Polyline, IndexPolyline, Vector3>, ICurve<Vector3>, IGeometry, I2DCollapsible
     {
         public static Type StaticType = typeof(PolylineMesh);
 
