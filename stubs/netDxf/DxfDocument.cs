@@ -1,5 +1,6 @@
 // Stand-in for netDxf's DxfDocument: holds entities, blocks, layers and line types, and reads and
-// writes them as ASCII DXF (header units, LTYPE and LAYER tables, BLOCKS, ENTITIES).
+// writes them as ASCII DXF (header units, LTYPE and LAYER tables, BLOCKS, ENTITIES); of blocks it also reads
+// the attribute definitions.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -291,11 +292,15 @@ namespace netDxf
                             e = new Ellipse(V(r, 10), V(r, 11), F(S(r, 40, "1"))) { StartParameter = F(S(r, 41, "0")), EndParameter = F(S(r, 42, (2 * Math.PI).ToString("R", _ci))) };
                             break;
                         case "TEXT":
-                            var (h, v) = (I(S(r, 72, "0")), I(S(r, 73, "0")));
-                            e = new Text(S(r, 1, string.Empty).Replace("\\P", "\r\n"), h == 0 && v == 0 || !Has(r, 11) ? V(r, 10) : V(r, 11), F(S(r, 40, "1")))
-                            {
-                                Rotation = F(S(r, 50, "0")), WidthFactor = F(S(r, 41, "1")), Alignment = Join(h, v)
-                            };
+                        case "ATTDEF":
+                            // An attribute definition keeps its tag in code 2 and its vertical alignment in code 74.
+                            var (h, v) = (I(S(r, 72, "0")), I(S(r, type == "TEXT" ? 73 : 74, "0")));
+                            var (value, position, height) = (S(r, 1, string.Empty).Replace("\\P", "\r\n"), h == 0 && v == 0 || !Has(r, 11) ? V(r, 10) : V(r, 11), F(S(r, 40, "1")));
+                            var text = type == "TEXT" ? new Text(value, position, height) : new AttributeDefinition(S(r, 2, string.Empty), value, position, height);
+                            text.Rotation = F(S(r, 50, "0"));
+                            text.WidthFactor = F(S(r, 41, "1"));
+                            text.Alignment = Join(h, v);
+                            e = text;
                             break;
                         case "LWPOLYLINE":
                             var lw = new LwPolyline { IsClosed = (I(S(r, 70, "0")) & 1) != 0, Elevation = F(S(r, 38, "0")), ConstantWidth = F(S(r, 43, "0")) };

@@ -251,6 +251,13 @@ namespace netDxf.Entities
         public TextAlignment Alignment { get; set; } = TextAlignment.BaselineLeft;
     }
 
+    /// <summary>An attribute definition of a block: a text holding the attribute's default value, named by its tag.</summary>
+    public class AttributeDefinition : Text
+    {
+        public AttributeDefinition(string tag, string value, Vector3 position, double height) : base(value, position, height) { Tag = tag; }
+        public string Tag { get; set; }
+    }
+
     public class Insert : EntityObject
     {
         public Insert(Block block, Vector3 position) { Block = block; Position = position; }

@@ -21,8 +21,8 @@ namespace LorsaRa.Modelling.IO
 {
     /// <summary>
     /// Reads DXF files into scene nodes and writes scene nodes as DXF files. Scene coordinates are
-    /// metres; curves come back as polyline meshes, texts as text nodes, block inserts as group
-    /// nodes and layers as scene node layers.
+    /// metres; curves come back as polyline meshes, texts as text nodes (attribute definitions
+    /// tagged with their tags), block inserts as group nodes and layers as scene node layers.
     /// </summary>
     public static class Dxf
     {
@@ -485,7 +485,8 @@ namespace LorsaRa.Modelling.IO
                 var anchor = (RelativePositions)Enum.Parse(typeof(RelativePositions), vertical + horizontal);
                 var material = new TextMaterial<Vector3>("Arial", t.Height * _scale * _data.TextScale, FontStretches.Normal, FontStyles.Normal, FontWeights.Normal,
                     TextDecorations.None, null, new ColorSRGB(color.R, color.G, color.B), new ContentBox<Vector3>(Size2.Zero, anchor));
-                var node = new TextNode(t.Value, material) { Layer = Layer(t.Layer) };
+                // An attribute definition becomes a text node tagged with the attribute's tag (SYMBOL, DESCRIPTION, ...).
+                var node = new TextNode(t.Value, material) { Layer = Layer(t.Layer), Tag = (t as NE.AttributeDefinition)?.Tag };
                 node.Transformation = Placement(V(t.Normal), t.Rotation * System.Math.PI / 180, Ocs(t.Normal, t.Position), Vector3.One) * m;
                 Hide(node, t);
                 return node;
