@@ -1,6 +1,6 @@
-// Stand-in for netDxf's DxfDocument: holds entities, blocks, layers and line types, and reads and
-// writes them as ASCII DXF (header units, LTYPE and LAYER tables, BLOCKS, ENTITIES); of blocks it also reads
-// the attribute definitions.
+// Stand-in for netDxf's DxfDocument: holds entities, blocks, layers and line types, and reads them from
+// ASCII DXF (header units, LTYPE and LAYER tables, BLOCKS with their attribute definitions, ENTITIES) and
+// writes them as ASCII DXF R2007.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -49,90 +49,139 @@ namespace netDxf
             if (!layers.ContainsKey("0")) layers.Add("0", Layer.Default);
             foreach (var l in layers.Values) if (l.Linetype != null && !ltypes.ContainsKey(l.Linetype.Name)) ltypes.Add(l.Linetype.Name, l.Linetype);
 
-            using (var w = new StreamWriter(file))
+            // Written as DXF R2007 (AC1021), whose text is UTF-8 and which holds line weights and true colours, with
+            // what every version from R13 on requires: handles and owners, subclass markers, the BLOCK_RECORD
+            // table, the model and paper space blocks, and an OBJECTS section with the root dictionary.
+            foreach (var t in new[] { Linetype.ByBlock, Linetype.ByLayer, Linetype.Continuous })
+                if (!ltypes.ContainsKey(t.Name)) ltypes.Add(t.Name, t);
+            TextWriter w = new StringWriter(_ci);
+            int handle = 0;
+            string H() => (++handle).ToString("X", _ci);
+            void P(int code, object value) { w.WriteLine(code.ToString(_ci).PadLeft(3)); w.WriteLine(Convert.ToString(value, _ci)); }
+            void D(int code, double value) => P(code, value.ToString("R", _ci));
+            void V(int code, Vector3 v) { D(code, v.X); D(code + 10, v.Y); D(code + 20, v.Z); }
+            string Table(string name, int count) { string h = H(); P(0, "TABLE"); P(2, name); P(5, h); P(330, 0); P(100, "AcDbSymbolTable"); P(70, count); return h; }
+            string Record(string type, string table, string subclass, string name, int flags = 0)
             {
-                void P(int code, object value) { w.WriteLine(code.ToString(_ci).PadLeft(3)); w.WriteLine(Convert.ToString(value, _ci)); }
-                void D(int code, double value) => P(code, value.ToString("R", _ci));
-                void V(int code, Vector3 v) { D(code, v.X); D(code + 10, v.Y); D(code + 20, v.Z); }
+                string h = H();
+                P(0, type); P(type == "DIMSTYLE" ? 105 : 5, h); P(330, table); P(100, "AcDbSymbolTableRecord"); P(100, subclass); P(2, name); P(70, flags);
+                return h;
+            }
 
+            P(0, "SECTION"); P(2, "CLASSES"); P(0, "ENDSEC");
+            P(0, "SECTION"); P(2, "TABLES");
+            Table("VPORT", 0); P(0, "ENDTAB");
+            string table = Table("LTYPE", ltypes.Count);
+            foreach (var t in ltypes.Values)
+            {
+                Record("LTYPE", table, "AcDbLinetypeTableRecord", t.Name); P(3, t.Description ?? string.Empty); P(72, 65);
+                P(73, t.Segments.Count); D(40, t.Segments.Sum(Math.Abs));
+                foreach (var s in t.Segments) { D(49, s); P(74, 0); }
+            }
+            P(0, "ENDTAB");
+            table = Table("LAYER", layers.Count);
+            foreach (var l in layers.Values)
+            {
+                Record("LAYER", table, "AcDbLayerTableRecord", l.Name, l.IsFrozen ? 1 : 0);
+                short index = l.Color?.Index ?? 7;
+                P(62, l.IsVisible ? index : (short)-index);
+                if (l.Color != null && l.Color.UseTrueColor) P(420, l.Color.ToTrueColor());
+                P(6, l.Linetype?.Name ?? "Continuous"); P(370, (short)l.Lineweight);
+            }
+            P(0, "ENDTAB");
+            table = Table("STYLE", 1);
+            Record("STYLE", table, "AcDbTextStyleTableRecord", "Standard"); D(40, 0); D(41, 1); D(50, 0); P(71, 0); D(42, 2.5); P(3, "txt"); P(4, string.Empty);
+            P(0, "ENDTAB");
+            Table("VIEW", 0); P(0, "ENDTAB");
+            Table("UCS", 0); P(0, "ENDTAB");
+            table = Table("APPID", 1); Record("APPID", table, "AcDbRegAppTableRecord", "ACAD"); P(0, "ENDTAB");
+            table = Table("DIMSTYLE", 1); P(100, "AcDbDimStyleTable"); Record("DIMSTYLE", table, "AcDbDimStyleTableRecord", "Standard"); P(0, "ENDTAB");
+            blocks.RemoveAll(b => b.Name.Equals("*Model_Space", StringComparison.OrdinalIgnoreCase) || b.Name.Equals("*Paper_Space", StringComparison.OrdinalIgnoreCase));
+            table = Table("BLOCK_RECORD", blocks.Count + 2);
+            string model = Record("BLOCK_RECORD", table, "AcDbBlockTableRecord", "*Model_Space"), paper = Record("BLOCK_RECORD", table, "AcDbBlockTableRecord", "*Paper_Space");
+            var owners = blocks.ToDictionary(b => b, b => Record("BLOCK_RECORD", table, "AcDbBlockTableRecord", b.Name));
+            P(0, "ENDTAB");
+            P(0, "ENDSEC");
+
+            void Entity(EntityObject e, string owner)
+            {
+                string h = H(), layer = e.Layer?.Name ?? "0";
+                void Head(string type, string subclass)
+                {
+                    P(0, type); P(5, h); P(330, owner); P(100, "AcDbEntity"); P(8, layer);
+                    if (e.Linetype != null) P(6, e.Linetype.Name);
+                    if (e.Color != null) { P(62, e.Color.Index); if (e.Color.UseTrueColor) P(420, e.Color.ToTrueColor()); }
+                    P(370, (short)e.Lineweight);
+                    if (e.LinetypeScale != 1) D(48, e.LinetypeScale);
+                    if (!e.IsVisible) P(60, 1);
+                    P(100, subclass);
+                    if (e.Thickness != 0) D(39, e.Thickness);
+                }
+                switch (e)
+                {
+                    case Line l: Head("LINE", "AcDbLine"); V(10, l.StartPoint); V(11, l.EndPoint); V(210, l.Normal); break;
+                    case LwPolyline p:
+                        Head("LWPOLYLINE", "AcDbPolyline"); P(90, p.Vertexes.Count); P(70, p.IsClosed ? 1 : 0); D(38, p.Elevation); D(43, p.ConstantWidth);
+                        foreach (var v in p.Vertexes) { D(10, v.Position.X); D(20, v.Position.Y); if (v.Bulge != 0) D(42, v.Bulge); }
+                        V(210, p.Normal); break;
+                    case Polyline p:
+                        Head("POLYLINE", "AcDb3dPolyline"); P(66, 1); V(10, new Vector3()); P(70, 8 | (p.IsClosed ? 1 : 0));
+                        foreach (var v in p.Vertexes)
+                        {
+                            P(0, "VERTEX"); P(5, H()); P(330, h); P(100, "AcDbEntity"); P(8, layer); P(100, "AcDbVertex"); P(100, "AcDb3dPolylineVertex");
+                            V(10, v); P(70, 32);
+                        }
+                        P(0, "SEQEND"); P(5, H()); P(330, h); P(100, "AcDbEntity"); P(8, layer); break;
+                    case Arc a: Head("ARC", "AcDbCircle"); V(10, a.Center); D(40, a.Radius); V(210, a.Normal); P(100, "AcDbArc"); D(50, a.StartAngle); D(51, a.EndAngle); break;
+                    case Circle c: Head("CIRCLE", "AcDbCircle"); V(10, c.Center); D(40, c.Radius); V(210, c.Normal); break;
+                    case Ellipse el:
+                        Head("ELLIPSE", "AcDbEllipse"); V(10, el.Center); V(11, el.MajorAxis); V(210, el.Normal); D(40, el.Ratio);
+                        D(41, el.StartParameter); D(42, el.EndParameter); break;
+                    case Text t:
+                        Head("TEXT", "AcDbText"); V(10, t.Position); D(40, t.Height); P(1, (t.Value ?? string.Empty).Replace("\r\n", "\\P").Replace("\n", "\\P"));
+                        D(50, t.Rotation); D(41, t.WidthFactor);
+                        var (th, tv) = Split(t.Alignment);
+                        P(72, th); V(11, t.Position); V(210, t.Normal); P(100, "AcDbText"); P(73, tv); break;
+                    case Insert i:
+                        Head("INSERT", "AcDbBlockReference"); P(2, i.Block.Name); V(10, i.Position); D(41, i.Scale.X); D(42, i.Scale.Y); D(43, i.Scale.Z);
+                        D(50, i.Rotation); V(210, i.Normal); break;
+                }
+            }
+
+            void Block(string owner, string name, Vector3 origin, string description, IEnumerable<EntityObject> entities, bool onPaper = false)
+            {
+                P(0, "BLOCK"); P(5, H()); P(330, owner); P(100, "AcDbEntity"); if (onPaper) P(67, 1); P(8, "0"); P(100, "AcDbBlockBegin");
+                P(2, name); P(70, 0); V(10, origin); P(3, name); P(1, string.Empty); if (description != null) P(4, description);
+                foreach (var e in entities) Entity(e, owner);
+                P(0, "ENDBLK"); P(5, H()); P(330, owner); P(100, "AcDbEntity"); if (onPaper) P(67, 1); P(8, "0"); P(100, "AcDbBlockEnd");
+            }
+
+            P(0, "SECTION"); P(2, "BLOCKS");
+            Block(model, "*Model_Space", new Vector3(), null, new EntityObject[0]);
+            Block(paper, "*Paper_Space", new Vector3(), null, new EntityObject[0], true);
+            foreach (var b in blocks) Block(owners[b], b.Name, b.Origin, b.Description, b.Entities);
+            P(0, "ENDSEC");
+
+            P(0, "SECTION"); P(2, "ENTITIES");
+            foreach (var e in Entities) Entity(e, model);
+            P(0, "ENDSEC");
+
+            string root = H(), groups = H();
+            P(0, "SECTION"); P(2, "OBJECTS");
+            P(0, "DICTIONARY"); P(5, root); P(330, 0); P(100, "AcDbDictionary"); P(281, 1); P(3, "ACAD_GROUP"); P(350, groups);
+            P(0, "DICTIONARY"); P(5, groups); P(330, root); P(100, "AcDbDictionary"); P(281, 1);
+            P(0, "ENDSEC");
+            P(0, "EOF");
+
+            string body = w.ToString();
+            using (w = new StreamWriter(file))
+            {
                 P(0, "SECTION"); P(2, "HEADER");
-                P(9, "$ACADVER"); P(1, "AC1015");
+                P(9, "$ACADVER"); P(1, "AC1021");
+                P(9, "$HANDSEED"); P(5, H());
                 P(9, "$INSUNITS"); P(70, InsUnits);
                 P(0, "ENDSEC");
-
-                P(0, "SECTION"); P(2, "TABLES");
-                P(0, "TABLE"); P(2, "LTYPE"); P(70, ltypes.Count);
-                foreach (var t in ltypes.Values)
-                {
-                    P(0, "LTYPE"); P(2, t.Name); P(70, 0); P(3, t.Description ?? string.Empty); P(72, 65);
-                    P(73, t.Segments.Count); D(40, t.Segments.Sum(Math.Abs));
-                    foreach (var s in t.Segments) { D(49, s); P(74, 0); }
-                }
-                P(0, "ENDTAB");
-                P(0, "TABLE"); P(2, "LAYER"); P(70, layers.Count);
-                foreach (var l in layers.Values)
-                {
-                    P(0, "LAYER"); P(2, l.Name); P(70, l.IsFrozen ? 1 : 0);
-                    short index = l.Color?.Index ?? 7;
-                    P(62, l.IsVisible ? index : (short)-index);
-                    if (l.Color != null && l.Color.UseTrueColor) P(420, l.Color.ToTrueColor());
-                    P(6, l.Linetype?.Name ?? "Continuous"); P(370, (short)l.Lineweight);
-                }
-                P(0, "ENDTAB");
-                P(0, "ENDSEC");
-
-                void Entity(EntityObject e)
-                {
-                    void Head(string type)
-                    {
-                        P(0, type); P(8, e.Layer?.Name ?? "0");
-                        if (e.Linetype != null) P(6, e.Linetype.Name);
-                        if (e.Color != null) { P(62, e.Color.Index); if (e.Color.UseTrueColor) P(420, e.Color.ToTrueColor()); }
-                        P(370, (short)e.Lineweight);
-                        if (e.LinetypeScale != 1) D(48, e.LinetypeScale);
-                        if (e.Thickness != 0) D(39, e.Thickness);
-                        if (!e.IsVisible) P(60, 1);
-                    }
-                    switch (e)
-                    {
-                        case Line l: Head("LINE"); V(10, l.StartPoint); V(11, l.EndPoint); V(210, l.Normal); break;
-                        case LwPolyline p:
-                            Head("LWPOLYLINE"); P(90, p.Vertexes.Count); P(70, p.IsClosed ? 1 : 0); D(38, p.Elevation); D(43, p.ConstantWidth);
-                            foreach (var v in p.Vertexes) { D(10, v.Position.X); D(20, v.Position.Y); if (v.Bulge != 0) D(42, v.Bulge); }
-                            V(210, p.Normal); break;
-                        case Polyline p:
-                            Head("POLYLINE"); P(66, 1); V(10, new Vector3()); P(70, 8 | (p.IsClosed ? 1 : 0));
-                            foreach (var v in p.Vertexes) { P(0, "VERTEX"); P(8, e.Layer?.Name ?? "0"); V(10, v); P(70, 32); }
-                            P(0, "SEQEND"); P(8, e.Layer?.Name ?? "0"); break;
-                        case Arc a: Head("ARC"); V(10, a.Center); D(40, a.Radius); D(50, a.StartAngle); D(51, a.EndAngle); V(210, a.Normal); break;
-                        case Circle c: Head("CIRCLE"); V(10, c.Center); D(40, c.Radius); V(210, c.Normal); break;
-                        case Ellipse el:
-                            Head("ELLIPSE"); V(10, el.Center); V(11, el.MajorAxis); V(210, el.Normal); D(40, el.Ratio);
-                            D(41, el.StartParameter); D(42, el.EndParameter); break;
-                        case Text t:
-                            Head("TEXT"); V(10, t.Position); D(40, t.Height); P(1, (t.Value ?? string.Empty).Replace("\r\n", "\\P").Replace("\n", "\\P"));
-                            D(50, t.Rotation); D(41, t.WidthFactor);
-                            var (h, vert) = Split(t.Alignment);
-                            P(72, h); V(11, t.Position); V(210, t.Normal); P(73, vert); break;
-                        case Insert i:
-                            Head("INSERT"); P(2, i.Block.Name); V(10, i.Position); D(41, i.Scale.X); D(42, i.Scale.Y); D(43, i.Scale.Z);
-                            D(50, i.Rotation); V(210, i.Normal); break;
-                    }
-                }
-
-                P(0, "SECTION"); P(2, "BLOCKS");
-                foreach (var b in blocks)
-                {
-                    P(0, "BLOCK"); P(8, "0"); P(2, b.Name); P(70, 0); V(10, b.Origin); P(3, b.Name); if (b.Description != null) P(4, b.Description);
-                    foreach (var e in b.Entities) Entity(e);
-                    P(0, "ENDBLK"); P(8, "0");
-                }
-                P(0, "ENDSEC");
-
-                P(0, "SECTION"); P(2, "ENTITIES");
-                foreach (var e in Entities) Entity(e);
-                P(0, "ENDSEC");
-                P(0, "EOF");
+                w.Write(body);
             }
         }
 
