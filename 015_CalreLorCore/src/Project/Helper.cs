@@ -107,7 +107,7 @@ namespace CalreLor.Core
             MeshParameters2DWithTextureCoordinates = new SurfaceMeshParameters<VECTOR2>(mesher2D, mesher2D, new ChannelSetDeclaration<VECTOR2>(CommonChannelsD2.Position),
                 new ChannelSetDeclaration<VECTOR2>(CommonChannelsD2.Position, CommonChannelsD2.TextureCoordinate), 100d);
 
-            // DXF export draws every surface as fill plus a white 1-unit wire, and all text in
+            // DXF export draws every surface as its white 1-unit wire (no fill), and all text in
             // white Arial at size 22, whatever the scene's own materials are.
             CurveMaterial<VECTOR3> dxfWire = new CurveMaterial<VECTOR3>(1d, new ColorBrush(Colors.White), null, MeshParameters3D);
             DxfExportViewMode = new SceneViewMode<VECTOR3>(new SurfaceMaterial<VECTOR3>(SurfaceModes.FillAndWire, null, MeshParameters3D, dxfWire),
