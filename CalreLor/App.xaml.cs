@@ -38,6 +38,14 @@ namespace CalreLor
 
 			// InitUI hides the main window while the welcome wizard runs, so it comes after Show.
 			initialization.InitUI();
+
+			// Once the main window has loaded (after a first start's welcome wizard), the projects
+			// view model opens the command line's files and the backups, starts the catalogs'
+			// loading and creates the first project.
+			if (window.IsLoaded)
+				initialization.ProjectsViewModel.ExecuteCommand("OnLoaded");
+			else
+				window.Loaded += (sender, args) => initialization.ProjectsViewModel.ExecuteCommand("OnLoaded");
 		}
 
 		protected override void OnExit(ExitEventArgs e)

@@ -730,7 +730,7 @@ namespace CalreLor.Core.Project
 			this.Commands.Add(this.OnLogout, null, "Logout", ResourceValue<string>.GetValue("Logout"));
 			this.Commands.Add(this.OnChangeLoginData, null, "ChangeLoginData", ResourceValue<string>.GetValue("ChangeLoginData"));
 
-			this.Commands.Add(this.OnLoaded, null, "OnLoaded", "OnLoaded");
+			this.Commands.Add(this.OnLoaded, null, "OnLoaded", null);
 			this.Commands.Add(() => { this.ShowPartList = true; }, () => !this.ShowPartList, "ShowPartList", ResourceValue<string>.GetValue("ShowPartList"));
 			this.Commands.Add(() => { this.ShowPartList = false; }, () => this.ShowPartList, "HidePartList", ResourceValue<string>.GetValue("HidePartList"));
 		}
