@@ -290,6 +290,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
             {
                 if (sender == Properties)
                 {
+                    this.SetColumnsFromProperties();
                     this.SetFilter();
                     this.UpdateColumnsOrderFromPropertiesNamesOrder();
                 }
@@ -805,6 +806,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
                 _propertyTableSettings.Item2.SetupPropertyConditions(this);
             }
 
+            this.SetColumnsFromProperties();
             this.SetFilter();
             this.UpdateColumnsOrderFromPropertiesNamesOrder();
             // Moves the weak collection listener from the old Properties collection to the new
@@ -819,6 +821,22 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
             if (properties != null)
             {
                 CollectionChangedEventManager.AddListener(properties, this);
+            }
+        }
+
+        /// <summary>
+        /// The table's columns are its Properties, turned into columns by ConvertPropertiesToColumnsFunc.
+        /// </summary>
+        void SetColumnsFromProperties()
+        {
+            this.Columns.Clear();
+            var columns = this.ConvertPropertiesToColumnsFunc(this.Properties, this.IsReadOnly, this.UseItemsFiltering, this.Path, this.ItemsType, this.ForceShowEditorDirectly);
+            if (columns != null)
+            {
+                foreach (var column in columns)
+                {
+                    this.Columns.Add(column);
+                }
             }
         }
 
