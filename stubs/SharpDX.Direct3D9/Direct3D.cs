@@ -1,4 +1,5 @@
-// Stand-in for SharpDX.Direct3D9: one adapter that accepts the formats asked for and offers no multisampling.
+// Stand-in for SharpDX.Direct3D9: no Direct3D 9 device is there, so it has no adapter and supports no device type,
+// format or multisampling (D3DERR_NOTAVAILABLE); the program then draws with its WPF backend.
 using System;
 
 namespace SharpDX.Direct3D9
@@ -14,26 +15,28 @@ namespace SharpDX.Direct3D9
 
     public class Direct3D : ComObject
     {
-        public int AdapterCount => 1;
+        private static readonly Result NotAvailable = new Result(unchecked((int)0x8876086A));
+
+        public int AdapterCount => 0;
 
         public Capabilities GetDeviceCaps(int adapter, DeviceType deviceType) => new Capabilities();
 
         public bool CheckDeviceType(int adapter, DeviceType deviceType, Format adapterFormat, Format backBufferFormat, bool windowed, out Result result)
         {
-            result = Result.Ok;
-            return true;
+            result = NotAvailable;
+            return false;
         }
 
         public bool CheckDepthStencilMatch(int adapter, DeviceType deviceType, Format adapterFormat, Format renderTargetFormat, Format depthStencilFormat, out Result result)
         {
-            result = Result.Ok;
-            return true;
+            result = NotAvailable;
+            return false;
         }
 
         public bool CheckDeviceMultisampleType(int adapter, DeviceType deviceType, Format surfaceFormat, bool windowed, MultisampleType multisampleType, out int qualityLevels)
         {
             qualityLevels = 0;
-            return multisampleType == MultisampleType.None;
+            return false;
         }
     }
 
