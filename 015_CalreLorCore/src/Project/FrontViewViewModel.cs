@@ -577,7 +577,10 @@ namespace CalreLor.Core.Project
 					viewers.Add(new HatchGeometryNodeViewer());
 				}
 			}
-			viewMode.SetViewers(viewers.ToArray(), viewMode.GeometryViewers?.ToArray());
+			// These viewers are Direct3D 9's; without a Direct3D 9 device the editor draws with the
+			// WPF backend, whose viewers the view mode keeps.
+			if (LorsaRa.Modelling.Sharpdx.Helper.IsDirect3D9Supported())
+				viewMode.SetViewers(viewers.ToArray(), viewMode.GeometryViewers?.ToArray());
 		}
 
 		private void RegenerateDimensions()
