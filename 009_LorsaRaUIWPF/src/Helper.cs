@@ -277,11 +277,21 @@ namespace LorsaRa.UI.WPF
 				fce.DataContext = dataContext;
 			if (updateBindings)
 			{
-				foreach (DependencyObject d in new[] { content }.Concat(LogicalDescendants(content)))
+				// A binding made while the content had no DataContext waits for the binding engine's
+				// next dispatcher run, and UpdateTarget does nothing to it; set again now that the
+				// DataContext is there, it takes its value at once.
+				foreach (DependencyObject d in new[] { content }.Concat(LogicalDescendants(content)).ToArray())
 				{
+					var bindings = new List<KeyValuePair<DependencyProperty, BindingBase>>();
 					LocalValueEnumerator values = d.GetLocalValueEnumerator();
 					while (values.MoveNext())
-						BindingOperations.GetBindingExpressionBase(d, values.Current.Property)?.UpdateTarget();
+					{
+						BindingExpressionBase expression = BindingOperations.GetBindingExpressionBase(d, values.Current.Property);
+						if (expression != null)
+							bindings.Add(new KeyValuePair<DependencyProperty, BindingBase>(values.Current.Property, expression.ParentBindingBase));
+					}
+					foreach (var binding in bindings)
+						BindingOperations.SetBinding(d, binding.Key, binding.Value);
 				}
 			}
 			return content;
