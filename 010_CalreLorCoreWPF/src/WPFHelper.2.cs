@@ -14,6 +14,15 @@ namespace CalreLor.Core.WPF
 		public static ComponentResourceKey ReportSettingsTemplateKey = new ComponentResourceKey(typeof(WPFHelper), "ReportSettingsTemplate");
 
 		/// <summary>
+		/// Report/ProjectTemplate.xaml: the section template of a report settings item, the current
+		/// report template's resource keyed by the item's Id.
+		/// </summary>
+		public static IValueConverter ReportSectionTemplateConverter = new DelegateConverter((v) =>
+		{
+			return v == null ? null : LorsaRa.UI.WPF.Reports.ReportViewer.Current?.Report?.Template?.TryFindResource(v) as DataTemplate;
+		});
+
+		/// <summary>
 		/// Report/ProjectTemplate.xaml: a switchgear item's components for the positions table, of
 		/// the product types and in the order the current report's settings hold (the section's
 		/// Edit dialog sets them).
