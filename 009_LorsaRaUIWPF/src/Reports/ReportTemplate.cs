@@ -896,12 +896,12 @@ namespace LorsaRa.UI.WPF.Reports
                 if (count > 1)
                 {
                     var lastBorder = PageBorderList[count - 1];
-                    if (lastBorder.GetValue(DockPanel.DockProperty) == DependencyProperty.UnsetValue)
+                    if (lastBorder.ReadLocalValue(DockPanel.DockProperty) == DependencyProperty.UnsetValue)
                         DockPanel.SetDock(lastBorder, Dock.Bottom);
                 }
                 foreach (var element in PageBorderList)
                 {
-                    if (element.GetValue(DockPanel.DockProperty) == DependencyProperty.UnsetValue)
+                    if (element.ReadLocalValue(DockPanel.DockProperty) == DependencyProperty.UnsetValue)
                         DockPanel.SetDock(element, Dock.Top);
                     this._pagePanel.Children.Add(element);
                     RegisterPageBorderElementChange(element as FrameworkElement, true);
