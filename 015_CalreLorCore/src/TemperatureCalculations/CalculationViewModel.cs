@@ -189,7 +189,7 @@ namespace CalreLor.Core.TemperatureCalculations
 
 			Commands.Add ( OnContactConsultant, null, "ContactConsultant", ResourceValue<string>.GetValue ( "ContactConsultant" ) );
 
-			Commands.Add ( OnViewHostLoaded, null, "ViewHostLoaded", "ViewHostLoaded" );
+			Commands.Add ( OnViewHostLoaded, null, "ViewHostLoaded", null );
 		}
 
 		protected override void OnModelChanged ( object newValue, object oldValue )
