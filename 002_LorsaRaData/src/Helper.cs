@@ -15,6 +15,10 @@ namespace LorsaRa.Data
         public static void AddXMLActivators(int version, IDictionary<string, IObjectActivator> activators, IDictionary<string, IXmlParser> parsers)
         {
             activators[typeof(Item).ToString()] = new Item.Activator();
+            activators[typeof(ItemOrigin<Item, Guid>).ToString()] = new ItemOrigin<Item, Guid>.Activator();
+            activators[typeof(ItemOrigin<ItemWithNameDescription, Guid>).ToString()] = new ItemOrigin<ItemWithNameDescription, Guid>.Activator();
+            activators[typeof(ItemOrigin<Group, Guid>).ToString()] = new ItemOrigin<Group, Guid>.Activator();
+            activators[typeof(ItemOrigin<DataSourceInfo, Guid>).ToString()] = new ItemOrigin<DataSourceInfo, Guid>.Activator();
             activators[typeof(Group).ToString()] = new Group.Activator();
             activators[typeof(Person).ToString()] = new Person.Activator();
             activators[typeof(Company).ToString()] = new Company.Activator();
