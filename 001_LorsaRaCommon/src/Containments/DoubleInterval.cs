@@ -8,7 +8,7 @@ namespace LorsaRa.Common.Containments
   /// A mutable value-type interval. Setters keep FromValue &lt;= ToValue, and equal ends are
   /// allowed only when both ends are included.
   /// </summary>
-  public struct DoubleInterval : IIntervalWritable<double>, IContainment<IInterval<double>>
+  public struct DoubleInterval : IIntervalWritable<double>, IContainment<IInterval<double>>, ISerializable
   {
     #region Constructors
 

@@ -10,7 +10,7 @@ namespace LorsaRa.Common.Containments
 	/// Observable interval. Setters keep From &lt;= To, and a single-point interval must include
 	/// both ends. IsSwapped records that the bounds were given in descending order.
 	/// </summary>
-	public class Interval<T> : NotifyPropertyChange, IIntervalWritable<T>
+	public class Interval<T> : NotifyPropertyChange, IIntervalWritable<T>, ISerializable
 	{
 		#region Ctor
 

@@ -13,7 +13,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     /// Base of every geometry. The bounding box is cached until <see cref="InvalidateCachedValues"/>;
     /// a change of a property for which <see cref="DidMeshChanged"/> is true raises <see cref="MeshChanged"/>.
     /// </summary>
-    public abstract class Geometry<V> : NotifyPropertyChange, IModellingGeometry<V>, IMeshable, Common.ISealable where V : struct, IVector<V, double>
+    public abstract class Geometry<V> : NotifyPropertyChange, IModellingGeometry<V>, IMeshable, Common.ISealable, ISerializable where V : struct, IVector<V, double>
     {
         public abstract class Activator : IObjectActivator
         {
