@@ -1,5 +1,7 @@
+using System;
 using LorsaRa.Common.Containments;
 using LorsaRa.Common.Events;
+using LorsaRa.Common.XML;
 using LorsaRa.Math.Functions;
 
 namespace LorsaRa.Math
@@ -8,7 +10,7 @@ namespace LorsaRa.Math
     /// A graph axis: the <see cref="Range"/> of axis values and the function that maps an axis value to
     /// its plotted value. A null function plots values as they are.
     /// </summary>
-    public class Axis : NotifyPropertyChange
+    public class Axis : NotifyPropertyChange, ISerializable
     {
         public Axis(IFunction1<double, double> axisFunction, IInterval<double> range)
         {
@@ -54,6 +56,31 @@ namespace LorsaRa.Math
         public double GetInverseValue(double value)
         {
             return Function == null ? value : ((IInvertibleFunction1<double, double>)Function).Invert().Evaluate(value);
+        }
+
+        public void Serialize(ISerializationData data)
+        {
+            data.Add(_function, nameof(Function));
+            data.Add(_range, nameof(Range));
+        }
+
+        public class Activator : IObjectActivator
+        {
+            public bool CanFillProperties
+            {
+                get { return false; }
+            }
+
+            public object CreateObject(IDeserializationData data)
+            {
+                // Both values come in through the constructor, so FillProperties is not supported.
+                return new Axis((IFunction1<double, double>)data.GetPropertyValue(nameof(Function)), (IInterval<double>)data.GetPropertyValue(nameof(Range)));
+            }
+
+            public void FillProperties(IDeserializationData data, object item)
+            {
+                throw new NotSupportedException();
+            }
         }
     }
 }

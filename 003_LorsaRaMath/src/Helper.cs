@@ -31,6 +31,14 @@ namespace LorsaRa.Math
                 else if (type.IsDefined(typeof(AutoRegisteredXmlParserAttribute), false) && typeof(IXmlParser).IsAssignableFrom(type))
                     parsers[owner.ToString()] = (IXmlParser)System.Activator.CreateInstance(type);
             }
+            // The ordered lists of spline points and spline-set items are written as arrays and read back as arrays
+            // (Interpolation and SplineSetInterpolation read Vector2[] and SplineSetItem[]).
+            activators[typeof(Functions.Interpolations.Points).ToString()] = LorsaRa.Common.XML.Helper.CreateArrayActivator<LinearAlgebra.Vector2>();
+            activators[typeof(Functions.Interpolations.SplineSetItems).ToString()] = LorsaRa.Common.XML.Helper.CreateArrayActivator<Functions.Interpolations.SplineSetItem>();
+            // The dictionaries a spline-set chart stores (SplineSetsWithAxes, SplineSetsWithAxesPage).
+            LorsaRa.Common.XML.Helper.AddDictionaryActivator<object, Functions.Interpolations.SplineSetInterpolation>(activators);
+            LorsaRa.Common.XML.Helper.AddDictionaryActivator<object, Axis>(activators);
+            LorsaRa.Common.XML.Helper.AddDictionaryActivator<object, Functions.Interpolations.PlacedSplineSetsWithAxes>(activators);
         }
 
         /// <summary>

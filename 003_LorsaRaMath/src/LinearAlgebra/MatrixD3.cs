@@ -439,5 +439,31 @@ namespace LorsaRa.Math.LinearAlgebra
 		}
 
 		#endregion
+
+		/// <summary>
+		/// Writes the value for the XML writer (LorsaRa.Math.Helper.AddXMLSerializators registers it).
+		/// </summary>
+		[LorsaRa.Common.XML.AutoRegisteredXmlWriter]
+		public class XmlWriter : LorsaRa.Common.XML.IXmlWriter
+		{
+			public void WriteXML(object item, LorsaRa.Common.XML.IWriter writer, System.Xml.XmlWriter xmlWriter)
+			{
+				var v = (MatrixD3)item;
+				DoublesXml.Write(writer, xmlWriter, v.M11, v.M12, v.M13, v.M14, v.M21, v.M22, v.M23, v.M24, v.M31, v.M32, v.M33, v.M34, v.M41, v.M42, v.M43, v.M44);
+			}
+		}
+
+		/// <summary>
+		/// Reads the value written by <see cref="XmlWriter"/> (LorsaRa.Math.Helper.AddXMLActivators registers it).
+		/// </summary>
+		[LorsaRa.Common.XML.AutoRegisteredXmlParser]
+		public class XmlParser : LorsaRa.Common.XML.IXmlParser
+		{
+			public object ParseXml(LorsaRa.Common.XML.IReader reader, System.Xml.XmlReader xmlReader)
+			{
+				var d = DoublesXml.Read(reader, xmlReader);
+				return new MatrixD3(d[0], d[1], d[2], d[3], d[4], d[5], d[6], d[7], d[8], d[9], d[10], d[11], d[12], d[13], d[14], d[15]);
+			}
+		}
 	}
 }

@@ -61,5 +61,31 @@ namespace LorsaRa.Math.LinearAlgebra
 		public override int GetHashCode() { return Width.GetHashCode() ^ (Height.GetHashCode() * 397); }
 
 		public override string ToString() { return string.Format("{0} x {1}", Width, Height); }
+
+		/// <summary>
+		/// Writes the value for the XML writer (LorsaRa.Math.Helper.AddXMLSerializators registers it).
+		/// </summary>
+		[LorsaRa.Common.XML.AutoRegisteredXmlWriter]
+		public class XmlWriter : LorsaRa.Common.XML.IXmlWriter
+		{
+			public void WriteXML(object item, LorsaRa.Common.XML.IWriter writer, System.Xml.XmlWriter xmlWriter)
+			{
+				var v = (Size2)item;
+				DoublesXml.Write(writer, xmlWriter, v.Width, v.Height);
+			}
+		}
+
+		/// <summary>
+		/// Reads the value written by <see cref="XmlWriter"/> (LorsaRa.Math.Helper.AddXMLActivators registers it).
+		/// </summary>
+		[LorsaRa.Common.XML.AutoRegisteredXmlParser]
+		public class XmlParser : LorsaRa.Common.XML.IXmlParser
+		{
+			public object ParseXml(LorsaRa.Common.XML.IReader reader, System.Xml.XmlReader xmlReader)
+			{
+				var d = DoublesXml.Read(reader, xmlReader);
+				return new Size2(d[0], d[1]);
+			}
+		}
 	}
 }

@@ -85,5 +85,31 @@ namespace LorsaRa.Math.LinearAlgebra
 		public override int GetHashCode() { return Width.GetHashCode() ^ (Height.GetHashCode() * 397) ^ (Depth.GetHashCode() * 7919); }
 
 		public override string ToString() { return string.Format("{0} x {1} x {2}", Width, Height, Depth); }
+
+		/// <summary>
+		/// Writes the value for the XML writer (LorsaRa.Math.Helper.AddXMLSerializators registers it).
+		/// </summary>
+		[LorsaRa.Common.XML.AutoRegisteredXmlWriter]
+		public class XmlWriter : LorsaRa.Common.XML.IXmlWriter
+		{
+			public void WriteXML(object item, LorsaRa.Common.XML.IWriter writer, System.Xml.XmlWriter xmlWriter)
+			{
+				var v = (Size3)item;
+				DoublesXml.Write(writer, xmlWriter, v.Width, v.Height, v.Depth);
+			}
+		}
+
+		/// <summary>
+		/// Reads the value written by <see cref="XmlWriter"/> (LorsaRa.Math.Helper.AddXMLActivators registers it).
+		/// </summary>
+		[LorsaRa.Common.XML.AutoRegisteredXmlParser]
+		public class XmlParser : LorsaRa.Common.XML.IXmlParser
+		{
+			public object ParseXml(LorsaRa.Common.XML.IReader reader, System.Xml.XmlReader xmlReader)
+			{
+				var d = DoublesXml.Read(reader, xmlReader);
+				return new Size3(d[0], d[1], d[2]);
+			}
+		}
 	}
 }

@@ -234,5 +234,31 @@ namespace LorsaRa.Math.LinearAlgebra
 		}
 
 		#endregion
+
+		/// <summary>
+		/// Writes the value for the XML writer (LorsaRa.Math.Helper.AddXMLSerializators registers it).
+		/// </summary>
+		[LorsaRa.Common.XML.AutoRegisteredXmlWriter]
+		public class XmlWriter : LorsaRa.Common.XML.IXmlWriter
+		{
+			public void WriteXML(object item, LorsaRa.Common.XML.IWriter writer, System.Xml.XmlWriter xmlWriter)
+			{
+				var v = (Vector2)item;
+				DoublesXml.Write(writer, xmlWriter, v.X1, v.X2);
+			}
+		}
+
+		/// <summary>
+		/// Reads the value written by <see cref="XmlWriter"/> (LorsaRa.Math.Helper.AddXMLActivators registers it).
+		/// </summary>
+		[LorsaRa.Common.XML.AutoRegisteredXmlParser]
+		public class XmlParser : LorsaRa.Common.XML.IXmlParser
+		{
+			public object ParseXml(LorsaRa.Common.XML.IReader reader, System.Xml.XmlReader xmlReader)
+			{
+				var d = DoublesXml.Read(reader, xmlReader);
+				return new Vector2(d[0], d[1]);
+			}
+		}
 	}
 }

@@ -295,5 +295,31 @@ namespace LorsaRa.Math.LinearAlgebra
 		}
 
 		#endregion
+
+		/// <summary>
+		/// Writes the value for the XML writer (LorsaRa.Math.Helper.AddXMLSerializators registers it).
+		/// </summary>
+		[LorsaRa.Common.XML.AutoRegisteredXmlWriter]
+		public class XmlWriter : LorsaRa.Common.XML.IXmlWriter
+		{
+			public void WriteXML(object item, LorsaRa.Common.XML.IWriter writer, System.Xml.XmlWriter xmlWriter)
+			{
+				var v = (Vector3)item;
+				DoublesXml.Write(writer, xmlWriter, v.X1, v.X2, v.X3);
+			}
+		}
+
+		/// <summary>
+		/// Reads the value written by <see cref="XmlWriter"/> (LorsaRa.Math.Helper.AddXMLActivators registers it).
+		/// </summary>
+		[LorsaRa.Common.XML.AutoRegisteredXmlParser]
+		public class XmlParser : LorsaRa.Common.XML.IXmlParser
+		{
+			public object ParseXml(LorsaRa.Common.XML.IReader reader, System.Xml.XmlReader xmlReader)
+			{
+				var d = DoublesXml.Read(reader, xmlReader);
+				return new Vector3(d[0], d[1], d[2]);
+			}
+		}
 	}
 }

@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Linq;
+using CalreLor.Core.TemperatureCalculations.Graphs;
+using LorsaRa.Common.Collections;
+using LorsaRa.Common.Documents;
+using LorsaRa.Common.XML;
+using LorsaRa.Data;
+using LorsaRa.Math.LinearAlgebra.Geometry.D3;
+using LorsaRa.Math.Functions.Interpolations;
+using LorsaRa.Math.LinearAlgebra;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace CalreLor.Tests.Data
+{
+    /// <summary>
+    /// What the program saves reads back, through the reader and writer set-ups the program uses (those that
+    /// load no WPF type: CalreLor.Core.Helper's static fields load PresentationFramework types).
+    /// </summary>
+    [TestClass]
+    public class SerializationTests
+    {
+        /// <summary>
+        /// Holds the scene node on the project, as the program's project holds its scenes.
+        /// </summary>
+        private static readonly DynamicProperty SceneProperty = DynamicProperty.Register<object>("SerializationTestsScene", null);
+
+        private string _folder;
+
+        [TestInitialize]
+        public void CreateFolder()
+        {
+            _folder = Path.Combine(Path.GetTempPath(), "CalreLorSerializationTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_folder);
+        }
+
+        [TestCleanup]
+        public void DeleteFolder()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>
+        /// A document whose project has a customer (an item with its origin) and a scene node (vectors, a
+        /// matrix), saved and opened through XMLOpcDocumentFactory with DocumentFactory's reader and writer
+        /// set-up (InitWriter, InitReader) less its WPF parts.
+        /// </summary>
+        [TestMethod]
+        public void DocumentWithCustomerAndSceneNodeRoundTrips()
+        {
+            var factory = new XMLOpcDocumentFactory(() => null, new DocumentType("project", ".talratix"));
+            LorsaRa.Common.Helper.AddXMLSerializators(factory.Writer);
+            LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(factory.Writer);
+            LorsaRa.Math.Helper.AddXMLSerializators(factory.Writer);
+            LorsaRa.Modelling.Helper.AddXMLSerializators(factory.Writer);
+            factory.Writer.BinaryDataStream = new MemoryStream();
+            factory.Reader.Initializators.Add(reader =>
+            {
+                LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(reader.Version, reader.Activators, reader.XmlParsers);
+                LorsaRa.Common.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                LorsaRa.Data.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                LorsaRa.Math.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                LorsaRa.Modelling.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                LorsaRa.Products.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                reader.Activators[typeof(Document<LorsaRa.Data.Project.Project>).ToString()] = new Document<LorsaRa.Data.Project.Project>.Activator();
+            });
+
+            var customer = new Company { SourceId = Guid.NewGuid(), OriginalId = Guid.NewGuid() };
+            var node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Line(new Vector3(0, 0, 0), new Vector3(1, 2, 0)));
+            node.Transform(MatrixD3.Translation(4, 2, 3));
+            var project = new LorsaRa.Data.Project.Project { Customer = customer };
+            project.SetValue(SceneProperty, node);
+
+            var uri = new Uri(Path.Combine(_folder, "project.talratix"));
+            var document = new Document<LorsaRa.Data.Project.Project>(project);
+            factory.Save(document, uri);
+            factory.Close(document);
+            var readOnly = false;
+            var read = (Document<LorsaRa.Data.Project.Project>)factory.Open(uri, ref readOnly);
+
+            var readCustomer = read.Data.Customer;
+            Assert.AreEqual(customer.Id, readCustomer.Id);
+            Assert.AreEqual(customer.SourceId, readCustomer.SourceId);
+            Assert.AreEqual(customer.OriginalId, readCustomer.OriginalId);
+            var readNode = (LorsaRa.Modelling.Scene.Nodes.D3.GeometryNode<Line>)read.Data.GetValue(SceneProperty);
+            Assert.AreEqual(new Vector3(1, 2, 0), readNode.Geometry.End);
+            Assert.AreEqual(node.GlobalBoundingBox.MaxCorner, readNode.GlobalBoundingBox.MaxCorner);
+        }
+
+        /// <summary>
+        /// A temperature chart (page, placed spline sets with Origin and Size, axes with their spline functions,
+        /// spline points) stored as Graphs.SaveToDatabase stores it and read as Graphs.LoadFromDatabase reads it.
+        /// </summary>
+        [TestMethod]
+        public void ChartPageWithAxesRoundTripsAndEvaluatesTheSame()
+        {
+            var graph = KConstantWithoutCoolingGraph.CreateForBigAe();
+            graph.Page = graph.CreatePage(maxXValue: 12.0, maxYValue: 1.0);
+            graph.Graph.Origin = new Vector2(0.1, 0.2);
+            graph.Graph.Size = new Size2(0.7, 0.6);
+            graph.SplineSetInterpolation.Items.Add(new SplineSetItem(new LinearSplineInterpolation(
+                new Vector2(0, 0.9), new Vector2(0.3, 0.55), new Vector2(1, 0.2)), 1));
+            graph.SplineSetInterpolation.Items.Add(new SplineSetItem(new CubicSplineInterpolation(
+                new Vector2(0, 0.8), new Vector2(0.25, 0.5), new Vector2(0.6, 0.3), new Vector2(1, 0.1)), 2));
+
+            var fileName = Path.Combine(_folder, "TemperatureCalculationGraphs.db");
+            using (var source = new CompressedXmlDataSource(CompressedXmlDataSource.WriteFormat.NoCompression, fileName))
+            {
+                LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(source.Writer);
+                LorsaRa.Math.Helper.AddXMLSerializators(source.Writer);
+                source.Store(graph);
+            }
+
+            KConstantWithoutCoolingGraph read;
+            using (var source = new CompressedXmlDataSource(CompressedXmlDataSource.WriteFormat.Rezip))
+            {
+                source.Reader.Initializators.Add(reader =>
+                {
+                    LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(reader.Version, reader.Activators, reader.XmlParsers);
+                    LorsaRa.Common.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                    LorsaRa.Math.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                });
+                source.FileName = fileName;
+                read = source.Query<KConstantWithoutCoolingGraph>().Single();
+            }
+
+            Assert.AreEqual(new Vector2(0.1, 0.2), read.Graph.Origin);
+            Assert.AreEqual(new Size2(0.7, 0.6), read.Graph.Size);
+            Assert.AreEqual(12.0, read.XAxis.Range.ToValue);
+            Assert.AreEqual(2, read.SplineSetInterpolation.Items.Count);
+            foreach (var ae in new[] { 0.5, 3.0, 7.25, 11.0 })
+                Assert.AreEqual(graph.Evaluate(ae), read.Evaluate(ae), 1e-12, "Ae " + ae);
+            Assert.AreEqual(graph.Graph.Transform(new Vector2(0.4, 0.9), true), read.Graph.Transform(new Vector2(0.4, 0.9), true));
+        }
+    }
+}
