@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using CalreLor.Core.TemperatureCalculations.Graphs;
+using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Documents;
 using LorsaRa.Common.XML;
@@ -85,6 +86,27 @@ namespace CalreLor.Tests.Data
             var readNode = (LorsaRa.Modelling.Scene.Nodes.D3.GeometryNode<Line>)read.Data.GetValue(SceneProperty);
             Assert.AreEqual(new Vector3(1, 2, 0), readNode.Geometry.End);
             Assert.AreEqual(node.GlobalBoundingBox.MaxCorner, readNode.GlobalBoundingBox.MaxCorner);
+        }
+
+        /// <summary>
+        /// The recent files written by DocumentsViewModel.SaveRecentProjects into the program's Recent.db
+        /// source (ProjectsViewModel.CreateXMLRecentFileDataSource) load back into a new view model.
+        /// </summary>
+        [TestMethod]
+        public void RecentFilesSaveAndLoadBack()
+        {
+            var fileName = Path.Combine(_folder, "Recent.db");
+            var project = new Uri(Path.Combine(_folder, "project.talratix"));
+            var documents = new Documents(new XMLOpcDocumentFactory(() => null, new DocumentType("project", ".talratix")));
+            var viewModel = new DocumentsViewModel(documents);
+            viewModel.LoadRecentFilesAsync(LorsaRa.Data.Project.ProjectsViewModel.CreateXMLRecentFileDataSource(fileName)).Wait();
+            documents.AddToRecent(new RecentFile(new UriContainer(project)));
+            viewModel.SaveRecentProjects();
+
+            var reloaded = new DocumentsViewModel(new Documents(new XMLOpcDocumentFactory(() => null, new DocumentType("project", ".talratix"))));
+            reloaded.LoadRecentFilesAsync(LorsaRa.Data.Project.ProjectsViewModel.CreateXMLRecentFileDataSource(fileName)).Wait();
+
+            Assert.AreEqual(project, reloaded.Recent.Single().Uri.Value);
         }
 
         /// <summary>
