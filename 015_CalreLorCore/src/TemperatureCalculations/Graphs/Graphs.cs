@@ -165,7 +165,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
                 var graph = new CConstantWithoutCoolingForBigAeGraph();
                 graph.Page = graph.CreatePage(
                     maxXValue: 13.00,
-                    maxYValue: 0.00,
+                    maxYValue: 1.70,
                     minXValue: 1.6,
                     minYValue: 1);
                 temp.CConstantWithoutCoolingForBigAeGraph = graph;
