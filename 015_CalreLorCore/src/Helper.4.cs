@@ -68,6 +68,9 @@ namespace CalreLor.Core
             reader.Activators[typeof(CConstantWithCoolingGraph).FullName] = new CConstantWithCoolingGraph.Activator();
             reader.Activators[typeof(CConstantWithoutCoolingForBigAeGraph).FullName] = new CConstantWithoutCoolingForBigAeGraph.Activator();
             reader.Activators[typeof(CConstantWithoutCoolingForSmallAeGraph).FullName] = new CConstantWithoutCoolingForSmallAeGraph.Activator();
+            reader.Activators[typeof(Report.LabelPrint.Material).FullName] = new Report.LabelPrint.Material.Activator();
+            reader.Activators[typeof(Report.LabelPrint.LabelArea).FullName] = new Report.LabelPrint.LabelArea.Activator();
+            LorsaRa.Common.XML.Helper.AddListActivator<Report.LabelPrint.LabelArea>(reader.Activators);
             reader.Activators[typeof(IndexPolyline).FullName] = new IndexPolyline.Activator();
             reader.Activators[typeof(IndexPolygon).FullName] = new IndexPolygon.Activator();
 
