@@ -159,7 +159,9 @@ namespace CalreLor.Core.ProductCatalogs
         #region 
         public override void InitDataSource()
         {
-            DataSource = new ImportedProductsDataSource();
+            // Writable in the format Import and Remove write the same file with, as the custom product wizard
+            // stores its products into this source.
+            DataSource = new ImportedProductsDataSource(CompressedXmlDataSource.WriteFormat.Uncompressed);
         }
 
         /// <summary>
