@@ -324,9 +324,9 @@ namespace CalreLor.Core.Report
                 // A non-ReportSettingsData item gives null here, and the next line throws.
                 var settings = item as ReportSettingsData;
 
-                // A missing template type falls back to Cabinet, and a missing font size falls
+                // A missing template type falls back to Documentation, and a missing font size falls
                 // back to the current global setting.
-                settings._templateType = data.GetPropertyValue("ReportTemplateType", ReportTemplateType.Documentation);
+                settings._templateType = data.GetPropertyValue(nameof(ReportSettingsData.TemplateType), ReportTemplateType.Documentation);
                 settings._frontViewPositionFontSize = data.GetPropertyValue("FrontViewPositionFontSize", settings._frontViewPositionFontSize);
                 settings._items = data.GetPropertyValue<NotifyChangeList<Item>>(nameof(ReportSettingsData.Items), null);
                 // Data without an Items list is rebuilt from the single Print* flags. Each flag
