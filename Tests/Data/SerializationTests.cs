@@ -89,6 +89,61 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// Products exported as a catalog .db (CatalogsContainer.OnExport) and imported back (OnImport), with the
+        /// products data source set-up (Helper.SetupProductsDataSourceReaders/Writers) less its CalreLor.Core part.
+        /// </summary>
+        [TestMethod]
+        public void ProductsExportedAsCatalogImportBack()
+        {
+            var product = new LorsaRa.Products.Product
+            {
+                Name = new InvariantValue<string>("Custom breaker"),
+                Groups = new[] { new Group(new InvariantValue<string>("Custom"), null) { Id = CalreLor.Core.ImportedProductsDataSource.CustomProductGroupId } },
+                SourceId = Guid.NewGuid(),
+                OriginalId = Guid.NewGuid(),
+            };
+            product.SetValue(LorsaRa.Products.Helper.WidthProperty, 0.05);
+            product.Appearances.Add(new ImageAppearance(new InvariantValue<string>("Image"), "thumbnails", new UriContainer(new Uri("http://localhost/breaker.png"))));
+
+            var fileName = Path.Combine(_folder, "export.db");
+            using (var dataSource = new CompressedXmlDataSource(CompressedXmlDataSource.WriteFormat.Uncompressed, fileName))
+            {
+                dataSource.RemoveAll();
+                dataSource.Reader.Initializators.Add(SetupProductsDataSourceReaders);
+                LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(dataSource.Writer);
+                LorsaRa.Common.Helper.AddXMLSerializators(dataSource.Writer);
+                LorsaRa.Math.Helper.AddXMLSerializators(dataSource.Writer);
+                LorsaRa.Modelling.Helper.AddXMLSerializators(dataSource.Writer);
+                dataSource.Store(product);
+            }
+
+            LorsaRa.Products.Product[] imported;
+            using (var dataSource = new CompressedXmlDataSource(CompressedXmlDataSource.WriteFormat.Compressed, fileName))
+            {
+                dataSource.Reader.Initializators.Add(SetupProductsDataSourceReaders);
+                imported = dataSource.Query<LorsaRa.Products.Product>().ToArray();
+            }
+
+            var read = imported.Single();
+            Assert.AreEqual(product.Id, read.Id);
+            Assert.AreEqual(product.OriginalId, read.OriginalId);
+            Assert.AreEqual("Custom breaker", read.Name.Current);
+            Assert.AreEqual(CalreLor.Core.ImportedProductsDataSource.CustomProductGroupId, read.Groups.Single().Id);
+            Assert.AreEqual(0.05, read.Value<double>(LorsaRa.Products.Helper.WidthProperty));
+            Assert.AreEqual(new Uri("http://localhost/breaker.png"), ((ImageAppearance)read.Appearances.Single()).Uri.Value);
+        }
+
+        private static void SetupProductsDataSourceReaders(IReader reader)
+        {
+            LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(reader.Version, reader.Activators, reader.XmlParsers);
+            LorsaRa.Common.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+            LorsaRa.Data.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+            LorsaRa.Products.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+            LorsaRa.Math.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+            LorsaRa.Modelling.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+        }
+
+        /// <summary>
         /// The recent files written by DocumentsViewModel.SaveRecentProjects into the program's Recent.db
         /// source (ProjectsViewModel.CreateXMLRecentFileDataSource) load back into a new view model.
         /// </summary>
