@@ -165,6 +165,35 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// A project's report settings keep their template type (a type label report stays one), with the
+        /// activator CalreLor.Core.Helper.AddXmlActivators registers for them.
+        /// </summary>
+        [TestMethod]
+        public void ReportSettingsKeepTheirTemplateType()
+        {
+            var settings = new CalreLor.Core.Report.ReportSettingsData { TemplateType = CalreLor.Core.Report.ReportTemplateType.TypeLabel };
+            var fileName = Path.Combine(_folder, "settings.db");
+            using (var source = new CompressedXmlDataSource(CompressedXmlDataSource.WriteFormat.Uncompressed, fileName))
+            {
+                LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(source.Writer);
+                LorsaRa.Common.Helper.AddXMLSerializators(source.Writer);
+                source.Store(settings);
+            }
+
+            using (var source = new CompressedXmlDataSource(CompressedXmlDataSource.WriteFormat.None))
+            {
+                source.Reader.Initializators.Add(reader =>
+                {
+                    LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(reader.Version, reader.Activators, reader.XmlParsers);
+                    LorsaRa.Common.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                    reader.Activators[typeof(CalreLor.Core.Report.ReportSettingsData).FullName] = new CalreLor.Core.Report.ReportSettingsData.Activator();
+                });
+                source.FileName = fileName;
+                Assert.AreEqual(CalreLor.Core.Report.ReportTemplateType.TypeLabel, source.Query<CalreLor.Core.Report.ReportSettingsData>().Single().TemplateType);
+            }
+        }
+
+        /// <summary>
         /// A temperature chart (page, placed spline sets with Origin and Size, axes with their spline functions,
         /// spline points) stored as Graphs.SaveToDatabase stores it and read as Graphs.LoadFromDatabase reads it.
         /// </summary>
