@@ -35,6 +35,8 @@ namespace LorsaRa.Math
             // (Interpolation and SplineSetInterpolation read Vector2[] and SplineSetItem[]).
             activators[typeof(Functions.Interpolations.Points).ToString()] = LorsaRa.Common.XML.Helper.CreateArrayActivator<LinearAlgebra.Vector2>();
             activators[typeof(Functions.Interpolations.SplineSetItems).ToString()] = LorsaRa.Common.XML.Helper.CreateArrayActivator<Functions.Interpolations.SplineSetItem>();
+            // A prepared spline stores its segments as a list and reads them back as Polynomial[] (SplineInterpolation).
+            activators[typeof(List<Functions.Polynomial>).ToString()] = LorsaRa.Common.XML.Helper.CreateArrayActivator<Functions.Polynomial>();
             // The dictionaries a spline-set chart stores (SplineSetsWithAxes, SplineSetsWithAxesPage).
             LorsaRa.Common.XML.Helper.AddDictionaryActivator<object, Functions.Interpolations.SplineSetInterpolation>(activators);
             LorsaRa.Common.XML.Helper.AddDictionaryActivator<object, Axis>(activators);

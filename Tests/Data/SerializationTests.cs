@@ -209,6 +209,10 @@ namespace CalreLor.Tests.Data
             graph.SplineSetInterpolation.Items.Add(new SplineSetItem(new CubicSplineInterpolation(
                 new Vector2(0, 0.8), new Vector2(0.25, 0.5), new Vector2(0.6, 0.3), new Vector2(1, 0.1)), 2));
 
+            // Evaluated before it is stored, as a chart in use is: its splines then store their segments too.
+            var aes = new[] { 0.5, 3.0, 7.25, 11.0 };
+            var values = aes.Select(graph.Evaluate).ToArray();
+
             var fileName = Path.Combine(_folder, "TemperatureCalculationGraphs.db");
             using (var source = new CompressedXmlDataSource(CompressedXmlDataSource.WriteFormat.NoCompression, fileName))
             {
@@ -234,8 +238,8 @@ namespace CalreLor.Tests.Data
             Assert.AreEqual(new Size2(0.7, 0.6), read.Graph.Size);
             Assert.AreEqual(12.0, read.XAxis.Range.ToValue);
             Assert.AreEqual(2, read.SplineSetInterpolation.Items.Count);
-            foreach (var ae in new[] { 0.5, 3.0, 7.25, 11.0 })
-                Assert.AreEqual(graph.Evaluate(ae), read.Evaluate(ae), 1e-12, "Ae " + ae);
+            for (int i = 0; i < aes.Length; i++)
+                Assert.AreEqual(values[i], read.Evaluate(aes[i]), 1e-12, "Ae " + aes[i]);
             Assert.AreEqual(graph.Graph.Transform(new Vector2(0.4, 0.9), true), read.Graph.Transform(new Vector2(0.4, 0.9), true));
         }
     }
