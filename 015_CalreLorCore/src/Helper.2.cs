@@ -28,13 +28,29 @@ namespace CalreLor.Core
     public static partial class Helper
     {
         /// <summary>
-        /// Disables the metadata of the two positions table properties once, before any member of
-        /// this class is first used.
+        /// Disables the metadata of the two positions table properties and creates the equality
+        /// comparers once, before any member of this class is first used.
         /// </summary>
         static Helper()
         {
             Metadata.IsEnabled[PositionsTableProductTypesProperty.Metadata] = false;
             Metadata.IsEnabled[PositionsTableProductOrderProperty.Metadata] = false;
+
+            // A missing prefix counts as the empty one, as GeneratePosition and the automatic
+            // numbering treat it.
+            PositionPrefixComparer = new EqualityComparison<Product>((a, b) => (a.Value<string>(PositionPrefixProperty) ?? string.Empty) == (b.Value<string>(PositionPrefixProperty) ?? string.Empty))
+                .ToEqualityComparer(p => (p.Value<string>(PositionPrefixProperty) ?? string.Empty).GetHashCode());
+            CatalogNumberAndIsComponentComparer = new EqualityComparison<DynamicProperties>((a, b) => a.Value<string>(CatalogNumberProperty) == b.Value<string>(CatalogNumberProperty) && a.Value<bool>(IsComponentProperty) == b.Value<bool>(IsComponentProperty))
+                .ToEqualityComparer(p => p.Value<string>(CatalogNumberProperty)?.GetHashCode() ?? 0);
+            CatalogNumberAndIsComponentAndNameComparer = new EqualityComparison<Product>((a, b) => CatalogNumberAndIsComponentComparer.Equals(a, b) && object.Equals(a.Name, b.Name))
+                .ToEqualityComparer(p => CatalogNumberAndIsComponentComparer.GetHashCode(p));
+            // Ventilation and heating parts are kept per instance (see ComponentItem.IsAlwaysSignle),
+            // so such a product equals only itself.
+            CatalogNumberAndIsComponentAndNameAndIsVentilationOrHeatingComparer = new EqualityComparison<Product>((a, b) => ReferenceEquals(a, b) ||
+                    CatalogNumberAndIsComponentAndNameComparer.Equals(a, b) && !(a.IsVentilation() || a.IsHeating() || b.IsVentilation() || b.IsHeating()))
+                .ToEqualityComparer(p => CatalogNumberAndIsComponentComparer.GetHashCode(p));
+            TalratixIdComparer = new EqualityComparison<DynamicProperties>((a, b) => a.Value<string>(TalratixIdProperty) == b.Value<string>(TalratixIdProperty))
+                .ToEqualityComparer(p => p.Value<string>(TalratixIdProperty)?.GetHashCode() ?? 0);
         }
 
         public static IMultiCulture<string> Position(this IHaveDynamicProperties item)
