@@ -28,8 +28,8 @@ namespace CalreLor.Core
     public static partial class Helper
     {
         /// <summary>
-        /// Disables the metadata of the two positions table properties and creates the equality
-        /// comparers once, before any member of this class is first used.
+        /// Disables the metadata of the two positions table properties and creates the comparers
+        /// once, before any member of this class is first used.
         /// </summary>
         static Helper()
         {
@@ -51,6 +51,15 @@ namespace CalreLor.Core
                 .ToEqualityComparer(p => CatalogNumberAndIsComponentComparer.GetHashCode(p));
             TalratixIdComparer = new EqualityComparison<DynamicProperties>((a, b) => a.Value<string>(TalratixIdProperty) == b.Value<string>(TalratixIdProperty))
                 .ToEqualityComparer(p => p.Value<string>(TalratixIdProperty)?.GetHashCode() ?? 0);
+
+            // Reading order: rows from top to bottom by the centre of the bounding box (X2 rounded
+            // to DefaultComponentWidth, so parts centred on one rail share a row), then left to right.
+            SceneNodePositionComparer = new Comparison<ISceneNode<Vector2>>((a, b) =>
+            {
+                Vector2 positionA = a.GlobalBoundingBox.Position, positionB = b.GlobalBoundingBox.Position;
+                int result = Math.Round(positionB.X2 / DefaultComponentWidth).CompareTo(Math.Round(positionA.X2 / DefaultComponentWidth));
+                return result != 0 ? result : positionA.X1.CompareTo(positionB.X1);
+            }).ToComparer();
         }
 
         public static IMultiCulture<string> Position(this IHaveDynamicProperties item)
