@@ -5,6 +5,7 @@ using System.Windows;
 using System.IO;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using System.Windows.Media;
 using LorsaRa.Common;
 using LorsaRa.Common.Actions;
 using LorsaRa.Common.Collections;
@@ -28,8 +29,8 @@ namespace CalreLor.Core
     public static partial class Helper
     {
         /// <summary>
-        /// Disables the metadata of the two positions table properties and creates the comparers
-        /// once, before any member of this class is first used.
+        /// Disables the metadata of the two positions table properties and creates the comparers and
+        /// brushes once, before any member of this class is first used.
         /// </summary>
         static Helper()
         {
@@ -60,6 +61,15 @@ namespace CalreLor.Core
                 int result = Math.Round(positionB.X2 / DefaultComponentWidth).CompareTo(Math.Round(positionA.X2 / DefaultComponentWidth));
                 return result != 0 ? result : positionA.X1.CompareTo(positionB.X1);
             }).ToComparer();
+
+            // Stock brushes are frozen, so they can be used from any thread.
+            CalreLortBlue = Brushes.RoyalBlue;
+            CalreLortDarkBlue = Brushes.Navy;
+            CalreLortGray = Brushes.Gray;
+            CalreLorHighlightBlue = Brushes.DodgerBlue;
+            CalreLorHighlightBlueBackground = Brushes.AliceBlue;
+            DragDropPen = new Pen(CalreLorHighlightBlue, 2);
+            DragDropPen.Freeze();
         }
 
         public static IMultiCulture<string> Position(this IHaveDynamicProperties item)
