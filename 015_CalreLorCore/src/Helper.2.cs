@@ -29,8 +29,8 @@ namespace CalreLor.Core
     public static partial class Helper
     {
         /// <summary>
-        /// Disables the metadata of the two positions table properties and creates the comparers and
-        /// brushes once, before any member of this class is first used.
+        /// Disables the metadata of the two positions table properties and creates the comparers,
+        /// brushes and validation rules once, before any member of this class is first used.
         /// </summary>
         static Helper()
         {
@@ -70,6 +70,9 @@ namespace CalreLor.Core
             CalreLorHighlightBlueBackground = Brushes.AliceBlue;
             DragDropPen = new Pen(CalreLorHighlightBlue, 2);
             DragDropPen.Freeze();
+
+            GreaterThanZeroValidationRule = new RangeValidationRule<double>(0, double.PositiveInfinity);
+            GreaterThanZeroIntValidationRule = new RangeValidationRule<int>(0, int.MaxValue, false, true);
         }
 
         public static IMultiCulture<string> Position(this IHaveDynamicProperties item)
