@@ -5,6 +5,7 @@ using System.Windows;
 using System.IO;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using System.Windows.Media;
 using LorsaRa.Common;
 using LorsaRa.Common.Actions;
 using LorsaRa.Common.Collections;
@@ -28,13 +29,50 @@ namespace CalreLor.Core
     public static partial class Helper
     {
         /// <summary>
-        /// Disables the metadata of the two positions table properties once, before any member of
-        /// this class is first used.
+        /// Disables the metadata of the two positions table properties and creates the comparers,
+        /// brushes and validation rules once, before any member of this class is first used.
         /// </summary>
         static Helper()
         {
             Metadata.IsEnabled[PositionsTableProductTypesProperty.Metadata] = false;
             Metadata.IsEnabled[PositionsTableProductOrderProperty.Metadata] = false;
+
+            // A missing prefix counts as the empty one, as GeneratePosition and the automatic
+            // numbering treat it.
+            PositionPrefixComparer = new EqualityComparison<Product>((a, b) => (a.Value<string>(PositionPrefixProperty) ?? string.Empty) == (b.Value<string>(PositionPrefixProperty) ?? string.Empty))
+                .ToEqualityComparer(p => (p.Value<string>(PositionPrefixProperty) ?? string.Empty).GetHashCode());
+            CatalogNumberAndIsComponentComparer = new EqualityComparison<DynamicProperties>((a, b) => a.Value<string>(CatalogNumberProperty) == b.Value<string>(CatalogNumberProperty) && a.Value<bool>(IsComponentProperty) == b.Value<bool>(IsComponentProperty))
+                .ToEqualityComparer(p => p.Value<string>(CatalogNumberProperty)?.GetHashCode() ?? 0);
+            CatalogNumberAndIsComponentAndNameComparer = new EqualityComparison<Product>((a, b) => CatalogNumberAndIsComponentComparer.Equals(a, b) && object.Equals(a.Name, b.Name))
+                .ToEqualityComparer(p => CatalogNumberAndIsComponentComparer.GetHashCode(p));
+            // Ventilation and heating parts are kept per instance (see ComponentItem.IsAlwaysSignle),
+            // so such a product equals only itself.
+            CatalogNumberAndIsComponentAndNameAndIsVentilationOrHeatingComparer = new EqualityComparison<Product>((a, b) => ReferenceEquals(a, b) ||
+                    CatalogNumberAndIsComponentAndNameComparer.Equals(a, b) && !(a.IsVentilation() || a.IsHeating() || b.IsVentilation() || b.IsHeating()))
+                .ToEqualityComparer(p => CatalogNumberAndIsComponentComparer.GetHashCode(p));
+            TalratixIdComparer = new EqualityComparison<DynamicProperties>((a, b) => a.Value<string>(TalratixIdProperty) == b.Value<string>(TalratixIdProperty))
+                .ToEqualityComparer(p => p.Value<string>(TalratixIdProperty)?.GetHashCode() ?? 0);
+
+            // Reading order: rows from top to bottom by the centre of the bounding box (X2 rounded
+            // to DefaultComponentWidth, so parts centred on one rail share a row), then left to right.
+            SceneNodePositionComparer = new Comparison<ISceneNode<Vector2>>((a, b) =>
+            {
+                Vector2 positionA = a.GlobalBoundingBox.Position, positionB = b.GlobalBoundingBox.Position;
+                int result = Math.Round(positionB.X2 / DefaultComponentWidth).CompareTo(Math.Round(positionA.X2 / DefaultComponentWidth));
+                return result != 0 ? result : positionA.X1.CompareTo(positionB.X1);
+            }).ToComparer();
+
+            // Stock brushes are frozen, so they can be used from any thread.
+            CalreLortBlue = Brushes.RoyalBlue;
+            CalreLortDarkBlue = Brushes.Navy;
+            CalreLortGray = Brushes.Gray;
+            CalreLorHighlightBlue = Brushes.DodgerBlue;
+            CalreLorHighlightBlueBackground = Brushes.AliceBlue;
+            DragDropPen = new Pen(CalreLorHighlightBlue, 2);
+            DragDropPen.Freeze();
+
+            GreaterThanZeroValidationRule = new RangeValidationRule<double>(0, double.PositiveInfinity);
+            GreaterThanZeroIntValidationRule = new RangeValidationRule<int>(0, int.MaxValue, false, true);
         }
 
         public static IMultiCulture<string> Position(this IHaveDynamicProperties item)
