@@ -54,6 +54,13 @@ namespace CalreLor.Core.WPF
 			(v) => (v as ImageData)?.ToImageSource());
 
 		/// <summary>
+		/// The properties dialog's item: visible for a project (its form), collapsed otherwise; with a parameter the
+		/// other way round (any other item, such as a product, shows its properties list).
+		/// </summary>
+		public static IValueConverter ProjectVisibilityConverter = new DelegateConverter(
+			(v, p) => (v is Project.Project) == (p == null) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
+
+		/// <summary>
 		/// Sets the Logo of the command parameter (a settings group, a welcome wizard page, a company) to an
 		/// image file the user picks.
 		/// </summary>
