@@ -658,6 +658,9 @@ delegate ( DataContainer data,  DragDropOperation effects)
 						LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.OutputColorProperty.Metadata] = ValueControl.CreateOutputColorTemplate();
 					}
 					viewmodel.ReportSettingsTemplate = _reportSettingsTemplate;
+					// Shown as a page of the main window, so its Back goes back through the page's
+					// navigation service (as a Window it would look for a window it is not the content of).
+					viewmodel.NavigationConfiguration.NavigationType = LorsaRa.Common.MVVM.NavigationType.Page;
 
 					// it is important to use a viewhost, otherwise the background
 					// of the window does play a role.
