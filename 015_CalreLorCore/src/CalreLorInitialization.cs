@@ -126,6 +126,9 @@ namespace CalreLor.Core
     public override void Init()
     {
       base.Init();
+      // The usable cultures (the thread's culture) that InitUI's region list and multi-culture
+      // values read.
+      CultureSelector.Initialize();
 
       // The translations service must exist before InitServices, which registers this instance as
       // a singleton, and before any ResourceValue lookups below.
