@@ -195,6 +195,9 @@ namespace CalreLor.Core
       // Runs after InitApplicationSettings so the groups and properties are registered when the
       // stored settings are deserialized.
       ReadApplicationSettingsString();
+      // The projects view model, made before the stored settings were read, takes its save
+      // reminder from them when told they changed.
+      ApplicationSettings.Instance.NotifyPropertyChanged();
 
       // The limit is set before LoadRecentFiles so it already applies to the loaded list.
       viewModel.Model.RecentMaxCount = 5;
