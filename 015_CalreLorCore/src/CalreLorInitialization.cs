@@ -126,6 +126,9 @@ namespace CalreLor.Core
     public override void Init()
     {
       base.Init();
+      // The usable cultures (the thread's culture) that InitUI's region list and multi-culture
+      // values read.
+      CultureSelector.Initialize();
 
       // The translations service must exist before InitServices, which registers this instance as
       // a singleton, and before any ResourceValue lookups below.
@@ -192,6 +195,9 @@ namespace CalreLor.Core
       // Runs after InitApplicationSettings so the groups and properties are registered when the
       // stored settings are deserialized.
       ReadApplicationSettingsString();
+      // The projects view model, made before the stored settings were read, takes its save
+      // reminder from them when told they changed.
+      ApplicationSettings.Instance.NotifyPropertyChanged();
 
       // The limit is set before LoadRecentFiles so it already applies to the loaded list.
       viewModel.Model.RecentMaxCount = 5;
