@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Navigation;
 using LorsaRa.Common;
 using LorsaRa.Common.Bugs;
@@ -34,6 +37,12 @@ namespace CalreLor
 			LorsaRa.UI.WPF.ValueControl.AddDefaultNumbersTemplate(Resources);
 			LorsaRa.UI.WPF.ValueControl.AddDefaultMultiCultureStringTemplate(Resources);
 			LorsaRa.UI.WPF.ValueControl.AddCheckBoxBoolTemplate(Resources);
+			// The keyboard shortcuts (the stored ones, else the defaults) as the commands' input gestures,
+			// which each view's ViewHost binds; the commands' tooltips show them.
+			var shortcuts = ApplicationSettings.Instance.GetValue(CalreLor.Core.Helper.KeyboardShortCutsProperty) as List<KeyboardShortCutItem> ?? CalreLor.Core.Helper.CreateDefaultKeyboardShortCuts();
+			foreach (var shortcut in shortcuts.Where(s => !string.IsNullOrEmpty(s.ShortCut)))
+				CommandInputBindings.Instance.AddInputGesture(shortcut.CommandName, (InputGesture)new KeyGestureConverter().ConvertFromInvariantString(shortcut.ShortCut));
+			CommandInputBindings.Instance.GetCommandShortCut = CommandInputBindings.Instance.FormatShortcuts;
 
 			// The main window hosts a page, from which the print preview is navigated to and back.
 			var window = new NavigationWindow { ShowsNavigationUI = false, Width = 1280, Height = 800 };
