@@ -888,9 +888,14 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
 
 		var switchgearItem = project.EnclosureItems.Current;
 		
-		// A cabinet is removed from the current enclosure. Any other enumerable is treated as a
-		// list of component items, and non-component entries are ignored.
-		if (parameter is Product && Core.Helper.IsCabinet(parameter as Product))
+		// An enclosure (a cabinet list entry) is removed as a whole. A cabinet is removed from the
+		// current enclosure. Any other enumerable is treated as a list of component items, and
+		// non-component entries are ignored.
+		if (parameter is SwitchgearItem)
+		{
+			project.RemoveEnclosure(parameter as SwitchgearItem);
+		}
+		else if (parameter is Product && Core.Helper.IsCabinet(parameter as Product))
 		{
 			project.RemoveCabinet(parameter as Product, switchgearItem);
 		}
