@@ -172,6 +172,20 @@ namespace CalreLor.Core.WPF
 				};
 				table.ContextMenu.Items.Add(removeMenuItem);
 			}
+
+			// The projects' ShowDetails, AddToFavorited and RemoveFromFavorited act on the table's
+			// selected products; tagged like the entries above, so the next opening strips them too.
+			foreach (var commandName in new[] { "ShowDetails", "AddToFavorited", "RemoveFromFavorited" })
+			{
+				var command = LorsaRa.Common.AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel.Commands.FirstOrDefault(commandName);
+				table.ContextMenu.Items.Add(new MenuItem()
+				{
+					Header = command.Text,
+					Command = command,
+					CommandParameter = table.SelectedItems,
+					Tag = UserProductCatalog.UserGroupTag
+				});
+			}
 		}
 
 		private void OnPropertyTableInitialized(object sender, EventArgs e)
