@@ -839,7 +839,7 @@ namespace CalreLor.Core.Project
                     
                     var wizardContext = new CabinetPropertiesWizard.Data(this, switchgearItem, product);
 
-                    var wizardSucceded = NavigationService.Current.NavigateTo(wizardContext);
+                    var wizardSucceded = NavigationService.Current.NavigateTo(wizardContext, true);
 
                     // The item is only added when the wizard reports success. A cancelled wizard
                     // drops it.
@@ -872,7 +872,7 @@ namespace CalreLor.Core.Project
 
             var wizardContext = new CabinetPropertiesWizard.Data(this, switchgearItem, product);
 
-            var wizardSucceded = NavigationService.Current.NavigateTo(wizardContext);
+            var wizardSucceded = NavigationService.Current.NavigateTo(wizardContext, true);
 
             if (wizardSucceded == true)
             {
