@@ -159,7 +159,7 @@ namespace CalreLor.Core.AddLoadWizard
 
         private void OnAdd()
         {
-            NavigateBack();
+            NavigateBack(true);
         }
     }
 }
