@@ -439,13 +439,18 @@ namespace CalreLor.Core.TemperatureCalculations
 
 		/// <summary>
 		/// The wizard is driven to its last page and finished before the print command goes to the
-		/// projects view model, so the report is built from completed data.
+		/// projects view model, so the report is built from completed data. Where GoNext refuses (a
+		/// field of the page in error), printing stops on that page, whose field shows its error.
 		/// </summary>
 		private void OnPrint ()
 		{
 			// Ensure the wizard has completed. Otherwise the required data for the report might not be available.
 			while ( !CanExecuteCommand ( "Finish" ) )
+			{
+				if ( !CanExecuteCommand ( "GoNext" ) )
+					return;
 				ExecuteCommand ( "GoNext" );
+			}
 			ExecuteCommand ( "Finish" );
 
 			AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel.ExecuteCommand ( "PrintCurrentSwitchgearItem" );
