@@ -4,6 +4,8 @@ using LorsaRa.Common.MVVM;
 using LorsaRa.Common.PropertyDefinitions;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
 
 namespace CalreLor.Core.TemperatureCalculations
 {
@@ -95,7 +97,7 @@ namespace CalreLor.Core.TemperatureCalculations
         protected override void InitCommands()
         {
             Commands.AddCancelCommand(OnCancel);
-            Commands.Add(OnAdd, null, "Add", ResourceValue<string>.GetValue("Add"));
+            Commands.Add(OnAdd, OnCanAdd, "Add", ResourceValue<string>.GetValue("Add"));
         }
 
         /// <summary>
@@ -118,6 +120,16 @@ namespace CalreLor.Core.TemperatureCalculations
 
                 AvailableCrossSections = ConductorCalculation.GetCableCrossSections(newValue.ConductorMaterial);
             }
+        }
+
+        /// <summary>
+        /// Add waits until each value meets the rule its property carries (LorsaRa.Common.WPF.Metadata.ValidationRule,
+        /// read as the property controls read it): with no wire or circuit the cable's Update throws.
+        /// </summary>
+        private bool OnCanAdd()
+        {
+            return Model != null && CableProperties.All(p =>
+                LorsaRa.Common.WPF.Metadata.ValidationRule.GetValue(p.Metadata, Model)?.Validate(p[Model], CultureInfo.CurrentCulture).IsValid != false);
         }
 
         private void OnAdd()
