@@ -1658,6 +1658,12 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
 		}
 	}
 
+	private static bool IsProjectViewHost(DependencyObject element)
+	{
+		var viewModel = (element as LorsaRa.UI.WPF.MVVM.ViewHost)?.ViewModel;
+		return viewModel is ProjectViewModel || viewModel is RenderWindowViewModel;
+	}
+
 	private void OnDragEnter(DragDropEventArgs args)
 	{
         var source = args.Source as DependencyObject;
@@ -1704,7 +1710,8 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
 				args.Operation = DragDropOperation.None;
 				return;
 			}
-			var viewHost = source.FindParent(p => p is LorsaRa.UI.WPF.MVVM.ViewHost) as LorsaRa.UI.WPF.MVVM.ViewHost;
+			// The host of the project (or of its render window), past the current view's own host.
+			var viewHost = source.FindParent(IsProjectViewHost) as LorsaRa.UI.WPF.MVVM.ViewHost;
 			if (viewHost != null)
 			{
 				var viewModel = viewHost.ViewModel;
@@ -1733,7 +1740,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
 		var array = args.Data.GetData(typeof(object[])) as object[];
 		if (array != null)
 		{
-			var viewHost = source.FindParent(p => p is LorsaRa.UI.WPF.MVVM.ViewHost) as LorsaRa.UI.WPF.MVVM.ViewHost;
+			var viewHost = source.FindParent(IsProjectViewHost) as LorsaRa.UI.WPF.MVVM.ViewHost;
 			if (viewHost != null)
 			{
 				var viewModel = viewHost.ViewModel as ProjectViewModel;
