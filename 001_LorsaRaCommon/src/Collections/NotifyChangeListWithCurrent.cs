@@ -5,7 +5,8 @@ using LorsaRa.Common.XML;
 namespace LorsaRa.Common.Collections
 {
     /// <summary>
-    /// <see cref="NotifyChangeList{T}"/> with a current item that follows removals.
+    /// <see cref="NotifyChangeList{T}"/> with a current item that follows removals; an item added while
+    /// there is no current item becomes current.
     /// </summary>
     public class NotifyChangeListWithCurrent<T> : NotifyChangeList<T>, IListWithCurrent<T>
     {
@@ -49,7 +50,12 @@ namespace LorsaRa.Common.Collections
             T current = _currentIndex >= 0 && _currentIndex < Count ? this[_currentIndex] : default(T);
             base.OnItemsChanged(e);
             if (_currentIndex < 0)
+            {
+                // An item added to a list with no current item becomes current.
+                if (e.Change == ItemsChanges.Add)
+                    SetCurrentIndex(e.NewIndex);
                 return;
+            }
             if (e.Change == ItemsChanges.Remove && e.OldIndex < _currentIndex)
                 _currentIndex--;
             else if (e.Change == ItemsChanges.Add && e.NewIndex <= _currentIndex)
