@@ -15,7 +15,7 @@ namespace CalreLor.Core
 		/// </summary>
 		public ServerConfiguration()
 		{
-			DataPath = "http://images.vendor.example/";
+			DataPath = Properties.Settings.Default.DataPath;
 		}
 
 		/// <summary>
