@@ -2,6 +2,7 @@
 // of CalreLor's tools-service client (sign-in, registration, password reset, configuration, article search) and
 // common-web-service client (web-shop token and cart), and serves the sample product database (Products.xml)
 // that the configuration's "cad_xml" points at. Users are kept in memory and, when a file is given, in that file.
+// Under DataAddress (CalreLor's DataPath setting) it serves the catalog's symbol drawings (symbols/*.dxf).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -31,6 +32,7 @@ namespace WebServices
         readonly byte[] _catalog;
         readonly DateTime _catalogTime;
         readonly List<KeyValuePair<string, string>> _articles = new List<KeyValuePair<string, string>>();
+        readonly Dictionary<string, byte[]> _dataFiles = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         Thread _thread;
 
         class User
@@ -63,6 +65,14 @@ namespace WebServices
                 _articles.Add(new KeyValuePair<string, string>((string)basedata.Element("catalognr"), string.Join(" ", texts)));
             }
 
+            foreach (var name in typeof(StandInServer).Assembly.GetManifestResourceNames().Where(n => n.StartsWith("symbols/", StringComparison.Ordinal)))
+                using (var stream = typeof(StandInServer).Assembly.GetManifestResourceStream(name))
+                using (var memory = new MemoryStream())
+                {
+                    stream.CopyTo(memory);
+                    _dataFiles[name] = memory.ToArray();
+                }
+
             if (_usersFile != null && File.Exists(_usersFile))
                 foreach (var line in File.ReadAllLines(_usersFile))
                     Remember(line.Split('\t'));
@@ -77,6 +87,9 @@ namespace WebServices
         public string CommonWebServiceAddress => BaseAddress + "ServicePortal/CommonWebService";
 
         public string CatalogAddress => BaseAddress + "Products.xml";
+
+        /// <summary>Where the catalog's urls (symbols/….dxf) are found: CalreLor's DataPath setting.</summary>
+        public string DataAddress => BaseAddress + "data/";
 
         public void Start()
         {
@@ -138,6 +151,18 @@ namespace WebServices
                     response.ContentLength64 = _catalog.Length;
                     if (request.HttpMethod != "HEAD")
                         response.OutputStream.Write(_catalog, 0, _catalog.Length);
+                }
+                else if (path.StartsWith("/data/", StringComparison.OrdinalIgnoreCase))
+                {
+                    if (_dataFiles.TryGetValue(path.Substring("/data/".Length), out var file))
+                    {
+                        response.ContentType = "application/dxf";
+                        response.ContentLength64 = file.Length;
+                        if (request.HttpMethod != "HEAD")
+                            response.OutputStream.Write(file, 0, file.Length);
+                    }
+                    else
+                        response.StatusCode = 404;
                 }
                 else
                     AnswerPage(request, response, path);
