@@ -1,20 +1,32 @@
 using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using CalreLor.Core;
 using CalreLor.Core.com.talratixTools.ws;
 using CalreLor.Core.Properties;
 using CalreLor.Core.ServerServices;
+using LorsaRa.Common;
+using LorsaRa.Common.Collections;
+using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Modelling.IO;
+using LorsaRa.Math.LinearAlgebra.Geometry;
+using LorsaRa.Modelling.Scene.Nodes;
 using WebServices;
+using D2 = LorsaRa.Math.LinearAlgebra.Geometry.D2;
+using D3 = LorsaRa.Math.LinearAlgebra.Geometry.D3;
 
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace CalreLor.Tests.Core
 {
     /// <summary>
-    /// The sign-in and the catalog search through the program's own services, against the web services stand-in
-    /// (stubs/WebServices) started here on a free loopback port.
+    /// The sign-in, the catalog search and the catalog's symbol download through the program's own services, against
+    /// the web services stand-in (stubs/WebServices) started here on a free loopback port.
     /// </summary>
     [TestClass]
     public class WebServiceStandInTests
@@ -85,6 +97,52 @@ namespace CalreLor.Tests.Core
 
             Assert.IsTrue(completed.Task.Wait(10000));
             CollectionAssert.AreEqual(new[] { "JB-1B16" }, completed.Task.Result.articles.sku);
+        }
+
+        [TestMethod]
+        public void CatalogProductsSymbolsDownloadFromTheDataPathAndReadAtTheProductsSize()
+        {
+            // A product of the sample catalog as DataSource reads it: its urls by typ (the checksum on the child, the
+            // path its text) and its width and height in millimetres, numbers in Czech.
+            var article = XDocument.Load(_server.CatalogAddress).Descendants("article").Single(a => (string)a.Element("basedata").Element("catalognr") == "JB-3C25");
+            var urls = article.Descendants("url").ToDictionary(u => (string)u.Attribute("typ"), u => u.Element("link"));
+            Func<string, double> size = name => double.Parse(article.Descendants("property").Single(p => (string)p.Attribute("name") == name).Value, new CultureInfo("cs-CZ")) / 1000;
+            CollectionAssert.AreEquivalent(new[] { "cadsymbol", "singleline", "multiline" }, urls.Keys.ToArray());
+
+            // FileProvider.DownloadFile less DeploymentManager's web client (its proxy comes from Helper, which loads WPF).
+            Settings.Default["DataPath"] = _server.DataAddress;
+            var dataPath = new ServerConfiguration().DataPath;
+            // The texts the DXF reader's types look up, as the program's start registers them.
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
+            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
+            var meshParameters = new SurfaceMeshParameters<Vector3>(new D3.UniformParametricCurveMesher(1), new D3.UniformParametricSurfaceMesher(1, false), 100);
+            foreach (var pair in urls)
+            {
+                string path = pair.Value.Value, localPath = FileProvider.Instance.GetFullPath(path);
+                try
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(localPath));
+                    using (var client = new WebClientEx())
+                        client.DownloadFile(Path.Combine(dataPath, path), localPath, 1);
+                    Assert.IsFalse(FileProvider.Instance.NeedsToDownloadFile(path, (string)pair.Value.Attribute("checksum")), path);
+
+                    // ParseDxfContent's reading; ConvertTo2D takes only geometry that collapses to 2D.
+                    var nodes = Dxf.Read(new Dxf.InputData(localPath, meshParameters, 0.001, LorsaRa.Common.Helper.MeterToWPFPoint * 10.0, true, false, true, false, true)).SceneNodes;
+                    var points = nodes.SelectMany(n => n.ThisAndAllChildren()).OfType<IGeometryNode<Vector3>>()
+                        .SelectMany(n => ((D2.PolylineMesh)((D3.I2DCollapsible)n.Geometry).CreateNonTransformed2DEquivalent()).Points).ToList();
+                    Assert.IsTrue(points.Count > 0, path);
+                    if (pair.Key == "cadsymbol")
+                    {
+                        Assert.AreEqual(size("NtoBreite"), points.Max(p => p.X1) - points.Min(p => p.X1), 1e-9);
+                        Assert.AreEqual(size("NtoHoehe"), points.Max(p => p.X2) - points.Min(p => p.X2), 1e-9);
+                    }
+                }
+                finally
+                {
+                    File.Delete(localPath);
+                }
+            }
         }
     }
 }
