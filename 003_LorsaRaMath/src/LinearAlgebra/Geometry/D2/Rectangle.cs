@@ -10,7 +10,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
     /// Axis-aligned rectangle in its local frame, usable as a closed four-corner curve, a flat
     /// surface, and an intersectable.
     /// </summary>
-    public class Rectangle : Geometry.Rectangle<Vector2>, ISurface<Vector2>, IParametricSurface<Vector2>, IParametricCurve<Vector2>
+    public class Rectangle : Geometry.Rectangle<Vector2>, ISurface<Vector2>, IParametricSurface<Vector2>, IParametricCurve<Vector2>, I3DExpandable
     {
         public Rectangle()
         { }
