@@ -50,13 +50,13 @@ namespace LorsaRa.Modelling.IO
         public class InputData
         {
             /// <param name="scale">Metres per drawing unit for files that declare no unit.</param>
-            /// <param name="textScale">Font size per metre of text height.</param>
+            /// <param name="textScale">Font size per metre of text height; by default WPF points (1/96 inch) per metre, the unit of a text material's size.</param>
             /// <param name="importTexts">Whether texts are read.</param>
             /// <param name="transformRectangleToBoundingBoxCenter">Whether each geometry is moved so that its bounding box is centred on the origin, the offset going into the node's transformation.</param>
             /// <param name="importBlocks">Whether a block insert becomes a group node; otherwise its entities are placed directly.</param>
             /// <param name="importInvisible">Whether invisible entities are read (as hidden nodes).</param>
             /// <param name="mergeByMaterial">Whether the curves of one block (or of the model) that share a material become one node.</param>
-            public InputData(string fileName, SurfaceMeshParameters<Vector3> meshParameters, double scale = 1, double textScale = 1, bool importTexts = true,
+            public InputData(string fileName, SurfaceMeshParameters<Vector3> meshParameters, double scale = 1, double textScale = 96 / 0.0254, bool importTexts = true,
                 bool transformRectangleToBoundingBoxCenter = false, bool importBlocks = true, bool importInvisible = false, bool mergeByMaterial = true)
             {
                 FileName = fileName;
@@ -688,7 +688,7 @@ namespace LorsaRa.Modelling.IO
                 Decompose(m, out var normal, out var angle, out var origin, out _);
                 Dxf.Ocs(normal, out var ax, out var ay);
                 origin *= Scale;
-                return new NE.Text(node.Value, new N.Vector3(origin.DotProduct(ax), origin.DotProduct(ay), origin.DotProduct(normal)), material.Size * Scale)
+                return new NE.Text(node.Value, new N.Vector3(origin.DotProduct(ax), origin.DotProduct(ay), origin.DotProduct(normal)), material.Size * LorsaRa.Common.Helper.WPFPointToMeter * Scale)
                 {
                     Layer = layer, Color = Color(material.Color), Normal = V(normal), Rotation = angle * 180 / System.Math.PI, IsVisible = node.IsVisible,
                     Alignment = (NE.TextAlignment)Enum.Parse(typeof(NE.TextAlignment), vertical + horizontal)
