@@ -8,6 +8,7 @@ using LorsaRa.Common.Colors;
 using LorsaRa.Common.Qualities;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
+using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
 using LorsaRa.Modelling.IO;
 using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
@@ -173,6 +174,81 @@ namespace CalreLor.Tests.Modelling
                 Assert.AreEqual(4, ((D3.PolylineMesh)readSquare.Geometry).Points.Count);
                 Assert.AreEqual(0.5, ((CurveMaterial<Vector3>)readSquare.Material).Thickness, 1e-9);
                 Assert.AreEqual("Q1", read.Children.OfType<TextNode>().Single().Value);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>The 3D node CalreLor.Core.Helper.ConvertTo3D makes of a scheme's geometry or text node (its calls, for the materials used here).</summary>
+        private static ISceneNode<Vector3> ConvertTo3D(ISceneNode<Vector2> node, SurfaceMeshParameters<Vector3> meshParameters)
+        {
+            CurveMaterial<Vector3> Curve(CurveMaterial<Vector2> c) => new CurveMaterial<Vector3>(c.Thickness, c.Fill, c.Style, meshParameters);
+            ISceneNode<Vector3> result;
+            if (node is LorsaRa.Modelling.Scene.Nodes.D2.TextNode text)
+            {
+                var m = text.Material;
+                var box = new ContentBox<Vector3>(m.Box.Size, m.Box.Anchor, m.Box.HorizontalAlignment, m.Box.VerticalAlignment, m.Box.Padding, null);
+                result = new TextNode(text.Value, new TextMaterial<Vector3>(m.Family, m.Size, m.Stretch, m.Style, m.Weight, m.Decoration, null, m.Color, box));
+            }
+            else
+            {
+                var geometryNode = (IGeometryNode<Vector2>)node;
+                Assert.IsInstanceOfType(geometryNode.Geometry, typeof(D2.I3DExpandable), "ConvertTo3D throws for geometry that is not I3DExpandable.");
+                IMaterial<Vector3> material = geometryNode.Material is SurfaceMaterial<Vector2> surface
+                    ? new SurfaceMaterial<Vector3>(surface.Mode, surface.Fill, meshParameters, Curve(surface.Wire)) : (IMaterial<Vector3>)Curve((CurveMaterial<Vector2>)geometryNode.Material);
+                result = NodeHelper.Node3D(((D2.I3DExpandable)geometryNode.Geometry).CreateNonTransformed3DEquivalent(), material);
+            }
+            var t = node.Transformation.ToMatrixD2();
+            var t3 = MatrixD3.Identity;
+            t3.M11 = t.M11; t3.M12 = t.M12; t3.M21 = t.M21; t3.M22 = t.M22;
+            t3.Translate(new Vector3(t.Offset, 0d));
+            result.Transformation = t3;
+            return result;
+        }
+
+        [TestMethod]
+        public void SchemeWithRectangleExportsAsDxfExportDoesWithTextHeightsInMillimetres()
+        {
+            // The program's mesh parameters and DxfExportViewMode (CalreLor.Core.Helper.SetMeshParameters).
+            var mesher = D3.SimpleMesher.FixedCount(50, 1d);
+            var meshParameters = new SurfaceMeshParameters<Vector3>(mesher, mesher, new ChannelSetDeclaration<Vector3>(CommonChannelsD3.Position), new ChannelSetDeclaration<Vector3>(CommonChannelsD3.Position), 100d);
+            var mesher2D = D2.SimpleMesher.FixedCount(50, 1d);
+            var meshParameters2D = new SurfaceMeshParameters<Vector2>(mesher2D, mesher2D, new ChannelSetDeclaration<Vector2>(CommonChannelsD2.Position), new ChannelSetDeclaration<Vector2>(CommonChannelsD2.Position), 25d);
+            var viewMode = new SceneViewMode<Vector3>(new SurfaceMaterial<Vector3>(SurfaceModes.FillAndWire, null, meshParameters,
+                new CurveMaterial<Vector3>(1d, new ColorBrush(Colors.White), null, meshParameters)), new TextMaterial<Vector3>("Arial", 22d, Colors.White));
+
+            // A scheme's rectangle (as the custom product symbol draws it), a red line and a 10 pt text (Helper.CreateTextMaterial).
+            var wire = new CurveMaterial<Vector2>(1d, new ColorBrush(Colors.White), null, meshParameters2D);
+            var rectangle = NodeHelper.Node2D(new D2.Rectangle(0.02, 0.01, OriginLocation.Center), new SurfaceMaterial<Vector2>(SurfaceModes.Fill, new ColorBrush(Colors.White), meshParameters2D, wire));
+            rectangle.Transform(MatrixD2.Translation(0.05, 0.04));
+            var line = NodeHelper.Node2D(new D2.Line(new Vector2(0.05, 0.045), new Vector2(0.05, 0.08)), new CurveMaterial<Vector2>(2d, new ColorBrush(Colors.Red), null, meshParameters2D));
+            var text = new LorsaRa.Modelling.Scene.Nodes.D2.TextNode("-Q1", new TextMaterial<Vector2>("Arial", 10d, FontStretches.Normal, FontStyles.Normal, FontWeights.Normal,
+                TextDecorations.None, null, Colors.White, new ContentBox<Vector2>(Size2.Zero, RelativePositions.Center, Alignment.Near, Alignment.Near, 0d, null)));
+            text.Transform(MatrixD2.Translation(0.07, 0.04));
+            var scene = new SceneNode<Vector2>();
+            scene.Children.Add(rectangle);
+            scene.Children.Add(line);
+            scene.Children.Add(text);
+
+            var millimetre = LorsaRa.Common.Qualities.Helper.Multiply(SI.Base.Meter, SI.Prefixes.Milli, null, null, 0D);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dxf");
+            try
+            {
+                var nodes = scene.Children.Select(n => ConvertTo3D(n, meshParameters)).ToArray();
+                Dxf.Write(new Dxf.ExportData(file, nodes, viewMode, millimetre, false, Dxf.ThicknessExportBehavior.PolylinePolylines, Colors.White));
+
+                // Read with a text scale of 1, a text's size is its height in metres: 10 pt (1/96 inch each) is 2.65 mm.
+                var read = Dxf.Read(new Dxf.InputData(file, _meshParameters, textScale: 1)).SceneNodes;
+                var readText = read.OfType<TextNode>().Single();
+                Assert.AreEqual("-Q1", readText.Value);
+                Assert.AreEqual(10 * 0.0254 / 96, readText.Material.Size, 1e-9);
+                var outline = read.OfType<IGeometryNode<Vector3>>().Select(n => (D3.PolylineMesh)n.Geometry).Single(m => m.Points.Count == 4);
+                Assert.AreEqual(0.04, outline.Points.Min(p => p.X1), 1e-9);
+                Assert.AreEqual(0.06, outline.Points.Max(p => p.X1), 1e-9);
+                Assert.AreEqual(0.035, outline.Points.Min(p => p.X2), 1e-9);
+                Assert.AreEqual(0.045, outline.Points.Max(p => p.X2), 1e-9);
             }
             finally
             {
