@@ -372,7 +372,7 @@ namespace LorsaRa.Common.Collections {
     /// Lookup indexers fall back through cultures when given a default, and throw when the exact
     /// culture is missing.
     /// </summary>
-    public abstract class MultiCultureBase<T> : IMultiCulture<T> {
+    public abstract class MultiCultureBase<T> : IMultiCulture<T>, ISerializable {
 
         public abstract void Serialize( ISerializationData data );
 

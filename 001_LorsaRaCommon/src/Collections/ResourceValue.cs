@@ -15,7 +15,7 @@ namespace LorsaRa.Common.Collections
     /// A culture-dependent value read by name from the resource managers registered with
     /// AddResourceSet(ResourceManager).
     /// </summary>
-    public sealed class ResourceValue<T> : IMultiCulture<T>
+    public sealed class ResourceValue<T> : IMultiCulture<T>, ISerializable
     {
         public ResourceValue(string name)
         {

@@ -10,7 +10,7 @@ namespace LorsaRa.Common.Collections
     /// <summary>
     /// Reads a named resource for any culture through the ResourceManager supplied by a subclass.
     /// </summary>
-    public abstract class ResourceValueBase<T> : IMultiCulture<T>, IIndexerWithDefaultValue<CultureInfo,T>, IValue<T>, IEnumerable<KeyValuePair<CultureInfo, T>>
+    public abstract class ResourceValueBase<T> : IMultiCulture<T>, IIndexerWithDefaultValue<CultureInfo,T>, IValue<T>, IEnumerable<KeyValuePair<CultureInfo, T>>, ISerializable
     {
         private string _name;
         public ResourceValueBase(string name)
