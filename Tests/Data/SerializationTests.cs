@@ -26,6 +26,11 @@ namespace CalreLor.Tests.Data
         /// </summary>
         private static readonly DynamicProperty SceneProperty = DynamicProperty.Register<object>("SerializationTestsScene", null);
 
+        /// <summary>
+        /// Holds a cabinet on the project, as the program's project holds its cabinets (in its switchgear items).
+        /// </summary>
+        private static readonly DynamicProperty CabinetProperty = DynamicProperty.Register<object>("SerializationTestsCabinet", null);
+
         private string _folder;
 
         [TestInitialize]
@@ -49,23 +54,7 @@ namespace CalreLor.Tests.Data
         [TestMethod]
         public void DocumentWithCustomerAndSceneNodeRoundTrips()
         {
-            var factory = new XMLOpcDocumentFactory(() => null, new DocumentType("project", ".talratix"));
-            LorsaRa.Common.Helper.AddXMLSerializators(factory.Writer);
-            LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(factory.Writer);
-            LorsaRa.Math.Helper.AddXMLSerializators(factory.Writer);
-            LorsaRa.Modelling.Helper.AddXMLSerializators(factory.Writer);
-            factory.Writer.BinaryDataStream = new MemoryStream();
-            factory.Reader.Initializators.Add(reader =>
-            {
-                LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(reader.Version, reader.Activators, reader.XmlParsers);
-                LorsaRa.Common.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
-                LorsaRa.Data.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
-                LorsaRa.Math.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
-                LorsaRa.Modelling.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
-                LorsaRa.Products.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
-                reader.Activators[typeof(Document<LorsaRa.Data.Project.Project>).ToString()] = new Document<LorsaRa.Data.Project.Project>.Activator();
-            });
-
+            var factory = CreateDocumentFactory();
             var customer = new Company { SourceId = Guid.NewGuid(), OriginalId = Guid.NewGuid() };
             var node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(new Line(new Vector3(0, 0, 0), new Vector3(1, 2, 0)));
             node.Transform(MatrixD3.Translation(4, 2, 3));
@@ -89,6 +78,56 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// A project named by a MultiCulture (as Project.CreateInitialized names every new project) holding a
+        /// default cabinet (named as Helper.CreateDefaultCabinet names it, by a resource key) saves and reopens
+        /// with its name and the cabinet's key.
+        /// </summary>
+        [TestMethod]
+        public void DocumentWithDefaultCabinetRoundTrips()
+        {
+            var factory = CreateDocumentFactory();
+            var project = new LorsaRa.Data.Project.Project { Name = new MultiCulture<string>("Plant 1") };
+            project.SetValue(CabinetProperty, new LorsaRa.Products.Product { Name = new CalreLor.Core.ResourceValue<string>("DefaultCabinet") });
+
+            var uri = new Uri(Path.Combine(_folder, "project.talratix"));
+            var document = new Document<LorsaRa.Data.Project.Project>(project);
+            factory.Save(document, uri);
+            factory.Close(document);
+            var readOnly = false;
+            var read = (Document<LorsaRa.Data.Project.Project>)factory.Open(uri, ref readOnly);
+
+            Assert.AreEqual("Plant 1", read.Data.Name.Invariant);
+            var name = ((LorsaRa.Products.Product)read.Data.GetValue(CabinetProperty)).Name;
+            Assert.IsInstanceOfType(name, typeof(CalreLor.Core.ResourceValue<string>));
+            Assert.AreEqual("DefaultCabinet", ((ResourceValueBase<string>)name).Name);
+        }
+
+        /// <summary>
+        /// XMLOpcDocumentFactory with the program's DocumentFactory reader and writer set-up (InitWriter,
+        /// InitReader) less its WPF and CalreLor.Core.Helper parts.
+        /// </summary>
+        private static XMLOpcDocumentFactory CreateDocumentFactory()
+        {
+            var factory = new XMLOpcDocumentFactory(() => null, new DocumentType("project", ".talratix"));
+            LorsaRa.Common.Helper.AddXMLSerializators(factory.Writer);
+            LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(factory.Writer);
+            LorsaRa.Math.Helper.AddXMLSerializators(factory.Writer);
+            LorsaRa.Modelling.Helper.AddXMLSerializators(factory.Writer);
+            factory.Writer.BinaryDataStream = new MemoryStream();
+            factory.Reader.Initializators.Add(reader =>
+            {
+                LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(reader.Version, reader.Activators, reader.XmlParsers);
+                LorsaRa.Common.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                LorsaRa.Data.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                LorsaRa.Math.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                LorsaRa.Modelling.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                LorsaRa.Products.Helper.AddXMLActivators(reader.Version, reader.Activators, reader.XmlParsers);
+                reader.Activators[typeof(Document<LorsaRa.Data.Project.Project>).ToString()] = new Document<LorsaRa.Data.Project.Project>.Activator();
+            });
+            return factory;
+        }
+
+        /// <summary>
         /// Products exported as a catalog .db (CatalogsContainer.OnExport) and imported back (OnImport), with the
         /// products data source set-up (Helper.SetupProductsDataSourceReaders/Writers) less its CalreLor.Core part.
         /// </summary>
@@ -106,14 +145,9 @@ namespace CalreLor.Tests.Data
             product.Appearances.Add(new ImageAppearance(new InvariantValue<string>("Image"), "thumbnails", new UriContainer(new Uri("http://localhost/breaker.png"))));
 
             var fileName = Path.Combine(_folder, "export.db");
-            using (var dataSource = new CompressedXmlDataSource(CompressedXmlDataSource.WriteFormat.Uncompressed, fileName))
+            using (var dataSource = CreateProductsDataSource(fileName))
             {
                 dataSource.RemoveAll();
-                dataSource.Reader.Initializators.Add(SetupProductsDataSourceReaders);
-                LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(dataSource.Writer);
-                LorsaRa.Common.Helper.AddXMLSerializators(dataSource.Writer);
-                LorsaRa.Math.Helper.AddXMLSerializators(dataSource.Writer);
-                LorsaRa.Modelling.Helper.AddXMLSerializators(dataSource.Writer);
                 dataSource.Store(product);
             }
 
@@ -131,6 +165,46 @@ namespace CalreLor.Tests.Data
             Assert.AreEqual(CalreLor.Core.ImportedProductsDataSource.CustomProductGroupId, read.Groups.Single().Id);
             Assert.AreEqual(0.05, read.Value<double>(LorsaRa.Products.Helper.WidthProperty));
             Assert.AreEqual(new Uri("http://localhost/breaker.png"), ((ImageAppearance)read.Appearances.Single()).Uri.Value);
+        }
+
+        /// <summary>
+        /// A custom product stored by the custom product wizard's Finish into the user data source, with the
+        /// group ImportedProductsDataSource.CreateCustomProductGroup makes (named by a resource key; made here,
+        /// as the method's image path needs ApplicationInfo), reads back with its group.
+        /// </summary>
+        [TestMethod]
+        public void CustomProductStoredInUserDataSourceReadsBackWithItsGroup()
+        {
+            var product = new LorsaRa.Products.Product
+            {
+                Name = new InvariantValue<string>("Custom breaker"),
+                Groups = new[] { new Group(new CalreLor.Core.ResourceValue<string>("CustomGroupName"), null) { Id = CalreLor.Core.ImportedProductsDataSource.CustomProductGroupId } },
+            };
+            var fileName = Path.Combine(_folder, "UserDatabase.db");
+            using (var dataSource = CreateProductsDataSource(fileName))
+                dataSource.Store(product);
+
+            using (var dataSource = CreateProductsDataSource(fileName))
+            {
+                var group = dataSource.Query<LorsaRa.Products.Product>().Single().Groups.Single();
+                Assert.AreEqual(CalreLor.Core.ImportedProductsDataSource.CustomProductGroupId, group.Id);
+                Assert.AreEqual("CustomGroupName", ((ResourceValueBase<string>)group.Name).Name);
+            }
+        }
+
+        /// <summary>
+        /// The products data source as ImportedProductsDataSource sets it up (Helper.SetupProductsDataSourceReaders
+        /// and Writers) less its CalreLor.Core part.
+        /// </summary>
+        private static CompressedXmlDataSource CreateProductsDataSource(string fileName)
+        {
+            var dataSource = new CompressedXmlDataSource(CompressedXmlDataSource.WriteFormat.Uncompressed, fileName);
+            dataSource.Reader.Initializators.Add(SetupProductsDataSourceReaders);
+            LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(dataSource.Writer);
+            LorsaRa.Common.Helper.AddXMLSerializators(dataSource.Writer);
+            LorsaRa.Math.Helper.AddXMLSerializators(dataSource.Writer);
+            LorsaRa.Modelling.Helper.AddXMLSerializators(dataSource.Writer);
+            return dataSource;
         }
 
         private static void SetupProductsDataSourceReaders(IReader reader)
