@@ -635,6 +635,7 @@ namespace LorsaRa.Common
 			activators[typeof(UriContainer).ToString()] = new UriContainer.Activator();
 			activators[typeof(Collections.ResourceValue<string>).ToString()] = new Collections.ResourceValue<string>.Activator();
 			activators[typeof(ApplicationVersion).ToString()] = new ApplicationVersion.Activator();
+			XML.Helper.AddArrayActivator<Collections.IMultiCulture<string>>(activators);
 			activators[typeof(Containments.Interval<double>).ToString()] = new Containments.Interval<double>.Activator();
 			activators[typeof(Containments.DoubleInterval).ToString()] = new Containments.DoubleInterval.Activator();
 			activators[typeof(NamedUri).ToString()] = new NamedUri.Activator();
