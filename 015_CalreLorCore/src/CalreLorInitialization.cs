@@ -132,7 +132,7 @@ namespace CalreLor.Core
 
       // The translations service must exist before InitServices, which registers this instance as
       // a singleton, and before any ResourceValue lookups below.
-      _translationsService = new TranslationsService(Path.Combine(DeploymentManager.Instance.DataDirectory, "Translations"), "http://cdn.example/cad-live/", null);
+      _translationsService = new TranslationsService(Path.Combine(DeploymentManager.Instance.DataDirectory, "Translations"), Properties.Settings.Default.UpdateUrl, null);
       _translationsService.InitResources();
 
       InitIgnoredResources();

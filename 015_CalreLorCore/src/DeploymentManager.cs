@@ -24,7 +24,7 @@ namespace CalreLor.Core
     /// </summary>
     public class DeploymentManager : NotifyPropertyChange
     {
-        private const string UpdateUrl = "http://cdn.example/cad-live/";
+        private static string UpdateUrl => Properties.Settings.Default.UpdateUrl;
         private const string VersionsFileName = "CalreLorVersions.db";
         private const string SetupFileName = "CalreLorSetup.exe";
 

@@ -23,6 +23,7 @@ namespace WebServices
                 server.Start();
                 Console.WriteLine("Web services stand-in at {0} (tools: {1}, common: {2}, catalog: {3}); users in {4}. Ctrl+C stops it.",
                     server.BaseAddress, server.ToolsServiceAddress, server.CommonWebServiceAddress, server.CatalogAddress, usersFile);
+                Console.WriteLine("Translations and updates at {0}.", server.UpdateAddress);
                 stopped.WaitOne();
             }
         }

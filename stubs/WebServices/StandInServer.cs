@@ -1,7 +1,8 @@
 // Stand-in for the vendor's web services, which cannot be had: it answers, on this machine only, the SOAP calls
 // of CalreLor's tools-service client (sign-in, registration, password reset, configuration, article search) and
 // common-web-service client (web-shop token and cart), and serves the sample product database (Products.xml)
-// that the configuration's "cad_xml" points at. Users are kept in memory and, when a file is given, in that file.
+// that the configuration's "cad_xml" points at, and the translation and update files (UpdateFiles). Users are kept
+// in memory and, when a file is given, in that file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -31,6 +32,7 @@ namespace WebServices
         readonly byte[] _catalog;
         readonly DateTime _catalogTime;
         readonly List<KeyValuePair<string, string>> _articles = new List<KeyValuePair<string, string>>();
+        readonly Dictionary<string, KeyValuePair<byte[], DateTime>> _updateFiles = UpdateFiles.Create();
         Thread _thread;
 
         class User
@@ -77,6 +79,8 @@ namespace WebServices
         public string CommonWebServiceAddress => BaseAddress + "ServicePortal/CommonWebService";
 
         public string CatalogAddress => BaseAddress + "Products.xml";
+
+        public string UpdateAddress => BaseAddress + UpdateFiles.Folder;
 
         public void Start()
         {
@@ -138,6 +142,18 @@ namespace WebServices
                     response.ContentLength64 = _catalog.Length;
                     if (request.HttpMethod != "HEAD")
                         response.OutputStream.Write(_catalog, 0, _catalog.Length);
+                }
+                else if (path.StartsWith("/" + UpdateFiles.Folder, StringComparison.OrdinalIgnoreCase))
+                {
+                    if (_updateFiles.TryGetValue(path.Substring(UpdateFiles.Folder.Length + 1), out var file))
+                    {
+                        response.Headers[HttpResponseHeader.LastModified] = file.Value.ToString("R", CultureInfo.InvariantCulture);
+                        response.ContentLength64 = file.Key.Length;
+                        if (request.HttpMethod != "HEAD")
+                            response.OutputStream.Write(file.Key, 0, file.Key.Length);
+                    }
+                    else
+                        response.StatusCode = 404;
                 }
                 else
                     AnswerPage(request, response, path);
