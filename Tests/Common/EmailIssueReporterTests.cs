@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Mail;
-using System.Net.Sockets;
 using System.Threading;
 using LorsaRa.Common;
 using LorsaRa.Common.Bugs;
@@ -24,10 +22,7 @@ namespace CalreLor.Tests.Common
         [TestMethod]
         public void ReportedIssueIsStoredByTheMailReceiver()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = CalreLor.Tests.Core.WebServiceStandInTests.FreeLoopbackPort();
             var folder = Path.Combine(Path.GetTempPath(), "CalreLor.Tests." + Guid.NewGuid().ToString("N"));
             // As the start's InitAppInfo (LorsaRa.UI.WPF.Helper) does: the report's title reads ApplicationInfo.Instance.
             ApplicationInfo.Init(new string[0]);

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using CalreLor.Core;
 using CalreLor.Core.Properties;
 using CalreLor.Core.Translations;
@@ -30,10 +29,7 @@ namespace CalreLor.Tests.Core
         [ClassInitialize]
         public static void StartStandIn(TestContext context)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = WebServiceStandInTests.FreeLoopbackPort();
 
             _server = new StandInServer(port, null);
             _server.Start();

@@ -35,13 +35,20 @@ namespace CalreLor.Tests.Core
         const string CommonSetting = "CalreLor_Core_com_talratix_ws_TalratixCommonWebService";
         static StandInServer _server;
 
-        [ClassInitialize]
-        public static void StartStandIn(TestContext context)
+        /// <summary>A loopback port free at the time, for a stand-in started by a test.</summary>
+        internal static int FreeLoopbackPort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return port;
+        }
+
+        [ClassInitialize]
+        public static void StartStandIn(TestContext context)
+        {
+            var port = FreeLoopbackPort();
 
             _server = new StandInServer(port, null);
             _server.Start();

@@ -61,12 +61,7 @@ namespace CalreLor.Tests.Data
             var project = new LorsaRa.Data.Project.Project { Customer = customer };
             project.SetValue(SceneProperty, node);
 
-            var uri = new Uri(Path.Combine(_folder, "project.talratix"));
-            var document = new Document<LorsaRa.Data.Project.Project>(project);
-            factory.Save(document, uri);
-            factory.Close(document);
-            var readOnly = false;
-            var read = (Document<LorsaRa.Data.Project.Project>)factory.Open(uri, ref readOnly);
+            var read = SaveAndReopen(factory, project);
 
             var readCustomer = read.Data.Customer;
             Assert.AreEqual(customer.Id, readCustomer.Id);
@@ -89,17 +84,23 @@ namespace CalreLor.Tests.Data
             var project = new LorsaRa.Data.Project.Project { Name = new MultiCulture<string>("Plant 1") };
             project.SetValue(CabinetProperty, new LorsaRa.Products.Product { Name = new CalreLor.Core.ResourceValue<string>("DefaultCabinet") });
 
-            var uri = new Uri(Path.Combine(_folder, "project.talratix"));
-            var document = new Document<LorsaRa.Data.Project.Project>(project);
-            factory.Save(document, uri);
-            factory.Close(document);
-            var readOnly = false;
-            var read = (Document<LorsaRa.Data.Project.Project>)factory.Open(uri, ref readOnly);
+            var read = SaveAndReopen(factory, project);
 
             Assert.AreEqual("Plant 1", read.Data.Name.Invariant);
             var name = ((LorsaRa.Products.Product)read.Data.GetValue(CabinetProperty)).Name;
             Assert.IsInstanceOfType(name, typeof(CalreLor.Core.ResourceValue<string>));
             Assert.AreEqual("DefaultCabinet", ((ResourceValueBase<string>)name).Name);
+        }
+
+        /// <summary>The project saved as a document by the factory, closed and opened again.</summary>
+        private Document<LorsaRa.Data.Project.Project> SaveAndReopen(XMLOpcDocumentFactory factory, LorsaRa.Data.Project.Project project)
+        {
+            var uri = new Uri(Path.Combine(_folder, "project.talratix"));
+            var document = new Document<LorsaRa.Data.Project.Project>(project);
+            factory.Save(document, uri);
+            factory.Close(document);
+            var readOnly = false;
+            return (Document<LorsaRa.Data.Project.Project>)factory.Open(uri, ref readOnly);
         }
 
         /// <summary>
