@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -152,6 +153,9 @@ namespace LorsaRa.UI.WPF
 		public static void InitAppInfo()
 		{
 			ApplicationInfo.Init(Environment.GetCommandLineArgs().Skip(1).ToArray());
+			// Named from the program's own assembly; an unnamed ApplicationInfo counts as a unit test (IsUnitTest).
+			ApplicationInfo.Instance.Name = ApplicationInfo.Instance.Assembly.GetCustomAttribute<AssemblyProductAttribute>()?.Product;
+			ApplicationInfo.Instance.Description = ApplicationInfo.Instance.Assembly.GetCustomAttribute<AssemblyDescriptionAttribute>()?.Description;
 			ApplicationInfo.OSVersion = Environment.OSVersion.VersionString;
 			ApplicationInfo.CLRVersion = Environment.Version.ToString();
 			ApplicationInfo.ProcessorCount = Environment.ProcessorCount;
