@@ -244,8 +244,8 @@ namespace CalreLor.Core
     public static ISceneNode<Vector3>[] ParseDxfContent(string fileName)
     {
       ValidationHelper.ValidateNonNullOrEmptyArgument(fileName, "fileName");
-      // The factor passed to the reader is MeterToWPFPoint times 10.
-      double num = LorsaRa.Common.Helper.MeterToWPFPoint * 10.0;
+      // The factor passed to the reader is MeterToWPFPoint, so a text keeps its drawn height.
+      double num = LorsaRa.Common.Helper.MeterToWPFPoint;
 
       var result = LorsaRa.Modelling.IO.Dxf.Read(new LorsaRa.Modelling.IO.Dxf.InputData(fileName, CalreLor.Core.Helper.MeshParameters3D, 0.001, num, true, false, true, false, true));
 

@@ -135,7 +135,7 @@ namespace CalreLor.Tests.Core
                     Assert.IsFalse(FileProvider.Instance.NeedsToDownloadFile(path, (string)pair.Value.Attribute("checksum")), path);
 
                     // ParseDxfContent's reading; ConvertTo2D takes only geometry that collapses to 2D.
-                    var nodes = Dxf.Read(new Dxf.InputData(localPath, meshParameters, 0.001, LorsaRa.Common.Helper.MeterToWPFPoint * 10.0, true, false, true, false, true)).SceneNodes;
+                    var nodes = Dxf.Read(new Dxf.InputData(localPath, meshParameters, 0.001, LorsaRa.Common.Helper.MeterToWPFPoint, true, false, true, false, true)).SceneNodes;
                     var points = nodes.SelectMany(n => n.ThisAndAllChildren()).OfType<IGeometryNode<Vector3>>()
                         .SelectMany(n => ((D2.PolylineMesh)((D3.I2DCollapsible)n.Geometry).CreateNonTransformed2DEquivalent()).Points).ToList();
                     Assert.IsTrue(points.Count > 0, path);

@@ -42,7 +42,7 @@ namespace CalreLor.Tests.Modelling
 
         /// <summary>Dxf.Read with the arguments ParseDxfContent passes: unitless files in millimetres, blocks as groups, curves merged by material.</summary>
         private static List<ISceneNode<Vector3>> ParseDxfContent(string file) =>
-            Dxf.Read(new Dxf.InputData(file, _meshParameters, 0.001, LorsaRa.Common.Helper.MeterToWPFPoint * 10.0, true, false, true, false, true)).SceneNodes;
+            Dxf.Read(new Dxf.InputData(file, _meshParameters, 0.001, LorsaRa.Common.Helper.MeterToWPFPoint, true, false, true, false, true)).SceneNodes;
 
         /// <summary>The 2D geometry ConvertTo2D makes of a geometry node: only I2DCollapsible geometry is accepted.</summary>
         private static D2.PolylineMesh CollapseTo2D(IGeometryNode<Vector3> node)
@@ -132,6 +132,17 @@ namespace CalreLor.Tests.Modelling
                 var attach = corners.OrderByDescending(p => System.Math.Round(p.X2, 9)).ThenBy(p => p.X1).First();
                 Assert.IsTrue(attach.VectorEqual(Vector2.Zero, 1e-9), symbol.Name);
             }
+        }
+
+        [TestMethod]
+        public void ShippedMotorSymbolsTextKeepsItsDrawnHeight()
+        {
+            // Motor.dxf, drawn in millimetres: an "M" 3.5 high in a circle about 10 wide.
+            var motor = ParseDxfContent(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "GeneralSymbols", "OnePoleSymbols", "Motor.dxf")).Single();
+            var text = motor.Children.OfType<TextNode>().Single();
+            Assert.AreEqual("M", text.Value);
+            // 3.5 mm, about 13.2 WPF points.
+            Assert.AreEqual(0.0035, text.Material.Size * LorsaRa.Common.Helper.WPFPointToMeter, 1e-9);
         }
 
         [TestMethod]
