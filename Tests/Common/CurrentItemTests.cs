@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using LorsaRa.Common.Collections;
 using LorsaRa.Common.Documents;
@@ -32,6 +34,33 @@ namespace CalreLor.Tests.Common
             documents.Create();
             Assert.AreSame(documents.Single(), documents.Current);
             Assert.IsTrue(documents.HasCurrent);
+        }
+
+        /// <summary>
+        /// New and Open (the Open dialog, the recent list) while a project is shown, as always after the start:
+        /// the created project, then the opened one, is current, so the main window's tab and the project
+        /// commands follow it.
+        /// </summary>
+        [TestMethod]
+        public void CreatedAndOpenedDocumentsBecomeCurrent()
+        {
+            var factory = CalreLor.Tests.Data.SerializationTests.CreateDocumentFactory(() => new Document<LorsaRa.Data.Project.Project>(new LorsaRa.Data.Project.Project()));
+            var documents = new Documents(factory);
+            documents.Create();
+            documents.Create();
+            Assert.AreSame(documents[1], documents.Current);
+
+            var uri = new Uri(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".talratix"));
+            var saved = factory.Create();
+            factory.Save(saved, uri);
+            factory.Close(saved);
+            try
+            {
+                documents.Open(false, new[] { uri }, false);
+                Assert.AreSame(documents[2], documents.Current);
+                Assert.AreEqual(uri, documents.Current.Uri);
+            }
+            finally { File.Delete(uri.LocalPath); }
         }
 
         /// <summary>

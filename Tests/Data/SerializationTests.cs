@@ -105,11 +105,11 @@ namespace CalreLor.Tests.Data
 
         /// <summary>
         /// XMLOpcDocumentFactory with the program's DocumentFactory reader and writer set-up (InitWriter,
-        /// InitReader) less its WPF and CalreLor.Core.Helper parts.
+        /// InitReader) less its WPF and CalreLor.Core.Helper parts, creating documents by createMethod.
         /// </summary>
-        private static XMLOpcDocumentFactory CreateDocumentFactory()
+        internal static XMLOpcDocumentFactory CreateDocumentFactory(Func<IDocument> createMethod = null)
         {
-            var factory = new XMLOpcDocumentFactory(() => null, new DocumentType("project", ".talratix"));
+            var factory = new XMLOpcDocumentFactory(createMethod, new DocumentType("project", ".talratix"));
             LorsaRa.Common.Helper.AddXMLSerializators(factory.Writer);
             LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(factory.Writer);
             LorsaRa.Math.Helper.AddXMLSerializators(factory.Writer);

@@ -204,6 +204,7 @@ namespace LorsaRa.Common.Documents
 
             document.Factory = factory;
             Add(document);
+            Current = document;
         }
 
         public bool                     CanOpen                             (Uri                       uri)
@@ -309,8 +310,9 @@ namespace LorsaRa.Common.Documents
                         document.IsReadOnly = readOnlyResult;
                     }
 
-                    //! Add to this list.
+                    //! Add to this list and make it current.
                     Add(document);
+                    Current = document;
 
                     //! Add to recent files
                     if (addToRecent)
