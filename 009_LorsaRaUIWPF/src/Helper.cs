@@ -420,9 +420,13 @@ namespace LorsaRa.UI.WPF
 			return d?.Parents().OfType<T>().FirstOrDefault();
 		}
 
+		/// <summary>
+		/// The element itself or its nearest parent the predicate holds for; unlike the typed overload, and
+		/// as LorsaRa.Common.Helper.FindParent's predicate overload does, the element itself is tried first.
+		/// </summary>
 		public static DependencyObject FindParent(this DependencyObject d, Predicate<DependencyObject> predicate)
 		{
-			return d?.Parents().FirstOrDefault(p => predicate(p));
+			return d == null ? null : new[] { d }.Concat(d.Parents()).FirstOrDefault(p => predicate(p));
 		}
 
 		/// <summary>Depth-first search of the children; the source itself counts with includeSelf.</summary>
