@@ -159,7 +159,7 @@ namespace LorsaRa.Common
 					return;
 				}
 				
-				_errors.Add(e.Error);
+				_errors?.Add(e.Error);
 			}
 			
 			

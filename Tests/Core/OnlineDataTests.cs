@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using CalreLor.Core;
 using CalreLor.Core.Properties;
 using CalreLor.Core.Translations;
@@ -74,6 +75,21 @@ namespace CalreLor.Tests.Core
             finally
             {
                 CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        /// <summary>
+        /// A culture the stand-in holds no translations for, downloaded as TranslationsService.Update awaits it: the
+        /// download's WebException ends at the awaiting code, whose caller (CheckOnlineDataAsync) logs it.
+        /// </summary>
+        [TestMethod]
+        public async Task UnservedTranslationsDownloadEndsInItsWebExceptionAtTheAwaitingCode()
+        {
+            var fileName = TranslationsService.GetTranslationsFileName(new CultureInfo("de-DE"));
+            using (var client = new WebClientEx())
+            {
+                var exception = await Assert.ThrowsExceptionAsync<WebException>(() => client.DownloadFileTaskAsync(Settings.Default.UpdateUrl + fileName, Path.Combine(_folder, fileName)));
+                Assert.AreEqual(WebExceptionStatus.ProtocolError, exception.Status);
             }
         }
 
