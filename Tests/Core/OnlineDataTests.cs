@@ -82,7 +82,7 @@ namespace CalreLor.Tests.Core
         /// A culture the stand-in holds no translations for, downloaded as TranslationsService.Update awaits it: the
         /// download's WebException ends at the awaiting code, whose caller (CheckOnlineDataAsync) logs it.
         /// </summary>
-        [TestMethod]
+        [TestMethod, Timeout(20000)]
         public async Task UnservedTranslationsDownloadEndsInItsWebExceptionAtTheAwaitingCode()
         {
             var fileName = TranslationsService.GetTranslationsFileName(new CultureInfo("de-DE"));
