@@ -10,15 +10,12 @@ using CalreLor.Core;
 using CalreLor.Core.com.talratixTools.ws;
 using CalreLor.Core.Properties;
 using CalreLor.Core.ServerServices;
+using CalreLor.Tests.Modelling;
 using LorsaRa.Common;
 using LorsaRa.Common.Collections;
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.IO;
-using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Modelling.Scene.Nodes;
 using WebServices;
-using D2 = LorsaRa.Math.LinearAlgebra.Geometry.D2;
-using D3 = LorsaRa.Math.LinearAlgebra.Geometry.D3;
 
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
@@ -120,10 +117,7 @@ namespace CalreLor.Tests.Core
             Settings.Default["DataPath"] = _server.DataAddress;
             var dataPath = new ServerConfiguration().DataPath;
             // The texts the DXF reader's types look up, as the program's start registers them.
-            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Common.Properties.Resources.ResourceManager);
-            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Math.Properties.Resources.ResourceManager);
-            LorsaRa.Common.Collections.ResourceValue<string>.AddResourceSet(LorsaRa.Modelling.Properties.Resources.ResourceManager);
-            var meshParameters = new SurfaceMeshParameters<Vector3>(new D3.UniformParametricCurveMesher(1), new D3.UniformParametricSurfaceMesher(1, false), 100);
+            DxfSymbolTests.RegisterResources(null);
             foreach (var pair in urls)
             {
                 string path = pair.Value.Value, localPath = FileProvider.Instance.GetFullPath(path);
@@ -135,9 +129,8 @@ namespace CalreLor.Tests.Core
                     Assert.IsFalse(FileProvider.Instance.NeedsToDownloadFile(path, (string)pair.Value.Attribute("checksum")), path);
 
                     // ParseDxfContent's reading; ConvertTo2D takes only geometry that collapses to 2D.
-                    var nodes = Dxf.Read(new Dxf.InputData(localPath, meshParameters, 0.001, LorsaRa.Common.Helper.MeterToWPFPoint, true, false, true, false, true)).SceneNodes;
-                    var points = nodes.SelectMany(n => n.ThisAndAllChildren()).OfType<IGeometryNode<Vector3>>()
-                        .SelectMany(n => ((D2.PolylineMesh)((D3.I2DCollapsible)n.Geometry).CreateNonTransformed2DEquivalent()).Points).ToList();
+                    var points = DxfSymbolTests.ParseDxfContent(localPath).SelectMany(n => n.ThisAndAllChildren()).OfType<IGeometryNode<Vector3>>()
+                        .SelectMany(n => DxfSymbolTests.CollapseTo2D(n).Points).ToList();
                     Assert.IsTrue(points.Count > 0, path);
                     if (pair.Key == "cadsymbol")
                     {

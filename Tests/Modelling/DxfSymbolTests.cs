@@ -41,11 +41,11 @@ namespace CalreLor.Tests.Modelling
         }
 
         /// <summary>Dxf.Read with the arguments ParseDxfContent passes: unitless files in millimetres, blocks as groups, curves merged by material.</summary>
-        private static List<ISceneNode<Vector3>> ParseDxfContent(string file) =>
+        internal static List<ISceneNode<Vector3>> ParseDxfContent(string file) =>
             Dxf.Read(new Dxf.InputData(file, _meshParameters, 0.001, LorsaRa.Common.Helper.MeterToWPFPoint, true, false, true, false, true)).SceneNodes;
 
         /// <summary>The 2D geometry ConvertTo2D makes of a geometry node: only I2DCollapsible geometry is accepted.</summary>
-        private static D2.PolylineMesh CollapseTo2D(IGeometryNode<Vector3> node)
+        internal static D2.PolylineMesh CollapseTo2D(IGeometryNode<Vector3> node)
         {
             Assert.IsInstanceOfType(node.Geometry, typeof(D3.I2DCollapsible), "ConvertTo2D throws for geometry that is not I2DCollapsible.");
             return (D2.PolylineMesh)((D3.I2DCollapsible)node.Geometry).CreateNonTransformed2DEquivalent();
