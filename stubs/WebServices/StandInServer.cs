@@ -150,19 +150,14 @@ namespace WebServices
                 else if (path.Equals("/Products.xml", StringComparison.OrdinalIgnoreCase))
                 {
                     response.ContentType = "application/xml";
-                    response.Headers[HttpResponseHeader.LastModified] = _catalogTime.ToString("R", CultureInfo.InvariantCulture);
-                    response.ContentLength64 = _catalog.Length;
-                    if (request.HttpMethod != "HEAD")
-                        response.OutputStream.Write(_catalog, 0, _catalog.Length);
+                    Send(request, response, _catalog, _catalogTime);
                 }
                 else if (path.StartsWith("/data/", StringComparison.OrdinalIgnoreCase))
                 {
                     if (_dataFiles.TryGetValue(path.Substring("/data/".Length), out var file))
                     {
                         response.ContentType = "application/dxf";
-                        response.ContentLength64 = file.Length;
-                        if (request.HttpMethod != "HEAD")
-                            response.OutputStream.Write(file, 0, file.Length);
+                        Send(request, response, file, null);
                     }
                     else
                         response.StatusCode = 404;
@@ -171,10 +166,7 @@ namespace WebServices
                 {
                     if (_updateFiles.TryGetValue(path.Substring(UpdateFiles.Folder.Length + 1), out var file))
                     {
-                        response.Headers[HttpResponseHeader.LastModified] = file.Value.ToString("R", CultureInfo.InvariantCulture);
-                        response.ContentLength64 = file.Key.Length;
-                        if (request.HttpMethod != "HEAD")
-                            response.OutputStream.Write(file.Key, 0, file.Key.Length);
+                        Send(request, response, file.Key, file.Value);
                     }
                     else
                         response.StatusCode = 404;
@@ -191,6 +183,18 @@ namespace WebServices
             {
                 try { response.Close(); } catch (Exception) { }
             }
+        }
+
+        /// <summary>
+        /// A served file: its Last-Modified when it has one, its length and, unless only its head is asked for, its bytes.
+        /// </summary>
+        static void Send(HttpListenerRequest request, HttpListenerResponse response, byte[] body, DateTime? lastModified)
+        {
+            if (lastModified != null)
+                response.Headers[HttpResponseHeader.LastModified] = lastModified.Value.ToString("R", CultureInfo.InvariantCulture);
+            response.ContentLength64 = body.Length;
+            if (request.HttpMethod != "HEAD")
+                response.OutputStream.Write(body, 0, body.Length);
         }
 
         /// <summary>
