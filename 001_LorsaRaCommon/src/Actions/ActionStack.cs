@@ -336,7 +336,7 @@ namespace LorsaRa.Common.Actions
 
 			if (_undoStack.Count == 0)
 				_undoStack.AddFirst(action);
-			else if (!_undoStack.Last().Equals(action))
+			else if (!_undoStack.First().Equals(action))
 			{
 				if (_undoStack.Count == _capacity)
 					_undoStack.RemoveLast();
