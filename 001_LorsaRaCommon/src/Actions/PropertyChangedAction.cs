@@ -14,8 +14,7 @@ namespace LorsaRa.Common.Actions
         {
             public bool CanFillProperties => false;
             /// <summary>
-            /// Old and new values are read back as strings, so a non-string value is restored as
-            /// its string form.
+            /// Old and new values are read back as the objects they were serialized from.
             /// </summary>
             public object CreateObject(IDeserializationData data)
             {
@@ -23,8 +22,8 @@ namespace LorsaRa.Common.Actions
                     name: data.GetPropertyValue<string>(nameof(Name)),
                     sender: data.GetPropertyValue(nameof(_sender)),
                     propertyName: data.GetPropertyValue<string>(nameof(_propertyName)),
-                    oldValue: data.GetPropertyValue<string>(nameof(_oldValue)),
-                    newValue: data.GetPropertyValue<string>(nameof(_newValue))
+                    oldValue: data.GetPropertyValue(nameof(_oldValue)),
+                    newValue: data.GetPropertyValue(nameof(_newValue))
                 );
             }
             public void FillProperties(IDeserializationData data, object item)
