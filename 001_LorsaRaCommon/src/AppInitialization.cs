@@ -132,8 +132,8 @@ namespace LorsaRa.Common
 		public virtual void Init()
 		{
 			// FromCurrentSynchronizationContext throws when the thread has no synchronization
-			// context, so background threads use the current scheduler instead.
-			if (Thread.CurrentThread.IsBackground)
+			// context, so such threads use the current scheduler instead.
+			if (SynchronizationContext.Current == null)
 			{
 				_mainThreadTaskScheduler = TaskScheduler.Current;
 			}
