@@ -39,10 +39,15 @@ namespace LorsaRa.Common.Bugs
 
 			Issue issue = new Issue(e);
 
-			if (ShowAskDialog(issue, message))
-				ReportIssue(issue);
-
-			_reportingIssue = false;
+			try
+			{
+				if (ShowAskDialog(issue, message))
+					ReportIssue(issue);
+			}
+			finally
+			{
+				_reportingIssue = false;
+			}
 		}
 
 		public abstract void ReportIssue(Issue issue);
