@@ -216,10 +216,13 @@ namespace LorsaRa.Common.Collections
                 var list = item as ChannelList<T, TId>;
                 var chls = data.GetPropertyValue("Channels") as IList<IChannel<TId>>;
                 // Unlike the other activators, this one goes through Add, so a duplicate id
-                // throws. Each entry is cast to Channel<TId, T>, so a channel with another data
-                // type throws InvalidCastException.
-                foreach (Channel<TId, T> chl in chls)
-                    list.Add(chl);
+                // throws. Each entry is added as IChannel<TId>, so channels of any data type are
+                // accepted.
+                if (chls != null)
+                {
+                    foreach (var chl in chls)
+                        list.Add(chl);
+                }
                 base.FillProperties(data, item);
             }
         }
