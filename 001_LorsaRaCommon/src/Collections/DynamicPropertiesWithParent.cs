@@ -264,7 +264,7 @@ namespace LorsaRa.Common.Collections
           // On removal the base notification is raised first, while the item still points to its
           // parent, and the link is cleared afterwards.
           base.OnItemContainmentChanged(index, item, added);
-          item.Parent = null;
+          if (object.ReferenceEquals(item.Parent, Parent)) item.Parent = null;
           if (Count == 0)
           {
             // The empty list is dropped so HasChildren and serialization treat the object as
