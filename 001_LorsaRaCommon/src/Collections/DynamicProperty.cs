@@ -753,6 +753,8 @@ namespace LorsaRa.Common.Collections
 			result._name = ReplaceContext(Name, context);
 			result._fullName = ReplaceContext(FullName, context);
 			result._metadata = _metadata.Clone();
+			result._descriptor = null;
+			result._attributes = (_attributes == null) ? null : new List<Attribute>(_attributes);
 			if (setDefaultValue)
 			{
 				result.SetDefaultValue(defaultValue);
@@ -1450,11 +1452,15 @@ namespace LorsaRa.Common.Collections
 
 				public object CreateObject(IDeserializationData data)
 				{
-					return FromFullName(
+					DynamicProperty property = FromFullName(
 						data.GetPropertyValue("FullName") as string,
 						false,
-						true)
-						as ReadWrite;
+						true);
+					if (property.IsReadOnly)
+					{
+						property = property._readWriteProperty;
+					}
+					return property as ReadWrite;
 				}
 
 				public void FillProperties(IDeserializationData data, object item)
@@ -1688,7 +1694,7 @@ namespace LorsaRa.Common.Collections
 
 			protected override void SetValue(object owner, object value)
 			{
-				(owner as DynamicProperties)[Property] = value;
+				(owner as IHaveDynamicProperties).DP[Property] = value;
 			}
 		}
 
