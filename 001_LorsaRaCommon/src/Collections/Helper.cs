@@ -62,7 +62,7 @@ namespace LorsaRa.Common.Collections
 							// The positions after j shift down by one, so each is mapped to its
 							// predecessor.
 							indexMap[j] = i;
-							for (int k = list.Count - 1; k > j; k--)
+							for (int k = list.Count; k > j; k--)
 								indexMap[k] = k - 1;
 						}
 						// After a removal, the same i is scanned again, because more duplicates of
@@ -104,7 +104,7 @@ namespace LorsaRa.Common.Collections
 			}
 
 			bool removed = false;
-			for (; index >= 0; index--)
+			for (; index >= 0 && list.Count > 1; index--)
 			{
 				if (equalityComparison(previous, list[index]))
 				{
@@ -876,9 +876,8 @@ namespace LorsaRa.Common.Collections
 			ValidationHelper.ValidateNonNullArgument(key, "key");
 
 			IList<V> currentValues = null;
-			// If keyComparer is null, TryGetValue returns false at once. A key that is already
-			// present is then treated as missing, and its list is replaced.
-			TryGetValue(target, key, out currentValues, keyComparer);
+			// If keyComparer is null, the dictionary's own comparer is used for the lookup.
+			TryGetValue(target, key, out currentValues, keyComparer ?? target.Comparer);
 			if (TypeHelper.IsNull(currentValues))
 			{
 				if (TypeHelper.IsNull(createList))
