@@ -132,7 +132,7 @@ namespace LorsaRa.Common.Collections
                     oldTIndex = this.TranslateIndex(e.OldIndex, false);
                     // if index is valid, we adjust position info of the removed item and all that...
                     // we also create the extra change notification
-                    if (this.IsValidIndex(oldTIndex, false))
+                    if (this.IsValidIndex(oldTIndex, this._tEndIndex == int.MaxValue))
                     {
                         using (this.SuppressChangeNotifications())
                         {
@@ -192,8 +192,7 @@ namespace LorsaRa.Common.Collections
                             if (oldItem != null && oldItem.TEndIndex != oldItem.TCount - 1)
                                 goto case ItemsChanges.Reset;
                         }
-                        // else we pass through the event
-                        else
+                        // unless reset, we pass through the event
                         {
                             extraChange = new IndexedItemsChangedEventArgs<int>(e.NewValue,
                                 newTIndex, oldTIndex);
@@ -375,8 +374,7 @@ namespace LorsaRa.Common.Collections
             }
             sum_preceding -= itemCount;
             // Example: preceding items with T counts 2 and 3 give a sum of 5 and the item starts
-            // at T index 5; a zero-length item gets the end of the previous items instead.
-            if (itemCount > 0) sum_preceding++;
+            // at T index 5; a zero-length item gets the same index.
             return sum_preceding;
         }
 
@@ -961,7 +959,7 @@ namespace LorsaRa.Common.Collections
                     for (i = max; i >= index; i--)
                         base.RemoveAt(i);
                 }
-                i = this.FlatStartIndex;
+                i = this._tStartIndex;
                 // The range collapses to empty at the old start, unless it was open-ended.
                 this.SetSubsetIndex(i, (this._tEndIndex == int.MaxValue) ? int.MaxValue : i - 1);
             }
