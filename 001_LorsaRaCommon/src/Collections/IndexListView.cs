@@ -394,6 +394,8 @@ namespace LorsaRa.Common.Collections
         /// <param name="arrayIndex">The zero-based index in array at which copying begins.</param>
 		public void CopyTo(T[] array, int arrayIndex)
         {
+            if (Count == 0)
+                return;
             CopyTo(0, array, arrayIndex, Count);
         }
 
