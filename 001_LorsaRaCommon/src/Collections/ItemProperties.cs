@@ -427,13 +427,13 @@ namespace LorsaRa.Common.Collections
 			Type fromType = null;
 			if (value == null)
 			{
-				// A null value is left as it is for reference types. For value types it goes on to
-				// the converters with a null fromType.
-				if (!toType.IsValueType) return; //null to value type is invalid; null to reference type is valid
+				// A null value is left as it is for reference and nullable types. For other value
+				// types it goes on to the converters with a null fromType.
+				if (!toType.IsValueType || (Nullable.GetUnderlyingType(toType) != null)) return; //null to value type is invalid; null to reference type is valid
 			}
 			else fromType = value.GetType();
 
-			if ((fromType == toType) || (toType == typeof(object))) return;
+			if ((fromType == toType) || (toType == typeof(object)) || toType.IsAssignableFrom(fromType)) return;
 			bool convert = false;
 
 			// Conversion first tries the converter of the target type, then the converter of the
