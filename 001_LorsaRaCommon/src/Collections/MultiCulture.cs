@@ -467,8 +467,8 @@ namespace LorsaRa.Common.Collections {
         #region IValue Members
 
         public T GetValue( T defaultValue ) {
-            // Ignores defaultValue and returns the current culture's value.
-            return Value;
+            // Returns the current culture's value, or defaultValue when none is found.
+            return this[CultureInfo.CurrentCulture, defaultValue];
         }
 
         #endregion
