@@ -405,8 +405,9 @@ namespace LorsaRa.Common.Collections
         public bool Remove(KeyValuePair<TKey,
                                         TValue> item)
         {
-            // Only the key is used; the pair's value is ignored, so an entry is removed even if
-            // its value differs.
+            // Both key and value must match, as for Contains, before the entry is removed.
+            if (!Contains(item))
+                return false;
             return RemoveItem(item.Key);
         }
 
@@ -477,6 +478,7 @@ namespace LorsaRa.Common.Collections
                                           TValue value)
         {
             // Stored before notifying, so a failing add such as a duplicate key raises nothing.
+            ValidateItem(new KeyValuePair<TKey, TValue>(key, value));
             Items.Add(key, value);
             OnItemInsert(key, value);
         }
