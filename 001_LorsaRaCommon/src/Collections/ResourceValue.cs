@@ -181,8 +181,9 @@ namespace LorsaRa.Common.Collections
             foreach (var resource in _resources) {
                 // The cast throws InvalidCastException when a resource holds an object of another
                 // type.
-                value = (T)resource.GetObject(name, culture);
-                if (value != null) {
+                var obj = resource.GetObject(name, culture);
+                if (obj != null) {
+                    value = (T)obj;
                     return true;
                 }
             }
