@@ -18,12 +18,15 @@ namespace LorsaRa.Common.Collections.Virtualization
             loadTask.ContinueWith(t => {
                 // Checking the source too catches a Cancel made after loading finished but before
                 // the continuation ran.
-                if (!t.IsCanceled && !_cancellationTokenSource.IsCancellationRequested) {
-                    assignFunction(t.Result);
+                try {
+                    if (!t.IsCanceled && !_cancellationTokenSource.IsCancellationRequested) {
+                        assignFunction(t.Result);
+                    }
+                } finally {
+                    // Once the token source is nulled, IsCompleted turns true and Cancel does nothing.
+                    _cancellationTokenSource.Dispose();
+                    _cancellationTokenSource = null;
                 }
-                // Once the token source is nulled, IsCompleted turns true and Cancel does nothing.
-                _cancellationTokenSource.Dispose();
-                _cancellationTokenSource = null;
             }, assignScheduler);
             // With waitToStart, the constructor spins until the task is running, so it blocks if
             // loadingScheduler never starts it.
