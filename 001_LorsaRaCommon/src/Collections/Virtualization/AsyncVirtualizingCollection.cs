@@ -114,11 +114,28 @@ namespace LorsaRa.Common.Collections.Virtualization
             var loader = new PageLoader(
                 input =>
                 {
-                    var items = input.ItemsProvider.GetRange(input.PageIndex * input.PageSize, input.PageSize, input.CancellationToken);
-                    return new LoaderOutputData(input, items);
+                    try
+                    {
+                        var items = input.ItemsProvider.GetRange(input.PageIndex * input.PageSize, input.PageSize, input.CancellationToken);
+                        return new LoaderOutputData(input, items);
+                    }
+                    catch (Exception) when (!input.CancellationToken.IsCancellationRequested)
+                    {
+                        // A failed load yields no output so the completion can drop the page.
+                        return null;
+                    }
                 },
                 output =>
                 {
+                    if (output == null)
+                    {
+                        // Removing the placeholder page makes the next GetItem request it again.
+                        Pages.Remove(pageIndex);
+                        Helper.Remove(_pageLoaders, l => l.PageIndex == pageIndex);
+                        EnsureIsLoading();
+                        return;
+                    }
+
                     // Completion runs on the UI scheduler; the lock is on that scheduler object,
                     // and this is the only place here that takes it.
                     lock (_uiScheduler)
@@ -195,9 +212,27 @@ namespace LorsaRa.Common.Collections.Virtualization
             count = 0;
 
             _countLoader = new CountLoader(
-                ct => GetCountInternal(ct),
+                ct =>
+                {
+                    try
+                    {
+                        return GetCountInternal(ct);
+                    }
+                    catch (Exception) when (!ct.IsCancellationRequested)
+                    {
+                        // A failed count is reported as -1 so the callback can reset the loaders.
+                        return -1;
+                    }
+                },
                 result =>
                 {
+                    if (result < 0)
+                    {
+                        // Dropping the loaders and the invalid count lets the next access load again.
+                        Cancel();
+                        return;
+                    }
+
                     // A Reset is raised only while loading is still flagged, so a view that read
                     // an unknown count rebinds to the new Count.
                     if (IsLoading)
