@@ -121,9 +121,8 @@ namespace LorsaRa.Common.Collections.Virtualization
 
         public bool ContainsOnCurrentPage(T item)
         {
-            // Throws KeyNotFoundException if the current page's key was removed from Pages, for
-            // example by a cancel.
-            return CurrentPageIndex >= 0 ? Helper.Contains(Pages[CurrentPageIndex], item, null) : false;
+            // Returns false if the current page's key is not in Pages, for example after a cancel.
+            return CurrentPageIndex >= 0 && Pages.TryGetValue(CurrentPageIndex, out var page) ? Helper.Contains(page, item, null) : false;
         }
 
         #region Members
@@ -271,7 +270,7 @@ namespace LorsaRa.Common.Collections.Virtualization
         public int IndexOf(T item)
         {
             // We will optimize searching of first element
-            if (ReferenceEquals(item, _firstItem))
+            if (_hasFirstItem && ReferenceEquals(item, _firstItem))
                 return 0;
 
             int commandIndex = IndexOfOnCurrentPage(item);
