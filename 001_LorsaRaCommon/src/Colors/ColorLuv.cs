@@ -247,10 +247,10 @@ namespace LorsaRa.Common.Colors
             double u0 = CountUV(reference.Color, true);
             double v0 = CountUV(reference.Color, false);
             
-            // Undoes the scaling u* = 13·L*·(u′ − u′0). A CIE_L of 0 makes these quotients
-            // infinite, or NaN when u* or v* is also 0.
-            double u = CIE_u / (13 * CIE_L) + u0;
-            double v = CIE_v / (13 * CIE_L) + v0;
+            // Undoes the scaling u* = 13·L*·(u′ − u′0). A CIE_L of 0 keeps the reference
+            // chromaticity instead of dividing by zero.
+            double u = CIE_L == 0 ? u0 : CIE_u / (13 * CIE_L) + u0;
+            double v = CIE_L == 0 ? v0 : CIE_v / (13 * CIE_L) + v0;
             // Y on a 0 to 100 scale.
             l = l * 100.0;
 
