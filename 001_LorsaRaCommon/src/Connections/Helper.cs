@@ -118,20 +118,34 @@ namespace LorsaRa.Common.Connections
 		/// <returns>A new list of connection ports.</returns>
 		public static IEnumerable<IConnectionPort> ReachableInputs(this IConnection connection)
 		{
+			foreach (var port in ReachableInputs(connection, new HashSet<IConnection>()))
+			{
+				yield return port;
+			}
+		}
+
+		private static IEnumerable<IConnectionPort> ReachableInputs(IConnection connection, HashSet<IConnection> path)
+		{
 			// Let's get all the input connections
 			var connections = connection.Input.OutputConnections;
 
-			// A port with no upstream connection is a route end and is returned itself. The
-			// recursion has no visited set, so a cycle never ends.
+			// A port with no upstream connection is a route end and is returned itself.
+			// Connections already on the current path are skipped, so a cycle ends.
 			if (connections.IsNullOrEmpty())
 			{
 				yield return connection.Input;
 				yield break;
 			}
 
+			path.Add(connection);
 			foreach (var connectionConnection in connections)
 			{
-				var ports = connectionConnection.ReachableInputs();
+				if (path.Contains(connectionConnection))
+				{
+					continue;
+				}
+
+				var ports = ReachableInputs(connectionConnection, path).ToList();
 				if (ports.IsNullOrEmpty())
 				{
 					continue;
@@ -142,6 +156,7 @@ namespace LorsaRa.Common.Connections
 					yield return port;
 				}
 			}
+			path.Remove(connection);
 		}
 
 		/// <summary>
@@ -151,20 +166,34 @@ namespace LorsaRa.Common.Connections
 		/// <returns>A new list of connection ports.</returns>
 		public static IEnumerable<IConnectionPort> ReachableOutputs(this IConnection connection)
 		{
+			foreach (var port in ReachableOutputs(connection, new HashSet<IConnection>()))
+			{
+				yield return port;
+			}
+		}
+
+		private static IEnumerable<IConnectionPort> ReachableOutputs(IConnection connection, HashSet<IConnection> path)
+		{
 			// Let's get all the input connections
 			var connections = connection.Output.InputConnections;
 
-			// Mirror of ReachableInputs in the output direction; a cycle also recurses without
-			// end.
+			// Mirror of ReachableInputs in the output direction; a cycle also ends by skipping
+			// connections already on the current path.
 			if (connections.IsNullOrEmpty())
 			{
 				yield return connection.Output;
 				yield break;
 			}
 
+			path.Add(connection);
 			foreach (var connectionConnection in connections)
 			{
-				var ports = connectionConnection.ReachableOutputs();
+				if (path.Contains(connectionConnection))
+				{
+					continue;
+				}
+
+				var ports = ReachableOutputs(connectionConnection, path).ToList();
 				if (ports.IsNullOrEmpty())
 				{
 					continue;
@@ -175,6 +204,7 @@ namespace LorsaRa.Common.Connections
 					yield return port;
 				}
 			}
+			path.Remove(connection);
 		}
 
 		/// <summary>
@@ -355,9 +385,19 @@ namespace LorsaRa.Common.Connections
 		#region private methods
 		private static IEnumerable<IConnection> FindConnectionsBetweenPorts(IConnectionPort input, IConnectionPort output)
 		{
+			foreach (var c in FindConnectionsBetweenPorts(input, output, new HashSet<IConnectionPort>()))
+			{
+				yield return c;
+			}
+		}
+
+		private static IEnumerable<IConnection> FindConnectionsBetweenPorts(IConnectionPort input, IConnectionPort output,
+			HashSet<IConnectionPort> path)
+		{
 			// Walks from output backwards through upstream connections until it meets input.
 			// Connections are yielded from the input end first, and each intermediate connection
 			// follows the ones found beyond it.
+			path.Add(output);
 			foreach (var connection in output.OutputConnections)
 			{
 				if (connection.Input == input)
@@ -366,8 +406,13 @@ namespace LorsaRa.Common.Connections
 				}
 				else
 				{
+					if (path.Contains(connection.Input))
+					{
+						continue;
+					}
+
 					var found = false;
-					foreach (var c in FindConnectionsBetweenPorts(input, connection.Input))
+					foreach (var c in FindConnectionsBetweenPorts(input, connection.Input, path))
 					{
 						found = true;
 						yield return c;
@@ -381,6 +426,7 @@ namespace LorsaRa.Common.Connections
 					}
 				}
 			}
+			path.Remove(output);
 		}
 
 		private static void AnalyzeRoute(this IConnection connection, IList<IConnection> analyzedConnections,
