@@ -239,13 +239,11 @@ namespace LorsaRa.Common.Containments
     {
       int fromCompareToResult = this.FromValue.CompareTo(interval.FromValue);
       int toCompareToResult = this.ToValue.CompareTo(interval.ToValue);
-      // Equal starts match when the flags agree or this start is excluded... wait, rather: equal
-      // starts match when the flags agree or when this start is included. Note that !IncludingFrom
-      // actually accepts the case where this start is excluded and the other is included.
-      bool fromMatches = fromCompareToResult > 0 ||
-        (fromCompareToResult == 0 && (this.IncludingFrom == interval.IncludingFrom || !this.IncludingFrom));
-      bool toMatches = toCompareToResult < 0 ||
-        (toCompareToResult == 0 && (this.IncludingTo == interval.IncludingTo || !this.IncludingTo));
+      // Equal starts match when the flags agree or when this start is included.
+      bool fromMatches = fromCompareToResult < 0 ||
+        (fromCompareToResult == 0 && (this.IncludingFrom == interval.IncludingFrom || this.IncludingFrom));
+      bool toMatches = toCompareToResult > 0 ||
+        (toCompareToResult == 0 && (this.IncludingTo == interval.IncludingTo || this.IncludingTo));
       return fromMatches && toMatches;
     }
 
@@ -411,9 +409,11 @@ namespace LorsaRa.Common.Containments
         bool includingFrom = (bool)data.GetPropertyValue("IncludingFrom");
         bool includingTo = (bool)data.GetPropertyValue("IncludingTo");
         bool isSwapped = (bool)data.GetPropertyValue("IsSwapped");
-        // The stored IsSwapped is passed as swapIfRequired. It does not restore the flag, which
-        // comes from the comparison of the stored ends.
-        return new DoubleInterval(fromValue, includingFrom, toValue, includingTo, isSwapped);
+        // The stored IsSwapped is passed as swapIfRequired, and then restored after construction,
+        // since the constructor takes the flag from the comparison of the stored ends.
+        var interval = new DoubleInterval(fromValue, includingFrom, toValue, includingTo, isSwapped);
+        interval.IsSwapped = isSwapped;
+        return interval;
       }
 
       public void FillProperties(IDeserializationData data, object item)
