@@ -227,7 +227,7 @@ namespace LorsaRa.Common.Containments
 		/// <summary>
 		/// The write order keeps the bounds valid at each step, since the setters reject From &gt;
 		/// To. When scaling up, To moves out first and From last; with a negative factor the bounds
-		/// cross, and that case writes From first.
+		/// swap, so that case first widens both to cover the old and new range.
 		/// </summary>
 		public static void Multiply( this IValueIntervalWritable<Double> interval, Double value )
 		{
@@ -239,9 +239,13 @@ namespace LorsaRa.Common.Containments
 			}
 			else
 			{
-				interval.FromValue = interval.FromValue * value;
+				var from = interval.FromValue;
+				var to = interval.ToValue;
+				interval.FromValue = Math.Min( from, to * value );
+				interval.ToValue = Math.Max( to, from * value );
 				interval.Value = interval.Value * value;
-				interval.ToValue = interval.ToValue * value;
+				interval.FromValue = to * value;
+				interval.ToValue = from * value;
 			}
 		}
 
