@@ -207,7 +207,7 @@ namespace LorsaRa.Common.Containments
 
 			// A bound equal to the other's bound contains it unless this side excludes the bound
 			// while the other includes it.
-			return ( c1 > 0 || ( c1 == 0 && ( this.IncludingFrom == interval.IncludingFrom || !this.IncludingFrom ) ) ) && ( c2 < 0 || ( c2 == 0 && ( this.IncludingTo == interval.IncludingTo || !this.IncludingTo ) ) );
+			return ( c1 < 0 || ( c1 == 0 && ( this.IncludingFrom == interval.IncludingFrom || this.IncludingFrom ) ) ) && ( c2 > 0 || ( c2 == 0 && ( this.IncludingTo == interval.IncludingTo || this.IncludingTo ) ) );
 		}
 
 		public void Include( IInterval<T> interval, Boolean mustIntersect )
@@ -227,12 +227,16 @@ namespace LorsaRa.Common.Containments
 				this.FromValue = interval.FromValue;
 				this.IncludingFrom = interval.IncludingFrom;
 			}
+			else if ( Comparer<T>.Default.Compare( interval.FromValue, this.FromValue ) == 0 && interval.IncludingFrom )
+				this.IncludingFrom = true;
 
 			if ( Comparer<T>.Default.Compare( interval.ToValue, this.ToValue ) > 0 )
 			{
 				this.ToValue = interval.ToValue;
 				this.IncludingTo = interval.IncludingTo;
 			}
+			else if ( Comparer<T>.Default.Compare( interval.ToValue, this.ToValue ) == 0 && interval.IncludingTo )
+				this.IncludingTo = true;
 		}
 
 		public override Int32 GetHashCode()
@@ -535,9 +539,10 @@ namespace LorsaRa.Common.Containments
 
 			public Object CreateObject( IDeserializationData data )
 			{
-				// The stored IsSwapped is passed as swapIfRequired, so a swapped interval is
-				// swapped back on load and its IsSwapped recomputed.
-				return new Interval<T>( (T) data.GetPropertyValue( "FromValue" ), (Boolean) data.GetPropertyValue( "IncludingFrom" ), (T) data.GetPropertyValue( "ToValue" ), (Boolean) data.GetPropertyValue( "IncludingTo" ), (Boolean) data.GetPropertyValue( "IsSwapped" ) );
+				// The bounds are restored as stored and the stored IsSwapped is applied afterwards.
+				var interval = new Interval<T>( (T) data.GetPropertyValue( "FromValue" ), (Boolean) data.GetPropertyValue( "IncludingFrom" ), (T) data.GetPropertyValue( "ToValue" ), (Boolean) data.GetPropertyValue( "IncludingTo" ), false );
+				interval._isSwapped = (Boolean) data.GetPropertyValue( "IsSwapped" );
+				return interval;
 			}
 
 			public void FillProperties( IDeserializationData data, object item )
