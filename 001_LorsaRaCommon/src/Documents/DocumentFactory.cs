@@ -304,6 +304,8 @@ namespace LorsaRa.Common.Documents
       // export writes a copy and leaves the document's uri and lock unchanged.
       if (!isExport && uriChanged)
       {
+        if (IsLockedAndWritable(document))
+          Lock(document, false, false);
         document.Uri = uri;
         Lock(document, true, false);
       }
