@@ -73,7 +73,8 @@ namespace LorsaRa.Common.Documents
 
         public bool Equals(DocumentType other)
         {
-            return Name.ToLower().Equals(other.Name.ToLower()) &&
+            return other != null &&
+                   Name.ToLower().Equals(other.Name.ToLower()) &&
                    Extension.ToLower().Equals(other.Extension.ToLower());
         }
     }
