@@ -452,10 +452,12 @@ namespace LorsaRa.Common.Documents
                 //! Remove this document
                 Remove(document);
 
-                document.UnRegisterDataChanges();
+                if (document != null)
+                    document.UnRegisterDataChanges();
 
                 // Detaching the factory last keeps it available to Close above.
-                document.Factory = null;
+                if (document != null)
+                    document.Factory = null;
             }
 
             return true;
@@ -839,6 +841,7 @@ namespace LorsaRa.Common.Documents
                         //! Set new uri as current.
                         if (!isExportRequested)
                         {
+                            document.Factory = factory;
                             document.Uri = uri;
                             document.IsChanged = false;
                             //! After saving, the readonly status is no longer applicable.
