@@ -121,6 +121,8 @@ namespace LorsaRa.Common.Events
       public SynchronizedEventHandlerSet(EventHandlerSet<K> eventHandlerSet) { _eventHandlerSet = eventHandlerSet; Dispose(); }
 
       public override Delegate this[K eventKey] { [MethodImpl(MethodImplOptions.Synchronized)] get { return _eventHandlerSet[eventKey]; } [MethodImpl(MethodImplOptions.Synchronized)]set { _eventHandlerSet[eventKey] = value; } }
+      public override int Count { [MethodImpl(MethodImplOptions.Synchronized)] get { return _eventHandlerSet.Count; } }
+      public override ICollection<K> Keys { [MethodImpl(MethodImplOptions.Synchronized)] get { return _eventHandlerSet.Keys; } }
       [MethodImpl(MethodImplOptions.Synchronized)]
       public override bool ContainsKey(K eventKey)
       { return _eventHandlerSet.ContainsKey(eventKey); }
