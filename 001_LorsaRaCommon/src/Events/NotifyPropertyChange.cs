@@ -113,6 +113,10 @@ namespace LorsaRa.Common.Events
         /// suppression flag under IsSuppressedKey.
         /// </summary>
         internal HybridDictionary _senderToDataMap;
+        /// <summary>
+        /// Further data of children registered under more than one name, kept in order.
+        /// </summary>
+        private HybridDictionary _senderToOtherDataMap;
         protected void RegisterSubChanged(bool register, System.ComponentModel.INotifyPropertyChanged sender, object data)
         {
             if (register)
@@ -130,6 +134,16 @@ namespace LorsaRa.Common.Events
                     _senderToDataMap[sender] = data;
                     sender.PropertyChanged += OnSubSenderPropertyChanged;
                 }
+                else if (_senderToDataMap[sender] != data)
+                {
+                    if (_senderToOtherDataMap == null)
+                        _senderToOtherDataMap = new HybridDictionary();
+                    var others = _senderToOtherDataMap[sender] as System.Collections.Generic.List<object>;
+                    if (others == null)
+                        _senderToOtherDataMap[sender] = others = new System.Collections.Generic.List<object>();
+                    if (!others.Contains(data))
+                        others.Add(data);
+                }
             }
             else
             {
@@ -137,8 +151,23 @@ namespace LorsaRa.Common.Events
                 // watched for the other name when one is replaced.
                 if (_senderToDataMap != null && _senderToDataMap[sender] == data)
                 {
-                    sender.PropertyChanged -= OnSubSenderPropertyChanged;
-                    _senderToDataMap.Remove(sender);
+                    var others = _senderToOtherDataMap == null ? null : _senderToOtherDataMap[sender] as System.Collections.Generic.List<object>;
+                    if (others != null && others.Count > 0)
+                    {
+                        _senderToDataMap[sender] = others[0];
+                        others.RemoveAt(0);
+                    }
+                    else
+                    {
+                        sender.PropertyChanged -= OnSubSenderPropertyChanged;
+                        _senderToDataMap.Remove(sender);
+                        if (_senderToOtherDataMap != null)
+                            _senderToOtherDataMap.Remove(sender);
+                    }
+                }
+                else if (_senderToOtherDataMap != null && _senderToOtherDataMap[sender] is System.Collections.Generic.List<object>)
+                {
+                    ((System.Collections.Generic.List<object>)_senderToOtherDataMap[sender]).Remove(data);
                 }
             }
         }
@@ -262,6 +291,7 @@ namespace LorsaRa.Common.Events
             // listeners.
             var clone = MemberwiseClone() as NotifyPropertyChange;
             clone._senderToDataMap = null;
+            clone._senderToOtherDataMap = null;
             clone.PropertyChanged = null;
             return clone;
         }
