@@ -18,12 +18,15 @@ namespace LorsaRa.Common.Events
             _emptyHandlers = new T[0];
         }
         /// <summary>
-        /// Keys compare by reference, so targets that override Equals are still kept apart.
+        /// Target keys compare by reference, so targets that override Equals are still kept apart;
+        /// delegate keys of static handlers compare by value.
         /// </summary>
         private class Comparer : IEqualityComparer<object>
         {
             public bool Equals(object x, object y)
             {
+                if (x is Delegate)
+                    return x.Equals(y);
                 return x == y;
             }
 
