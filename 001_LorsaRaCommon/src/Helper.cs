@@ -558,8 +558,8 @@ namespace LorsaRa.Common
 			DateTimeFormatInfo info = culture.DateTimeFormat;
 			// December 28 lies at most three days before year end, so under
 			// CalendarWeekRule.FirstFourDayWeek it always falls in the year's last week. Under the
-			// other rules, the days after it can open a further week that this count leaves out.
-			return info.Calendar.GetWeekOfYear(new DateTime(year, 12, 28), info.CalendarWeekRule, info.FirstDayOfWeek);
+			// other rules, December 31 is used, as the days after December 28 can open a further week.
+			return info.Calendar.GetWeekOfYear(new DateTime(year, 12, info.CalendarWeekRule == CalendarWeekRule.FirstFourDayWeek ? 28 : 31), info.CalendarWeekRule, info.FirstDayOfWeek);
 		}
 
 		/// <summary>
@@ -931,9 +931,9 @@ namespace LorsaRa.Common
 					startInfo.CreateNoWindow = true;
 				}
 				Process process = Process.Start(startInfo);
-				process.WaitForExit(timeout);
+				bool exited = process.WaitForExit(timeout);
 				// 0 = success, 1 = error, 2 = cancled
-				if (process.ExitCode == 0)
+				if (exited && process.ExitCode == 0)
 					return true;
 			}
 			return false;
@@ -1014,6 +1014,8 @@ namespace LorsaRa.Common
 			if (longRunning)
 				options |= TaskCreationOptions.LongRunning;
 			Task task = new Task(i => function((Input)i), input, cancellationToken, options);
+			if (task.IsCanceled)
+				return task;
 			// The wrapper is built before the task starts, so it races that same instance. Callers
 			// receive the wrapper, which ends with OperationCanceledException as soon as the token
 			// fires, even though the work itself may still be running.
@@ -1221,6 +1223,7 @@ namespace LorsaRa.Common
 				if (task != await Task.WhenAny(task, cancellationTaskCompletionSource.Task))
 					throw new OperationCanceledException(cancellationToken);
 			}
+			await task;
 		}
 
 		/// <summary>
