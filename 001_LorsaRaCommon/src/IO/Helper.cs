@@ -43,7 +43,47 @@ namespace LorsaRa.Common.IO
                 return uri.GetWebStream(false);
             WebRequest request = WebRequest.Create(uri);
             request.Method = "POST";
-            return request.GetRequestStream();
+            return new RequestStream(request, request.GetRequestStream());
+        }
+
+        // Wraps a request body; closing it also requests the response, which completes the POST.
+        private sealed class RequestStream : Stream
+        {
+            private readonly WebRequest request;
+            private readonly Stream inner;
+            private bool closed;
+
+            public RequestStream(WebRequest request, Stream inner)
+            {
+                this.request = request;
+                this.inner = inner;
+            }
+
+            public override bool CanRead { get { return inner.CanRead; } }
+            public override bool CanSeek { get { return inner.CanSeek; } }
+            public override bool CanWrite { get { return inner.CanWrite; } }
+            public override long Length { get { return inner.Length; } }
+            public override long Position
+            {
+                get { return inner.Position; }
+                set { inner.Position = value; }
+            }
+            public override void Flush() { inner.Flush(); }
+            public override int Read(byte[] buffer, int offset, int count) { return inner.Read(buffer, offset, count); }
+            public override long Seek(long offset, SeekOrigin origin) { return inner.Seek(offset, origin); }
+            public override void SetLength(long value) { inner.SetLength(value); }
+            public override void Write(byte[] buffer, int offset, int count) { inner.Write(buffer, offset, count); }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing && !closed)
+                {
+                    closed = true;
+                    inner.Dispose();
+                    request.GetResponse().Dispose();
+                }
+                base.Dispose(disposing);
+            }
         }
 
         public static Stream GetWebStream(this Uri uri, bool nullIfFromCache)
