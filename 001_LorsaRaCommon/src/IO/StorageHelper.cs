@@ -131,7 +131,7 @@ namespace LorsaRa.Common.IO
         else
           _storablePropertyNames.Clear();
         foreach (PropertyInfo property in typeof(T).GetProperties())
-          if (property.IsDefined(storableAttribute, true))
+          if (Attribute.IsDefined(property, storableAttribute, true))
             _storablePropertyNames.Add(property.Name);
       }
 
