@@ -18,7 +18,7 @@ namespace LorsaRa.Common
       /// The fixed sizes must match the native structure layout, or the shell writes past the
       /// managed buffer.
       /// </summary>
-      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
       public string szDisplayName;
       [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
       public string szTypeName;
