@@ -151,9 +151,9 @@ namespace LorsaRa.Common.MVVM
 
             var result = navigation(viewModel);
 
-            // Clearing happens after the handler returns and before Navigated, so Navigated
-            // listeners see a cleared view model.
-            if (viewModel.NavigationConfiguration.ClearViewModel)
+            // Clearing happens before Navigated, so Navigated listeners see a cleared view model.
+            // A non-modal view model is cleared when it navigates back.
+            if (viewModel.NavigationConfiguration.ClearViewModel && viewModel.NavigationConfiguration.NavigationType == NavigationType.ModalWindow)
                 viewModel.Clear();
 
             // A modal handler returns only once its window closes, so Navigated fires now with its
@@ -285,6 +285,8 @@ namespace LorsaRa.Common.MVVM
             // Unsubscribes first, so a second NavigateBack on the same view model raises Navigated
             // again only after the view model has been navigated to anew.
             vm.NavigateBackRequested -= OnViewModelNavigateBackRequested;
+            if (vm.NavigationConfiguration.ClearViewModel)
+                vm.Clear();
             OnNavigated(vm, e.Value);
         }
 
