@@ -104,6 +104,7 @@ namespace LorsaRa.Common
                continue;
             }
 
+            bool contextMatches = false;
             // An item whose context differs is kept only if it has no context and no exact context
             // match has been seen yet.
             if (string.Equals(item.Context, context) == false)
@@ -117,7 +118,7 @@ namespace LorsaRa.Common
             }
             else
             {
-               matchedContext = true;
+               contextMatches = true;
             }
 
             // Owner matching works the same way; a null owner type acts as the fallback for any
@@ -132,6 +133,11 @@ namespace LorsaRa.Common
             else
             {
                matchedOwner = true;
+            }
+
+            if (contextMatches)
+            {
+               matchedContext = true;
             }
 
             // Later candidates overwrite earlier ones, so among equally good matches the most
