@@ -33,7 +33,10 @@ namespace LorsaRa.Common
       if ((!result) && forceIt)
       {
         result = true;
-        process.Kill();
+        if (process.Id == Process.GetCurrentProcess().Id)
+          Environment.Exit(Environment.ExitCode);
+        else
+          process.Kill();
       }
       return result;
     }
@@ -54,7 +57,11 @@ namespace LorsaRa.Common
       if (currentProcessRestart)
         AppDomain.CurrentDomain.ProcessExit += new EventHandler(StartNewInstanceOnCurrentDomainProcessExit);
       else
+      {
+        if (string.IsNullOrEmpty(process.StartInfo.FileName))
+          process.StartInfo.FileName = process.MainModule.FileName;
         process.Exited += new EventHandler(StartNewInstanceOnProcessExited);
+      }
       bool result = Close(process, forceIt, alternativeCloseMainWindow);
       if (!result)
       {
