@@ -112,6 +112,7 @@ namespace LorsaRa.Common.PropertyDefinitions
                     provider.NeedDoPropertiesOf -= OnChildPrividerNeedPropertiesOf;
                 }
             }
+            OnNeedDoPropertiesOf();
         }
 
         /// <summary>
