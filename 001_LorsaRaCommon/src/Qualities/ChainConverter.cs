@@ -82,6 +82,12 @@ namespace LorsaRa.Common.Qualities
 
 		private static IEnumerable<IDirectConverter<T>[]> GetChains(IQuality source, IQuality target, IEnumerable<IDirectConverter<T>> converters)
 		{
+			return GetChains(source, target, converters, new HashSet<IQuality>());
+		}
+
+		private static IEnumerable<IDirectConverter<T>[]> GetChains(IQuality source, IQuality target, IEnumerable<IDirectConverter<T>> converters, HashSet<IQuality> path)
+		{
+			path = new HashSet<IQuality>(path) { source, target };
 			var sourceConverters = GetConvertersFrom(source, true, converters).ToArray();
 			var targetConverters = GetConvertersFrom(target, false, converters).ToArray();
 
@@ -109,11 +115,13 @@ namespace LorsaRa.Common.Qualities
 						yield break;
 					}
 
+					if (path.Contains(sourceConverter.Target) || path.Contains(targetConv.Source)) continue;
+
 					// find chain through sourceConverter.Target and targetConv.Source quality
-					var convertersChain = GetChain(sourceConverter.Target, targetConv.Source, converters)?.ToArray() ?? new IDirectConverter<T>[0];
+					var convertersChain = GetChains(sourceConverter.Target, targetConv.Source, converters, path).OrderBy(c => c.Length).FirstOrDefault() ?? new IDirectConverter<T>[0];
 
 					var length = convertersChain.Length;
-					if (length > 1)
+					if (length > 0)
 					{
 						length += 2;
 						var chain = new IDirectConverter<T>[length];
@@ -131,7 +139,7 @@ namespace LorsaRa.Common.Qualities
 			// Bidirectional converters that end at the quality can be used in reverse. For the
 			// source side, converters starting there are added, plus reversed copies of those
 			// bidirectional ones.
-			var res = converters.Where(c => c.Bidirectional && c.Target.Equals(quality));
+			var res = converters.Where(c => (c.Bidirectional || !direct) && c.Target.Equals(quality));
 			if (direct)
 			{
 				res = converters.Where(c => c.Source.Equals(quality)).Concat(res.Select(c => new ReverseConverter<T>(c)));
