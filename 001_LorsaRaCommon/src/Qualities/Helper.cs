@@ -386,9 +386,9 @@ namespace LorsaRa.Common.Qualities
             if (quality is Power<double>)
             {
                 var powerQ = quality as Power<double>;
-                // The existing containment is reused as it is, without being inverted.
+                // The existing interval is inverted when no containment is given.
                 if (containment == null)
-                    containment = quality.Containment;
+                    containment = Containments.Helper.Power(quality.Interval(), -1);
                 return new Power<double>(powerQ.Quality, (-1 * powerQ.Value.Value).Context(),
                     defaultValue, containment, context, baseContext);
             }
@@ -643,11 +643,10 @@ namespace LorsaRa.Common.Qualities
 
         public static Quality GetBaseSIQuality(string shortcut)
         {
-            // This is a case-insensitive substring match that returns the first hit in list order,
-            // so a short query such as "m" can match an earlier unit.
+            // This is an exact match, ignoring case, that returns the first hit in list order.
             return BaseSIQualities.FirstOrDefault(q =>
                 q != null && q.Shortcut != null
-                && q.Shortcut.IndexOf(shortcut, StringComparison.OrdinalIgnoreCase) != -1);
+                && string.Equals(q.Shortcut, shortcut, StringComparison.OrdinalIgnoreCase));
         }
 
         public static Quality GetDerivedSIQuality(string shortcut)
@@ -662,7 +661,7 @@ namespace LorsaRa.Common.Qualities
             // Base units are searched before derived ones.
             return BaseSIQualities.Concat(DerivedSIQualities).FirstOrDefault(q =>
                 q != null && q.Shortcut != null
-                && q.Shortcut.IndexOf(shortcut, StringComparison.OrdinalIgnoreCase) != -1);
+                && string.Equals(q.Shortcut, shortcut, StringComparison.OrdinalIgnoreCase));
         }
 
         #endregion
