@@ -152,10 +152,10 @@ namespace LorsaRa.Common.Qualities
       private void SetValue(T value, bool inPlace)
       {
          // A mutable value is validated and updated through SetFrom instead of replacing Value.
-         if (inPlace && value is IMutable)
+         if (inPlace && value is IMutable && this.Value is IMutable)
          {
             this.Validate(value);
-            (value as IMutable).SetFrom(value);
+            (this.Value as IMutable).SetFrom(value);
          }
          else this.Value = value;
       }
