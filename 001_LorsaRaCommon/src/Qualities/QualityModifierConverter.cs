@@ -29,8 +29,9 @@ namespace LorsaRa.Common.Qualities
          if (sourceModifier == null || targetModifier == null) return false;
          var sources = sourceModifier.Qualities.ToArray();
          var targets = targetModifier.Qualities.ToArray();
-         // Qualities are paired by index, so targets needs at least as many entries as sources to
-         // avoid an IndexOutOfRangeException.
+         // Qualities are paired by index, so targets needs exactly as many entries as sources to
+         // avoid an IndexOutOfRangeException and unchecked qualities.
+         if (sources.Length != targets.Length) return false;
          for (int i = sources.Length - 1; i >= 0; i--)
          {
             // The parameters are reused as loop variables for each pair.
