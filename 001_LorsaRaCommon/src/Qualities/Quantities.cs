@@ -271,7 +271,7 @@ namespace LorsaRa.Common.Qualities
 		/// </summary>
 		public static readonly IContextWithShortcut<Guid> Concentration =
 			new MultiCultureContextWithShortcut<Guid>(
-				new Guid("{904D35D4-4C92-4855-976E-8C642DBEF317}"),
+				new Guid("{5E2A9C41-7D83-4B6F-A1E0-3C9B8F2D64A7}"),
 				new Collections.ResourceValue<string>("Concentration"),
 				new Collections.InvariantValue<string>(""));
 
