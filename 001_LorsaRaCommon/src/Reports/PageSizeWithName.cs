@@ -184,8 +184,9 @@ namespace LorsaRa.Common.Reports
             }
 
             // Negative values are clamped to zero after the page fit. This also catches a Right or
-            // Bottom made negative by the fit step above. The checks read the original margin, so
-            // a negative Left still counts as negative during the fit step.
+            // Bottom made negative by the fit step above. The Top and Left checks read the original
+            // margin, the Right and Bottom checks read the fitted value, so a negative Left still
+            // counts as negative during the fit step.
             if (margin.Top < 0)
             {
                 margin2 = 0;
@@ -194,11 +195,11 @@ namespace LorsaRa.Common.Reports
             {
                 margin1 = 0;
             }
-            if (margin.Right < 0)
+            if (margin3 < 0)
             {
                 margin3 = 0;
             }
-            if (margin.Bottom < 0)
+            if (margin4 < 0)
             {
                 margin4 = 0;
             }
@@ -233,9 +234,10 @@ namespace LorsaRa.Common.Reports
         public override int GetHashCode()
         {
             // Only Size feeds the hash, matching Equals, which ignores Name. Equal objects must
-            // hash alike, but the hash is not rounded the way Equals is, so two sizes that compare
-            // equal after rounding may still hash differently.
-            return Size.GetHashCode();
+            // hash alike, so the hash uses the same rounding as Equals.
+            double width = Math.Round(_size.Width, EqualRoundDigits);
+            double height = Math.Round(_size.Height, EqualRoundDigits);
+            return unchecked(width.GetHashCode() * 397) ^ height.GetHashCode();
         }
 
         #endregion overrides
@@ -368,7 +370,7 @@ namespace LorsaRa.Common.Reports
                     break;
 
                 case PageMediaSizeName.ISOA4Extra:
-                    size = new PageSize(235500, 235500);
+                    size = new PageSize(235500, 322300);
                     break;
 
                 case PageMediaSizeName.ISOA4Rotated:
@@ -759,7 +761,7 @@ namespace LorsaRa.Common.Reports
                     break;
 
                 case PageMediaSizeName.NorthAmericaGermanStandardFanfold:
-                    size = new PageSize(330200, 330200);
+                    size = new PageSize(215900, 304800);
                     break;
 
                 case PageMediaSizeName.NorthAmericaLegal:
@@ -787,7 +789,7 @@ namespace LorsaRa.Common.Reports
                     break;
 
                 case PageMediaSizeName.NorthAmericaMonarchEnvelope:
-                    size = new PageSize(98425, 177800);
+                    size = new PageSize(98425, 190500);
                     break;
 
                 case PageMediaSizeName.NorthAmericaNote:
