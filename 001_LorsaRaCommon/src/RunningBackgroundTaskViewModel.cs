@@ -106,12 +106,11 @@ namespace LorsaRa.Common
                                                 Func<T, bool?> taskResultPredicate,
                                                 System.Threading.CancellationTokenSource cancellationTokenSource = null)
         {
-            // Start never throws, so a faulted or cancelled task reaches the predicate below.
+            // Start never throws; a faulted or cancelled task keeps the outcome reported by Start.
             bool? dialogResult = await Start(task, cancellationTokenSource);
-            if (taskResultPredicate is not null)
+            if (taskResultPredicate is not null && task.Status is TaskStatus.RanToCompletion)
             {
-                // The predicate replaces the outcome of Start; Result rethrows if the task faulted
-                // or was cancelled.
+                // The predicate replaces the outcome of Start only when the task produced a result.
                 dialogResult = taskResultPredicate(task.Result);
             }
 
