@@ -313,7 +313,7 @@ namespace LorsaRa.Common.Text
             }
             else if (valueType == FindTextTypes.Plain && !matchPart)
             {
-                contains = value.Equals(text);
+                contains = String.Equals(value, text, matchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
                 if (isNegated)
                 {
                     contains = !contains;
@@ -430,7 +430,7 @@ namespace LorsaRa.Common.Text
             }
             else if (valueType == FindTextTypes.Plain && !matchPart)
             {
-                contains = value.Equals(text);
+                contains = String.Equals(value, text, matchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
             }
             else
             {
@@ -488,6 +488,11 @@ namespace LorsaRa.Common.Text
                             pattern = value;
                         }
                         break;
+                }
+
+                if (!matchPart)
+                {
+                    pattern = @"\A(?:" + pattern + @")\z";
                 }
 
                 contains = Regex.IsMatch(text, pattern, options);
