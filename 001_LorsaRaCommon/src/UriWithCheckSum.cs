@@ -17,7 +17,7 @@ namespace LorsaRa.Common
 		public UriWithCheckSum(string checkSum, string relativePath)
 		{
 			_checkSum = checkSum;
-			_uri = new Uri(relativePath, UriKind.Relative);
+			_uri = new Uri(relativePath, UriKind.RelativeOrAbsolute);
 		}
 
 		public string CheckSum
