@@ -48,6 +48,14 @@ namespace LorsaRa.Common
 			_tryOut = 0;
 			_maxTryOuts = tryOuts;
 			
+			if(_count == 0)
+			{
+				_remoteUris = null;
+				_localPaths = null;
+				base.OnDownloadFileCompleted(new AsyncCompletedEventArgs(null, false, _userToken));
+				return;
+			}
+			
 			DownloadNextFile();
 		}
 		
