@@ -221,9 +221,15 @@ namespace LorsaRa.Common.WelcomePage
         private async Task OnUploadMessage()
         {
             IsLoading = true;
-            await MessageSource?.UploadMessages(Model.ToArray(), Culture);
-            _hasChanges = false;
-            IsLoading = false;
+            try
+            {
+                await MessageSource?.UploadMessages(Model.ToArray(), Culture);
+                _hasChanges = false;
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         }
 
         private bool OnCanRemoveMessages(Message message)
@@ -263,11 +269,12 @@ namespace LorsaRa.Common.WelcomePage
             }
 
             IsLoading = true;
-            _cancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
+            _cancellationTokenSource = cancellationTokenSource;
             try
             {
                 Message[] messages =
-                    await messageSource.LoadMessages(Culture, _cancellationTokenSource.Token);
+                    await messageSource.LoadMessages(Culture, cancellationTokenSource.Token);
 
                 if (TypeHelper.IsNull(messages))
                 {
@@ -278,9 +285,18 @@ namespace LorsaRa.Common.WelcomePage
                     Model = new NotifyChangeList<Message>(messages);
                 }
             }
-            catch (OperationCanceledException)
+            catch (Exception)
             {
-                Model = null;
+                if (_cancellationTokenSource == cancellationTokenSource)
+                {
+                    Model = null;
+                }
+            }
+
+            if (_cancellationTokenSource != cancellationTokenSource)
+            {
+                cancellationTokenSource.Dispose();
+                return;
             }
 
             // Headers come from the source after the load, and the first one becomes the default
