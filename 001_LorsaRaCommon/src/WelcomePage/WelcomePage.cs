@@ -126,12 +126,13 @@ namespace LorsaRa.Common.WelcomePage
             }
 
             IsLoading = true;
-            _cancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
+            _cancellationTokenSource = cancellationTokenSource;
             try
             {
                 var messages =
                     await MessagesSource?.LoadMessages(CultureSelector.Instance?.Culture,
-                        _cancellationTokenSource.Token);
+                        cancellationTokenSource.Token);
 
                 Messages = messages;
             }
@@ -139,14 +140,16 @@ namespace LorsaRa.Common.WelcomePage
             {
                 Messages = null;
             }
-
-            if (_cancellationTokenSource != null)
+            finally
             {
-                _cancellationTokenSource.Dispose();
-                _cancellationTokenSource = null;
-            }
+                if (_cancellationTokenSource == cancellationTokenSource)
+                {
+                    _cancellationTokenSource = null;
+                    IsLoading = false;
+                }
 
-            IsLoading = false;
+                cancellationTokenSource.Dispose();
+            }
         }
 
         #endregion Public methods
@@ -210,7 +213,14 @@ namespace LorsaRa.Common.WelcomePage
             }
             else if (propertyName == nameof(MessagesSource))
             {
-                await UpdateMessagesAsync();
+                try
+                {
+                    await UpdateMessagesAsync();
+                }
+                catch (Exception)
+                {
+                    Messages = null;
+                }
             }
         }
 
