@@ -235,7 +235,7 @@ namespace LorsaRa.Common.XML
 		public object CreateObject(IDeserializationData data)
 		{
 			IList collection = Activator.CreateInstance(_listType, data.CollectionCount) as IList;
-			if (data.ListElements == null) return collection;
+			if (data.ListElements != null)
 			for (int cnt = 0; cnt < data.ListElements.Count; cnt++)
 			{
 				var listElement = data.ListElements[cnt];
