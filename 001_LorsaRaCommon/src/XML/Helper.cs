@@ -793,9 +793,13 @@ namespace LorsaRa.Common.XML
                 xmlReader.ReadUntilElement(VersionText);
 
                 // A Version with unset parts carries -1 in Build or Revision, and the
-                // four-argument constructor rejects negative values. Such a version is written but
-                // cannot be read back.
-                return new Version(int.Parse(xmlReader.GetAttribute("Major")), int.Parse(xmlReader.GetAttribute("Minor")), int.Parse(xmlReader.GetAttribute("Build")), int.Parse(xmlReader.GetAttribute("Revision")));
+                // four-argument constructor rejects negative values. The constructor is therefore
+                // chosen by how many parts are set.
+                int major = int.Parse(xmlReader.GetAttribute("Major"));
+                int minor = int.Parse(xmlReader.GetAttribute("Minor"));
+                int build = int.Parse(xmlReader.GetAttribute("Build"));
+                int revision = int.Parse(xmlReader.GetAttribute("Revision"));
+                return build < 0 ? new Version(major, minor) : revision < 0 ? new Version(major, minor, build) : new Version(major, minor, build, revision);
             });
         }
 
