@@ -99,9 +99,9 @@ namespace LorsaRa.Data
                         ms.Position = 0;
                         ms.CopyTo(gzip);
                     }
-                    // GetBuffer returns the whole internal array, which can be longer than the
-                    // written data, so it may end with unused zero bytes.
-                    _buffer = zipMs.GetBuffer();
+                    // ToArray copies only the written data, without the unused tail of the
+                    // internal array.
+                    _buffer = zipMs.ToArray();
                 }
             }
         }
