@@ -156,6 +156,7 @@ namespace LorsaRa.Data
                     // A failed package write deletes the partial temporary file and leaves the
                     // existing file untouched.
                     File.Delete(tempFile);
+                    throw;
                 }
 
             }
@@ -168,9 +169,9 @@ namespace LorsaRa.Data
                 {
                     writer.Write(xmlTextWriter);
                     xmlTextWriter.Flush();
-                    // File.OpenWrite does not truncate an existing file, so leftover bytes from an
-                    // older, longer temporary file can remain after the data.
-                    using (GZipStream gzip = new GZipStream(File.OpenWrite(tempFile), CompressionMode.Compress, leaveOpen:false))
+                    // File.Create truncates an existing file, so no leftover bytes from an older,
+                    // longer temporary file remain after the data.
+                    using (GZipStream gzip = new GZipStream(File.Create(tempFile), CompressionMode.Compress, leaveOpen:false))
                     {
                         ms.Position = 0;
                         ms.CopyTo(gzip);
