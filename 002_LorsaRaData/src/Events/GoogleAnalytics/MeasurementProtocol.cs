@@ -256,7 +256,7 @@ public class MeasurementProtocol : IMeasurementProtocol
         var response = await _httpWebService.SendAsync(request);
         // May throw when ThrowOnError is set, in which case no status code is returned.
         VerifyResponse(@event, response);
-        return response.StatusCode;
+        return response?.StatusCode ?? default;
     }
 
     private void Setup(
