@@ -69,9 +69,9 @@ namespace LorsaRa.Data
         protected override object DoClone(object context)
         {
             var clone = base.DoClone(context) as ItemUpdateInfo<T>;
-            // Rebuilding from Ticks yields an Unspecified kind, and the field is written directly,
-            // so the Utc conversion in the setter is skipped.
-            clone._time = new DateTime(_time.Ticks);
+            // Rebuilding from Ticks states the Utc kind explicitly, because the field is written directly
+            // and the Utc conversion in the setter is skipped.
+            clone._time = new DateTime(_time.Ticks, DateTimeKind.Utc);
 
             return clone;
         }
