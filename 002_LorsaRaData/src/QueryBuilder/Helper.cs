@@ -156,6 +156,7 @@ namespace LorsaRa.Data.QueryBuilder
                     case Comparison.LessThan:
                     case Comparison.LessOrEquals:
                     case Comparison.In:
+                    case Comparison.NotIn:
                         throw new InvalidOperationException(@"Cannot use comparison operator " + comparisonOperator.ToString() + @" for NULL values.");
                 }
             }
