@@ -1183,7 +1183,7 @@ namespace LorsaRa.Data.QueryBuilder
 
           foreach (HavingClause havingItem in _havingClauses)
           {
-            query.AppendFormat("{0}({1}) {2} {3},",
+            query.AppendFormat("{0}({1}) {2} {3} AND ",
               havingItem.AggregateFunction.ToString().ToUpper(),
               havingItem.ColumnName,
               havingItem.Comparison.GetStringValue(),
@@ -1192,7 +1192,7 @@ namespace LorsaRa.Data.QueryBuilder
 
           if (_havingClauses.Count > 0)
           {
-            query.Length--;  // removes last comma.
+            query.Length -= 5;  // removes last AND.
           }
 
           query.Append(" ");
@@ -1276,10 +1276,9 @@ namespace LorsaRa.Data.QueryBuilder
           EnsureApplyStatement(query);
           EnsureWhereStatement(query);
           EnsureGroupByStatement(query);
-          EnsureOrderByStatement(query);
-          // HAVING is appended after ORDER BY, which is the reverse of the usual T-SQL clause
-          // order.
+          // HAVING is appended before ORDER BY, following the T-SQL clause order.
           EnsureHavingStatement(query);
+          EnsureOrderByStatement(query);
           EnsurePivotStatement(query);
           EnsureWithStatement(query);
           EnsureRangeStatement(query, false);
