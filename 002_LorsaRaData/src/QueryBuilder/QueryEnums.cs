@@ -36,7 +36,7 @@ namespace LorsaRa.Data.QueryBuilder
         [StringValue("INNER JOIN")]
         InnerJoin,
 
-        [StringValue("OUTER JOIN")]
+        [StringValue("FULL OUTER JOIN")]
         OuterJoin,
 
         [StringValue("LEFT JOIN")]
