@@ -90,6 +90,7 @@ namespace LorsaRa.Data
 				_objects = null;
 				_objectsToStore = null;
 				_objectsToRemove = null;
+				_removedAll = false;
 			}
 		}
 
