@@ -393,7 +393,7 @@ namespace LorsaRa.Math.Functions.Interpolations
       }
       else
       {
-        n_ = -0.5;
+        n_ = 0.5;
 
         Vector2 v1 = Points[n];
         Vector2 v2 = Points[n - 1];
