@@ -84,6 +84,12 @@ namespace LorsaRa.Math.Functions.Interpolations
       {
         if (_isPrepared == value)
         {
+          if (!value)
+          {
+            // Invalidate inversion
+            _inversion = null;
+          }
+
           return;
         }
 
