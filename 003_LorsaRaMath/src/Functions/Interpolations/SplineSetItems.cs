@@ -24,13 +24,14 @@ namespace LorsaRa.Math.Functions.Interpolations
 			{
 				int result = 0;
 
+				// Spline points are only counted after preparing, as preparing may change
+				// them.
+				this.Prepare();
+
 				for(int i = 0; i < this.Count; i++)
 				{
 					SplineSetItem item = this[i];
 
-					// Spline points are only counted after preparing, as preparing may change
-					// them.
-					item.Spline.Prepare();
 					result = Math.Max(result, item.Spline.Points.Count);
 				}
 
