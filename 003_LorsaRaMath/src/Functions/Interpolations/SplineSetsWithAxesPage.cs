@@ -260,8 +260,11 @@ namespace LorsaRa.Math.Functions.Interpolations
         {
             foreach (KeyValuePair<object, PlacedSplineSetsWithAxes> kp in Items)
             {
-                // A null item throws NullReferenceException here. Handlers are attached only to
+                // Null items are skipped. Handlers are attached only to
                 // the items present now, not to items added later.
+                if (kp.Value == null)
+                    continue;
+
                 if (register)
                     kp.Value.PropertyChanged += handler;
                 else
