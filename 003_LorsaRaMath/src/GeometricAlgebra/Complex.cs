@@ -103,11 +103,11 @@ namespace LorsaRa.Math.GeometricAlgebra
 		{ 
 			get 
 			{
-				var bNorm = _p.Norm;
+				var bNorm = _p.X;
 				var a = _s;
 
-				// Atan2 of |P| keeps the result in [0, 2π] and drops the sign of P. A value built
-				// from -π/2 reports π/2.
+				// Atan2 of P keeps the sign of P, so the result lies in [-2π, 2π]. A value built
+				// from -π/2 reports -π/2.
 				return System.Math.Atan2(bNorm, a) * 2;
 			}
 		}
