@@ -374,15 +374,27 @@ namespace LorsaRa.Math.GeometricAlgebra
 		/// </summary>
 		public void Invert()
 		{
-			// The inverse is the reverse divided by NormSquared. For vector (0, 2, 0) this gives
+			// The inverse is the Clifford conjugate (vector and bivector parts negated) times the
+			// inverse of the scalar-plus-pseudoscalar product of the multivector with that conjugate.
+			// For vector (0, 2, 0) this gives
 			// (0, 0.5, 0), whose product with the original is the scalar 1. A zero multivector
 			// yields NaN coordinates.
-			var normSquared = NormSquared;
+			var conjugate = this;
+			conjugate.Negate();
+			conjugate._s = _s;
+			conjugate._p = _p;
 
-			Reverse();
-		
-			if (normSquared != 1)
-				Product(1 / normSquared);
+			var centre = this;
+			centre.Product(conjugate);
+			centre._v = Vector3.Zero;
+			centre._b = Bivector3.Zero;
+
+			var denominator = centre._s * centre._s + centre._p.X * centre._p.X;
+			centre._p.X = -centre._p.X;
+
+			conjugate.Product(centre);
+			conjugate.Product(1 / denominator);
+			this = conjugate;
 		}
 		
 		public bool Equals(Multivector3 m)
