@@ -82,8 +82,8 @@ namespace LorsaRa.Math.GeometricAlgebra
 		public static double operator *(Pseudoscalar2 p1, Pseudoscalar2 p2) { return -p1._x * p2._x; }
 
 		public static Pseudoscalar2 operator /(Pseudoscalar2 p, double value) { p.DivideBy(value); return p; }
-		public static Pseudoscalar2 operator /(double value, Pseudoscalar2 p) { p.Product(-value); return p; }
-		public static double operator /(Pseudoscalar2 p1, Pseudoscalar2 p2) { return p1._x * p2._x; }
+		public static Pseudoscalar2 operator /(double value, Pseudoscalar2 p) { p.Invert(); p.Product(value); return p; }
+		public static double operator /(Pseudoscalar2 p1, Pseudoscalar2 p2) { return p1._x / p2._x; }
 
 		/// <summary>
 		/// Dot product.
