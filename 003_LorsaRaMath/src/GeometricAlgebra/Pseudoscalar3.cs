@@ -82,13 +82,14 @@ namespace LorsaRa.Math.GeometricAlgebra
 
         public static Pseudoscalar3 operator /(double value, Pseudoscalar3 p)
         {
-            p.Product(-value);
+            p.Invert();
+            p.Product(value);
             return p;
         }
 
         public static double operator /(Pseudoscalar3 p1, Pseudoscalar3 p2)
         {
-            return p1._x * p2._x;
+            return p1._x / p2._x;
         }
 
         /// <summary>
