@@ -90,7 +90,7 @@ namespace LorsaRa.Math
 		public virtual int GetIntervalIndex(TInterval intervalPoint)
 		{
 			Order(true);
-			if (_lastInterval.HasValue)
+			if (_lastInterval.HasValue && _lastInterval.Value < Count)
 			{
 				// check: point of intersection between _lastIndex - cached value, because
 				// often _lastIndex == intervalPoint lies between ajacent 2 segments.
