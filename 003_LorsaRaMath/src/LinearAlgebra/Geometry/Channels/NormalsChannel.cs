@@ -15,6 +15,11 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.Channels
         {
         }
 
+        private NormalsChannel(string name, IList<Vector3> data)
+            : base(name, data)
+        {
+        }
+
         public override void Transform(ITransformation<Vector3, double> transformation)
         {
             LinearAlgebra.Helper.TransformVectors(Data, transformation);
@@ -24,9 +29,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.Channels
         {
             public override object CreateObject(IDeserializationData data)
             {
-                // Deserialization yields a plain GeometryChannel rather than a NormalsChannel, so
-                // Transform does not use the vector handling.
-                return new GeometryChannel<string, Vector3, Vector3>((string)data.GetPropertyValue("Id"), (IList<Vector3>)data.GetPropertyValue("Data"));
+                // Deserialization yields a NormalsChannel, so Transform uses the vector handling.
+                return new NormalsChannel((string)data.GetPropertyValue("Id"), (IList<Vector3>)data.GetPropertyValue("Data"));
             }
         }
     }
