@@ -61,11 +61,15 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
         {
             Position = transformation.TransformPoint(Position);
 
-            // The diameter is scaled by the largest stretch of the unit vector (1,1). This is an
-            // estimate, and is exact only for uniform scaling.
-            Vector2 v = transformation.TransformVector(Vector2.One);
+            // The diameter is scaled by the largest stretch of the linear part, taken from the
+            // transformed basis vectors as the largest singular value.
+            Vector2 e1 = transformation.TransformVector(new Vector2(1d, 0d));
+            Vector2 e2 = transformation.TransformVector(new Vector2(0d, 1d));
+            double sum = (e1.X1 * e1.X1) + (e1.X2 * e1.X2) + (e2.X1 * e2.X1) + (e2.X2 * e2.X2);
+            double det = (e1.X1 * e2.X2) - (e1.X2 * e2.X1);
+            double disc = System.Math.Sqrt(System.Math.Max(0d, (sum * sum) - (4d * det * det)));
 
-            Diameter *= v.AbsMaxComponent;
+            Diameter *= System.Math.Sqrt((sum + disc) / 2d);
         }
 
         /// <summary>
