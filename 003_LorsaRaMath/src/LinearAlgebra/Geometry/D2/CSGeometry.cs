@@ -254,12 +254,12 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
     }
     protected void MeshPolyline(PolylineMesh mesh, ISurfaceMeshParameters<Vector2> parameters)
     {
-      // Unlike MeshPolygon, these meshes are not cloned before ApplyTransformation is called on
+      // As in MeshPolygon, these meshes are cloned before ApplyTransformation is called on
       // them.
-      PolygonMesh mesh1 = Helper.GetPolygonMesh(_object1, parameters, true);
-      PolygonMesh mesh2 = Helper.GetPolygonMesh(_object2, parameters, true);
-      PolylineMesh pmesh1 = Helper.GetPolylineMesh(_object1, parameters, true);
-      PolylineMesh pmesh2 = Helper.GetPolylineMesh(_object2, parameters, true);
+      PolygonMesh mesh1 = Helper.GetPolygonMesh(_object1, parameters, true).Clone() as PolygonMesh;
+      PolygonMesh mesh2 = Helper.GetPolygonMesh(_object2, parameters, true).Clone() as PolygonMesh;
+      PolylineMesh pmesh1 = Helper.GetPolylineMesh(_object1, parameters, true).Clone() as PolylineMesh;
+      PolylineMesh pmesh2 = Helper.GetPolylineMesh(_object2, parameters, true).Clone() as PolylineMesh;
 
       mesh.Transformation = Transformation;
       EnsureIntersectables();
