@@ -79,6 +79,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2 {
                 _points[i] -= tmp_Center;
             }
             // add base triangle
+            _triangleCircles.Clear();
             if(GetClockWiseValue()) {
                 AddTriangle(triangles, _triangleCircles, tmp_PointCountWithoutBoundary, tmp_PointCountWithoutBoundary + 1, tmp_PointCountWithoutBoundary + 2, Points);
             } else {
@@ -223,6 +224,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2 {
                 } else {
                     foreach(IndexLine line in edgeConstraints) {
                         if(line.Index1 >= points.Count || line.Index2 >= points.Count) {
+                            return false;
+                        }
+                        // a diagonal of the quad cannot be honoured by the fast split
+                        if(vertexCount == 4 && System.Math.Abs(line.Index1 - line.Index2) == 2) {
                             return false;
                         }
                     }
