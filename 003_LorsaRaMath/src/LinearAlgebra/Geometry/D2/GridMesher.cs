@@ -202,6 +202,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
                                _intersectionsBuffer, gridStep, maxGridPointsIndex + 1);
 
             var rectIndices = new int[4];
+            int initialPolygonCount = polygons.Count;
             var x = xMin;
 
             for (int i = 0; i < xcount; ++i)
@@ -369,7 +370,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 
             // If no cell produced anything but the polygon has off-grid vertices, the polygon
             // itself is emitted as a single face.
-            if (polygons.Count == 0 && _polygonIndices.Count > 0)
+            if (polygons.Count == initialPolygonCount && _polygonIndices.Count > 0)
             {
                 // The polygon surface is small, only one rect covers the whole surface.
                 var polygon = _polygonIndices.ToList();
