@@ -273,12 +273,12 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2 {
 
         public override OrientedBoundingBox<Vector2> CreateOrientedBoundingBox(
                 ITransformation<Vector2, double> transformation) {
-            ITransformation<Vector2, double> trans = MatrixD2.Rotation(Vector2.E1, Direction.Normalized, Start);
+            ITransformation<Vector2, double> trans = MatrixD2.Rotation(Vector2.E1, Direction.Normalized, Vector2.Zero) * MatrixD2.Translation(Start + Direction / 2);
             
             if (transformation != null) {
                 trans = trans.Append(transformation);
             }
-            return new OrientedBoundingBox(new Vector2(Length / 2, 0), transformation);
+            return new OrientedBoundingBox(new Vector2(Length / 2, 0), trans);
         }
 
         public override int Dimension {
@@ -424,13 +424,17 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2 {
             Vector2 l2Start, Vector2 l2Direction, LineTypes l2Type,
             double tolerance) {
 
-            // Two infinite lines are reported as intersecting only when their normalized
-            // directions match within the tolerance per component. Non-parallel infinite lines
-            // return false here, and opposite directions do not count as matching.
+            // Two infinite lines always intersect unless their normalized directions match (or
+            // are opposite) within the tolerance per component; parallel lines intersect only
+            // when they coincide.
             if (l1Type == LineTypes.Line && l2Type == LineTypes.Line) {
                 Vector2 directionDiff = l1Direction.Normalized - l2Direction.Normalized;
                 directionDiff.Abs();
-                return directionDiff.X1 <= tolerance && directionDiff.X2 <= tolerance;
+                Vector2 directionSum = l1Direction.Normalized + l2Direction.Normalized;
+                directionSum.Abs();
+                bool parallel = (directionDiff.X1 <= tolerance && directionDiff.X2 <= tolerance) ||
+                                (directionSum.X1 <= tolerance && directionSum.X2 <= tolerance);
+                return !parallel || Contains(l1Start, l1Direction, l1Type, l2Start, tolerance);
             }
 
             double x1 = l1Start.X1;
