@@ -39,8 +39,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2 {
         }
 
         /// <summary>
-        /// The other region's axis-aligned min and max corners are mapped into this box's local
-        /// frame. Only those two corners are transformed, not all four.
+        /// The other region's axis-aligned corners are mapped into this box's local
+        /// frame. All four corners are transformed.
         /// </summary>
         public override void Include(IBoundingRegion<Vector2> bounding) {
             IBoundingBox<Vector2> boundingBox = bounding?.BoundingBox;
@@ -49,18 +49,26 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2 {
             }
             Vector2 min = boundingBox.MinCorner;
             Vector2 max = boundingBox.MaxCorner;
+            Vector2 minMax = new Vector2(min.X1, max.X2);
+            Vector2 maxMin = new Vector2(max.X1, min.X2);
             MatrixD2 transform = Transformation.ToMatrixD2();
             MatrixD2 inverse = transform.Inverse;
 
             inverse.TransformPoint(ref min);
             inverse.TransformPoint(ref max);
+            inverse.TransformPoint(ref minMax);
+            inverse.TransformPoint(ref maxMin);
             
             Vector2 maxCorner = MaxCorner;
             Vector2 minCorner = MinCorner;
             Vector2.Max(ref maxCorner, max);
             Vector2.Max(ref maxCorner, min);
+            Vector2.Max(ref maxCorner, minMax);
+            Vector2.Max(ref maxCorner, maxMin);
             Vector2.Min(ref minCorner, min);
             Vector2.Min(ref minCorner, max);
+            Vector2.Min(ref minCorner, minMax);
+            Vector2.Min(ref minCorner, maxMin);
             
             // The local min and max are re-centred: the new half size is half their span, and the
             // centre is mapped back to world space as the new offset, keeping the rotation.
