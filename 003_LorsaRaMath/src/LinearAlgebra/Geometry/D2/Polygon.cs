@@ -297,7 +297,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
                             continue;
 
                         if (channelInfo.Name == "TextureCoordinates")
-                            Helper.GenerateTextureCoordinates(mesh, Points, BoundingBox.MinCorner, BoundingBox.MaxCorner);
+                            Helper.GenerateTextureCoordinates(mesh, points, BoundingBox.MinCorner, BoundingBox.MaxCorner);
                         else
                             mesh.PointsChannel(channelInfo.Name).AddDefault(points.Count);
                     }
@@ -326,15 +326,16 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
                 }
                 else
                 {
+                    int firstPointIndex = mesh.Points.Count;
                     mesh.Points.TryAddRange(Points);
                     if (requiredChannels.Contains("TextureCoordinates"))
                         Helper.GenerateTextureCoordinates(mesh, Points, BoundingBox.MinCorner, BoundingBox.MaxCorner);
 
-                    // Indices cover every point now in the mesh, so this branch assumes the mesh
-                    // started empty; otherwise earlier points end up in the face.
-                    int[] polygon = new int[mesh.Points.Count];
+                    // Indices cover only the points added here, starting after the points the mesh
+                    // already had.
+                    int[] polygon = new int[mesh.Points.Count - firstPointIndex];
                     for (int i = 0; i < polygon.Length; i++)
-                        polygon[i] = i;
+                        polygon[i] = firstPointIndex + i;
                     mesh.Add(polygon);
                 }
             }
@@ -499,9 +500,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
                     return true;
                 totalAngle += a.Angle(b);
             }
-            // A tolerance of zero makes this depend on the exact floating sum; the overload below
+            // A small tolerance absorbs rounding in the floating sum; the overload below
             // adds a border check with a tolerance.
-            return DoubleHelper.Equal(totalAngle, System.Math.PI * 2, 0.0);
+            return DoubleHelper.Equal(totalAngle, System.Math.PI * 2, 1e-9);
         }
 
         public static bool ConvexPolygonContains(IList<Vector2> points, Vector2 point, double tolerance)
