@@ -197,7 +197,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
       // Comparing starts from the last hit so a duplicate at the wrap point between last and first
       // is also removed.
       p1 = buffer[buffer.Count - 1];
-      for (int i = count; i < buffer.Count; ++i)
+      for (int i = count; i < buffer.Count && buffer.Count > count + 1; ++i)
       {
         Vector2 p2 = buffer[i];
         // A hit within tolerance of the previously kept hit is removed and the index stepped back
