@@ -730,11 +730,12 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                         }
                     case CSGOperation.Intersect:
                         {
-                            // Only solid containment in both operands is tested here, so interior
-                            // points of the intersection are reported as surface points too.
-                            bool cs1 = _object1.SolidContains(point, tolerance);
-                            bool cs2 = _object2.SolidContains(point, tolerance);
-                            return cs1 && cs2;
+                            // A point on one operand's surface lies on the intersection's
+                            // boundary only if the other operand contains it.
+                            bool cs1 = _object1.SurfaceContains(point, tolerance);
+                            bool cs2 = _object2.SurfaceContains(point, tolerance);
+                            return (cs1 && _object2.SolidContains(point, tolerance)) ||
+                                   (cs2 && _object1.SolidContains(point, tolerance));
                         }
                     default:
                         throw new InvalidOperationException();
