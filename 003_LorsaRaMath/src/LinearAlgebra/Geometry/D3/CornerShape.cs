@@ -263,6 +263,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             // The flag is toggled even when nothing is cached, so a polygon built later is flipped
             // on creation; a cached polygon is flipped at once so the two stay in agreement.
             _flipped = !_flipped;
+            _planeD = double.NaN;
+            _planeNormal = Vector3.NaN;
             if (_polygon != null)
             {
                 Polygon.Flip();
