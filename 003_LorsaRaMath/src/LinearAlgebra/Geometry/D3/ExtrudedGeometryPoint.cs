@@ -183,9 +183,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
 			if(HasTransformation)
 			{
-				// Only the linear part of the transformation is applied to the apex, with
-				// TransformVector rather than TransformPoint.
-				Transformation.TransformVector(ref top);
+				// The full transformation, translation included, is applied to the apex, matching
+				// the base.
+				Transformation.TransformPoint(ref top);
 			}
 			if (Bottom is IGeometryWithBorderCorners<Vector3>) {
 				var corners = (Bottom as IGeometryWithBorderCorners<Vector3>).BorderCorners;
