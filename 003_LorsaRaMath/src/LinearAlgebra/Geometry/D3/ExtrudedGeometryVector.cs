@@ -333,7 +333,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         {
             // The solid's own transformation is combined with the caller's one before the base box
             // is measured, so that the extrusion is moved by the same mapping.
-            transformation = transformation.AppendIfNotNull(this.Transformation);
+            transformation = this.Transformation.AppendIfNotNull(transformation);
 
             var baseMin = Vector3.NaN;
             var baseMax = Vector3.NaN;
@@ -390,7 +390,14 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             // The half extrusion is taken into the box's local frame, and its absolute value per
             // axis is added to the half size. The bottom box thereby grows to cover half the
             // height on each side of its own centre.
-            var height = ExtrusionVector / 2.0;
+            var extrusion = ExtrusionVector;
+
+            if (HasTransformation)
+            {
+                Transformation.TransformVector(ref extrusion);
+            }
+
+            var height = extrusion / 2.0;
 
             if (bottomBox.Transformation != null)
             {
@@ -402,7 +409,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
             bottomBox.HalfSize += vector;
 
-            var displacement = ExtrusionVector / 2.0;
+            var displacement = extrusion / 2.0;
 
             // Moving the box by half the extrusion then puts its centre midway between the bottom
             // and top caps.
@@ -451,18 +458,25 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
             this.Bottom.AddSnapData(snapData);
 
+            var extrusion = this.ExtrusionVector;
+
+            if (this.HasTransformation)
+            {
+                this.Transformation.TransformVector(ref extrusion);
+            }
+
             var endCornerCount = snapData.Corners.Count;
             for (int i = cornerIndex; i < endCornerCount; i++)
             {
                 // Each bottom corner gets a matching top corner one extrusion vector away.
-                snapData.Corners.Add(snapData.Corners[i] + this.ExtrusionVector);
+                snapData.Corners.Add(snapData.Corners[i] + extrusion);
             }
 
             var endEdgeCount = snapData.Edges.Count;
             for (int i = edgeIndex; i < endEdgeCount; i++)
             {
                 var edge = snapData.Edges[i];
-                var edge2 = new PointTuple<Vector3>(edge.Point1 + this.ExtrusionVector, edge.Point2 + this.ExtrusionVector);
+                var edge2 = new PointTuple<Vector3>(edge.Point1 + extrusion, edge.Point2 + extrusion);
 
                 // Each bottom edge produces a top edge plus one vertical edge, which joins the
                 // edge's first point to its copy.
@@ -573,7 +587,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
             // The extrusion vectors are compared exactly, while the base is compared within
             // tolerances.
-            return _extrusionVector.Equals(testSketch._extrusionVector) &&
+            return _bidirectional == testSketch._bidirectional &&
+                    _extrusionVector.Equals(testSketch._extrusionVector) &&
                     this.Base.Equals(testSketch.Base, tolerances);
         }
 
@@ -673,7 +688,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             if (dot > -delta && dot < delta)
             {
                 // The frame's origin is at the segment end and its first axis points back toward
-                // the start. The rectangle has its origin at the bottom middle, is as wide as the
+                // the start. The rectangle has its origin at the bottom left, is as wide as the
                 // segment and as tall as the height, and so spans the wall.
                 var origin = segmentEnd;
 
