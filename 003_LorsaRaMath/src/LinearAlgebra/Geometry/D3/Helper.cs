@@ -204,7 +204,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             Rectangle result = new Rectangle(
                 points[0].Distance(points[1]),
                 points[1].Distance(points[2]),
-                OriginLocation.Center,
+                OriginLocation.LeftBottom,
                 mode);
 
 
@@ -403,14 +403,14 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             Matrix c = new Matrix(3, 1, new double[] { e13, e23, e3 });
 
             // QR decomposition solves the 3×3 normal equations. The plane is returned through the
-            // centroid, with the solved coefficients used as its normal vector.
+            // centroid, with normal (a, b, -1) built from the solved coefficients.
             var qr = new QrDecomposition(n);
             Matrix solution = qr.Solve(c);
 
             return new Geometry.D3.Plane(centroid, new Vector3(
                 solution[0, 0],
                 solution[1, 0],
-                solution[2, 0]));
+                -1));
         }
 
         public static double PolygonArea(this IList<Vector3> points, Vector3 normal)
@@ -1557,6 +1557,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     {
                         results.RemoveAt(i);
                         results.RemoveAt(mind);
+                        i = -1;
                         mind = -1;
                         dmin = double.MaxValue;
                         mindv = false;
