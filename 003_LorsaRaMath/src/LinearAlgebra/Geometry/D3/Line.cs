@@ -196,11 +196,11 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         /// <summary>
         /// With forceSplit, the count is ceil(Length / step) + 1, with a floor of 2. For example, a
         /// length of 10 and a step of 3 gives ceil(3.33) + 1 = 5 parameters. For a ray or line,
-        /// Length is infinite, so the ceiling is infinite before it reaches Convert.ToInt32.
+        /// Length is infinite, so the count stays 2.
         /// </summary>
         int IParametricCurve<Vector3>.TCount(double step, bool forceSplit)
         {
-            if (forceSplit)
+            if (forceSplit && !double.IsInfinity(this.Length))
             {
                 int count = Convert.ToInt32(System.Math.Ceiling(this.Length / step)) + 1;
                 if (count < 2)
@@ -667,16 +667,16 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         }
 
         /// <summary>
-        /// The box's half-extent along the local x axis is half the length. For a ray or line this
-        /// is infinite.
+        /// The box's half-extent along the local x axis is half the length, and its centre is the
+        /// segment's midpoint. For a ray or line this is infinite.
         /// </summary>
         public override LorsaRa.Math.LinearAlgebra.Geometry.OrientedBoundingBox<Vector3> CreateOrientedBoundingBox(
           ITransformation<Vector3, double> transformation)
         {
-            ITransformation<Vector3, double> copy = (ITransformation<Vector3, double>)MatrixD3.Rotation(Vector3.E1, this.Direction.Normalized, this.Start);
+            ITransformation<Vector3, double> copy = (ITransformation<Vector3, double>)(MatrixD3.Rotation(Vector3.E1, this.Direction.Normalized) * MatrixD3.Translation(this.Start + this.Direction / 2.0));
             if (transformation != null)
                 copy = copy.Append(transformation);
-            return new OrientedBoundingBox(new Vector3(this.Length / 2.0, 0.0, 0.0), transformation);
+            return new OrientedBoundingBox(new Vector3(this.Length / 2.0, 0.0, 0.0), copy);
         }
 
         /// <summary>
