@@ -111,19 +111,20 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             // The current frame is kept, so the box grows along its own axes and does not rotate
             // to fit the new region.
             MatrixD3 origin = LinearAlgebra.Helper.ToMatrixD3(Transformation);
-            origin.Inverse.TransformPoint(ref minCorner);
-            origin.Inverse.TransformPoint(ref maxCorner);
+            Vector3[] regionCorners = BoundingBox.CreateCorners((minCorner + maxCorner) / 2.0, (maxCorner - minCorner) / 2.0);
+            var inverse = origin.Inverse;
 
             Vector3 newMax = MaxCorner;
             Vector3 newMin = MinCorner;
 
-            // Both corners are folded into both Max and Min because the inverse transform can swap
-            // which corner is larger on an axis.
-            Vector3.Max(ref newMax, maxCorner);
-            Vector3.Max(ref newMax, minCorner);
-
-            Vector3.Min(ref newMin, minCorner);
-            Vector3.Min(ref newMin, maxCorner);
+            // All eight corners of the region are folded into both Max and Min because the inverse
+            // transform can rotate them so that any corner is the largest on an axis.
+            for (int i = 0; i < regionCorners.Length; i++)
+            {
+                inverse.TransformPoint(ref regionCorners[i]);
+                Vector3.Max(ref newMax, regionCorners[i]);
+                Vector3.Min(ref newMin, regionCorners[i]);
+            }
 
             // The grown extents are usually not centred on the local origin, so the centre is
             // moved into the offset, expressed in world coordinates, so that HalfSize stays
