@@ -773,6 +773,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
       for (int i = 0; i < ChildrenIndexes.Count; i++)
       {
+        T.Clear();
         ChildrenIndexes[i].GetValues(this.Points, T);
 
         // dont take polygons with less than 3 points
@@ -786,8 +787,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
         double d = Plane.DistanceFromOrigin(T[0], normal);
         // T is reused for every polygon, so it is cleared before the next GetValues appends to it.
-        // Skipped polygons with fewer than 3 points are not cleared; only a loop that reaches this
-        // line resets it.
+        // Skipped polygons are cleared at the start of the next iteration.
         T.Clear();
 
         bool found = false;
