@@ -127,7 +127,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         private static IInterval<double> _curveTIntervalInverted = new Interval<double>(0.0, true, 4.0, false, false) { IsSwapped = true };
         IInterval<double> IParametricCurve<Vector3>.TInterval
         {
-            get { return IsFlipped ? _curveTInterval : _curveTIntervalInverted; }
+            get { return IsFlipped ? _curveTIntervalInverted : _curveTInterval; }
         }
 
         void IParametricCurve<Vector3>.Positions(bool transform, double[] ts, IList<Vector3> positions)
