@@ -686,13 +686,20 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 if (normals != null)
                 {
                     // Four identical normals per face, matching the 24 points in face order. The
-                    // polyline branch adds only 8 points, so this count does not match it.
-                    AddNormal(normals, transformation.TransformVector(Vector3.E3), 4);
-                    AddNormal(normals, transformation.TransformVector(Vector3.E2Negated), 4);
-                    AddNormal(normals, transformation.TransformVector(Vector3.E2), 4);
-                    AddNormal(normals, transformation.TransformVector(Vector3.E1Negated), 4);
-                    AddNormal(normals, transformation.TransformVector(Vector3.E1), 4);
-                    AddNormal(normals, transformation.TransformVector(Vector3.E3Negated), 4);
+                    // polyline branch adds only 8 points, which get zero normals instead.
+                    if (mesh is PolylineMesh)
+                    {
+                        AddNormal(normals, Vector3.Zero, mesh.Points.Count - pointsStartIndex);
+                    }
+                    else
+                    {
+                        AddNormal(normals, transformation.TransformVector(Vector3.E3), 4);
+                        AddNormal(normals, transformation.TransformVector(Vector3.E2Negated), 4);
+                        AddNormal(normals, transformation.TransformVector(Vector3.E2), 4);
+                        AddNormal(normals, transformation.TransformVector(Vector3.E1Negated), 4);
+                        AddNormal(normals, transformation.TransformVector(Vector3.E1), 4);
+                        AddNormal(normals, transformation.TransformVector(Vector3.E3Negated), 4);
+                    }
                 }
             }
             if (requiredChannels.Contains(CommonChannelsD3.PolygonNormal.Name, ChannelBind.Children))
@@ -1029,8 +1036,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     // The bottom ellipse's outline starts one index after the current count. In a
                     // TriangleMesh, MeshEllipse puts the fan centre [0, 0] first, and the side
                     // walls must not go through the centre. For polygon and polyline meshes no
-                    // centre point is added, but the offset is still applied.
-                    int bottomPointsIndex = mesh.Points.Count + 1; // Ellipse contains point [0, 0].
+                    // centre point is added, so no offset is applied.
+                    int bottomPointsIndex = mesh.Points.Count + (mesh is TriangleMesh ? 1 : 0); // Ellipse contains point [0, 0].
                     MeshEllipse(eg.Bottom as Ellipse, transformation, mesh, requiredChannels);
                     if (eg.Height > 0)
                     {
@@ -1253,10 +1260,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     if (!canGeneratePolygonNormals)
                     {
                         // When per-side normals cannot be computed, the channel is padded with
-                        // nulls ("no normal") until it reaches mesh.Points.Count. The target is
-                        // the points count, not the children count, and the method returns early
+                        // nulls ("no normal") until it reaches mesh.ChildrenCount. The target is
+                        // the children count, and the method returns early
                         // here.
-                        while (fragmentNormals.Count < mesh.Points.Count)
+                        while (fragmentNormals.Count < mesh.ChildrenCount)
                         {
                             fragmentNormals.Add(null);
                         }
