@@ -523,8 +523,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 			List<Vector3> outerPoints)
 		{
 			Polygon poly = new Polygon(BorderCorners);
-			// With no cut lines the whole triangle is yielded once. The polygons built in the loop
-			// are never yielded.
+			// With no cut lines the whole triangle is yielded once. Otherwise the polygon built in
+			// the loop is yielded once after all cut lines are processed.
 			if (cutlines.Count == 0)
 			{
 				yield return poly;
@@ -567,6 +567,11 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
 					poly = new Polygon(points);
 				}
+			}
+
+			if (cutlines.Count > 0)
+			{
+				yield return poly;
 			}
 		}
 
