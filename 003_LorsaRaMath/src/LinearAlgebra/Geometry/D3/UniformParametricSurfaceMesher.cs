@@ -90,12 +90,14 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             state.UV.X2 = state.VFrom;
             for (int j = 0; j < height; j++)
             {
+                state.J = j;
                 state.UV.X1 = state.UFrom;
 
                 // A grouped first or last row collapses to a single point: every column shares one
                 // index, and only one value is added per slow filler.
                 if ((j == 0 && state.VBeginGrouped) || (j == height - 1 && state.VEndGrouped))
                 {
+                    state.I = 0;
                     foreach (var curveChannelFiller in slowCurveChannelFillers)
                     {
                         curveChannelFiller.Item2.AddValue();
@@ -113,6 +115,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 {
                     for (int i = 0; i < width; i++)
                     {
+                        state.I = i;
                         foreach (var curveChannelFiller in slowCurveChannelFillers)
                         {
                             curveChannelFiller.Item2.AddValue();
@@ -211,13 +214,6 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
 
 
-                    // The last segment always closes the polyline, so each row yields at least one
-                    // line.
-                    if (state.I == state.USegCount)
-                    {
-                        someRequiredDiffer = false;
-                    }
-                    else
                     {
                         // The first segment of a row has nothing to compare against, so the line
                         // always continues past it.
@@ -250,15 +246,13 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                         }
                     }
 
-                    indexes.Add(state.UVIndexes[state.I, state.J]);
-
                     if (!someRequiredDiffer)
                     {
                         // The polyline is emitted with one child-channel value per channel, taken
-                        // from the segment that closed it.
+                        // from the segments it covers.
                         mesh.Add(indexes.ToArray());
 
-                        foreach (var u in currentRequiredChannelValues)
+                        foreach (var u in latestRequiredChannelValues)
                         {
                             IList channel = mesh.ChildrenChannel(u.Key.Name);
                             channel.Add(u.Value);
@@ -270,7 +264,22 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                         // The next polyline starts at the node where this one ended, so
                         // consecutive pieces share an endpoint.
                         indexes.Clear();
-                        indexes.Add(state.UVIndexes[state.I, state.J]);
+                        indexes.Add(state.UVIndexes[state.I - 1, state.J]);
+                    }
+
+                    indexes.Add(state.UVIndexes[state.I, state.J]);
+
+                    // The last segment always closes the polyline, so each row yields at least one
+                    // line.
+                    if (state.I == state.USegCount)
+                    {
+                        mesh.Add(indexes.ToArray());
+
+                        foreach (var u in currentRequiredChannelValues)
+                        {
+                            IList channel = mesh.ChildrenChannel(u.Key.Name);
+                            channel.Add(u.Value);
+                        }
                     }
 
                     state.I++;
@@ -312,11 +321,6 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
 
 
-                    if (state.J == state.VSegCount)
-                    {
-                        someRequiredDiffer = false;
-                    }
-                    else
                     {
                         if (latestRequiredChannelValues.Count == 0)
                         {
@@ -345,13 +349,11 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                         }
                     }
 
-                    indexes.Add(state.UVIndexes[state.I, state.J]);
-
                     if (!someRequiredDiffer)
                     {
                         mesh.Add(indexes.ToArray());
 
-                        foreach (var u in currentRequiredChannelValues)
+                        foreach (var u in latestRequiredChannelValues)
                         {
                             IList channel = mesh.ChildrenChannel(u.Key.Name);
                             channel.Add(u.Value);
@@ -360,7 +362,20 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                         someRequiredDiffer = true;
 
                         indexes.Clear();
-                        indexes.Add(state.UVIndexes[state.I, state.J]);
+                        indexes.Add(state.UVIndexes[state.I, state.J - 1]);
+                    }
+
+                    indexes.Add(state.UVIndexes[state.I, state.J]);
+
+                    if (state.J == state.VSegCount)
+                    {
+                        mesh.Add(indexes.ToArray());
+
+                        foreach (var u in currentRequiredChannelValues)
+                        {
+                            IList channel = mesh.ChildrenChannel(u.Key.Name);
+                            channel.Add(u.Value);
+                        }
                     }
 
                     state.J++;
