@@ -39,10 +39,13 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 
         public static void Triangulate3DPoints(Data data, IList<IndexTriangle> triangles)
         {
-            // Fewer than three points cannot form a triangle. The buffers are then left untouched
-            // and are not cleared.
+            // Fewer than three points cannot form a triangle. The buffers are then cleared
+            // without producing any triangles.
             if (data.PointsBuffer.Count < 3)
+            {
+                data.Clear();
                 return;
+            }
 
             // Points2DBuffer gets one projected point per 3D point, so 2D indices match the
             // indices into PointsBuffer.
