@@ -195,9 +195,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 {
                     if (bounds == null)
                     {
-                        // Unlike BoundingRegion, the first child's sphere is not cloned, so
-                        // Include and Transform act on the object the child returned.
-                        bounds = child.BoundingSphere;
+                        // Cloned so Include and Transform below do not alter the first child's
+                        // own bounding sphere.
+                        bounds = child.BoundingSphere.Clone() as IBoundingSphere<V>;
                     }
                     else
                     {
@@ -223,9 +223,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 {
                     if (bounds == null)
                     {
-                        // Not cloned either; Include and Transform act on the box returned by the
-                        // first child.
-                        bounds = child.BoundingBox;
+                        // Cloned so Include and Transform below do not alter the first child's
+                        // own bounding box.
+                        bounds = child.BoundingBox.Clone() as IBoundingBox<V>;
                     }
                     else
                     {
