@@ -144,12 +144,12 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     }
 
     /// <summary>
-    /// Unlike the Transformation setter, this does not clear the cached inverse, which can go stale
-    /// here.
+    /// Like the Transformation setter, this clears the cached inverse, but raises no notification.
     /// </summary>
     public void SetTransformationWithoutNotification(ITransformation<V, Double> transformation)
     {
       _transformation = transformation;
+      _inverseTransformation = null;
       InvalidateCachedValues();
     }
 
@@ -169,6 +169,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
       {
         _transformation = transformation;
       }
+
+      _inverseTransformation = null;
 
 			InvalidateCachedValues();
 		}
