@@ -222,7 +222,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                     p2.Minus(Points[i]);
                     tangents.Add(p2);
                 }
-                else if (!FirstPointIsSameAsLastOne)
+                else if (!FirstPointIsSameAsLastOne && (AutoCloseInternal || i == 0))
                 {
                     V p1 = Points[0];
                     p1.Minus(Points[i]);
@@ -485,8 +485,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         public static PointTuple<V>[] CreateTupleSegments(IList<V> points, bool autoClose)
         {
             // Sized Count segments when auto closing, else Count-1; an empty list with autoClose
-            // false makes the length -1 and throws.
-            PointTuple<V>[] pt = new PointTuple<V>[autoClose ? points.Count : points.Count - 1];
+            // false gets an empty array.
+            PointTuple<V>[] pt = new PointTuple<V>[autoClose ? points.Count : System.Math.Max(points.Count - 1, 0)];
             for (int i = 0; i < points.Count - 1; i++)
             {
                 pt[i] = new PointTuple<V>(points[i], points[i + 1]);
