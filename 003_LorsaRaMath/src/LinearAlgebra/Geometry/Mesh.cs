@@ -465,12 +465,14 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                     if ( l[l.Count - 1] == l[1] )
                     {
                         l.RemoveAt(0);
+                        result = true;
                         --i;
                     }
                     else
                         if (l[l.Count - 1] == l[0])
                     {
                         l.RemoveAt(l.Count - 1);
+                        result = true;
                         --i;
                     }
                 }
