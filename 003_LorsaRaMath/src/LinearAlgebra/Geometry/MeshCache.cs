@@ -78,8 +78,14 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 return false;
 
             _lock.EnterWriteLock();
-            DoAdd(key, mesh);
-            _lock.ExitWriteLock();
+            try
+            {
+                DoAdd(key, mesh);
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
 
             return true;
         }
