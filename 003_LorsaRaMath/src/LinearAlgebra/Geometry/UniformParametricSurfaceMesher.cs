@@ -292,8 +292,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 {
                     state.Ipp = state.I + 1;
 
-                    foreach (ISlowChannelFiller<V> filler in activeChannelFillers)
-                        filler.AddValue();
+                    if (childrenIndexes == null)
+                        foreach (ISlowChannelFiller<V> filler in activeChannelFillers)
+                            filler.AddValue();
 
 
                     if (childrenIndexes != null)
@@ -306,10 +307,18 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                         // Triangles with a repeated index come from a pole row and are degenerate,
                         // so they are skipped; a pole cell yields only one triangle.
                         if (i1 != i2 && i1 != i3 && i2 != i3)
+                        {
+                            foreach (ISlowChannelFiller<V> filler in activeChannelFillers)
+                                filler.AddValue();
                             childrenIndexes.Add(new IndexTriangle(i1, i2, i3));
+                        }
 
                         if (i1 != i2 && i1 != i4 && i2 != i4)
+                        {
+                            foreach (ISlowChannelFiller<V> filler in activeChannelFillers)
+                                filler.AddValue();
                             childrenIndexes.Add(new IndexTriangle(i1, i4, i2));
+                        }
                     }
                     else
                     {
