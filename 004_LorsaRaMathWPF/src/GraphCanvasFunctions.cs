@@ -288,6 +288,10 @@ namespace LorsaRa.Math.WPF
                                 double x = Helper.GetFromValue(rd, Double.Epsilon, false);
                                 double toX = Helper.GetToValue(rd, Double.Epsilon, false);
                                 double xStep = this.GetXIncrement();
+                                if (xStep <= 0)
+                                {
+                                    continue;
+                                }
                                 while (x <= toX)
                                 {
                                     double y = function.Function.Evaluate(x);
@@ -379,8 +383,8 @@ namespace LorsaRa.Math.WPF
             }
             set
             {
-                // Note this tests the current value, not the new one.
-                if (_pathIncrement <= 0)
+                // The new value must be positive.
+                if (value <= 0)
                 {
                     throw new ArgumentOutOfRangeException(nameof(PathIncrement), value, "Must be > 0.");
                 }
@@ -414,8 +418,13 @@ namespace LorsaRa.Math.WPF
                         }
                     });
                 }
+                // No sampled point at all gives no usable range.
+                if (min > max)
+                {
+                    return null;
+                }
                 DoubleInterval range = new DoubleInterval(min, true, max, true);
-                // A flat curve, or no sampled point at all, gives no usable range.
+                // A flat curve gives no usable range.
                 if (range.Length == 0)
                 {
                     return null;
