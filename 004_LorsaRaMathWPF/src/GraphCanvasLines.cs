@@ -32,7 +32,7 @@ namespace LorsaRa.Math.WPF
 
         public GraphCanvasLines()
         {
-            // Point lists only rebuild when the matching step is 0; see the point change handlers.
+            // Point lists rebuild on every change; see the point change handlers.
             _xPoints = new NotifyChangeList<double>(false);
             _yPoints = new NotifyChangeList<double>(false);
             _lines = new NotifyChangeList<GraphItemLine>();
@@ -212,9 +212,9 @@ namespace LorsaRa.Math.WPF
             if (isX ? XTo : YTo)
             {
                 double toValue = Helper.GetToValue(axis.Range, Double.Epsilon, false);
-                // Throws on an empty list when no From line, points or steps produced a value.
-                double lastValue = results.Last();
-                if (!LorsaRa.Common.DoubleHelper.Equal(lastValue, toValue, Double.Epsilon))
+                // With no From line, points or steps, only the end line is added.
+                double lastValue = results.Count > 0 ? results.Last() : Double.NaN;
+                if (results.Count == 0 || !LorsaRa.Common.DoubleHelper.Equal(lastValue, toValue, Double.Epsilon))
                 {
                     // The end is marked condensed when it lies within half a step of the last
                     // line.
@@ -301,11 +301,8 @@ namespace LorsaRa.Math.WPF
         {
             if (e is IndexedItemsChangedEventArgs<int>)
             {
-                // A change in the point list only matters when no step is in effect.
-                if (ActualXStep == 0)
-                {
-                    CreateItems();
-                }
+                // Explicit points take precedence over the step, so every change rebuilds.
+                CreateItems();
             }
         }
 
@@ -313,10 +310,7 @@ namespace LorsaRa.Math.WPF
         {
             if (e is IndexedItemsChangedEventArgs<int>)
             {
-                if (ActualYStep == 0)
-                {
-                    CreateItems();
-                }
+                CreateItems();
             }
         }
         private void OnLinesPropertyChanged(object sender, EventArgs e)
