@@ -162,10 +162,11 @@ namespace LorsaRa.Math.WPF
 
 		private void SetupAxis()
 		{
-			// Reset before the check, so a null or non-XY axis leaves the text and the required
-			// range cleared.
+			// Reset before the check, so a null or non-XY axis leaves the text and both
+			// ranges cleared.
 			Text = null ;
 			RequiredInverseRange = null ;
+			InverseRange = null ;
 			if (!AxesEditor.IsXYAxis(Axis))
 				return ;
 
