@@ -68,6 +68,12 @@ namespace LorsaRa.Math.WPF
 
             _canvases.CollectionChanged += OnCanvasesCollectionChanged;
 
+            // bind axes of the default canvases
+            for (int i = 1; i < Canvases.Count; i++)
+            {
+                ApplyBindAxesToFirstCanvas(Canvases[i]);
+            }
+
             // synchronize canvases
             SynchronizeCanvases();
         }
@@ -303,8 +309,11 @@ namespace LorsaRa.Math.WPF
                 if (LorsaRa.Common.Collections.Helper.IsNullOrEmpty(e.NewItems))
                 {
                     // all items were removed
-                    Canvases.Clear();
-                    return;
+                    if (Canvases.Count > 0)
+                    {
+                        Canvases.Clear();
+                        return;
+                    }
                 }
             }
 
