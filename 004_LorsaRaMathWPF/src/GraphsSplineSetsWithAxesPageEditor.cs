@@ -128,7 +128,7 @@ namespace LorsaRa.Math.WPF
 				item._skipPageBackgroundChange = true;
 				// A brush set directly, not built from the image source, invalidates the image
 				// source. The guard stops that null from clearing the brush again.
-				item.PageBackgroundImageSource = null;
+				item.SetCurrentValue(GraphsSplineSetsWithAxesPageEditor.PageBackgroundImageSourceProperty, null);
 			}
 			finally
 			{
