@@ -56,7 +56,7 @@ namespace LorsaRa.Modelling.Dimensions
       // instance.
       Dimension1Data<V> result = base.Clone() as Dimension1Data<V>;
       // Gives the clone its own list so later changes to one list do not show up in the other.
-      result._positions = new List<Dimension1Position<V>>(result._positions);
+      result._positions = new List<Dimension1Position<V>>(_positions.Count);
       _positions.CopyTo(result._positions, true);
       return result;
     }
