@@ -56,12 +56,14 @@ namespace LorsaRa.Modelling.Geometry.D3
         }
 
         /// <summary>
-        /// Restore path used by the activator. It registers no sub-change handlers, so a restored
-        /// instance does not react to operand edits through OnSubChanged.
+        /// Restore path used by the activator. It registers the same sub-change handlers, so a
+        /// restored instance reacts to operand edits through OnSubChanged.
         /// </summary>
         protected CSGeometry(LorsaRa.Math.LinearAlgebra.Geometry.D3.CSGeometry geometry)
             : base(geometry)
         {
+            RegisterSubChange(true, Object1, "Object1");
+            RegisterSubChange(true, Object2, "Object2");
         }
 
         public class Activator : Geometry<LorsaRa.Math.LinearAlgebra.Geometry.D3.CSGeometry, Vector3>.Activator
