@@ -62,8 +62,8 @@ namespace LorsaRa.Modelling.Geometry.D3
 			get { return MathGeometry.HalfBaseSize; }
 			set
 			{
-				// "HalfBaseSize" is not listed in DidMeshChanged, so a change made through this
-				// setter triggers a remesh only if the base class asks for one.
+				// "HalfBaseSize" is listed in DidMeshChanged, so a change made through this
+				// setter triggers a remesh.
 				SetValue("HalfBaseSize", MathGeometry.HalfBaseSize != value, value, MathGeometry.HalfBaseSize, () =>
 				{
 					MathGeometry.HalfBaseSize = value;
@@ -267,6 +267,7 @@ namespace LorsaRa.Modelling.Geometry.D3
 		protected override bool DidMeshChanged(string propertyName)
 		{
 			return propertyName == "BaseSize" ||
+				propertyName == "HalfBaseSize" ||
 				propertyName == "Height" ||
 				base.DidMeshChanged(propertyName);
 		}
