@@ -63,13 +63,19 @@ namespace LorsaRa.Modelling.Geometry.D3
 
 
         /// <summary>
-        /// Setting Base writes straight to the wrapped geometry, bypassing SetValue, so no change
-        /// notification or mesh invalidation is raised.
+        /// Setting Base goes through SetValue so listeners get a "Base" notification and the mesh
+        /// is invalidated.
         /// </summary>
         public MG.IExtrudable Base
         {
             get { return this.MathGeometry.Base; }
-            set { this.MathGeometry.Base = value; }
+            set
+            {
+                this.SetValue("Base", value, this.MathGeometry.Base, () =>
+                {
+                    this.MathGeometry.Base = value;
+                });
+            }
         }
 
         public MG.PlaneIntersection Intersection(MG.Plane plane, double tolerance)
@@ -78,11 +84,11 @@ namespace LorsaRa.Modelling.Geometry.D3
         }
 
         /// <summary>
-        /// Only "Size" is added to the base class's mesh-affecting properties.
+        /// Only "Size" and "Base" are added to the base class's mesh-affecting properties.
         /// </summary>
         protected override bool DidMeshChanged(string propertyName)
         {
-            return propertyName == "Size" || base.DidMeshChanged(propertyName);
+            return propertyName == "Size" || propertyName == "Base" || base.DidMeshChanged(propertyName);
         }
 
         /// <summary>
