@@ -55,6 +55,14 @@ namespace LorsaRa.Modelling.Geometry.D3 {
 		/// <param name="polylineMesh">The mathematical representation.</param>
 		protected PolygonMesh(LorsaRa.Math.LinearAlgebra.Geometry.D3.PolygonMesh polylineMesh)
 			: base(polylineMesh) {
+			INotifyPropertyChanged points = polylineMesh.Points as INotifyPropertyChanged;
+			if (points != null) {
+				points.PropertyChanged += OnPointsChanged;
+			}
+			INotifyPropertyChanged polygons = polylineMesh.ChildrenIndexes as INotifyPropertyChanged;
+			if (polygons != null) {
+				polygons.PropertyChanged += OnPolygonsChanged;
+			}
 		}
 
 		#region IPolygonMesh<Vector3> Members
@@ -255,9 +263,8 @@ namespace LorsaRa.Modelling.Geometry.D3 {
 		///		<c>true</c> if the mesh was optimized, <c>false</c> otherwise.
 		/// </returns>
 		public bool Optimize(IMeshOptimizationParameters parameters) {
-			// The point and polygon lists are only watched when this wrapper built the mesh from
-			// lists. On that path, changes the optimiser makes to them fire the handlers below and
-			// invalidate caches.
+			// The point and polygon lists are watched when they report changes. Changes the
+			// optimiser makes to them fire the handlers below and invalidate caches.
 			return MathGeometry.Optimize(parameters);
 		}
 
@@ -417,9 +424,9 @@ namespace LorsaRa.Modelling.Geometry.D3 {
 			/// <param name="data">The deserialization data.</param>
 			/// <returns>Creates the object to be deserialized.</returns>
 			public override object CreateObject(IDeserializationData data) {
-				// Rebuilds through the protected constructor. That constructor does not subscribe
-				// to list changes, so a loaded mesh does not run these handlers on edits to its
-				// point or polygon lists. Throws InvalidCastException if the stored MathGeometry
+				// Rebuilds through the protected constructor. That constructor subscribes to the
+				// point and polygon lists when they report changes, so a loaded mesh runs these
+				// handlers on edits to them. Throws InvalidCastException if the stored MathGeometry
 				// is not a 3D polygon mesh.
 				return new PolygonMesh((LorsaRa.Math.LinearAlgebra.Geometry.D3.PolygonMesh)data.GetPropertyValue("MathGeometry"));
 			}
