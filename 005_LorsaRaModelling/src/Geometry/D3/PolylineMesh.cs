@@ -55,11 +55,15 @@ namespace LorsaRa.Modelling.Geometry.D3
 			polylines.PropertyChanged += OnPolygonsChanged;
 		}
 
-		// Takes an existing math mesh as is and subscribes to none of its list events, unlike the
-		// public constructor.
+		// Takes an existing math mesh as is and subscribes to its list events where the lists are
+		// change-notifying, like the public constructor.
 		protected PolylineMesh(LorsaRa.Math.LinearAlgebra.Geometry.D3.PolylineMesh polylineMesh)
 			: base(polylineMesh)
 		{
+			if (Points != null)
+				Points.PropertyChanged += OnPointsChanged;
+			if (ChildrenIndexes != null)
+				ChildrenIndexes.PropertyChanged += OnPolygonsChanged;
 		}
 
 		#endregion
@@ -314,9 +318,7 @@ namespace LorsaRa.Modelling.Geometry.D3
 			public override object CreateObject(IDeserializationData data)
 			{
 				// Restores from the saved "MathGeometry" value through the protected constructor,
-				// so no PropertyChanged handlers are attached to the points or polylines here;
-				// changes to a restored mesh do not invalidate cached values or raise
-				// OnMeshChanged.
+				// which attaches PropertyChanged handlers to the points and polylines.
 				return new PolylineMesh((LorsaRa.Math.LinearAlgebra.Geometry.D3.PolylineMesh)data.GetPropertyValue("MathGeometry"));
 			}
 
