@@ -47,6 +47,8 @@ namespace LorsaRa.Modelling.IO
 
         private string _renderWindowFactoryContext = "";
 
+        private bool _isSettingUp;
+
         #endregion
 
         #region --- public ---
@@ -294,9 +296,9 @@ namespace LorsaRa.Modelling.IO
         private Task ImportCADDrawing(CADImportSettings settings)
         {
             DrawingUnits drawingUnit = settings.DrawingUnit;
-            // The file being previewed takes its unit from the selector, because SetTo only writes
-            // the selector back when Current changes.
-            if (Current.Path == settings.Path)
+            // Outside SetupFrom, the file being previewed takes its unit from the selector, because
+            // SetTo only writes the selector back when Current changes.
+            if (!_isSettingUp && Current.Path == settings.Path)
             {
                 drawingUnit = UnitSelectorViewModel.Model.Unit;
             }
@@ -418,7 +420,9 @@ namespace LorsaRa.Modelling.IO
 
             if (settings == null) { return; }
 
+            _isSettingUp = true;
             await ImportCADDrawing(settings);
+            _isSettingUp = false;
 
             CurrentLayers = settings.Layers;
             CurrentUnit = settings.DrawingUnit;
@@ -579,7 +583,7 @@ namespace LorsaRa.Modelling.IO
         {
             IBoundingBox<Vector3> contentBB = CurrentSceneViewerHost.Scene?.GlobalBoundingBox;
 
-            if (contentBB == null)
+            if (contentBB != null)
             {
                 sceneViewer.Zoom(contentBB, SizeModes3D.XY, sceneViewer.RenderWindowHost.AspectRatio);
 
