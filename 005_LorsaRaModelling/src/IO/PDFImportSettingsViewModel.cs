@@ -208,6 +208,7 @@ namespace LorsaRa.Modelling.IO
                 return false;
             }
             // Only the first selected file is used.
+            var previousPath = _path;
             _path = result[0];
 
             try
@@ -220,7 +221,8 @@ namespace LorsaRa.Modelling.IO
             }
             catch
             {
-
+                _path = previousPath;
+                return false;
             }
 
             return true;
@@ -329,6 +331,7 @@ namespace LorsaRa.Modelling.IO
             var measurement = SceneViewerHost.Observers.OfType<DistanceMeasurement>().First();
             measurement.StringFormat = ContentSizeNumberFormat;
             measurement.DisplayQuality = ContentSizeQuality;
+            measurement.PropertyChanged -= OnMeasurementPropertyChanged;
             measurement.PropertyChanged += OnMeasurementPropertyChanged;
             measurement.IsEnabled = true;
         }
