@@ -41,10 +41,11 @@ namespace LorsaRa.Modelling.Scene.Animations
 
             _animations.Add(animation);
 
-            // The clock starts only when the list goes from empty to one animation, so idle time
+            // The clock restarts whenever the list holds only the new animation, so idle time
             // is never counted.
             if (_animations.Count == 1)
             {
+                _stopWatch.Reset();
                 _stopWatch.Start();
                 _lastTime = 0;
             }
@@ -115,7 +116,9 @@ namespace LorsaRa.Modelling.Scene.Animations
                     // AnimationDone is raised before the animation is removed from the list.
                     if (AnimationDone != null)
                         AnimationDone(this, new AnimationDoneArgs(animation));
-                    _animations.RemoveAt(i);
+                    _animations.Remove(animation);
+                    if (i > _animations.Count)
+                        i = _animations.Count;
                 }
             }
 
