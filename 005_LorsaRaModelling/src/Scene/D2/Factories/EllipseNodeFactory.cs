@@ -158,9 +158,9 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
             base.PointConfirmed(point);
             if (StateMachine.State == BeginState)
             {
-                // Only _second is set here, and _first keeps the last value from PointMoved. This
-                // matters if PointMoved did not run, for example when the position was fixed.
-                _second = point;
+                // Both points are set here, so a position typed in and skipped by PointMoved is
+                // still used.
+                _first = _second = point;
                 return;
             }
             if (StateMachine.State == SecondPointState)
