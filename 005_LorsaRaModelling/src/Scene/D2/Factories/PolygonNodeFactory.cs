@@ -159,7 +159,7 @@ namespace LorsaRa.Modelling.Scene.D2.Factories
 				manInverseGlobalTransformation?.TransformPoint( ref point );
 				// Confirming the same position as the previous vertex ends the polygon; any other
 				// position fixes the trailing vertex and resets the input fields for the next one.
-				if( geometry.Points[PointIndexFromEnd( 1 )] != point )
+				if( geometry.Points.Count < 2 || geometry.Points[PointIndexFromEnd( 1 )] != point )
 				{
 					geometry.Points[PointIndexFromEnd( 0 )] = point;
 					EditorData.Reset();
