@@ -516,7 +516,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
             if (StateMachine.State == SecondPointState)
             {
                 Size3 t = EditedGeometry.HalfSize;
-                return t.Width > 1e-12 && t.Depth > 1e-12;
+                return t.Width > 1e-12 && (ActiveFactoryMode != FactoryMode.TwoCornersMode || t.Depth > 1e-12);
             }
 
             return base.MoveStateForwardAfterPointConfirmed();
