@@ -308,6 +308,7 @@ public class Dimension2Factory : SceneNodeFactory<Math.LinearAlgebra.Vector3>, I
         if (changedNodeIndex<=1)
         {
             dimension.PointA = point1;
+            var previousOutgoing = dimension.OutgoingDirection;
             SetSecondPoint(dimension, point2, NumberFormat);
 
             var outgoing = dimension.OutgoingDirection;
@@ -321,7 +322,7 @@ public class Dimension2Factory : SceneNodeFactory<Math.LinearAlgebra.Vector3>, I
                 {
                     var dim3 = GetOutgoingDirection(dimension);
                     //ensure same direction for dim3 with the outgoing vector
-                    if (dim3.DotProduct(dimension.OutgoingDirection) < 0)
+                    if (dim3.DotProduct(previousOutgoing) < 0)
                         dim3.Negate();
                     var normalized = dim3.Normalized;
                     outgoing = dimension.OutgoingDirection;
