@@ -48,14 +48,14 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
 					if (StateMachine.State == BeginState)
 					{
 						yield return LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(EditorDataProperty,
-							EditorData<Vector2>.PositionProperty, null);
+							EditorData<Vector3>.PositionProperty, null);
 					}
 					else if (StateMachine.State == SecondPointState)
 					{
 						yield return LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(EditorDataProperty,
-							EditorData<Vector2>.RadiusProperty, null);
+							EditorData<Vector3>.RadiusProperty, null);
 						yield return LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(EditorDataProperty,
-							EditorData<Vector2>.PositionProperty, null);
+							EditorData<Vector3>.PositionProperty, null);
 					}
 				}
 				else
