@@ -503,11 +503,13 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
             else
             {
                 // A dragged height is the distance from the cursor to the untransformed outline
-                // middle, so it is never negative.
+                // middle, measured along the outline normal, so it is negative on the other side.
                 var vec = CursorPositionInEditedNodeSpace() - _nonTransformedExtrusionOrigin;
                 if (!vec.IsZero)
                 {
-                    var height = vec.Norm;
+                    var planeNormal = _polygon.PlaneNormal;
+                    var height = (vec.X1*planeNormal.X1 + vec.X2*planeNormal.X2 + vec.X3*planeNormal.X3)/
+                                 planeNormal.Norm;
                     if (!DoubleHelper.Equal(height, EditedGeometry.Height,
                         1e-12))
                     {
