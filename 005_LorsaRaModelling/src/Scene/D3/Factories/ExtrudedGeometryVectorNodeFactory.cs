@@ -343,11 +343,11 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
             }
             else if (newState == PointsState)
             {
-                // PointsState with no points cannot take input, so the state machine moves on at
+                // PointsState with no points cannot take input, so the state machine goes back at
                 // once.
                 if (_polygon.Points.Count == 0)
                 {
-                    StateMachine.MoveStateForward();
+                    StateMachine.MoveStateBackward();
                 }
             }
             else if (newState == HeightState)
