@@ -269,9 +269,10 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
             if (StateMachine.State == SecondPointState)
             {
                 var diagonal = EditedGeometry.HalfSize;
-                // Ensures the state only advances when both half extents exceed 1e-12, so a
-                // zero-area rectangle cannot be confirmed.
-                return diagonal.Width > 1e-12 && diagonal.Height > 1e-12;
+                // Ensures the state only advances when the half extents defined so far exceed
+                // 1e-12 (both corners, or only the width in two-edge mode), so a degenerate
+                // rectangle cannot be confirmed.
+                return diagonal.Width > 1e-12 && (ActiveFactoryMode != FactoryMode.TwoCornersMode || diagonal.Height > 1e-12);
             }
             return base.MoveStateForwardAfterPointConfirmed();
         }
