@@ -62,13 +62,15 @@ namespace LorsaRa.Modelling.Scene.D3
 
 			if(IsEnabled)
 			{
+				_originalRotation = null;
+
 				GridNodeFactory gridNode = GetGridNode();
 
 				if(gridNode == null)
 					return;
 
 				// A clone is stored so that later edits to ItemRotation do not change the saved
-				// base. If the grid has no rotation, any earlier saved value is kept.
+				// base. If the grid has no rotation, no base is kept.
 				if(gridNode.ItemRotation != null)
 					_originalRotation = gridNode.ItemRotation.Clone() as ITransformation<Vector3, double>;
 			}
