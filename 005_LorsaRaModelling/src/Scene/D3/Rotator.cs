@@ -282,7 +282,7 @@ namespace LorsaRa.Modelling.Scene.D3
 				radius -= TickMaterial.Size * 0.5 * global::LorsaRa.Common.Helper.WPFPointToMeter;
 			}
 			// A radius used up by the tick size leaves no ticks at all.
-			if (radius > 0.0 && TickMaterial != null)
+			if (radius > 0.0 && TickMaterial != null && EllipseNode != null)
 			{
 				global::LorsaRa.Modelling.WorkingPlane.D3.Plane plane = Observable?.WorkingPlane?.Geometry as global::LorsaRa.Modelling.WorkingPlane.D3.Plane;
 				if (plane != null)
