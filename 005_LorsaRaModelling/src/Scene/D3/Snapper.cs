@@ -440,6 +440,7 @@ namespace LorsaRa.Modelling.Scene.D3 {
 
             int i = _tmpWorkPlanes.Count - 1;
             planeNode = _tmpWorkPlanes[i];
+            _tmpWorkPlanes.RemoveAt(i);
             plane = planeNode.Geometry as WorkingPlaneGeometry;
         }
 
