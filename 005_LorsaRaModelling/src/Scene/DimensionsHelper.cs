@@ -489,6 +489,7 @@ namespace LorsaRa.Modelling.Scene
                                 );
                             allDimensionPositionVariants.Remove(dimensionVariants);
                             Dimensions1.Add(variant);
+                            break;
                         }
                         else
                         {
@@ -1020,20 +1021,20 @@ namespace LorsaRa.Modelling.Scene
                     var p = worldToViewport.TransformPoint(box.MinCorner);
                     if (p.X1 < -dimensionDistancePixels || p.X1 > size.Width + dimensionDistancePixels)
                     {
-                        return false;
+                        return true;
                     }
                     if (p.X2 < -dimensionDistancePixels || p.X2 > size.Height + dimensionDistancePixels)
                     {
-                        return false;
+                        return true;
                     }
                     p = worldToViewport.TransformPoint(box.MaxCorner);
                     if (p.X1 < -dimensionDistancePixels || p.X1 > size.Width + dimensionDistancePixels)
                     {
-                        return false;
+                        return true;
                     }
                     if (p.X2 < -dimensionDistancePixels || p.X2 > size.Height + dimensionDistancePixels)
                     {
-                        return false;
+                        return true;
                     }
                 }
                 else if (compoundChild is OrientedBoundingBox)
@@ -1046,9 +1047,9 @@ namespace LorsaRa.Modelling.Scene
                         {
                             return true;
                         }
-                        if (corner.X2 < -dimensionDistancePixels || corner.X2 > size.Height + dimensionDistancePixels)
+                        if (viewportPoint.X2 < -dimensionDistancePixels || viewportPoint.X2 > size.Height + dimensionDistancePixels)
                         {
-                            return false;
+                            return true;
                         }
                     }
                 }
