@@ -232,9 +232,9 @@ namespace LorsaRa.Modelling.Scene
             }
             else
             {
-                // This rounds to the nearest multiple by adding half a step and truncating toward
-                // zero; with step 0.5, 1.3 becomes 1.5, but for negatives -1.3 becomes -1.0.
-                return (long)((value + tolerance.DistanceRounding / 2.0) / tolerance.DistanceRounding) * tolerance.DistanceRounding;
+                // This rounds to the nearest multiple by adding half a step and flooring; with
+                // step 0.5, 1.3 becomes 1.5 and -1.3 becomes -1.5.
+                return (long)System.Math.Floor((value + tolerance.DistanceRounding / 2.0) / tolerance.DistanceRounding) * tolerance.DistanceRounding;
             }
         }
 
@@ -1077,9 +1077,10 @@ namespace LorsaRa.Modelling.Scene
             }
 
             // The point at depth -1.0 becomes the frustum apex, while the four corners are taken
-            // at depth 0.0; this line dereferences viewportToWorld even though the transform of
-            // the corners above is skipped when it is null.
-            barycenter = viewportToWorld.TransformPoint(new Vector3(cursorPositionOnViewport, -1.0));
+            // at depth 0.0; like the corners, it stays untransformed when viewportToWorld is null.
+            barycenter = viewportToWorld != null
+                ? viewportToWorld.TransformPoint(new Vector3(cursorPositionOnViewport, -1.0))
+                : new Vector3(cursorPositionOnViewport, -1.0);
 
             LorsaRa.Math.LinearAlgebra.Geometry.D3.Frustum.SetupFrustum(
                 ref frustum, barycenter, compare);
