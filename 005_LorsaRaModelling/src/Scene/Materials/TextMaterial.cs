@@ -189,7 +189,7 @@ namespace LorsaRa.Modelling.Scene.Materials
 
     #region Equals methods
     /// <summary>
-    /// Colour is compared with x.Color.Equals, so x's colour must be non-null. The boxes are
+    /// Colour is compared with Object.Equals, so either colour may be null. The boxes are
     /// compared field by field; the constructor and loader keep Box non-null.
     /// </summary>
     public static Boolean Equals(TextMaterial<V> x, TextMaterial<V> y)
@@ -215,7 +215,7 @@ namespace LorsaRa.Modelling.Scene.Materials
       if (x.Stretch != y.Stretch)
         return false;
 
-      if (!x.Color.Equals(y.Color))
+      if (!Object.Equals(x.Color, y.Color))
         return false;
 
       if (x.Decoration != y.Decoration)
