@@ -41,16 +41,17 @@ namespace LorsaRa.Modelling.Scene
             ValidationHelper.ValidateNonNullArgument(workingPlane, nameof(workingPlane));
             ValidationHelper.ValidateNonNullArgument(factory, nameof(factory));
 
-            // The cache only equals the current plane after a replacement, so a second replacement
-            // without removal is refused. Both being null also matches and throws.
-            if (ReferenceEquals(_workingPlaneCache, SceneEditor.WorkingPlane))
+            // An owner factory is only recorded during a replacement, so a replacement by another
+            // factory without removal is refused; the owner may replace its plane again.
+            if (_wokringPlaneOwnerFactory != null && !ReferenceEquals(_wokringPlaneOwnerFactory, factory))
             {
                 throw new InvalidOperationException("Working plane is already replaced.");
             }
             else
             {
-                // The current plane is saved so RemoveTemporaryWokringPlane can restore it later.
-                _workingPlaneCache = SceneEditor.WorkingPlane;
+                // The original plane is saved once, so RemoveTemporaryWokringPlane can restore it.
+                if (_wokringPlaneOwnerFactory == null)
+                    _workingPlaneCache = SceneEditor.WorkingPlane;
                 _wokringPlaneOwnerFactory = factory;
                 SceneEditor.WorkingPlane = workingPlane;
             }
@@ -62,7 +63,7 @@ namespace LorsaRa.Modelling.Scene
         /// </summary>
         public bool RemoveTemporaryWokringPlane(SceneNodeFactory<V> factory)
         {
-            if (_workingPlaneCache != null && ReferenceEquals(_wokringPlaneOwnerFactory, factory))
+            if (_wokringPlaneOwnerFactory != null && ReferenceEquals(_wokringPlaneOwnerFactory, factory))
             {
                 SceneEditor.WorkingPlane = _workingPlaneCache;
                 _workingPlaneCache = null;
@@ -75,7 +76,7 @@ namespace LorsaRa.Modelling.Scene
 
         public bool IsTemporaryWorkingPlaneSet(SceneNodeFactory<V> factory)
         {
-            return _workingPlaneCache != null && ReferenceEquals(_wokringPlaneOwnerFactory, factory);
+            return _wokringPlaneOwnerFactory != null && ReferenceEquals(_wokringPlaneOwnerFactory, factory);
         }
 
         public bool ContainsValue(string key)
