@@ -51,7 +51,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
             if (DimensionEnd != Dimensions.DimensionEnd.OneLine)
             {
                 // For other then oneline ends, the point ends are in A and B
-                var endBoundingBox = PointAEndNode.CreateOrientedBoundingBox(PointAEndNode.GlobalTransformation);
+                var endBoundingBox = PointAEndNode?.CreateOrientedBoundingBox(PointAEndNode.GlobalTransformation);
                 if (endBoundingBox != null)
                 {
                     // End boxes are shrunk slightly, to 95 percent.
@@ -59,7 +59,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
                     compoundBoundingRegion.Children.Add(endBoundingBox);
                 }
 
-                endBoundingBox = PointBEndNode.CreateOrientedBoundingBox(PointBEndNode.GlobalTransformation);
+                endBoundingBox = PointBEndNode?.CreateOrientedBoundingBox(PointBEndNode.GlobalTransformation);
                 if (endBoundingBox != null)
                 {
                     endBoundingBox.HalfSize *= 0.95;
@@ -92,7 +92,9 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
                 // two ends, each end taking its projected half-size times four.
                 var diff = PointB - PointA;
                 var diffLen = (diff).Norm;
-                var space = (diff).Normalized.DotProduct(endSize) * 2 * 2;
+                var diffDirection = (diff).Normalized;
+                diffDirection.Abs();
+                var space = diffDirection.DotProduct(endSize) * 2 * 2;
                 // Example: ends of half-size 1 along the line and a length of 10 leave 6 units, so
                 // text of width 5 sits at a quarter of the end height and text of width 7 is
                 // lifted by the full height.
