@@ -229,9 +229,16 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
 
 		public void Set(Double width, Double nearPlaneDistance, Double farPlaneDistance, ITransformation<Vector3, Double> transformation)
 		{
-			// Planes are set directly without notification; the Width setter raises the Projection
-			// change only if the width differs.
+			// The Width setter raises the Projection change if the width differs; otherwise it is
+			// raised here when the planes differ.
+			Boolean notify = width == _width && (nearPlaneDistance != NearPlaneDistance || farPlaneDistance != FarPlaneDistance);
+
 			SetPlanes(nearPlaneDistance, farPlaneDistance);
+
+			if (notify)
+			{
+				OnPropertyChanged(nameof(Projection), null, null);
+			}
 
 			this.Width = width;
 			this.Transformation = transformation;
