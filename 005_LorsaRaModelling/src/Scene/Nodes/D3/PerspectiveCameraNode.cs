@@ -151,8 +151,8 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
 				Math.LinearAlgebra.Geometry.D3.BoundingBox.FromPoints(corners, ref min, ref max);
 
 				Double epsilon = 5e-3;
-				Double newFarPlaneDistance = -min.X3 + max.X3 + epsilon + (max.X3 * padding.X3);
-				Double newNearPlaneDistance = -min.X3 - max.X3 - epsilon - (max.X3 * padding.X3);
+				Double newFarPlaneDistance = -min.X3 + epsilon + System.Math.Abs(max.X3 * padding.X3);
+				Double newNearPlaneDistance = -max.X3 - epsilon - System.Math.Abs(max.X3 * padding.X3);
 
 				Double minDistance = minimalFarNearPlaneDifference * 0.1;
 
