@@ -174,11 +174,11 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
 
 			MatrixD3 matrix = MatrixD3.Identity;
 
-			// Each column stores one axis and its projection onto the position, building a
+			// Each column stores one axis and the negated projection of the position onto it, building a
 			// world-to-camera matrix that is inverted to get the camera transformation.
-			matrix.C1 = new Vector4(xAxis, xAxis.DotProduct(position));
-			matrix.C2 = new Vector4(yAxis, yAxis.DotProduct(position));
-			matrix.C3 = new Vector4(zAxis, zAxis.DotProduct(position));
+			matrix.C1 = new Vector4(xAxis, -xAxis.DotProduct(position));
+			matrix.C2 = new Vector4(yAxis, -yAxis.DotProduct(position));
+			matrix.C3 = new Vector4(zAxis, -zAxis.DotProduct(position));
 
 			Transformation = matrix.Inverse;
 		}
