@@ -249,7 +249,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 		{
 			var capacity = 0;
 
-			if (InnerPadding > 0.0)
+			if (InnerPadding != 0.0)
 			{
 				// The count per ring is ceil(2π / AngleStep); for example, a step of 15 degrees
 				// gives 24 items, so 2 rings give 48.
@@ -283,7 +283,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 
 				// Exact comparison: only an InnerPadding of exactly zero gives the single centre
 				// item, which has to be at index 0.
-				if (iradius == 0.0)
+				if (i == 0 && iradius == 0.0)
 				{
 					Children[0].Transformation = ItemRotation.AppendIfNotNull(CreateTransformation(iangle, iradius));
 					ichild++;
@@ -350,12 +350,12 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 				var oldInvert = oldRotation.Inverse;
 
 				foreach (var child in Children)
-					child.Transformation = ItemRotation.Append(oldInvert.Append(child.Transformation));
+					child.Transformation = ItemRotation.AppendIfNotNull(oldInvert.Append(child.Transformation));
 			}
 			else
 			{
 				foreach (var child in Children)
-					child.Transformation = ItemRotation.Append(child.Transformation);
+					child.Transformation = ItemRotation.AppendIfNotNull(child.Transformation);
 			}
 		}
 
