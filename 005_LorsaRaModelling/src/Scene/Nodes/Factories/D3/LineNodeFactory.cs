@@ -12,7 +12,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories.D3
             return MatrixD3.Translation(0, 0, offset);
         }
 
-        public class Activator : GridNodeFactory<Vector3>.Activator
+        public class Activator : Factories.LineNodeFactory<Vector3>.Activator
         {
             public override object CreateObject(Common.XML.IDeserializationData data) => new LineNodeFactory();
         }
