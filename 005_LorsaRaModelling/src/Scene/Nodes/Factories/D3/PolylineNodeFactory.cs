@@ -44,12 +44,11 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories.D3
                 Vector3 normalizedDirection = direction.Normalized;
                 double length = direction.Norm;
 
-                // A segment too short to hold the next copy only adds its length to the carried
-                // distance; the first segment still gets a copy at its start point.
-                if (length < step - substep)
+                // A segment too short to hold the next copy only takes its length off the carried
+                // distance.
+                if (length <= substep)
                 {
-                    substep += length;
-                    if (i == 0) AddChild(CloneTemplate(cloningContext), point1, normalizedDirection);
+                    substep -= length;
                     continue;
                 }
                 // Copies are placed every step along the segment starting at the carried distance,
