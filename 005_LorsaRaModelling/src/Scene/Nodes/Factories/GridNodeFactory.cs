@@ -322,13 +322,18 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
             var oldSkip = this.SkipRegeneration;
             SkipRegeneration = true;
 
-            WidthStep = stepX;
-            DepthStep = stepY;
+            try
+            {
+                WidthStep = stepX;
+                DepthStep = stepY;
 
-            WidthCount = widthCount;
-            DepthCount = depthCount;
-            
-            SkipRegeneration = oldSkip;
+                WidthCount = widthCount;
+                DepthCount = depthCount;
+            }
+            finally
+            {
+                SkipRegeneration = oldSkip;
+            }
         }
 
         /// <summary>
@@ -503,14 +508,14 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
                 
                 foreach (var child in this.Children)
                 {
-                    child.Transformation = ItemRotation.Append(invOldRotation.Append(child.Transformation));
+                    child.Transformation = ItemRotation.AppendIfNotNull(invOldRotation.Append(child.Transformation));
                 }
             }
             else
             {
                 foreach (var child in this.Children)
                 {
-                    child.Transformation = ItemRotation.Append(child.Transformation);
+                    child.Transformation = ItemRotation.AppendIfNotNull(child.Transformation);
                 }
             }
         }
