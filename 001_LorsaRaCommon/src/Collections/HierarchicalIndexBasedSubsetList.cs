@@ -973,7 +973,7 @@ namespace LorsaRa.Common.Collections
 
         public void CopyTo(object[] array, int arrayIndex)
         {
-            this.CopyTo(0, array, arrayIndex, this.Count);
+            if (this.Count > 0) this.CopyTo(0, array, arrayIndex, this.Count);
         }
 
         public int Count
