@@ -185,10 +185,11 @@ namespace LorsaRa.Common.Collections
         }
         protected bool GetValue(CultureInfo culture, T defaultValue, bool throwExceptionIfNotFound, out T value)
         {
-            // The cast throws InvalidCastException when the stored resource is not a T, and
-            // returns null for a reference T when the resource is missing.
-            value = (T)ResourceManager.GetObject(Name, culture);
-            return true;
+            // The cast throws InvalidCastException when the stored resource is not a T. A missing
+            // resource gives defaultValue and false.
+            var obj = ResourceManager.GetObject(Name, culture);
+            value = (obj == null) ? defaultValue : (T)obj;
+            return obj != null;
         }
     }
 }
