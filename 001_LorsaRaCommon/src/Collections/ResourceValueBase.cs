@@ -131,9 +131,9 @@ namespace LorsaRa.Common.Collections
         protected abstract ResourceManager ResourceManager { get; }
 
         /// <summary>
-        /// The argument is not used; this returns the current-culture value.
+        /// Returns the current-culture value, or defaultValue when none is found.
         /// </summary>
-        public T GetValue(T defaultValue) { return Current; }
+        public T GetValue(T defaultValue) { return this[CultureInfo.CurrentCulture, defaultValue]; }
 
         /// <summary>
         /// Activator that rebuilds values from XML by their "Name" property and shares one instance
