@@ -249,7 +249,8 @@ namespace LorsaRa.Common.Containments
 
     /// <summary>
     /// Widens this interval to cover the other one; it never shrinks. Each end takes the other
-    /// interval's flag only when that end is strictly farther out.
+    /// interval's flag when that end is strictly farther out, and is included when the ends are
+    /// equal and the other includes it.
     /// </summary>
     public void Include<T>(T interval, bool mustIntersect) where T : IInterval<double>
     {
@@ -266,11 +267,15 @@ namespace LorsaRa.Common.Containments
         FromValue = interval.FromValue;
         IncludingFrom = interval.IncludingFrom;
       }
+      else if (interval.FromValue == this.FromValue && interval.IncludingFrom)
+        IncludingFrom = true;
       if (interval.ToValue > this.ToValue)
       {
         ToValue = interval.ToValue;
         IncludingTo = interval.IncludingTo;
       }
+      else if (interval.ToValue == this.ToValue && interval.IncludingTo)
+        IncludingTo = true;
     }
 
     /// <summary>
