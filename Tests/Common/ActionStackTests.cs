@@ -66,5 +66,23 @@ namespace CalreLor.Tests.Common
             cabinet.ActionStack.Redo();
             Assert.AreEqual(800.0, cabinet.GetValue(Cabinet.WidthProperty));
         }
+
+        [TestMethod]
+        public void ChangeRepeatingAnEarlierOneIsStillRecorded()
+        {
+            var cabinet = new Cabinet();
+            cabinet.SetValue(Cabinet.NameProperty, "Main");
+            cabinet.SetValue(Cabinet.WidthProperty, 600.0);
+            cabinet.SetValue(Cabinet.NameProperty, "");
+            cabinet.SetValue(Cabinet.WidthProperty, 0.0);
+            // The same change as the first one, made again later.
+            cabinet.SetValue(Cabinet.NameProperty, "Main");
+            var stack = cabinet.ActionStack;
+            Assert.AreEqual(5, stack.UndoActionsCount());
+
+            stack.Undo();
+            Assert.AreEqual("", cabinet.GetValue(Cabinet.NameProperty));
+            Assert.AreEqual(0.0, cabinet.GetValue(Cabinet.WidthProperty));
+        }
     }
 }
