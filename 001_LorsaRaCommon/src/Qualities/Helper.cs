@@ -653,7 +653,7 @@ namespace LorsaRa.Common.Qualities
         {
             return DerivedSIQualities.FirstOrDefault(q =>
                 q != null && q.Shortcut != null
-                && q.Shortcut.IndexOf(shortcut, StringComparison.OrdinalIgnoreCase) != -1);
+                && string.Equals(q.Shortcut, shortcut, StringComparison.OrdinalIgnoreCase));
         }
 
         public static Quality GetSIQuality(string shortcut)
