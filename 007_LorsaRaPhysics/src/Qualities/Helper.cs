@@ -159,37 +159,34 @@ namespace LorsaRa.Physics.Qualities
         }
 
 		/// <summary>
-		/// Returns the first base unit whose shortcut contains the given text, ignoring case; it
+		/// Returns the first base unit whose shortcut equals the given text, ignoring case; it
 		/// returns null when no unit matches.
 		/// </summary>
 		public static Quality GetBaseSIQuality(string shortcut)
 		{
-			// Matching is by substring, not equality, so a short query such as "m" can hit an
-			// earlier unit whose shortcut merely contains that letter. Units with no shortcut are
-			// skipped. A null argument makes IndexOf throw ArgumentNullException once the first
-			// unit with a shortcut is reached.
-			return BaseSIQualities.FirstOrDefault(q => q != null && q.Shortcut != null && q.Shortcut.IndexOf(shortcut, System.StringComparison.OrdinalIgnoreCase) != -1);
+			// Matching is by equality, so a short query such as "m" cannot hit an earlier unit whose
+			// shortcut merely contains that letter. Units with no shortcut are skipped.
+			return BaseSIQualities.FirstOrDefault(q => q != null && q.Shortcut != null && string.Equals(q.Shortcut, shortcut, System.StringComparison.OrdinalIgnoreCase));
 		}
 
 		/// <summary>
-		/// Returns the first derived unit whose shortcut contains the given text, ignoring case; it
+		/// Returns the first derived unit whose shortcut equals the given text, ignoring case; it
 		/// returns null when none matches.
 		/// </summary>
 		public static Quality GetDerivedSIQuality(string shortcut)
 		{
-			return DerivedSIQualities.FirstOrDefault(q => q != null && q.Shortcut != null && q.Shortcut.IndexOf(shortcut, System.StringComparison.OrdinalIgnoreCase) != -1);
+			return DerivedSIQualities.FirstOrDefault(q => q != null && q.Shortcut != null && string.Equals(q.Shortcut, shortcut, System.StringComparison.OrdinalIgnoreCase));
 		}
 		
 		/// <summary>
-		/// Searches base units before derived ones, so when both contain the text, the base unit is
+		/// Searches base units before derived ones, so when both match the text, the base unit is
 		/// returned.
 		/// </summary>
 		public static Quality GetSIQuality(string shortcut)
 		{
 			var q1s = BaseSIQualities.Concat(DerivedSIQualities);
-			// Uses the same substring rule as the two methods above, so a null argument throws as
-			// soon as a unit with a shortcut is checked.
-			return q1s.FirstOrDefault(q => q != null && q.Shortcut != null && q.Shortcut.IndexOf(shortcut, System.StringComparison.OrdinalIgnoreCase) != -1);
+			// Uses the same equality rule as the two methods above.
+			return q1s.FirstOrDefault(q => q != null && q.Shortcut != null && string.Equals(q.Shortcut, shortcut, System.StringComparison.OrdinalIgnoreCase));
 		}
         #endregion SIQualities
 	}
