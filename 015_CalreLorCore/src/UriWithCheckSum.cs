@@ -31,7 +31,7 @@ namespace CalreLor.Core
 		public UriWithCheckSum(string checkSum, string relativePath)
 		{
 			_checkSum = checkSum;
-			_uri = new Uri(relativePath, UriKind.Relative);
+			_uri = new Uri(relativePath, UriKind.RelativeOrAbsolute);
 		}
 
 		/// <summary>
