@@ -1056,6 +1056,8 @@ namespace LorsaRa.Common
 			if (longRunning)
 				options |= TaskCreationOptions.LongRunning;
 			Task<Result> task = new Task<Result>(i => function((Input)i), input, cancellationToken, options);
+			if (task.IsCanceled)
+				return task;
 			// As in the non-generic overload, callers get the wrapper rather than the started
 			// task, so cancellation ends the wait and not the work.
 			Task<Result> whenCancellation = WithCancellation(task, cancellationToken);
