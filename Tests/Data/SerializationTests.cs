@@ -31,6 +31,11 @@ namespace CalreLor.Tests.Data
         /// </summary>
         private static readonly DynamicProperty CabinetProperty = DynamicProperty.Register<object>("SerializationTestsCabinet", null);
 
+        /// <summary>
+        /// Holds a further value on the project, as the program's items hold their lists and versions.
+        /// </summary>
+        private static readonly DynamicProperty ValueProperty = DynamicProperty.Register<object>("SerializationTestsValue", null);
+
         private string _folder;
 
         [TestInitialize]
@@ -90,6 +95,35 @@ namespace CalreLor.Tests.Data
             var name = ((LorsaRa.Products.Product)read.Data.GetValue(CabinetProperty)).Name;
             Assert.IsInstanceOfType(name, typeof(CalreLor.Core.ResourceValue<string>));
             Assert.AreEqual("DefaultCabinet", ((ResourceValueBase<string>)name).Name);
+        }
+
+        /// <summary>
+        /// An empty notify-change list (as a new item's lists are) of an element type with no activator of its own
+        /// reads back as a notify-change list through the reader's NotifyChangeListActivator, not as a plain list.
+        /// </summary>
+        [TestMethod]
+        public void EmptyNotifyChangeListReadsBackAsNotifyChangeList()
+        {
+            var project = new LorsaRa.Data.Project.Project();
+            project.SetValue(ValueProperty, new NotifyChangeList<string>());
+
+            var read = SaveAndReopen(CreateDocumentFactory(), project);
+
+            Assert.IsInstanceOfType(read.Data.GetValue(ValueProperty), typeof(NotifyChangeList<string>));
+        }
+
+        /// <summary>
+        /// A two-part version (Build and Revision unset, so written as -1) reads back equal.
+        /// </summary>
+        [TestMethod]
+        public void TwoPartVersionReadsBack()
+        {
+            var project = new LorsaRa.Data.Project.Project();
+            project.SetValue(ValueProperty, new Version(2, 1));
+
+            var read = SaveAndReopen(CreateDocumentFactory(), project);
+
+            Assert.AreEqual(new Version(2, 1), read.Data.GetValue(ValueProperty));
         }
 
         /// <summary>The project saved as a document by the factory, closed and opened again.</summary>
