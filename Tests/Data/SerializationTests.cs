@@ -228,6 +228,27 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// A source emptied (RemoveAll) and closed, then used again, keeps the item its first save wrote when
+        /// it saves the next one.
+        /// </summary>
+        [TestMethod]
+        public void SourceUsedAgainAfterEmptiedSaveKeepsItsItems()
+        {
+            var fileName = Path.Combine(_folder, "UserDatabase.db");
+            using (var dataSource = CreateProductsDataSource(fileName))
+            {
+                dataSource.RemoveAll();
+                dataSource.Store(new LorsaRa.Products.Product { Name = new InvariantValue<string>("First") });
+                dataSource.Close();
+                dataSource.Store(new LorsaRa.Products.Product { Name = new InvariantValue<string>("Second") });
+            }
+
+            using (var dataSource = CreateProductsDataSource(fileName))
+                CollectionAssert.AreEquivalent(new[] { "First", "Second" },
+                    dataSource.Query<LorsaRa.Products.Product>().Select(p => p.Name.Current).ToArray());
+        }
+
+        /// <summary>
         /// The products data source as ImportedProductsDataSource sets it up (Helper.SetupProductsDataSourceReaders
         /// and Writers) less its CalreLor.Core part.
         /// </summary>
