@@ -551,9 +551,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             }
             else if (channel.Name == "TextureCoordinates")
             {
-              // Texture coordinates are generated from this polygon's vertices and bounding box,
-              // not from the grid points.
-              Helper.GenerateTextureCoordinates(mesh, Points, BoundingBox.MinCorner, BoundingBox.MaxCorner);
+              // Texture coordinates are generated for the grid points, within this polygon's
+              // bounding box.
+              Helper.GenerateTextureCoordinates(mesh, points, BoundingBox.MinCorner, BoundingBox.MaxCorner);
             }
             else if (channel.Name == "Normals")
             {
