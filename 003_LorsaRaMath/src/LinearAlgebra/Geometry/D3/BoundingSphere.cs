@@ -75,9 +75,14 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 		public override void Transform(ITransformation<Vector3, double> transformation)
 		{
 			Position = transformation.TransformPoint(Position);
-			// Scales by the largest absolute component of the transformed unit vector, so
-			// non-uniform scaling still yields a sphere that covers the result.
-			Diameter *= transformation.TransformVector(Vector3.One).AbsMaxComponent;
+			// Scales by a bound on the largest stretch of the linear part: the largest row sum of
+			// the absolute Gram matrix of the transformed basis vectors bounds the largest squared
+			// singular value, and is exact for rotations and axis scalings.
+			Vector3 e1 = transformation.TransformVector(Vector3.E1);
+			Vector3 e2 = transformation.TransformVector(Vector3.E2);
+			Vector3 e3 = transformation.TransformVector(Vector3.E3);
+			double g12 = System.Math.Abs(e1.DotProduct(e2)), g13 = System.Math.Abs(e1.DotProduct(e3)), g23 = System.Math.Abs(e2.DotProduct(e3));
+			Diameter *= System.Math.Sqrt(System.Math.Max(e1.NormSquared + g12 + g13, System.Math.Max(e2.NormSquared + g12 + g23, e3.NormSquared + g13 + g23)));
 		}
 
 		public PlaneIntersection Intersection(Vector3 normal, double d, double tolerance)
