@@ -1,0 +1,22 @@
+using LorsaRa.Math.Functions.Interpolations;
+using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
+
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace CalreLor.Tests.Math
+{
+    [TestClass]
+    public class CubicSplineInterpolationTests
+    {
+        [TestMethod]
+        public void ClampedSplineReproducesAParabola()
+        {
+            // y = x² through 0, 1 and 2 with the end slopes 0 and 4: the clamped cubic spline is the
+            // parabola itself.
+            var spline = new CubicSplineInterpolation(0.0, 4.0, new Vector2(0, 0), new Vector2(1, 1), new Vector2(2, 4));
+
+            Assert.AreEqual(0.25, spline.Evaluate(0.5), 1e-12);
+            Assert.AreEqual(2.25, spline.Evaluate(1.5), 1e-12);
+        }
+    }
+}
