@@ -114,6 +114,20 @@ namespace CalreLor.Tests.Math
             Assert.AreEqual(2 * System.Math.PI, Ellipse.GetCircumference(1, 1, -1), 1e-12);
         }
 
+        [TestMethod]
+        public void LineThroughAPolylineVertexHitsItOnce()
+        {
+            // The line x + y = 1 meets the polyline (0,0)-(1,0)-(1,1) only at its corner (1,0), which
+            // both segments report.
+            var points = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1) };
+            var hits = new System.Collections.Generic.List<Vector2>();
+
+            PolylineBase.IntersectionPoints(points, false, hits, new Vector2(0, 1), new Vector2(1, -1), LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.Line, 1e-9);
+
+            Assert.AreEqual(1, hits.Count);
+            AreEqual(new Vector2(1, 0), hits[0], 1e-9);
+        }
+
         private static bool IsNear(MatrixD3 a, MatrixD3 b)
         {
             for (int i = 0; i < 4; i++)
