@@ -206,11 +206,13 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             state.UV.X2 = state.VFrom;
             for (int j = 0; j < vCount; j++)
             {
+                state.J = j;
                 state.UV.X1 = state.UFrom;
                 // A grouped row adds one point for every U column, so all columns share one index
                 // and the pole is a single vertex.
                 if ((j == 0 && state.VBeginGrouped) || (j == (vCount - 1) && state.VEndGrouped))
                 {
+                    state.I = 0;
                     foreach (ISlowChannelFiller<V> filler in activeChannelFillers)
                         filler.AddValue();
 
@@ -225,6 +227,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 {
                     for (int i = 0; i < uCount; i++)
                     {
+                        state.I = i;
                         foreach (ISlowChannelFiller<V> filler in activeChannelFillers)
                             filler.AddValue();
 
