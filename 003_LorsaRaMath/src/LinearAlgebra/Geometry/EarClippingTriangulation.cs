@@ -74,7 +74,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         public static void Triangulate2DPoints(Data data, IList<IndexTriangle> triangles)
         {
             if (data.Points2DBuffer.Count < 3)
+            {
+                data.Clear();
                 return;
+            }
 
             var pointsInsideTriangle = data.PointsInsideTriangle;
             var points = data.PointsIndices;
