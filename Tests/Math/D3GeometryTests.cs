@@ -1,0 +1,44 @@
+using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Math.LinearAlgebra.Geometry;
+using LorsaRa.Math.LinearAlgebra.Geometry.D3;
+
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace CalreLor.Tests.Math
+{
+    [TestClass]
+    public class D3GeometryTests
+    {
+        private static void AreEqual(Vector3 expected, Vector3 actual, double tolerance = 1e-9)
+        {
+            Assert.IsTrue(expected.Distance(actual) <= tolerance, $"Expected {expected}, got {actual}.");
+        }
+
+        [TestMethod]
+        public void RayParameterCountWithForcedSplit()
+        {
+            // A ray is infinitely long, so no step count can be derived; the two ends are used.
+            var ray = new Line(Vector3.Zero, Vector3.E1, true, LineTypes.Ray);
+            Assert.AreEqual(2, ((IParametricCurve<Vector3>)ray).TCount(0.5, true));
+
+            var segment = new Line(Vector3.Zero, new Vector3(10, 0, 0));
+            Assert.AreEqual(5, ((IParametricCurve<Vector3>)segment).TCount(3, true));
+        }
+
+        [TestMethod]
+        public void ExtrudedBoxBoundsApplyOwnTransformationBeforeCallers()
+        {
+            // A 2 x 2 square extruded by 1 along z, turned by its own transformation so that z
+            // points along x, then lifted by the caller's transformation by 5 along z.
+            var solid = new ExtrudedGeometryVector(new Rectangle(2, 2), new Vector3(0, 0, 1));
+            solid.Transformation = MatrixD3.Rotation(Vector3.E3, Vector3.E1);
+
+            var min = Vector3.NaN;
+            var max = Vector3.NaN;
+            solid.GrowBoundingBox(ref min, ref max, MatrixD3.Translation(0, 0, 5));
+
+            AreEqual(new Vector3(0, -1, 4), min);
+            AreEqual(new Vector3(1, 1, 6), max);
+        }
+    }
+}
