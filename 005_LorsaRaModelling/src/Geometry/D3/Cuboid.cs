@@ -67,8 +67,7 @@ namespace LorsaRa.Modelling.Geometry.D3
         {
             get { return this.MathGeometry.HalfSize; }
             // HalfSize writes the same math cuboid as Size, but is reported under its own name,
-            // which DidMeshChanged does not list, so only the base class decides whether the mesh
-            // is rebuilt.
+            // which DidMeshChanged also lists, so the mesh is rebuilt.
             set { this.SetValue("HalfSize", value, this.HalfSize, () => this.MathGeometry.HalfSize = value, false); }
         }
 
@@ -199,7 +198,7 @@ namespace LorsaRa.Modelling.Geometry.D3
         {
             // Size and OriginLocation both move the vertices of the box, so either change needs a
             // new mesh; any other name is left to the base class.
-            return propertyName == "Size" || propertyName == "OriginLocation" || base.DidMeshChanged(propertyName);
+            return propertyName == "Size" || propertyName == "HalfSize" || propertyName == "OriginLocation" || base.DidMeshChanged(propertyName);
         }
 
         #endregion
