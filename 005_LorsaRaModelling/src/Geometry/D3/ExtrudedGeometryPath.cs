@@ -122,13 +122,13 @@ namespace LorsaRa.Modelling.Geometry.D3
         }
 
         /// <summary>
-        /// The setter writes straight to the math geometry without SetValue, so assigning a new
-        /// base raises no change and does not mark the mesh as changed.
+        /// The setter goes through SetValue, so assigning a new base raises a "Base" change and
+        /// marks the mesh as changed.
         /// </summary>
         public LorsaRa.Math.LinearAlgebra.Geometry.D3.IExtrudable Base
         {
             get { return ((ExtrudedGeometry) MathGeometry).Base; }
-            set { ((ExtrudedGeometry) MathGeometry).Base = value; }
+            set { SetValue("Base", value, ((ExtrudedGeometry) MathGeometry).Base, () => ((ExtrudedGeometry) MathGeometry).Base = value); }
         }
 
         public PlaneIntersection Intersection(Plane plane, double tolerance)
@@ -143,12 +143,12 @@ namespace LorsaRa.Modelling.Geometry.D3
         { }
 
         /// <summary>
-        /// A "Size" change always counts as a mesh change; every other property falls back to the
-        /// base rule.
+        /// A "Size" or "Base" change always counts as a mesh change; every other property falls
+        /// back to the base rule.
         /// </summary>
         protected override bool DidMeshChanged(string propertyName)
         {
-            if (propertyName == "Size")
+            if (propertyName == "Size" || propertyName == "Base")
                 return true;
 
             return base.DidMeshChanged(propertyName);
