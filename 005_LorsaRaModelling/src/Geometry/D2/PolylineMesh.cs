@@ -37,10 +37,17 @@ namespace LorsaRa.Modelling.Geometry.D2
             polylines.PropertyChanged += new PropertyChangedEventHandler(OnPolygonsChanged);
         }
         /// <summary>
-        /// This constructor subscribes to nothing, so a mesh built through it (as the Activator
-        /// does on load) does not react to list edits through the handlers below.
+        /// This constructor subscribes to the lists where they report changes, so a mesh built
+        /// through it (as the Activator does on load) reacts to list edits through the handlers
+        /// below.
         /// </summary>
-        protected PolylineMesh(MathGeometry.D2.PolylineMesh polylineMesh) : base(polylineMesh) { }
+        protected PolylineMesh(MathGeometry.D2.PolylineMesh polylineMesh) : base(polylineMesh)
+        {
+            if (Points != null)
+                Points.PropertyChanged += new PropertyChangedEventHandler(OnPointsChanged);
+            if (ChildrenIndexes != null)
+                ChildrenIndexes.PropertyChanged += new PropertyChangedEventHandler(OnPolygonsChanged);
+        }
         #endregion
 
         #region IMesh
@@ -334,7 +341,7 @@ namespace LorsaRa.Modelling.Geometry.D2
 
         /// <summary>
         /// Loading rebuilds the wrapper around the saved math mesh through the protected
-        /// constructor, so list change handlers are not attached on that path.
+        /// constructor, which attaches the list change handlers.
         /// </summary>
         public class Activator : Geometry<MathGeometry.D2.PolylineMesh, Vector2>.Activator
         {
