@@ -564,12 +564,13 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
                 return;
             }
 
-            // Height is the distance from the cursor to the extrusion origin, in edited-node
-            // space.
+            // Height is the distance from the cursor to the extrusion origin along the outline
+            // normal, in edited-node space, so it is negative on the other side.
             var height = CursorPositionInEditedNodeSpace() - _nonTransformedExtrusionOrigin;
             if (!height.IsZero)
             {
-                var norm = height.Norm;
+                var planeNormal = _polygon.PlaneNormal;
+                var norm = height.DotProduct(planeNormal) / planeNormal.Norm;
                 if (!norm.Equal(EditedGeometry.Height, 1e-12d))
                 {
                     // When the height collapses to zero, the outline is flipped and the working
