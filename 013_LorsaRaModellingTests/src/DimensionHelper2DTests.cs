@@ -633,6 +633,19 @@ namespace LorsaRa.Modelling.Tests
             Helper.AssertAreEqual(new Vector2(0.0040, 0.0), node.OutgoingDirection, 1.0E-12);
         }
 
+        [TestMethod]
+        public void Dimension1DataCloneCopiesEachPositionOnce()
+        {
+            var dimensionData = new Dimension1Data<Vector2>();
+            dimensionData.Positions.Add(new Dimension1Position<Vector2>(new Vector2(0.0, 0.0), new Vector2(1.0, 0.0)));
+
+            var clone = (Dimension1Data<Vector2>)dimensionData.Clone();
+
+            // The clone holds one copy of each position, not the shared one as well.
+            Assert.AreEqual(1, clone.Positions.Count);
+            Assert.AreNotSame(dimensionData.Positions[0], clone.Positions[0]);
+        }
+
         [TestInitialize]
         public void Init()
         {
