@@ -325,6 +325,28 @@ namespace LorsaRa.Modelling.Tests.Scene.D2.Factories
                 new Polygon(new[] { new Vector2(-1, 0), new Vector2(1, 0), new Vector2(1, 1) }), nodes));
         }
 
+        [TestMethod()]
+        public void PolygonPointConfirmedAfterBackToOnePoint()
+        {
+            Helper.InitSceneViewer(out _, out var host, out _);
+            var factory = new PolygonNodeFactory();
+            Assert.IsTrue(factory.Subscribe(host));
+            factory.IsEnabled = true;
+
+            host.CursorPositionOnViewportWithoutSnap = new Vector2(100, 100);
+            host.OnSceneViewerMouseLeftButtonClick();
+            Assert.AreEqual("Points", factory.StateMachine.State);
+
+            // Back drops the trailing vertex and leaves one point in the points state; the next
+            // confirmed point has no previous vertex to compare with.
+            factory.OnBack();
+            Assert.AreEqual(1, ((Polygon)((IGeometryNode<Vector2>)factory.EditedNode).Geometry).Points.Count);
+            host.CursorPositionOnViewportWithoutSnap = new Vector2(200, 300);
+            host.OnSceneViewerMouseLeftButtonClick();
+
+            Assert.AreEqual("Points", factory.StateMachine.State);
+        }
+
         [ClassInitialize()]
         public static void InitResources(TestContext context)
         {
