@@ -55,7 +55,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D2
       // add points
       if (DimensionEnd != DimensionEnd.OneLine)
       {
-        var obbA = PointAEndNode.CreateOrientedBoundingBox(PointAEndNode.GlobalTransformation);
+        var obbA = PointAEndNode?.CreateOrientedBoundingBox(PointAEndNode.GlobalTransformation);
 
         if (obbA != null)
         {
@@ -65,7 +65,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D2
           compoundBoundingRegion.Children.Add(obbA);
         }
 
-        var obbB = PointBEndNode.CreateOrientedBoundingBox(PointBEndNode.GlobalTransformation);
+        var obbB = PointBEndNode?.CreateOrientedBoundingBox(PointBEndNode.GlobalTransformation);
 
         if (obbB != null)
         {
@@ -104,7 +104,9 @@ namespace LorsaRa.Modelling.Scene.Nodes.D2
         double textWidth = TextNode.Size.Width;
         Vector2 lineDiff = PointB - PointA;
         // Room taken by the ends: the end half size projected on the line, times four.
-        double off = lineDiff.Normalized.DotProduct(v) * 4;
+        Vector2 lineDirection = lineDiff.Normalized;
+        lineDirection.Abs();
+        double off = lineDirection.DotProduct(v) * 4;
 
         // If the text does not fit between the ends, it is lifted by the full end half height.
         if (textWidth >= lineDiff.Norm - off)
