@@ -12,7 +12,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories.D2
             return MatrixD2.Translation(offset, 0);
         }
 
-        public class Activator : GridNodeFactory<Vector2>.Activator
+        public class Activator : Factories.LineNodeFactory<Vector2>.Activator
         {
             public override object CreateObject(Common.XML.IDeserializationData data) => new LineNodeFactory();
         }
