@@ -138,5 +138,23 @@ namespace LorsaRa.Modelling.Tests
             Helper.AssertAreEqual(new Vector3(2.0, 0.0, 0.0), nodeFactory.Children[1].Transformation.TransformPoint(Vector3.Zero), 1e-12);
             Helper.AssertAreEqual(new Vector3(2.0, 0.0, 1.0), nodeFactory.Children[2].Transformation.TransformPoint(Vector3.Zero), 1e-12);
         }
+
+        [TestMethod]
+        public void D3PolylineNodeFactoryRegenerationWithShortFirstSegment()
+        {
+            PolylineNodeFactory nodeFactory = new PolylineNodeFactory
+            {
+                Polyline = new Polyline(new[] {new Vector3(), new Vector3(0.25, 0.0, 0.0), new Vector3(2.25, 0.0, 0.0)}),
+                Step = 1.0,
+                Template = new SceneNode<Vector3>()
+            };
+
+            // A first segment shorter than the step carries the rest of the step into the next
+            // one, so the copies stay one step apart along the path: at 0, 1 and 2.
+            Assert.AreEqual(3, nodeFactory.Children.Count);
+            Helper.AssertAreEqual(new Vector3(0.0, 0.0, 0.0), nodeFactory.Children[0].Transformation.TransformPoint(Vector3.Zero), 1e-12);
+            Helper.AssertAreEqual(new Vector3(1.0, 0.0, 0.0), nodeFactory.Children[1].Transformation.TransformPoint(Vector3.Zero), 1e-12);
+            Helper.AssertAreEqual(new Vector3(2.0, 0.0, 0.0), nodeFactory.Children[2].Transformation.TransformPoint(Vector3.Zero), 1e-12);
+        }
     }
 }
