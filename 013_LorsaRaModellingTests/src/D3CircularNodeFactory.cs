@@ -48,5 +48,15 @@ namespace LorsaRa.Modelling.Tests
             factory.InnerPadding = 0;
             Assert.AreEqual(8, factory.Children.Count);
         }
+
+        [TestMethod]
+        public void RegenerationWithNegativeInnerPadding()
+        {
+            CircularNodeFactory factory = new CircularNodeFactory();
+            factory.Template = new SceneNode<Vector3>();
+            // A negative padding gives no centre copy, so both rings get their 24 copies.
+            factory.InnerPadding = -0.5;
+            Assert.AreEqual(48, factory.Children.Count);
+        }
     }
 }
