@@ -250,13 +250,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     {
                         // The polyline is emitted with one child-channel value per channel, taken
                         // from the segments it covers.
-                        mesh.Add(indexes.ToArray());
-
-                        foreach (var u in latestRequiredChannelValues)
-                        {
-                            IList channel = mesh.ChildrenChannel(u.Key.Name);
-                            channel.Add(u.Value);
-                        }
+                        AddPolyline(mesh, indexes, latestRequiredChannelValues);
 
 
                         someRequiredDiffer = true;
@@ -273,13 +267,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                     // line.
                     if (state.I == state.USegCount)
                     {
-                        mesh.Add(indexes.ToArray());
-
-                        foreach (var u in currentRequiredChannelValues)
-                        {
-                            IList channel = mesh.ChildrenChannel(u.Key.Name);
-                            channel.Add(u.Value);
-                        }
+                        AddPolyline(mesh, indexes, currentRequiredChannelValues);
                     }
 
                     state.I++;
@@ -351,13 +339,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
                     if (!someRequiredDiffer)
                     {
-                        mesh.Add(indexes.ToArray());
-
-                        foreach (var u in latestRequiredChannelValues)
-                        {
-                            IList channel = mesh.ChildrenChannel(u.Key.Name);
-                            channel.Add(u.Value);
-                        }
+                        AddPolyline(mesh, indexes, latestRequiredChannelValues);
 
                         someRequiredDiffer = true;
 
@@ -369,13 +351,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
                     if (state.J == state.VSegCount)
                     {
-                        mesh.Add(indexes.ToArray());
-
-                        foreach (var u in currentRequiredChannelValues)
-                        {
-                            IList channel = mesh.ChildrenChannel(u.Key.Name);
-                            channel.Add(u.Value);
-                        }
+                        AddPolyline(mesh, indexes, currentRequiredChannelValues);
                     }
 
                     state.J++;
@@ -401,6 +377,20 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             return true;
         }
 
+
+        /// <summary>
+        /// Adds one polyline over the given point indexes, with one child-channel value per channel.
+        /// </summary>
+        private static void AddPolyline(IMesh<Vector3> mesh, List<int> indexes, List<KeyValuePair<IChannelDeclaration<Vector3>, object>> channelValues)
+        {
+            mesh.Add(indexes.ToArray());
+
+            foreach (var u in channelValues)
+            {
+                IList channel = mesh.ChildrenChannel(u.Key.Name);
+                channel.Add(u.Value);
+            }
+        }
 
         /// <summary>
         /// Deserialisation only constructs a default mesher; the step and forceSplit values are not
