@@ -86,7 +86,13 @@ namespace LorsaRa.Modelling.Scene.Views
 			if(Material == value)
 				return;
 			
+			INotifyPropertyChanged oldMaterial = Material as INotifyPropertyChanged;
+			if(oldMaterial != null)
+				oldMaterial.PropertyChanged -= OnMaterialPropertyChanged;
 			Material = value;
+			INotifyPropertyChanged newMaterial = Material as INotifyPropertyChanged;
+			if(newMaterial != null)
+				newMaterial.PropertyChanged += OnMaterialPropertyChanged;
 		}
 		#endregion
 	}
