@@ -243,19 +243,22 @@ namespace LorsaRa.Modelling.WorkingPlane.D3
 
     private void FillPolarSnapPoints(Vector3 point, ISnapParameters<Vector3> snapParameters)
     {
-      double planeDistance = point.Norm;
+      Vector3 x1Axis;
+      Vector3 x2Axis;
+      // Swapped, so that on the default plane y = 0 the first axis is X1 and the second -X3.
+      GetPlaneVectors( out x2Axis, out x1Axis);
+
+      double px = x1Axis.DotProduct(point);
+      double py = x2Axis.DotProduct(point);
+
+      double planeDistance = System.Math.Sqrt(px * px + py * py);
       // Near the origin the angle is undefined, so the previous polar points are left unchanged.
       if(planeDistance <= snapParameters.HitTestTolerance)
         return;
 
-      double angle = point.Normalized.AngleNormalized(Math.LinearAlgebra.Vector3.E1);
-
-      // Angle is measured in the X1–X3 plane with the sign flipped for positive X3, and then
+      // Angle is measured in the plane from its first axis towards its second, and then
       // mapped into [0, 2π).
-      if (point.X3 > 0)
-      {
-        angle = -angle;
-      }
+      double angle = System.Math.Atan2(py, px);
 
       if (angle < 0)
         angle += 2 * System.Math.PI;
@@ -268,10 +271,11 @@ namespace LorsaRa.Modelling.WorkingPlane.D3
       if (leftAngle > 2 * System.Math.PI)
         leftAngle -= 2 * System.Math.PI;
 
-      // The points lie at the cursor's distance from the origin, so only the direction is snapped.
-      _polarSnapPoints[0] = new Vector3(planeDistance * System.Math.Cos(rightAngle), 0, -planeDistance * System.Math.Sin(rightAngle));
+      // The points lie at the cursor's distance from the plane's origin, so only the direction is snapped.
+      Vector3 o = Normal * (-D);
+      _polarSnapPoints[0] = o + (x1Axis * (planeDistance * System.Math.Cos(rightAngle)) + x2Axis * (planeDistance * System.Math.Sin(rightAngle)));
 
-      _polarSnapPoints[1] = new Vector3(planeDistance * System.Math.Cos(leftAngle), 0, -planeDistance * System.Math.Sin(leftAngle));
+      _polarSnapPoints[1] = o + (x1Axis * (planeDistance * System.Math.Cos(leftAngle)) + x2Axis * (planeDistance * System.Math.Sin(leftAngle)));
     }
     #endregion
 
