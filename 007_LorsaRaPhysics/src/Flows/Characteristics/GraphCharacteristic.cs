@@ -137,8 +137,11 @@ namespace LorsaRa.Physics.Flows.Characteristics
 				// notification.
 				if (_page == value) { return; }
 
-				// The cached axes and valid states are not reset here, so they keep referring to
-				// the page that was read first.
+				// The cached axes and valid states are reset here so they are rebuilt from the new
+				// page.
+				this._validStates = null;
+				this._xAxis = null;
+				this._yAxis = null;
 				this.SetValue(nameof(this.Page), value, ref _page, false);
 			}
 		}
@@ -172,7 +175,7 @@ namespace LorsaRa.Physics.Flows.Characteristics
 
 		#region ICharacteristic Members
 		/// <summary>
-		/// Built lazily on first read and then cached; it is rebuilt only after a deep clone clears
+		/// Built lazily on first read and then cached; it is rebuilt after a new page or a deep clone clears
 		/// the cache.
 		/// </summary>
 		public override IContainment<Double> ValidStates
