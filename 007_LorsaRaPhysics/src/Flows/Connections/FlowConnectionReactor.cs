@@ -364,8 +364,8 @@ namespace LorsaRa.Physics.Flows.Connections
         {
             if (airOutlet == null) return null;
 
-            // IndexOf searches with the flag set to true. If the match is the last connection, the
-            // index after the increment falls outside the path.
+            // IndexOf searches with the flag set to true. If the match is the last connection,
+            // there is no tail to solve.
             int indexStart = airOutlet.Connections.IndexOf(c => c.Dependents != null && c.Dependents.Any(c2 => Helper.FlowConnectionTag(c2) == Flows.Helper.AirInletFlowConditionTag), true);
 
             if (indexStart < 0) return null;
@@ -373,6 +373,8 @@ namespace LorsaRa.Physics.Flows.Connections
             // Moves the start to the connection after the dependent one, so the dependent
             // connection itself is not solved twice.
             indexStart++;
+
+            if (indexStart >= airOutlet.Connections.Count()) return null;
 
             var input = airOutlet.Connections[indexStart].Input;
             var output = airOutlet.Output;
