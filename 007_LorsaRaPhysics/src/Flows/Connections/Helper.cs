@@ -316,7 +316,7 @@ namespace LorsaRa.Physics.Flows.Connections
         if (e2.IsNull())
           return;
         var property2 = e2.Property;
-        // A static pressure change leaves speed and dynamic pressure as stored and only refreshes
+        // A static pressure change leaves speed as stored and refreshes the dynamic pressure and
         // the total.
         if (property2 == Flows.Helper.StaticPressureProperty)
         {
@@ -324,6 +324,7 @@ namespace LorsaRa.Physics.Flows.Connections
           var dynamicPressure = Flows.Connections.Helper.CalculateDynamicPressure(staticPressure, flow.Speed());
           var totalPressure = Flows.Connections.Helper.CalculateTotalPressure(staticPressure, dynamicPressure);
           flow.DP.SetValueFast(Flows.Helper.TotalPressureProperty, totalPressure);
+          flow.DP.SetValueFast(Flows.Helper.DynamicPressureProperty, dynamicPressure);
         }
         else if (property2 == Flows.Helper.AtmosphericPressureProperty ||
                  property2 == Flows.Helper.SpeedProperty)
