@@ -136,7 +136,7 @@ namespace LorsaRa.Physics.Flows.Connections
 
         private void RegisterPortsChange()
         {
-            RegisterSubChange(true, _port, "InputPort");
+            RegisterSubChange(true, _port, "Port");
         }
     }
 }
