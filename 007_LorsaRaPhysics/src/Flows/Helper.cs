@@ -271,7 +271,7 @@ namespace LorsaRa.Physics.Flows
             if (double.IsNaN(relativeHumidity) || relativeHumidity <= 0)
                 return 0.001316 / temperature * (2.65 * totalPressure);
             else
-                return 0.001316 / temperature * (2.65 * totalPressure + relativeHumidity / 100 * PartialPressureOfSaturatedAir(temperature));
+                return 0.001316 / temperature * (2.65 * totalPressure - relativeHumidity / 100 * PartialPressureOfSaturatedAir(temperature));
         }
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace LorsaRa.Physics.Flows
             // Multiplying and then dividing the ratio by 1000 cancels out. The net formula is p·x
             // / (0.622 + x).
             return totalPressure * humidityRatioOfMoistAir * 1000
-                / (0.622 + humidityRatioOfMoistAir * 1000) / 1000;
+                / (0.622 + humidityRatioOfMoistAir) / 1000;
         }
         public static double EnthalpyOf1kgMoistAir(double temperature, double humidityRatioOfMoistAir, double totalPressure)
         {
