@@ -160,7 +160,7 @@ namespace LorsaRa.Physics.Noises
         }
 
         /// <summary>
-        /// Undoes the noise's weighting filter by adding the filter correction to each band and
+        /// Undoes the noise's weighting filter by subtracting the filter correction from each band and
         /// rounding to whole decibels. With no filter the existing list itself is returned, not a
         /// copy. Z throws.
         /// </summary>
@@ -177,28 +177,28 @@ namespace LorsaRa.Physics.Noises
                     foreach (NoiseData noise2 in noiseData)
                     {
                         double key = noise2.OctaveBandwidth;
-                        newNoiseData.Add(new NoiseData(key, Math.Round(noise2.AcousticPower + GetValueOfAWeightingFunction(key))));
+                        newNoiseData.Add(new NoiseData(key, Math.Round(noise2.AcousticPower - GetValueOfAWeightingFunction(key))));
                     }
                     return newNoiseData;
                 case WeightFilter.B:
                     foreach (NoiseData noise2 in noiseData)
                     {
                         double key = noise2.OctaveBandwidth;
-                        newNoiseData.Add(new NoiseData(key, Math.Round(noise2.AcousticPower + GetValueOfBWeightingFunction(key))));
+                        newNoiseData.Add(new NoiseData(key, Math.Round(noise2.AcousticPower - GetValueOfBWeightingFunction(key))));
                     }
                     return newNoiseData;
                 case WeightFilter.C:
                     foreach (NoiseData noise2 in noiseData)
                     {
                         double key = noise2.OctaveBandwidth;
-                        newNoiseData.Add(new NoiseData(key, Math.Round(noise2.AcousticPower + GetValueOfCWeightingFunction(key))));
+                        newNoiseData.Add(new NoiseData(key, Math.Round(noise2.AcousticPower - GetValueOfCWeightingFunction(key))));
                     }
                     return newNoiseData;
                 case WeightFilter.D:
                     foreach (NoiseData noise2 in noiseData)
                     {
                         double key = noise2.OctaveBandwidth;
-                        newNoiseData.Add(new NoiseData(key, Math.Round(noise2.AcousticPower + GetValueOfDWeightingFunction(key))));
+                        newNoiseData.Add(new NoiseData(key, Math.Round(noise2.AcousticPower - GetValueOfDWeightingFunction(key))));
                     }
                     return newNoiseData;
                 case WeightFilter.Z:
@@ -398,7 +398,7 @@ namespace LorsaRa.Physics.Noises
         {
             double weightFunctionH = ((Math.Pow(1037918.48 - Math.Pow(frequency, 2), 2) + 1080768.16 * Math.Pow(frequency, 2)) /
                 (Math.Pow(9837328 - Math.Pow(frequency, 2), 2) + 11723776 * Math.Pow(frequency, 2)));
-            double weightFunctionD = (frequency / (6.8966888496476e-5)) * Math.Sqrt(weightFunctionH / ((Math.Pow(frequency, 2) + 79919.29) * Math.Pow(frequency, 2) + 1345600));
+            double weightFunctionD = (frequency / (6.8966888496476e-5)) * Math.Sqrt(weightFunctionH / ((Math.Pow(frequency, 2) + 79919.29) * (Math.Pow(frequency, 2) + 1345600)));
             return Math.Round(20 * Math.Log10(weightFunctionD), 0);
         }
 
