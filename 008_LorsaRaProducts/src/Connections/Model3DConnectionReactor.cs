@@ -232,6 +232,7 @@ lastName.EndsWith("Appearance3DModelPortData.Rotation");
                 SkipProductPortChange = null;
             }
            
+            changePosition = !firstPortData.Position.VectorEqual(secondPortData.Position);
             if (changePosition)
             {
                 // For example, first at (1, 2, 0) and second at (0, 0, 0) gives a move of (1, 2,
