@@ -110,9 +110,9 @@ lastName.EndsWith("AppearanceSchemaSymbolPortData.Rotation");
                 // we need to rotate secondAppearance
                 SkipProductPortChange = firstProduct;
 
-                // Rotation through the origin that maps the second port's direction onto the
+                // Rotation about the second port's position that maps the second port's direction onto the
                 // first's.
-                MatrixD2 transformationRotate = MatrixD2.Rotation(secondPortData.Direction, firstPortData.Direction, Vector2.Zero);
+                MatrixD2 transformationRotate = MatrixD2.Rotation(secondPortData.Direction, firstPortData.Direction, secondPortData.Position);
                 Transform(transformationRotate, secondNode, secondPortsWithRegion);
 
                 SkipProductPortChange = null;
