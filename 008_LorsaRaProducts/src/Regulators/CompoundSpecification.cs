@@ -97,7 +97,7 @@ namespace LorsaRa.Products.Regulators
 		}
 
 		protected virtual bool ShouldRemoveComponent(Product p)
-			=> !Data.Components.Contains(p);
+			=> Data?.Components?.Contains(p) != true;
 
 		protected virtual void AddComponentToContent(Product component)
 		{
