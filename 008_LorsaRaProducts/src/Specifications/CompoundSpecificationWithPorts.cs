@@ -201,7 +201,7 @@ namespace LorsaRa.Products.Specifications
         {
             // A region connection is used only when neither side already has a flow connection;
             // otherwise the default is a flow connection.
-            if (output.InputConnections != null && output.OutputConnections != null)
+            if (input.OutputConnections != null && output.InputConnections != null)
                 if (!input.OutputConnections.Any(c =>
                     LorsaRa.Common.Connections.Helper.HasReactorOfType<FlowConnectionReactor>(c)))
                     if (!output.InputConnections.Any(c =>
