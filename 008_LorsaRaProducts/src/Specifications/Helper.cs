@@ -56,11 +56,6 @@ namespace LorsaRa.Products.Specifications
                         else
                             p.SetValueFast(entry.Key, entry.Value);
                 }
-
-                // After being applied once, the appearance entries are dropped from the data, so a
-                // later setup with the same data no longer sets them.
-                data.AditionalPortProperties.Remove(Products.Helper.Appearance3DModelPortDataProperty);
-                data.AditionalPortProperties.Remove(Products.Helper.AppearanceSchemaSymbolPortDataProperty);
             }
         }
     }
