@@ -25,7 +25,7 @@ namespace LorsaRa.UI.WPF.Conditions
 		/// Name sorting is on by default.
 		/// </summary>
 		public static readonly DependencyProperty SortGroupsByNameProperty =
-			DependencyProperty.Register("SortGroupsByName", typeof(bool), typeof(ProductGroupConditionEditor), new PropertyMetadata(true, null));
+			DependencyProperty.Register("SortGroupsByName", typeof(bool), typeof(ProductGroupConditionEditor), new PropertyMetadata(true, OnSortGroupsByNameChanged));
 
 		static ProductGroupConditionEditor()
 		{
@@ -208,6 +208,11 @@ namespace LorsaRa.UI.WPF.Conditions
 		private static void OnGroupFilterChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			(d  as ProductGroupConditionEditor).UpdateTreeFilter();
+		}
+
+		private static void OnSortGroupsByNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			(d as ProductGroupConditionEditor).EnsureTreeViewSort();
 		}
 
 		/// <summary>
