@@ -46,7 +46,7 @@ namespace LorsaRa.UI.WPF.Containments
 		}
 
 		/// <summary>
-		/// DisplayQuality is assigned before Quality because only the Quality setter rebuilds the
+		/// DisplayQuality is assigned before Quality because the Quality setter rebuilds the
 		/// bindings, and the rebuild reads the display quality.
 		/// </summary>
 		protected override void OnViewModelChanged(DependencyPropertyChangedEventArgs e)
@@ -123,6 +123,8 @@ namespace LorsaRa.UI.WPF.Containments
 					if (value == _displayQuality)
 						return;
 					_displayQuality = value;
+					if (!_quality.IsNull())
+						UpdateBindings();
 				}
 			}
 
