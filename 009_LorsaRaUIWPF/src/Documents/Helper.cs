@@ -166,9 +166,9 @@ namespace LorsaRa.UI.WPF.Documents
           if (!descriptor.IsLoadable)
             continue;
 
-          // The comparison is case-sensitive and culture-dependent, unlike the ".xps" test above;
+          // The comparison ignores case, like the ".xps" test above;
           // the first loadable match wins.
-          if (filePath.EndsWith(descriptor.DefaultFileExtension))
+          if (filePath.EndsWith(descriptor.DefaultFileExtension, StringComparison.OrdinalIgnoreCase))
           {
             serializerDescriptor = descriptor;
             break;
