@@ -60,14 +60,12 @@ namespace LorsaRa.UI.WPF {
         }
 
         /// <summary>
-        /// The flag must be set before the base handler raises navigation; OnClick is then raised a
-        /// second time by hand.
+        /// The flag must be set before the base handler raises navigation.
         /// </summary>
         protected override void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
         {
             _canNavigate = true;
             base.OnMouseLeftButtonUp(e);
-            OnClick();
         }
 
         /// <summary>
@@ -76,8 +74,8 @@ namespace LorsaRa.UI.WPF {
         /// </summary>
         protected virtual void ProcessException(Exception e, ProcessStartInfo processInfo)
         {
-            ApplicationLog.Instance.AddEntry("ProcessInfo.FileName", processInfo.FileName);
-            ApplicationLog.Instance.AddEntry("ProcessInfo.Verb", processInfo.Verb);
+            ApplicationLog.Instance.AddEntry("ProcessInfo.FileName", processInfo?.FileName);
+            ApplicationLog.Instance.AddEntry("ProcessInfo.Verb", processInfo?.Verb);
             ApplicationLog.Instance.AddException(e);
             if (e.Message != null)
             {
@@ -130,6 +128,11 @@ namespace LorsaRa.UI.WPF {
                 return;
             }
             StartProcess(uri);
+            // Absolute targets were handed to the shell, so the host must not navigate them too.
+            if (uri.IsAbsoluteUri)
+            {
+                e.Handled = true;
+            }
         }
 
         protected void StartProcess(Uri uri)
