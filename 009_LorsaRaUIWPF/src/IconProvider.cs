@@ -186,14 +186,15 @@ namespace LorsaRa.UI.WPF
                 {
                     return null;
                 }
-                // A negative size, such as -1, is clamped to 0 for Width and Height.
-                int size = Math.Max(0, StringToImageSourceConverter.ParameterToSize(parameter));
+                // A negative size, such as -1, leaves Width and Height unset so the image keeps its natural size.
+                int size = StringToImageSourceConverter.ParameterToSize(parameter);
+                double extent = size < 0 ? double.NaN : size;
 
                 return new Image
                 {
                     Source = source,
-                    Width = size,
-                    Height = size
+                    Width = extent,
+                    Height = extent
                 };
             }
 
