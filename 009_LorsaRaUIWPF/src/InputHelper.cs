@@ -261,7 +261,7 @@ namespace LorsaRa.UI.WPF
             }
 
             // The timer is stopped before the action runs. If the action starts a new wait, that
-            // wait is not stopped or cleared by this call, except that the Tag is reset below.
+            // wait is not stopped or cleared by this call.
             _mouseDoubleClickTimer.Stop();
             if (doAction)
             {
@@ -269,8 +269,12 @@ namespace LorsaRa.UI.WPF
                 data.Key(data.Value);
             }
 
-            // Clearing the Tag drops the stored arguments whether or not the action ran.
-            _mouseDoubleClickTimer.Tag = null;
+            // Clearing the Tag drops the stored arguments whether or not the action ran, unless
+            // the action started a new wait.
+            if (!MouseClickWaitsForDoubleClick)
+            {
+                _mouseDoubleClickTimer.Tag = null;
+            }
         }
 
 
