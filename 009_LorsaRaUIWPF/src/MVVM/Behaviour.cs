@@ -58,11 +58,11 @@ namespace LorsaRa.UI.WPF.MVVM
             // throws a NullReferenceException here. The same pattern holds for the MouseLeave,
             // MouseUp, MouseDown, KeyUp, KeyDown and PreviewKeyDown handlers below.
             var control = d as FrameworkElement;
-            // Replacing one command with another subscribes the handler again, so the command runs
-            // once for each time a non-null value was set. Setting null removes only one
-            // subscription.
+            // Any earlier subscription is removed before adding, so replacing one command with
+            // another keeps a single subscription.
             if (e.NewValue is ICommand)
             {
+                control.MouseEnter -= OnMouseEnter;
                 control.MouseEnter += OnMouseEnter;
             }
             else
@@ -129,6 +129,7 @@ namespace LorsaRa.UI.WPF.MVVM
             var control = d as FrameworkElement;
             if (e.NewValue is ICommand)
             {
+                control.MouseLeave -= OnMouseLeave;
                 control.MouseLeave += OnMouseLeave;
             }
             else
@@ -200,6 +201,7 @@ namespace LorsaRa.UI.WPF.MVVM
                 var control = d as Control;
                 if (e.NewValue is ICommand)
                 {
+                    control.MouseDoubleClick -= OnControlMouseDoubleClicked;
                     control.MouseDoubleClick += OnControlMouseDoubleClicked;
                 }
                 else
@@ -217,6 +219,7 @@ namespace LorsaRa.UI.WPF.MVVM
                 {
                     if (e.NewValue is ICommand)
                     {
+                        element.MouseDown -= OnUIElementMouseDoubleClicked;
                         element.MouseDown += OnUIElementMouseDoubleClicked;
                     }
                     else
@@ -309,6 +312,7 @@ namespace LorsaRa.UI.WPF.MVVM
             var control = d as FrameworkElement;
             if (e.NewValue is ICommand)
             {
+                control.MouseUp -= OnMouseUp;
                 control.MouseUp += OnMouseUp;
             }
             else
@@ -376,6 +380,7 @@ namespace LorsaRa.UI.WPF.MVVM
             var control = d as FrameworkElement;
             if (e.NewValue is ICommand)
             {
+                control.MouseDown -= OnMouseDown;
                 control.MouseDown += OnMouseDown;
             }
             else
@@ -443,6 +448,7 @@ namespace LorsaRa.UI.WPF.MVVM
             var control = d as FrameworkElement;
             if (e.NewValue is ICommand)
             {
+                control.KeyUp -= OnKeyUp;
                 control.KeyUp += OnKeyUp;
             }
             else
@@ -510,6 +516,7 @@ namespace LorsaRa.UI.WPF.MVVM
             var control = d as FrameworkElement;
             if (e.NewValue is ICommand)
             {
+                control.KeyDown -= OnKeyDown;
                 control.KeyDown += OnKeyDown;
             }
             else
@@ -577,6 +584,7 @@ namespace LorsaRa.UI.WPF.MVVM
             var control = d as FrameworkElement;
             if (e.NewValue is ICommand)
             {
+                control.PreviewKeyDown -= OnPreviewKeyDown;
                 control.PreviewKeyDown += OnPreviewKeyDown;
             }
             else
@@ -646,6 +654,7 @@ namespace LorsaRa.UI.WPF.MVVM
             {
                 // RowDoubleClickedEvent is a routed event, so this element receives it from any
                 // descendant row that raises it, not only from itself.
+                element.RemoveHandler(PropertyTable.RowDoubleClickedEvent, new RoutedEventHandler(OnRowDoubleClicked));
                 element.AddHandler(PropertyTable.RowDoubleClickedEvent, new RoutedEventHandler(OnRowDoubleClicked));
             }
             else
@@ -721,6 +730,7 @@ namespace LorsaRa.UI.WPF.MVVM
 
             if (e.NewValue is ICommand)
             {
+                control.DropDownOpened -= OnComboBoxDropDownOpened;
                 control.DropDownOpened += OnComboBoxDropDownOpened;
             }
             else
@@ -778,6 +788,7 @@ namespace LorsaRa.UI.WPF.MVVM
 
             if (e.NewValue is ICommand)
             {
+                element.GotFocus -= OnElementGotFocus;
                 element.GotFocus += OnElementGotFocus;
             }
             else
@@ -842,6 +853,7 @@ namespace LorsaRa.UI.WPF.MVVM
             // such as after the element is removed from and added back to the tree.
             if (e.NewValue is ICommand)
             {
+                element.Loaded -= OnElementLoaded;
                 element.Loaded += OnElementLoaded;
             }
             else
@@ -894,6 +906,7 @@ namespace LorsaRa.UI.WPF.MVVM
 
             if (e.NewValue is ICommand)
             {
+                element.Unloaded -= OnElementUnloaded;
                 element.Unloaded += OnElementUnloaded;
             }
             else
@@ -959,6 +972,7 @@ namespace LorsaRa.UI.WPF.MVVM
                 }
                 else
                 {
+                    element.Initialized -= OnElementInitialized;
                     element.Initialized += OnElementInitialized;
                 }
             }
@@ -1015,6 +1029,7 @@ namespace LorsaRa.UI.WPF.MVVM
 
             if (e.NewValue is ICommand)
             {
+                element.LostFocus -= OnElementLostFocus;
                 element.LostFocus += OnElementLostFocus;
             }
             else
@@ -1065,6 +1080,8 @@ namespace LorsaRa.UI.WPF.MVVM
             var element = d as FrameworkElement;
             if (e.NewValue is ICommand)
             {
+                element.PreviewMouseLeftButtonDown -= OnDragStartMouseLeftButtonDown;
+                element.PreviewMouseLeftButtonUp -= OnDragStartMouseLeftButtonUp;
                 element.PreviewMouseLeftButtonDown += OnDragStartMouseLeftButtonDown;
                 element.PreviewMouseLeftButtonUp += OnDragStartMouseLeftButtonUp;
             }
@@ -1155,6 +1172,10 @@ namespace LorsaRa.UI.WPF.MVVM
                 // on this element.
                 element.AllowDrop = true;
 
+                element.DragOver -= OnDragOver;
+                element.DragEnter -= OnDragEnter;
+                element.DragLeave -= OnDragLeave;
+                element.Drop -= OnDragDrop;
                 element.DragOver += OnDragOver;
                 element.DragEnter += OnDragEnter;
                 element.DragLeave += OnDragLeave;
@@ -1339,6 +1360,7 @@ namespace LorsaRa.UI.WPF.MVVM
                 return;
             if (e.NewValue is ICommand)
             {
+                element.SelectionChanged -= OnElementSelectionChanged;
                 element.SelectionChanged += OnElementSelectionChanged;
             }
             else
@@ -1398,6 +1420,7 @@ namespace LorsaRa.UI.WPF.MVVM
                 return;
             if (e.NewValue is ICommand)
             {
+                element.SelectedCellsChanged -= OnDataGridSelectedCellsChanged;
                 element.SelectedCellsChanged += OnDataGridSelectedCellsChanged;
             }
             else
@@ -1486,7 +1509,7 @@ namespace LorsaRa.UI.WPF.MVVM
             // The value is cleared after scrolling so that setting the same item again counts as a
             // change and raises this callback again. Without this, selecting the same node a
             // second time, for example after a re-sort, would not scroll.
-            d.ClearValue(e.Property);   // we need this in case the user is clicking on the same node again, after sorting happen.
+            d.SetCurrentValue(e.Property, null);   // we need this in case the user is clicking on the same node again, after sorting happen.
         }
         /// <summary>
         /// This runs on any change of IsVisible. It unsubscribes straight away, so it runs only
@@ -1505,7 +1528,7 @@ namespace LorsaRa.UI.WPF.MVVM
                 if (item != null)
                     listbox.ScrollIntoView(item);
                 // This clear raises OnScrollToItemChanged with null, which returns early.
-                listbox.ClearValue(ScrollToItemProperty);
+                listbox.SetCurrentValue(ScrollToItemProperty, null);
             }
             else if (sender is System.Windows.Controls.DataGrid)
             {
@@ -1515,7 +1538,7 @@ namespace LorsaRa.UI.WPF.MVVM
                 var item = dataGrid.GetValue(ScrollToItemProperty);
                 if (item != null)
                     dataGrid.ScrollIntoView(item);
-                dataGrid.ClearValue(ScrollToItemProperty);
+                dataGrid.SetCurrentValue(ScrollToItemProperty, null);
             }
 
         }
