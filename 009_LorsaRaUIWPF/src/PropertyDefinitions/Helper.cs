@@ -110,7 +110,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
                         ConverterParameter = converterParameter,
                         TargetNullValue = string.Empty,
                         StringFormat = stringFormat,
-                        Mode = isReadOnly ? BindingMode.OneTime : BindingMode.OneWay
+                        Mode = (isReadOnly || string.IsNullOrEmpty(path)) ? BindingMode.OneWay : BindingMode.TwoWay
                     };
                 }
                 
