@@ -606,14 +606,14 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
         }
 
         /// <summary>
-        /// Does nothing while UseItemsFiltering is false. Otherwise it rebuilds the property
+        /// While UseItemsFiltering is false it only clears a filter left on the view. Otherwise it rebuilds the property
         /// conditions from the visible properties and pushes them to the view.
         /// </summary>
         protected void SetFilter()
         {
             var view = Items;
             var canFilter = view.CanFilter;
-            if (!UseItemsFiltering)
+            if (!UseItemsFiltering && view.Filter == null)
             {
                 return;
             }
