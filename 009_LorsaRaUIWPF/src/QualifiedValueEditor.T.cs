@@ -146,8 +146,15 @@ namespace LorsaRa.UI.WPF
             public override ValidationResult Validate(object value, CultureInfo cultureInfo)
             {
                 // Constructing the value is the whole check; a value outside the quality is
-                // expected to make the constructor throw, which the binding reports as an error.
-                QualifiedValue<T> qualifiedValue= new QualifiedValue<T>((T)value, _quality);
+                // expected to make the constructor throw, which is reported as an invalid result.
+                try
+                {
+                    QualifiedValue<T> qualifiedValue= new QualifiedValue<T>((T)value, _quality);
+                }
+                catch (Exception ex)
+                {
+                    return new ValidationResult(false, ex.Message);
+                }
                 return ValidationResult.ValidResult;
             }
         }
