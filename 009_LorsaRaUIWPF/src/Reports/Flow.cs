@@ -350,6 +350,14 @@ namespace LorsaRa.UI.WPF.Reports
 		    {
 			    return (p as Figure).Blocks.Remove(f as Block);
 		    }
+		    else if (p is Floater)
+		    {
+			    return (p as Floater).Blocks.Remove(f as Block);
+		    }
+		    else if (p is Span)
+		    {
+			    return (p as Span).Inlines.Remove(f as Inline);
+		    }
 
 			return false;
 	    }
