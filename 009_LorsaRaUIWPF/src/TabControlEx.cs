@@ -273,7 +273,7 @@ namespace LorsaRa.UI.WPF
                     // notification cannot reach tabs already removed.
                     CollectionChangedEventManager.RemoveListener(e.OldValue as INotifyCollectionChanged, tabControlEx);
                 }
-                if (tabControlEx.Items != null)
+                if (tabControlEx.Items != null && tabControlEx.ItemsSource == null)
                 {
                     // Removal runs from the end so indices of the tabs still to be removed stay
                     // valid.
