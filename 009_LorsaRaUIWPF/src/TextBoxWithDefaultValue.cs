@@ -43,7 +43,7 @@ namespace LorsaRa.UI.WPF
 
         public TextBoxWithDefaultValue()
         {
-            _cachedForegroundBrush = Foreground;
+            _cachedForegroundBrush = null;
             Loaded += OnLoaded;
         }
 
@@ -198,7 +198,11 @@ namespace LorsaRa.UI.WPF
         void SetTextValue()
         {
             Text = TextValue;
-            Foreground = _cachedForegroundBrush;
+            if (_cachedForegroundBrush != null)
+            {
+                Foreground = _cachedForegroundBrush;
+                _cachedForegroundBrush = null;
+            }
         }
 
         void SetDefaultText()
