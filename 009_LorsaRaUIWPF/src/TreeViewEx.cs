@@ -640,6 +640,10 @@ namespace LorsaRa.UI.WPF
           tree.SelectedItems[0] = item.DataContext;
           SetIsMultiSelected(item, true);
 
+          tree._skipSelectedItemChanged = true;
+          tree.SelectedItem = item.DataContext;
+          tree._skipSelectedItemChanged = false;
+
           // The search runs without generating containers. If the previous item has no container,
           // only its entry is replaced.
           item = tree.FindTreeViewItem(tree, firstItem, tree.GetParents(firstItem), out _, false);
@@ -1040,7 +1044,7 @@ namespace LorsaRa.UI.WPF
         GetParents(parentControl.Items[index + offset]), out _);
       // Moving up onto an expanded sibling lands on that sibling's last child. This goes one level
       // deep only.
-      if (offset < 0 && treeViewItem.IsExpanded && !treeViewItem.Items.IsNullOrEmpty())
+      if (offset < 0 && treeViewItem != null && treeViewItem.IsExpanded && !treeViewItem.Items.IsNullOrEmpty())
         treeViewItem = FindTreeViewItem(treeViewItem, treeViewItem.Items[treeViewItem.Items.Count - 1],
           GetParents(treeViewItem.Items[treeViewItem.Items.Count - 1]), out _);
 
@@ -1322,7 +1326,7 @@ namespace LorsaRa.UI.WPF
               newItem = null;
               break;
             }
-            tvItem = tvItem.Parent as TreeViewItem;
+            tvItem = FindParentItem(tvItem) as TreeViewItem;
             if (tvItem == null)
             {
               newItem = null;
