@@ -29,6 +29,7 @@ namespace LorsaRa.UI.WPF
         private T _step;
         private bool _handlesEnter;
         private Visibility _upDownButtonsVisibility;
+        private bool _isFormattingModel;
 
         private static KeyGesture _gesture = new KeyGesture(Key.Return);
 
@@ -172,10 +173,18 @@ namespace LorsaRa.UI.WPF
         {
             base.OnModelChanged(newValue, oldValue);
 
-            if (!string.IsNullOrEmpty(StringFormat) && Model is IFormattable)
-                FormatedValue = ((IFormattable)Model).ToString(StringFormat, CultureInfo.CurrentCulture);
-            else
-                FormatedValue = Model.ToString();
+            _isFormattingModel = true;
+            try
+            {
+                if (!string.IsNullOrEmpty(StringFormat) && Model is IFormattable)
+                    FormatedValue = ((IFormattable)Model).ToString(StringFormat, CultureInfo.CurrentCulture);
+                else
+                    FormatedValue = Model.ToString();
+            }
+            finally
+            {
+                _isFormattingModel = false;
+            }
         }
 
         private void OnUp()
@@ -253,7 +262,7 @@ namespace LorsaRa.UI.WPF
             {
                 UpdateFromStep();
             }
-            else if (propertyName == nameof(FormatedValue))
+            else if (propertyName == nameof(FormatedValue) && !_isFormattingModel)
             {
                 // 'Enter' not handled, therefore update.
                 T model;
