@@ -64,7 +64,8 @@ namespace LorsaRa.UI.WPF.UserSettings
                 {
                     // On a failed lookup, TryGetValue sets size to default(DataGridLength), not to
                     // Auto.
-                    _columnsSize.TryGetValue(name, out size);
+                    if (!_columnsSize.TryGetValue(name, out size))
+                        size = DataGridLength.Auto;
                 }
                 return size;
             }
