@@ -795,14 +795,14 @@ namespace LorsaRa.UI.WPF
         {
             // Two decisions are made here. The first is whether the Content binding must be
             // rebuilt. That happens on a full setup (null property), on a change that alters the
-            // binding mode or validation, or when no binding exists yet. The second is whether the
-            // template must be re-selected, which happens on any rebuild or on a change to the
-            // value, its type, the context or a template.
-            bool flag = property == null || property == ValueControl.IsReadOnlyProperty || property == ValueControl.IsReadOnlyValueAccessProperty || property == ValueControl.ValidationRuleProperty || valuePresenter.GetBindingExpression(ContentPresenter.ContentProperty) == null;
+            // binding mode, converter or validation, or when no binding exists yet. The second is
+            // whether the template must be re-selected, which happens on any rebuild or on a change
+            // to the value, its type, the context, the value's writability or a template.
+            bool flag = property == null || property == ValueControl.IsReadOnlyProperty || property == ValueControl.IsReadOnlyValueAccessProperty || property == ValueControl.ValidationRuleProperty || property == ValueControl.ValueConverterProperty || valuePresenter.GetBindingExpression(ContentPresenter.ContentProperty) == null;
             // The template choice depends on the runtime type of the shown value and on the
             // context. A change to either must re-run template selection even when the binding
             // itself can stay.
-            bool flag2 = flag || (property == ValueControl.ValueProperty || property == ValueControl.ValueTypeProperty || property == ValueControl.ContextProperty || property == ValueControl.ViewerTemplateProperty || property == ValueControl.EditorTemplateProperty || property == ValueControl.AssigningEditorTemplateProperty);
+            bool flag2 = flag || (property == ValueControl.ValueProperty || property == ValueControl.ValueTypeProperty || property == ValueControl.ContextProperty || property == ValueControl.IsReadOnlyValueProperty || property == ValueControl.ViewerTemplateProperty || property == ValueControl.EditorTemplateProperty || property == ValueControl.AssigningEditorTemplateProperty);
             if (flag)
             {
                 Binding binding = new Binding("Value")
