@@ -35,10 +35,10 @@ namespace LorsaRa.UI.WPF
             _windowToId[window] = windowId;
 
             // Settings must be applied after initialization; windows that are already initialized
-            // are configured at once.
+            // are handled at once, and queued if user settings are not loaded yet.
             if(window.IsInitialized)
             {
-                ConfigureWindow(window);
+                OnWindowInitialized(window, EventArgs.Empty);
             }
             else
             {
