@@ -99,7 +99,7 @@ namespace CalreLor.Core.WPF
       {
         // Adds the adorner back if it was detached from its layer, for example after the element
         // was hidden.
-        if (_adorner != null && _adorner.Parent == null)
+        if (_adorner != null && VisualTreeHelper.GetParent(_adorner) == null)
         {
           _adornerLayer.Add(_adorner);
         }
