@@ -65,9 +65,9 @@ namespace CalreLor.Core.WPF.Report
             Vector2 boundingSize = boundingBox.HalfSize;
 
             PageOrientation orientation = project.ReportSettings.Value<PageOrientation>(Helper.FrontViewOrientationProperty);
-            // reportSettingsData is read here even when the lookup above gave null, so this
-            // assumes a current report with matching settings.
-            if(reportSettingsData.PageOrientation == PageOrientation.Landscape)
+            // Without a current report carrying these settings the project's own report settings,
+            // which a report is given, decide the page orientation.
+            if((reportSettingsData ?? project.ReportSettings).PageOrientation == PageOrientation.Landscape)
             {
                 //Landscape
                 if(orientation == PageOrientation.Landscape)
