@@ -109,7 +109,7 @@ namespace CalreLor.Core.WPF.Report
         {
             ReportSettingsData reportSettingsData = LorsaRa.UI.WPF.Reports.ReportViewer.Current?.Report?.ReportSettings as ReportSettingsData;
             ISceneNode<Vector2> sceneNode = this.Scene;
-            if(sceneNode == null)
+            if(sceneNode == null || reportSettingsData == null)
                 return;
 
             PageBorderNode pageBorderNode = sceneNode.Children.OfType<PageBorderNode>().FirstOrDefault();
