@@ -63,6 +63,8 @@ namespace CalreLor.Core.WPF
       if (newCalculationData != null)
       {
         System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newCalculationData, (IWeakEventListener)thiz, String.Empty);
+        thiz._setupTimer.Stop();
+        thiz._setupTimer.Start();
       }
     }
 
