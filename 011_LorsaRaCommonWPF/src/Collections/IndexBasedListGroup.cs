@@ -566,7 +566,7 @@ namespace LorsaRa.Common.WPF.Collections
 
       // Checked after the base has handled the removal, so the group has already shrunk when its
       // emptiness is tested.
-      if (ItemsChanges.Remove == e.Change && e.OldValue is T)
+      if (ItemsChanges.Remove == e.Change && e.OldValue is T && null != this.GroupDescription)
       {
         this.RemoveEmptyGroup((T)e.OldValue);
       }
