@@ -135,7 +135,7 @@ namespace LorsaRa.Common.WPF.Collections
     {
       // The index is looked up in the view, so with a filter or sort it can differ from the
       // position in the underlying list.
-      int index = this.InternalIndexOf(item);
+      int index = this.IndexOf(item);
       // An item not in the view gives a negative index and is silently ignored.
       if (0 <= index)
       {
@@ -179,9 +179,10 @@ namespace LorsaRa.Common.WPF.Collections
       // this will also throw invalid operation
       // and not supported exception in appropriate cases.
       ValidationHelper.ValidateNonNullArgument(value, "value");
-      // AddNewItem opens an add transaction that stays pending until CommitNew or CancelNew is
-      // called.
+      // AddNewItem opens an add transaction, which is committed right away so the item stays
+      // added.
       this.AddNewItem(value);
+      this.CommitNew();
       // The index is read after adding, so with sorting it is the view position of the item, and
       // -1 if a filter hides it.
       return this.IndexOf(value);
