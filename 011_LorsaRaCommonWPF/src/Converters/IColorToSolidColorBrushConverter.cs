@@ -41,10 +41,9 @@ namespace LorsaRa.Common.WPF.Converters
             }
             double opacity;
             ColorSRGB conv;
-            // Opacity is expected in 0 to 1; for example 0.5 gives alpha 128 after rounding.
+            // Opacity is expected in 0 to 1.
             Colors.ColorHelper.ToASRGB(value as IColor, out opacity, out conv);
-            // Opacity is applied both as colour alpha and as brush opacity, so 0.5 renders at
-            // about a quarter.
+            // Opacity is applied as brush opacity only; the colour itself stays fully opaque.
             SolidColorBrush result = new SolidColorBrush()
             {
                 Color = new System.Windows.Media.Color()
@@ -52,7 +51,7 @@ namespace LorsaRa.Common.WPF.Converters
                     R = conv.R,
                     G = conv.G,
                     B = conv.B,
-                    A = System.Convert.ToByte(opacity * 255)
+                    A = 255
                 },
                 Opacity = opacity
             };
