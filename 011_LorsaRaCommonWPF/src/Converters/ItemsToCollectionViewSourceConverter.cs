@@ -49,11 +49,11 @@ namespace LorsaRa.Common.WPF.Converters
 			{
 				//复制属性
 				resultView.Culture = viewTemplate.Culture;
-				// When the template has no filter every item is rejected, not accepted.
+				// When the template has no filter every item is accepted.
 				resultView.Filter += (sender, e) =>
 				{
-					e.Accepted = viewTemplate.Filter != null 
-						&& viewTemplate.Filter(e.Item);
+					e.Accepted = viewTemplate.Filter == null 
+						|| viewTemplate.Filter(e.Item);
 				};
 				// The copied filter, grouping and sort are taken from the template once; later
 				// changes to it do not reach the new view.
