@@ -73,9 +73,9 @@ namespace LorsaRa.AppRestarter
                 string psInfoArguments = string.Empty;
                 foreach (var arg in usrArgs)
                 {
-                    // For args "x", "y", "a", "b" this yields " a b", each argument passed on
-                    // unquoted.
-                    psInfoArguments += " " + arg;
+                    // For args "x", "y", "a", "b" this yields " "a" "b"", each argument passed on
+                    // quoted.
+                    psInfoArguments += " " + QuoteArgument(arg);
                 }
                 psInfo.Arguments = psInfoArguments;
                 Process.Start(psInfo);
@@ -87,6 +87,22 @@ namespace LorsaRa.AppRestarter
             }
 
             Application.Current.Shutdown();
+        }
+
+        private static string QuoteArgument(string arg)
+        {
+            var sb = new System.Text.StringBuilder("\"");
+            int backslashes = 0;
+            foreach (char c in arg)
+            {
+                if (c == '\\') { backslashes++; continue; }
+                if (c == '"') sb.Append('\\', backslashes * 2 + 1);
+                else sb.Append('\\', backslashes);
+                sb.Append(c);
+                backslashes = 0;
+            }
+            sb.Append('\\', backslashes * 2);
+            return sb.Append('"').ToString();
         }
     }
 }
