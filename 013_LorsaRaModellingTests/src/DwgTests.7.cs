@@ -112,9 +112,9 @@ namespace LorsaRa.Modelling.Tests
             
             Dwg.ConvertDxfFace(face3, layerLookup, inputData, 1.0, nodes, new List<DxfInsert>());
             var node3 = nodes[0] as GeometryNode<Polygon>;
-            // Visible is set to true with all edges shown, yet the node is expected to be hidden,
-            // so IsVisible does not follow face3.Visible alone.
-            Assert.IsFalse(node3.IsVisible);
+            // Visible is set to true with all edges shown, so the node is expected to be visible,
+            // following face3.Visible.
+            Assert.IsTrue(node3.IsVisible);
             Assert.AreEqual(4, node3.Geometry.Points.Count);
             Helper.AssertAreEqual(new Vector3(0.0, 0.0, 0.0), node3.Geometry.Points[0], 1e-12);
             Helper.AssertAreEqual(new Vector3(1.0, 0.0, 0.0), node3.Geometry.Points[1], 1e-12);
