@@ -58,11 +58,11 @@ namespace LorsaRa.Modelling.Tests
             Assert.AreEqual(1000, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Kilometers), 1E-12);
             Assert.AreEqual(9.461E15, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.LightYears), 1E-12);
             Assert.AreEqual(1, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Meters), 1E-12);
-            Assert.AreEqual(2.54E-05, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Microinches), 1E-12);
+            Assert.AreEqual(2.54E-08, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Microinches), 1E-12);
             Assert.AreEqual(1E-06, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Microns), 1E-12);
             Assert.AreEqual(1609.4, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Miles), 1E-12);
             Assert.AreEqual(0.001, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Millimeters), 1E-12);
-            Assert.AreEqual(0.0254, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Mils), 1E-12);
+            Assert.AreEqual(2.54E-05, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Mils), 1E-12);
             Assert.AreEqual(1E-09, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Nanometers), 1E-12);
             Assert.AreEqual(3.0857E16, Dwg.UnitConversionRatio(WW.Cad.Model.DrawingUnits.Parsecs), 1E-12);
             // Unspecified units give a ratio of 0, not 1. Callers that scale by this ratio
