@@ -46,7 +46,7 @@ namespace LorsaRa.Modelling.Tests
 
       r = Modelling.Scene.Helper.GetSize( new Vector2( 2, 0 ), new Vector2( -1, -3 ), OriginLocation.RightTop, out oLocation );
       Assert.AreEqual( new Vector2( 3, 3 ), r );
-      // TopLeft is expected at (2,0), the larger x and the larger y.
+      // RightTop is expected at (2,0), the larger x and the larger y.
       Assert.AreEqual( new Vector2( 2, 0 ), oLocation );
     } // End of test method GetRectangleSize
 
