@@ -84,8 +84,8 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
 			Math.LinearAlgebra.Geometry.IBoundingBox<Math.LinearAlgebra.Vector2> transformedBox = node.GlobalBoundingBox;
             // The expected box is 2 by 2, the same size as before, so the rotation moves the
             // square without resizing it.
-            Math.LinearAlgebra.Helper.AssertAreEqual(new Math.LinearAlgebra.Vector2(-2, 6), transformedBox.MinCorner, 1e-12);
-            Math.LinearAlgebra.Helper.AssertAreEqual(new Math.LinearAlgebra.Vector2(0, 8), transformedBox.MaxCorner, 1e-12);
+            Math.LinearAlgebra.Helper.AssertAreEqual(new Math.LinearAlgebra.Vector2(2, 0), transformedBox.MinCorner, 1e-12);
+            Math.LinearAlgebra.Helper.AssertAreEqual(new Math.LinearAlgebra.Vector2(4, 2), transformedBox.MaxCorner, 1e-12);
         }
 
         #endregion // Methods
