@@ -309,7 +309,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 		[TestMethod]
 		public void DisablingFactoryClearsEditedNode()
 		{
-			Helper.AssertNodeFactoryDisablingFactoryClearsEditedNode(new CuboidNodeFactory());
+			Helper.AssertNodeFactoryDisablingFactoryClearsEditedNode(new RectangleNodeFactory());
 		}
 
 		/// <summary>
