@@ -134,7 +134,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 
       // The cursor keeps the corner's 3D position, including its depth below the plane, because it
       // is not projected.
-      Helper.AssertAreEqual(occludingNode.BoundingBox.MaxCorner,
+      Helper.AssertAreEqual(occludingNode.GlobalBoundingBox.MaxCorner,
         sceneViewerHost.CursorPositionInWorld, 0.0001);
     }
 
