@@ -24,6 +24,8 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9
 
     private MultisampleMode[] _supportedMultiSampleModes;
 
+    private HwndSource _deviceWindow;
+
     private MeshCache _meshCache;
     private SubscribersTable<EventHandler> _deviceResetSubscribers = new SubscribersTable<EventHandler>();
     private SubscribersTable<EventHandler> _deviceLostSubscribers = new SubscribersTable<EventHandler>();
@@ -178,6 +180,12 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9
 
       ReleaseDevice();
 
+      if (_deviceWindow != null)
+      {
+        _deviceWindow.Dispose();
+        _deviceWindow = null;
+      }
+
       //set dispose flag
       _disposed = true;
     }
@@ -286,6 +294,11 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9
         // Before a device exists a hidden window is created to serve as the device window for a
         // later Initialize.
         HwndSource hw = new HwndSource(0, 0, 0, 0, 0, width, height, "SharpDXControl", IntPtr.Zero);
+        if (_deviceWindow != null)
+        {
+          _deviceWindow.Dispose();
+        }
+        _deviceWindow = hw;
 
         _presentParameters.BackBufferWidth = width;
         _presentParameters.BackBufferHeight = height;
