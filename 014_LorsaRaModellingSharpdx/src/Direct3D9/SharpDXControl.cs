@@ -286,7 +286,9 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9
                     device.Viewport = new RawViewport
                     {
                         Width = _d3dimage.PixelWidth,
-                        Height = _d3dimage.PixelHeight
+                        Height = _d3dimage.PixelHeight,
+                        MinDepth = 0f,
+                        MaxDepth = 1f
                     };
 
                     //Setting needed render surfaces
@@ -326,7 +328,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9
                         ApplicationLog.Instance.AddException(exception);
                         renderedWithError = true;
                         // Rethrown so the outer handler logs it a second time and runs recovery;
-                        // other exceptions reach the caller without recovery.
+                        // exceptions other than COM errors reach the caller without recovery.
                         throw;
                     }
                     catch (System.Runtime.InteropServices.COMException exception)
@@ -352,6 +354,11 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9
                 }
             }
             catch (SharpDXException exception)
+            {
+                ApplicationLog.Instance.AddException(exception);
+                renderedWithError = true;
+            }
+            catch (System.Runtime.InteropServices.COMException exception)
             {
                 ApplicationLog.Instance.AddException(exception);
                 renderedWithError = true;
