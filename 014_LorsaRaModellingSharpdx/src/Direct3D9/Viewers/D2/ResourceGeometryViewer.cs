@@ -108,9 +108,10 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
 
     private Texture GetTexture(ResourceBrush brush, DeviceContainer deviceContainer)
     {
-      // The cache key is the URI's absolute path, so brushes that point at the same file share one
+      // The cache key is the URI's local file path, so brushes that point at the same file share one
       // texture per device container.
-      string absolutePath = ((IValue<Uri>) brush.Uri).Value.AbsolutePath;
+      Uri uri = ((IValue<Uri>) brush.Uri).Value;
+      string absolutePath = uri.IsAbsoluteUri ? uri.LocalPath : Uri.UnescapeDataString(uri.OriginalString);
       Texture texture;
       if (!deviceContainer.TextureCache.TryGetValue((object) absolutePath, out texture))
       {
