@@ -81,10 +81,10 @@ public class SceneViewer : SceneViewer<Vector3>
 
             if (bx is null && by is null)
                 return 0;
-            // A mesh without a bounding box sorts before one that has a box, but the reverse pair
-            // returns 0, so the comparison is not symmetric.
+            // A mesh without a bounding box sorts before one that has a box, in either argument
+            // order.
             if ((bx is null) ^ (by is null))
-                return bx is null ? -1 : 0;
+                return bx is null ? -1 : 1;
 
             var xp = bx.Position;
             var yp = by.Position;
