@@ -4,7 +4,7 @@ using System;
 namespace SharpDX.Direct3D9
 {
     public enum RenderState { ZEnable, ZWriteEnable, ZFunc, CullMode, AlphaBlendEnable, SourceBlend, DestinationBlend, BlendOperation, SourceBlendAlpha, DestinationBlendAlpha, BlendOperationAlpha, ColorWriteEnable, PointSpriteEnable, PointScaleEnable, PointSizeMax, StencilEnable, StencilFail, StencilZFail, StencilPass, StencilFunc, StencilRef, StencilMask, StencilWriteMask }
-    public enum PrimitiveType { PointList, LineList, LineStrip, TriangleList, TriangleFan }
+    public enum PrimitiveType { PointList, LineList, LineStrip, TriangleList, TriangleStrip, TriangleFan }
     public enum Format { Unknown, A8R8G8B8, X8R8G8B8, A4R4G4B4, A2B10G10R10, A8B8G8R8, X8B8G8R8, A2R10G10B10, D24S8, Index16, R32F }
     [Flags] public enum Usage { None = 0, RenderTarget = 1, WriteOnly = 2, Dynamic = 4 }
     public enum Pool { Default, Managed }

@@ -379,6 +379,9 @@ public abstract class GeometryViewer<V> : IGeometryViewer<Mesh<V>, V> where V : 
 			case PrimitiveType.TriangleList: {
 				return verticesCount / 3;
 			}
+			case PrimitiveType.TriangleStrip: {
+				return verticesCount - 2;
+			}
 			case PrimitiveType.TriangleFan:
 			default:
 				return 0;
