@@ -698,7 +698,7 @@ namespace LorsaRa.Modelling.Sharpdx
 		/// <summary>
 		/// Writes four 32-byte vertices per segment: two at the start (side +1 and -1) and two at
 		/// the end after swapping positions (side -1 and +1). Offset 24 holds the side sign and
-		/// offset 28 the running length. Null polylines are not skipped here.
+		/// offset 28 the running length. Null polylines are skipped.
 		/// </summary>
 		public static void UpdateThickWireWithDashGeometryPoints2D(D2.PolylineMesh polymesh, byte[] buffer)
 		{
@@ -708,6 +708,8 @@ namespace LorsaRa.Modelling.Sharpdx
 			for (int i = 0; i < polymesh.ChildrenIndexes.Count; i++)
 			{
 				var polyline = polymesh.ChildrenIndexes[i].Data;
+				if (polyline == null)
+					continue;
 				float p2;
 				float p1 = 0;
 				for (int j = 0, jEnd = polyline.Count - 1; j < jEnd; j++)
@@ -717,10 +719,9 @@ namespace LorsaRa.Modelling.Sharpdx
 					// p2 keeps the length at the segment start. p1 becomes the length at the
 					// segment end and is only written once the positions have been swapped.
 					p2 = p1;
-					// The running value here adds squared distances, unlike the 3D writers, which
-					// add plain lengths. For example, segments of length 3 and 4 give 9 and then
-					// 25.
-					p1 += (float)point.DistanceSquared(prevPoint);
+					// The running value here adds plain lengths, like the 3D writers. For example,
+					// segments of length 3 and 4 give 3 and then 7.
+					p1 += (float)point.Distance(prevPoint);
 
 					GetBytesAsFloatsWithZeroX3(prevPoint, stripeVertexData, 0);
 					GetBytesAsFloatsWithZeroX3(point, stripeVertexData, 12);
@@ -1005,10 +1006,10 @@ namespace LorsaRa.Modelling.Sharpdx
 							}
 
 							element.GetBytes(pointsChannel, pointIndex, bytes);
-							// This copies the whole scratch buffer (MaxElementStride bytes), not
-							// element.Stride, so each element advances by the largest stride.
-							Buffer.BlockCopy(bytes, 0, buffer, offset, bytes.Length);
-							offset += bytes.Length;
+							// This copies only element.Stride bytes of the scratch buffer, so each
+							// element advances by its own stride.
+							Buffer.BlockCopy(bytes, 0, buffer, offset, element.Stride);
+							offset += element.Stride;
 						}
 					}
 				}
