@@ -191,7 +191,7 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.D3.Viewers
                     break;
 
                 default:
-                    techniqueName = "RGB";
+                    techniqueName = "V3RGB";
                     break;
             }
 
