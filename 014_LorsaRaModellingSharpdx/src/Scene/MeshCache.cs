@@ -70,9 +70,12 @@ namespace LorsaRa.Modelling.Sharpdx.Scene
             // Removes every key that maps to this exact storage instance, so one storage cached
             // under several keys is dropped everywhere; the keys are copied first because the
             // dictionary cannot change while it is enumerated.
-            var keysToRemove = _cache.KeysOf(i => ReferenceEquals(i, sender)).ToArray();
-            foreach (var key in keysToRemove)
-                _cache.Remove(key);
+            lock (_cache)
+            {
+                var keysToRemove = _cache.KeysOf(i => ReferenceEquals(i, sender)).ToArray();
+                foreach (var key in keysToRemove)
+                    _cache.Remove(key);
+            }
         }
 
         private static Dictionary<KT, VerticesStorage> _cache;
