@@ -117,7 +117,7 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.Viewers
         {
             // The texture width is the dash sum rounded to an integer, so a sum of 5.6 gives 6
             // texels; a sum that rounds to 0 gives no texture.
-            int p = Convert.ToInt32(curveStyle.Dashes.Sum());
+            int p = curveStyle != null ? Convert.ToInt32(curveStyle.Dashes.Sum()) : 1;
             if (p == 0)
                 return null;
             // Textures are cached for each scene viewer and dash style; DisposeCache releases them
