@@ -316,7 +316,8 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.Viewers
             else
             {
                 var stream = indexBuffer.Lock(offset, indexCount * 2, LockFlags.None);
-                for (short i = 0, c = (short)vertexOffset; i < indexCount; i += 6, c += 4)
+                short c = (short)vertexOffset;
+                for (int i = 0; i < indexCount; i += 6, c += 4)
                 {
                     stream.Write(c);
                     stream.Write((short)(c + 1));
