@@ -131,11 +131,14 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.Viewers
       string resourceName = brush.Uri.Value.AbsolutePath;
       var key = Tuple.Create(sceneViewer, resourceName);
       Texture result = null;
-      // No lock is taken here, unlike in DisposeCache.
-      if (!_textureCache.TryGetValue(key, out result))
+      // The same lock as in DisposeCache is taken here.
+      lock (_textureCache)
       {
-        result = Texture.FromFile(device, resourceName);
-        _textureCache[key] = result;
+        if (!_textureCache.TryGetValue(key, out result))
+        {
+          result = Texture.FromFile(device, resourceName);
+          _textureCache[key] = result;
+        }
       }
       return result;
     }
