@@ -109,6 +109,11 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.Viewers
 
 			var textItems = CreateTextItems(view);
 			if (LorsaRa.Common.Collections.Helper.IsNullOrEmpty(textItems)) return false;
+			var maxPointSize = (mesh.SceneViewer.SceneViewerHost as SharpDXControl).Device.Capabilities.MaxPointSize;
+			foreach (var textItem in textItems)
+			{
+				if (Convert.ToSingle(textItem.PointSize * mesh.SceneViewer.MeterToPixelRatio) > maxPointSize) throw new System.Exception("Can't create large enough point sprite");
+			}
 			// The stored items are replaced before the buffer is rebuilt, so the mesh and its
 			// vertices describe the same labels.
 			textsMesh.UpdateTextItems(textItems);
