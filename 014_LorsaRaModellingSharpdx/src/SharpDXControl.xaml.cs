@@ -295,6 +295,7 @@ namespace LorsaRa.Modelling.Sharpdx
                 // tick builds a new D3DImage with the new DPI.
                 ReleaseRenderTargets(true);
                 _d3dimage = null;
+                _sizeChanged = true;
 
                 if (PropertyChanged != null)
                 {
@@ -849,6 +850,8 @@ namespace LorsaRa.Modelling.Sharpdx
                 {
                     NeedsRedraw = false;
                     _d3dimage.Lock();
+                    try
+                    {
                     // When the front buffer is unavailable, drawing is skipped. The back buffer is
                     // still set, the whole image is marked dirty and the lock is released.
                     if (_d3dimage.IsFrontBufferAvailable)
@@ -900,7 +903,11 @@ namespace LorsaRa.Modelling.Sharpdx
 
                     _d3dimage.SetBackBuffer(D3DResourceType.IDirect3DSurface9, _renderSurface.NativePointer);
                     _d3dimage.AddDirtyRect(new Int32Rect(0, 0, _d3dimage.PixelWidth, _d3dimage.PixelHeight));
-                    _d3dimage.Unlock();
+                    }
+                    finally
+                    {
+                        _d3dimage.Unlock();
+                    }
                 }
             }
             catch (SharpDXException)
