@@ -192,10 +192,10 @@ namespace CalreLor.Core.AutomaticNumbering
                 return;
 
             // A missing or unparsable start value counts from 1; TryParse also writes 0 on
-            // failure, so reset here is only for null.
+            // failure, so the value is reset to 1 then.
             Int32 initialPosition = 1;
-            if (InitialPosition != null)
-                Int32.TryParse(InitialPosition, out initialPosition);
+            if (InitialPosition != null && !Int32.TryParse(InitialPosition, out initialPosition))
+                initialPosition = 1;
 
             var data = new List<Tuple<Product, String, String>>();
             List<List<ISceneNode<Vector2>>> nodesGrid = PrepareNodeGrid(sceneNodes, this.Orientation);
