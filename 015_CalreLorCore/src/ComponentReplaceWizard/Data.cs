@@ -148,7 +148,7 @@ namespace CalreLor.Core.ComponentReplaceWizard
         /// <returns>true if replace is allowed, false otherwise.</returns>
         private bool OnCanReplace()
         {
-            if (this.CatalogsContainer == null)
+            if (this.CatalogsContainer == null || _projectViewModel == null)
                 return false;
 
             // Replace is only enabled for exactly one selected product. Zero or several selections
@@ -323,6 +323,15 @@ namespace CalreLor.Core.ComponentReplaceWizard
                                 // placeholder. The loop stops once all are deployed.
                                 if (movedNodes.Count == 0)
                                     break;
+                            }
+                            // Nodes left after the last placeholder are re-attached behind the last moved node.
+                            foreach (Tuple<ISceneNode<Vector2>, BoundingBox> t in movedNodes)
+                            {
+                                if (t.Item1.Parent == null)
+                                    oldParent.Children.Add(t.Item1);
+                                t.Item1.Transformation = null;
+                                t.Item1.Transformation = frontViewViewModel.GetAutoDeployTransformation(t.Item1, t.Item2);
+                                frontViewViewModel.SetLastMovedNode(t.Item1);
                             }
                         }
                         else
