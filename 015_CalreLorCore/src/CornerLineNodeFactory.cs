@@ -245,6 +245,11 @@ namespace CalreLor.Core
                         }
                     }
 
+                    if (mesh.Transformation != null)
+                    {
+                        LinearAlgebraHelper.TransformPoints(points, mesh.Transformation, oldPointsCount, points.Count - oldPointsCount);
+                    }
+
                     break;
                 }
 
@@ -263,6 +268,11 @@ namespace CalreLor.Core
                     if (GeometryHelper.LineContains(minor, point, direction, LineTypes.Line, tolerance))
                     {
                         points.Add(minor);
+                    }
+
+                    if (ellipse.Transformation != null)
+                    {
+                        LinearAlgebraHelper.TransformPoints(points, ellipse.Transformation, oldPointsCount, points.Count - oldPointsCount);
                     }
 
                     break;
