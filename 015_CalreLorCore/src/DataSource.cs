@@ -872,7 +872,7 @@ namespace CalreLor.Core
                         var unit = reader.GetAttribute("unit");
                         reader.Read();
                         reader.Read();
-                        product.SetValueFast(Helper.DiameterProperty, ParseTemperature(reader.Value, unit));
+                        product.SetValueFast(Helper.DiameterProperty, CreateDimension(reader.Value, unit));
                     }
                     else if (attName.StartsWith("NtoGewicht"))
                     {
