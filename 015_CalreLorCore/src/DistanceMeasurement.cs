@@ -67,6 +67,7 @@ namespace CalreLor.Core
                 }
                 else
                 {
+                    _lineNode.Geometry.Start = Vector2.NaN;
                     IsEnabled = false;
                 }
             }
