@@ -413,6 +413,7 @@ namespace CalreLor.Core
                 catch (Exception exc)
                 {
                     ApplicationLog.Instance.AddException(exc);
+                    downloadSucceded = false;
                 }
             }
             else
@@ -428,7 +429,7 @@ namespace CalreLor.Core
 
             // In unit tests callbacks are deferred to IsDownloadingFiles; otherwise they are
             // posted to the dispatcher of the thread that raised the completion and the entry is
-            // removed there, without taking the lock.
+            // removed there under the lock.
             if (ApplicationInfo.IsUnitTest)
             {
                 lock (_stringBuilder)
@@ -440,11 +441,16 @@ namespace CalreLor.Core
             {
                 Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                 {
-                    foreach (var action in tuple.Item2)
+                    Action<string, bool>[] actions;
+                    lock (_stringBuilder)
+                    {
+                        actions = tuple.Item2.ToArray();
+                        _fileDownloadItems.Remove(remotePath);
+                    }
+                    foreach (var action in actions)
                     {
                         action(tuple.Item1, downloadSucceded);
                     }
-                    _fileDownloadItems.Remove(remotePath);
                 }));
             }
         }
