@@ -218,6 +218,10 @@ namespace CalreLor.Core
     private static void ConvertAppearanceFromDxfFile(Product product, ImageAppearance appearance, string checkSum, string relativeDxfPath, string absoluteDxfPath, IColor color)
     {
       List<IAppearance> list = Helper.CreateAppearancesFromDxfFile(absoluteDxfPath, relativeDxfPath, checkSum, product, appearance.Tag as string, color);
+      if (list.Count == 0)
+      {
+        return;
+      }
       LorsaRa.Common.Collections.Helper.Add(product.Appearances, list);
       // The new appearances are added before the source image is removed, so the product is never
       // left without one.
