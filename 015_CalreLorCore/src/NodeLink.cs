@@ -102,7 +102,7 @@ namespace CalreLor.Core
           {
             bool placeTextAboveTemp2;
             Vector2 lastPoint = SelectConnectionPoint(schemeViewModel, lineNode, left, points[points.Count - 1], points[points.Count - 2], out placeTextAboveTemp2);
-            Vector2 usedPoint = SelectConnectionPoint(schemeViewModel, lineNode, left, firstPoint, lastPoint, out bool placeTextAboveTemp3);
+            Vector2 usedPoint = SelectGlobalConnectionPoint(schemeViewModel, lineNode, left, firstPoint, lastPoint, out bool placeTextAboveTemp3);
             // This compares the chosen point exactly with lastPoint. When both candidates are
             // equal, the last segment's text flag is used.
             if (usedPoint == lastPoint)
@@ -143,6 +143,11 @@ namespace CalreLor.Core
         cumulatedTransformation.TransformPoint(ref start);
         cumulatedTransformation.TransformPoint(ref end);
       }
+      return SelectGlobalConnectionPoint(schemeViewModel, node, left, start, end, out placeTextAbove);
+    }
+
+    private static Vector2 SelectGlobalConnectionPoint(SchemeViewModel schemeViewModel, IGeometryNode<Vector2> node, bool left, Vector2 start, Vector2 end, out bool placeTextAbove)
+    {
       if (DoubleHelper.Equal(start.X1, end.X1, 0.001))
       {
         List<Tuple<ISceneNode<Vector2>, Vector2>> startConnectedNodes = schemeViewModel.FindConnectedNodes(node, start);
