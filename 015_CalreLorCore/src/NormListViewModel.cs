@@ -127,14 +127,21 @@ namespace CalreLor.Core
 			{
 				// The first selected norm that is not in AllNorms is taken as the user-defined
 				// norm; any further unknown norms are ignored.
+				var userNormFound = false;
 				foreach(var norm in newValue)
 				{
 					if(!this.AllNorms.Contains(norm))
 					{
 						this.UserDefinedNormSelected = true;
 						this.UserDefinnedNorm = norm;
+						userNormFound = true;
 						break;
 					}
+				}
+				if(!userNormFound)
+				{
+					this.UserDefinedNormSelected = false;
+					this.UserDefinnedNorm = null;
 				}
 			}
 			base.OnModelChanged(newValue, oldValue);
