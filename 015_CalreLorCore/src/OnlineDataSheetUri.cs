@@ -28,7 +28,11 @@ namespace CalreLor.Core
 
         public Uri GetValue(Uri defaultValue)
         {
-            return new Uri(DeploymentManager.Instance.ServerConfiguration?.WebShopPage + "catalog/download/deliverOnlineDataSheet?articlenr=" + _catalogNumber + "&realUser=yes", UriKind.Absolute);
+            var webShopPage = DeploymentManager.Instance.ServerConfiguration?.WebShopPage;
+            if (String.IsNullOrEmpty(webShopPage) && defaultValue != null)
+                return defaultValue;
+
+            return new Uri(webShopPage + "catalog/download/deliverOnlineDataSheet?articlenr=" + _catalogNumber + "&realUser=yes", UriKind.Absolute);
         }
 
         /// <summary>
