@@ -138,10 +138,10 @@ namespace CalreLor.Core
 				if (currentCell.CellReference.Value.Length < cellReference.Length)
 					continue;
 
-				// Only references of the same or greater length reach this point, so a
-				// case-insensitive comparison orders them correctly. The new cell goes before the
-				// first reference that sorts after it.
-				if (string.Compare(currentCell.CellReference.Value, cellReference, true) <= 0)
+				// A longer reference always follows the new one. References of the same length are
+				// ordered by a case-insensitive comparison. The new cell goes before the first
+				// reference that sorts after it.
+				if (currentCell.CellReference.Value.Length == cellReference.Length && string.Compare(currentCell.CellReference.Value, cellReference, true) <= 0)
 					continue;
 
 				cell = new Cell
@@ -351,16 +351,17 @@ namespace CalreLor.Core
 				worksheetPart.Worksheet.AppendChild(workSheetHyperlinks);
 			}
 
-			// The relationship id is the catalog number without whitespace. Repeated catalog
-			// numbers share a single relationship, and an empty catalog number gives an empty id.
-			workSheetHyperlinks.Append(new Hyperlink { Reference = cell.CellReference.Value, Id = catalogNumber });
+			// The relationship id is a letter prefix followed by the catalog number without
+			// whitespace. Repeated catalog numbers share a single relationship.
+			var relationshipId = "hl" + catalogNumber;
+			workSheetHyperlinks.Append(new Hyperlink { Reference = cell.CellReference.Value, Id = relationshipId });
 
 			// Check if the hyper link relationship already exists.
-			var hpl = worksheetPart.HyperlinkRelationships.FirstOrDefault(hr => hr.Id == catalogNumber);
+			var hpl = worksheetPart.HyperlinkRelationships.FirstOrDefault(hr => hr.Id == relationshipId);
 
 			// If not than add the hyper link.
 			if (hpl == null)
-				worksheetPart.AddHyperlinkRelationship(new Uri(hyperlink, UriKind.Absolute), true, catalogNumber);
+				worksheetPart.AddHyperlinkRelationship(new Uri(hyperlink, UriKind.Absolute), true, relationshipId);
 
 			// Get workbookPart's shared string part.
 			var shareStringPart = workbookPart.GetPartsOfType<SharedStringTablePart>().FirstOrDefault();
