@@ -280,6 +280,16 @@ namespace CalreLor.Core
             {
               RegenerateSupplierLogoNode();
             }
+            else if (propertyName == "Supplier")
+            {
+              RegenerateSupplierTextNodes();
+              RegenerateSupplierLogoNode();
+              RegenerateProjectTextNodes(GetSwitchgearItem());
+            }
+            else if (propertyName == "Customer")
+            {
+              RegenerateCustomerTextNodes();
+            }
             else if (propertyName.StartsWith("Supplier."))
             {
               RegenerateSupplierTextNodes();
@@ -298,8 +308,8 @@ namespace CalreLor.Core
             }
             else
             {
-              // Any other property, such as Name, Description, Date, ProductionDate, or a bare
-              // "Supplier" or "Customer", falls back to refreshing the project texts only.
+              // Any other property, such as Name, Description, Date or ProductionDate, falls back
+              // to refreshing the project texts only.
               RegenerateProjectTextNodes(GetSwitchgearItem());
             }
           }
@@ -860,7 +870,7 @@ namespace CalreLor.Core
 
       textYOffset = lineHeight * 1.5;
       EnsureYOffset(ref textYOffset);
-      AddTextNode(customer.ContactPerson.GivenName, _longTextLimit, _textMaterial, new Vector2(textXOffset, textYOffset), InvestorTextNodeTag);
+      AddTextNode(customer.ContactPerson?.GivenName, _longTextLimit, _textMaterial, new Vector2(textXOffset, textYOffset), InvestorTextNodeTag);
     }
 
     private void RegenerateProjectTextNodes(SwitchgearItem switchgearItem)
