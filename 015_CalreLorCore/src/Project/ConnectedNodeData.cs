@@ -80,6 +80,7 @@ namespace CalreLor.Core.Project
                     if (gt != null)
                         gt.TransformPoint(ref end);
                     this.SetEnd(end, sceneManager);
+                    return;
                 }
             }
             if (ConnectedNode.Geometry is Polyline)
