@@ -287,7 +287,6 @@ namespace CalreLor.Core.Project
 										.CreateIntersectable(null)
 										.Intersects(localTestedPoint + new Vector2(otherCornerOffsetWithOffset, 0), 0.000001))
 								{
-									sceneNode.GlobalTransformation?.TransformPoint(ref bottomTopPoint);
 									// Translation that moves the node's drag point onto the free
 									// position found in the slot.
 									return MatrixD2.Translation(testedPoint - bottomTopPoint);
@@ -590,7 +589,7 @@ namespace CalreLor.Core.Project
 			var m = Model?.EnclosureItems?.Current;
 			// The same condition as in EnsureNodeViewers is checked again, because this is also
 			// reached from the render callback. Otherwise dimensions are only removed.
-			if (ShowTemperatureDistribution && m.CalculationsData.MaxMainFuseCurrent == CalculationData.MainFuseCurrent.UpTo1600A)
+			if (ShowTemperatureDistribution && m != null && m.CalculationsData.MaxMainFuseCurrent == CalculationData.MainFuseCurrent.UpTo1600A)
 			{
 				var dimensions = GenerateSwitchgearDimensions();
 				if (dimensions != null)
