@@ -490,7 +490,7 @@ namespace CalreLor.Core.Project
             {
                 if (values != null && values.Length == 3)
                 {
-                    if (values[1] is double && values[2] is ProjectView)
+                    if (values[0] is ComponentItem && values[1] is double && values[2] is ProjectView)
                     {
                         var componentItem = values[0] as ComponentItem;
                         double quantity = (double)values[1];
