@@ -395,7 +395,10 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
                 polesCount = PhaseConnection.LimitPolesCountAccToMultiLineSymbol(product, polesCount);
                 if (polesCount == 1)
                 {
-                    additionalProducts.Add(batch[i]);
+                    var fuse = batch[i];
+                    batch.RemoveAt(i);
+                    batch.Insert(productIndex + 1, fuse);
+                    additionalProducts.Add(fuse);
                     productIndex++;
                     if (additionalProducts.Count(p => Helper.IsMainFuse(p)) >= 2)
                     {
