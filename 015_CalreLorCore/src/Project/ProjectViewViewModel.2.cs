@@ -185,7 +185,7 @@ namespace CalreLor.Core.Project
 
             // Front plates and meter boxes only stack with each other. Mixing them with other
             // kinds of nodes gives no placement.
-            if (Helper.IsFrontplateNode(lastMovedNode) || Helper.IsMeterBoxNode(sceneNode))
+            if (Helper.IsFrontplateNode(lastMovedNode) || Helper.IsMeterBoxNode(lastMovedNode))
             {
                 if (!(Helper.IsFrontplateNode(sceneNode) || Helper.IsMeterBoxNode(sceneNode)))
                 {
