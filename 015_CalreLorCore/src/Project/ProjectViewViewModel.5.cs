@@ -194,13 +194,13 @@ namespace CalreLor.Core.Project
                 translation = new Vector2(leftNodeBounding.Position.X1 - rightNodeBounding.Position.X1, (leftNodeBB.X2 - leftNodeBounding.HalfSize.X2) - (rightNodeBB.X2 + rightNodeBounding.HalfSize.X2));
             }
 
-            // Only the axis of the offset is snapped, and it is always rounded up. For every
-            // direction except right that axis is Y, so a left offset snaps Y rather than X.
+            // Only the axis of the offset is snapped, and it is always rounded up. For right and
+            // left that axis is X, and for above and below it is Y.
             // Example: step 5 and a shift of 18 gives 20. A step of zero or below leaves the exact
             // value.
             if (gridAlignmentStep > 0)
             {
-                if (direction == OffsetDirection.ToTheRight)
+                if (direction == OffsetDirection.ToTheRight || direction == OffsetDirection.ToTheLeft)
                 {
                     translation.X1 = Math.Ceiling(translation.X1 / gridAlignmentStep) * gridAlignmentStep;
                 }
