@@ -380,9 +380,9 @@ namespace CalreLor.Core.Project
             position = node.Transformation.ToMatrixD2().Offset;
 
           }
-          // Text is assigned by comparing only X1 with the cut point, for horizontal cuts as well
-          // as vertical ones.
-          if (position.X1 > minPoint.X1)
+          // Text is assigned by comparing X2 with the cut point for horizontal cuts and X1 for
+          // vertical ones.
+          if (horizontalCut ? position.X2 < minPoint.X2 : position.X1 > minPoint.X1)
           {
             children.Add(node);
           }
@@ -418,9 +418,9 @@ namespace CalreLor.Core.Project
           newNode.Children.Add(children);
 
           bbox = Helper.GetBoundingBoxOfGeometryNodes(newNode, false, true);
-          // The closing line of the new part uses the minimum corner of its own bounding box. Here
-          // X2 is the minimum, unlike the top-left corner used for the first part.
-          minPoint = new Vector2(bbox.MinCorner.X1, bbox.MinCorner.X2);
+          // The closing line of the new part uses the top-left corner of its own bounding box,
+          // which lies on the cut, as for the first part.
+          minPoint = new Vector2(bbox.MinCorner.X1, bbox.MaxCorner.X2);
           originalNode.InverseTransformation?.TransformPoint(ref minPoint);
           if (horizontalCut)
           {
