@@ -499,8 +499,13 @@ namespace CalreLor.Core.Project
 							}
 						}
 
-						// If both searches failed, appearanceNode is still null here and this cast
-						// throws.
+						// If both searches failed, appearanceNode is still null here and the node
+						// is skipped.
+						if (appearanceNode.IsNull())
+						{
+							continue;
+						}
+
 						var pastedProduct = ((ISceneItem)appearanceNode).Tag as Product;
 						ValidationHelper.ValidateNonNullArgument(pastedProduct, "pastedProduct");
 
