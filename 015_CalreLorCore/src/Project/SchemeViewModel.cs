@@ -977,6 +977,8 @@ namespace CalreLor.Core.Project
 		{
 			base.DoRemoveNode(node);
 			RemoveNodeLinks(node);
+			if (node is PageBorderNode)
+				SortPageBorders();
 			ISceneNode<Vector2> scene = Editor.Scene;
 			PageBorderNode[] pageBorders = scene.Children.OfType<PageBorderNode>().ToArray();
 			IBoundingBox<Vector2>[] pageBorderBoxes = pageBorders.Select(n => n.GlobalBoundingBox).ToArray();
@@ -1027,9 +1029,6 @@ namespace CalreLor.Core.Project
 					}
 				}
 			}
-
-			if (node is PageBorderNode)
-				SortPageBorders();
 		}
 
 		/// <summary>
@@ -1972,10 +1971,10 @@ namespace CalreLor.Core.Project
 				// form one segment.
 				for (int j = 0; j < sceneLineSegments.Count - 1; j += 2) // nodeLines
 				{
-					// Indexes inside [ignoredRangeStart, ignoredRangeEnd] belong to the node being
+					// Indexes inside [ignoredRangeStart, ignoredRangeEnd) belong to the node being
 					// tested, so it is never counted as touching itself. With -1/-1 nothing is
 					// skipped.
-					if (j < ignoredRangeStart || j > ignoredRangeEnd)
+					if (j < ignoredRangeStart || j >= ignoredRangeEnd)
 					{
 						Vector2 sceneLineStart = sceneLineSegments[j];
 						Vector2 sceneLineEnd = sceneLineSegments[j + 1];
@@ -2050,8 +2049,8 @@ namespace CalreLor.Core.Project
 			{
 				if (currentNode is IGeometryNode<Vector2> geometryNode)
 				{
-					// The range stored is [begin, end), in point indexes. Because the caller skips
-					// while j <= endIndex, the node's own range is checked inclusively.
+					// The range stored is [begin, end), in point indexes. The caller skips while
+					// j < endIndex, so only the node's own segments are left out.
 					int beginIndex = sceneLineSegments.Count;
 					if (geometryNode.Geometry is Line)
 					{
