@@ -1254,7 +1254,7 @@ namespace CalreLor.Core.Project
 				}
 				else if (cabinetsChange.Change == ItemsChanges.Move && cabinetsChange.NewIndex == 0)
 				{
-					Product previousFirstCabinet = _cabinets[cabinetsChange.OldIndex];
+					Product previousFirstCabinet = _cabinets[1];
 					Product movedCabinet = _cabinets[0];
 					MoveCabinetContent(previousFirstCabinet, movedCabinet);
 				}
