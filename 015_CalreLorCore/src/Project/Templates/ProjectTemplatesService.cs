@@ -46,7 +46,7 @@ public class ProjectTemplatesService : IProjectTemplatesService
 		templatesDefinitionFile.ValidateNonNullArgument(nameof(templatesDefinitionFile));
 
 		// For a local file the Uri's path is read directly.
-		string localSource = templatesDefinitionFile.AbsolutePath;
+		string localSource = templatesDefinitionFile.LocalPath;
 		if (IsRemoteFile(templatesDefinitionFile.HostNameType))
 		{
 			localSource = Path.GetTempFileName();
@@ -213,6 +213,9 @@ public class ProjectTemplatesService : IProjectTemplatesService
 		{
 			((Group)parent).Children.Add(grp);
 		}
+
+		if (reader.IsEmptyElement)
+			return;
 
 		while(reader.Read())
 		{
