@@ -354,7 +354,7 @@ namespace CalreLor.Core.Report.LabelPrint.JScript
             // label is printed.
             if (currentAreaIndex != 0)
             {
-                if (currentAreaIndex < areaCount)
+                if (currentLabel > 1 && currentAreaIndex < areaCount)
                 {
                     for (var i = currentAreaIndex; i < areaCount; i++)
                     {
