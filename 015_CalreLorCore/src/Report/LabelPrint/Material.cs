@@ -190,7 +190,7 @@ namespace CalreLor.Core.Report.LabelPrint
                 (item as Material).Name = data.GetPropertyValue(nameof(Name), default(string));
                 (item as Material).PhotocellType = data.GetPropertyValue(nameof(PhotocellType), default(string));
                 (item as Material).ZeroPointOffset = data.GetPropertyValue(nameof(ZeroPointOffset), default(Vector2));
-                (item as Material)._areas = data.GetPropertyValue(nameof(LabelAreas), default(List<LabelArea>));
+                (item as Material)._areas = data.GetPropertyValue(nameof(LabelAreas), default(List<LabelArea>)) ?? new List<LabelArea>();
             }
         }
     }
