@@ -68,9 +68,9 @@ namespace CalreLor.Core.SchemeDrafting
 				// Only allow certain products to be processed
 				if (!(product.IsRCCB() || product.IsMCB() || SchemeDraftingViewModel.ShouldDrawSchemeForTerminal(product) || product.IsMainFuse()))
 				{
-					// The first product outside the allowed kinds ends the whole batch, so any
-					// products after it in the array are not generated either.
-					return;
+					// A product outside the allowed kinds is skipped and the rest of the batch
+					// is still processed.
+					continue;
 				}
 
 				// Check if the product scheme already exists
@@ -99,7 +99,7 @@ namespace CalreLor.Core.SchemeDrafting
 				// Some product types like mainswitch might not have a scheme, so do nothing
 			}
 
-			if (threePoleSchemeViewModel != null)
+			if (threePoleSchemeViewModel != null && schemeViewModel != null)
 			{
 				threePoleSchemeViewModel.SetPageBorderSelectionNodeFromMainFuse();
 
