@@ -391,6 +391,10 @@ namespace CalreLor.Core.SchemeDrafting
                         break;
                     }
                 }
+                else
+                {
+                    break;
+                }
             }
 
             return productIndex;
@@ -462,13 +466,20 @@ namespace CalreLor.Core.SchemeDrafting
             // row; the 0.001 tolerance keeps an exact 16 from being missed through rounding.
             if (units.Any(c => c < placeholderMinimalCount + 0.001))
             {
+                bool referenceSet = false;
                 for (var i = 0; i < relevantNodes.Length; i++)
                 {
                     var relevantNode = relevantNodes[i];
+                    if (relevantNode.GlobalBoundingBox == null)
+                    {
+                        continue;
+                    }
+
                     var posRelativeX2 = relevantNode.GlobalBoundingBox.Position.X2;
-                    if (i == 0)
+                    if (!referenceSet)
                     {
                         x2 = posRelativeX2;
+                        referenceSet = true;
                         continue;
                     }
 
