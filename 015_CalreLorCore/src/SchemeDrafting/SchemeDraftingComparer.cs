@@ -43,9 +43,9 @@ namespace CalreLor.Core.SchemeDrafting
             var boundingBoxB = b.GlobalBoundingBox;
             if (boundingBoxA == null)
             {
-                // A node without a bounding box sorts first. If both boxes are null, both orders
-                // return -1, so the comparison is not symmetric.
-                return -1;
+                // A node without a bounding box sorts first. If both boxes are null, the nodes
+                // are equal.
+                return boundingBoxB == null ? 0 : -1;
             }
             if (boundingBoxB == null)
             {
