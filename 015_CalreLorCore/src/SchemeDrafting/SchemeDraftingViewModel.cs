@@ -169,8 +169,9 @@ namespace CalreLor.Core.SchemeDrafting
 				{
 					return null;
 				}
-				// pageBorderContent is never cleared here, so on a later iteration it still holds
-				// nodes from borders tried before.
+				// pageBorderContent is cleared first, so it holds only nodes of the border being
+				// tried.
+				pageBorderContent.Clear();
 				schemeViewModel.AddNodesInPageBorder(pageBorder, pageBorderContent);
 				var gridStep = ApplicationSettings.Instance.GetValue<double>(Helper.SchemeGridStepProperty);
 				freeSpaceOffset = GetFreeSpaceOffset(pageBorderBB, gridStep);
@@ -337,7 +338,10 @@ namespace CalreLor.Core.SchemeDrafting
 								{
 									// Wires connected to the growing set are added unless they
 									// belong to a product symbol, so only free wiring is followed.
-									nodes.AddNotContained(connected.Select(c => c.Item1));
+									if (!nodes.Contains(item.Item1))
+									{
+										nodes.Add(item.Item1);
+									}
 								}
 							}
 						}
@@ -1281,7 +1285,7 @@ namespace CalreLor.Core.SchemeDrafting
 						match.GlobalTransformation?.Inverse?.TransformPoint(ref targetPoint);
 						var diff = geometryNode.Start - targetPoint;
 						geometryNode.Start = targetPoint;
-						geometryNode.End = geometryNode.End + diff;
+						geometryNode.End = geometryNode.End - diff;
 					}
 				}
 				IGeometryNode<Vector2> ret = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(new Line(v1, v2), Core.Helper.CreateCurveMaterial());
