@@ -1162,7 +1162,7 @@ namespace CalreLor.Core.TemperatureCalculations
         switch (TypeOfLoad)
         {
           case TypesOfLoad.OneCircuit:
-            AssumedLoadingFactor = 0.9;
+            AssumedLoadingFactor = 1.0;
             break;
           case TypesOfLoad.TwoOrThreeCircuits:
             AssumedLoadingFactor = 0.9;
