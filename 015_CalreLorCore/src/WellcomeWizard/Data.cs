@@ -217,6 +217,7 @@ namespace CalreLor.Core.WellcomeWizard
         // Returning to login drops the password and any cleared user data, so stale credentials
         // are not reused.
         loginPage.Password = null;
+        InstallId = null;
         Helper.ClearUserData();
       }
     }
@@ -270,8 +271,10 @@ namespace CalreLor.Core.WellcomeWizard
 
     private async Task DoResetPassword()
     {
-      // IsLoading blocks GoNext while the request runs. If the service call throws, it stays true.
+      // IsLoading blocks GoNext while the request runs.
       IsLoading = true;
+      try
+      {
 
       ResetPasswordPage resetPasswordPage = Pages.OfType<ResetPasswordPage>().First();
       if (await _resetPasswordService.ResetPassword(resetPasswordPage.UserEmail))
@@ -291,7 +294,11 @@ namespace CalreLor.Core.WellcomeWizard
         NavigationService.Current.ShowMessageBox(data);
       }
       
-      IsLoading = false;
+      }
+      finally
+      {
+        IsLoading = false;
+      }
     }
 
     private async Task OnRegisterNewUser()
@@ -313,6 +320,8 @@ namespace CalreLor.Core.WellcomeWizard
     internal async Task UpdateTermUris(RegisterUserPage registerUserPage)
     {
       IsLoading = true;
+      try
+      {
       // A null configuration leaves the previous URIs in place.
       ServerConfiguration cfg = await _serverConfigurationService.GetConfigurationForCountry(registerUserPage.GetCountryCode());
       if (cfg != null)
@@ -331,7 +340,11 @@ namespace CalreLor.Core.WellcomeWizard
           registerUserPage.GDPRUri = null;
         }
       }
-      IsLoading = false;
+      }
+      finally
+      {
+        IsLoading = false;
+      }
     }
 
     private bool OnCanConfirmRegistration()
@@ -351,6 +364,8 @@ namespace CalreLor.Core.WellcomeWizard
         return;
 
       IsLoading = true;
+      try
+      {
 
       string countryCode = registerUserPage.GetCountryCode();
       RegistrationResult result = await _registerUserServiceService.Register(registerUserPage.Female, registerUserPage.FirstName, registerUserPage.LastName, countryCode,
@@ -384,7 +399,11 @@ namespace CalreLor.Core.WellcomeWizard
         NavigationService.Current.ShowErrorMessageBox(result.ErrorMessage);
       }
 
-      IsLoading = false;
+      }
+      finally
+      {
+        IsLoading = false;
+      }
     }
 
     /// <summary>
