@@ -165,10 +165,13 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
             {
                 return _page;
             }
-            // Replacing the page does not reset the cached axes or the valid states, so those
-            // still reflect the earlier page until the cache is cleared.
+            // Replacing the page resets the cached axes and valid states, so they are rebuilt
+            // from the new page.
             set
-            { SetValue("Page", _page != value, value, ref _page, true); }
+            {
+                if (_page != value) { _validStates = null; _xAxis = null; _yAxis = null; }
+                SetValue("Page", _page != value, value, ref _page, true);
+            }
         }
 
         public PlacedSplineSetsWithAxes Graph
