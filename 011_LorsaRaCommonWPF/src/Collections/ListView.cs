@@ -220,6 +220,7 @@ namespace LorsaRa.Common.WPF.Collections
       // The index is not used; the item is added the same way as by Add, and sorting decides its
       // position.
       this.AddNewItem(value);
+      this.CommitNew();
     }
 
     /// <summary>
