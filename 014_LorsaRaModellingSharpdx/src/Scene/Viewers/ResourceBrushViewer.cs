@@ -126,9 +126,10 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.Viewers
     private Texture GetTexture(ResourceBrush brush, ISceneViewer<V> sceneViewer,
       Device device)
     {
-      // Only the absolute path of the URI is used, so two URIs differing just in query or fragment
+      // Only the local file path of the URI is used, so two URIs differing just in query or fragment
       // share one texture.
-      string resourceName = brush.Uri.Value.AbsolutePath;
+      Uri uri = brush.Uri.Value;
+      string resourceName = uri.IsAbsoluteUri ? uri.LocalPath : Uri.UnescapeDataString(uri.OriginalString);
       var key = Tuple.Create(sceneViewer, resourceName);
       Texture result = null;
       // The same lock as in DisposeCache is taken here.
