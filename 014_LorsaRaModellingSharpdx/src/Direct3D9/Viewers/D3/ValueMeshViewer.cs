@@ -51,7 +51,7 @@ public abstract class ValueMeshViewer<V> : ColorWithoutLightingGeometryViewer
         {
             DisplayType.GrayScale => "V3GrayScale",
             DisplayType.RGBIntensity => "V3RGBIntensity",
-            _ => "RGB"
+            _ => "V3RGB"
         };
         if (sharpDXControl.UseMultipleRenderTargets)
             res += "Depth";
