@@ -45,9 +45,6 @@ public class MeshCache : MeshCache<VerticesStorage>
             return;
         }
         // Storage not found under any key was already removed, so nothing happens.
-        if (MeshToKeys.TryGetValue(storage, out ICacheKey key))
-        {
-            RemoveKey(key);
-        }
+        RemoveValue(storage);
     }
 }
