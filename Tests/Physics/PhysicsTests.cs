@@ -32,6 +32,16 @@ namespace CalreLor.Tests.Physics
         }
 
         [TestMethod]
+        public void MoistAirIsLighterThanDryAir()
+        {
+            // At 20 °C the saturation pressure is about 2338 Pa, so 50 % humidity takes
+            // 0.001316 / 293.15 K · 1169 Pa = 0.00525 kg/m³ off the dry density of 1.20539 kg/m³.
+            double density = Helper.DensityOfMoistAir(293.15, 101325, 50);
+            Assert.IsTrue(density < Helper.DensityOfMoistAir(293.15, 101325, 0));
+            Assert.AreEqual(1.20014, density, 1e-5);
+        }
+
+        [TestMethod]
         public void ElectricHeatingTemperatureRise()
         {
             var heater = new ElectricHeating.FormulaCharacteristic { Power = 2000 };
