@@ -1,9 +1,14 @@
+using System;
+using System.Collections.Generic;
 using LorsaRa.Math.Functions.Interpolations;
 using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
+using LorsaRa.Common.Connections;
 using LorsaRa.Physics.Flows;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using AirDensity = LorsaRa.Physics.Flows.Characteristics.AirDensity;
 using ElectricHeating = LorsaRa.Physics.Flows.Characteristics.Heating.Electric;
+using FlowConnections = LorsaRa.Physics.Flows.Connections;
+using Helper = LorsaRa.Physics.Flows.Helper;
 
 namespace CalreLor.Tests.Physics
 {
@@ -39,6 +44,22 @@ namespace CalreLor.Tests.Physics
             double density = Helper.DensityOfMoistAir(293.15, 101325, 50);
             Assert.IsTrue(density < Helper.DensityOfMoistAir(293.15, 101325, 0));
             Assert.AreEqual(1.20014, density, 1e-5);
+        }
+
+        [TestMethod]
+        public void SolveWithTheAirInletDependentOnTheLastOutletConnection()
+        {
+            // The outlet path's only (so last) connection has the air-inlet connection as a
+            // dependent, so nothing follows it: the solve runs without a tail.
+            var owner = new object();
+            var outlet = new Connection(owner, null, new ConnectionPort(owner, Guid.NewGuid(), null), new ConnectionPort(owner, Guid.NewGuid(), null));
+            var inlet = new Connection(owner, null, new ConnectionPort(owner, Guid.NewGuid(), null), new ConnectionPort(owner, Guid.NewGuid(), null));
+            FlowConnections.Helper.SetFlowConnectionTagFast(outlet, Helper.AirOutletFlowConditionTag);
+            FlowConnections.Helper.SetFlowConnectionTagFast(inlet, Helper.AirInletFlowConditionTag);
+            outlet.AddDependent(inlet);
+            var paths = new List<ConnectionPath> { new ConnectionPath(outlet.Input, outlet.Output, new IConnection[] { outlet }) };
+
+            Assert.IsTrue(FlowConnections.FlowConnectionReactor.Solve(paths, null, string.Empty));
         }
 
         [TestMethod]
