@@ -4,6 +4,7 @@ using LorsaRa.Math.Functions.Interpolations;
 using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
 using LorsaRa.Common.Connections;
 using LorsaRa.Physics.Flows;
+using LorsaRa.Physics.Noises;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using AirDensity = LorsaRa.Physics.Flows.Characteristics.AirDensity;
 using ElectricHeating = LorsaRa.Physics.Flows.Characteristics.Heating.Electric;
@@ -60,6 +61,19 @@ namespace CalreLor.Tests.Physics
             var paths = new List<ConnectionPath> { new ConnectionPath(outlet.Input, outlet.Output, new IConnection[] { outlet }) };
 
             Assert.IsTrue(FlowConnections.FlowConnectionReactor.Solve(paths, null, string.Empty));
+        }
+
+        [TestMethod]
+        public void DWeightedNoiseBackToUnweighted()
+        {
+            // D-weighting is -11 dB at 63 Hz and 0 dB at 1 kHz, so removing it adds 11 dB and 0 dB.
+            var noise = new Noise(WeightFilter.D);
+            noise.AcousticData[63] = 50;
+            noise.AcousticData[1000] = 50;
+
+            var unweighted = noise.NonFilteredAcousticData;
+            Assert.AreEqual(61, unweighted[0].AcousticPower);
+            Assert.AreEqual(50, unweighted[1].AcousticPower);
         }
 
         [TestMethod]
