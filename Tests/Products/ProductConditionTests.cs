@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
+using LorsaRa.Common.Connections;
+using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Modelling;
 using LorsaRa.Products;
 using LorsaRa.Products.Conditions;
+using LorsaRa.Products.Connections;
 using LorsaRa.Products.Specifications;
 
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -26,6 +31,20 @@ namespace CalreLor.Tests.Products
 
         private static Product With(Specification specification) => new Product { Specification = specification };
 
+        private class Reactor3D : Model3DConnectionReactor
+        {
+            public bool Align(IConnectionPort first, IConnectionPort second) => DoWork(first, second);
+        }
+
+        private static ConnectionPort Port3D(Product owner, Vector3 position, Vector3 direction)
+        {
+            owner.Appearances.Add(new SceneNodeAppearance<Vector3>(new LorsaRa.Modelling.Scene.Nodes.D3.GroupNode(), null, LorsaRa.Products.Helper.AppearanceTag_3DModel));
+            var port = new ConnectionPort(owner, Guid.NewGuid(), null);
+            port.SetAppearance3DModelPortData(new PortOrientation<Vector3>(position, direction, default(Vector3), false));
+            owner.SetPorts(new List<IConnectionPort> { port });
+            return port;
+        }
+
         [TestMethod]
         public void SpecificationConditionSelectsByType()
         {
@@ -46,6 +65,21 @@ namespace CalreLor.Tests.Products
             Assert.IsTrue(noBreakers.IsSatisfied(device));
             Assert.IsFalse(noBreakers.IsSatisfied(breaker));
             Assert.IsFalse(noBreakers.IsAlwaysSatisfied());
+        }
+
+        [TestMethod]
+        public void Model3DReactorMovesTurnedModelBackOntoSharedPortPosition()
+        {
+            // Both ports sit at (1, 0, 0), only the directions differ: turning the second model
+            // about the origin moves its port, so it must be moved back onto the first port.
+            var first = Port3D(new Product(), new Vector3(1, 0, 0), new Vector3(1, 0, 0));
+            var second = Port3D(new Product(), new Vector3(1, 0, 0), new Vector3(0, 1, 0));
+
+            Assert.IsTrue(new Reactor3D().Align(first, second));
+
+            var data = second.Appearance3DModelPortData();
+            Assert.IsTrue(data.Direction.VectorEqual(new Vector3(1, 0, 0), 1e-9));
+            Assert.IsTrue(data.Position.VectorEqual(new Vector3(1, 0, 0), 1e-9), data.Position.ToString());
         }
     }
 }
