@@ -45,6 +45,20 @@ namespace CalreLor.Tests.Products
             return port;
         }
 
+        private class Reactor2D : SchemaSymbolConnectionReactor
+        {
+            public bool Align(IConnectionPort first, IConnectionPort second) => DoWork(first, second);
+        }
+
+        private static ConnectionPort Port2D(Product owner, Vector2 position, Vector2 direction)
+        {
+            owner.Appearances.Add(new SceneNodeAppearance<Vector2>(new LorsaRa.Modelling.Scene.Nodes.D2.GroupNode(), null, LorsaRa.Products.Helper.AppearanceTag_SchemaSymbol));
+            var port = new ConnectionPort(owner, Guid.NewGuid(), null);
+            port.SetAppearanceSchemaSymbolPortData(new PortOrientation<Vector2>(position, direction));
+            owner.SetPorts(new List<IConnectionPort> { port });
+            return port;
+        }
+
         [TestMethod]
         public void SpecificationConditionSelectsByType()
         {
@@ -80,6 +94,20 @@ namespace CalreLor.Tests.Products
             var data = second.Appearance3DModelPortData();
             Assert.IsTrue(data.Direction.VectorEqual(new Vector3(1, 0, 0), 1e-9));
             Assert.IsTrue(data.Position.VectorEqual(new Vector3(1, 0, 0), 1e-9), data.Position.ToString());
+        }
+
+        [TestMethod]
+        public void SchemaSymbolReactorKeepsTurnedSymbolOnSharedPortPosition()
+        {
+            // The 2D counterpart: ports share (2, 3) and differ only in direction.
+            var first = Port2D(new Product(), new Vector2(2, 3), new Vector2(1, 0));
+            var second = Port2D(new Product(), new Vector2(2, 3), new Vector2(0, 1));
+
+            Assert.IsTrue(new Reactor2D().Align(first, second));
+
+            var data = second.AppearanceSchemaSymbolPortData();
+            Assert.IsTrue(data.Direction.VectorEqual(new Vector2(1, 0), 1e-9));
+            Assert.IsTrue(data.Position.VectorEqual(new Vector2(2, 3), 1e-9), data.Position.ToString());
         }
     }
 }
