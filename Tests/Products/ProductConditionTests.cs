@@ -109,5 +109,23 @@ namespace CalreLor.Tests.Products
             Assert.IsTrue(data.Direction.VectorEqual(new Vector2(1, 0), 1e-9));
             Assert.IsTrue(data.Position.VectorEqual(new Vector2(2, 3), 1e-9), data.Position.ToString());
         }
+
+        [TestMethod]
+        public void SetupPortGivesEveryPortOfTheSameDataItsAppearance()
+        {
+            // One specification's port data sets up the ports of two products of the same article.
+            var data = new PortData();
+            data.AditionalPortProperties[LorsaRa.Products.Helper.Appearance3DModelPortDataProperty] =
+                new PortOrientation<Vector3>(new Vector3(1, 0, 0), new Vector3(1, 0, 0));
+            var first = new ConnectionPort(new Product(), Guid.NewGuid(), null);
+            var second = new ConnectionPort(new Product(), Guid.NewGuid(), null);
+
+            first.SetupPort(data);
+            second.SetupPort(data);
+
+            Assert.IsNotNull(first.Appearance3DModelPortData());
+            Assert.IsNotNull(second.Appearance3DModelPortData());
+            Assert.AreNotSame(first.Appearance3DModelPortData(), second.Appearance3DModelPortData());
+        }
     }
 }
