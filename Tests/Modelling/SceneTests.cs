@@ -11,7 +11,9 @@ using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene;
 using LorsaRa.Modelling.Scene.Materials;
 using LorsaRa.Modelling.Scene.Nodes;
+using CalreLor.Core.Project;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using D2 = LorsaRa.Math.LinearAlgebra.Geometry.D2;
 using GroupNode = LorsaRa.Modelling.Scene.Nodes.D3.GroupNode;
 using TextNode = LorsaRa.Modelling.Scene.Nodes.D3.TextNode;
 using NodeHelper = LorsaRa.Modelling.Scene.Nodes.Helper;
@@ -92,6 +94,22 @@ namespace CalreLor.Tests.Modelling
             {
                 File.Delete(file);
             }
+        }
+
+        [TestMethod]
+        public void MovedSchemeWireBendsOnceToTheDraggedEnd()
+        {
+            // A vertical wire placed by its transformation, as a pasted one is, must bend to follow an end dragged off
+            // its axis: it becomes a polyline in its own space.
+            var wire = NodeHelper.Node2D(new D2.Line(new Vector2(0, 0), new Vector2(0, 1)));
+            wire.Transformation = MatrixD2.Translation(10, 0);
+            new LorsaRa.Modelling.Scene.Nodes.D2.GroupNode(wire);
+            var dragged = NodeHelper.Node2D(new D2.Line(new Vector2(10, 1), new Vector2(12, 1)));
+            var data = new ConnectedNodeData(new Vector2(10, 1), wire, dragged);
+
+            data.SetEnd(new Vector2(11, 2), new LorsaRa.Modelling.Scene.D2.SceneManager());
+
+            CollectionAssert.AreEqual(new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 2) }, ((D2.Polyline)data.ConnectedNode.Geometry).Points.ToArray());
         }
 
         private static void AssertPoints(IGeometryNode<Vector3> node, Vector3 start, Vector3 end)
