@@ -16,17 +16,7 @@ namespace CalreLor.Tests.Core
         public void ScriptFillsTheAreasOfEachLabelAndPrintsItWhenFull()
         {
             // A 20 x 8 mm label with a 2 mm gap, split into two 10 mm areas; settings as LabelPrintViewModel.Print gives them.
-            var material = new Material(new Size2(20, 8)) { Gap = 2 };
-            material.AddArea(10, 8, 0, 0);
-            material.AddArea(10, 8, 10, 0);
-            var settings = new Settings
-            {
-                Heat = new Heat { Speed = 150 },
-                PrintOptions = new PrintOptions { TearOffMode = true },
-                Material = material,
-                Measurement = Measurement.Milimeters,
-                TextHeight = 3
-            };
+            var settings = TwoAreaLabelSettings();
 
             var lines = JScriptBuilder.CreateScript(settings, null, "Q1", "TOO-LONG-TEXT", "Q2", "Q3")
                 .Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
@@ -45,6 +35,34 @@ namespace CalreLor.Tests.Core
 
             // The full label is printed; the next reuses the named areas, and the last one's empty area is blanked.
             CollectionAssert.AreEqual(new[] { "A 1", "R area0;Q3", "R area1;", "A 1" }, lines.Skip(7).ToArray());
+        }
+
+        [TestMethod]
+        public void AFirstLabelLeftPartlyEmptyIsPrintedWithoutReplacingAreasItNeverDefined()
+        {
+            // The same two-area label with one text: area1 gets no text command, so no replace command may name it.
+            var settings = TwoAreaLabelSettings();
+
+            var lines = JScriptBuilder.CreateScript(settings, null, "Q1")
+                .Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+
+            StringAssert.StartsWith(lines[5], "T:area0; ");
+            CollectionAssert.AreEqual(new[] { "A 1" }, lines.Skip(6).ToArray());
+        }
+
+        private static Settings TwoAreaLabelSettings()
+        {
+            var material = new Material(new Size2(20, 8)) { Gap = 2 };
+            material.AddArea(10, 8, 0, 0);
+            material.AddArea(10, 8, 10, 0);
+            return new Settings
+            {
+                Heat = new Heat { Speed = 150 },
+                PrintOptions = new PrintOptions { TearOffMode = true },
+                Material = material,
+                Measurement = Measurement.Milimeters,
+                TextHeight = 3
+            };
         }
     }
 }
