@@ -121,6 +121,24 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         }
 
         /// <summary>
+        /// The extrusion vector with this solid's own transformation applied.
+        /// </summary>
+        private Vector3 TransformedExtrusionVector
+        {
+            get
+            {
+                var extrusion = this.ExtrusionVector;
+
+                if (this.HasTransformation)
+                {
+                    this.Transformation.TransformVector(ref extrusion);
+                }
+
+                return extrusion;
+            }
+        }
+
+        /// <summary>
         /// Gets the <see cref="IExtrudable"/> on the bottom of the <see cref="ExtrudedGeometryVector"/>.
         /// </summary>
         public IExtrudable Bottom
@@ -390,12 +408,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             // The half extrusion is taken into the box's local frame, and its absolute value per
             // axis is added to the half size. The bottom box thereby grows to cover half the
             // height on each side of its own centre.
-            var extrusion = ExtrusionVector;
-
-            if (HasTransformation)
-            {
-                Transformation.TransformVector(ref extrusion);
-            }
+            var extrusion = this.TransformedExtrusionVector;
 
             var height = extrusion / 2.0;
 
@@ -458,12 +471,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
             this.Bottom.AddSnapData(snapData);
 
-            var extrusion = this.ExtrusionVector;
-
-            if (this.HasTransformation)
-            {
-                this.Transformation.TransformVector(ref extrusion);
-            }
+            var extrusion = this.TransformedExtrusionVector;
 
             var endCornerCount = snapData.Corners.Count;
             for (int i = cornerIndex; i < endCornerCount; i++)
@@ -601,12 +609,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             // the first entry, which is the top, for point containment.
             borders.Add(this.Top);
 
-            var extrusion = this.ExtrusionVector;
-
-            if (this.HasTransformation)
-            {
-                this.Transformation.TransformVector(ref extrusion);
-            }
+            var extrusion = this.TransformedExtrusionVector;
 
             var normalizedExtrusion = extrusion.Normalized;
             var extrusionHeight = this.Height;
