@@ -508,8 +508,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
                 if (!vec.IsZero)
                 {
                     var planeNormal = _polygon.PlaneNormal;
-                    var height = (vec.X1*planeNormal.X1 + vec.X2*planeNormal.X2 + vec.X3*planeNormal.X3)/
-                                 planeNormal.Norm;
+                    var height = vec.DotProduct(planeNormal) / planeNormal.Norm;
                     if (!DoubleHelper.Equal(height, EditedGeometry.Height,
                         1e-12))
                     {
