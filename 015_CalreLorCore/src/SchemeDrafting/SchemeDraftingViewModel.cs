@@ -338,10 +338,7 @@ namespace CalreLor.Core.SchemeDrafting
 								{
 									// Wires connected to the growing set are added unless they
 									// belong to a product symbol, so only free wiring is followed.
-									if (!nodes.Contains(item.Item1))
-									{
-										nodes.Add(item.Item1);
-									}
+									nodes.AddNotContained(item.Item1);
 								}
 							}
 						}
