@@ -453,11 +453,12 @@ namespace LorsaRa.Common.Documents
                 Remove(document);
 
                 if (document != null)
+                {
                     document.UnRegisterDataChanges();
 
-                // Detaching the factory last keeps it available to Close above.
-                if (document != null)
+                    // Detaching the factory last keeps it available to Close above.
                     document.Factory = null;
+                }
             }
 
             return true;
