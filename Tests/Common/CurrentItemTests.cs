@@ -92,7 +92,7 @@ namespace CalreLor.Tests.Common
 
         /// <summary>
         /// The project properties dialog the start opens (ShowPropertiesWizard.Data, a one-page wizard) is its own
-        /// current page, which 009's Wizard style shows through its data template.
+        /// current page, which LorsaRa.UI.WPF's Wizard style shows through its data template.
         /// </summary>
         [TestMethod]
         public void OnePageWizardIsItsOwnCurrentPage()
