@@ -82,21 +82,21 @@ namespace LorsaRa.Common
         }
         private void OnProviderPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            var iice = e as IndexedItemsChangedEventArgs<TValueId>;
-            if (iice == null)
+            var indexedItemsArgs = e as IndexedItemsChangedEventArgs<TValueId>;
+            if (indexedItemsArgs == null)
                 return;
 
             bool test = false;
 
-            switch (iice.Change)
+            switch (indexedItemsArgs.Change)
             {
                 case ItemsChanges.Add:
                 case ItemsChanges.Replace:
-                    test = object.Equals(Id, iice.NewIndex);
+                    test = object.Equals(Id, indexedItemsArgs.NewIndex);
                     break;
 
                 case ItemsChanges.Remove:
-                    test = object.Equals(Id, iice.OldIndex);
+                    test = object.Equals(Id, indexedItemsArgs.OldIndex);
                     break;
 
                 // A reset may have changed any entry, so "Value" is always raised.
@@ -106,7 +106,7 @@ namespace LorsaRa.Common
             }
 
             if (test)
-                OnPropertyChanged("Value", iice.NewValue, iice.OldValue);
+                OnPropertyChanged("Value", indexedItemsArgs.NewValue, indexedItemsArgs.OldValue);
         }
 
         protected override bool GetValue(out TValue value, bool throwException)

@@ -85,9 +85,9 @@ namespace LorsaRa.Common.Collections
             if (!(e is IndexedItemsChangedEventArgs<int>))
                 return;
 
-            var ice = e as IndexedItemsChangedEventArgs<int>;
+            var indexedItemsArgs = e as IndexedItemsChangedEventArgs<int>;
 
-            TranslateInnerItemsChange(ice.Change, (T)ice.NewValue, (T)ice.OldValue, ice.NewIndex, ice.OldIndex);
+            TranslateInnerItemsChange(indexedItemsArgs.Change, (T)indexedItemsArgs.NewValue, (T)indexedItemsArgs.OldValue, indexedItemsArgs.NewIndex, indexedItemsArgs.OldIndex);
         }
     }
 }

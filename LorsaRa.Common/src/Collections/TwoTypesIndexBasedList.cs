@@ -250,8 +250,8 @@ namespace LorsaRa.Common.Collections
             if (!(e is IndexedItemsChangedEventArgs<int>))
                 return;
 
-            var caeTyped = e as IndexedItemsChangedEventArgs<int>;
-            this.TranslateInnerItemsChange(caeTyped.Change, caeTyped.NewValue, caeTyped.OldValue, caeTyped.NewIndex, caeTyped.OldIndex);
+            var indexedItemsArgs = e as IndexedItemsChangedEventArgs<int>;
+            this.TranslateInnerItemsChange(indexedItemsArgs.Change, indexedItemsArgs.NewValue, indexedItemsArgs.OldValue, indexedItemsArgs.NewIndex, indexedItemsArgs.OldIndex);
         }
 
         private void List2_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -259,11 +259,11 @@ namespace LorsaRa.Common.Collections
             if (!(e is IndexedItemsChangedEventArgs<int>))
                 return;
 
-            var caeTyped = e as IndexedItemsChangedEventArgs<int>;
+            var indexedItemsArgs = e as IndexedItemsChangedEventArgs<int>;
             int list1count = this.List1.Count;
             // List2 indexes are shifted by List1.Count so listeners see united indexes, e.g. List2
             // index 0 with 3 List1 items is reported as 3.
-            this.TranslateInnerItemsChange(caeTyped.Change, caeTyped.NewValue, caeTyped.OldValue, caeTyped.NewIndex + list1count, caeTyped.OldIndex + list1count);
+            this.TranslateInnerItemsChange(indexedItemsArgs.Change, indexedItemsArgs.NewValue, indexedItemsArgs.OldValue, indexedItemsArgs.NewIndex + list1count, indexedItemsArgs.OldIndex + list1count);
         }
     }
 }

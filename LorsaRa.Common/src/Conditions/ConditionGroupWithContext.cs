@@ -75,15 +75,15 @@ namespace LorsaRa.Common.Conditions
 
 		private void OnChildrenChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
-			var iice = e as IndexedItemsChangedEventArgs<int>;
+			var indexedItemsArgs = e as IndexedItemsChangedEventArgs<int>;
 
 			// Only indexed item changes carry the new child; removals and other list events are
 			// ignored.
-			if (iice != null)
+			if (indexedItemsArgs != null)
 			{
-				if (iice.NewValue is ICondition<T>)
+				if (indexedItemsArgs.NewValue is ICondition<T>)
 				{
-					SetContext(iice.NewValue as ICondition<T>, Context);
+					SetContext(indexedItemsArgs.NewValue as ICondition<T>, Context);
 				}
 			}
 		}
