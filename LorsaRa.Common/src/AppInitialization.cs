@@ -183,7 +183,7 @@ namespace LorsaRa.Common
 						try
 						{
 							UserSettingsReader.Read(xmlReader);
-							System.Collections.IEnumerable result = (System.Collections.IEnumerable)UserSettingsReader.Deserialize();
+							System.Collections.IEnumerable result = UserSettingsReader.Deserialize();
 
 							// Exactly one top-level dictionary is expected. With none, loaded
 							// stays null. With several, SingleOrDefault throws and the error is

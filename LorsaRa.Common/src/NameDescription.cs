@@ -149,7 +149,7 @@ namespace LorsaRa.Common
 
          // Uses culture-sensitive string comparison; a null Name on this instance throws
          // NullReferenceException.
-         return this.Name.CompareTo((other as INameDescription).Name);
+         return this.Name.CompareTo(other.Name);
       }
 
       /// <summary>

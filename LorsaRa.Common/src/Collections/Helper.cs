@@ -2028,7 +2028,7 @@ namespace LorsaRa.Common.Collections
 			where T : TBase, IChildren<TBase>
 		{
 			yield return children;
-			foreach (var subChild in (children as IChildren<TBase>).AllChildren<TBase>())
+			foreach (var subChild in children.AllChildren<TBase>())
 				yield return subChild;
 		}
 		public static IEnumerable<T> ThisAndAllChildren<T>(this T children)

@@ -21,7 +21,7 @@ namespace LorsaRa.Common.Collections
 
         public IList<T> List
         {
-            get { return Items as IList<T>; }
+            get { return Items; }
         }
 
         private void List_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -67,7 +67,7 @@ namespace LorsaRa.Common.Containments
 
       // Clones the sequence so that the copy does not share its items collection with the
       // original.
-      clone._items = ((IEnumerable<T>)_items).Clone();
+      clone._items = _items.Clone();
       clone.RegisterSubChange(true, clone._items, "Items");
 
       return clone;
