@@ -76,7 +76,7 @@ namespace LorsaRa.Common.WPF
                 }
 
                 // Return unescaped
-                return ((AssemblyInfo)ApplicationInfo.Instance).Folder + Uri.UnescapeDataString(uri.AbsolutePath);
+                return ApplicationInfo.Instance.Folder + Uri.UnescapeDataString(uri.AbsolutePath);
             }
         }
 
