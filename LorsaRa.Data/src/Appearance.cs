@@ -27,7 +27,7 @@ namespace LorsaRa.Data
             // Sorting by name uses the name's current-culture text instead of the multi-culture
             // object.
             Metadata.SortPath[NameProperty.Metadata] = nameof(IMultiCulture<string>.Current);
-            ((IMetadataKey<string, object>)Metadata.Group)[NameProperty.Metadata] = Common.Collections.ResourceValue<string>.GetValue("Group_General");
+            Metadata.Group[NameProperty.Metadata] = Common.Collections.ResourceValue<string>.GetValue("Group_General");
         }
 
         private object _tag;

@@ -34,7 +34,7 @@ namespace LorsaRa.Data
             // Sorting by these properties uses their "Current" member, not the multi-culture
             // object itself.
             Metadata.SortPath[prop.Metadata] = "Current";
-            ((IMetadataKey<string, object>)Metadata.Group)[prop.Metadata] = LorsaRa.Common.Properties.Resources.Group_General;
+            Metadata.Group[prop.Metadata] = LorsaRa.Common.Properties.Resources.Group_General;
 
             ItemWithNameDescription<T>.DescriptionProperty = prop = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ItemWithNameDescription<T>>(
                 "Description",
@@ -44,7 +44,7 @@ namespace LorsaRa.Data
                 );
 
             Metadata.SortPath[prop.Metadata] = "Current";
-            ((IMetadataKey<string, object>)Metadata.Group)[prop.Metadata] = LorsaRa.Common.Properties.Resources.Group_General;
+            Metadata.Group[prop.Metadata] = LorsaRa.Common.Properties.Resources.Group_General;
         }
 
         /// <summary>

@@ -333,7 +333,7 @@ namespace LorsaRa.Data
             {
                 // Unless everything was removed, the items in the file are merged with the pending
                 // stores, so saving keeps the existing items.
-                var result = Reader.Deserialize() as object[];
+                var result = Reader.Deserialize();
 
                 foreach (var item in result)
                     _objectsToStore.AddNotContained(item.GetHashCode(), item);

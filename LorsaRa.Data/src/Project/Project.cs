@@ -54,28 +54,28 @@ namespace LorsaRa.Data.Project
 
       property = NameProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Name),
         false, false, new ResourceValue<string>("Name"));
-      ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
+      Metadata.Group.SetValue(property.Metadata, generalGroup, null, null);
 
       property = DescriptionProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Description),
         false, false, new ResourceValue<string>("Description"));
-      ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
+      Metadata.Group.SetValue(property.Metadata, generalGroup, null, null);
 
       // Only Date passes isReadOnlyValue true; Name, Description and Memo pass false.
       property = MemoProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Memo), false, false,
         new ResourceValue<string>("Memo"));
-      ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
+      Metadata.Group.SetValue(property.Metadata, generalGroup, null, null);
 
       property = DateProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Date), true, false,
         new ResourceValue<string>("Date"));
-      ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, generalGroup, null, null);
+      Metadata.Group.SetValue(property.Metadata, generalGroup, null, null);
 
       // Supplier and Customer go into the Business group so they are grouped apart from the
       // general fields.
       property = SupplierProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Supplier));
-      ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, businessGroup, null, null);
+      Metadata.Group.SetValue(property.Metadata, businessGroup, null, null);
 
       property = CustomerProperty = Common.PropertyDefinitions.Helper.PropertyOf<Project>(nameof(Customer));
-      ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, businessGroup, null, null);
+      Metadata.Group.SetValue(property.Metadata, businessGroup, null, null);
     }
 
     /// <summary>

@@ -37,7 +37,7 @@ namespace LorsaRa.Data.Project
       : base(new Documents())
     {
       _documentViewModels = new ViewModelCollection(this);
-      _documentViewModels.Items = (IEnumerable)Model;
+      _documentViewModels.Items = Model;
       // Sets an initial title even before any document is current.
       UpdateWindowTitle();
     }
@@ -114,7 +114,7 @@ namespace LorsaRa.Data.Project
       if (project == null)
         return null;  // no project found as data source
 
-      return Common.Collections.Helper.CurrentOrDefault(((IMultiCultureNameDescription)project).Name);
+      return Common.Collections.Helper.CurrentOrDefault(project.Name);
     }
 
     #endregion
