@@ -49,9 +49,7 @@ namespace LorsaRa.Common.Containments
 
             // swapIfRequired is true because a transform such as a negation can reverse the order
             // of the bounds.
-            var result = new ValueInterval<T>(transform(interval.Value), from, interval.IncludingFrom, to, interval.IncludingTo, true); 
-
-            return result;
+            return new ValueInterval<T>(transform(interval.Value), from, interval.IncludingFrom, to, interval.IncludingTo, true);
         }
 
         public static void Transform(IValueIntervalWritable<T> interval, Func<T, T> transform)

@@ -37,8 +37,7 @@ namespace LorsaRa.Common.Factories
             // The owner must not be null, because its runtime type is part of the id.
             var id = GenerateId(property, owner.GetType());
 
-            var service = new PropertyValueSuggestionsService(id, property, owner, limit, ForbiddenSuggestions);
-            return service;
+            return new PropertyValueSuggestionsService(id, property, owner, limit, ForbiddenSuggestions);
         }
 
         public static void RegisterGroup(IProperty forProperty, Type ownerType, Type sharedOwnerGroupType)

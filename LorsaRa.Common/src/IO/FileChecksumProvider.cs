@@ -12,9 +12,7 @@ namespace LorsaRa.Common.IO
             try
             {
                 // Reads the whole file into memory before hashing.
-                byte[] checksum = System.Security.Cryptography.SHA256.Create().ComputeHash(System.IO.File.ReadAllBytes(path));
-
-                return checksum;
+                return System.Security.Cryptography.SHA256.Create().ComputeHash(System.IO.File.ReadAllBytes(path));
             }
             catch
             {
