@@ -16,7 +16,7 @@ namespace LorsaRa.Common.Qualities
         /// </summary>
         public static readonly Quality<double> Fahrenheit = Quantities.Temperature.Quality<double>(
             Guid.Parse("{007FC0CD-0919-4E1A-BEAA-9EBB8223F1CE}").ContextWithShortcut("Fahrenheit")
-            , new DoubleInterval(-459.67, true, false));
+            , new DoubleInterval(Constants.AbsoluteZeroInDegreeFahrenheit, true, false));
 
         /// <summary>
         /// Yard.

@@ -91,7 +91,7 @@ namespace LorsaRa.Common.Qualities
             /// 0 K. Conversion to and from Kelvin comes only from the linear converter registered
             /// in Derived.
             /// </summary>
-            public static readonly Quality<Double> Celsius = Helper.Quality<Double>(Quantities.Temperature, Helper.ContextWithShortcut(new Guid("{1A051C15-C7FE-4F9C-B786-CB87F848866C}"), "Celsius"), new Containments.DoubleInterval(-273.15, true, false));
+            public static readonly Quality<Double> Celsius = Helper.Quality<Double>(Quantities.Temperature, Helper.ContextWithShortcut(new Guid("{1A051C15-C7FE-4F9C-B786-CB87F848866C}"), "Celsius"), new Containments.DoubleInterval(Constants.AbsoluteZeroInDegreeCelsius, true, false));
             public static readonly Quality<Double> Lumen = Helper.Multiply(Base.Candela, Steradian, Quantities.LuminousFlux, Helper.ContextWithShortcut(Guid.Empty, "Lumen"));
             public static readonly Quality<Double> Lux = Helper.Multiply(Lumen, Helper.Power(Base.Meter, -2), Quantities.Illuminance, Helper.ContextWithShortcut(Guid.Empty, "Lux"));
             public static readonly Quality<Double> Becquerel = Helper.Invert(Base.Second, Quantities.Radioactivity, Helper.ContextWithShortcut(Guid.Empty, "Becquerel"));
@@ -144,8 +144,8 @@ namespace LorsaRa.Common.Qualities
             static Derived()
             {
                 ConverterProvider<Double>.Instance.AddConverters(
-                    new DoubleLinearConverter(Base.Kelvin, Celsius, shift: -273.15),
-                    new DoubleLinearConverter(Base.Kelvin, Imperial.Fahrenheit, 1.8, -459.67));
+                    new DoubleLinearConverter(Base.Kelvin, Celsius, shift: Constants.AbsoluteZeroInDegreeCelsius),
+                    new DoubleLinearConverter(Base.Kelvin, Imperial.Fahrenheit, 1.8, Constants.AbsoluteZeroInDegreeFahrenheit));
             }
         }
 

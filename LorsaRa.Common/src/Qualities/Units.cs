@@ -109,7 +109,7 @@ namespace LorsaRa.Common.Qualities
 
         public static readonly Quality<double> Bar = Helper.Multiply(SI.Derived.Pascal, Helper.Context(1e5), null, Helper.ContextWithShortcut(Guid.Empty, "Bar"));
 
-        public static readonly Quality<double> Atmosphere = Helper.Multiply(SI.Derived.Pascal, Helper.Context(101325.0), null, Helper.ContextWithShortcut(Guid.Empty, "Atmosphere"));
+        public static readonly Quality<double> Atmosphere = Helper.Multiply(SI.Derived.Pascal, Helper.Context(Constants.StandardAtmosphere), null, Helper.ContextWithShortcut(Guid.Empty, "Atmosphere"));
 
         public static readonly Quality<double> MeterOfWaterGauge = Helper.Multiply(SI.Derived.Pascal, Helper.Context(1e4), null, Helper.ContextWithShortcut(Guid.Empty, "MeterOfWaterGauge"));
 
