@@ -20,7 +20,7 @@ namespace LorsaRa.Common
       /// </summary>
       [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
       public string szDisplayName;
-      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
+      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = NAMESIZE)]
       public string szTypeName;
     };
 
