@@ -349,15 +349,15 @@ namespace LorsaRa.Common.Text
                             else
                             {
                                 String part;
-                                int countport = parts.Length;
+                                int partCount = parts.Length;
                                 int offset = 0;
                                 StringBuilder builder = new StringBuilder(value.Length + parts.Length);
-                                for (int i = 0; i < countport; i++)
+                                for (int i = 0; i < partCount; i++)
                                 {
                                     part = parts[i];
                                     builder.Append(Regex.Escape(part));
 
-                                    if (i == countport - 1)
+                                    if (i == partCount - 1)
                                     {
                                         break;
                                     }
@@ -455,15 +455,15 @@ namespace LorsaRa.Common.Text
                             else
                             {
                                 String part;
-                                int countport = parts.Length;
+                                int partCount = parts.Length;
                                 int offset = 0;
                                 StringBuilder builder = new StringBuilder(value.Length + parts.Length);
-                                for (int i = 0; i < countport; i++)
+                                for (int i = 0; i < partCount; i++)
                                 {
                                     part = parts[i];
                                     builder.Append(Regex.Escape(part));
 
-                                    if (i == countport - 1)
+                                    if (i == partCount - 1)
                                     {
                                         break;
                                     }
