@@ -519,8 +519,7 @@ namespace LorsaRa.Common.Qualities
                     var index4 = shortcut.IndexOf(@"∙");
                     if (index4 >= 0)
                     {
-                        string substr2 = "";
-                        substr2 = shortcut.Substring(index4 + 1, index3 - index4 - 1);
+                        string substr2 = shortcut.Substring(index4 + 1, index3 - index4 - 1);
                         // "m∙s^-2" becomes "m/s²".
                         shortcut = shortcut.Substring(0, index4) + "/" + substr2 + @"²";
                     }
