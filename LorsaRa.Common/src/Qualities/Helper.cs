@@ -498,30 +498,30 @@ namespace LorsaRa.Common.Qualities
         {
             // Only the first "^-1", or if there is none the first "^-2", is turned into a division
             // at the first "∙"; for example, "m∙s^-1" becomes "m/s".
-            var index3 = shortcut.IndexOf("^-1");
-            if (index3 > 0)
+            var exponentIndex = shortcut.IndexOf("^-1");
+            if (exponentIndex > 0)
             {
-                var index4 = shortcut.IndexOf(@"∙");
+                var dotIndex = shortcut.IndexOf(@"∙");
                 // If "∙" comes after the exponent, the computed length is negative and Substring
                 // throws.
-                if (index4 >= 0)
+                if (dotIndex >= 0)
                 {
-                    string substr2 = shortcut.Substring(index4 + 1, index3 - index4 - 1);
+                    string denominator = shortcut.Substring(dotIndex + 1, exponentIndex - dotIndex - 1);
                     // Everything after the exponent is dropped.
-                    shortcut = shortcut.Substring(0, index4) + "/" + substr2;
+                    shortcut = shortcut.Substring(0, dotIndex) + "/" + denominator;
                 }
             }
             else
             {
-                index3 = shortcut.IndexOf("^-2");
-                if (index3 > 0)
+                exponentIndex = shortcut.IndexOf("^-2");
+                if (exponentIndex > 0)
                 {
-                    var index4 = shortcut.IndexOf(@"∙");
-                    if (index4 >= 0)
+                    var dotIndex = shortcut.IndexOf(@"∙");
+                    if (dotIndex >= 0)
                     {
-                        string substr2 = shortcut.Substring(index4 + 1, index3 - index4 - 1);
+                        string denominator = shortcut.Substring(dotIndex + 1, exponentIndex - dotIndex - 1);
                         // "m∙s^-2" becomes "m/s²".
-                        shortcut = shortcut.Substring(0, index4) + "/" + substr2 + @"²";
+                        shortcut = shortcut.Substring(0, dotIndex) + "/" + denominator + @"²";
                     }
                 }
             }
