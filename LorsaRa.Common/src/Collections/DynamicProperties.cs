@@ -703,8 +703,7 @@ namespace LorsaRa.Common.Collections
       // which is the default when nothing is stored. Storing, however, depends on object.Equals
       // against the stored value. For example, with a default of 5 and nothing stored, setting 5
       // stores it but raises no event.
-      var current2 = value;
-      bool changed = !property.ValueEquals(current2, current);
+      bool changed = !property.ValueEquals(value, current);
       if (!object.Equals(oldValue, value))
       {
         // avoid generating PropertyChanged event if the new value is equivalent to '=='
@@ -727,7 +726,7 @@ namespace LorsaRa.Common.Collections
         }
         if (changed)
         {
-          OnPropertyChanged(property, current2, origCurrent);
+          OnPropertyChanged(property, value, origCurrent);
         }
       }
 
