@@ -190,31 +190,31 @@ namespace LorsaRa.Math.WPF
 		{
 			// The weak listener moves from the old range object to the new one, so edits made
 			// inside the range object reach this editor.
-			var thiss = d as GraphCanvasSplineAxisEditor ;
+			var editor = d as GraphCanvasSplineAxisEditor ;
 			if (e.OldValue is INotifyPropertyChanged)
 				PropertyChangedEventManager.RemoveListener(
-					e.OldValue as INotifyPropertyChanged, thiss, string.Empty) ;
+					e.OldValue as INotifyPropertyChanged, editor, string.Empty) ;
 
 			if (e.NewValue is INotifyPropertyChanged)
 				PropertyChangedEventManager.AddListener(
-					e.NewValue as INotifyPropertyChanged, thiss, string.Empty) ;
+					e.NewValue as INotifyPropertyChanged, editor, string.Empty) ;
 		}
 
 		private static void OnAxisChanged(DependencyObject d,
 			DependencyPropertyChangedEventArgs e)
 		{
-			var thiss = d as GraphCanvasSplineAxisEditor ;
+			var editor = d as GraphCanvasSplineAxisEditor ;
 
 			if (e.OldValue is INotifyPropertyChanged)
 				PropertyChangedEventManager.RemoveListener(
-					e.OldValue as INotifyPropertyChanged, thiss, string.Empty) ;
+					e.OldValue as INotifyPropertyChanged, editor, string.Empty) ;
 
 			if (e.NewValue is INotifyPropertyChanged)
 				PropertyChangedEventManager.AddListener(
-					e.NewValue as INotifyPropertyChanged, thiss, string.Empty) ;
+					e.NewValue as INotifyPropertyChanged, editor, string.Empty) ;
 
 			// Set up after the listener switch, so the new axis is already observed.
-			thiss.SetupAxis() ;
+			editor.SetupAxis() ;
 		}
 
 		#endregion
