@@ -63,14 +63,14 @@ namespace LorsaRa.Physics.Flows.Conditions
             // passed on by the base call alone.
             if ((String)data == "MultiData")
             {
-                var ICCEA = e as IndexedItemsChangedEventArgs<String>;
+                var indexedItemsChanged = e as IndexedItemsChangedEventArgs<String>;
 
-                if (ICCEA == null)
+                if (indexedItemsChanged == null)
                     return;
 
                 // A reset gives no old or new item, so every entry still present is registered
                 // again.
-                if (ICCEA.Change == ItemsChanges.Reset)
+                if (indexedItemsChanged.Change == ItemsChanges.Reset)
                 {
                     RegisterAllOneFlowDataChanges();
                     return;
@@ -78,10 +78,10 @@ namespace LorsaRa.Physics.Flows.Conditions
 
                 // A replaced entry has both values set: the new one is registered and the old one
                 // is unregistered.
-                if (ICCEA.NewValue is IOneFlowData)
-                    RegisterSubChange(true, ICCEA.NewValue, "MultiData");
-                if (ICCEA.OldValue is IOneFlowData)
-                    RegisterSubChange(false, ICCEA.OldValue, "MultiData");
+                if (indexedItemsChanged.NewValue is IOneFlowData)
+                    RegisterSubChange(true, indexedItemsChanged.NewValue, "MultiData");
+                if (indexedItemsChanged.OldValue is IOneFlowData)
+                    RegisterSubChange(false, indexedItemsChanged.OldValue, "MultiData");
             }
         }
 
