@@ -290,18 +290,18 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             Transformation.TransformPoints(_points);
 
             //propagate to children
-            var chid = ChildrenChannels;
-            if (chid != null)
-                foreach (var ch in chid)
+            var channels = ChildrenChannels;
+            if (channels != null)
+                foreach (var ch in channels)
                 {
                     var t = ch as IGeometryChannel<V>;
                     if (t != null)
                         t.Transform(Transformation);
                 }
 
-            chid = PointsChannels;
-            if (chid != null)
-                foreach (var ch in chid)
+            channels = PointsChannels;
+            if (channels != null)
+                foreach (var ch in channels)
                 {
                     var t = ch as IGeometryChannel<V>;
                     if (t != null)
@@ -366,9 +366,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             for (int i = 0; i < indexes.Count; ++i)
                 ChildrenIndexes.RemoveAt(indexes[i]);
 
-            var chid = ChildrenChannels;
-            if (chid != null)
-                foreach (var ch in chid)
+            var channels = ChildrenChannels;
+            if (channels != null)
+                foreach (var ch in channels)
                     for(int i = 0; i < indexes.Count; ++i)
                         ch.RemoveAt(indexes[i]);
         }
@@ -378,9 +378,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         {
             ChildrenIndexes.RemoveAt(index);
 
-            var chid = ChildrenChannels;
-            if (chid != null)
-                foreach (var ch in chid)
+            var channels = ChildrenChannels;
+            if (channels != null)
+                foreach (var ch in channels)
                         ch.RemoveAt(index);
         }
 
@@ -902,10 +902,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         /// </summary>
         private void ValidateChildrenChannels()
         {
-            var chdc = ChildrenChannels;
-            if (chdc == null)
+            var childrenChannels = ChildrenChannels;
+            if (childrenChannels == null)
                 return;
-            foreach (IChannel<string> channel in chdc)
+            foreach (IChannel<string> channel in childrenChannels)
                 if (channel.Count != ChildrenCount)
                     throw new Exception($"Children count({ChildrenCount}) and channel {channel.Id} count({channel.Count}) mismatch.");
         }
@@ -915,11 +915,11 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         /// </summary>
         private void ValidatePointsChannels()
         {
-            var poic = PointsChannels;
-            if (poic == null)
+            var pointsChannels = PointsChannels;
+            if (pointsChannels == null)
                 return;
             //channel count must be the same as points count
-            foreach (IChannel<string> channel in poic)
+            foreach (IChannel<string> channel in pointsChannels)
                 if (channel.Count != Points.Count)
                     throw new Exception($"Points count({Points.Count}) and channel {channel.Id} count({channel.Count}) mismatch.");
         }
