@@ -66,8 +66,8 @@ namespace LorsaRa.Physics.Flows.Characteristics
 			if (Double.IsNaN(newTemperature)) return;
 
 			// --- Feucht-Streifen berücksichtigen
-			var ha = Flows.Helper.AtmosphericPressure(flow);
-			var hxDiagram = Provider.Instance.GetDiagram(ha);
+			var atmosphericPressure = Flows.Helper.AtmosphericPressure(flow);
+			var hxDiagram = Provider.Instance.GetDiagram(atmosphericPressure);
 			if (hxDiagram != null)
 			{
 				// The diagram receives the start temperature and the temperature difference rather
@@ -85,8 +85,8 @@ namespace LorsaRa.Physics.Flows.Characteristics
 			if (Double.IsNaN(newTemperature)) return;
 
 			// --- Feucht-Streifen berücksichtigen
-			var ha = Flows.Helper.AtmosphericPressure(flow);
-			var hxDiagram = Provider.Instance.GetDiagram(ha);
+			var atmosphericPressure = Flows.Helper.AtmosphericPressure(flow);
+			var hxDiagram = Provider.Instance.GetDiagram(atmosphericPressure);
 			if (hxDiagram != null)
 			{
 				// A drop in temperature gives a negative difference here.
@@ -100,8 +100,8 @@ namespace LorsaRa.Physics.Flows.Characteristics
 			if (Double.IsNaN(newTemperature)) return;
 
 			// --- Feucht-Streifen berücksichtigen
-			var ha = Flows.Helper.AtmosphericPressure(flow);
-			var hxDiagram = Provider.Instance.GetDiagram(ha);
+			var atmosphericPressure = Flows.Helper.AtmosphericPressure(flow);
+			var hxDiagram = Provider.Instance.GetDiagram(atmosphericPressure);
 			if (hxDiagram != null)
 			{
 				var newHumidity = hxDiagram.ComputeHumidityDryCooling(oldTemperature, newTemperature - oldTemperature, Flows.Helper.RelativeHumidity(flow));
