@@ -133,8 +133,7 @@ namespace LorsaRa.Math
             // The result is always the non-negative root, in [0, 1] for |cos| <= 1 and NaN
             // otherwise, so callers needing the sign for angles in (PI, 2PI) must use the other
             // overload.
-            var result = Math.Sqrt(1 - (cos * cos));
-            return result;
+            return Math.Sqrt(1 - (cos * cos));
         }
 
         /// <summary>

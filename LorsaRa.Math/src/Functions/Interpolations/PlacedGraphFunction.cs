@@ -53,9 +53,7 @@ namespace LorsaRa.Math.Functions.Interpolations
       double x = XAxis.Function.Evaluate(parameter);
       double y = Function.Evaluate(x);
       // YAxis.Function must be invertible, otherwise this cast throws InvalidCastException.
-      double r = ((IInvertibleFunction1<double, double>)YAxis.Function).Invert().Evaluate(y);
-
-      return r;
+      return ((IInvertibleFunction1<double, double>)YAxis.Function).Invert().Evaluate(y);
     }
   }
 }

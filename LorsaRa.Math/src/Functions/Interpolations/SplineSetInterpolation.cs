@@ -476,8 +476,7 @@ namespace LorsaRa.Math.Functions.Interpolations
 				return base.Evaluate(bracket.FromValue);
 			}
 
-			SplineSetItem result = this.FindItemByBisection(point, bracket, 0.5);
-			return result;
+			return this.FindItemByBisection(point, bracket, 0.5);
 		}
 	
 		/// <param name="valueInterval">Begins with an interval of non-zero length and is narrowed until its length is within <see cref="BisectionTolerance"/>.</param>

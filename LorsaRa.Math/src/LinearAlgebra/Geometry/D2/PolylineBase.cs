@@ -151,8 +151,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
         Vector2 min, max;
         points.MinMaxCoordinates(out min, out max);
         Vector2 center = (min + max) / 2;
-        OrientedBoundingBox bb = new OrientedBoundingBox(center, max - center);
-        return bb;
+        return new OrientedBoundingBox(center, max - center);
       }
     }
 

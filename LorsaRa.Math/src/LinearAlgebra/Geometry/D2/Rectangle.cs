@@ -264,8 +264,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 
         public D3.IGeometry CreateNonTransformed3DEquivalent()
         {
-            var result = new D3.Rectangle(HalfSize * 2, OriginLocation, Mode);
-            return result;
+            return new D3.Rectangle(HalfSize * 2, OriginLocation, Mode);
         }
 
         public class Activator : Geometry.Rectangle<Vector2>.Activator

@@ -259,8 +259,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 var object2 = (IMeshable<ISurfaceMeshParameters<Vector3>, Vector3>) data.GetPropertyValue("Object2");
                 var operation = (CSGOperation)data.GetPropertyValue(nameof(Operation));
 
-                var rect = new CSGeometry(objects, object2, operation);
-                return rect;
+                return new CSGeometry(objects, object2, operation);
             }
 
             public override void FillProperties(IDeserializationData data, object item)
