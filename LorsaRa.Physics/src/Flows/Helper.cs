@@ -451,8 +451,7 @@ namespace LorsaRa.Physics.Flows
                 toTemperature = moistFlow.Value<double>(TemperatureProperty);
             // The two streams are mixed first, then brought to the target temperature. The energy
             // reported comes only from that heating step.
-            Flow tmpflow = HeatingToTemperature(Merge(new List<Flow> { moistFlow, dryFlow }), toTemperature, out energy);
-            return tmpflow;
+            return HeatingToTemperature(Merge(new List<Flow> { moistFlow, dryFlow }), toTemperature, out energy);
         }
 
         public static bool IsDifference(this DynamicProperties material) => material.Value<bool>(Math.Helper.IsDifferenceProperty);

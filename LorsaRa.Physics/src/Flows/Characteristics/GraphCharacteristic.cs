@@ -153,8 +153,7 @@ namespace LorsaRa.Physics.Flows.Characteristics
 			get
 			{
 				// Null when no page is set; otherwise the page's single placed graph.
-				var graph = this.Page?.SingleItem;
-				return graph;
+				return this.Page?.SingleItem;
 			}
 		}
 		#endregion

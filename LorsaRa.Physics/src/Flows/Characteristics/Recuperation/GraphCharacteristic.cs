@@ -241,9 +241,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.Recuperation
                 return 0;
             }
 
-            var difference = VolumeFlowToTemperatureGradient(state, flow, otherFlow, out efficiency);
-
-            return difference;
+            return VolumeFlowToTemperatureGradient(state, flow, otherFlow, out efficiency);
         }
 
         private double VolumeFlowToTemperatureGradient(double state, Flow inletInput, Flow exhaustInput, out double efficiency)

@@ -132,8 +132,7 @@ namespace LorsaRa.Physics.Flows.Conditions.Pressure
         private Double GetExternalPressureLoss()
         {
             Flow difference = Data.Difference;
-            Double externalPressureLoss     = Common.Collections.Helper.Value<Double>(difference, StaticPressureProperty);
-            return externalPressureLoss;
+            return Common.Collections.Helper.Value<Double>(difference, StaticPressureProperty);
         }
 
         #region Instance fields
