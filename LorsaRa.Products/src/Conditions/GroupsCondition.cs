@@ -154,13 +154,11 @@ namespace LorsaRa.Products.Conditions
             {
                 // Group is assigned before Groups. A stored Groups therefore wins, and Group ends
                 // up null unless Groups has exactly one item.
-                GroupsCondition item = new GroupsCondition
+                return new GroupsCondition
                 {
                     Group = data.GetPropertyValue(nameof(GroupsCondition.Group), (Group)null),
                     Groups = data.GetPropertyValue(nameof(GroupsCondition.Groups), (IList<Group>)null),
                 };
-
-                return item;
             }
         }
     }
@@ -204,8 +202,7 @@ namespace LorsaRa.Products.Conditions
         {
             public override object CreateObject(IDeserializationData data)
             {
-                GroupsNameCondition item = new GroupsNameCondition();
-                return item;
+                return new GroupsNameCondition();
             }
         }
     }

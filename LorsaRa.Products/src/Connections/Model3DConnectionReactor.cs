@@ -259,8 +259,7 @@ lastName.EndsWith("Appearance3DModelPortData.Rotation");
 
             public virtual object CreateObject(IDeserializationData data)
             {
-                Model3DConnectionReactor item = new Model3DConnectionReactor();
-                return item;
+                return new Model3DConnectionReactor();
             }
 
             public void FillProperties(IDeserializationData data, object item)

@@ -144,8 +144,7 @@ lastName.EndsWith("AppearanceSchemaSymbolPortData.Rotation");
 
             public object CreateObject(IDeserializationData data)
             {
-                SchemaSymbolConnectionReactor item = new SchemaSymbolConnectionReactor();
-                return item;
+                return new SchemaSymbolConnectionReactor();
             }
 
             public void FillProperties(IDeserializationData data, object item)
