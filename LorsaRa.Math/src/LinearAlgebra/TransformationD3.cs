@@ -370,7 +370,7 @@ namespace LorsaRa.Math.LinearAlgebra
         xmlReader.Read();
         // Fields are set directly, bypassing the setters. With _matrix null, the matrix is built
         // on first use.
-        TransformationD3 transformation = new TransformationD3()
+        return new TransformationD3()
         {
           _matrix = null,
           _offset = new Vector3(LorsaRa.Common.XML.Helper.ParseDouble(xmlReader.GetAttribute("OffsetX1"), reader.Culture), 
@@ -383,8 +383,6 @@ namespace LorsaRa.Math.LinearAlgebra
           _angleX2 = LorsaRa.Common.XML.Helper.ParseDouble(xmlReader.GetAttribute("AngleX2"), reader.Culture),
           _angleX3 = LorsaRa.Common.XML.Helper.ParseDouble(xmlReader.GetAttribute("AngleX3"), reader.Culture)
         };
-
-        return transformation;
       }
     }
   }

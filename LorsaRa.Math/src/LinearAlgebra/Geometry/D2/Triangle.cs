@@ -606,11 +606,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 
                 // The mode is written to the field directly, bypassing the Mode setter and its
                 // SetValue notification.
-                var result = new Triangle(p1, p2, p3)
+                return new Triangle(p1, p2, p3)
                 {
                     _mode = mode
                 };
-                return result;
             }
         }
         #endregion
