@@ -242,7 +242,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         /// </summary>
         public static string GetName(LineTypes type)
         {
-            string name = (string)null;
+            string name = null;
             switch (type)
             {
                 case LineTypes.Line:
