@@ -47,7 +47,7 @@ namespace LorsaRa.Physics.Flows
             Name.SetValue(NoiseProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("AcoustiPower_Name"));
 
             // Pressure is stored in pascals and shown in kilopascals.
-            AtmosphericPressureProperty = DynamicProperty.Register<double>("AtmosphericPressure", 101325.0);
+            AtmosphericPressureProperty = DynamicProperty.Register<double>("AtmosphericPressure", Qualities.Constants.StandardAtmosphere);
             Name.SetValue(AtmosphericPressureProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("AtmosphericPressure_Name"));
             Metadata.Quality[AtmosphericPressureProperty.Metadata] = SI.Derived.Pascal;
             DisplayQuality[AtmosphericPressureProperty.Metadata]
@@ -220,7 +220,7 @@ namespace LorsaRa.Physics.Flows
             return (c6[index] * celcius + c5[index]) * celcius + c4[index];
         }
         public static double AtmosphericPressureByAltitude(double altitude)
-            => 101325.0 * System.Math.Pow(1.0 - 0.0065 * altitude / 288.15, 5.255);
+            => Qualities.Constants.StandardAtmosphere * System.Math.Pow(1.0 - 0.0065 * altitude / 288.15, 5.255);
 
         public static double SpecificHeatCapacityOfDryAir(double temperature)
         {
@@ -302,7 +302,7 @@ namespace LorsaRa.Physics.Flows
             double c = ARG1 * celcius / (ARG2 + celcius) + System.Math.Log(relativeHumidity / 100);
             // Subtracting −273.15 adds it back, so the dew point is returned in kelvin, like the
             // input temperature.
-            return ARG2 * c / (ARG1 - c) - (-273.15);
+            return ARG2 * c / (ARG1 - c) - Qualities.Constants.AbsoluteZeroInDegreeCelsius;
         }
 
         public static double RelativeHumidity(double temperature, double humidityRatioOfMoistAir, double totalPressure)

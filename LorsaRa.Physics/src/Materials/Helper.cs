@@ -39,7 +39,7 @@ namespace LorsaRa.Physics.Materials
         static Helper()
         {
             // Defaults to 101325 Pa. With the kilo display quality this shows as 101.325 kPa.
-            AtmosphericPressureProperty = DynamicProperty.Register<double>("AtmosphericPressure", typeof(DynamicProperties), 101325);
+            AtmosphericPressureProperty = DynamicProperty.Register<double>("AtmosphericPressure", typeof(DynamicProperties), Qualities.Constants.StandardAtmosphere);
             Metadata.Name.SetValue(AtmosphericPressureProperty.Metadata, new ResourceValue<String>("AtmosphericPressure_Name"));
             Metadata.Quality[AtmosphericPressureProperty.Metadata] = LorsaRa.Common.Qualities.SI.Derived.Pascal;
             Metadata.DisplayQuality[AtmosphericPressureProperty.Metadata] = LorsaRa.Common.Qualities.SI.Derived.Pascal.Multiply(LorsaRa.Common.Qualities.SI.Prefixes.Kilo);

@@ -193,7 +193,7 @@ namespace LorsaRa.Physics.Qualities
         /// Atmosphere (1013.25 hPa)
         /// </summary>
         public static readonly Quality<double> Atmosphere
-            = SI.Derived.Pascal.Multiply(QualityHelper.Context(101325d, null, null), baseContext: new Guid().ContextWithShortcut("Atmosphere"));
+            = SI.Derived.Pascal.Multiply(QualityHelper.Context(Constants.StandardAtmosphere, null, null), baseContext: new Guid().ContextWithShortcut("Atmosphere"));
 
         /// <summary className="pressure">
         /// mWs. ::-::m Water-column. ::-::hPa::-::

@@ -46,7 +46,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.HxDiagram
         public static new GraphHxDiagram CreateInitialized()
         {
             // Default diagram is for standard sea-level pressure, 101325 Pa.
-            return new GraphHxDiagram(Common.Qualities.Helper.Divide(SI.Base.Gram, SI.Base.Kilogram), SI.Derived.Celsius, 101325.0);
+            return new GraphHxDiagram(Common.Qualities.Helper.Divide(SI.Base.Gram, SI.Base.Kilogram), SI.Derived.Celsius, Qualities.Constants.StandardAtmosphere);
         }
 
         public double AtmosphericPressure

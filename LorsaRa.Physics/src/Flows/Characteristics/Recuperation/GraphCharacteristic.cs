@@ -211,7 +211,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.Recuperation
             double inlet2Temperature = exhaustInput.Value<double>(Physics.Flows.Helper.TemperatureProperty);
             // Static pressure is taken relative to 101325 Pa, which is standard atmospheric
             // pressure, to get absolute pressure.
-            double pressure = 101325d + Physics.Flows.Helper.StaticPressure(exhaustInput);
+            double pressure = Qualities.Constants.StandardAtmosphere + Physics.Flows.Helper.StaticPressure(exhaustInput);
             var humidityRatio2 = Physics.Flows.Helper.HumidityRatioOfMoistAir(inlet2Humidity, pressure, inlet2Temperature);
             return EffectivityOneCorrection.Instance.CalculateEffectivityOneCorrection(humidityRatio2, temperature1, inlet2Temperature);
         }
