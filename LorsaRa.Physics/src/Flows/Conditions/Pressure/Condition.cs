@@ -93,11 +93,11 @@ namespace LorsaRa.Physics.Flows.Conditions.Pressure
                 //Vystupni tlak ze site by se sice mohl/mel pouzit, ale flow se muze zmenit, takze jej dopocitame
                 foreach (String flowTag in MultiFlowData.MultiData.Keys)
                 {
-                    ConnectionPath outputPat1h = ports.FindAlongFlowTag(flowTag);
-                    if (outputPat1h != null)
+                    ConnectionPath tagOutputPath = ports.FindAlongFlowTag(flowTag);
+                    if (tagOutputPath != null)
                     {
                         Flow newInput = MultiFlowData.MultiData[flowTag].Input;
-                        outputPat1h.Input.DP.SetFlowFast(newInput, Context);
+                        tagOutputPath.Input.DP.SetFlowFast(newInput, Context);
                     }
                 }
             }
