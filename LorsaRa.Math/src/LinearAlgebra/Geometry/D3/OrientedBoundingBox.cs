@@ -205,12 +205,12 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         /// </summary>
         public static Vector3[] CreateCorners(Vector3 halfSize, ITransformation<Vector3, double> transformation)
         {
-            Vector3[] adTriple = BoundingBox.CreateCorners(Vector3.Zero, halfSize);
+            Vector3[] corners = BoundingBox.CreateCorners(Vector3.Zero, halfSize);
             if (transformation != null)
             {
-                transformation.TransformPoints(adTriple);
+                transformation.TransformPoints(corners);
             }
-            return adTriple;
+            return corners;
         }
 
         public override void IntersectionPoints(List<PointIntersection<Vector3>> buffer, Vector3 lineStart, Vector3 lineDirection, LineTypes lineType, double tolerance)
