@@ -89,7 +89,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             {
                 // The deserialization object is created empty. Its properties are set afterwards
                 // by the base activator.
-                return (object)new LShape();
+                return new LShape();
             }
         }
     }

@@ -750,7 +750,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 Vector3 start = (Vector3)data.GetPropertyValue("Start");
                 Vector3 direction = (Vector3)data.GetPropertyValue("Direction");
                 LineTypes lineType = (LineTypes)data.GetPropertyValue("Type");
-                return (object)new Line(start, direction, true, lineType);
+                return new Line(start, direction, true, lineType);
             }
         }
 
