@@ -1,16 +1,15 @@
 using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Scene.Materials;
+using LorsaRa.Modelling.Materials;
 
 namespace LorsaRa.Modelling.Scene.Nodes
 {
-    // ---------------------------------------------------------
-
-    public interface ITextMeasurement<V> where V : struct, IVector<V, double> 
+    public interface ITextMeasurement
     {
         /// <summary>
-        /// The default dpi of 0.0 is passed straight to the implementation.
+        /// A dpi of 0 is the default argument, and fontRatio 1 leaves the font size as given.
         /// </summary>
-        Size2 Measure(TextNode<V> textNode, double dpi = 0.0);
-        Size2 Measure(string text, TextMaterial<V> material, double dpi = 0.0);
+        Size2 Measure(string text, string fontFamily, 
+                                    double fontSize, FontWeights fontWeight, FontStyles fontStyle,
+                      double dpi = 0, double fontRatio = 1);
     }
 }
