@@ -435,7 +435,7 @@ namespace LorsaRa.Modelling.Sharpdx
 		{
 			var matrix = Math.LinearAlgebra.Helper.ToMatrixD2(transformation);
 			matrix.Translate(renderingOffset);
-			return ((ITransformation<Vector2, double>)matrix).ToSharpDXMatrix();
+			return matrix.ToSharpDXMatrix();
 		}
 
 		public static bool Equals(this RawColor4 a, RawColor4 b)

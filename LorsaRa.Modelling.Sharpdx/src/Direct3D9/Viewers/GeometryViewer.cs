@@ -122,7 +122,7 @@ public abstract class GeometryViewer<V> : IGeometryViewer<Mesh<V>, V> where V : 
 		if(mesh != null) {
 			// Assumes the render host is a SharpDXControl; SetupMesh returns no mesh otherwise, so
 			// this cast is only reached once a mesh exists.
-			var effectControl = ((ISceneViewer)view.SceneViewer).RenderWindowHost as SharpDXControl;
+			var effectControl = view.SceneViewer.RenderWindowHost as SharpDXControl;
 			var effect = SharpDXEffect(effectControl);
 			if(effect == null) {
 				effect = CreateSharpDXEffect(effectControl);
@@ -159,7 +159,7 @@ public abstract class GeometryViewer<V> : IGeometryViewer<Mesh<V>, V> where V : 
 			// Update reuses the existing mesh, so the current material must be set explicitly,
 			// unlike Create.
 			mesh.SetMaterial(material);
-			var effectControl = ((ISceneViewer)mesh.SceneNodeView.SceneViewer).RenderWindowHost as SharpDXControl;
+			var effectControl = mesh.SceneNodeView.SceneViewer.RenderWindowHost as SharpDXControl;
 			var effect = SharpDXEffect(effectControl);
 			if(effect == null) {
 				effect = CreateSharpDXEffect(effectControl);
@@ -253,7 +253,7 @@ public abstract class GeometryViewer<V> : IGeometryViewer<Mesh<V>, V> where V : 
 	}
 
 	protected void SetupMesh(ISceneNodeView<V> view, IMaterial<V> material, IGeometry geometry, IMeshParameters<V> meshParameters, ref Mesh<V> mesh) {
-		var effectControl = ((ISceneViewer)view.SceneViewer).RenderWindowHost as SharpDXControl;
+		var effectControl = view.SceneViewer.RenderWindowHost as SharpDXControl;
 		var deviceContainer = effectControl?.DeviceContainer;
 		if(deviceContainer == null)
 			return;

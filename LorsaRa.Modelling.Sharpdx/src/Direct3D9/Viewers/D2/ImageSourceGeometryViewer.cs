@@ -72,7 +72,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
                 // file bytes and cannot take a WPF bitmap.
                 var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(
-                    (BitmapSource)LorsaRa.Common.WPF.Helper
+                    LorsaRa.Common.WPF.Helper
                     .ToImageSource(imageData)));
                 using (var ms = new System.IO.MemoryStream())
                 {

@@ -25,7 +25,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
   /// </summary>
   public class ResourceGeometryViewer : FilledGeometryViewer<Vector2>
   {
-    private static readonly VertexDeclaration _vertexDeclaration = new VertexDeclaration((IVertexElement) LorsaRa.Modelling.Sharpdx.Helper.PositionsElement2D, (IVertexElement) LorsaRa.Modelling.Sharpdx.Helper.TextureCoordinatesElement);
+    private static readonly VertexDeclaration _vertexDeclaration = new VertexDeclaration(LorsaRa.Modelling.Sharpdx.Helper.PositionsElement2D, LorsaRa.Modelling.Sharpdx.Helper.TextureCoordinatesElement);
 
     public ResourceGeometryViewer(string effectPath, int sortOrder, bool useWithTransparency)
       : base(effectPath, sortOrder, useWithTransparency, ResourceGeometryViewer._vertexDeclaration)
@@ -50,12 +50,12 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
       // and throws here.
       DeviceContainer deviceContainer = (mesh.SceneNodeView.SceneViewer as LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.SceneViewer<Vector2>).SharpDXControl.DeviceContainer;
       Texture texture = this.GetTexture(brush, deviceContainer);
-      effect.SetTexture(Helper.TextureHandle, (BaseTexture) texture);
+      effect.SetTexture(Helper.TextureHandle, texture);
       effect.SetValue<RawMatrix>(Helper.WorldHandle, this.GetTransformation(mesh));
       effect.SetValue<float>(Helper.OpacityHandle, (float) brush.Opacity);
     }
 
-    protected override string GetTechniqueName(SharpDXControl sharpDXControl) => (string) null;
+    protected override string GetTechniqueName(SharpDXControl sharpDXControl) => null;
 
     protected override bool IsCompatible(IGeometry<Vector2> geometry, IMaterial<Vector2> material)
     {
@@ -91,7 +91,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
       // bytes. The rented array may be larger, so usedVerticesLength marks the valid part.
       usedVerticesLength = mesh.Points.Count * this.VertexDeclaration.Stride;
       vertices = ArrayPool<byte>.Shared.Rent(usedVerticesLength);
-      LorsaRa.Modelling.Sharpdx.Helper.UpdatePointsMethod<Vector2>((IMesh<Vector2>) mesh, this.VertexDeclaration, vertices);
+      LorsaRa.Modelling.Sharpdx.Helper.UpdatePointsMethod<Vector2>(mesh, this.VertexDeclaration, vertices);
       LorsaRa.Modelling.Sharpdx.Helper.FillIndices(mesh.ChildrenIndexes, out indices, out usedIndicesLength, out singleIndexSize);
       primitiveType = PrimitiveType.TriangleList;
     }
@@ -102,7 +102,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
       if (geometry is TriangleMesh)
         return geometry.Clone() as TriangleMesh;
       if (!(geometry is IMeshable<ISurfaceMeshParameters<Vector2>, Vector2> meshable))
-        return (TriangleMesh) null;
+        return null;
       return GeometryHelper.ToTriangles(meshable, meshParameters as ISurfaceMeshParameters<Vector2>);
     }
 
@@ -110,15 +110,15 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
     {
       // The cache key is the URI's local file path, so brushes that point at the same file share one
       // texture per device container.
-      Uri uri = ((IValue<Uri>) brush.Uri).Value;
+      Uri uri = brush.Uri.Value;
       string absolutePath = uri.IsAbsoluteUri ? uri.LocalPath : Uri.UnescapeDataString(uri.OriginalString);
       Texture texture;
-      if (!deviceContainer.TextureCache.TryGetValue((object) absolutePath, out texture))
+      if (!deviceContainer.TextureCache.TryGetValue(absolutePath, out texture))
       {
         // A missing or unreadable file makes Texture.FromFile throw, and nothing is stored in the
         // cache.
         texture = Texture.FromFile(deviceContainer.Device, absolutePath);
-        deviceContainer.TextureCache[(object) absolutePath] = texture;
+        deviceContainer.TextureCache[absolutePath] = texture;
       }
       return texture;
     }

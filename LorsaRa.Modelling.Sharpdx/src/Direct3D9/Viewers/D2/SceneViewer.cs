@@ -25,8 +25,8 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
       this.SharpDXProjection = LorsaRa.Modelling.Sharpdx.Helper.RawMatrixIdentity;
       // Culling is off so surfaces draw whatever their winding order.
       this.DefaultSettings.Cull = Cull.None;
-      this.MeterToPixel = (ITransformation<Vector2, double>) MatrixD2.Scaling(LorsaRa.Common.Helper.MeterToWPFPoint);
-      this.PixelToMeter = (ITransformation<Vector2, double>) MatrixD2.Scaling(LorsaRa.Common.Helper.WPFPointToMeter);
+      this.MeterToPixel = MatrixD2.Scaling(LorsaRa.Common.Helper.MeterToWPFPoint);
+      this.PixelToMeter = MatrixD2.Scaling(LorsaRa.Common.Helper.WPFPointToMeter);
     }
 
     public override Size2 GetSizeOfCurrentView()
@@ -55,9 +55,9 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
         this.SharpDXProjection = LorsaRa.Modelling.Sharpdx.Helper.ToSharpDXMatrix(this.Projection);
     }
 
-    protected override ITransformation<Vector2, double> CreateHomogeneousToViewport() => (ITransformation<Vector2, double>) MatrixD2.HomogenousToViewport(this.RenderWindowHost.Size);
+    protected override ITransformation<Vector2, double> CreateHomogeneousToViewport() => MatrixD2.HomogenousToViewport(this.RenderWindowHost.Size);
 
-    protected override ITransformation<Vector2, double> CreateDefaultTransformation() => (ITransformation<Vector2, double>) MatrixD2.Identity;
+    protected override ITransformation<Vector2, double> CreateDefaultTransformation() => MatrixD2.Identity;
 
     protected override void DoOnRenderingOffsetChanged()
     {
@@ -69,7 +69,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
     {
       // The offset translation comes first and the view is appended to it, so the content scrolls
       // by -RenderingOffset before the camera view applies.
-      ITransformation<Vector2, double> transformation = this.RenderingOffset.IsZero ? this.View : LorsaRa.Math.LinearAlgebra.Helper.AppendIfNotNull<Vector2>((ITransformation<Vector2, double>) MatrixD2.Translation(-this.RenderingOffset), this.View);
+      ITransformation<Vector2, double> transformation = this.RenderingOffset.IsZero ? this.View : LorsaRa.Math.LinearAlgebra.Helper.AppendIfNotNull<Vector2>(MatrixD2.Translation(-this.RenderingOffset), this.View);
       this.SharpDXView = LorsaRa.Modelling.Sharpdx.Helper.ToSharpDXMatrix(transformation);
     }
   }

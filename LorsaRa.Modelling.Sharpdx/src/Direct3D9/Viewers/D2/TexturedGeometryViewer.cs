@@ -51,7 +51,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
       // usedVerticesLength bytes are valid.
       usedVerticesLength = mesh.Points.Count * this.VertexDeclaration.Stride;
       vertices = ArrayPool<byte>.Shared.Rent(usedVerticesLength);
-      LorsaRa.Modelling.Sharpdx.Helper.UpdatePointsMethod<Vector2>((IMesh<Vector2>) mesh, this.VertexDeclaration, vertices);
+      LorsaRa.Modelling.Sharpdx.Helper.UpdatePointsMethod<Vector2>(mesh, this.VertexDeclaration, vertices);
       LorsaRa.Modelling.Sharpdx.Helper.FillIndices(mesh.ChildrenIndexes, out indices, out usedIndicesLength, out singleIndexSize);
       primitiveType = PrimitiveType.TriangleList;
     }
@@ -63,7 +63,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
         return geometry.Clone() as TriangleMesh;
       // Meshing parameters that are not surface parameters are passed as null.
       if (!(geometry is IMeshable<ISurfaceMeshParameters<Vector2>, Vector2> meshable))
-        return (TriangleMesh) null;
+        return null;
       return GeometryHelper.ToTriangles(meshable, meshParameters as ISurfaceMeshParameters<Vector2>);
     }
   }

@@ -26,7 +26,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
     /// <summary>
     /// Each vertex is a 2D position followed by two floats of dash parameters, 16 bytes in total.
     /// </summary>
-    private static readonly VertexDeclaration _vertexDeclaration = new VertexDeclaration((IVertexElement) LorsaRa.Modelling.Sharpdx.Helper.PositionsElement2D, (IVertexElement) new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.Points, null));
+    private static readonly VertexDeclaration _vertexDeclaration = new VertexDeclaration(LorsaRa.Modelling.Sharpdx.Helper.PositionsElement2D, new VertexElement<float, float>(string.Empty, ElementUsage.BlendWeight, ChannelBind.Points, null));
 
     public ThinWireWithDashGeometryViewer(string effectPath, int sortOrder, bool useWithTransparency)
       : base(ThinWireWithDashGeometryViewer._vertexDeclaration, effectPath, sortOrder, useWithTransparency)
@@ -57,7 +57,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
       CurveMaterial<Vector2> curveMaterial = mesh.Material as CurveMaterial<Vector2>;
       // Only a curve material with a ColorBrush is drawn; anything else returns before any
       // parameter is set.
-      if (!((curveMaterial != null ? MaterialHelper.Brush<Vector2>((IMaterial<Vector2>) curveMaterial) : null) is ColorBrush colorBrush))
+      if (!((curveMaterial != null ? MaterialHelper.Brush<Vector2>(curveMaterial) : null) is ColorBrush colorBrush))
         return;
       RawColor4 color = LorsaRa.Modelling.Sharpdx.Helper.ToSharpDXColor(colorBrush.Color);
       color.A = (float) colorBrush.Opacity;
@@ -67,8 +67,8 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
       float patternLength = 1f;
       if (curveMaterial.Style != null)
         patternLength = curveMaterial.Style.DashesSum();
-      Texture texture = Helper.GetLineDashTexture(((ISceneViewer) mesh.SceneNodeView.SceneViewer).RenderWindowHost as SharpDXControl, curveMaterial.Style);
-      effect.SetTexture(Helper.DashTextureHandle, (BaseTexture) texture);
+      Texture texture = Helper.GetLineDashTexture(mesh.SceneNodeView.SceneViewer.RenderWindowHost as SharpDXControl, curveMaterial.Style);
+      effect.SetTexture(Helper.DashTextureHandle, texture);
       // Half-width 0.5 gives lines one unit wide.
       effect.SetValue<float>(Helper.HalfLineWidthHandle, 0.5f);
       effect.SetValue<float>(Helper.PatternLengthHandle, patternLength);
@@ -94,7 +94,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
       LorsaRa.Modelling.Sharpdx.Helper.UpdateThinWireWithDashGeometryPoints2D(mesh, vertices);
       primitiveType = PrimitiveType.LineList;
       // A line list drawn without indices, so no index buffer is produced.
-      indices = (byte[]) null;
+      indices = null;
       usedIndicesLength = 0;
       singleIndexSize = 0;
     }

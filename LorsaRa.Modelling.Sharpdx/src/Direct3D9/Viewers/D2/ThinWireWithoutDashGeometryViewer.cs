@@ -20,7 +20,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
   /// </summary>
   public class ThinWireWithoutDashGeometryViewer : WireGeometryViewer<Vector2>
   {
-    private static readonly VertexDeclaration _vertexDeclaration = new VertexDeclaration((IVertexElement) LorsaRa.Modelling.Sharpdx.Helper.PositionsElement2D);
+    private static readonly VertexDeclaration _vertexDeclaration = new VertexDeclaration(LorsaRa.Modelling.Sharpdx.Helper.PositionsElement2D);
 
     public ThinWireWithoutDashGeometryViewer(string effectPath, int sortOrder, bool useWithTransparency)
       : base(ThinWireWithoutDashGeometryViewer._vertexDeclaration, effectPath, sortOrder, useWithTransparency)

@@ -138,7 +138,7 @@ public class WireGeometryViewer : WireGeometryViewer<Vector2>
             pattern = style.Style.DashesSum();
         }
 
-        var texture = Helper.GetLineDashTexture(((ISceneViewer)mesh.SceneNodeView.SceneViewer).RenderWindowHost as SharpDXControl, style.Style);
+        var texture = Helper.GetLineDashTexture(mesh.SceneNodeView.SceneViewer.RenderWindowHost as SharpDXControl, style.Style);
 
         effect.SetTexture(Helper.DashTextureHandle, texture);
 

@@ -27,7 +27,7 @@ namespace LorsaRa.Lighting.Sharpdx.Direct3D9.Viewers
             // the cast.
             if (!base.IsCompatible(sceneNode) || GeometryMeshProperty == null) { return false; }
             // The cast throws if a node passing the base check lacks dynamic properties.
-            return ((IHaveDynamicProperties)sceneNode).DP.Contains(GeometryMeshProperty);
+            return sceneNode.DP.Contains(GeometryMeshProperty);
         }
 
         public override ISceneNodeView<V> CreateView(ISceneNode<V> node, ISceneViewer<V> sceneViewer)
