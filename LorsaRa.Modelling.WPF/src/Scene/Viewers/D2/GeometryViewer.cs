@@ -161,7 +161,7 @@ namespace LorsaRa.Modelling.WPF.Scene.Viewers.D2
 
 			path.StrokeThickness = curveMaterial.Thickness;
 
-			var curveDashStyle = curveMaterial.Style as CurveDashStyle;
+			var curveDashStyle = curveMaterial.Style;
 			if(curveDashStyle != null)
 			{
 				if (!curveDashStyle.IsSolid())

@@ -53,7 +53,7 @@ namespace LorsaRa.Modelling.WPF.Scene.Viewers.D2
 			var localGeometry = (nodeView.SceneNode as IGeometryNode<Vector2>).Geometry;
 
 			// Lines never get a fill, only stroke settings.
-			GeometryViewer.SetupMaterialData((Path)path, ((GeometryNodeView)nodeView).ActualMaterial, false);
+			GeometryViewer.SetupMaterialData(path, ((GeometryNodeView)nodeView).ActualMaterial, false);
 		}
 	}
 }
