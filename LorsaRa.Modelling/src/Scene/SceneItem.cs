@@ -30,9 +30,9 @@ namespace LorsaRa.Modelling.Scene
         {
             ResourceValue<string> group = new ResourceValue<string>("Group_General");
             NameProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SceneItem>(nameof(Name), false, false, new ResourceValue<string>(nameof(Name)), null);
-            ((IMetadataKey<string, object>)Metadata.Group)[NameProperty.Metadata] = group;
+            Metadata.Group[NameProperty.Metadata] = group;
             DescriptionProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SceneItem>(nameof(Description), false, false, new ResourceValue<string>(nameof(Description)), null);
-            ((IMetadataKey<string, object>)Metadata.Group)[DescriptionProperty.Metadata] = group;
+            Metadata.Group[DescriptionProperty.Metadata] = group;
         }
 
         protected SceneItem()

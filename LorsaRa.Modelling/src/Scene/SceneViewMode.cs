@@ -102,7 +102,7 @@ namespace LorsaRa.Modelling.Scene
         public new SceneViewMode<V> Clone()
         {
             // The cast returns null if the base clone is not a view mode of this type.
-            return (SceneViewMode<V>)(base.Clone() as SceneViewMode<V>);
+            return base.Clone() as SceneViewMode<V>;
         }
 
         public void SetViewers(
@@ -198,7 +198,7 @@ namespace LorsaRa.Modelling.Scene
             SceneViewMode<V> cloned = (base.DoClone(context) as SceneViewMode<V>);
             // Only the materials are deep-copied; the viewer arrays get new arrays holding the
             // same viewer instances, so clone and source share viewers.
-            cloned._defaultMaterial = ((ICloneable)_defaultMaterial).Clone() as IMaterial<V>;
+            cloned._defaultMaterial = _defaultMaterial.Clone() as IMaterial<V>;
             cloned._defaultTextMaterial = _defaultTextMaterial.Clone() as TextMaterial<V>;
             cloned.GeometryViewers = GeometryViewers == null ? null : GeometryViewers.ToArray();
             cloned.NodeViewers = NodeViewers == null ? null : NodeViewers.ToArray();

@@ -244,7 +244,7 @@ namespace LorsaRa.Modelling.Scene
       // Keys act only while a mouse mode is active, and each key moves along the axis or direction
       // of that mode.
       if (this.ActiveMode != TrackballModes.None &&
-          (EventType & TrackballEventTypes.KeyDown) > (byte)0)
+          (EventType & TrackballEventTypes.KeyDown) > 0)
       {
         switch (e.Value)
         {

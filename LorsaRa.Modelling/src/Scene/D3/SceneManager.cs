@@ -45,7 +45,7 @@ namespace LorsaRa.Modelling.Scene.D3
                         // First ray starts at Point2 and points away from Point1.
                         Line geometry = new Line(point2, direction, true, LineTypes.Ray);
                         var geometryNode = geometry.Node3D(material);
-                        geometryNode.SetValueFast(global::LorsaRa.Modelling.Scene.Nodes.Helper.IsSnapLineProperty, (object)true);
+                        geometryNode.SetValueFast(global::LorsaRa.Modelling.Scene.Nodes.Helper.IsSnapLineProperty, true);
                         geometryNode.IsVisible = false;
                         Root.Children.Add(geometryNode);
                         AddRootSnapNodeWithoutInvalidation(geometryNode);
@@ -56,7 +56,7 @@ namespace LorsaRa.Modelling.Scene.D3
                         // cover the line outside the edge.
                         Line geometry2 = new Line(point, direction.Negated, true, LineTypes.Ray);
                         geometryNode = geometry2.Node3D(material);
-                        geometryNode.SetValueFast(global::LorsaRa.Modelling.Scene.Nodes.Helper.IsSnapLineProperty, (object)true);
+                        geometryNode.SetValueFast(global::LorsaRa.Modelling.Scene.Nodes.Helper.IsSnapLineProperty, true);
                         geometryNode.IsVisible = false;
                         Root.Children.Add(geometryNode);
                         value = new SnapData<Vector3>();

@@ -164,7 +164,7 @@ namespace LorsaRa.Modelling.Scene.D3
 								// The buffer is reused per node, so it must be emptied before each
 								// intersection query.
 								points.Clear();
-								((LorsaRa.Math.LinearAlgebra.Geometry.ILineIntersectable<Vector3>)intersectable).IntersectionPoints(points, lineStart, lineDirection, lineType, tolerance);
+								intersectable.IntersectionPoints(points, lineStart, lineDirection, lineType, tolerance);
 								if (points.Count > 0)
 									nodes.Add(new KeyValuePair<ISceneNode<Vector3>, PointIntersection<Vector3>[]>(node, points.ToArray()));
 							}

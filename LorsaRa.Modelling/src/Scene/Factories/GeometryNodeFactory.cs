@@ -235,7 +235,7 @@ namespace LorsaRa.Modelling.Scene.Factories
                 // The clone happens only on the first move of a drag; once the geometry has been
                 // replaced, later moves edit that copy in place, so the shape held elsewhere stays
                 // untouched until the edit is committed.
-                geometry = (geometry as ICloneable).Clone() as G;
+                geometry = geometry.Clone() as G;
             }
 
             // The subclass may return a transformation to apply to the node itself, for example

@@ -59,9 +59,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
                             if (node is IIntersectableSource<V>)
                             {
                                 IIntersectable<V> intersectable = node.GetIntersectable<V>();
-                                // Every IIntersectableSource's intersectable must also be an
-                                // IPointIntersectable, or this cast throws.
-                                if (intersectable != null && ((LorsaRa.Math.LinearAlgebra.Geometry.IPointIntersectable<V>)intersectable).Intersects(point, tolerance))
+                                if (intersectable != null && intersectable.Intersects(point, tolerance))
                                 {
                                     buffer.Add(node);
                                 }
@@ -100,7 +98,7 @@ namespace LorsaRa.Modelling.Scene.Nodes
                     continue;
                 }
                 IIntersectable<V> inters = node.GetIntersectable<V>();
-                if (inters == null || !((LorsaRa.Math.LinearAlgebra.Geometry.IPointIntersectable<V>)inters).Intersects(point, tolerance))
+                if (inters == null || !inters.Intersects(point, tolerance))
                 {
                     buffer.RemoveAt(i);
                     continue;
@@ -445,14 +443,14 @@ namespace LorsaRa.Modelling.Scene.Nodes
         /// </summary>
         public static void SetIsGeneratedFast<V>(this ISceneNode<V> sceneNode, bool isGenerated) where V : struct, IVector<V, double>
         {
-            ((IHaveDynamicProperties)sceneNode).DP.SetValueFast(SceneNode<V>.IsGeneratedProperty, isGenerated);
+            sceneNode.DP.SetValueFast(SceneNode<V>.IsGeneratedProperty, isGenerated);
         }
         /// <summary>
         /// Marks the node and its whole subtree the same way, using the fast setter throughout.
         /// </summary>
         public static void SetIsGeneratedRecursively<V>(this ISceneNode<V> node, bool value) where V : struct, IVector<V, double>
         {
-            ((IHaveDynamicProperties)node).DP.SetValueFast(SceneNode<V>.IsGeneratedProperty, value);
+            node.DP.SetValueFast(SceneNode<V>.IsGeneratedProperty, value);
 
             foreach (ISceneNode<V> child in node.Children)
             {

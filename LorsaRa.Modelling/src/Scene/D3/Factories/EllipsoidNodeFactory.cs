@@ -267,7 +267,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
           // The shift is computed in local axes and turned into the node's frame before being
           // applied; with no transformation it is applied as is.
           transformation?.TransformVector(ref delta);
-          ((ITransformable<Vector3>)EditedNode).Transform(MatrixD3.Translation(delta));
+          EditedNode.Transform(MatrixD3.Translation(delta));
           EditedGeometry.HalfSize = new Size3(EditedGeometry.HalfSize.Width, height / 2d, EditedGeometry.HalfSize.Depth);
         }
       }

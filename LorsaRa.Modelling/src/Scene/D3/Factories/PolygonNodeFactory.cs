@@ -199,7 +199,7 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
             }
             else if (StateMachine.State == PointsState)
             {
-                Polygon polygon = EditedGeometry as Polygon;
+                Polygon polygon = EditedGeometry;
 
                 if (polygon.Points.Count == 0)
                 {

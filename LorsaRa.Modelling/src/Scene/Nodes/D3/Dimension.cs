@@ -274,8 +274,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
             var inverseTransform = InverseGlobalTransformation;
             if (inverseTransform != null)
                 Plane.Transform(inverseTransform, ref normal, ref d);
-            // The cast throws when the geometry does not implement IPlaneIntersectable.
-            return ((IPlaneIntersectable)Geometry).Intersection(normal, d, tolerance);
+            return Geometry.Intersection(normal, d, tolerance);
         }
 
         public new class Activator : SceneNode<Vector3>.Activator

@@ -54,7 +54,7 @@ namespace LorsaRa.Modelling.Scene.Nodes.D3
 
 			// Anchor offset first, then the node's global transformation, then the caller's
 			// transformation; null parts are skipped.
-			transformation = ((ITransformation<Vector3, double>)MatrixD3.Translation(GetCenterOffset(Material.Box.Anchor, halfSize))).AppendIfNotNull(GlobalTransformation).AppendIfNotNull(transformation);
+			transformation = MatrixD3.Translation(GetCenterOffset(Material.Box.Anchor, halfSize)).AppendIfNotNull(GlobalTransformation).AppendIfNotNull(transformation);
 
 			return new RectangleIntersectable(halfSize, LorsaRa.Math.LinearAlgebra.Helper.ToMatrixD3(transformation));
 		}

@@ -33,19 +33,19 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 
             var prop = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeFactory<V>>(nameof(GridNodeFactory<V>.WidthCount), true, false, new ResourceValue<string>("GridNodeFactory_WidthCount"));
             WidthCountProperty = prop;
-            ((IMetadataKey<string, object>) Metadata.Group).SetValue(prop.Metadata, group0, null, null);
+            Metadata.Group.SetValue(prop.Metadata, group0, null, null);
             prop = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeFactory<V>>(nameof(GridNodeFactory<V>.DepthCount), true, false, new ResourceValue<string>("GridNodeFactory_DepthCount"));
             DepthCountProperty = prop;
-            ((IMetadataKey<string, object>) Metadata.Group).SetValue(prop.Metadata, group0, null, null);
+            Metadata.Group.SetValue(prop.Metadata, group0, null, null);
             prop = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeFactory<V>>(nameof(GridNodeFactory<V>.WidthStep), true, false, new ResourceValue<string>("GridNodeFactory_WidthStep"));
             WidthStepProperty = prop;
-            ((IMetadataKey<string, object>) Metadata.Group).SetValue(prop.Metadata, group1, null, null);
+            Metadata.Group.SetValue(prop.Metadata, group1, null, null);
             prop = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeFactory<V>>(nameof(GridNodeFactory<V>.DepthStep), true, false, new ResourceValue<string>("GridNodeFactory_DepthStep"));
             DepthStepProperty = prop;
-            ((IMetadataKey<string, object>) Metadata.Group).SetValue(prop.Metadata, group1, null, null);
+            Metadata.Group.SetValue(prop.Metadata, group1, null, null);
             prop = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeFactory<V>>(nameof(GridNodeFactory<V>.ItemRotation), true, false, new ResourceValue<string>("Rotation"));
             ItemRotationProperty = prop;
-            ((IMetadataKey<string, object>) Metadata.Group).SetValue(prop.Metadata, group2, null, null);
+            Metadata.Group.SetValue(prop.Metadata, group2, null, null);
         }
         
         /// <summary>
