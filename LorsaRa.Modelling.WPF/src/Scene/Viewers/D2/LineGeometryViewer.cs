@@ -44,8 +44,7 @@ namespace LorsaRa.Modelling.WPF.Scene.Viewers.D2
             else if (direction.X2 == 0.0)
                 end.Y += FloatEpsilon;
 
-            LineGeometry line = new LineGeometry(start, end);
-			return line;
+            return new LineGeometry(start, end);
         }
 
         protected override void FillMaterialData(Path path, ISceneNodeView<Vector2> nodeView)
