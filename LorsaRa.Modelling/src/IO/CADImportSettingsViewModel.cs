@@ -617,8 +617,7 @@ namespace LorsaRa.Modelling.IO
 
             // The nearest match is always returned, even when no ratio is close, so the result is
             // always a known unit.
-            DrawingUnits unit = Dwg.UnitConversionRatios.MinItem(r => System.Math.Abs(r.Value - finalRatio)).Key;
-            return unit;
+            return Dwg.UnitConversionRatios.MinItem(r => System.Math.Abs(r.Value - finalRatio)).Key;
         }
 
         /// <summary>

@@ -222,8 +222,7 @@ namespace LorsaRa.Modelling.Scene.D3
 			// plane. For example, a distance of 5 with a half size of 2 gives a move of 3 towards
 			// the plane.
 			Double distance = plane.PointDistance(selectionPosition);
-			ITransformation<Vector3, Double> nTransformation = MatrixD3.Translation(-plane.Normal * (distance - selectionHalfSize));
-			return nTransformation;
+			return MatrixD3.Translation(-plane.Normal * (distance - selectionHalfSize));
 		}
 
 		#endregion methods

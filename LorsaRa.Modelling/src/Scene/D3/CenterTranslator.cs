@@ -26,8 +26,7 @@ namespace LorsaRa.Modelling.Scene.D3
 			// Puts the selection centre on the face centre, then lifts it by selectionHalfSize
 			// along the normal. For example, a centre at (1,1,0) with a face centre at (0,0,0), a
 			// half size of 2 and normal E3 ends at (0,0,2).
-			ITransformation<Vector3, Double> nTransformation = MatrixD3.Translation(planePosition - selectionPosition) * MatrixD3.Translation(plane.Normal * selectionHalfSize);
-			return nTransformation;
+			return MatrixD3.Translation(planePosition - selectionPosition) * MatrixD3.Translation(plane.Normal * selectionHalfSize);
 		}
 	}
 }
