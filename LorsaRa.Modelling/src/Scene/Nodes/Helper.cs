@@ -614,27 +614,27 @@ namespace LorsaRa.Modelling.Scene.Nodes
             textNodes.ValidateNonNullArgument(nameof(textNodes));
 
             int ret = 0;
-            for (int tni = 0; tni < textNodes.Count; tni++)
+            for (int i = 0; i < textNodes.Count; i++)
             {
-                TextMaterial<V> refValue = textNodes[tni].Material;
+                TextMaterial<V> refValue = textNodes[i].Material;
                 // Scans from the end so that RemoveAt does not shift entries still to be visited.
-                // Only entries after tni are compared.
-                for (int tnj = textNodes.Count - 1; tnj > tni; tnj--)
+                // Only entries after i are compared.
+                for (int j = textNodes.Count - 1; j > i; j--)
                 {
-                    if (textNodes[tnj].Material == refValue)
+                    if (textNodes[j].Material == refValue)
                     {
-                        textNodes.RemoveAt(tnj);
+                        textNodes.RemoveAt(j);
                         continue;
                     }
-                    if (TextMaterial<V>.Equals(textNodes[tnj].Material, refValue))
+                    if (TextMaterial<V>.Equals(textNodes[j].Material, refValue))
                     {
                         // The swap is made with change notifications suppressed, so replacing with
                         // an equal material raises no change events.
-                        using (textNodes[tnj].SuppressChangeNotifications())
+                        using (textNodes[j].SuppressChangeNotifications())
                         {
-                            textNodes[tnj].Material = refValue;
+                            textNodes[j].Material = refValue;
                         }
-                        textNodes.RemoveAt(tnj);
+                        textNodes.RemoveAt(j);
                         ret++;
                     }
                 }
@@ -647,30 +647,30 @@ namespace LorsaRa.Modelling.Scene.Nodes
             // never null below.
             geometryNodes.Remove(gn => { return gn.Material == null; });
             int ret = 0;
-            for (int gni = 0; gni < geometryNodes.Count; gni++)
+            for (int i = 0; i < geometryNodes.Count; i++)
             {
-                IMaterial<V> refValue = geometryNodes[gni].Material;
+                IMaterial<V> refValue = geometryNodes[i].Material;
                 // Only curve and surface materials are merged. A reference of another material
                 // type leaves the later entries as they are.
                 if (refValue is CurveMaterial<V>)
                 {
                     CurveMaterial<V> refCM = refValue as CurveMaterial<V>;
-                    for (int gnj = geometryNodes.Count - 1; gnj > gni; gnj--)
+                    for (int j = geometryNodes.Count - 1; j > i; j--)
                     {
-                        if (geometryNodes[gnj].Material == refValue)
+                        if (geometryNodes[j].Material == refValue)
                         {
-                            geometryNodes.RemoveAt(gnj);
+                            geometryNodes.RemoveAt(j);
                             continue;
                         }
                         // The as cast turns a material of the other kind into null, which is
                         // presumably treated as not equal.
-                        if (CurveMaterial<V>.Equals(geometryNodes[gnj].Material as CurveMaterial<V>, refCM))
+                        if (CurveMaterial<V>.Equals(geometryNodes[j].Material as CurveMaterial<V>, refCM))
                         {
-                            using (geometryNodes[gnj].SuppressChangeNotifications())
+                            using (geometryNodes[j].SuppressChangeNotifications())
                             {
-                                geometryNodes[gnj].Material = refValue;
+                                geometryNodes[j].Material = refValue;
                             }
-                            geometryNodes.RemoveAt(gnj);
+                            geometryNodes.RemoveAt(j);
                             ret++;
                         }
                     }
@@ -678,20 +678,20 @@ namespace LorsaRa.Modelling.Scene.Nodes
                 else if (refValue is SurfaceMaterial<V>)
                 {
                     SurfaceMaterial<V> refSM = refValue as SurfaceMaterial<V>;
-                    for (int gnj = geometryNodes.Count - 1; gnj > gni; gnj--)
+                    for (int j = geometryNodes.Count - 1; j > i; j--)
                     {
-                        if (geometryNodes[gnj].Material == refValue)
+                        if (geometryNodes[j].Material == refValue)
                         {
-                            geometryNodes.RemoveAt(gnj);
+                            geometryNodes.RemoveAt(j);
                             continue;
                         }
-                        if (SurfaceMaterial<V>.Equals(geometryNodes[gnj].Material as SurfaceMaterial<V>, refSM))
+                        if (SurfaceMaterial<V>.Equals(geometryNodes[j].Material as SurfaceMaterial<V>, refSM))
                         {
-                            using (geometryNodes[gnj].SuppressChangeNotifications())
+                            using (geometryNodes[j].SuppressChangeNotifications())
                             {
-                                geometryNodes[gnj].Material = refValue;
+                                geometryNodes[j].Material = refValue;
                             }
-                            geometryNodes.RemoveAt(gnj);
+                            geometryNodes.RemoveAt(j);
                             ret++;
                         }
                     }
@@ -702,31 +702,31 @@ namespace LorsaRa.Modelling.Scene.Nodes
         /// <summary>
         /// Makes nodes with geometry equal within tolerances share the earlier node's instance, and
         /// removes them from the list. refValue.Equals is called on each node's geometry, so a null
-        /// geometry at gni throws.
+        /// geometry at i throws.
         /// </summary>
         public static int DeduplicateGeometries<V>(List<IGeometryNode<V>> geometryNodes, Tolerances tolerances) where V : struct, IVector<V, double>
         {
             int ret = 0;
-            for (int gni = 0; gni < geometryNodes.Count; gni++)
+            for (int i = 0; i < geometryNodes.Count; i++)
             {
-                IGeometry<V> refValue = geometryNodes[gni].Geometry;
-                for (int gnj = geometryNodes.Count - 1; gnj > gni; gnj--)
+                IGeometry<V> refValue = geometryNodes[i].Geometry;
+                for (int j = geometryNodes.Count - 1; j > i; j--)
                 {
-                    if (geometryNodes[gnj].Geometry == refValue)
+                    if (geometryNodes[j].Geometry == refValue)
                     {
-                        geometryNodes.RemoveAt(gnj);
+                        geometryNodes.RemoveAt(j);
                         continue;
                     }
                     // Equality uses tolerances, so shapes that are only nearly the same are merged
                     // and take the earlier node's exact values.
-                    if (refValue.Equals(geometryNodes[gnj].Geometry, tolerances))
+                    if (refValue.Equals(geometryNodes[j].Geometry, tolerances))
                     {
-                        using (geometryNodes[gnj].SuppressChangeNotifications())
+                        using (geometryNodes[j].SuppressChangeNotifications())
                         {
-                            geometryNodes[gnj].Geometry = refValue;
+                            geometryNodes[j].Geometry = refValue;
                         }
                         ret++;
-                        geometryNodes.RemoveAt(gnj);
+                        geometryNodes.RemoveAt(j);
                     }
                 }
             }
