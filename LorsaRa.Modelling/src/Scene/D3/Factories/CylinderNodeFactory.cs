@@ -415,10 +415,10 @@ namespace LorsaRa.Modelling.Scene.D3.Factories
 				{
 					// The height is the cursor's distance from the start of the extrusion line on
 					// the working plane.
-					Vector3 egg = (Observable.WorkingPlane.Geometry as
+					Vector3 lineStart = (Observable.WorkingPlane.Geometry as
 						WorkingPlane.D3.Line).Start;
 
-					height = (CursorPositionRelativeToCreatedNode() - egg).Norm;
+					height = (CursorPositionRelativeToCreatedNode() - lineStart).Norm;
 
 					EditorData.SetHeight(height);
 				}
