@@ -305,13 +305,13 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 
 		protected override Object DoClone(Object context)
 		{
-			var fabric = base.DoClone(context) as CircularNodeFactory<V>;
+			var factory = base.DoClone(context) as CircularNodeFactory<V>;
 
 			// A fresh list is needed, otherwise the clone would share the original's regeneration
 			// cache.
-			fabric._childrenCache = new List<ISceneNode<V>>();
+			factory._childrenCache = new List<ISceneNode<V>>();
 
-			return fabric;
+			return factory;
 		}
 
 		#endregion
@@ -369,13 +369,13 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 			{
 				base.FillProperties(data, item);
 
-				var fabric = (item as CircularNodeFactory<V>);
+				var factory = (item as CircularNodeFactory<V>);
 
-				fabric._widthCount = (Int32) data.GetPropertyValue(nameof(WidthCount));
-				fabric._widthStep = (Double) data.GetPropertyValue(nameof(WidthStep));
-				fabric._angleStep = (Double) data.GetPropertyValue(nameof(AngleStep));
-				fabric._innerPadding = (Double) data.GetPropertyValue(nameof(InnerPadding));
-				fabric._itemRotation = (ITransformation<V, Double>) data.GetPropertyValue(nameof(ItemRotation));
+				factory._widthCount = (Int32) data.GetPropertyValue(nameof(WidthCount));
+				factory._widthStep = (Double) data.GetPropertyValue(nameof(WidthStep));
+				factory._angleStep = (Double) data.GetPropertyValue(nameof(AngleStep));
+				factory._innerPadding = (Double) data.GetPropertyValue(nameof(InnerPadding));
+				factory._itemRotation = (ITransformation<V, Double>) data.GetPropertyValue(nameof(ItemRotation));
 			}
 
 			#endregion

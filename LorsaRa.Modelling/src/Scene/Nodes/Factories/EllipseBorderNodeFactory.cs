@@ -178,16 +178,16 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 			{
 				base.FillProperties(data, item);
 
-				var fabric = item as EllipseBorderNodeFactory<V>;
+				var factory = item as EllipseBorderNodeFactory<V>;
 
 				// Missing values fall back to zero, so a file without EndAngle loads as an empty
 				// arc, not as the constructor's full turn. ItemRotation is saved but never read
 				// back, so it is null after loading.
-				fabric._startAngle = data.GetPropertyValue(nameof(StartAngle), 0.0);
-				fabric._endAngle = data.GetPropertyValue(nameof(EndAngle), 0.0);
-				fabric._width = data.GetPropertyValue(nameof(Width), 0.0);
-				fabric._height = data.GetPropertyValue(nameof(Height), 0.0);
-				fabric._step = data.GetPropertyValue(nameof(Step), 0.0);
+				factory._startAngle = data.GetPropertyValue(nameof(StartAngle), 0.0);
+				factory._endAngle = data.GetPropertyValue(nameof(EndAngle), 0.0);
+				factory._width = data.GetPropertyValue(nameof(Width), 0.0);
+				factory._height = data.GetPropertyValue(nameof(Height), 0.0);
+				factory._step = data.GetPropertyValue(nameof(Step), 0.0);
 			}
 
 			#endregion

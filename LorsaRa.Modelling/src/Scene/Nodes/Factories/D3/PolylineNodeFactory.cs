@@ -103,11 +103,11 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories.D3
             public override void FillProperties(IDeserializationData data, object item)
             {
                 base.FillProperties(data, item);
-                PolylineNodeFactory popup = item as PolylineNodeFactory;
+                PolylineNodeFactory factory = item as PolylineNodeFactory;
                 // The polyline is set on the field directly, bypassing SetValue, so loading does
                 // not trigger a regeneration; the sub-change link is registered by hand instead.
-                popup._polyline = data.GetPropertyValue(nameof(Polyline)) as IMath.Polyline;
-                popup.RegisterSubChange(true, popup._polyline, nameof(Polyline));
+                factory._polyline = data.GetPropertyValue(nameof(Polyline)) as IMath.Polyline;
+                factory.RegisterSubChange(true, factory._polyline, nameof(Polyline));
             }
         }
     }
