@@ -48,8 +48,8 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D2
       CameraNode camera = sceneViewer.Camera as CameraNode;
       // The ratio ties the camera width to the window's pixel width so that dashes keep a steady
       // on-screen length as the zoom changes.
-      float sat = LorsaRa.Modelling.Sharpdx.Helper.CommputeDashLengthRatio(sceneViewer.View, camera.Width, sceneViewer.RenderWindowHost.Size.Width);
-      effect.SetValue(Helper.DashLengthRatioHandle, sat);
+      float dashLengthRatio = LorsaRa.Modelling.Sharpdx.Helper.CommputeDashLengthRatio(sceneViewer.View, camera.Width, sceneViewer.RenderWindowHost.Size.Width);
+      effect.SetValue(Helper.DashLengthRatioHandle, dashLengthRatio);
     }
 
     public override void UpdateParametersBlock(Mesh<Vector2> mesh, Effect effect)
