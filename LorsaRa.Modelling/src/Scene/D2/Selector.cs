@@ -157,13 +157,13 @@ namespace LorsaRa.Modelling.Scene.D2
 		/// </summary>
 		private static void AddIntersectedNodes(Vector2 lineStart, Vector2 lineDirection, Geometry.BoundingVolumeHierarchy<Nodes.ISceneNode<Vector2>, Vector2> bvh, double tolerance, List<Nodes.ISceneNode<Vector2>> nodes)
 		{
-			List<Nodes.ISceneNode<Vector2>> statementOneBuffer = new List<Nodes.ISceneNode<Vector2>>();
+			List<Nodes.ISceneNode<Vector2>> candidates = new List<Nodes.ISceneNode<Vector2>>();
 			// The hierarchy gives bounding-volume candidates only; each one is checked again
 			// against its own geometry below.
-			bvh.AddIntersectables(statementOneBuffer, ref lineStart, ref lineDirection, Geometry.LineTypes.Segment, tolerance);
-			for (int i = 0; i < statementOneBuffer.Count; i++)
+			bvh.AddIntersectables(candidates, ref lineStart, ref lineDirection, Geometry.LineTypes.Segment, tolerance);
+			for (int i = 0; i < candidates.Count; i++)
 			{
-				Nodes.ISceneNode<Vector2> node = statementOneBuffer[i];
+				Nodes.ISceneNode<Vector2> node = candidates[i];
 				if (!nodes.Contains(node))
 				{
 					Geometry.IIntersectable<Vector2> intersectable = node.GetIntersectable();
