@@ -107,7 +107,7 @@ public class ThinWireWithoutDashGeometryViewer : WireGeometryViewer<Vector3>
 
 
         // Each segment takes two vertices of 40 bytes each; for example 3 segments need 240 bytes.
-        usedVerticesLength = count * 40 * 2;
+        usedVerticesLength = count * Sharpdx.Helper.SimpleWireVertex3DStride * 2;
 
         // The pooled buffer may be longer than requested; only usedVerticesLength bytes are
         // meaningful.

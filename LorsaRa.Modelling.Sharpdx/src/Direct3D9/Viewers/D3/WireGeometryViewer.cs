@@ -100,7 +100,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3
             int totalSegmentsVerticesCount = LorsaRa.Modelling.Sharpdx.Helper.GetSegmentVerticesCount(polylineMesh);
             // Byte length is the segment vertex count times 60 times 4; with 10 segment vertices
             // that is 2400 bytes.
-            usedVerticesLength = totalSegmentsVerticesCount * 60 * 4;
+            usedVerticesLength = totalSegmentsVerticesCount * LorsaRa.Modelling.Sharpdx.Helper.WireVertex3DStride * 4;
             // ArrayPool may return a larger array, so only usedVerticesLength bytes are valid
             // data.
             vertices = System.Buffers.ArrayPool<byte>.Shared.Rent(usedVerticesLength);
