@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using suc = LorsaRa.Math.LinearAlgebra.Geometry.D2.Helper;
+using GeometryHelper = LorsaRa.Math.LinearAlgebra.Geometry.D2.Helper;
 using LorsaRa.Modelling.Sharpdx.Scene.Viewers;
 using LorsaRa.Modelling.Scene.Viewers;
 using LorsaRa.Math.LinearAlgebra;
@@ -38,7 +38,7 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.D2.Viewers
             IMeshable<ISurfaceMeshParameters<Vector2>, Vector2> meshable = geometry as IMeshable<ISurfaceMeshParameters<Vector2>, Vector2>;
             if (meshable != null)
             {
-                return suc.ToTriangles(meshable, meshParameters as ISurfaceMeshParameters<Vector2>);
+                return GeometryHelper.ToTriangles(meshable, meshParameters as ISurfaceMeshParameters<Vector2>);
             }
             return null;
         }
