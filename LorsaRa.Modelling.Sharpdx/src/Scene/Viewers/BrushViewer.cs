@@ -129,9 +129,9 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.Viewers
         {
             // The scene viewer's host must be a SharpDXControl, because its device is the one the
             // effect is loaded on.
-            var sce = view.SceneViewerHost as SharpDXControl;
-            var effect = Helper.LoadEffectFromFile(sce.Device, EffectFileName);
-            SetupSharpDXEffect(sce, effect);
+            var sharpDXControl = view.SceneViewerHost as SharpDXControl;
+            var effect = Helper.LoadEffectFromFile(sharpDXControl.Device, EffectFileName);
+            SetupSharpDXEffect(sharpDXControl, effect);
             return effect;
         }
     }
