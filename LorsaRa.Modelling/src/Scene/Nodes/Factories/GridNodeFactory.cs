@@ -406,13 +406,13 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 
         protected virtual void UpdateChildrenTransformations()
         {
-            // Runs only when every cell has a child, because smi indexes children without bounds
-            // checks.
+            // Runs only when every cell has a child, because childIndex indexes children without
+            // bounds checks.
             if (Children.Count >= WidthCount * DepthCount)
             {
                 var x = 0.0;
                 var y = 0.0;
-                var smi = 0;
+                var childIndex = 0;
 
                 // The outer loop walks the width axis and the inner loop the depth axis, so child
                 // index equals column times DepthCount plus row.
@@ -422,10 +422,10 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
                 
                     for (var jj = 0; jj < DepthCount; jj++)
                     {
-                        Children[smi].Transformation = ItemRotation.AppendIfNotNull(CreateTransformation(x, y));
+                        Children[childIndex].Transformation = ItemRotation.AppendIfNotNull(CreateTransformation(x, y));
 
                         y += _depthStep;
-                        smi++;
+                        childIndex++;
                     }
 
                     x += _widthStep;
