@@ -19,7 +19,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
     {
         [TestMethod()]
         public void IgnoredRootNodes()
-        { // Test issue #2188
+        {
 
             // Arrange
             Snapper snapper;
@@ -133,7 +133,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 
         [TestMethod()]
         public void SortIndex()
-        { // Test issue #2602
+        {
 
             // Arrange
             //
