@@ -126,14 +126,14 @@ namespace LorsaRa.Modelling.Tests
 
             // meshParameters1 and meshParameters2 are separate objects with the same settings, so
             // the hashes must match.
-            Assert.AreEqual(((object)c1).GetHashCode(), ((object)c2).GetHashCode());
-            Assert.AreNotEqual(((object)c1).GetHashCode(), ((object)c3).GetHashCode());
-            Assert.AreNotEqual(((object)c1).GetHashCode(), ((object)c4).GetHashCode());
-            Assert.AreNotEqual(((object)c1).GetHashCode(), ((object)c5).GetHashCode());
+            Assert.AreEqual(c1.GetHashCode(), c2.GetHashCode());
+            Assert.AreNotEqual(c1.GetHashCode(), c3.GetHashCode());
+            Assert.AreNotEqual(c1.GetHashCode(), c4.GetHashCode());
+            Assert.AreNotEqual(c1.GetHashCode(), c5.GetHashCode());
             // c6 differs from c1 in both width and dash style.
-            Assert.AreNotEqual(((object)c1).GetHashCode(), ((object)c6).GetHashCode());
+            Assert.AreNotEqual(c1.GetHashCode(), c6.GetHashCode());
             // A null dash style must hash the same as Solid, matching Equals for c7 and c8.
-            Assert.AreEqual(((object)c1).GetHashCode(), ((object)c7).GetHashCode());
+            Assert.AreEqual(c1.GetHashCode(), c7.GetHashCode());
         }
     }
 }

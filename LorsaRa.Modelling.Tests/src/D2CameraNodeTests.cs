@@ -76,7 +76,7 @@ namespace LorsaRa.Modelling.Tests
 			node.Transform(MatrixD2.Translation(2, 3));
 			// The view is the inverse of the camera transform, so moving to (2,3) gives an offset
 			// of (-2,-3).
-			var view = (MatrixD2)(object)node.View;
+			var view = (MatrixD2)node.View;
 
 			Assert.AreEqual(-2, view.Offset.X1, 1e-12);
 			Assert.AreEqual(-3, view.Offset.X2, 1e-12);

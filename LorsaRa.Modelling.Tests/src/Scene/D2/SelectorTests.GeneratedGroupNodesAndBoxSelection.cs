@@ -17,14 +17,14 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
             Helper.InitSceneViewer(out SceneManager sceneManager, out SceneEditorHost sceneHost, out RenderWindow<Vector2> _);
             Snapper snapper = new Snapper();
             // The snapper subscribes before the selector, so both listen to the same host.
-            snapper.Subscribe((ISceneViewerHost<Vector2>)sceneHost);
+            snapper.Subscribe(sceneHost);
             snapper.IsEnabled = true;
             var scenedefaultMat = LorsaRa.Modelling.Scene.Helper.CreateDefaultSceneViewMode2D().DefaultMaterial;
             Selector selector = new Selector(scenedefaultMat,scenedefaultMat);
             // A near-zero tolerance means only clicks that lie exactly on a line count as hits.
             // Because of this, the two lines, which are 6 units apart, can never be confused.
             selector.HitTestTolerance = 1e-12;
-            selector.Subscribe((ISceneViewerHost<Vector2>)sceneHost);
+            selector.Subscribe(sceneHost);
             selector.IsEnabled = true;
 
             // This starts from an empty root, so hit tests and box selection only see the nodes
@@ -84,12 +84,12 @@ namespace LorsaRa.Modelling.Tests.Scene.D2
         {
             Helper.InitSceneViewer(out SceneManager sceneManager, out SceneEditorHost sceneHost, out RenderWindow<Vector2> renderCtrl);
             Snapper snapper = new Snapper();
-            snapper.Subscribe((ISceneViewerHost<Vector2>)sceneHost);
+            snapper.Subscribe(sceneHost);
             snapper.IsEnabled = true;
             var scenedefaultMat = LorsaRa.Modelling.Scene.Helper.CreateDefaultSceneViewMode2D().DefaultMaterial;
             Selector selector = new Selector(scenedefaultMat,scenedefaultMat);
             selector.HitTestTolerance = 1e-12;
-            selector.Subscribe((ISceneViewerHost<Vector2>)sceneHost);
+            selector.Subscribe(sceneHost);
             selector.IsEnabled = true;
 
             sceneManager.Scene = new SceneNode<Vector2>();

@@ -56,7 +56,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
 
             Assert.IsNotNull(pointNode);
 
-            var pointPosition = ((ISceneNode<Vector3>)pointNode).GlobalBoundingBox.Position;
+            var pointPosition = pointNode.GlobalBoundingBox.Position;
             // The expected world position comes from projecting viewport (100, 100) through the
             // viewport and snapper built by InitSceneEditor3D. It changes if that setup changes.
             LorsaRa.Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(-4.200, 0, -2.50), pointPosition, 1e-12);
