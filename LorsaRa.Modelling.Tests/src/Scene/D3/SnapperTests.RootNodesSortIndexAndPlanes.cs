@@ -95,8 +95,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 
             // Rotates the working plane so that its normal, E2 by default, points along E3; this
             // is why the camera is set up to look along -E3.
-            var mdxy = MatrixD3.RotationFromE2(Vector3.E3);
-            sceneViewerHost.WorkingPlane.Transformation = mdxy; // Assign working plane transformation
+            sceneViewerHost.WorkingPlane.Transformation = MatrixD3.RotationFromE2(Vector3.E3); // Assign working plane transformation
             cameraNode.SetView(Vector3.E3Negated, Vector3.E2); // Set the camera so that the working plane is seen in 'bottom' view.
             // The camera is moved along +E3 to Z = 10, so it lies in front of the plane it looks
             // at.
