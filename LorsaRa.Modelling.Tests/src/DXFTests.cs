@@ -804,8 +804,8 @@ namespace LorsaRa.Modelling.Tests
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIHalf), 5D, 10D));
             // These are 270 and 135 degrees in radians. Together with plus and minus 45 and 90,
             // they cover all quadrants for both orientations of the axis lengths.
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 4.71238898038469D), 5D, 10D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 2.356194490192345D), 5D, 10D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIThreeHalves), 5D, 10D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIThreeQuarters), 5D, 10D));
             items.Add(CreateEllipseNode(MatrixD3.Identity, 10D, 5D));
             // This repeats the entry with width 5 and height 10 rather than the swapped sizes. It
             // is the same case as the second item.
@@ -814,8 +814,8 @@ namespace LorsaRa.Modelling.Tests
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIQuarter), 10D, 5D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIHalf), 10D, 5D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIHalf), 10D, 5D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 4.71238898038469D), 10D, 5D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 2.356194490192345D), 10D, 5D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIThreeHalves), 10D, 5D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIThreeQuarters), 10D, 5D));
 
             foreach (CurveMaterial<Vector3> material in _materials)
             {
@@ -858,8 +858,8 @@ namespace LorsaRa.Modelling.Tests
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIHalf), 10D, 5D, 0D, 135D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIHalf), 5D, 10D, 0D, 180D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, -AngleHelper.PIHalf), 5D, 10D, 0D, 135D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 4.71238898038469D), 5D, 10D, 90D, 180D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, 2.356194490192345D), 5D, 10D, 90D, 180D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIThreeHalves), 5D, 10D, 90D, 180D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3, AngleHelper.PIThreeQuarters), 5D, 10D, 90D, 180D));
 
             // Rotating about the negated E3 axis mirrors the arc's direction of travel. The
             // importer has to convert such arcs back into the same angular range.
@@ -867,13 +867,13 @@ namespace LorsaRa.Modelling.Tests
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, -AngleHelper.PIHalf), 10D, 5D, 0D, 135D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, AngleHelper.PIHalf), 5D, 10D, 0D, 180D));
             items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, -AngleHelper.PIHalf), 5D, 10D, 0D, 135D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, 4.71238898038469D), 5D, 10D, 90D, 180D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, 2.356194490192345D), 5D, 10D, 90D, 180D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, AngleHelper.PIThreeHalves), 5D, 10D, 90D, 180D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, AngleHelper.PIThreeQuarters), 5D, 10D, 90D, 180D));
 
             // The arc from 270 to 360 degrees ends on a full turn. It exercises the interval
             // conversion at the 2*pi boundary.
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, 4.71238898038469D), 5D, 10D, 180D, 270D));
-            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, 2.356194490192345D), 5D, 10D, 270D, 360D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, AngleHelper.PIThreeHalves), 5D, 10D, 180D, 270D));
+            items.Add(CreateEllipseNode(MatrixD3.Rotation(Vector3.E3Negated, AngleHelper.PIThreeQuarters), 5D, 10D, 270D, 360D));
             foreach (CurveMaterial<Vector3> material in _materials)
             {
                 foreach (IGeometryNode<Vector3> item in items)
@@ -923,22 +923,22 @@ namespace LorsaRa.Modelling.Tests
             Assert.AreEqual(AngleHelper.PI, endAngle);
 
             startAngle = AngleHelper.PI;
-            endAngle = 4.71238898038469D;
+            endAngle = AngleHelper.PIThreeHalves;
             LorsaRa.Modelling.IO.Dxf.ConvertArcInterval(ref startAngle, ref endAngle);
             Assert.AreEqual(AngleHelper.PI, startAngle);
-            Assert.AreEqual(4.71238898038469D, endAngle);
+            Assert.AreEqual(AngleHelper.PIThreeHalves, endAngle);
 
-            startAngle = 4.71238898038469D;
-            endAngle = 6.283185307179586D;
+            startAngle = AngleHelper.PIThreeHalves;
+            endAngle = AngleHelper.PITwo;
             LorsaRa.Modelling.IO.Dxf.ConvertArcInterval(ref startAngle, ref endAngle);
-            Assert.AreEqual(4.71238898038469D, startAngle);
-            Assert.AreEqual(6.283185307179586D, endAngle);
+            Assert.AreEqual(AngleHelper.PIThreeHalves, startAngle);
+            Assert.AreEqual(AngleHelper.PITwo, endAngle);
 
-            startAngle = 4.71238898038469D;
+            startAngle = AngleHelper.PIThreeHalves;
             endAngle = 0D;
             LorsaRa.Modelling.IO.Dxf.ConvertArcInterval(ref startAngle, ref endAngle);
-            Assert.AreEqual(4.71238898038469D, startAngle);
-            Assert.AreEqual(6.283185307179586D, endAngle);
+            Assert.AreEqual(AngleHelper.PIThreeHalves, startAngle);
+            Assert.AreEqual(AngleHelper.PITwo, endAngle);
 
             startAngle = 0D;
             endAngle = 0D;

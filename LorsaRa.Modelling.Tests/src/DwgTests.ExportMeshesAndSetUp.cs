@@ -172,11 +172,11 @@ namespace LorsaRa.Modelling.Tests
             DxfText firstText = new DxfText("text1", new Point3D(0, 1, 0));
             entities.Add(firstText);
             DxfText part = new DxfText("text2", new Point3D(1, 1, 0));
-            part.Rotation = 0.7853981633974483;
+            part.Rotation = System.Math.PI / 4;
             part.Layer = layer;
             entities.Add(part);
             part = new DxfText("text3", new Point3D(2, 1, 0));
-            part.Rotation = 1.5707963267948966;
+            part.Rotation = System.Math.PI / 2;
             part.Layer = zeroLayer;
             entities.Add(part);
         }
@@ -189,12 +189,12 @@ namespace LorsaRa.Modelling.Tests
         {
             // The arc has centre (1,2,3) and radius 1.25, and runs from a quarter pi to pi, that
             // is from 45 to 180 degrees.
-            DxfArc firstArc = new DxfArc(new Point3D(1, 2, 3), 1.25, 0.7853981633974483, System.Math.PI);
+            DxfArc firstArc = new DxfArc(new Point3D(1, 2, 3), 1.25, System.Math.PI / 4, System.Math.PI);
             entities.Add(firstArc);
-            DxfArc arc = new DxfArc(new Point3D(1, 2, 3), 1.25, 0.7853981633974483, System.Math.PI);
+            DxfArc arc = new DxfArc(new Point3D(1, 2, 3), 1.25, System.Math.PI / 4, System.Math.PI);
             arc.Layer = layer;
             entities.Add(arc);
-            arc = new DxfArc(new Point3D(1, 2, 3), 1.25, 0.7853981633974483, System.Math.PI);
+            arc = new DxfArc(new Point3D(1, 2, 3), 1.25, System.Math.PI / 4, System.Math.PI);
             arc.Layer = zeroLayer;
             entities.Add(arc);
         }
