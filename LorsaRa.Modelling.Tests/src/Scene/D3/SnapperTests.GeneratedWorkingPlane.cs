@@ -20,42 +20,42 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
         [TestMethod]
         public void Snapping_PlanarGeometryIsFacingAwayFromCameraAndHitTestOnlyIncomingNormalIsFalse_WorkingPlaneWillBeGenerated()
         {
-            Helper.InitSceneViewer3D(out var m_sceneManager, out var m_sceneViewerHost, out var m_renderWindow);
+            Helper.InitSceneViewer3D(out var sceneManager, out var sceneViewerHost, out var renderWindow);
 
-            m_sceneManager.Scene = new SceneNode<Vector3>();
+            sceneManager.Scene = new SceneNode<Vector3>();
             
             // The camera sits at y=10 looking down -Y, and the shape's normal faces -Y, away from
             // it; the hit still counts only because HitTestOnlyIncomingNormal is false.
-            m_renderWindow.SceneViewer.Camera = new OrthographicCameraNode(new Vector3(0, 10, 0), Vector3.E2Negated, Vector3.E3Negated, 10, 1.0 / 8, 1000);
-            m_renderWindow.SceneViewer2D.Camera = new CameraNode(10);
+            renderWindow.SceneViewer.Camera = new OrthographicCameraNode(new Vector3(0, 10, 0), Vector3.E2Negated, Vector3.E3Negated, 10, 1.0 / 8, 1000);
+            renderWindow.SceneViewer2D.Camera = new CameraNode(10);
             
-            var m_snapper = new Snapper(new SnapperSettings());
+            var snapper = new Snapper(new SnapperSettings());
             // A tight tolerance keeps the hit test on the shape itself rather than on nearby
             // geometry.
-            m_snapper.SnapParameters.HitTestTolerance = 0.001;
-            m_snapper.Subscribe(m_sceneViewerHost);
-            m_snapper.IsEnabled = true;
-            m_snapper.HitTestOnlyIncomingNormal = false;
+            snapper.SnapParameters.HitTestTolerance = 0.001;
+            snapper.Subscribe(sceneViewerHost);
+            snapper.IsEnabled = true;
+            snapper.HitTestOnlyIncomingNormal = false;
             
             var planeItem = new Rectangle(new Size2(1), OriginLocation.Center).Node3D(null);
             planeItem.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2Negated));
             planeItem.Transform(MatrixD3.Translation(1, 2, 3));
             
-            m_sceneManager.Scene.Children.Add(planeItem);
+            sceneManager.Scene.Children.Add(planeItem);
             
             // Taken after the shape is added, so the count covers only nodes the snapper creates
             // on its own.
-            var nodesCount = m_sceneViewerHost.SceneManager.Root.Children.Count;
+            var nodesCount = sceneViewerHost.SceneManager.Root.Children.Count;
             
             //#1
-            Helper.MoveCursor(m_sceneViewerHost, planeItem.GlobalBoundingBox.Position);
+            Helper.MoveCursor(sceneViewerHost, planeItem.GlobalBoundingBox.Position);
 
-            Assert.AreEqual(1, m_sceneViewerHost.SceneManager.HighlightedNodes.Count);
-            Assert.AreEqual(nodesCount + 1, m_sceneViewerHost.SceneManager.Root.Children.Count);
+            Assert.AreEqual(1, sceneViewerHost.SceneManager.HighlightedNodes.Count);
+            Assert.AreEqual(nodesCount + 1, sceneViewerHost.SceneManager.Root.Children.Count);
             
             // The new working plane is expected as the last root child, and its Tag links it back
             // to the shape it was made from.
-            var workingPlane = m_sceneViewerHost.SceneManager.Root.Children.Last() as WorkingPlane<Vector3>;
+            var workingPlane = sceneViewerHost.SceneManager.Root.Children.Last() as WorkingPlane<Vector3>;
             
             Assert.AreEqual(planeItem, workingPlane.Tag);
             
@@ -74,40 +74,40 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
 
             // The generated working plane stays hidden, so the host's own working plane must not
             // show while snapping.
-            Assert.IsFalse(m_sceneViewerHost.WorkingPlane.IsVisible);
+            Assert.IsFalse(sceneViewerHost.WorkingPlane.IsVisible);
         }
 
         [TestMethod]
         public void Snapping_CursorMovesOnPlanarGeometryMultipleTimes_SingleWorkingPlaneWillBeGenerated()
         {
-            Helper.InitSceneViewer3D(out var m_sceneManager, out var m_sceneViewerHost, out var m_renderWindow);
+            Helper.InitSceneViewer3D(out var sceneManager, out var sceneViewerHost, out var renderWindow);
 
-            m_sceneManager.Scene = new SceneNode<Vector3>();
+            sceneManager.Scene = new SceneNode<Vector3>();
 
-            m_renderWindow.SceneViewer.Camera = new OrthographicCameraNode(new Vector3(0, 10, 0), Vector3.E2Negated, Vector3.E3Negated, 10, 1.0 / 8, 1000);
-            m_renderWindow.SceneViewer2D.Camera = new CameraNode(10);
+            renderWindow.SceneViewer.Camera = new OrthographicCameraNode(new Vector3(0, 10, 0), Vector3.E2Negated, Vector3.E3Negated, 10, 1.0 / 8, 1000);
+            renderWindow.SceneViewer2D.Camera = new CameraNode(10);
 
-            var m_snapper = new Snapper(new SnapperSettings());
-            m_snapper.SnapParameters.HitTestTolerance = 0.001;
-            m_snapper.Subscribe(m_sceneViewerHost);
-            m_snapper.IsEnabled = true;
-            m_snapper.HitTestOnlyIncomingNormal = false;
+            var snapper = new Snapper(new SnapperSettings());
+            snapper.SnapParameters.HitTestTolerance = 0.001;
+            snapper.Subscribe(sceneViewerHost);
+            snapper.IsEnabled = true;
+            snapper.HitTestOnlyIncomingNormal = false;
 
             var planeItem = new Rectangle(new Size2(1), OriginLocation.Center).Node3D(null);
             planeItem.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2Negated));
             planeItem.Transform(MatrixD3.Translation(1, 2, 3));
 
-            m_sceneManager.Scene.Children.Add(planeItem);
+            sceneManager.Scene.Children.Add(planeItem);
 
-            var nodesCount = m_sceneViewerHost.SceneManager.Root.Children.Count;
+            var nodesCount = sceneViewerHost.SceneManager.Root.Children.Count;
 
             //#1
-            Helper.MoveCursor(m_sceneViewerHost, planeItem.GlobalBoundingBox.Position);
+            Helper.MoveCursor(sceneViewerHost, planeItem.GlobalBoundingBox.Position);
 
-            Assert.AreEqual(1, m_sceneViewerHost.SceneManager.HighlightedNodes.Count);
-            Assert.AreEqual(nodesCount + 1, m_sceneViewerHost.SceneManager.Root.Children.Count);
+            Assert.AreEqual(1, sceneViewerHost.SceneManager.HighlightedNodes.Count);
+            Assert.AreEqual(nodesCount + 1, sceneViewerHost.SceneManager.Root.Children.Count);
 
-            var workingPlane = m_sceneViewerHost.SceneManager.Root.Children.Last() as WorkingPlane<Vector3>;
+            var workingPlane = sceneViewerHost.SceneManager.Root.Children.Last() as WorkingPlane<Vector3>;
 
             Assert.AreEqual(planeItem, workingPlane.Tag);
 
@@ -120,31 +120,31 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
             LorsaRa.Math.LinearAlgebra.Helper.AssertAreEqual(new Vector3(0, 0, 1), (workingPlane.Geometry as LorsaRa.Math.LinearAlgebra.Geometry.D3.Plane).Normal, tolerance: 1e-4);
 
             //#2
-            Helper.MoveCursor(m_sceneViewerHost, planeItem.GlobalBoundingBox.Position + new Vector3(0.1, 0.1, 0.1));
+            Helper.MoveCursor(sceneViewerHost, planeItem.GlobalBoundingBox.Position + new Vector3(0.1, 0.1, 0.1));
             
-            Assert.AreEqual(1, m_sceneViewerHost.SceneManager.HighlightedNodes.Count);
+            Assert.AreEqual(1, sceneViewerHost.SceneManager.HighlightedNodes.Count);
             // Still one more child than at the start, so repeated moves over the same shape never
             // stack working planes.
-            Assert.AreEqual(nodesCount + 1, m_sceneViewerHost.SceneManager.Root.Children.Count);
+            Assert.AreEqual(nodesCount + 1, sceneViewerHost.SceneManager.Root.Children.Count);
 
-            Assert.IsFalse(m_sceneViewerHost.WorkingPlane.IsVisible);
+            Assert.IsFalse(sceneViewerHost.WorkingPlane.IsVisible);
         }
 
         [TestMethod]
         public void Snapping_PlanarGeometryLiesOnExistingWorkingPlane_WorkingPlaneWillNotBeGenerated()
         {
-            Helper.InitSceneViewer3D(out var m_sceneManager, out var m_sceneViewerHost, out var m_renderWindow);
+            Helper.InitSceneViewer3D(out var sceneManager, out var sceneViewerHost, out var renderWindow);
 
-            m_sceneManager.Scene = new SceneNode<Vector3>();
+            sceneManager.Scene = new SceneNode<Vector3>();
 
-            m_renderWindow.SceneViewer.Camera = new OrthographicCameraNode(new Vector3(0, 10, 0), Vector3.E2Negated, Vector3.E3Negated, 10, 1.0 / 8, 1000);
-            m_renderWindow.SceneViewer2D.Camera = new CameraNode(10);
+            renderWindow.SceneViewer.Camera = new OrthographicCameraNode(new Vector3(0, 10, 0), Vector3.E2Negated, Vector3.E3Negated, 10, 1.0 / 8, 1000);
+            renderWindow.SceneViewer2D.Camera = new CameraNode(10);
 
-            var m_snapper = new Snapper(new SnapperSettings());
-            m_snapper.SnapParameters.HitTestTolerance = 0.001;
-            m_snapper.Subscribe(m_sceneViewerHost);
-            m_snapper.IsEnabled = true;
-            m_snapper.HitTestOnlyIncomingNormal = false;
+            var snapper = new Snapper(new SnapperSettings());
+            snapper.SnapParameters.HitTestTolerance = 0.001;
+            snapper.Subscribe(sceneViewerHost);
+            snapper.IsEnabled = true;
+            snapper.HitTestOnlyIncomingNormal = false;
 
             var planeItem = new Rectangle(new Size2(1), OriginLocation.Center).Node3D(null);
             // Rotating onto +Y and translating with y=0 puts the shape in the plane y=0, which the
@@ -152,20 +152,20 @@ namespace LorsaRa.Modelling.Tests.Scene.D3
             planeItem.Transform(MatrixD3.Rotation(Vector3.E3, Vector3.E2));
             planeItem.Transform(MatrixD3.Translation(1, 0, 3));
 
-            m_sceneManager.Scene.Children.Add(planeItem);
+            sceneManager.Scene.Children.Add(planeItem);
 
-            var nodesCount = m_sceneViewerHost.SceneManager.Root.Children.Count;
+            var nodesCount = sceneViewerHost.SceneManager.Root.Children.Count;
 
-            Helper.MoveCursor(m_sceneViewerHost, planeItem.GlobalBoundingBox.Position);
+            Helper.MoveCursor(sceneViewerHost, planeItem.GlobalBoundingBox.Position);
 
-            Assert.AreEqual(1, m_sceneViewerHost.SceneManager.HighlightedNodes.Count);
+            Assert.AreEqual(1, sceneViewerHost.SceneManager.HighlightedNodes.Count);
             // Lying on the current working plane means no extra root child is added, so the count
             // stays unchanged.
-            Assert.AreEqual(nodesCount, m_sceneViewerHost.SceneManager.Root.Children.Count);
+            Assert.AreEqual(nodesCount, sceneViewerHost.SceneManager.Root.Children.Count);
 
             // The existing working plane stays visible here, whereas the other tests expect the
             // host's working plane to be hidden.
-            Assert.IsTrue(m_sceneViewerHost.WorkingPlane.IsVisible);
+            Assert.IsTrue(sceneViewerHost.WorkingPlane.IsVisible);
         }
         #endregion
     }
