@@ -121,15 +121,14 @@ namespace LorsaRa.Modelling.Tests
       points.Add(new Vector2(radius + .001, height));
       points.Add(new Vector2(radius - .001, height));
 
-      // The null material casts choose the overload taking a material.
       return new ISceneNode<Vector2>[]
       {
         Modelling.Scene.Nodes.Helper.Node2D(
           new Line(Vector2.Zero, new Vector2(0, a / 2)),
-          (IMaterial<Vector2>)null),
+          null),
         Modelling.Scene.Nodes.Helper.Node2D(
           new Polyline(new NotifyChangeList<Vector2>(points, false)),
-          (IMaterial<Vector2>)null),
+          null),
       };
     }
   }

@@ -199,7 +199,7 @@ namespace LorsaRa.Modelling.Tests.Scene.D3.Factories
             pointFactory.ManipulationNodeTemplate = new SceneNode<Vector3>();
             Assert.IsTrue(pointFactory.Subscribe(sceneEditorHost));
 
-            var pointNode = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D<Point>(new Point(), (IMaterial<Vector3>)null);
+            var pointNode = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D<Point>(new Point(), null);
 
             // AddPoint rejects a node that already holds a Point geometry.
             Assert.IsFalse(pointFactory.AddPoint(pointNode, null));
