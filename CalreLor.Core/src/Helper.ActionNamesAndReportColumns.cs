@@ -465,7 +465,7 @@ namespace CalreLor.Core
                 return;
 
             // Only the first descendant whose bound property path equals propertyPath is updated.
-            var ctrl = control.FindChild(ss => { return PropertyBinder.GetPropertyPath(ss) == propertyPath; }) as LorsaRa.UI.WPF.PropertyDefinitions.PropertyControl;
+            var ctrl = control.FindChild(child => { return PropertyBinder.GetPropertyPath(child) == propertyPath; }) as LorsaRa.UI.WPF.PropertyDefinitions.PropertyControl;
             if (ctrl != null)
             {
                 BindingExpression bindingExp = ctrl.GetBindingExpression(ValueControl.ValueProperty);

@@ -172,22 +172,22 @@ namespace CalreLor.Core
                     // Assumes every symbol image carries a UriWithCheckSum; any other Uri type
                     // makes uri null and the next line throws.
                     UriWithCheckSum uri = imageAppearance.Uri as UriWithCheckSum;
-                    string originalDevice = uri.Value.OriginalString;
-                    string portraitDevice = FileProvider.ReplaceDwgDxf(originalDevice);
-                    string localFileName = FileProvider.Instance.GetFullPath(portraitDevice);
+                    string originalPath = uri.Value.OriginalString;
+                    string dxfPath = FileProvider.ReplaceDwgDxf(originalPath);
+                    string localFileName = FileProvider.Instance.GetFullPath(dxfPath);
 
                     // Leaves the whole method, not just this appearance, so any later image
                     // appearances in the list are not checked for download.
-                    if (portraitDevice == null) // should never happen ...
+                    if (dxfPath == null) // should never happen ...
                         return;
 
                     // Downloads when the original file's checksum is outdated or the derived file
                     // is missing locally, and then fetches both, so the pair stays in step.
-                    if (FileProvider.Instance.NeedsToDownloadFile(originalDevice, uri.CheckSum) ||
+                    if (FileProvider.Instance.NeedsToDownloadFile(originalPath, uri.CheckSum) ||
                         !File.Exists(localFileName))
                     {
-                        FileProvider.Instance.DownloadFile(originalDevice);
-                        FileProvider.Instance.DownloadFile(portraitDevice);
+                        FileProvider.Instance.DownloadFile(originalPath);
+                        FileProvider.Instance.DownloadFile(dxfPath);
                     }
                 }
             }

@@ -58,15 +58,15 @@ namespace CalreLor.Core
       using (product.Appearances.SuppressChangeNotifications())
       {
         //Get dwg path of the dxf file and download
-        string dxfPath = FileProvider.ReplaceDxfDwg(text);
+        string dwgPath = FileProvider.ReplaceDxfDwg(text);
 
         //Sync new file version
-        if (FileProvider.Instance.NeedsToDownloadFile(dxfPath, checkSum))
+        if (FileProvider.Instance.NeedsToDownloadFile(dwgPath, checkSum))
         {
           // This download blocks, so the file is present before it is parsed below; the second
           // path is only queued asynchronously.
           FileProvider.Instance.DownloadFile(text);
-          FileProvider.Instance.DownloadFileAsync(dxfPath, null);
+          FileProvider.Instance.DownloadFileAsync(dwgPath, null);
 
           Product dxfProduct = DataSource.Instance.FindProduct(Helper.GetCatalogNumberOrName(product));
 
@@ -84,7 +84,7 @@ namespace CalreLor.Core
           }
         }
 
-        SceneNodeAppearance<Vector2>[] tmp = CreateAppearancesFromDxfFile(fullPath, text, checkSum, product, appearance.Tag as string, color).OfType<SceneNodeAppearance<Vector2>>().ToArray();
+        SceneNodeAppearance<Vector2>[] newAppearances = CreateAppearancesFromDxfFile(fullPath, text, checkSum, product, appearance.Tag as string, color).OfType<SceneNodeAppearance<Vector2>>().ToArray();
       
         //Find corresponding node in CreateAppearancesFromDxfFile result:
 
@@ -93,13 +93,13 @@ namespace CalreLor.Core
 
         // A file that yields a single node maps to it directly; otherwise the old node is matched
         // by name.
-        if(tmp.Length == 1)
+        if(newAppearances.Length == 1)
         {
-          changedAppearance = tmp[0];
+          changedAppearance = newAppearances[0];
         }
         else
         {
-          changedAppearance = tmp.FirstOrDefault((SceneNodeAppearance<Vector2> a) => a.SceneNode.Name == sceneNode.Name);
+          changedAppearance = newAppearances.FirstOrDefault((SceneNodeAppearance<Vector2> a) => a.SceneNode.Name == sceneNode.Name);
         }
 
         //node must exists allways, but in case if not.
@@ -276,8 +276,8 @@ namespace CalreLor.Core
         // group node.
         if ((!(nodeTag is Product) || !Helper.IsCabinet(nodeTag as Product)) && string.Equals(appearanceTag, "multiline") || string.Equals(appearanceTag, "singleline"))
         {
-          List<GroupNode> list2 = new List<GroupNode>(sceneNodes.Length);
-          List<ISceneNode<Vector2>> list3 = new List<ISceneNode<Vector2>>(sceneNodes.Length);
+          List<GroupNode> groupNodes = new List<GroupNode>(sceneNodes.Length);
+          List<ISceneNode<Vector2>> looseNodes = new List<ISceneNode<Vector2>>(sceneNodes.Length);
           for (int i = 0; i < sceneNodes.Length; i++)
           {
             ISceneNode<Vector3> sceneNode = sceneNodes[i];
@@ -285,63 +285,63 @@ namespace CalreLor.Core
             {
               // Disabled source nodes are skipped. Groups each become their own appearance, and
               // loose nodes are gathered into one extra group.
-              ISceneNode<Vector2> node2 = CalreLor.Core.Helper.ConvertTo2D(sceneNode, color);
-              if (!node2.IsNull())
+              ISceneNode<Vector2> node2D = CalreLor.Core.Helper.ConvertTo2D(sceneNode, color);
+              if (!node2D.IsNull())
               {
-                if (node2 is GroupNode)
+                if (node2D is GroupNode)
                 {
-                  list2.Add(node2 as GroupNode);
+                  groupNodes.Add(node2D as GroupNode);
                 }
                 else
                 {
-                  list3.Add(node2);
+                  looseNodes.Add(node2D);
                 }
               }
             }
           }
-          if (list3.Count > 0)
+          if (looseNodes.Count > 0)
           {
-            GroupNode groupNode2 = new GroupNode(list3)
+            GroupNode looseGroupNode = new GroupNode(looseNodes)
             {
               Tag = nodeTag
             };
-            IBoundingBox<Vector2> visibleGlobalBoundingBox = groupNode2.VisibleGlobalBoundingBox;
+            IBoundingBox<Vector2> visibleGlobalBoundingBox = looseGroupNode.VisibleGlobalBoundingBox;
             // A loose-node group whose visible box has zero half-size (nothing visible) is dropped
             // rather than added as an empty appearance.
             if (visibleGlobalBoundingBox != null && !visibleGlobalBoundingBox.HalfSize.IsZero)
             {
-              list2.Add(groupNode2);
+              groupNodes.Add(looseGroupNode);
             }
           }
-          double[] array = new double[list2.Count];
-          for (int j = 0; j < list2.Count; j++)
+          double[] leftEdges = new double[groupNodes.Count];
+          for (int j = 0; j < groupNodes.Count; j++)
           {
-            if (GetBoundingBoxOfGeometryNodes(list2[j], false, true) is BoundingBox<Vector2> boundingBox)
+            if (GetBoundingBoxOfGeometryNodes(groupNodes[j], false, true) is BoundingBox<Vector2> boundingBox)
             {
-              array[j] = boundingBox.Position.X1;
+              leftEdges[j] = boundingBox.Position.X1;
             }
             else
             {
-              array[j] = double.MaxValue;
+              leftEdges[j] = double.MaxValue;
             }
           }
-          GroupNode[] array2 = list2.ToArray();
+          GroupNode[] sortedGroupNodes = groupNodes.ToArray();
           // Array.Sort(keys, items) reorders the nodes together with their left-edge X values, so
           // appearances come out left to right. Groups with no geometry bounding box get
           // double.MaxValue and therefore sort last.
-          Array.Sort(array, array2);
-          for (int k = 0; k < array2.Length; k++)
+          Array.Sort(leftEdges, sortedGroupNodes);
+          for (int k = 0; k < sortedGroupNodes.Length; k++)
           {
             // The checksum is stored only when known, so nodes with no checksum keep no value for
             // it.
             if (checkSum != null)
             {
-              array2[k].SetValueFast(SourceFileCheckSumProperty, checkSum);
+              sortedGroupNodes[k].SetValueFast(SourceFileCheckSumProperty, checkSum);
             }
             // The tag is assigned again after sorting, so each returned group carries nodeTag,
             // which is typically the product.
-            array2[k].Tag = nodeTag;
-            list.Add(array2[k]);
+            sortedGroupNodes[k].Tag = nodeTag;
+            list.Add(sortedGroupNodes[k]);
           }
         }
         else

@@ -101,16 +101,16 @@ namespace CalreLor.Core
 								// The difference of the corners is the full width and height, and
 								// it is compared with the full ComponentPlaceHolderHeight; for
 								// example, corners (10, 0) and (110, 45) give (100, 45).
-								Vector2 halfSize = maxCoord - minCoord;
-								halfSize.Abs();
+								Vector2 size = maxCoord - minCoord;
+								size.Abs();
 
 								// hauteur de 45 et largeur supérieure à 5 composants
-								if (DoubleHelper.Equal(ComponentPlaceHolderHeight, halfSize.X2, 0.005) && halfSize.X1 > DefaultComponentWidth * 5)
+								if (DoubleHelper.Equal(ComponentPlaceHolderHeight, size.X2, 0.005) && size.X1 > DefaultComponentWidth * 5)
 								{
 									// The rectangle is built from its size with its bottom-left
 									// corner at the origin, and the transforms below then place it
 									// in the scene node's coordinates.
-									Rectangle rectangle = new Rectangle(new Size2(halfSize.X1, halfSize.X2), OriginLocation.LeftBottom);
+									Rectangle rectangle = new Rectangle(new Size2(size.X1, size.X2), OriginLocation.LeftBottom);
 									rectangle.Transform(matrix);
 
 									// transformation propre au mesh
@@ -156,11 +156,11 @@ namespace CalreLor.Core
 						if (polyline.Points.Count > 4)
 						{
 							LorsaRa.Math.LinearAlgebra.Helper.MinMaxCoordinates(polyline.Points, out Vector2 minCoord, out Vector2 maxCoord);
-							Vector2 halfSize = maxCoord - minCoord;
-							halfSize.Abs();
-							if (DoubleHelper.Equal(ComponentPlaceHolderHeight, halfSize.X2, 0.005) && halfSize.X1 > DefaultComponentWidth * 5)
+							Vector2 size = maxCoord - minCoord;
+							size.Abs();
+							if (DoubleHelper.Equal(ComponentPlaceHolderHeight, size.X2, 0.005) && size.X1 > DefaultComponentWidth * 5)
 							{
-								Rectangle rectangle = new Rectangle(new Size2(halfSize.X1, halfSize.X2), OriginLocation.LeftBottom);
+								Rectangle rectangle = new Rectangle(new Size2(size.X1, size.X2), OriginLocation.LeftBottom);
 
 								// translation vers le minCoord
 								rectangle.Transform(MatrixD2.Translation(minCoord));
@@ -326,9 +326,9 @@ namespace CalreLor.Core
 
 			// The small tolerances keep the vertices inserted on the cut line from being merged
 			// into their neighbours.
-			MeshOptimizationParameters meshOptimizationParameters2 = new MeshOptimizationParameters(true, true, new Tolerances(0.000001, 0.0001, 0));
-			sourceMesh.Optimize(meshOptimizationParameters2);
-			cuttedPart.Optimize(meshOptimizationParameters2);
+			MeshOptimizationParameters meshOptimizationParameters = new MeshOptimizationParameters(true, true, new Tolerances(0.000001, 0.0001, 0));
+			sourceMesh.Optimize(meshOptimizationParameters);
+			cuttedPart.Optimize(meshOptimizationParameters);
 
 			cuttedPart.InvalidateCachedValues();
 
