@@ -39,8 +39,8 @@ namespace CalreLor.Core.Project
       ISceneNode<Vector2> scene = this._sceneEditor.Scene;
       ISceneNode<Vector2>[] nodesToRemove = this._sceneEditor.SceneManager.SelectedNodes.ToArray<ISceneNode<Vector2>>();
       SwitchgearItem modifierItem = this.Model.EnclosureItems.Current;
-      HashSet<Product> hashSet1 = new HashSet<Product>();
-      HashSet<Product> hashSet2 = new HashSet<Product>();
+      HashSet<Product> reloadedProducts = new HashSet<Product>();
+      HashSet<Product> removedProducts = new HashSet<Product>();
       // All removals share one action-stack transaction so a single undo restores them together.
       using (this.ActionStack.BeginTransaction(Helper.GetActionName(ResourceValue<string>.GetValue("Remove"), nodesToRemove)))
       {
@@ -49,13 +49,13 @@ namespace CalreLor.Core.Project
           LorsaRa.Products.Product tag = node.Tag as LorsaRa.Products.Product;
           if (!(tag == null))
           {
-            hashSet2.Add(tag);
+            removedProducts.Add(tag);
             if (!Helper.IsCabinet(tag))
             {
               if (Helper.AllowCuttingLength(tag))
               {
                 // A product already handled by an earlier node in this selection is skipped.
-                if (!hashSet1.Contains(tag))
+                if (!reloadedProducts.Contains(tag))
                 {
                   // A cutting-length product's symbols are rebuilt only when every other attached
                   // "cadsymbol" node of it is also being removed; if one survives elsewhere, the
@@ -64,13 +64,13 @@ namespace CalreLor.Core.Project
                   {
                     // The first "cadsymbol" appearance is kept and reloaded with default content;
                     // every later one is dropped, so the product keeps exactly one symbol.
-                    bool flag = false;
+                    bool symbolKept = false;
                     for (int index = 0; index < tag.Appearances.Count; ++index)
                     {
                       IAppearance appearance = tag.Appearances[index];
                       if ("cadsymbol".Equals(appearance.Tag))
                       {
-                        if (flag)
+                        if (symbolKept)
                         {
                           tag.Appearances.RemoveAt(index);
                           // Step back after RemoveAt so the element that shifted into this index
@@ -79,14 +79,14 @@ namespace CalreLor.Core.Project
                         }
                         else
                         {
-                          flag = true;
+                          symbolKept = true;
                           Helper.ReloadAppearanceNodeContent(tag, (appearance as SceneNodeAppearance<Vector2>).SceneNode, (IColor) this.DefaultColor);
                         }
                       }
                     }
                     // Remembered so a product selected through several nodes is processed only
                     // once per removal.
-                    hashSet1.Add(tag);
+                    reloadedProducts.Add(tag);
                   }
                 }
               }
@@ -115,19 +115,19 @@ namespace CalreLor.Core.Project
         }
         // A product whose appearances are no longer attached to any parent loses its position
         // value; one still shown elsewhere keeps it.
-        foreach (LorsaRa.Products.Product product in hashSet2)
+        foreach (LorsaRa.Products.Product product in removedProducts)
         {
-          bool flag = true;
+          bool isDetached = true;
           for (int index = 0; index < product.Appearances.Count; ++index)
           {
             SceneNodeAppearance<Vector2> sceneNodeAppearance = product.Appearances[index] as SceneNodeAppearance<Vector2>;
             if (!TypeHelper.IsNull<SceneNodeAppearance<Vector2>>(sceneNodeAppearance) && (object) sceneNodeAppearance.SceneNode.Parent != null)
             {
-              flag = false;
+              isDetached = false;
               break;
             }
           }
-          if (flag)
+          if (isDetached)
             product.ClearValue(Helper.PositionProperty);
         }
       }
@@ -238,8 +238,8 @@ namespace CalreLor.Core.Project
         return false;
       // Holds the catalog number or name of the first group found; every other selected group must
       // match it.
-      string str = (string) null;
-      bool flag = false;
+      string firstName = (string) null;
+      bool groupFound = false;
       foreach (ISceneNode<Vector2> selectedNode in this.Editor.SceneManager.SelectedNodes)
       {
         if (selectedNode is GroupNode)
@@ -248,26 +248,26 @@ namespace CalreLor.Core.Project
           string name = (object) product == null ? (string) null : Helper.GetCatalogNumberOrName(product);
           // A group without a product gives a null name, so a null name after the first group
           // counts as a mismatch.
-          if (str == null)
-            str = name;
-          else if (name != str)
+          if (firstName == null)
+            firstName = name;
+          else if (name != firstName)
             return false;
-          flag = true;
+          groupFound = true;
         }
       }
       // True only if at least one group is selected and all of them share one name; non-group
       // nodes are ignored.
-      return flag;
+      return groupFound;
     }
 
     protected virtual void OnEditBlock()
     {
-      GroupNode[] array = this.Editor.SceneManager.SelectedNodes.OfType<GroupNode>().ToArray<GroupNode>();
-      if (array.IsNullOrEmpty<GroupNode>())
+      GroupNode[] groupNodes = this.Editor.SceneManager.SelectedNodes.OfType<GroupNode>().ToArray<GroupNode>();
+      if (groupNodes.IsNullOrEmpty<GroupNode>())
         return;
       SchemeBlockEditorViewModel model = new SchemeBlockEditorViewModel(this.ProjectViewModel);
       model.Model = this.Model;
-      GroupNode<Vector2>[] groupNodeArray = array;
+      GroupNode<Vector2>[] groupNodeArray = groupNodes;
       model.EditedNodes = groupNodeArray;
       SchemeBlockEditorViewModel schemeBlockEditorViewModel = model;
       schemeBlockEditorViewModel.SetFromSettings();
@@ -324,13 +324,13 @@ namespace CalreLor.Core.Project
       NavigationService.Current.NavigateTo((IViewModel) new Data(obj, false), true);
       if (obj is LorsaRa.Products.Product product)
       {
-        List<ISceneNode<Vector2>> nodes1 = new List<ISceneNode<Vector2>>();
-        Helper.AddSceneNodeAppearances(product, this.ProjectView, nodes1);
+        List<ISceneNode<Vector2>> appearanceNodes = new List<ISceneNode<Vector2>>();
+        Helper.AddSceneNodeAppearances(product, this.ProjectView, appearanceNodes);
         // Only this product is listed, with its position prefix and its current position, for the
         // duplicate check.
         List<Tuple<LorsaRa.Products.Product, string, string>> changedPositions = new List<Tuple<LorsaRa.Products.Product, string, string>>(1);
         changedPositions.Add(new Tuple<LorsaRa.Products.Product, string, string>(product, product.Value<string>(Helper.PositionPrefixProperty), Helper.Position(product).Current));
-        HashSet<string> stringSet = AutomaticNumbering.ViewModel.CheckForPositionDuplicates(this.Editor.Scene, nodes1, changedPositions);
+        HashSet<string> stringSet = AutomaticNumbering.ViewModel.CheckForPositionDuplicates(this.Editor.Scene, appearanceNodes, changedPositions);
         // No duplicates means no message.
         if (stringSet.Count <= 0)
           return;

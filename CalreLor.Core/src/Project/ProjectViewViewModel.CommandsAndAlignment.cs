@@ -333,15 +333,15 @@ namespace CalreLor.Core.Project
             {
                 // The handler is moved from the old factory to the new one, so only the active
                 // factory's changes are handled.
-                var old = oldValue.As<INotifyPropertyChanged>();
-                if (old.IsNotNull())
+                var oldFactory = oldValue.As<INotifyPropertyChanged>();
+                if (oldFactory.IsNotNull())
                 {
-                    old.PropertyChanged -= OnActiveFactoryPropertyChanged;
+                    oldFactory.PropertyChanged -= OnActiveFactoryPropertyChanged;
                 }
-                var _new = newValue.As<INotifyPropertyChanged>();
-                if (_new.IsNotNull())
+                var newFactory = newValue.As<INotifyPropertyChanged>();
+                if (newFactory.IsNotNull())
                 {
-                    _new.PropertyChanged += OnActiveFactoryPropertyChanged;
+                    newFactory.PropertyChanged += OnActiveFactoryPropertyChanged;
                 }
             }
         }

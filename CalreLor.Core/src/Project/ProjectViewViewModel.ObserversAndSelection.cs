@@ -81,22 +81,22 @@ namespace CalreLor.Core.Project {
         return;
 
       foreach (var obs in controller.Observers) {
-        var observer2 = obs as ObserverBase<Point>;
+        var otherObserver = obs as ObserverBase<Point>;
 
-        if (observer2 == observer) continue;
+        if (otherObserver == observer) continue;
 
         // Same exclusion rule as DisableOtherObservers, so the push and pop cover the same set of
         // observers.
-        if (observer2 is Trackball || observer2 is Snapper)
-          if (observer2 is not PanTrackball) continue;
+        if (otherObserver is Trackball || otherObserver is Snapper)
+          if (otherObserver is not PanTrackball) continue;
 
 
         //pop IsEnabled
         bool popValue;
         // The key is built from the observer's string form plus ".IsEnabled" and must match the
         // push exactly; when no value was pushed the observer is left unchanged.
-        if (_sceneEditor.ModellingHelper.TryPopValue(observer2 + ".IsEnabled", out popValue))
-          observer2.IsEnabled = popValue;
+        if (_sceneEditor.ModellingHelper.TryPopValue(otherObserver + ".IsEnabled", out popValue))
+          otherObserver.IsEnabled = popValue;
       }
     }
 

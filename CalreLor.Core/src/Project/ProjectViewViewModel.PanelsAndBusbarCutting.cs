@@ -57,14 +57,14 @@ namespace CalreLor.Core.Project
 
     private void SetupCurveMaterialViewModel()
     {
-      var selectedTextNodes = new HashSet<IGeometryNode<Vector2>>();
+      var selectedGeometryNodes = new HashSet<IGeometryNode<Vector2>>();
       for (var i = _sceneEditor.SceneManager.SelectedNodes.Count - 1; i >= 0; i--)
       {
-        if (_sceneEditor.SceneManager.SelectedNodes[i] is IGeometryNode<Vector2> geometryNode) selectedTextNodes.Add(geometryNode);
+        if (_sceneEditor.SceneManager.SelectedNodes[i] is IGeometryNode<Vector2> geometryNode) selectedGeometryNodes.Add(geometryNode);
       }
-      if (selectedTextNodes.Count > 0)
+      if (selectedGeometryNodes.Count > 0)
       {
-        _curveMaterialViewModel.Model = selectedTextNodes.ToArray();
+        _curveMaterialViewModel.Model = selectedGeometryNodes.ToArray();
       }
       else
       {
@@ -75,10 +75,10 @@ namespace CalreLor.Core.Project
     private void SetupDimensionMaterialViewModel()
     {
       // Null is assigned instead of an empty array when no dimensions are selected.
-      var selectedTextNodes = _sceneEditor.SceneManager.SelectedNodes.OfType<Dimension2>().ToArray();
-      if (selectedTextNodes.Length > 0)
+      var selectedDimensions = _sceneEditor.SceneManager.SelectedNodes.OfType<Dimension2>().ToArray();
+      if (selectedDimensions.Length > 0)
       {
-        _dimensionMaterialViewModel.Model = selectedTextNodes;
+        _dimensionMaterialViewModel.Model = selectedDimensions;
       }
       else
       {
@@ -172,9 +172,9 @@ namespace CalreLor.Core.Project
 
     private void OnAnimationAdded(object sender, EventArgs e)
     {
-      foreach (var editor in _sceneEditor.RenderWindows)
+      foreach (var renderWindow in _sceneEditor.RenderWindows)
       {
-        editor.Host.NeedsRedraw = true;
+        renderWindow.Host.NeedsRedraw = true;
       }
     }
 
@@ -219,14 +219,14 @@ namespace CalreLor.Core.Project
         return;
       }
 
-      var sm = new SurfaceMaterial<Vector2>(
+      var imageMaterial = new SurfaceMaterial<Vector2>(
         new ImageSourceBrush(imageData, 1.0),
         Helper.MeshParameters2DWithTextureCoordinates);
 
       // The rectangle takes the image's pixel size converted from WPF points to metres.
       var rectangle = LorsaRa.Modelling.Scene.Nodes.Helper.Node2D(
         new Rectangle(imageData.Width * LorsaRa.Common.Helper.WPFPointToMeter, imageData.Height * LorsaRa.Common.Helper.WPFPointToMeter),
-        sm);
+        imageMaterial);
 
       // The transaction makes the import a single undoable step.
       using (ActionStack.BeginTransaction(ResourceValue<string>.GetValue("ImportImage")))
@@ -336,8 +336,8 @@ namespace CalreLor.Core.Project
     private void OnCuttingSuccessfull(double length, ISceneNode<Vector2> node, out ISceneNode<Vector2> cuttedPart)
     {
       //+ 0.001 is needed because of rounding issues
-      var lPu = CalreLor.Core.Helper.GetModelSize(node.Tag as Product);
-      var absMax = lPu.AbsMaxComponent;
+      var modelSize = CalreLor.Core.Helper.GetModelSize(node.Tag as Product);
+      var absMax = modelSize.AbsMaxComponent;
       if (length < absMax - 0.001)
       {
         cuttedPart = node.CloneOrDefault();
@@ -357,7 +357,7 @@ namespace CalreLor.Core.Project
         }
         // When the longest dimension lies on the second axis, the cut runs along that axis instead
         // of the first.
-        var remainingPart = CutNode(cuttedPart as GroupNode, length, lPu.AbsMaxComponentIndex == 1);
+        var remainingPart = CutNode(cuttedPart as GroupNode, length, modelSize.AbsMaxComponentIndex == 1);
         _dragData.BusbarData.Add(new BusbarData()
         {
           Busbar = p,

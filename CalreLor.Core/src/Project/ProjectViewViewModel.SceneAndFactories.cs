@@ -443,11 +443,11 @@ namespace CalreLor.Core.Project
             }
             else if (e.PropertyName == nameof(factory.EditedNode))
             {
-                // Despite its name this is the node the factory has just started editing; a
+                // This is the node the factory has just started editing; a
                 // non-null value opens one undo transaction that spans the whole shape being
                 // drawn.
-                var oldNode = factory.EditedNode;
-                if (!oldNode.IsNull())
+                var editedNode = factory.EditedNode;
+                if (!editedNode.IsNull())
                 {
                     var stack = ActionStack;
                     stack.BeginTransaction(factory.Name);
@@ -455,28 +455,28 @@ namespace CalreLor.Core.Project
                     // BorderD mode before selection.
                     if (factory.StateMachine.State == ObservableWithStateMachine<Vector2>.BeginState)
                     {
-                        if (oldNode is GeometryNode<Rectangle>)
+                        if (editedNode is GeometryNode<Rectangle>)
                         {
-                            ((oldNode as GeometryNode<Rectangle>).Geometry).Mode = GeometryWithBorderModes.Border;
+                            ((editedNode as GeometryNode<Rectangle>).Geometry).Mode = GeometryWithBorderModes.Border;
                         }
-                        else if (oldNode is GeometryNode<Ellipse>)
+                        else if (editedNode is GeometryNode<Ellipse>)
                         {
-                            ((oldNode as GeometryNode<Ellipse>).Geometry).Mode = GeometryWithBorderModes.Border;
+                            ((editedNode as GeometryNode<Ellipse>).Geometry).Mode = GeometryWithBorderModes.Border;
                         }
                     }
 
                     // The node being drawn becomes the only selected node.
-                    _sceneEditor.SceneManager.SelectedNodes.SetFrom(oldNode);
+                    _sceneEditor.SceneManager.SelectedNodes.SetFrom(editedNode);
                 }
                 else
                 {
                     // The previous edited node comes from the event's old value. If it never got a
                     // parent the drawing was abandoned, so the transaction is discarded; otherwise
                     // the finished shape is committed as one undo step.
-                    var newNode = (e as LorsaRa.Common.Events.PropertyChangedEventArgs).OldValue as ISceneNode<Vector2>;
-                    if (!newNode.IsNull())
+                    var previousNode = (e as LorsaRa.Common.Events.PropertyChangedEventArgs).OldValue as ISceneNode<Vector2>;
+                    if (!previousNode.IsNull())
                     {
-                        if (newNode.Parent.IsNull())
+                        if (previousNode.Parent.IsNull())
                         {
                             ActionStack.DiscardCurrentTransaction();
                         }
