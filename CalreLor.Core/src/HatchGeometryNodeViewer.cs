@@ -110,11 +110,11 @@ namespace CalreLor.Core
         /// </summary>
         public override bool IsCompatible(ISceneNode<Vector2> sceneNode)
         {
-            var nop = (sceneNode as IGeometryNode<Vector2>)?.Material as SurfaceMaterial<Vector2>;
-            if (nop?.Fill == null)
+            var surfaceMaterial = (sceneNode as IGeometryNode<Vector2>)?.Material as SurfaceMaterial<Vector2>;
+            if (surfaceMaterial?.Fill == null)
                 return false;
 
-            return nop.Fill is HatchBrush;
+            return surfaceMaterial.Fill is HatchBrush;
         }
 
         public override ISceneNodeView<Vector2> CreateView(ISceneNode<Vector2> node, ISceneViewer<Vector2> sceneViewer)

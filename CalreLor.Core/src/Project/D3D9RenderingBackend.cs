@@ -120,15 +120,15 @@ namespace CalreLor.Core.Project
 			public override ISceneNodeView<Vector2> CreateView(ISceneNode<Vector2> node, ISceneViewer<Vector2> sceneViewer)
 			{
                 var refProd = ((ISceneItem)node).Tag as Product;
-                var cg = Core.Helper.GetBoundingBoxOfGeometryNodes(node, false, true);
-                if (refProd == null || cg == null) return null;
+                var boundingBox = Core.Helper.GetBoundingBoxOfGeometryNodes(node, false, true);
+                if (refProd == null || boundingBox == null) return null;
 
                 var material = Helper.CreateOverheatedMaterial(refProd.Value<bool>(Core.Helper.IsOverheatedProperty));
                 
                 // The rectangle size is twice the half-size, for example a half-size of 0.3 by 0.1
                 // gives 0.6 by 0.2.
-                var geo = new LorsaRa.Math.LinearAlgebra.Geometry.D2.Rectangle(new LorsaRa.Math.LinearAlgebra.Size2(2 * cg.HalfSize.X1, 2 * cg.HalfSize.X2));
-                var pos = cg.Position;
+                var geo = new LorsaRa.Math.LinearAlgebra.Geometry.D2.Rectangle(new LorsaRa.Math.LinearAlgebra.Size2(2 * boundingBox.HalfSize.X1, 2 * boundingBox.HalfSize.X2));
+                var pos = boundingBox.Position;
                 // The bounding box is given in outer coordinates, so its centre is mapped back
                 // into the node's local space before placing the rectangle. A node with no inverse
                 // transformation keeps the position unchanged.
