@@ -34,7 +34,7 @@ namespace CalreLor.Core.Project
     private void OnRemove()
     {
       Project project = this.Model;
-      if (TypeHelper.IsNull<Project>(project) || LorsaRa.Common.MVVM.Helper.ShowMessageBox(NavigationService.Current, ResourceValue<string>.GetValue("RemoveItemQuestion"), ((AssemblyInfo) ApplicationInfo.Instance).Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.YesNo, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Question, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None) == LorsaRa.Common.MVVM.BradazaMessageBoxResult.No)
+      if (TypeHelper.IsNull<Project>(project) || LorsaRa.Common.MVVM.Helper.ShowMessageBox(NavigationService.Current, ResourceValue<string>.GetValue("RemoveItemQuestion"), ApplicationInfo.Instance.Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.YesNo, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Question, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None) == LorsaRa.Common.MVVM.BradazaMessageBoxResult.No)
         return;
       ISceneNode<Vector2> scene = this._sceneEditor.Scene;
       ISceneNode<Vector2>[] nodesToRemove = this._sceneEditor.SceneManager.SelectedNodes.ToArray<ISceneNode<Vector2>>();
@@ -60,7 +60,7 @@ namespace CalreLor.Core.Project
                   // A cutting-length product's symbols are rebuilt only when every other attached
                   // "cadsymbol" node of it is also being removed; if one survives elsewhere, the
                   // product is left untouched.
-                  if (tag.Appearances.OfType<SceneNodeAppearance<Vector2>>().Where<SceneNodeAppearance<Vector2>>((Func<SceneNodeAppearance<Vector2>, bool>) (a => "cadsymbol".Equals(a.Tag))).Select<SceneNodeAppearance<Vector2>, ISceneNode<Vector2>>((Func<SceneNodeAppearance<Vector2>, ISceneNode<Vector2>>) (a => a.SceneNode)).Where<ISceneNode<Vector2>>((Func<ISceneNode<Vector2>, bool>) (n => (object) n.Parent != null && (object) n != (object) node)).All<ISceneNode<Vector2>>((Func<ISceneNode<Vector2>, bool>) (n => ((IList<ISceneNode<Vector2>>) nodesToRemove).Contains<ISceneNode<Vector2>>(n, (EqualityComparison<ISceneNode<Vector2>>) null))))
+                  if (tag.Appearances.OfType<SceneNodeAppearance<Vector2>>().Where(a => "cadsymbol".Equals(a.Tag)).Select(a => a.SceneNode).Where(n => n.Parent != null && n != node).All(n => nodesToRemove.Contains(n, (EqualityComparison<ISceneNode<Vector2>>) null)))
                   {
                     // The first "cadsymbol" appearance is kept and reloaded with default content;
                     // every later one is dropped, so the product keeps exactly one symbol.
@@ -80,7 +80,7 @@ namespace CalreLor.Core.Project
                         else
                         {
                           symbolKept = true;
-                          Helper.ReloadAppearanceNodeContent(tag, (appearance as SceneNodeAppearance<Vector2>).SceneNode, (IColor) this.DefaultColor);
+                          Helper.ReloadAppearanceNodeContent(tag, (appearance as SceneNodeAppearance<Vector2>).SceneNode, this.DefaultColor);
                         }
                       }
                     }
@@ -91,7 +91,7 @@ namespace CalreLor.Core.Project
                 }
               }
               else
-                Helper.ReloadAppearanceNodeContent(tag, node, (IColor) this.DefaultColor);
+                Helper.ReloadAppearanceNodeContent(tag, node, this.DefaultColor);
             }
           }
         }
@@ -121,7 +121,7 @@ namespace CalreLor.Core.Project
           for (int index = 0; index < product.Appearances.Count; ++index)
           {
             SceneNodeAppearance<Vector2> sceneNodeAppearance = product.Appearances[index] as SceneNodeAppearance<Vector2>;
-            if (!TypeHelper.IsNull<SceneNodeAppearance<Vector2>>(sceneNodeAppearance) && (object) sceneNodeAppearance.SceneNode.Parent != null)
+            if (!TypeHelper.IsNull<SceneNodeAppearance<Vector2>>(sceneNodeAppearance) && sceneNodeAppearance.SceneNode.Parent != null)
             {
               isDetached = false;
               break;
@@ -158,12 +158,12 @@ namespace CalreLor.Core.Project
     {
       // Disabled while the translator is already running, so a second translation cannot open a
       // nested transaction.
-      return (object) this.Model != null && this.Editor != null && this._translator != null && this.Editor.SceneManager.SelectedNodes.Count > 0 && !((ObserverBase<Vector2>) this._translator).IsEnabled;
+      return this.Model != null && this.Editor != null && this._translator != null && this.Editor.SceneManager.SelectedNodes.Count > 0 && !this._translator.IsEnabled;
     }
 
     private void OnTranslate()
     {
-      if ((object) this.Model == null)
+      if (this.Model == null)
         return;
       foreach (ObserverBase<Vector2> observer in this._observers)
       {
@@ -171,12 +171,12 @@ namespace CalreLor.Core.Project
           (observer as SceneNodeFactory<Vector2>).RemoveAllManipulationNodes();
       }
       // The selection is copied, so later selection changes do not alter which nodes are moved.
-      this._translator.TranslatedNodes = (IList<ISceneNode<Vector2>>) this.Editor.SceneManager.SelectedNodes.ToArray<ISceneNode<Vector2>>();
-      ((ObserverBase<Vector2>) this._translator).IsEnabled = true;
-      ((NotifyPropertyChangeSimple) this._translator).PropertyChanged += new PropertyChangedEventHandler(this.OnTranslateTranslatorPropertyChanged);
+      this._translator.TranslatedNodes = this.Editor.SceneManager.SelectedNodes.ToArray<ISceneNode<Vector2>>();
+      this._translator.IsEnabled = true;
+      this._translator.PropertyChanged += this.OnTranslateTranslatorPropertyChanged;
       this._snapper.Settings.IgnoredNodes.Clear();
-      this.ActiveFactory = (ObservableWithStateMachine<Vector2>) this._translator;
-      string actionName = Helper.GetActionName(ResourceValue<string>.GetValue("Translator"), (IEnumerable<ISceneNode<Vector2>>) this._sceneEditor.SceneManager.SelectedNodes);
+      this.ActiveFactory = this._translator;
+      string actionName = Helper.GetActionName(ResourceValue<string>.GetValue("Translator"), this._sceneEditor.SceneManager.SelectedNodes);
       // The transaction stays open until the translator turns itself off;
       // OnTranslateTranslatorPropertyChanged closes it.
       this.Model.ActionStack.BeginTransaction(actionName);
@@ -185,9 +185,9 @@ namespace CalreLor.Core.Project
     private void OnTranslateTranslatorPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       // Only the switch of IsEnabled to false ends the move; any other property change is ignored.
-      if (!(((EventArgs) e).SinglePropertyName() == "IsEnabled") || ((ObserverBase<Vector2>) this._translator).IsEnabled)
+      if (!(e.SinglePropertyName() == "IsEnabled") || this._translator.IsEnabled)
         return;
-      ((NotifyPropertyChangeSimple) this._translator).PropertyChanged -= new PropertyChangedEventHandler(this.OnTranslateTranslatorPropertyChanged);
+      this._translator.PropertyChanged -= this.OnTranslateTranslatorPropertyChanged;
       this.Model.ActionStack.EndTransaction();
     }
 
@@ -204,7 +204,7 @@ namespace CalreLor.Core.Project
       INavigationService current = NavigationService.Current;
       string currentFileName = AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel.GetFileName(AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel.Model.Current);
       string validFileName1 = currentFileName;
-      SaveDialogData saveDialogData = new SaveDialogData(ResourceValue<string>.GetValue("DxfExport"), ResourceValue<string>.GetValue("DxfFiles") + " (*.dxf)|*.dxf", validFileName1, (string) null);
+      SaveDialogData saveDialogData = new SaveDialogData(ResourceValue<string>.GetValue("DxfExport"), ResourceValue<string>.GetValue("DxfFiles") + " (*.dxf)|*.dxf", validFileName1, null);
       SaveDialogResult saveDialogResult = current.ShowSaveDialog(saveDialogData);
       if (saveDialogResult == null || string.IsNullOrEmpty(saveDialogResult.Path))
         return;
@@ -218,17 +218,17 @@ namespace CalreLor.Core.Project
         }
         catch
         {
-          LorsaRa.Common.MVVM.Helper.ShowMessageBox(current, string.Format(ResourceValue<string>.GetValue("CantWriteToFile"), (object) saveDialogResult.Path), ((AssemblyInfo) ApplicationInfo.Instance).Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.Ok, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Error, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None);
+          LorsaRa.Common.MVVM.Helper.ShowMessageBox(current, string.Format(ResourceValue<string>.GetValue("CantWriteToFile"), saveDialogResult.Path), ApplicationInfo.Instance.Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.Ok, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Error, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None);
           return;
         }
       }
       using (MouseCursor mouseCursor = new MouseCursor(System.Windows.Input.Cursors.Wait))
       {
         // The export works on 3D nodes, so each top-level 2D child is converted first.
-        ISceneNode<Vector3>[] nodes = scene.Children.Select<ISceneNode<Vector2>, ISceneNode<Vector3>>((Func<ISceneNode<Vector2>, ISceneNode<Vector3>>) (n => Helper.ConvertTo3D(n))).ToArray<ISceneNode<Vector3>>();
+        ISceneNode<Vector3>[] nodes = scene.Children.Select(n => Helper.ConvertTo3D(n)).ToArray();
         // A thickness of 0 mm is passed to the writer.
         Quality<double> thickness = LorsaRa.Common.Qualities.Helper.Multiply(SI.Base.Meter, (IValueContext<double>) SI.Prefixes.Milli, (IContainment<double>) null, (IContextWithShortcut<Guid>) null, 0.0);
-        Dxf.Write(new Dxf.ExportData(saveDialogResult.Path, (IList<ISceneNode<Vector3>>) nodes, Helper.DxfExportViewMode, (IQuality<double>) thickness, false, Dxf.ThicknessExportBehavior.PolylinePolylines, LorsaRa.Common.Colors.Colors.White, new Func<ISceneNode<Vector3>, int, string>(this.GenerateBlockName)));
+        Dxf.Write(new Dxf.ExportData(saveDialogResult.Path, nodes, Helper.DxfExportViewMode, thickness, false, Dxf.ThicknessExportBehavior.PolylinePolylines, LorsaRa.Common.Colors.Colors.White, new Func<ISceneNode<Vector3>, int, string>(this.GenerateBlockName)));
       }
     }
 
@@ -238,14 +238,14 @@ namespace CalreLor.Core.Project
         return false;
       // Holds the catalog number or name of the first group found; every other selected group must
       // match it.
-      string firstName = (string) null;
+      string firstName = null;
       bool groupFound = false;
       foreach (ISceneNode<Vector2> selectedNode in this.Editor.SceneManager.SelectedNodes)
       {
         if (selectedNode is GroupNode)
         {
           LorsaRa.Products.Product product = selectedNode.Tag as LorsaRa.Products.Product;
-          string name = (object) product == null ? (string) null : Helper.GetCatalogNumberOrName(product);
+          string name = product == null ? null : Helper.GetCatalogNumberOrName(product);
           // A group without a product gives a null name, so a null name after the first group
           // counts as a mismatch.
           if (firstName == null)
@@ -271,7 +271,7 @@ namespace CalreLor.Core.Project
       model.EditedNodes = groupNodeArray;
       SchemeBlockEditorViewModel schemeBlockEditorViewModel = model;
       schemeBlockEditorViewModel.SetFromSettings();
-      NavigationService.Current.NavigateTo((IViewModel) schemeBlockEditorViewModel, true);
+      NavigationService.Current.NavigateTo(schemeBlockEditorViewModel, true);
     }
 
     private bool OnCanRotate()
@@ -300,7 +300,7 @@ namespace CalreLor.Core.Project
       // product gives false.
       if (nodes != null)
       {
-        ISceneNode<Vector2> sceneNode = nodes.FirstOrDefault<ISceneNode<Vector2>>((Func<ISceneNode<Vector2>, bool>) (n => n.Tag is LorsaRa.Products.Product));
+        ISceneNode<Vector2> sceneNode = nodes.FirstOrDefault(n => n.Tag is LorsaRa.Products.Product);
         if (!TypeHelper.IsNull<ISceneNode<Vector2>>(sceneNode))
           obj = sceneNode.Tag as LorsaRa.Products.Product;
       }
@@ -313,7 +313,7 @@ namespace CalreLor.Core.Project
       IList<ISceneNode<Vector2>> nodes = obj as IList<ISceneNode<Vector2>>;
       if (nodes != null)
       {
-        ISceneNode<Vector2> sceneNode = nodes.FirstOrDefault<ISceneNode<Vector2>>((Func<ISceneNode<Vector2>, bool>) (n => n.Tag is LorsaRa.Products.Product));
+        ISceneNode<Vector2> sceneNode = nodes.FirstOrDefault(n => n.Tag is LorsaRa.Products.Product);
         if (!TypeHelper.IsNull<ISceneNode<Vector2>>(sceneNode))
           obj = sceneNode.Tag as LorsaRa.Products.Product;
       }
@@ -321,7 +321,7 @@ namespace CalreLor.Core.Project
         return;
       // The details view opens first; the duplicate check below runs afterwards and may show its
       // warning over it.
-      NavigationService.Current.NavigateTo((IViewModel) new Data(obj, false), true);
+      NavigationService.Current.NavigateTo(new Data(obj, false), true);
       if (obj is LorsaRa.Products.Product product)
       {
         List<ISceneNode<Vector2>> appearanceNodes = new List<ISceneNode<Vector2>>();
@@ -336,9 +336,9 @@ namespace CalreLor.Core.Project
           return;
         string message = ResourceValue<string>.GetValue("DuplicitPositions") + ":";
         string str1 = message + "\n";
-        string str2 = stringSet.ToText<string>((Func<string, string>) (i => i), ", ");
+        string str2 = stringSet.ToText(i => i, ", ");
         string msg = str1 + str2;
-        LorsaRa.Common.MVVM.Helper.ShowMessageBox(NavigationService.Current, msg, ((AssemblyInfo) ApplicationInfo.Instance).Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.Ok, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Exclamation, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None);
+        LorsaRa.Common.MVVM.Helper.ShowMessageBox(NavigationService.Current, msg, ApplicationInfo.Instance.Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.Ok, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Exclamation, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None);
       }
     }
 

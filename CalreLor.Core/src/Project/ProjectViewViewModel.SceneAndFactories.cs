@@ -46,7 +46,7 @@ namespace CalreLor.Core.Project
             }
             // Detaches from any earlier temporary scene before the scene is switched.
             StopObservingTmpScene();
-            Project project = Model as Project;
+            Project project = Model;
             if (project.IsNull())
             {
                 _sceneEditor.Scene = null;
