@@ -249,9 +249,7 @@ namespace CalreLor.Core
     {
       ValidationHelper.ValidateNonNullOrEmptyArgument(fileName, "fileName");
       // The factor passed to the reader is MeterToWPFPoint, so a text keeps its drawn height.
-      double num = LorsaRa.Common.Helper.MeterToWPFPoint;
-
-      var result = LorsaRa.Modelling.IO.Dxf.Read(new LorsaRa.Modelling.IO.Dxf.InputData(fileName, CalreLor.Core.Helper.MeshParameters3D, 0.001, num, true, false, true, false, true));
+      var result = LorsaRa.Modelling.IO.Dxf.Read(new LorsaRa.Modelling.IO.Dxf.InputData(fileName, CalreLor.Core.Helper.MeshParameters3D, 0.001, LorsaRa.Common.Helper.MeterToWPFPoint, true, false, true, false, true));
 
       // A failed read gives an empty array, so callers can always iterate the result.
       if (result == null)

@@ -203,8 +203,7 @@ namespace CalreLor.Core.Project
         return;
       INavigationService current = NavigationService.Current;
       string currentFileName = AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel.GetFileName(AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel.Model.Current);
-      string validFileName1 = currentFileName;
-      SaveDialogData saveDialogData = new SaveDialogData(ResourceValue<string>.GetValue("DxfExport"), ResourceValue<string>.GetValue("DxfFiles") + " (*.dxf)|*.dxf", validFileName1, null);
+      SaveDialogData saveDialogData = new SaveDialogData(ResourceValue<string>.GetValue("DxfExport"), ResourceValue<string>.GetValue("DxfFiles") + " (*.dxf)|*.dxf", currentFileName, null);
       SaveDialogResult saveDialogResult = current.ShowSaveDialog(saveDialogData);
       if (saveDialogResult == null || string.IsNullOrEmpty(saveDialogResult.Path))
         return;
@@ -267,11 +266,9 @@ namespace CalreLor.Core.Project
         return;
       SchemeBlockEditorViewModel model = new SchemeBlockEditorViewModel(this.ProjectViewModel);
       model.Model = this.Model;
-      GroupNode<Vector2>[] groupNodeArray = groupNodes;
-      model.EditedNodes = groupNodeArray;
-      SchemeBlockEditorViewModel schemeBlockEditorViewModel = model;
-      schemeBlockEditorViewModel.SetFromSettings();
-      NavigationService.Current.NavigateTo(schemeBlockEditorViewModel, true);
+      model.EditedNodes = groupNodes;
+      model.SetFromSettings();
+      NavigationService.Current.NavigateTo(model, true);
     }
 
     private bool OnCanRotate()
@@ -334,10 +331,7 @@ namespace CalreLor.Core.Project
         // No duplicates means no message.
         if (stringSet.Count <= 0)
           return;
-        string message = ResourceValue<string>.GetValue("DuplicitPositions") + ":";
-        string str1 = message + "\n";
-        string str2 = stringSet.ToText(i => i, ", ");
-        string msg = str1 + str2;
+        string msg = ResourceValue<string>.GetValue("DuplicitPositions") + ":\n" + stringSet.ToText(i => i, ", ");
         LorsaRa.Common.MVVM.Helper.ShowMessageBox(NavigationService.Current, msg, ApplicationInfo.Instance.Name, LorsaRa.Common.MVVM.BradazaMessageBoxButton.Ok, LorsaRa.Common.MVVM.BradazaMessageBoxImage.Exclamation, LorsaRa.Common.MVVM.BradazaMessageBoxResult.None);
       }
     }

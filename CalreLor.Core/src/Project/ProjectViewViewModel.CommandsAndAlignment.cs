@@ -356,27 +356,25 @@ namespace CalreLor.Core.Project
         protected override void OnModelChanged(Project newValue, Project oldValue)
         {
             base.OnModelChanged(newValue, oldValue);
-            var old = oldValue;
-            if (old.IsNotNull())
+            if (oldValue.IsNotNull())
             {
                 // The selection handler is removed from the old project's current enclosure item
                 // before the project listener is dropped. The weak event manager is used so the
                 // project does not keep this view model alive.
-                if (old.EnclosureItems?.Current != null)
+                if (oldValue.EnclosureItems?.Current != null)
                 {
-                    old.EnclosureItems.Current.SelectedItems.CollectionChanged -= OnSelectedItemsCollectionChanged;
+                    oldValue.EnclosureItems.Current.SelectedItems.CollectionChanged -= OnSelectedItemsCollectionChanged;
                 }
-                PropertyChangedEventManager.RemoveListener(old.EnclosureItems, this, String.Empty);
+                PropertyChangedEventManager.RemoveListener(oldValue.EnclosureItems, this, String.Empty);
             }
-            var _new = newValue;
-            if(_new.IsNotNull())
+            if(newValue.IsNotNull())
             {
-                PropertyChangedEventManager.AddListener(_new.EnclosureItems, this, String.Empty);
+                PropertyChangedEventManager.AddListener(newValue.EnclosureItems, this, String.Empty);
                 // The scene is rebuilt before the action stack is swapped, and the action stack
                 // only follows a non-null project. A null new model leaves the old stack in place.
                 UpdateSceneFromProject();
 
-                SetActionStackFromModel(_new);
+                SetActionStackFromModel(newValue);
             }
         }
 

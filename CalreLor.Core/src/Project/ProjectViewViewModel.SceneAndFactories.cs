@@ -318,8 +318,7 @@ namespace CalreLor.Core.Project
 
         private void OnTmpScenePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var stack = ActionStack;
-            stack?.AddActionFromEvent(this, e);
+            ActionStack?.AddActionFromEvent(this, e);
         }
 
         private void OnTrackballTransformChanged(object sender, EventArgs e)
@@ -449,8 +448,7 @@ namespace CalreLor.Core.Project
                 var editedNode = factory.EditedNode;
                 if (!editedNode.IsNull())
                 {
-                    var stack = ActionStack;
-                    stack.BeginTransaction(factory.Name);
+                    ActionStack.BeginTransaction(factory.Name);
                     // Rectangles and ellipses created at the start of drawing are switched to
                     // BorderD mode before selection.
                     if (factory.StateMachine.State == ObservableWithStateMachine<Vector2>.BeginState)
