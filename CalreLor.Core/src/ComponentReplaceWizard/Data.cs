@@ -434,7 +434,7 @@ namespace CalreLor.Core.ComponentReplaceWizard
 
                     // plus move from node position to start of its drag point
                     
-                    Vector2 moveDragPointToAlignment = new Vector2(0, 0.045) - frontViewViewModel.SelectDragPoint(t.Item1);
+                    Vector2 moveDragPointToAlignment = new Vector2(0, Helper.ComponentPlaceHolderHeight) - frontViewViewModel.SelectDragPoint(t.Item1);
 
                     t.Item1.Transformation = MatrixD2.Translation(translation + moveDragPointToAlignment);
                 }

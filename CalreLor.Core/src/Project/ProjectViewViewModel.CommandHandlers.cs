@@ -281,12 +281,12 @@ namespace CalreLor.Core.Project
     {
       // Minus a quarter turn (pi/2 radians) rotates clockwise; the positive value in OnRotateLeft
       // rotates counterclockwise.
-      this.RotateSelectedNodes(-1.5707963267948966);
+      this.RotateSelectedNodes(-LorsaRa.Math.AngleHelper.PIHalf);
     }
 
     private void OnRotateLeft()
     {
-      this.RotateSelectedNodes(1.5707963267948966);
+      this.RotateSelectedNodes(LorsaRa.Math.AngleHelper.PIHalf);
     }
 
     private bool OnCanShowDetails(object parameter)

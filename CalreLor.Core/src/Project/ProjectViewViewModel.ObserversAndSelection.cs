@@ -165,7 +165,7 @@ namespace CalreLor.Core.Project {
 
 
       // The Tolerance of 5 matches the selector's HitTestTolerance below.
-      _snapper.SnapParameters.Tolerance = 5;
+      _snapper.SnapParameters.Tolerance = _hitTestTolerance;
       _snapper.SnapParameters.HitTestTolerance = 1e-4;
 
       _snapper.SnapNodeMaterial = _snapper.SnapNodeMaterial.CloneWithChange(
@@ -182,7 +182,7 @@ namespace CalreLor.Core.Project {
         IsEnabled = true
       };
 
-      _selector.HitTestTolerance = 5;
+      _selector.HitTestTolerance = _hitTestTolerance;
       _selector.SceneNodeIndexGetter = GetNodeHighlightingIndex;
       _observers.Add(_selector);
     }

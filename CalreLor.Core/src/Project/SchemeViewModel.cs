@@ -1115,7 +1115,7 @@ namespace CalreLor.Core.Project
 							if (!closestPoint.IsNaN())
 							{
 								GeometryNode<Polyline> previewNode = new Polyline(new[] { closestPoint, lineEnd }).Node2D(Helper.CreateCurvePreviewMaterial());
-								previewNode.Tag = "PreviewNode";
+								previewNode.Tag = Helper.PreviewNodeTag;
 								AddPreviewNode(previewNode);
 							}
 						}

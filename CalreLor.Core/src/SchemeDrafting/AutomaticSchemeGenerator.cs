@@ -461,7 +461,7 @@ namespace CalreLor.Core.SchemeDrafting
 
             // Placeholder width is converted to a count of 0.0175-wide units, so a width of 0.28
             // gives 16 units.
-            var units = placeholderRects.Select(p => p.HalfSize.Width * 2 / 0.0175);
+            var units = placeholderRects.Select(p => p.HalfSize.Width * 2 / Helper.DefaultComponentWidth);
             // Phase resets are computed only when at least one cabinet has 16 units or fewer per
             // row; the 0.001 tolerance keeps an exact 16 from being missed through rounding.
             if (units.Any(c => c < placeholderMinimalCount + 0.001))
