@@ -337,7 +337,7 @@ namespace CalreLor.Core.Project
                 Helper.CutMesh(mesh, cutPosition, cutLine, LineTypes.Line, out var otherClippingResult);
                 if (otherClippingResult != null && otherClippingResult.ChildrenIndexes.Count > 0)
                 {
-                  var newlineNode = otherClippingResult.Node2D(((IGeometryNode<Vector2>)node).Material);
+                  var newlineNode = otherClippingResult.Node2D(islandNode.Material);
                   ((SceneNode<Vector2>)newlineNode).Transformation = node.Transformation;
                   children.Add(newlineNode);
                 }
@@ -347,7 +347,7 @@ namespace CalreLor.Core.Project
                 // A curve cannot be clipped directly, so it is converted to polylines first. When
                 // the cut produces a far part, the original child is replaced by the clipped near
                 // part.
-                PolylineMesh clippingResult = ((IMeshable<ICurveMeshParameters<Vector2>, Vector2>)geometry).ToPolylines(Helper.MeshParameters2D);
+                PolylineMesh clippingResult = curve.ToPolylines(Helper.MeshParameters2D);
                 Helper.CutMesh(clippingResult, cutPosition, cutLine, LineTypes.Line, out var otherClippingResult);
                 if (otherClippingResult != null && otherClippingResult.ChildrenIndexes.Count > 0)
                 {
