@@ -119,22 +119,22 @@ namespace CalreLor.Core.WPF
 
     private static void OnFrontViewViewModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-      FrontViewRenderWindowContainer thiz = d as FrontViewRenderWindowContainer;
+      FrontViewRenderWindowContainer container = d as FrontViewRenderWindowContainer;
 
       // Listeners move from the old view model to the new one, so only the current model's "Model"
       // changes reach DoReceiveWeakEvent.
       if (e.OldValue is FrontViewViewModel oldViewModel)
       {
-        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldViewModel.CurveMaterialViewModel, (IWeakEventListener)thiz, "Model");
-        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldViewModel.TextNodeViewModel, (IWeakEventListener)thiz, "Model");
-        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldViewModel.DimensionMaterialViewModel, (IWeakEventListener)thiz, "Model");
+        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldViewModel.CurveMaterialViewModel, (IWeakEventListener)container, "Model");
+        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldViewModel.TextNodeViewModel, (IWeakEventListener)container, "Model");
+        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldViewModel.DimensionMaterialViewModel, (IWeakEventListener)container, "Model");
       }
 
       if (e.NewValue is FrontViewViewModel newViewModel)
       {
-        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newViewModel.CurveMaterialViewModel, (IWeakEventListener)thiz, "Model");
-        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newViewModel.TextNodeViewModel, (IWeakEventListener)thiz, "Model");
-        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newViewModel.DimensionMaterialViewModel, (IWeakEventListener)thiz, "Model");
+        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newViewModel.CurveMaterialViewModel, (IWeakEventListener)container, "Model");
+        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newViewModel.TextNodeViewModel, (IWeakEventListener)container, "Model");
+        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newViewModel.DimensionMaterialViewModel, (IWeakEventListener)container, "Model");
       }
     }
 

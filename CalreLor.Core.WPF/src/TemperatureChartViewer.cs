@@ -49,22 +49,22 @@ namespace CalreLor.Core.WPF
 
     private static void OnCalculationDataChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-      TemperatureChartViewer thiz = d as TemperatureChartViewer;
+      TemperatureChartViewer viewer = d as TemperatureChartViewer;
 
       CalculationData oldCalculationData = e.OldValue as CalculationData;
       if (oldCalculationData != null)
       {
         // Listens to all properties of the current calculation data only; the old data stops
         // triggering redraws.
-        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldCalculationData, (IWeakEventListener)thiz, String.Empty);
+        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldCalculationData, (IWeakEventListener)viewer, String.Empty);
       }
 
       CalculationData newCalculationData = e.NewValue as CalculationData;
       if (newCalculationData != null)
       {
-        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newCalculationData, (IWeakEventListener)thiz, String.Empty);
-        thiz._setupTimer.Stop();
-        thiz._setupTimer.Start();
+        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newCalculationData, (IWeakEventListener)viewer, String.Empty);
+        viewer._setupTimer.Stop();
+        viewer._setupTimer.Start();
       }
     }
 
