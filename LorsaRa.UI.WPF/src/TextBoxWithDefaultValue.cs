@@ -236,11 +236,11 @@ namespace LorsaRa.UI.WPF
             var textBox = d as TextBoxWithDefaultValue;
             if (!textBox._skipChange)
             {
-                var newIsNer = string.IsNullOrEmpty(e.NewValue as string);
-                var oldIsNer = string.IsNullOrEmpty(e.OldValue as string);
+                var newIsEmpty = string.IsNullOrEmpty(e.NewValue as string);
+                var oldIsEmpty = string.IsNullOrEmpty(e.OldValue as string);
                 // A change from one empty value to another (null to "") causes no redraw; any
                 // non-empty value always refreshes the text.
-                if (!newIsNer || newIsNer != oldIsNer)
+                if (!newIsEmpty || newIsEmpty != oldIsEmpty)
                 {
                     textBox.Update(true);
                 }
