@@ -86,18 +86,18 @@ namespace LorsaRa.UI.WPF
             {
                 // Handlers move from the old computation to the new one so that a replaced
                 // computation no longer updates this view model.
-                IComputation gi = oldValue as IComputation;
-                if (gi != null)
+                IComputation computation = oldValue as IComputation;
+                if (computation != null)
                 {
-                    gi.ComputationCompleted -= OnComputationCompleted;
-                    gi.ComputationProgressChanged -= OnComputationProgressChanged;
+                    computation.ComputationCompleted -= OnComputationCompleted;
+                    computation.ComputationProgressChanged -= OnComputationProgressChanged;
                 }
 
-                gi = newValue as IComputation;
-                if (gi != null)
+                computation = newValue as IComputation;
+                if (computation != null)
                 {
-                    gi.ComputationCompleted += OnComputationCompleted;
-                    gi.ComputationProgressChanged += OnComputationProgressChanged;
+                    computation.ComputationCompleted += OnComputationCompleted;
+                    computation.ComputationProgressChanged += OnComputationProgressChanged;
                 }
 
                 OnComputationChanged(oldValue as IComputation, newValue as IComputation);
