@@ -65,7 +65,7 @@ namespace CalreLor.Core.WPF
           _adorner = new RullerAddorner(this, renderWindow.SceneViewer);
           // Listens to the viewer's "View" property so the ruler is redrawn whenever the view is
           // panned or zoomed.
-          System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)renderWindow.SceneViewer, (IWeakEventListener)this, "View");
+          System.ComponentModel.PropertyChangedEventManager.AddListener(renderWindow.SceneViewer, this, "View");
           _adornerLayer.Add(_adorner);
         }
       }
@@ -125,16 +125,16 @@ namespace CalreLor.Core.WPF
       // changes reach DoReceiveWeakEvent.
       if (e.OldValue is FrontViewViewModel oldViewModel)
       {
-        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldViewModel.CurveMaterialViewModel, (IWeakEventListener)container, "Model");
-        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldViewModel.TextNodeViewModel, (IWeakEventListener)container, "Model");
-        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldViewModel.DimensionMaterialViewModel, (IWeakEventListener)container, "Model");
+        System.ComponentModel.PropertyChangedEventManager.RemoveListener(oldViewModel.CurveMaterialViewModel, container, "Model");
+        System.ComponentModel.PropertyChangedEventManager.RemoveListener(oldViewModel.TextNodeViewModel, container, "Model");
+        System.ComponentModel.PropertyChangedEventManager.RemoveListener(oldViewModel.DimensionMaterialViewModel, container, "Model");
       }
 
       if (e.NewValue is FrontViewViewModel newViewModel)
       {
-        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newViewModel.CurveMaterialViewModel, (IWeakEventListener)container, "Model");
-        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newViewModel.TextNodeViewModel, (IWeakEventListener)container, "Model");
-        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newViewModel.DimensionMaterialViewModel, (IWeakEventListener)container, "Model");
+        System.ComponentModel.PropertyChangedEventManager.AddListener(newViewModel.CurveMaterialViewModel, container, "Model");
+        System.ComponentModel.PropertyChangedEventManager.AddListener(newViewModel.TextNodeViewModel, container, "Model");
+        System.ComponentModel.PropertyChangedEventManager.AddListener(newViewModel.DimensionMaterialViewModel, container, "Model");
       }
     }
 

@@ -113,12 +113,12 @@ namespace CalreLor.Core.WPF
     {
       // The empty property name subscribes to every setting change; the listener is removed again
       // on unload.
-      System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)LorsaRa.Common.ApplicationSettings.Instance, (System.Windows.IWeakEventListener)this, string.Empty);
+      System.ComponentModel.PropertyChangedEventManager.AddListener(LorsaRa.Common.ApplicationSettings.Instance, this, string.Empty);
     }
 
     private void OnUnLoaded(object sender, RoutedEventArgs e)
     {
-      System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)LorsaRa.Common.ApplicationSettings.Instance, (System.Windows.IWeakEventListener)this, string.Empty);
+      System.ComponentModel.PropertyChangedEventManager.RemoveListener(LorsaRa.Common.ApplicationSettings.Instance, this, string.Empty);
     }
   }
 }

@@ -56,13 +56,13 @@ namespace CalreLor.Core.WPF
       {
         // Listens to all properties of the current calculation data only; the old data stops
         // triggering redraws.
-        System.ComponentModel.PropertyChangedEventManager.RemoveListener((System.ComponentModel.INotifyPropertyChanged)oldCalculationData, (IWeakEventListener)viewer, String.Empty);
+        System.ComponentModel.PropertyChangedEventManager.RemoveListener(oldCalculationData, viewer, String.Empty);
       }
 
       CalculationData newCalculationData = e.NewValue as CalculationData;
       if (newCalculationData != null)
       {
-        System.ComponentModel.PropertyChangedEventManager.AddListener((System.ComponentModel.INotifyPropertyChanged)newCalculationData, (IWeakEventListener)viewer, String.Empty);
+        System.ComponentModel.PropertyChangedEventManager.AddListener(newCalculationData, viewer, String.Empty);
         viewer._setupTimer.Stop();
         viewer._setupTimer.Start();
       }

@@ -249,7 +249,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 					var screenSize = LorsaRa.UI.WPF.Helper.GetScreenBounds(LorsaRa.UI.WPF.Helper.GetCurrentWindow());
 					// The height is capped so the dialog fits the screen. Example: on a
 					// 720-pixel-high screen, the minimum height is min(600, 570) = 570.
-					var optimalHeight = Math.Min(600, (double)(screenSize.Height - 150));
+					var optimalHeight = Math.Min(600, screenSize.Height - 150);
 					AutoCenterWindow win = LorsaRa.UI.WPF.Helper.CreateWindow<AutoCenterWindow>(
 						new ViewHost(viewModel) { MinWidth = 400, MinHeight = optimalHeight });
 					
@@ -265,7 +265,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
                 {
 					var viewModel = data;
 					var screenSize = LorsaRa.UI.WPF.Helper.GetScreenBounds(LorsaRa.UI.WPF.Helper.GetCurrentWindow());
-					var optimalHeight = Math.Min(600, (double)(screenSize.Height - 150));
+					var optimalHeight = Math.Min(600, screenSize.Height - 150);
 					AutoCenterWindow win = LorsaRa.UI.WPF.Helper.CreateWindow<AutoCenterWindow>(
 						new ViewHost(viewModel) { MaxWidth = screenSize.Width * 0.9, MaxHeight = screenSize.Height * 0.9, MinWidth = 400, MinHeight = optimalHeight }
 					);
