@@ -80,7 +80,7 @@ namespace LorsaRa.UI.WPF
 
 		public object Header
 		{
-			get { return (object)GetValue(HeaderProperty); }
+			get { return GetValue(HeaderProperty); }
 			set { SetValue(HeaderProperty, value); }
 		}
 

@@ -140,7 +140,7 @@ namespace LorsaRa.UI.WPF
 			// has a change callback, because the popup is not bound to it.
 			ShowDropDownArrowProperty =
 					DependencyProperty.Register(nameof(ShowDropDownArrow), typeof(bool), typeof(DropDownButton),
-						new FrameworkPropertyMetadata((bool)true,
+						new FrameworkPropertyMetadata(true,
 								FrameworkPropertyMetadataOptions.AffectsRender));
 			DropDownArrowTemplateProperty =
 					DependencyProperty.Register(nameof(DropDownArrowTemplate), typeof(ControlTemplate), typeof(DropDownButton),

@@ -629,7 +629,7 @@ namespace LorsaRa.UI.WPF
       }
       else if (tree.SelectedItems.Count == 1)
       {
-        object firstItem = (object)tree.SelectedItems[0];
+        object firstItem = tree.SelectedItems[0];
 
         // The single slot is replaced in place. With the flag set, OnSelectedItemsChanged and the
         // mark callbacks do not react, so both containers are marked by hand.
