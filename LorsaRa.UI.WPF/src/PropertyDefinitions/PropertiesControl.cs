@@ -23,11 +23,11 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
   [StyleTypedProperty(Property = "ValuePropertiesContainerStyle", StyleTargetType = typeof (ItemsControl))]
   public class PropertiesControl : ValueControl, IWeakEventListener
   {
-    public static readonly DependencyProperty ShowGroupsProperty = DependencyProperty.Register(nameof (ShowGroups), typeof (bool), typeof (PropertiesControl), (PropertyMetadata) new UIPropertyMetadata((object) true, new PropertyChangedCallback(RegeneratePropertiesViewCallback)));
+    public static readonly DependencyProperty ShowGroupsProperty = DependencyProperty.Register(nameof (ShowGroups), typeof (bool), typeof (PropertiesControl), new UIPropertyMetadata(true, new PropertyChangedCallback(RegeneratePropertiesViewCallback)));
     public static readonly DependencyProperty PropertyHeaderTemplateProperty = DependencyProperty.Register(nameof (PropertyHeaderTemplate), typeof (DataTemplate), typeof (PropertiesControl));
-    public static readonly DependencyProperty ValuePropertyProviderProperty = DependencyProperty.Register(nameof (ValuePropertyProvider), typeof (IPropertyProvider), typeof (PropertiesControl), (PropertyMetadata) new UIPropertyMetadata(new PropertyChangedCallback(OnValuePropertyProviderChanged)));
+    public static readonly DependencyProperty ValuePropertyProviderProperty = DependencyProperty.Register(nameof (ValuePropertyProvider), typeof (IPropertyProvider), typeof (PropertiesControl), new UIPropertyMetadata(new PropertyChangedCallback(OnValuePropertyProviderChanged)));
     public static readonly DependencyProperty ValuePropertyContainerStyleProperty = DependencyProperty.Register(nameof (ValuePropertyContainerStyle), typeof (Style), typeof (PropertiesControl));
-    public static readonly DependencyProperty ValuePropertiesProperty = DependencyProperty.Register(nameof (ValueProperties), typeof (IEnumerable<IProperty>), typeof (PropertiesControl), (PropertyMetadata) new UIPropertyMetadata(new PropertyChangedCallback(OnValuePropertiesChanged)));
+    public static readonly DependencyProperty ValuePropertiesProperty = DependencyProperty.Register(nameof (ValueProperties), typeof (IEnumerable<IProperty>), typeof (PropertiesControl), new UIPropertyMetadata(new PropertyChangedCallback(OnValuePropertiesChanged)));
     public static readonly DependencyProperty ValuePropertiesViewProperty;
     public static readonly DependencyProperty ValuePropertiesComparerProperty = DependencyProperty.Register(nameof (ValuePropertiesComparer), typeof (PropertiesComparer), typeof (PropertiesControl), new PropertyMetadata(new PropertyChangedCallback(OnValuePropertiesComparerChanged)));
     public static readonly DependencyProperty ValuePropertiesContainerStyleProperty = DependencyProperty.Register(nameof (ValuePropertiesContainerStyle), typeof (Style), typeof (PropertiesControl));
@@ -36,16 +36,16 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
     public static readonly DependencyProperty PropertyHeaderColumnStyleProperty = DependencyProperty.Register(nameof (PropertyHeaderColumnStyle), typeof (Style), typeof (PropertiesControl));
     public static readonly DependencyProperty PropertyValueColumnStyleProperty = DependencyProperty.Register(nameof (PropertyValueColumnStyle), typeof (Style), typeof (PropertiesControl));
     public static readonly DependencyProperty FocusOnPropertyNameProperty = DependencyProperty.Register(nameof (FocusOnPropertyName), typeof (string), typeof (PropertiesControl), new PropertyMetadata((PropertyChangedCallback) null));
-    public static readonly DependencyProperty FocusOnLoadedProperty = DependencyProperty.Register(nameof (FocusOnLoaded), typeof (bool), typeof (PropertiesControl), new PropertyMetadata((object) false));
-    public static readonly DependencyProperty ShowLastSeparatorProperty = DependencyProperty.Register(nameof (ShowLastSeparator), typeof (bool), typeof (PropertiesControl), new PropertyMetadata((object) true));
-    public static readonly DependencyProperty VerticalSeparatorVisibilityProperty = DependencyProperty.Register(nameof (VerticalSeparatorVisibility), typeof (Visibility), typeof (PropertiesControl), new PropertyMetadata((object) Visibility.Visible));
-    public static readonly DependencyProperty HorizontalSeparatorVisibilityProperty = DependencyProperty.Register(nameof (HorizontalSeparatorVisibility), typeof (Visibility), typeof (PropertiesControl), new PropertyMetadata((object) Visibility.Visible));
-    public static readonly DependencyProperty PropertyValuesHorizontalAlignmentProperty = DependencyProperty.Register(nameof (PropertyValuesHorizontalAlignment), typeof (HorizontalAlignment), typeof (PropertiesControl), new PropertyMetadata((object) HorizontalAlignment.Stretch));
-    public static readonly DependencyProperty UseRowGroupsProperty = DependencyProperty.Register(nameof (UseRowGroups), typeof (bool), typeof (PropertiesControl), (PropertyMetadata) new UIPropertyMetadata((object) false, new PropertyChangedCallback(RegeneratePropertiesViewCallback)));
+    public static readonly DependencyProperty FocusOnLoadedProperty = DependencyProperty.Register(nameof (FocusOnLoaded), typeof (bool), typeof (PropertiesControl), new PropertyMetadata(false));
+    public static readonly DependencyProperty ShowLastSeparatorProperty = DependencyProperty.Register(nameof (ShowLastSeparator), typeof (bool), typeof (PropertiesControl), new PropertyMetadata(true));
+    public static readonly DependencyProperty VerticalSeparatorVisibilityProperty = DependencyProperty.Register(nameof (VerticalSeparatorVisibility), typeof (Visibility), typeof (PropertiesControl), new PropertyMetadata(Visibility.Visible));
+    public static readonly DependencyProperty HorizontalSeparatorVisibilityProperty = DependencyProperty.Register(nameof (HorizontalSeparatorVisibility), typeof (Visibility), typeof (PropertiesControl), new PropertyMetadata(Visibility.Visible));
+    public static readonly DependencyProperty PropertyValuesHorizontalAlignmentProperty = DependencyProperty.Register(nameof (PropertyValuesHorizontalAlignment), typeof (HorizontalAlignment), typeof (PropertiesControl), new PropertyMetadata(HorizontalAlignment.Stretch));
+    public static readonly DependencyProperty UseRowGroupsProperty = DependencyProperty.Register(nameof (UseRowGroups), typeof (bool), typeof (PropertiesControl), new UIPropertyMetadata(false, new PropertyChangedCallback(RegeneratePropertiesViewCallback)));
     private static readonly DependencyPropertyKey ValuePropertiesViewPropertyKey;
-    public static ComponentResourceKey GroupStyleKey = new ComponentResourceKey(typeof (PropertiesControl), (object) "GroupStyle");
-    public static ComponentResourceKey RowGroupStyleKey = new ComponentResourceKey(typeof (PropertiesControl), (object) "RowGroupStyle");
-    public static ComponentResourceKey WrappingGroupStyleKey = new ComponentResourceKey(typeof (PropertiesControl), (object) "WrappingGroupStyle");
+    public static ComponentResourceKey GroupStyleKey = new ComponentResourceKey(typeof (PropertiesControl), "GroupStyle");
+    public static ComponentResourceKey RowGroupStyleKey = new ComponentResourceKey(typeof (PropertiesControl), "RowGroupStyle");
+    public static ComponentResourceKey WrappingGroupStyleKey = new ComponentResourceKey(typeof (PropertiesControl), "WrappingGroupStyle");
     private static Style DefaultValuePropertiesContainerStyle;
     private bool _hasGeneratedValueProperties;
     private bool _skipGenerateValueProperties;
@@ -57,11 +57,11 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
     /// Sentinel meaning "the first property in the view", resolved when focus is applied. The same
     /// instance is also the lock object that guards _timer across all instances.
     /// </summary>
-    private static IProperty _tmpFirstProperty = (IProperty) new EmptyProperty();
+    private static IProperty _tmpFirstProperty = new EmptyProperty();
 
     static PropertiesControl()
     {
-      FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof (PropertiesControl), (PropertyMetadata) new FrameworkPropertyMetadata((object) typeof (PropertiesControl)));
+      FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof (PropertiesControl), new FrameworkPropertyMetadata(typeof (PropertiesControl)));
       PropertiesControl.ValuePropertiesViewPropertyKey = DependencyProperty.RegisterReadOnly("ValuePropertiesView", typeof (ICollectionView), typeof (PropertiesControl), (PropertyMetadata) null);
       PropertiesControl.ValuePropertiesViewProperty = PropertiesControl.ValuePropertiesViewPropertyKey.DependencyProperty;
     }
@@ -69,7 +69,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
     public PropertiesControl()
     {
       if (PropertiesControl.DefaultValuePropertiesContainerStyle == null)
-        PropertiesControl.DefaultValuePropertiesContainerStyle = this.FindResource((object) new ComponentResourceKey(typeof (ColorPicker), (object) "PropertiesControlTreeViewItemStyle")) as Style;
+        PropertiesControl.DefaultValuePropertiesContainerStyle = this.FindResource(new ComponentResourceKey(typeof (ColorPicker), "PropertiesControlTreeViewItemStyle")) as Style;
       this.ValuePropertiesContainerStyle = PropertiesControl.DefaultValuePropertiesContainerStyle;
       this.Loaded += new RoutedEventHandler(this.OnLoaded);
       this.ItemTemplateSelector = new PropertiesControl.ItemDataTemplateSelector(this);
@@ -83,7 +83,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.PropertyHeaderTemplateProperty, (object) value);
+        this.SetValue(PropertiesControl.PropertyHeaderTemplateProperty, value);
       }
     }
 
@@ -95,7 +95,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.ValuePropertyProviderProperty, (object) value);
+        this.SetValue(PropertiesControl.ValuePropertyProviderProperty, value);
       }
     }
 
@@ -107,7 +107,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.ValuePropertyContainerStyleProperty, (object) value);
+        this.SetValue(PropertiesControl.ValuePropertyContainerStyleProperty, value);
       }
     }
 
@@ -119,7 +119,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.ValuePropertiesProperty, (object) value);
+        this.SetValue(PropertiesControl.ValuePropertiesProperty, value);
       }
     }
 
@@ -131,7 +131,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       private set
       {
-        this.SetValue(PropertiesControl.ValuePropertiesViewPropertyKey, (object) value);
+        this.SetValue(PropertiesControl.ValuePropertiesViewPropertyKey, value);
       }
     }
 
@@ -143,7 +143,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.ValuePropertiesComparerProperty, (object) value);
+        this.SetValue(PropertiesControl.ValuePropertiesComparerProperty, value);
       }
     }
 
@@ -155,7 +155,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.ValuePropertiesContainerStyleProperty, (object) value);
+        this.SetValue(PropertiesControl.ValuePropertiesContainerStyleProperty, value);
       }
     }
 
@@ -167,7 +167,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.ValuePropertiesContainerGroupStyleProperty, (object) value);
+        this.SetValue(PropertiesControl.ValuePropertiesContainerGroupStyleProperty, value);
       }
     }
 
@@ -179,7 +179,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.ValuePropertiesContainerRowGroupStyleProperty, (object) value);
+        this.SetValue(PropertiesControl.ValuePropertiesContainerRowGroupStyleProperty, value);
       }
     }
 
@@ -191,7 +191,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.PropertyHeaderColumnStyleProperty, (object) value);
+        this.SetValue(PropertiesControl.PropertyHeaderColumnStyleProperty, value);
       }
     }
 
@@ -203,7 +203,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.PropertyValueColumnStyleProperty, (object) value);
+        this.SetValue(PropertiesControl.PropertyValueColumnStyleProperty, value);
       }
     }
 
@@ -215,7 +215,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.ShowGroupsProperty, (object) value);
+        this.SetValue(PropertiesControl.ShowGroupsProperty, value);
       }
     }
 
@@ -227,7 +227,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.UseRowGroupsProperty, (object) value);
+        this.SetValue(PropertiesControl.UseRowGroupsProperty, value);
       }
     }
 
@@ -239,7 +239,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.FocusOnLoadedProperty, (object) value);
+        this.SetValue(PropertiesControl.FocusOnLoadedProperty, value);
       }
     }
 
@@ -251,7 +251,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.FocusOnPropertyNameProperty, (object) value);
+        this.SetValue(PropertiesControl.FocusOnPropertyNameProperty, value);
       }
     }
 
@@ -263,7 +263,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.ShowLastSeparatorProperty, (object) value);
+        this.SetValue(PropertiesControl.ShowLastSeparatorProperty, value);
       }
     }
 
@@ -275,7 +275,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.VerticalSeparatorVisibilityProperty, (object) value);
+        this.SetValue(PropertiesControl.VerticalSeparatorVisibilityProperty, value);
       }
     }
 
@@ -287,7 +287,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.HorizontalSeparatorVisibilityProperty, (object) value);
+        this.SetValue(PropertiesControl.HorizontalSeparatorVisibilityProperty, value);
       }
     }
 
@@ -299,7 +299,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       }
       set
       {
-        this.SetValue(PropertiesControl.PropertyValuesHorizontalAlignmentProperty, (object) value);
+        this.SetValue(PropertiesControl.PropertyValuesHorizontalAlignmentProperty, value);
       }
     }
 
@@ -318,9 +318,9 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       if (this._focusedProperty == PropertiesControl._tmpFirstProperty)
       {
         if (this.ValuePropertiesView != null)
-          this._focusedProperty = (IProperty) this.ValuePropertiesView.FirstOrDefault<IProperty>((IProperty) null);
+          this._focusedProperty = this.ValuePropertiesView.FirstOrDefault<IProperty>(null);
         else
-          this._focusedProperty = (IProperty) null;
+          this._focusedProperty = null;
       }
       if (this._focusedProperty == null)
         return false;
@@ -331,7 +331,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       if (TypeHelper.IsNull<Control>(control))
         return false;
       // Clear the pending request before focusing, so later retries do not steal focus back.
-      this._focusedProperty = (IProperty) null;
+      this._focusedProperty = null;
       return control.Focus();
     }
 
@@ -343,7 +343,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
     public PropertyControl FindPropertyControl(IProperty property)
     {
       if (property == null)
-        return (PropertyControl) null;
+        return null;
       Predicate<DependencyObject> leafFilter = new Predicate<DependencyObject>((DependencyObject p) => p is PropertyControl);
       foreach (PropertyControl propertyControl in this.AllChildrenWithLeafFilter(leafFilter).OfType<PropertyControl>())
       {
@@ -351,7 +351,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
         if (child != null && string.Equals(((IId<string>) child).Id, ((IId<string>) property).Id))
           return propertyControl;
       }
-      return (PropertyControl) null;
+      return null;
     }
 
     /// <summary>
@@ -369,7 +369,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
           this._timer.Stop();
           this._timer.Elapsed -= new ElapsedEventHandler(this.OnTimerElapsed);
           this._timer.Dispose();
-          this._timer = (Timer) null;
+          this._timer = null;
         }
         this._focusedProperty = property;
         // No timer is started while the generator has not begun. In that case
@@ -398,10 +398,10 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       IProperty prop = PropertiesControl._tmpFirstProperty;
       if (this.ValuePropertiesView != null)
       {
-        prop = (IProperty) this.ValuePropertiesView.FirstOrDefault<IProperty>((IProperty) null);
+        prop = this.ValuePropertiesView.FirstOrDefault<IProperty>(null);
         if (!string.IsNullOrEmpty(this.FocusOnPropertyName))
         {
-          prop = (IProperty) this.ValuePropertiesView.FirstOrDefault<IProperty>(prop, new Predicate<IProperty>[1]
+          prop = this.ValuePropertiesView.FirstOrDefault<IProperty>(prop, new Predicate<IProperty>[1]
           {
             new Predicate<IProperty>((IProperty p) => p.Name == this.FocusOnPropertyName)
           });
@@ -414,10 +414,10 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
     {
       FrameworkElement focusedElement = Keyboard.FocusedElement as FrameworkElement;
       if (focusedElement == null)
-        return (IProperty) null;
-      PropertyControl propertyControl = LorsaRa.UI.WPF.Helper.FindParent<PropertyControl>((DependencyObject) focusedElement);
+        return null;
+      PropertyControl propertyControl = LorsaRa.UI.WPF.Helper.FindParent<PropertyControl>(focusedElement);
       if (propertyControl == null)
-        return (IProperty) null;
+        return null;
       return propertyControl.Property;
     }
 
@@ -433,7 +433,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       ListCollectionView collectionView = this.ValuePropertiesView as ListCollectionView;
       if (collectionView == null)
         return false;
-      int index1 = collectionView.IndexOf((object) focusedProperty);
+      int index1 = collectionView.IndexOf(focusedProperty);
       if (index1 >= collectionView.Count - 1)
         return false;
       int index2 = index1 + 1;
@@ -461,7 +461,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
         // Setting ValueProperties below re-enters OnValuePropertiesChanged. This flag stops that
         // handler from clearing the provider and stops this method from recursing.
         this._skipGenerateValueProperties = true;
-        IEnumerable<IProperty> valueProperties = (IEnumerable<IProperty>) null;
+        IEnumerable<IProperty> valueProperties = null;
         IPropertyProvider valuePropertyProvider = this.ValuePropertyProvider;
         if (valuePropertyProvider != null)
         {
@@ -472,7 +472,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
             // An empty result is treated like null, so ValueProperties is cleared rather than set
             // to an empty list.
             if (valueProperties != null && !((IEnumerable<IProperty>) valueProperties).Any<IProperty>())
-              valueProperties = (IEnumerable<IProperty>) null;
+              valueProperties = null;
           }
         }
         if (valueProperties != null)
@@ -500,7 +500,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
         this.GenerateValueProperties();
         return true;
       }
-      throw new InvalidOperationException(string.Format("No weak event listener defined for weak event manager of {0} type", (object) managerType));
+      throw new InvalidOperationException(string.Format("No weak event listener defined for weak event manager of {0} type", managerType));
     }
 
     public override void OnApplyTemplate()
@@ -508,7 +508,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       base.OnApplyTemplate();
       // The template must contain a direct ItemsControl child, or the cast leaves a null generator
       // and the next line throws.
-      ItemsControl itemsControl = (ItemsControl) this.FindDirectVisualChild<ItemsControl>();
+      ItemsControl itemsControl = this.FindDirectVisualChild<ItemsControl>();
       this._itemContainerGenerator = itemsControl.ItemContainerGenerator;
       // Subscribe only while containers are still pending. The handler unsubscribes itself once
       // generation completes.
@@ -537,9 +537,9 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
     protected virtual void OnValuePropertyProviderChanged(DependencyPropertyChangedEventArgs e)
     {
       if (e.NewValue != null)
-        PropertyProviderNeedDoPropertiesOfWeakEventManager.AddListener(e.NewValue as IPropertyProvider, (IWeakEventListener) this);
+        PropertyProviderNeedDoPropertiesOfWeakEventManager.AddListener(e.NewValue as IPropertyProvider, this);
       if (e.OldValue != null)
-        PropertyProviderNeedDoPropertiesOfWeakEventManager.RemoveListener(e.OldValue as IPropertyProvider, (IWeakEventListener) this);
+        PropertyProviderNeedDoPropertiesOfWeakEventManager.RemoveListener(e.OldValue as IPropertyProvider, this);
       // Discard properties produced by the old provider. The skip flag keeps
       // OnValuePropertiesChanged from nulling the provider that has just been set.
       if (this._hasGeneratedValueProperties && !this._skipGenerateValueProperties)
@@ -564,7 +564,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
     {
       this._hasGeneratedValueProperties = false;
       if (!this._skipGenerateValueProperties && !this._skipClearValuePropertiesProvider)
-        this.ValuePropertyProvider = (IPropertyProvider) null;
+        this.ValuePropertyProvider = null;
       this.RegenerateValuePropertiesView();
     }
 
@@ -597,7 +597,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
         return;
       // Restoring the earlier focus wins over FocusOnLoaded. The first property is focused only
       // when no earlier focus existed or it is no longer in the view.
-      if (flag && this._focusedProperty != null && this.ValuePropertiesView.Contains((object) this._focusedProperty))
+      if (flag && this._focusedProperty != null && this.ValuePropertiesView.Contains(this._focusedProperty))
         this.FocusOnPropertyPresenterWithDelay(this._focusedProperty, 100.0);
       else if (this.FocusOnLoaded)
         this.FocusOnFirstOrGivenPropertyPresenterWithDelay();
@@ -638,13 +638,13 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
           this._timer.Elapsed -= new ElapsedEventHandler(this.OnTimerElapsed);
           this._timer.Dispose();
         }
-        this._timer = (Timer) null;
+        this._timer = null;
       }
       // _focusedProperty is read when the callback is posted, not when it runs. A newer request
       // made in between is still honoured through the timer restart.
       this.Dispatcher.BeginInvoke((Delegate) new Action<object>((object prop) => this.FocusOnPropertyPresenter(prop as IProperty)), new object[1]
       {
-        (object) this._focusedProperty
+        this._focusedProperty
       });
     }
 
@@ -684,8 +684,8 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
 
     public class ItemDataTemplateSelector : DataTemplateSelector
     {
-      public static object PropertyHorizontalTemplateKey = (object) new ComponentResourceKey(typeof (PropertiesControl), (object) "PropertyHorizontalTemplate");
-      public static object PropertyVerticalTemplateKey = (object) new ComponentResourceKey(typeof (PropertiesControl), (object) "PropertyVerticalTemplate");
+      public static object PropertyHorizontalTemplateKey = new ComponentResourceKey(typeof (PropertiesControl), "PropertyHorizontalTemplate");
+      public static object PropertyVerticalTemplateKey = new ComponentResourceKey(typeof (PropertiesControl), "PropertyVerticalTemplate");
       private PropertiesControl _propertiesControl;
 
       public ItemDataTemplateSelector(PropertiesControl propertiesControl)
@@ -717,10 +717,10 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
       {
         if (!(value is bool))
-          return (object) null;
+          return null;
         if ((bool) value)
-          return Application.Current.FindResource((object) new ComponentResourceKey(typeof (PropertiesControl), (object) "PropertiesControlRowTemplate2"));
-        return Application.Current.FindResource((object) new ComponentResourceKey(typeof (PropertiesControl), (object) "PropertiesControlRowTemplate1"));
+          return Application.Current.FindResource(new ComponentResourceKey(typeof (PropertiesControl), "PropertiesControlRowTemplate2"));
+        return Application.Current.FindResource(new ComponentResourceKey(typeof (PropertiesControl), "PropertiesControlRowTemplate1"));
       }
 
       public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -742,22 +742,22 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
       {
         if (values == null || values.Length < 2)
-          return (object) Visibility.Visible;
+          return Visibility.Visible;
         object obj = values[0];
         PropertiesControl propertiesControl = values[1] as PropertiesControl;
         if (TypeHelper.IsNull<object>(obj) || TypeHelper.IsNull<PropertiesControl>(propertiesControl))
-          return (object) Visibility.Visible;
+          return Visibility.Visible;
         if (propertiesControl.HorizontalSeparatorVisibility != Visibility.Visible)
-          return (object) propertiesControl.HorizontalSeparatorVisibility;
+          return propertiesControl.HorizontalSeparatorVisibility;
         if (propertiesControl.ShowLastSeparator)
-          return (object) Visibility.Visible;
+          return Visibility.Visible;
         ListCollectionView valuePropertiesView = propertiesControl.ValuePropertiesView as ListCollectionView;
         if (valuePropertiesView == null)
-          return (object) Visibility.Visible;
+          return Visibility.Visible;
         int count = valuePropertiesView.Count;
         if (valuePropertiesView.GetItemAt(count - 1) == obj)
-          return (object) Visibility.Collapsed;
-        return (object) Visibility.Visible;
+          return Visibility.Collapsed;
+        return Visibility.Visible;
       }
 
       public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
