@@ -18,8 +18,7 @@ namespace LorsaRa.UI.WPF.MVVM
         {
             // Anything but a relay command passes a null name, which makes FormatShortcuts return
             // null.
-            string shortcuts = CommandInputBindings.Instance.FormatShortcuts((value as RelayCommandBase)?.Name);
-            return shortcuts;
+            return CommandInputBindings.Instance.FormatShortcuts((value as RelayCommandBase)?.Name);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
