@@ -678,8 +678,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
                     // If the main window content is not hosted in a navigation frame, no page is
                     // shown and the navigation reports failure.
                     if (pageNavigationService == null) return false;
-					bool ok = pageNavigationService.Navigate(page);
-					return ok;
+					return pageNavigationService.Navigate(page);
 				} // lambda
 			);
         } // InitNavigationService
