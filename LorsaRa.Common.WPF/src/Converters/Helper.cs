@@ -83,8 +83,8 @@ namespace LorsaRa.Common.WPF.Converters
 		/// 取相反的布尔值转换器。
 		/// </summary>
 		public readonly static DelegateConverter NegatingConverter = 
-			new DelegateConverter((v) => (object)!(bool)v,
-			(v) => (object)!(bool)v);
+			new DelegateConverter((v) => !(bool)v,
+			(v) => !(bool)v);
 
 		/// <summary>
 		/// 多个对象的值都相等。
