@@ -738,7 +738,7 @@ namespace LorsaRa.Data.QueryBuilder
       {
         ValidationHelper.ValidateNonNullOrEmptyArgument(aggregateExpression, nameof(aggregateExpression));
         ValidationHelper.ValidateNonNullOrEmptyArgument(forColumn, nameof(forColumn));
-        ValidationHelper.ValidateNonNullOrEmptyArgument((System.Collections.IEnumerable)columnNames, nameof(columnNames));
+        ValidationHelper.ValidateNonNullOrEmptyArgument(columnNames, nameof(columnNames));
 
         _pivot = pivot;
         _pivotAggregateExpression = aggregateExpression;
