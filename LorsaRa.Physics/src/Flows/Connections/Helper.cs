@@ -298,13 +298,13 @@ namespace LorsaRa.Physics.Flows.Connections
     /// </summary>
     private static void OnFlowPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-      var property = ((System.EventArgs)e).DynamicProperty();
+      var property = e.DynamicProperty();
       if (property.IsNull() || property.DefaultContextProperty != Flows.Connections.Helper.FlowProperty)
         return;
       var port = sender as ConnectionPort;
       if (port.IsNull())
         return;
-      if (((System.EventArgs)e).SubArguments() != null)
+      if (e.SubArguments() != null)
       {
         var e1 = e as DynamicProperties.SubPropertyChangedEventArgs;
         if (e1.IsNull())
@@ -312,7 +312,7 @@ namespace LorsaRa.Physics.Flows.Connections
         var flow = e1.Sender as Flow;
         if (flow.IsNull())
           return;
-        var e2 = ((System.EventArgs)e).LastSubArguments() as DynamicProperties.PropertyChangedEventArgs;
+        var e2 = e.LastSubArguments() as DynamicProperties.PropertyChangedEventArgs;
         if (e2.IsNull())
           return;
         var property2 = e2.Property;

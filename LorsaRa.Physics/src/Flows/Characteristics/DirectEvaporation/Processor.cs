@@ -50,7 +50,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.DirectEvaporation
 
         protected override double GetDifference(IConnection connection, Flow flow, List<PropertyValue> ownerValues, string context)
         {
-            IConnection prevConnection = ((IDependsOn<IConnection>)connection).DependsOn?.FirstOrDefault();
+            IConnection prevConnection = connection.DependsOn?.FirstOrDefault();
 			Flow inputFlow = prevConnection == null ? null : LorsaRa.Physics.Flows.Connections.Helper.GetFlow(prevConnection.Input, context);
             // Without an upstream connection flow no gradient can be computed, so no change is
             // applied.

@@ -45,7 +45,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.Cooling.Water
 
 		protected override double GetDifference(IConnection connection, Flow flow, List<PropertyValue> ownerValues, string context)
         {
-			IConnection prevConnection = ((IDependsOn<IConnection>)connection).DependsOn?.FirstOrDefault();
+			IConnection prevConnection = connection.DependsOn?.FirstOrDefault();
 			Flow inputFlow = prevConnection?.Input?.GetFlow(context);
             if (inputFlow == null)
                 return 0.0;

@@ -46,7 +46,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.Heating.Water
         {
             // The air connection must depend on its water connection; only the first dependency is
             // used.
-            var waterConnection = ((IDependsOn<IConnection>)connection).DependsOn.First();
+            var waterConnection = connection.DependsOn.First();
             var waterFlow = waterConnection.Input.GetFlow(context);
             if (waterFlow == null)
             {
@@ -67,7 +67,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.Heating.Water
 
             double state = WaterHeatingState(connection, context);
 
-            var data = (this.Characteristic as ICharacteristic).VolumeFlowToTemperatureGradient(state, flow, waterFlow, temperatureGradient);
+            var data = this.Characteristic.VolumeFlowToTemperatureGradient(state, flow, waterFlow, temperatureGradient);
 
             // There is no operating point, so water flow, pressure drop and reported power are all
             // zeroed.
