@@ -197,67 +197,67 @@ namespace LorsaRa.Products
             // format and sort path.
             KindProperty = property = DynamicProperty.Register<IMultiCulture<string>>("Kind", null);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Kind"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, technical);
+            Metadata.Group.SetValue(property.Metadata, technical);
             // The sort path "Current" sorts the multi-culture value by its current-culture text.
             // Subject properties use "Text.Current" in the same way.
             Metadata.SortPath[property.Metadata] = "Current";
 
             InvestorProperty = property = DynamicProperty.Register<Subject>("Investor", null);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Investor"));
-            ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_Technical");
+            Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_Technical");
             Metadata.SortPath[property.Metadata] = "Text.Current";
 
             DocumentCodeProperty = property = DynamicProperty.Register<string>("DocumentCode", null);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("DocumentCode"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, technical);
+            Metadata.Group.SetValue(property.Metadata, technical);
 
             // The coercion checks each written value against 0 with GreaterThan, so a value is
             // tested for being positive. The default itself is 0.
             WeightProperty = property =
                 DynamicProperty.Register<double>("Weight", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Weight"));
-            ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
+            Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Kilogram;
 
             WidthProperty = property =
                 DynamicProperty.Register<double>("Width", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Width"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, dimention);
+            Metadata.Group.SetValue(property.Metadata, dimention);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Meter;
 
             HeightProperty = property =
                 DynamicProperty.Register<double>("Height", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Height"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, dimention);
+            Metadata.Group.SetValue(property.Metadata, dimention);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Meter;
 
             DepthProperty = property =
                 DynamicProperty.Register<double>("Depth", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Depth"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, dimention);
+            Metadata.Group.SetValue(property.Metadata, dimention);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Meter;
 
             LengthProperty = property =
                 DynamicProperty.Register<double>("Length", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Length"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, dimention);
+            Metadata.Group.SetValue(property.Metadata, dimention);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Meter;
 
             VolumeProperty = property =
                 DynamicProperty.Register<double>("Volume", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Volume"));
-            ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
+            Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.CubicMeter;
 
             PortsProperty = property = DynamicProperty.Register<IList<IConnectionPort>>("Ports", null);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Ports"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, technical);
+            Metadata.Group.SetValue(property.Metadata, technical);
             Metadata.IsSortable[property.Metadata] = false;
 
             RevolutionsProperty = property =
                 DynamicProperty.Register<double>("Revolutions", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Revolutions"));
-            ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
+            Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
             // The value is stored in revolutions per second but shown in revolutions per minute,
             // with format F0. For example, a stored 25 is shown as 1500.
             Metadata.NumberFormat[property.Metadata] = "F0";
@@ -269,7 +269,7 @@ namespace LorsaRa.Products
             ImmediateRevolutionsProperty = property =
                 DynamicProperty.Register<double>("ImmediateRevolutions", 0d, isContextIndependent: false, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("ImmediateRevolutions"));
-            ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
+            Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
             Metadata.NumberFormat[property.Metadata] = "F0";
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.RevolutionsPerSecond;
             Metadata.DisplayQuality[property.Metadata] = Common.Qualities.Units.RevolutionsPerMinute;
@@ -277,50 +277,50 @@ namespace LorsaRa.Products
             InputPowerProperty = property =
                 DynamicProperty.Register<double>("InputPower", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("InputPower"));
-            ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
+            Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.Watt;
             Metadata.NumberFormat[property.Metadata] = "F1";
 
             ImmediateInputPowerProperty = property =
                 DynamicProperty.Register<double>("ImmediateInputPower", 0d, isContextIndependent: false, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("ImmediateInputPower"));
-            ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
+            Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
             Metadata.NumberFormat[property.Metadata] = "F1";
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.Watt;
 
             OutputPowerProperty = property =
                 DynamicProperty.Register<double>("OutputPower", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("OutputPower"));
-            ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
+            Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.Watt;
 
             MaterialProperty = property = DynamicProperty.Register<DynamicProperties>("Material", null);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Material"));
-            ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
+            Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_Physical");
             Metadata.SortPath[property.Metadata] = "Name.Current";
 
             DataSheetsUrisProperty = property = DynamicProperty.Register<IEnumerable<IMultiCulture<INamedUri>>>("DataSheetsUris", null);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("DataSheets"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, bussines);
+            Metadata.Group.SetValue(property.Metadata, bussines);
 
             // Torque and HangingHeight have no coercion, unlike most of the numeric properties
             // here.
             TorqueProperty = property = DynamicProperty.Register<double>("Torque", 0d);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Torque_Name"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, technical);
+            Metadata.Group.SetValue(property.Metadata, technical);
             Metadata.NumberFormat[property.Metadata] = "F0";
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.NewtonMeter;
 
             EfficiencyProperty = property =
                 DynamicProperty.Register<double>("Efficiency", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Efficiency"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, technical);
+            Metadata.Group.SetValue(property.Metadata, technical);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.Effectivity;
 
             LifetimeProperty = property =
                 DynamicProperty.Register<double>("Lifetime", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Lifetime"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, technical);
+            Metadata.Group.SetValue(property.Metadata, technical);
             // Lifetime is stored in seconds and shown in hours. For example, a stored 3600 is
             // shown as 1. Both of its read-only metadata flags are set.
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Second;
@@ -330,92 +330,92 @@ namespace LorsaRa.Products
 
             HangingHeightProperty = property = DynamicProperty.Register<double>("HangingHeight", 0d);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("HangingHeight"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, dimention);
+            Metadata.Group.SetValue(property.Metadata, dimention);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Meter;
 
             MemoProperty = property = DynamicProperty.Register<IMultiCulture<string>>("Memo", null);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Memo"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, general);
+            Metadata.Group.SetValue(property.Metadata, general);
             Metadata.SortPath[property.Metadata] = "Current";
 
             ProducerProperty = property = DynamicProperty.Register<Subject>("Producer", null);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Producer"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, bussines);
+            Metadata.Group.SetValue(property.Metadata, bussines);
             Metadata.SortPath[property.Metadata] = "Text.Current";
 
             RatedVoltageProperty = property =
                 DynamicProperty.Register<double>("RatedVoltage", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("RatedVoltage"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.Volt;
             Metadata.NumberFormat[property.Metadata] = "F0";
 
             ImmediateVoltageProperty = property =
                 DynamicProperty.Register<double>("ImmediateVoltage", 0d, isContextIndependent: false, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("ImmediateVoltage"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.Volt;
             Metadata.NumberFormat[property.Metadata] = "F0";
 
             VoltageFrequencyProperty = property =
                 DynamicProperty.Register<double>("VoltageFrequency", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("VoltageFrequency"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.Hertz;
             Metadata.NumberFormat[property.Metadata] = "F0";
 
             ImmediateFrequencyProperty = property =
                 DynamicProperty.Register<double>("ImmediateFrequency", 0d, isContextIndependent: false, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("ImmediateFrequency"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.Hertz;
             Metadata.NumberFormat[property.Metadata] = "F0";
 
             RatedCurrentProperty = property =
                 DynamicProperty.Register<double>("RatedCurrent", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("RatedCurrent"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Ampere;
             Metadata.NumberFormat[property.Metadata] = "F1";
 
             ImmediateCurrentProperty = property =
                 DynamicProperty.Register<double>("ImmediateCurrent", 0d, isContextIndependent: false, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("ImmediateCurrent"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Ampere;
             Metadata.NumberFormat[property.Metadata] = "F0";
 
             SpoolVoltageProperty = property =
                 DynamicProperty.Register<double>("SpoolVoltage", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("SpoolVoltage"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Derived.Volt;
 
             ShortCircuitCurrentProperty = property =
                 DynamicProperty.Register<double>("ShortCircuitCurrent", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("ShortCircuitCurrent"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Ampere;
 
             FaultCurrentProperty = property =
                 DynamicProperty.Register<double>("FaultCurrent", 0d, coerceWriteValue: DynamicProperty.CoerceWriteValidate(0d, ComparisonOperators.GreaterThan));
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("FaultCurrent"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
             Metadata.Quality[property.Metadata] = Common.Qualities.SI.Base.Ampere;
 
             UsesNeutralWireProperty = property = DynamicProperty.Register<bool>("UsesNeutralWire", false);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("UsesNeutralWire"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
 
             IPCodeProperty = property = DynamicProperty.Register<string>("IPCode", null);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("IPCode"));
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, electric);
+            Metadata.Group.SetValue(property.Metadata, electric);
 
             // The groups array is copied by reference when the property is cloned, so a clone
             // shares the same array with its source.
             GroupsProperty = property = DynamicProperty.Register<Group[]>("Groups", null, true, null, false);
             GroupsProperty.CloneBehavior = DynamicProperty.CloneBehaviorModes.CopyReference;
-            ((IMetadataKey<string, object>)Metadata.Group).SetValue(property.Metadata, general);
+            Metadata.Group.SetValue(property.Metadata, general);
             Metadata.Name.SetValue(property.Metadata, new ResourceValue<string>("Groups"));
             Metadata.IsSortable[property.Metadata] = false;
 

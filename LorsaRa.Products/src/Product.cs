@@ -37,28 +37,28 @@ namespace LorsaRa.Products
 
          TypeProperty = property = Common.PropertyDefinitions.Helper.PropertyOf<Product>("Type", true, false,
                new ResourceValue<string>("Type"));
-         ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_General");
+         Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_General");
          // Type sorts by its current-culture value.
          Metadata.SortPath[property.Metadata] = "Current";
 
          SpecificationProperty = property = Common.PropertyDefinitions.Helper.PropertyOf<Product>("Specification", false, false,
                new ResourceValue<string>("Specification"));
-         ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_Technical");
+         Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_Technical");
          Metadata.IsSortable[property.Metadata] = false;
 
          AppearancesProperty = property = Common.PropertyDefinitions.Helper.PropertyOf<Product>("Appearances", false, true,
                new ResourceValue<string>("Appearance"));
-         ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_General");
+         Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_General");
          Metadata.IsSortable[property.Metadata] = false;
 
          ContentProperty = property = Common.PropertyDefinitions.Helper.PropertyOf<Product>("Content", false, true,
                new ResourceValue<string>("Content"));
-         ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_General");
+         Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_General");
          Metadata.IsSortable[property.Metadata] = false;
 
          ContainerProperty = property = Common.PropertyDefinitions.Helper.PropertyOf<Product>("Container", false, false,
                new ResourceValue<string>("Container"));
-         ((IMetadataKey<string, object>)Metadata.Group)[property.Metadata] = ResourceValue<string>.GetValue("Group_General");
+         Metadata.Group[property.Metadata] = ResourceValue<string>.GetValue("Group_General");
          Metadata.IsSortable[property.Metadata] = false;
          // Container is changed only by the content list, so value access is read-only.
          Metadata.IsReadOnlyValueAccess[property.Metadata] = true;

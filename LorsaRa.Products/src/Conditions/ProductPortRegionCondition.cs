@@ -139,8 +139,8 @@ namespace LorsaRa.Products.Conditions
             if (ports.IsNullOrEmpty())
                 return null;
             if (Input)
-                return ports.Where(p => product.IsInput(p) && Math.Connections.RegionConnectionReactor.AreCompatible(Region, ((IHaveDynamicProperties)p).DP.GetValue(Math.Connections.RegionConnectionReactor.RegionProperty) as IRegion, true, Tolerances.DistanceTolerance));
-            return ports.Where(p => !product.IsInput(p) && Math.Connections.RegionConnectionReactor.AreCompatible(Region, ((IHaveDynamicProperties)p).DP.GetValue(Math.Connections.RegionConnectionReactor.RegionProperty) as IRegion, true, Tolerances.DistanceTolerance));
+                return ports.Where(p => product.IsInput(p) && Math.Connections.RegionConnectionReactor.AreCompatible(Region, p.DP.GetValue(Math.Connections.RegionConnectionReactor.RegionProperty) as IRegion, true, Tolerances.DistanceTolerance));
+            return ports.Where(p => !product.IsInput(p) && Math.Connections.RegionConnectionReactor.AreCompatible(Region, p.DP.GetValue(Math.Connections.RegionConnectionReactor.RegionProperty) as IRegion, true, Tolerances.DistanceTolerance));
         }
 
         public override bool IsAlwaysSatisfied()

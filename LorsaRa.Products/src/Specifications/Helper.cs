@@ -32,7 +32,7 @@ namespace LorsaRa.Products.Specifications
         {
             if (data == null) return;
 
-            DynamicProperties p = ((IHaveDynamicProperties)port).DP;
+            DynamicProperties p = port.DP;
             // A missing region or valid flow is cleared rather than skipped, so no value left from
             // an earlier setup survives.
             if (data.Region != null)
