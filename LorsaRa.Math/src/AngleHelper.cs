@@ -85,7 +85,7 @@ namespace LorsaRa.Math
         /// <summary>
         /// Pi of two thirds
         /// </summary>
-		public const float PIThwoThirds_F = (float)2 * (float)Math.PI / 3;
+		public const float PIThwoThirds_F = 2 * (float)Math.PI / 3;
 
         /// <summary>
         /// Pi of on quarter

@@ -9,12 +9,11 @@ namespace LorsaRa.Math.Connections
 	public static class Helper
 	{
 		/// <summary>
-		/// Reads the port's region from its dynamic properties. The port must implement
-		/// IHaveDynamicProperties, otherwise the null cast throws.
+		/// Reads the port's region from its dynamic properties.
 		/// </summary>
 		public static IRegion Region(this IConnectionPort port)
 		{
-			return (port as Common.Collections.IHaveDynamicProperties).DP.GetValue(RegionConnectionReactor.RegionProperty, true) as IRegion;
+			return port.DP.GetValue(RegionConnectionReactor.RegionProperty, true) as IRegion;
 		}
 
 		/// <summary>
@@ -22,7 +21,7 @@ namespace LorsaRa.Math.Connections
 		/// </summary>
 		public static void SetRegion(this IConnectionPort port, IRegion region)
 		{
-			(port as Common.Collections.IHaveDynamicProperties).DP.SetValue(RegionConnectionReactor.RegionProperty, region);
+			port.DP.SetValue(RegionConnectionReactor.RegionProperty, region);
 		}
 	}
 }

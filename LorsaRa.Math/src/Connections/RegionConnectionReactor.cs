@@ -89,8 +89,8 @@ namespace LorsaRa.Math.Connections
 		}
 		protected override bool GetAreCompatible(IConnectionPort input, IConnectionPort output)
 		{
-			var ir = (input as IHaveDynamicProperties).DP[RegionProperty] as IRegion;
-			var or = (output as IHaveDynamicProperties).DP[RegionProperty] as IRegion;
+			var ir = input.DP[RegionProperty] as IRegion;
+			var or = output.DP[RegionProperty] as IRegion;
 			// Orientation is ignored here, and the tolerance is absolute on each half-size.
 			return AreCompatible(ir, or, false, 1E-12);
 		}

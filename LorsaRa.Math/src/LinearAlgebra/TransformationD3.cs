@@ -155,7 +155,7 @@ namespace LorsaRa.Math.LinearAlgebra
     /// <summary>
     /// Gets the inverse transformation (by matrix).
     /// </summary>
-    ITransformation<Vector3, double> ITransformation<Vector3, double>.Inverse => (ITransformation<Vector3, double>)Matrix.Inverse;
+    ITransformation<Vector3, double> ITransformation<Vector3, double>.Inverse => Matrix.Inverse;
 
     /// <summary>
     /// Appends the specified transformation and returns a new <see cref="ITransformation{Vector3, double}"/>.

@@ -56,8 +56,8 @@ namespace LorsaRa.Math.Functions.Interpolations
       var xPoints = xFunction.Points;
       var yPoints = yFunction.Points;
 
-      ((NotifyChangeList<Vector2>)xPoints).Clear();
-      ((NotifyChangeList<Vector2>)yPoints).Clear();
+      xPoints.Clear();
+      yPoints.Clear();
 
       double parameter = 0.0;
 
@@ -72,8 +72,8 @@ namespace LorsaRa.Math.Functions.Interpolations
           parameter += v.Distance(points[i - 1]);
         }
 
-        ((NotifyChangeList<Vector2>)xPoints).Add(new Vector2(parameter, v.X1));
-        ((NotifyChangeList<Vector2>)yPoints).Add(new Vector2(parameter, v.X2));
+        xPoints.Add(new Vector2(parameter, v.X1));
+        yPoints.Add(new Vector2(parameter, v.X2));
       }
     }
 

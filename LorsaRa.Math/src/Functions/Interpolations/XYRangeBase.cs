@@ -129,13 +129,12 @@ namespace LorsaRa.Math.Functions.Interpolations
 		}
 
 		/// <summary>
-		/// Both bounds checks must pass, with X1 tested against XRange and X2 against YRange. The
-		/// cast requires each interval to implement IContainment&lt;double&gt;.
+		/// Both bounds checks must pass, with X1 tested against XRange and X2 against YRange.
 		/// </summary>
 		public bool IsInRange(Math.LinearAlgebra.Vector2 point)
 		{
-			return ((IContainment<double>)XRange).Contains(point.X1) &&
-				((IContainment<double>)YRange).Contains(point.X2);
+			return XRange.Contains(point.X1) &&
+				YRange.Contains(point.X2);
 		}
 
 		/// <summary>
@@ -156,8 +155,8 @@ namespace LorsaRa.Math.Functions.Interpolations
 		protected override object DoClone(object context)
 		{
 			var result = base.DoClone(context) as XYRangeBase;
-			result._xRange = ((ICloneable)_xRange).Clone() as IInterval<double>;
-			result._yRange = ((ICloneable)_yRange).Clone() as IInterval<double>;
+			result._xRange = _xRange.Clone() as IInterval<double>;
+			result._yRange = _yRange.Clone() as IInterval<double>;
 			result.RegisterSubChange(true, result.XRange, "XRange");
 			result.RegisterSubChange(true, result.YRange, "YRange");
 			result.RegisterSubChange(true, result.Tag, "Tag");

@@ -175,7 +175,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
             {
                 var c1 = _children[i];
                 var c2 = b._children[i];
-                if (!c1.Equals((object)c2))
+                if (!c1.Equals(c2))
                     return false;
             }
 

@@ -203,9 +203,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 
             public bool Intersects(Vector2 point, double tolerance)
             {
-                // The cast assumes the surface intersectable also implements the point interface;
-                // otherwise it throws.
-                return ((IPointIntersectable<Vector2>)_surfaceIntersectable).Intersects(point, tolerance);
+                return _surfaceIntersectable.Intersects(point, tolerance);
             }
 
             public bool SolidContains(Vector2 point, double tolerance)
@@ -354,7 +352,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 
             // Notifications are held back while the points are cleared and refilled, then a single
             // reset is raised so listeners do not see the list half built.
-            using (((ISuppressChangeNotifications)Points).SuppressChangeNotifications())
+            using (Points.SuppressChangeNotifications())
             {
                 Points.Clear();
                 Points.Add(p2.Points);

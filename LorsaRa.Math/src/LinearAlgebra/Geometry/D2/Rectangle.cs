@@ -256,7 +256,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             {
                 // Translating by the centre offset first lets RectangleIntersectable assume a
                 // rectangle centred on its origin.
-                var t = ((ITransformation<Vector2, double>)MatrixD2.Translation(NonTransformMiddle)).AppendIfNotNull(Transformation);
+                var t = MatrixD2.Translation(NonTransformMiddle).AppendIfNotNull(Transformation);
                 t = t.AppendIfNotNull(transformation);
                 return new RectangleIntersectable(HalfSize, t.ToMatrixD2());
             }

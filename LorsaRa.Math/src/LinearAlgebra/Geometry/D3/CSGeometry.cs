@@ -441,8 +441,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             return
                 csg.Operation == Operation &&
                 csg.Mode == Mode &&
-                ((LinearAlgebra.Geometry.IGeometry)csg.Object1).Equals(Object1, tolerances) &&
-                ((LinearAlgebra.Geometry.IGeometry)csg.Object2).Equals(Object2, tolerances);
+                csg.Object1.Equals(Object1, tolerances) &&
+                csg.Object2.Equals(Object2, tolerances);
         }
 
         /// <summary>

@@ -292,11 +292,11 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             {
                 var polygon = (Polygon)Polygon.Clone();
                 polygon.Transform(Transformation);
-                ((PolylineBase<Vector3>)polygon).Mesh(mesh, parameters);
+                polygon.Mesh(mesh, parameters);
             }
             else
             {
-                ((PolylineBase<Vector3>)Polygon).Mesh(mesh, parameters);
+                Polygon.Mesh(mesh, parameters);
             }
         }
         #endregion

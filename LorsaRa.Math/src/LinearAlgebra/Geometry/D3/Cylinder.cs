@@ -34,13 +34,13 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             base(new Ellipse(baseSize, transformation: XYToXZ.Inverse), height, bidirectional)
         {
             // The extrusion follows the base normal, so a negative height reverses its direction.
-            ExtrusionVector = ((IPlanarGeometry)Base).PlaneNormal * height;
+            ExtrusionVector = Base.PlaneNormal * height;
         }
 
         public Cylinder(double diameter, double height, bool bidirectional = true) : 
             base(new Ellipse(diameter, transformation: XYToXZ.Inverse), height, bidirectional)
         {
-            ExtrusionVector = ((IPlanarGeometry)Base).PlaneNormal * height;
+            ExtrusionVector = Base.PlaneNormal * height;
         }
 
         protected Cylinder(IExtrudable bottom, Vector3 extrusionVector, bool bidirectional = true) : 

@@ -124,7 +124,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 			// get no apex edge.
 			var originalEdgesCount = snapData.Edges.Count;
 
-			(Bottom as IModellingGeometry<Vector3>).AddSnapData(snapData);
+			Bottom.AddSnapData(snapData);
 
 			snapData.Corners.Add(TopPoint);
 

@@ -24,7 +24,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         /// <summary>
         /// Gets the <see cref="IProperty"/> used when observing the sketch height.
         /// </summary>
-        public static readonly IProperty HeightProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ExtrudedGeometryVector>(nameof(Height), true, false, (IValue<string>)new ResourceValue<string>(nameof(Height)), null);
+        public static readonly IProperty HeightProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ExtrudedGeometryVector>(nameof(Height), true, false, new ResourceValue<string>(nameof(Height)), null);
 
         #endregion
 
@@ -73,7 +73,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             _bidirectional = bidirectional;
             // The base plane normal is scaled by the height. A negative height therefore points
             // the extrusion to the other side of the profile, and its length is still |height|.
-            _extrusionVector = ((IPlanarGeometry)Base).PlaneNormal * height;
+            _extrusionVector = Base.PlaneNormal * height;
         }
 
         /// <summary>

@@ -129,7 +129,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         {
             // The first point's side is the reference. Any point that lies on the plane or on the
             // other side makes the whole set count as intersecting.
-            PlaneIntersection result0 = (PlaneIntersection)Plane.Intersection(planeNormal, planeD, points[0], tolerance);
+            PlaneIntersection result0 = Plane.Intersection(planeNormal, planeD, points[0], tolerance);
             if (result0 == LorsaRa.Math.LinearAlgebra.Geometry.D3.PlaneIntersection.Intersects)
             {
                 return LorsaRa.Math.LinearAlgebra.Geometry.D3.PlaneIntersection.Intersects;
@@ -137,7 +137,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
             for (int i = 1; i < points.Count; i++)
             {
-                if((PlaneIntersection)Plane.Intersection(planeNormal, planeD, points[i], tolerance) != result0)
+                if(Plane.Intersection(planeNormal, planeD, points[i], tolerance) != result0)
                 {
                     return LorsaRa.Math.LinearAlgebra.Geometry.D3.PlaneIntersection.Intersects;
                 }

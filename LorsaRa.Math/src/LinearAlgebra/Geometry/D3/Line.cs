@@ -234,7 +234,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 // sets previous.
                 previous = point;
             }
-            return (IList<ILineSegment<Vector3>>)segments;
+            return segments;
         }
 
         /// <summary>
@@ -534,20 +534,20 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 // curve's start against the second. An end is tested only for a segment, because a
                 // ray or line has no end point.
                 if (Line.Contains(firstLineStart, firstLineDirection, firstLineType, secondLineStart, tolerance))
-                    LorsaRa.Common.Collections.Helper.AddNotContained<Vector3>((ICollection<Vector3>)points, secondLineStart);
+                    LorsaRa.Common.Collections.Helper.AddNotContained<Vector3>(points, secondLineStart);
                 if (LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineContains<Vector3>(firstLineStart, secondLineStart, secondLineDirection, secondLineType, tolerance))
-                    LorsaRa.Common.Collections.Helper.AddNotContained<Vector3>((ICollection<Vector3>)points, firstLineStart);
+                    LorsaRa.Common.Collections.Helper.AddNotContained<Vector3>(points, firstLineStart);
                 if (firstLineType == LineTypes.Segment)
                 {
                     Vector3 firstEnd = firstLineStart + firstLineDirection;
                     if (LorsaRa.Math.LinearAlgebra.Geometry.Helper.LineContains<Vector3>(firstEnd, secondLineStart, secondLineDirection, secondLineType, tolerance))
-                        LorsaRa.Common.Collections.Helper.AddNotContained<Vector3>((ICollection<Vector3>)points, firstEnd);
+                        LorsaRa.Common.Collections.Helper.AddNotContained<Vector3>(points, firstEnd);
                 }
                 if (secondLineType == LineTypes.Segment)
                 {
                     Vector3 point = secondLineStart + secondLineDirection;
                     if (Line.Contains(firstLineStart, firstLineDirection, firstLineType, point, tolerance))
-                        LorsaRa.Common.Collections.Helper.AddNotContained<Vector3>((ICollection<Vector3>)points, point);
+                        LorsaRa.Common.Collections.Helper.AddNotContained<Vector3>(points, point);
                 }
                 foreach (Vector3 isecPoint in points)
                     buffer.Add(new PointIntersection<Vector3>(isecPoint));
@@ -606,7 +606,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             Vector3 direction = this.Direction;
             if (transformation != null)
                 transformation.TransformLine(ref start, ref direction);
-            return (IIntersectable<Vector3>)new Line.LineIntersectable(start, direction, this.Type);
+            return new Line.LineIntersectable(start, direction, this.Type);
         }
 
         public PlaneIntersection Intersection(Vector3 normal, double d, double tolerance)
@@ -673,7 +673,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         public override LorsaRa.Math.LinearAlgebra.Geometry.OrientedBoundingBox<Vector3> CreateOrientedBoundingBox(
           ITransformation<Vector3, double> transformation)
         {
-            ITransformation<Vector3, double> copy = (ITransformation<Vector3, double>)(MatrixD3.Rotation(Vector3.E1, this.Direction.Normalized) * MatrixD3.Translation(this.Start + this.Direction / 2.0));
+            ITransformation<Vector3, double> copy = MatrixD3.Rotation(Vector3.E1, this.Direction.Normalized) * MatrixD3.Translation(this.Start + this.Direction / 2.0);
             if (transformation != null)
                 copy = copy.Append(transformation);
             return new OrientedBoundingBox(new Vector3(this.Length / 2.0, 0.0, 0.0), copy);

@@ -69,8 +69,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
     public IGeometry<Vector2> CreateNonTransformed2DEquivalent()
     {
       return new D2.PolygonMesh(
-        (List<Vector2>)Points.Select(p => p.X12).ToList(),
-        (List<IndexPolygon>)ChildrenIndexes.ToList());
+        Points.Select(p => p.X12).ToList(),
+        ChildrenIndexes.ToList());
     }
 
 
