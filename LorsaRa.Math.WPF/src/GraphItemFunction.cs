@@ -84,10 +84,8 @@ namespace LorsaRa.Math.WPF
         protected override object DoClone(object context)
         {
             var clone = base.DoClone(context) as GraphItemFunction;
-            // Range is cloned through ICloneable, so a non-null range must implement it or the
-            // cast throws.
             clone.Function = Common.Helper.CloneOrDefault(Function, null);
-            clone.Range = TypeHelper.IsNull(Range) ? null : ((ICloneable)Range).Clone() as IInterval<double>;
+            clone.Range = TypeHelper.IsNull(Range) ? null : Range.Clone() as IInterval<double>;
             return clone;
         }
         #endregion

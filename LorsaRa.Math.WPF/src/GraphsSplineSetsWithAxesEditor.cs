@@ -305,7 +305,7 @@ namespace LorsaRa.Math.WPF
 		protected void PrepareEditorContextMenu(GraphCanvas editor)
 		{
 
-			(editor.ContextMenu.Items as ItemCollection).Add(new Separator());
+			editor.ContextMenu.Items.Add(new Separator());
 
 			MenuItem item = new MenuItem()
 			{
@@ -313,7 +313,7 @@ namespace LorsaRa.Math.WPF
 				Command = NavigationCommands.BrowseBack,
 				CommandTarget = this
 			};
-			(editor.ContextMenu.Items as ItemCollection).Add(item);
+			editor.ContextMenu.Items.Add(item);
 
 			// A binding is added for every prepared editor, so after a resync the same command has
 			// several bindings that all call OnDeactivateEditor.
