@@ -398,7 +398,7 @@ namespace LorsaRa.Modelling.Tests
             Assert.IsNotNull(factory.Observable);
 
             // Create node
-            var node = LorsaRa.Modelling.Scene.Nodes.Helper.Node((IGeometry<Vector3>)geometry);
+            var node = LorsaRa.Modelling.Scene.Nodes.Helper.Node(geometry);
             // The node must be in the scene before manipulation nodes are added for it.
             sceneEditor.SceneManager.Scene.Children.Add(node);
 
@@ -455,7 +455,7 @@ namespace LorsaRa.Modelling.Tests
             Assert.IsNotNull(factory.Observable);
 
             // Create node
-            var node = LorsaRa.Modelling.Scene.Nodes.Helper.Node((IGeometry<Vector2>)geometry);
+            var node = LorsaRa.Modelling.Scene.Nodes.Helper.Node(geometry);
             sceneEditor.SceneManager.Scene.Children.Add(node);
 
             // Create Snapper
