@@ -123,7 +123,7 @@ namespace CalreLor.Tests.Modelling
                 start.X2 -= 0.001;
                 var crossings = new List<PointIntersection<Vector2>>();
                 foreach (var curve in curves)
-                    ((LorsaRa.Math.LinearAlgebra.Geometry.ILineIntersectable<Vector2>)curve.Intersectable).IntersectionPoints(crossings, start, Vector2.E1, LineTypes.Line, 0.001);
+                    curve.Intersectable.IntersectionPoints(crossings, start, Vector2.E1, LineTypes.Line, 0.001);
                 Assert.AreEqual(poles, crossings.Count, symbol.Name);
                 CollectionAssert.AreEqual(Enumerable.Range(0, poles).Select(i => 0.007 * i).ToArray(),
                     crossings.Select(c => System.Math.Round(c.Point.X1, 9)).OrderBy(x => x).ToArray(), symbol.Name);
