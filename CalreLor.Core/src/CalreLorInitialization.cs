@@ -745,7 +745,7 @@ namespace CalreLor.Core
           using (var reader = new XmlTextReader(new StringReader(valueSettings.Value)))
           {
             UserSettingsReader.Read(reader);
-            var serverConfig = ((object[])UserSettingsReader.Deserialize()).OfType<ServerConfiguration>().FirstOrDefault();
+            var serverConfig = UserSettingsReader.Deserialize().OfType<ServerConfiguration>().FirstOrDefault();
             DeploymentManager.Instance.ServerConfiguration = serverConfig;
           }
         }

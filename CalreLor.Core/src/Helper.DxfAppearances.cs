@@ -35,7 +35,7 @@ namespace CalreLor.Core
         return;
       }
     
-      string text = appearance.Name?.Invariant ?? ((ISceneItem)appearance.SceneNode).Name;
+      string text = appearance.Name?.Invariant ?? appearance.SceneNode.Name;
 
       if (string.IsNullOrEmpty(text))
       {

@@ -592,7 +592,7 @@ namespace CalreLor.Core
 				Occupancy occupancy = Occupancy.Free;
 				IIntersectable<Vector2> intersectable = null;
 				if (result[i].WithParents().FirstOrDefault(n => n is GroupNode<Vector2>) is ISceneNode<Vector2> parentNode &&
-				    (parentNode as ISceneNode<Vector2>).Tag is Product)
+				    parentNode.Tag is Product)
 				{
 					// Compute the bounding box of the parent node and set it up as an intersectable
 					IBoundingBox<Vector2> bb = result[i].GlobalBoundingBox;

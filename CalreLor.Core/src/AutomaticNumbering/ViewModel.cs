@@ -171,9 +171,9 @@ namespace CalreLor.Core.AutomaticNumbering
         #region commands
         protected override void InitCommands()
         {
-            Commands.Add(OnCancel, null, "Cancel", ((RoutedUICommand)CommandHelper.CancelCommand).Text);
-            Commands.Add(OnApply, null, "Apply", ((RoutedUICommand)CommandHelper.ApplyCommand).Text);
-            Commands.Add(OnAddPrefixChange, null, "AddPrefixChange", ((RoutedUICommand)CommandHelper.AddCommand).Text);
+            Commands.Add(OnCancel, null, "Cancel", CommandHelper.CancelCommand.Text);
+            Commands.Add(OnApply, null, "Apply", CommandHelper.ApplyCommand.Text);
+            Commands.Add(OnAddPrefixChange, null, "AddPrefixChange", CommandHelper.AddCommand.Text);
         }
 
         private void OnCancel()

@@ -243,14 +243,14 @@ namespace CalreLor.Core.ComponentReplaceWizard
 
                 // Old and new appearances are matched by Tag. An appearance with no matching tag
                 // on the new product is left alone.
-                SceneNodeAppearance<Vector2> sameAppearance = newComponent.Appearances.FirstOrDefault(p => object.Equals(p.Tag, (oldSceneNodeAppearance as Appearance).Tag)) as SceneNodeAppearance<Vector2>;
+                SceneNodeAppearance<Vector2> sameAppearance = newComponent.Appearances.FirstOrDefault(p => object.Equals(p.Tag, oldSceneNodeAppearance.Tag)) as SceneNodeAppearance<Vector2>;
                 if (sameAppearance == null)
                     continue;
 
                 ISceneNode<Vector2> oldParent = oldSceneNodeAppearance.SceneNode.Parent;
                 ITransformation<Vector2, double> transformation = Data.GetTransformation(sameAppearance.SceneNode, oldSceneNodeAppearance.SceneNode);
 
-                if ("cadsymbol".Equals((sameAppearance as Appearance).Tag))
+                if ("cadsymbol".Equals(sameAppearance.Tag))
                 {
                     // note that this code only works for widths, not for heights
                     BoundingBox oldNodeBB = Helper.GetBoundingBoxOfGeometryNodes(oldSceneNodeAppearance.SceneNode, false, true);

@@ -70,7 +70,7 @@ namespace CalreLor.Core.Documents
 				})
 			{
 				// Document data must be a Project here; its report settings seed the report.
-				ReportSettings = (LorsaRa.Common.Reports.ReportSettingsData)(document.Data as Project.Project).ReportSettings,
+				ReportSettings = (document.Data as Project.Project).ReportSettings,
 				DataContext = document
 			};
 		}

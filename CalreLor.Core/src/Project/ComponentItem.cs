@@ -260,7 +260,7 @@ namespace CalreLor.Core.Project
                             continue;
                         }
                     }
-                    else if (!((object?)group).Equals(CreateGroupDescription(comp, cabinet)))
+                    else if (!group.Equals(CreateGroupDescription(comp, cabinet)))
                     {
                         continue;
                     }

@@ -76,7 +76,7 @@ namespace CalreLor.Core.Project
 		}
 		public static SceneViewMode<Vector3> CreateViewMode3D()
 		{
-			var result = new SceneViewMode<Vector3>((LorsaRa.Modelling.Scene.Materials.IMaterial<Vector3>)Helper.CreateDefaultMaterial3D(),
+			var result = new SceneViewMode<Vector3>(Helper.CreateDefaultMaterial3D(),
 				Helper.CreateDefaultTextMaterial3D());
 			AddDefaultViewers(result);
 			return result;
@@ -110,7 +110,7 @@ namespace CalreLor.Core.Project
 		{
 			public override bool IsCompatible(ISceneNode<Vector2> sceneNode)
 			{
-				var refProd = ((ISceneItem)sceneNode).Tag as Product;
+				var refProd = sceneNode.Tag as Product;
                 if (refProd == null || Core.Helper.IsCabinet(refProd)) return false;
 				if (refProd.Value<double>(Core.Helper.PowerLossProperty) == 0.0 && !refProd.Value<bool>(Core.Helper.IsOverheatedProperty))
 					return false;
@@ -119,7 +119,7 @@ namespace CalreLor.Core.Project
 			}
 			public override ISceneNodeView<Vector2> CreateView(ISceneNode<Vector2> node, ISceneViewer<Vector2> sceneViewer)
 			{
-                var refProd = ((ISceneItem)node).Tag as Product;
+                var refProd = node.Tag as Product;
                 var boundingBox = Core.Helper.GetBoundingBoxOfGeometryNodes(node, false, true);
                 if (refProd == null || boundingBox == null) return null;
 

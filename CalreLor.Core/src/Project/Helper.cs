@@ -379,9 +379,8 @@ namespace CalreLor.Core
         public static ISceneNode<VECTOR2> ConvertTo2D(ISceneNode<VECTOR3> sceneNode, IColor color)
         {
             SceneNode<VECTOR2> result = null;
-            // The cast throws InvalidCastException if the node does not implement
-            // IEnableableWritable. Disabled or hidden nodes return null, and callers skip them.
-            if (!((IEnableableWritable)sceneNode).IsEnabled || !sceneNode.IsVisible)
+            // Disabled or hidden nodes return null, and callers skip them.
+            if (!sceneNode.IsEnabled || !sceneNode.IsVisible)
             {
                 return null;
             }

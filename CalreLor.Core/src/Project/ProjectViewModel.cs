@@ -2213,7 +2213,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
             {
                 // The tag is set without change notifications. Each product is removed after
                 // matching so that it binds to one symbol only.
-                using (((ISuppressChangeNotifications)child).SuppressChangeNotifications(null))
+                using (child.SuppressChangeNotifications(null))
                 {
                     child.Tag = product;
                 }

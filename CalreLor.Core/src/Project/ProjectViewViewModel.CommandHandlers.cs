@@ -226,7 +226,7 @@ namespace CalreLor.Core.Project
         // The export works on 3D nodes, so each top-level 2D child is converted first.
         ISceneNode<Vector3>[] nodes = scene.Children.Select(n => Helper.ConvertTo3D(n)).ToArray();
         // A thickness of 0 mm is passed to the writer.
-        Quality<double> thickness = LorsaRa.Common.Qualities.Helper.Multiply(SI.Base.Meter, (IValueContext<double>) SI.Prefixes.Milli, (IContainment<double>) null, (IContextWithShortcut<Guid>) null, 0.0);
+        Quality<double> thickness = LorsaRa.Common.Qualities.Helper.Multiply(SI.Base.Meter, SI.Prefixes.Milli, (IContainment<double>) null, (IContextWithShortcut<Guid>) null, 0.0);
         Dxf.Write(new Dxf.ExportData(saveDialogResult.Path, nodes, Helper.DxfExportViewMode, thickness, false, Dxf.ThicknessExportBehavior.PolylinePolylines, LorsaRa.Common.Colors.Colors.White, new Func<ISceneNode<Vector3>, int, string>(this.GenerateBlockName)));
       }
     }

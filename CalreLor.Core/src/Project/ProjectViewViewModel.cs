@@ -338,7 +338,7 @@ namespace CalreLor.Core.Project
                 if (otherClippingResult != null && otherClippingResult.ChildrenIndexes.Count > 0)
                 {
                   var newlineNode = otherClippingResult.Node2D(islandNode.Material);
-                  ((SceneNode<Vector2>)newlineNode).Transformation = node.Transformation;
+                  newlineNode.Transformation = node.Transformation;
                   children.Add(newlineNode);
                 }
               }
@@ -354,10 +354,10 @@ namespace CalreLor.Core.Project
                   // The far part gets a cloned material so that both halves do not share one
                   // material instance.
                   var newlineNode = otherClippingResult.Node2D(material.CloneOrDefault());
-                  ((SceneNode<Vector2>)newlineNode).Transformation = node.Transformation;
+                  newlineNode.Transformation = node.Transformation;
                   children.Add(newlineNode);
                   var newArcNode = clippingResult.Node2D(material);
-                  ((SceneNode<Vector2>)newArcNode).Transformation = node.Transformation;
+                  newArcNode.Transformation = node.Transformation;
                   originalNode.Children[i] = newArcNode;
                 }
               }

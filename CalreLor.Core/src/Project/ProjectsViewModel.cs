@@ -333,9 +333,9 @@ namespace CalreLor.Core.Project
 				var result = isCabinet.CompareTo(CalreLor.Core.Helper.IsCabinetNode(a));
 				if (result == 0 && isCabinet)
 				{
-					// This cast assumes every cabinet node has an IParent with a non-null Parent.
+					// This assumes every cabinet node has a non-null Parent.
 					// A cabinet node without a parent would throw here.
-					result = ((IParent<ISceneNode<Vector2>>)a).Parent.Children.IndexOf(a).CompareTo(((IParent<ISceneNode<Vector2>>)b).Parent.Children.IndexOf(b));
+					result = a.Parent.Children.IndexOf(a).CompareTo(b.Parent.Children.IndexOf(b));
 				}
 				else if (result == 0)
 				{
@@ -506,7 +506,7 @@ namespace CalreLor.Core.Project
 							continue;
 						}
 
-						var pastedProduct = ((ISceneItem)appearanceNode).Tag as Product;
+						var pastedProduct = appearanceNode.Tag as Product;
 						ValidationHelper.ValidateNonNullArgument(pastedProduct, "pastedProduct");
 
 						if (CalreLor.Core.Helper.AllowCuttingLength(product) && appearanceNode is GroupNode)

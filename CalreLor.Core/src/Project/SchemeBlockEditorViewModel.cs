@@ -126,7 +126,7 @@ namespace CalreLor.Core.Project
                 {
                     // Only the first group's children are cloned; with several edited groups, the
                     // others get this content on save.
-                    var nodes = ((GroupNode<Vector2>)EditedNodes[0]).Children.Select(n => n.CloneOrDefault()).ToArray();
+                    var nodes = EditedNodes[0].Children.Select(n => n.CloneOrDefault()).ToArray();
                     Editor.Scene = new SceneNode<Vector2>(nodes);
 
                     // Prefix and position editing is allowed only when a single group is edited,

@@ -108,7 +108,7 @@ namespace CalreLor.Core.Project
 			TotalWeightProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SwitchgearItem>("TotalWeight", true, true, new ResourceValue<string>("Weight"));
 			Metadata.NumberFormat[TotalWeightProperty.Metadata] = "F1";
 			NameProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SwitchgearItem>("Name", true, false, new ResourceValue<string>("SwitchgearName"));
-			((IMetadataKey<string, object>)Metadata.Group).SetValue(NameProperty.Metadata, new ResourceValue<string>("Group_General"), null, null);
+			Metadata.Group.SetValue(NameProperty.Metadata, new ResourceValue<string>("Group_General"), null, null);
 			Metadata.Quality[WidthProperty.Metadata] = LorsaRa.Common.Qualities.SI.Base.Meter;
 			Metadata.Quality[HeightProperty.Metadata] = LorsaRa.Common.Qualities.SI.Base.Meter;
 			Metadata.Quality[DepthProperty.Metadata] = LorsaRa.Common.Qualities.SI.Base.Meter;

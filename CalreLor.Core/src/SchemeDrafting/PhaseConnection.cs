@@ -500,7 +500,7 @@ namespace CalreLor.Core.SchemeDrafting
                 var i = geometryNode.Intersectable;
                 if (i != null)
                 {
-                    ((ILineIntersectable<LorsaRa.Math.LinearAlgebra.Vector2>)i).IntersectionPoints(points, center, LorsaRa.Math.LinearAlgebra.Vector2.E1, LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.Line, 0.001);
+                    i.IntersectionPoints(points, center, LorsaRa.Math.LinearAlgebra.Vector2.E1, LorsaRa.Math.LinearAlgebra.Geometry.LineTypes.Line, 0.001);
                 }
             }
 

@@ -90,7 +90,7 @@ namespace CalreLor.Core.ShowPropertiesWizard
         private void OnClose()
         {
             NavigateBack();
-            ((SimpleViewModelBase<Object>)this).Clear();
+            Clear();
         }
 
         #endregion

@@ -124,12 +124,12 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
         /// </summary>
         protected override LorsaRa.Math.Axis GetYAxisFromPage()
         {
-            return ((SplineSetsWithAxes)Page.SingleItem).YAxes[Graphs.KAxisKey];
+            return Page.SingleItem.YAxes[Graphs.KAxisKey];
         }
 
         protected override LorsaRa.Math.Axis GetXAxisFromPage()
         {
-            return ((SplineSetsWithAxes)Page.SingleItem).XAxes[Graphs.CoolingAreaSurface];
+            return Page.SingleItem.XAxes[Graphs.CoolingAreaSurface];
         }
 
         #endregion

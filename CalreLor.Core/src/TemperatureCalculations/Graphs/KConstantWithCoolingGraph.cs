@@ -112,12 +112,12 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
         /// </summary>
         protected override Axis GetYAxisFromPage()
         {
-            return ((SplineSetsWithAxes)Page.SingleItem).YAxes[Graphs.KAxisKey];
+            return Page.SingleItem.YAxes[Graphs.KAxisKey];
         }
 
         protected override Axis GetXAxisFromPage()
         {
-            return ((SplineSetsWithAxes)Page.SingleItem).XAxes[Graphs.CoolingAreaSurface];
+            return Page.SingleItem.XAxes[Graphs.CoolingAreaSurface];
         }
 
         #endregion

@@ -130,7 +130,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
 
         protected override Axis GetYAxisFromPage()
         {
-            return ((SplineSetsWithAxes)Page.SingleItem).YAxes[Graphs.KAxisKey];
+            return Page.SingleItem.YAxes[Graphs.KAxisKey];
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
         /// </summary>
         protected override Axis GetXAxisFromPage()
         {
-            return ((SplineSetsWithAxes)Page.SingleItem).XAxes[Graphs.AeAxisKey];
+            return Page.SingleItem.XAxes[Graphs.AeAxisKey];
         }
 
         public class Activator : GraphBase.Activator
