@@ -39,7 +39,7 @@ namespace CalreLor.Core.WPF
 				try
 				{
 					var c = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(v as string);
-					return (IColor)new ColorSRGB(c.R, c.G, c.B);
+					return new ColorSRGB(c.R, c.G, c.B);
 				}
 				catch (Exception)
 				{

@@ -478,7 +478,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 					wizard.Data = vm;
 					// The title depends on the mode: with no cabinet to replace, the dialog adds a
 					// cabinet, otherwise it replaces one.
-					var title = ((CabinetSearchViewModel) vm).ReplacedCabinet.IsNull() ?
+					var title = vm.ReplacedCabinet.IsNull() ?
 						LorsaRa.Common.Collections.ResourceValue<string>.GetValue("AddCabinet") :
 						LorsaRa.Common.Collections.ResourceValue<string>.GetValue("ReplaceCabinet");
 
@@ -1106,7 +1106,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 		private static void OnReportViewerUnloaded(object sender, RoutedEventArgs e)
 		{
 			(sender as ViewHost).Unloaded -= OnReportViewerUnloaded;
-			LorsaRa.UI.WPF.Helper.RegisterCloseHandlers(true, Application.Current, ((DocumentsViewModel)AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel));
+			LorsaRa.UI.WPF.Helper.RegisterCloseHandlers(true, Application.Current, AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel);
 			var viewModel = AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel.CurrentProjectViewModel as CalreLor.Core.Project.ProjectViewModel;
 			viewModel?.Focus();
 			Application.Current.MainWindow.Closing -= OnWindowClosing;
@@ -1126,7 +1126,7 @@ delegate ( DataContainer data,  DragDropOperation effects)
 			// Passing false here and true in OnReportViewerUnloaded keeps the two handler sets
 			// exclusive: while the preview is shown, only OnWindowClosing reacts to the main
 			// window closing.
-			LorsaRa.UI.WPF.Helper.RegisterCloseHandlers(false, Application.Current, ((DocumentsViewModel)AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel));
+			LorsaRa.UI.WPF.Helper.RegisterCloseHandlers(false, Application.Current, AppInitialization<CalreLorInitialization>.Instance.ProjectsViewModel);
 			Application.Current.MainWindow.Closing += OnWindowClosing;
 		} // OnReportViewerLoaded
 
