@@ -17,7 +17,7 @@ namespace LorsaRa.UI.WPF
 		protected override void ProcessException(System.Exception e, ProcessStartInfo processInfo)
 		{
 			Clipboard.SetText(processInfo.FileName.Replace("mailto:", string.Empty));
-			MessageBox.Show(ResourceValue<string>.GetValue("NoEmailClient"), ((AssemblyInfo)ApplicationInfo.Instance).Name, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+			MessageBox.Show(ResourceValue<string>.GetValue("NoEmailClient"), ApplicationInfo.Instance.Name, MessageBoxButton.OK, MessageBoxImage.Asterisk);
 		}
 
 		#endregion //Protected Methods

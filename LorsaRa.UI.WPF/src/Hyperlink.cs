@@ -269,7 +269,7 @@ namespace LorsaRa.UI.WPF {
         /// </summary>
         private static void OnPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            HyperlinkPresenter presenter = (HyperlinkPresenter)(d as HyperlinkPresenter);
+            HyperlinkPresenter presenter = d as HyperlinkPresenter;
             presenter.CreateContent();
         }
     }

@@ -234,14 +234,14 @@ namespace LorsaRa.UI.WPF
             // With no double-click time, the click runs immediately and no timer state is touched.
             if (MouseDoubleClickTime == 0)
             {
-                action((InputEventArgs) e);
+                action(e);
                 return;
             }
 
             // Only one click can be pending. A new start overwrites the stored action and
             // arguments of any earlier pending click.
             _mouseDoubleClickTimer.Tag =
-                new KeyValuePair<Action<InputEventArgs>, InputEventArgs>(action, (InputEventArgs) e);
+                new KeyValuePair<Action<InputEventArgs>, InputEventArgs>(action, e);
 
             _mouseDoubleClickTimer.Start();
         }

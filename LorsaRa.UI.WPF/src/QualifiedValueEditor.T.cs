@@ -86,7 +86,7 @@ namespace LorsaRa.UI.WPF
                         if (valueWithQuality is IHaveQualityWritable)
                         {
                             ((IHaveQualityWritable)valueWithQuality).Quality= displayQuality;
-                            result= ((IValue<T>)qualifiedValue).Value;
+                            result= qualifiedValue.Value;
                         }
                         else
                         {

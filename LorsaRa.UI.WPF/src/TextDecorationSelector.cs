@@ -398,7 +398,7 @@ namespace LorsaRa.UI.WPF
       TextDecorationSelector owner = d as TextDecorationSelector;
       if (owner.View != null)
       {
-        foreach (UIItem item in owner.View as ListCollectionView)
+        foreach (UIItem item in owner.View)
         {
           item.OnPropertyChanged("IsSelected");
         }

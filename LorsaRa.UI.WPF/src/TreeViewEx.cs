@@ -1287,7 +1287,7 @@ namespace LorsaRa.UI.WPF
           return;
 
         _sourceHierarchicalItemsBinding = value;
-        ItemTemplate = (HierarchicalDataTemplate)CreateSourceHierarchicalItemTemplate(_sourceHierarchicalItemsBinding, Source, this);
+        ItemTemplate = CreateSourceHierarchicalItemTemplate(_sourceHierarchicalItemsBinding, Source, this);
       }
     }
 

@@ -18,7 +18,7 @@ namespace LorsaRa.UI.WPF.Colors
 		public static Color Convert (ColorScRGB color)
 		{
 			// The result is always opaque; callers that need alpha set ScA afterwards.
-			return Color.FromScRgb (1f, (float)color.R, (float)color.G, (float)color.B);
+			return Color.FromScRgb (1f, color.R, color.G, color.B);
 		}
 		public static AColor Convert (Color color)
 		{

@@ -348,7 +348,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       foreach (PropertyControl propertyControl in this.AllChildrenWithLeafFilter(leafFilter).OfType<PropertyControl>())
       {
         IProperty child = propertyControl.GetValue(PropertyControl.PropertyProperty) as IProperty;
-        if (child != null && string.Equals(((IId<string>) child).Id, ((IId<string>) property).Id))
+        if (child != null && string.Equals(child.Id, property.Id))
           return propertyControl;
       }
       return null;
@@ -471,7 +471,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
             valueProperties = valuePropertyProvider.PropertiesOf(obj);
             // An empty result is treated like null, so ValueProperties is cleared rather than set
             // to an empty list.
-            if (valueProperties != null && !((IEnumerable<IProperty>) valueProperties).Any<IProperty>())
+            if (valueProperties != null && !valueProperties.Any<IProperty>())
               valueProperties = null;
           }
         }
@@ -700,7 +700,7 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
       /// </summary>
       public override DataTemplate SelectTemplate(object item, DependencyObject container)
       {
-        if (this._propertiesControl.UseRowGroups && ((IMetadataKey<string, object>) LorsaRa.Common.Metadata.RowGroup)[(item as IProperty).Metadata] != null)
+        if (this._propertiesControl.UseRowGroups && LorsaRa.Common.Metadata.RowGroup[(item as IProperty).Metadata] != null)
           return Application.Current.FindResource(PropertiesControl.ItemDataTemplateSelector.PropertyVerticalTemplateKey) as DataTemplate;
         return Application.Current.FindResource(PropertiesControl.ItemDataTemplateSelector.PropertyHorizontalTemplateKey) as DataTemplate;
       }
