@@ -506,8 +506,8 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
     public override void OnApplyTemplate()
     {
       base.OnApplyTemplate();
-      // The template must contain a direct ItemsControl child, or the cast leaves a null generator
-      // and the next line throws.
+      // The template must contain a direct ItemsControl child, or FindDirectVisualChild returns
+      // null and the next line throws.
       ItemsControl itemsControl = this.FindDirectVisualChild<ItemsControl>();
       this._itemContainerGenerator = itemsControl.ItemContainerGenerator;
       // Subscribe only while containers are still pending. The handler unsubscribes itself once

@@ -83,8 +83,7 @@ namespace LorsaRa.Math.Functions.Interpolations
 			get { return _xRange; }
 			set
 			{
-				// A null range is rejected because IsInRange casts and calls both ranges without
-				// any check.
+				// A null range is rejected because IsInRange calls both ranges without any check.
 				if (value == null)
 					throw new ArgumentNullException("XRange");
 				SetValue("XRange", value, ref _xRange, true);

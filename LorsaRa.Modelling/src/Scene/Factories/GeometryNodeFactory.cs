@@ -228,8 +228,6 @@ namespace LorsaRa.Modelling.Scene.Factories
             {
                 return;
             }
-            // The clone is cast through ICloneable, so with this flag set every geometry type G
-            // must implement it.
             if (CloneGeometryOnManipulationNodeMove && !sceneNodeData.GeometryReplaced)
             {
                 // The clone happens only on the first move of a drag; once the geometry has been

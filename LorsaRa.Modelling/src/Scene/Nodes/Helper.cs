@@ -439,7 +439,6 @@ namespace LorsaRa.Modelling.Scene.Nodes
         }
         /// <summary>
         /// Writes straight through DP.SetValueFast and skips SetValue, which SetIsGenerated uses.
-        /// The node must implement IHaveDynamicProperties, or the cast throws.
         /// </summary>
         public static void SetIsGeneratedFast<V>(this ISceneNode<V> sceneNode, bool isGenerated) where V : struct, IVector<V, double>
         {

@@ -23,10 +23,9 @@ namespace LorsaRa.Lighting.Sharpdx.Direct3D9.Viewers
         public override bool IsCompatible(ISceneNode<V> sceneNode)
         {
             // A null GeometryMeshProperty rejects every node, so the property must be set before
-            // the viewer can accept anything. The base check runs first and short-circuits before
-            // the cast.
+            // the viewer can accept anything. The base check runs first and rejects a null node
+            // before its DP is read.
             if (!base.IsCompatible(sceneNode) || GeometryMeshProperty == null) { return false; }
-            // The cast throws if a node passing the base check lacks dynamic properties.
             return sceneNode.DP.Contains(GeometryMeshProperty);
         }
 
