@@ -19,6 +19,6 @@ namespace LorsaRa.Products.Connections
 
 		public static void SetCanBeTransformed(this IHaveDynamicProperties dp,
 			bool canBeTransformed)
-			=> dp.DP.SetValue<bool>(CanBeTransformedProperty, canBeTransformed);
+			=> dp.DP.SetValue(CanBeTransformedProperty, canBeTransformed);
 	}
 }
