@@ -311,23 +311,23 @@ namespace CalreLor.Core
               groupNodes.Add(looseGroupNode);
             }
           }
-          double[] leftEdges = new double[groupNodes.Count];
+          double[] centreXs = new double[groupNodes.Count];
           for (int j = 0; j < groupNodes.Count; j++)
           {
             if (GetBoundingBoxOfGeometryNodes(groupNodes[j], false, true) is BoundingBox<Vector2> boundingBox)
             {
-              leftEdges[j] = boundingBox.Position.X1;
+              centreXs[j] = boundingBox.Position.X1;
             }
             else
             {
-              leftEdges[j] = double.MaxValue;
+              centreXs[j] = double.MaxValue;
             }
           }
           GroupNode[] sortedGroupNodes = groupNodes.ToArray();
-          // Array.Sort(keys, items) reorders the nodes together with their left-edge X values, so
+          // Array.Sort(keys, items) reorders the nodes together with their box-centre X values, so
           // appearances come out left to right. Groups with no geometry bounding box get
           // double.MaxValue and therefore sort last.
-          Array.Sort(leftEdges, sortedGroupNodes);
+          Array.Sort(centreXs, sortedGroupNodes);
           for (int k = 0; k < sortedGroupNodes.Length; k++)
           {
             // The checksum is stored only when known, so nodes with no checksum keep no value for
