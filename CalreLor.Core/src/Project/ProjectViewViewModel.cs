@@ -337,7 +337,7 @@ namespace CalreLor.Core.Project
                 Helper.CutMesh(mesh, cutPosition, cutLine, LineTypes.Line, out var otherClippingResult);
                 if (otherClippingResult != null && otherClippingResult.ChildrenIndexes.Count > 0)
                 {
-                  var newlineNode = otherClippingResult.Node2D(islandNode.Material);
+                  var newlineNode = otherClippingResult.Node2D(material);
                   newlineNode.Transformation = node.Transformation;
                   children.Add(newlineNode);
                 }
