@@ -195,7 +195,7 @@ namespace CalreLor.Core.Project
 				.ToArray();
 			var bottomTopPoint = SelectDragPoint(sceneNode);
 			// One step of 0.0175 along X1. Its sign is flipped for right-to-left deployment.
-			var horizontalStep = new Vector2(0.0175, 0);
+			var horizontalStep = new Vector2(Helper.DefaultComponentWidth, 0);
 			var localLeftPoint = new Vector2(nodeBoundingBox.MinCorner.X1, nodeBoundingBox.Position.X2);
 			if (horizontalDirection == ComponentHorizontalDeploymentDirection.FromRightToLeft)
 			{
@@ -270,7 +270,7 @@ namespace CalreLor.Core.Project
 								// offset that SelectDragPoint adds to the bounding box bottom
 								// (0.0225 is half of it). This keeps tested points and drag points
 								// in one frame.
-								var testedPoint = GetStartingPoint(phBoundingBox, horizontalDirection, width) + new Vector2(0, 0.045);
+								var testedPoint = GetStartingPoint(phBoundingBox, horizontalDirection, width) + new Vector2(0, Helper.ComponentPlaceHolderHeight);
 								node.GlobalTransformation?.TransformPoint(ref testedPoint);
 								while (placeHolders.Any(b => b.Intersects(testedPoint, new Vector2(otherCornerOffsetWithOffset, 0), LineTypes.Segment, 0.0001)))
 								{
@@ -514,7 +514,7 @@ namespace CalreLor.Core.Project
 			{
 				// Offsets the result by the drag point and the 0.045 lift, so that the component's
 				// drag point lands on the slot start.
-				var localCorner = new Vector2(0, 0.045) - SelectDragPoint(sceneNode);
+				var localCorner = new Vector2(0, Helper.ComponentPlaceHolderHeight) - SelectDragPoint(sceneNode);
 				return bestMatch + localCorner;
 			}
 			// Zero is returned when no enclosure has placeholders.

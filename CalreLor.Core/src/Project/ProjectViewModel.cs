@@ -2046,7 +2046,7 @@ public class ProjectViewModel : SimpleViewModelBase<Project>, IDragDropTarget
         // with a 0.001 tolerance. For example, a half width of 0.14 gives 0.28 / 0.0175 = 16,
         // which passes the test. Phase resetting is computed only when at least one cabinet passes
         // this test; otherwise the set stays empty.
-        if (forbiddenPlaces.Select(p =>p.HalfSize.Width*2/0.0175).Any(c => c < placeholderMinimalCount + 0.001))
+        if (forbiddenPlaces.Select(p =>p.HalfSize.Width*2/Helper.DefaultComponentWidth).Any(c => c < placeholderMinimalCount + 0.001))
         {
             // Nodes are visited in the order produced by the drafting comparer. Every change of
             // the right X edge by more than 0.09 from the previous distinct value marks that

@@ -620,7 +620,7 @@ namespace CalreLor.Core.Project
 								// positions, with one position per 0.0175 model units; e.g. a
 								// half-size of 0.035 gives a width of 0.07 and 4 positions.
 								// Convert.ToInt32 rounds to the nearest integer, ties to even.
-								usedPositionsCount += Convert.ToInt32(boundingBox.HalfSize.X1 * 2.0 / 0.0175);
+								usedPositionsCount += Convert.ToInt32(boundingBox.HalfSize.X1 * 2.0 / Helper.DefaultComponentWidth);
 							}
 						}
 					}
