@@ -164,7 +164,7 @@ namespace CalreLor.Core.Project {
       _snapper.SceneNodeIndexGetter = GetNodeHighlightingIndex;
 
 
-      // The Tolerance of 5 matches the selector's HitTestTolerance below.
+      // The snap Tolerance and the selector's HitTestTolerance below both use _hitTestTolerance.
       _snapper.SnapParameters.Tolerance = _hitTestTolerance;
       _snapper.SnapParameters.HitTestTolerance = 1e-4;
 

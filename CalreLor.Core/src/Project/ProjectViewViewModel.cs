@@ -31,9 +31,11 @@ namespace CalreLor.Core.Project
   {
     private const double _borderSize = 75.0;
     /// <summary>
-    /// Hit-test tolerance is 5 mm in scene units, not in pixels.
+    /// Tolerance in viewport units, not world units: the snapper measures its snap distances on
+    /// the viewport, and the snapper's and the selector's hit tests turn it into a world distance
+    /// through ViewportToWorld, so it covers the same area on screen at any zoom.
     /// </summary>
-    private const int _hitTestTolerance = 5; // tolerance of area for node hit testing (in mm)
+    private const int _hitTestTolerance = 5;
 
     #region fields
 
