@@ -328,9 +328,9 @@ namespace CalreLor.Core.Project
 				var propertyName = e.PropertyName();
 				if (propertyName == "Item[Int32].Model.Children.Item[Int32]")
 				{
-					var indexedItemsChanged = e.LastSubArguments() as IndexedItemsChangedEventArgs<int>;
-					if (indexedItemsChanged.NewValue is ISceneNode<Vector2> && IsCabinetNode(indexedItemsChanged.NewValue as ISceneNode<Vector2>) ||
-						indexedItemsChanged.OldValue is ISceneNode<Vector2> && IsCabinetNode(indexedItemsChanged.OldValue as ISceneNode<Vector2>))
+					var indexedItemsArgs = e.LastSubArguments() as IndexedItemsChangedEventArgs<int>;
+					if (indexedItemsArgs.NewValue is ISceneNode<Vector2> && IsCabinetNode(indexedItemsArgs.NewValue as ISceneNode<Vector2>) ||
+						indexedItemsArgs.OldValue is ISceneNode<Vector2> && IsCabinetNode(indexedItemsArgs.OldValue as ISceneNode<Vector2>))
 					{
 						EnsureNodeViewers();
 					}

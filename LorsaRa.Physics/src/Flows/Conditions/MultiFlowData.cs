@@ -63,14 +63,14 @@ namespace LorsaRa.Physics.Flows.Conditions
             // passed on by the base call alone.
             if ((String)data == "MultiData")
             {
-                var indexedItemsChanged = e as IndexedItemsChangedEventArgs<String>;
+                var indexedItemsArgs = e as IndexedItemsChangedEventArgs<String>;
 
-                if (indexedItemsChanged == null)
+                if (indexedItemsArgs == null)
                     return;
 
                 // A reset gives no old or new item, so every entry still present is registered
                 // again.
-                if (indexedItemsChanged.Change == ItemsChanges.Reset)
+                if (indexedItemsArgs.Change == ItemsChanges.Reset)
                 {
                     RegisterAllOneFlowDataChanges();
                     return;
@@ -78,10 +78,10 @@ namespace LorsaRa.Physics.Flows.Conditions
 
                 // A replaced entry has both values set: the new one is registered and the old one
                 // is unregistered.
-                if (indexedItemsChanged.NewValue is IOneFlowData)
-                    RegisterSubChange(true, indexedItemsChanged.NewValue, "MultiData");
-                if (indexedItemsChanged.OldValue is IOneFlowData)
-                    RegisterSubChange(false, indexedItemsChanged.OldValue, "MultiData");
+                if (indexedItemsArgs.NewValue is IOneFlowData)
+                    RegisterSubChange(true, indexedItemsArgs.NewValue, "MultiData");
+                if (indexedItemsArgs.OldValue is IOneFlowData)
+                    RegisterSubChange(false, indexedItemsArgs.OldValue, "MultiData");
             }
         }
 
