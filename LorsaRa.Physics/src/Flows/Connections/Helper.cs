@@ -318,16 +318,9 @@ namespace LorsaRa.Physics.Flows.Connections
         var property2 = e2.Property;
         // A static pressure change leaves speed as stored and refreshes the dynamic pressure and
         // the total.
-        if (property2 == Flows.Helper.StaticPressureProperty)
-        {
-          var staticPressure = flow.StaticPressure();
-          var dynamicPressure = Flows.Connections.Helper.CalculateDynamicPressure(staticPressure, flow.Speed());
-          var totalPressure = Flows.Connections.Helper.CalculateTotalPressure(staticPressure, dynamicPressure);
-          flow.DP.SetValueFast(Flows.Helper.TotalPressureProperty, totalPressure);
-          flow.DP.SetValueFast(Flows.Helper.DynamicPressureProperty, dynamicPressure);
-        }
-        else if (property2 == Flows.Helper.AtmosphericPressureProperty ||
-                 property2 == Flows.Helper.SpeedProperty)
+        if (property2 == Flows.Helper.StaticPressureProperty ||
+            property2 == Flows.Helper.AtmosphericPressureProperty ||
+            property2 == Flows.Helper.SpeedProperty)
         {
           Flows.Connections.Helper.CalculateAndSetDynamicAndTotalPressures(flow);
         }
