@@ -613,10 +613,6 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
         {
             var view = Items;
             var canFilter = view.CanFilter;
-            if (!UseItemsFiltering && view.Filter == null)
-            {
-                return;
-            }
             if (!UseItemsFiltering || !canFilter)
             {
                 if ((view.Filter != null) && canFilter)
