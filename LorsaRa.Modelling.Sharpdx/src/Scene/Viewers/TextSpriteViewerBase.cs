@@ -130,14 +130,11 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.Viewers
 			var vertexBuffer = Helper.CreateVertexBuffer(mesh.SceneViewer.SharpDXControl, numberVertices, stride);
 			mesh.VerticesStorage = new VerticesStorage(vertexBuffer, null, stride, numberVertices, numberPrimitives, PrimitiveType.PointList, vertexDeclaration);
 
-			var device = (mesh.SceneViewer.SceneViewerHost as SharpDXControl).Device;
-			var maxSize = device.Capabilities.MaxPointSize;
 			var textVertices = mesh.VerticesStorage.VertexBuffer.Lock(0, 0, LockFlags.None);
 			float size;
 			foreach (var textItem in textItems)
 			{
 				size = Convert.ToSingle(textItem.PointSize * mesh.SceneViewer.MeterToPixelRatio);
-				if (size > maxSize) throw new System.Exception("Can't create large enough point sprite");
 
 				//填入顶点数据
 				textVertices.Write(Helper.ToSharpDXVector3(textItem.Position));
