@@ -191,10 +191,9 @@ namespace CalreLor.Core.AutomaticNumbering
             if (_project == null || SceneNode == null)
                 return;
 
-            // A missing or unparsable start value counts from 1; TryParse also writes 0 on
-            // failure, so the value is reset to 1 then.
-            Int32 initialPosition = 1;
-            if (InitialPosition != null && !Int32.TryParse(InitialPosition, out initialPosition))
+            // A missing or unparsable start value counts from 1; TryParse fails on null too and
+            // writes 0 on failure, so the value is reset to 1 then.
+            if (!Int32.TryParse(InitialPosition, out Int32 initialPosition))
                 initialPosition = 1;
 
             var data = new List<Tuple<Product, String, String>>();
