@@ -169,8 +169,9 @@ namespace CalreLor.Core.TemperatureCalculations.Graphs
             // from the new page.
             set
             {
-                if (_page != value) { _validStates = null; _xAxis = null; _yAxis = null; }
-                SetValue("Page", _page != value, value, ref _page, true);
+                if (_page == value) return;
+                _validStates = null; _xAxis = null; _yAxis = null;
+                SetValue("Page", value, ref _page, true);
             }
         }
 
