@@ -310,7 +310,7 @@ namespace LorsaRa.UI.WPF
                 }
                 else
                 {
-                    LorsaRa.Common.Collections.Helper.Remove(bindings, b => b is InputBinding && (b as InputBinding).Command == commandSource.Command && (b as InputBinding).Gesture == gesture && (b as InputBinding).CommandTarget == commandSource.CommandTarget);
+                    LorsaRa.Common.Collections.Helper.Remove(bindings, b => b is InputBinding ib && ib.Command == commandSource.Command && ib.Gesture == gesture && ib.CommandTarget == commandSource.CommandTarget);
                 }
             }
         }
