@@ -43,7 +43,6 @@ namespace LorsaRa.UI.WPF
 
         public TextBoxWithDefaultValue()
         {
-            _cachedForegroundBrush = null;
             Loaded += OnLoaded;
         }
 
