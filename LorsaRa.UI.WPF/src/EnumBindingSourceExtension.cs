@@ -63,7 +63,7 @@ namespace LorsaRa.UI.WPF
 			// For a nullable enum, the array is one element longer and the values start at index
 			// 1. Index 0 keeps the array's default element. Example: an enum with 3 members gives
 			// 4 elements.
-			Array valuesWithEmpty = Array.CreateInstance(typeof(object), values.Length + 1);
+			Array valuesWithEmpty = new object[values.Length + 1];
 			values.CopyTo(valuesWithEmpty, 1);
 			return valuesWithEmpty;
 		}
