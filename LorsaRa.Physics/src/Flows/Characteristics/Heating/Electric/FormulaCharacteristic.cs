@@ -106,7 +106,7 @@ namespace LorsaRa.Physics.Flows.Characteristics.Heating.Electric
 
 			if (MaximalOutputTemperature > 0 && temperatureGradient + inputTemperature > MaximalOutputTemperature)
 			{
-				temperatureGradient = inputTemperature > MaximalOutputTemperature ? 0 : MaximalOutputTemperature - inputTemperature;
+				temperatureGradient = System.Math.Max(MaximalOutputTemperature - inputTemperature, 0);
 			}
 
             // For example, a needed rise of 5 K with a full-power rise of 20 K gives state 0.25.
