@@ -374,7 +374,7 @@ namespace LorsaRa.Physics.Flows.Connections
             // connection itself is not solved twice.
             indexStart++;
 
-            if (indexStart >= airOutlet.Connections.Count()) return null;
+            if (indexStart >= airOutlet.Connections.Length) return null;
 
             var input = airOutlet.Connections[indexStart].Input;
             var output = airOutlet.Output;
