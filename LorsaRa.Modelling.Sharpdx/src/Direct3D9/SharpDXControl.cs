@@ -353,12 +353,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9
                     _d3dimage.Unlock();
                 }
             }
-            catch (SharpDXException exception)
-            {
-                ApplicationLog.Instance.AddException(exception);
-                renderedWithError = true;
-            }
-            catch (System.Runtime.InteropServices.COMException exception)
+            catch (Exception exception) when (exception is SharpDXException || exception is System.Runtime.InteropServices.COMException)
             {
                 ApplicationLog.Instance.AddException(exception);
                 renderedWithError = true;
