@@ -658,9 +658,7 @@ namespace LorsaRa.Common.Qualities
         public static Quality GetSIQuality(string shortcut)
         {
             // Base units are searched before derived ones.
-            return BaseSIQualities.Concat(DerivedSIQualities).FirstOrDefault(q =>
-                q != null && q.Shortcut != null
-                && string.Equals(q.Shortcut, shortcut, StringComparison.OrdinalIgnoreCase));
+            return GetBaseSIQuality(shortcut) ?? GetDerivedSIQuality(shortcut);
         }
 
         #endregion
