@@ -286,15 +286,11 @@ namespace CalreLor.Core
               RegenerateSupplierLogoNode();
               RegenerateProjectTextNodes(GetSwitchgearItem());
             }
-            else if (propertyName == "Customer")
-            {
-              RegenerateCustomerTextNodes();
-            }
             else if (propertyName.StartsWith("Supplier."))
             {
               RegenerateSupplierTextNodes();
             }
-            else if (propertyName.StartsWith("Customer."))
+            else if (propertyName == "Customer" || propertyName.StartsWith("Customer."))
             {
               RegenerateCustomerTextNodes();
             }
