@@ -852,57 +852,57 @@ namespace LorsaRa.Modelling.Sharpdx
                     _d3dimage.Lock();
                     try
                     {
-                    // When the front buffer is unavailable, drawing is skipped. The back buffer is
-                    // still set, the whole image is marked dirty and the lock is released.
-                    if (_d3dimage.IsFrontBufferAvailable)
-                    {
-                        // Render
-                        Result result = Device.TestCooperativeLevel();
-                        if (result.Failure)
+                        // When the front buffer is unavailable, drawing is skipped. The back buffer is
+                        // still set, the whole image is marked dirty and the lock is released.
+                        if (_d3dimage.IsFrontBufferAvailable)
                         {
-                            DirectXStatus = DirectXStatus.Unavailable_Unknown;
-                            throw new SharpDXException("Device.TestCooperativeLevel() failed");
+                            // Render
+                            Result result = Device.TestCooperativeLevel();
+                            if (result.Failure)
+                            {
+                                DirectXStatus = DirectXStatus.Unavailable_Unknown;
+                                throw new SharpDXException("Device.TestCooperativeLevel() failed");
+                            }
+
+                            // Run the before-rendering pass.
+                            Device.BeginScene();
+                            OnBeforeRendering(EventArgs.Empty);
+                            Device.EndScene();
+                            Device.Present();
+
+                            // Clear the render targets.
+                            if (UseMultipleRenderTargets)
+                            {
+                                Device.SetRenderTarget(0, _depthSurface);
+                                Device.Clear(ClearFlags.Target, new ColorBGRA(255, 255, 255, 255), 1.0f, 0);
+                            }
+
+                            Device.SetRenderTarget(0, _renderSurface);
+                            Device.Clear(ClearFlags.Target | ClearFlags.ZBuffer | ClearFlags.Stencil, _sharpDXBackgroundColor, 1.0f, 0);
+
+                            // Render the render events.
+                            Device.BeginScene();
+                            try
+                            {
+                                OnRendering(EventArgs.Empty);
+                            }
+                            catch (SharpDXException)
+                            {
+                                // Sets the flag before rethrowing. The outer catch also sets it, so
+                                // recovery runs either way.
+                                deviceLostOrDisposed = true;
+                                throw;
+                            }
+                            catch (Exception)
+                            {
+                                throw;
+                            }
+                            Device.EndScene();
+                            Device.Present();
                         }
 
-                        // Run the before-rendering pass.
-                        Device.BeginScene();
-                        OnBeforeRendering(EventArgs.Empty);
-                        Device.EndScene();
-                        Device.Present();
-
-                        // Clear the render targets.
-                        if (UseMultipleRenderTargets)
-                        {
-                            Device.SetRenderTarget(0, _depthSurface);
-                            Device.Clear(ClearFlags.Target, new ColorBGRA(255, 255, 255, 255), 1.0f, 0);
-                        }
-
-                        Device.SetRenderTarget(0, _renderSurface);
-                        Device.Clear(ClearFlags.Target | ClearFlags.ZBuffer | ClearFlags.Stencil, _sharpDXBackgroundColor, 1.0f, 0);
-
-                        // Render the render events.
-                        Device.BeginScene();
-                        try
-                        {
-                            OnRendering(EventArgs.Empty);
-                        }
-                        catch (SharpDXException)
-                        {
-                            // Sets the flag before rethrowing. The outer catch also sets it, so
-                            // recovery runs either way.
-                            deviceLostOrDisposed = true;
-                            throw;
-                        }
-                        catch (Exception)
-                        {
-                            throw;
-                        }
-                        Device.EndScene();
-                        Device.Present();
-                    }
-
-                    _d3dimage.SetBackBuffer(D3DResourceType.IDirect3DSurface9, _renderSurface.NativePointer);
-                    _d3dimage.AddDirtyRect(new Int32Rect(0, 0, _d3dimage.PixelWidth, _d3dimage.PixelHeight));
+                        _d3dimage.SetBackBuffer(D3DResourceType.IDirect3DSurface9, _renderSurface.NativePointer);
+                        _d3dimage.AddDirtyRect(new Int32Rect(0, 0, _d3dimage.PixelWidth, _d3dimage.PixelHeight));
                     }
                     finally
                     {

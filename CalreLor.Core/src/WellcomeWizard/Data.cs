@@ -276,23 +276,23 @@ namespace CalreLor.Core.WellcomeWizard
       try
       {
 
-      ResetPasswordPage resetPasswordPage = Pages.OfType<ResetPasswordPage>().First();
-      if (await _resetPasswordService.ResetPassword(resetPasswordPage.UserEmail))
-      {
-        MessageBoxData data = new MessageBoxData(ResourceValue<string>.GetValue("ResetPasswordEmailSent"), ApplicationInfo.Instance?.Name,
-          BradazaMessageBoxButton.OK, BradazaMessageBoxImage.Information, BradazaMessageBoxResult.OK);
-        NavigationService.Current.ShowMessageBox(data);
-        GoToStart();
-        // Safe cast only because GoToStart sets index 0, which is always the login page.
-        LoginPage loginPage = (LoginPage)CurrentPage;
-        loginPage.UserName = resetPasswordPage.UserEmail;
-      }
-      else
-      {
-        MessageBoxData data = new MessageBoxData(ResourceValue<string>.GetValue("ResetPasswordFailed"), ApplicationInfo.Instance?.Name,
-          BradazaMessageBoxButton.OK, BradazaMessageBoxImage.Information, BradazaMessageBoxResult.OK);
-        NavigationService.Current.ShowMessageBox(data);
-      }
+        ResetPasswordPage resetPasswordPage = Pages.OfType<ResetPasswordPage>().First();
+        if (await _resetPasswordService.ResetPassword(resetPasswordPage.UserEmail))
+        {
+          MessageBoxData data = new MessageBoxData(ResourceValue<string>.GetValue("ResetPasswordEmailSent"), ApplicationInfo.Instance?.Name,
+            BradazaMessageBoxButton.OK, BradazaMessageBoxImage.Information, BradazaMessageBoxResult.OK);
+          NavigationService.Current.ShowMessageBox(data);
+          GoToStart();
+          // Safe cast only because GoToStart sets index 0, which is always the login page.
+          LoginPage loginPage = (LoginPage)CurrentPage;
+          loginPage.UserName = resetPasswordPage.UserEmail;
+        }
+        else
+        {
+          MessageBoxData data = new MessageBoxData(ResourceValue<string>.GetValue("ResetPasswordFailed"), ApplicationInfo.Instance?.Name,
+            BradazaMessageBoxButton.OK, BradazaMessageBoxImage.Information, BradazaMessageBoxResult.OK);
+          NavigationService.Current.ShowMessageBox(data);
+        }
       
       }
       finally
@@ -322,24 +322,24 @@ namespace CalreLor.Core.WellcomeWizard
       IsLoading = true;
       try
       {
-      // A null configuration leaves the previous URIs in place.
-      ServerConfiguration cfg = await _serverConfigurationService.GetConfigurationForCountry(registerUserPage.GetCountryCode());
-      if (cfg != null)
-      {
-        try
+        // A null configuration leaves the previous URIs in place.
+        ServerConfiguration cfg = await _serverConfigurationService.GetConfigurationForCountry(registerUserPage.GetCountryCode());
+        if (cfg != null)
         {
-          registerUserPage.TermsOfUseUri = new Uri(cfg.TermsOfUse);
-          registerUserPage.GDPRUri = new Uri(cfg.GDPRTerms);
+          try
+          {
+            registerUserPage.TermsOfUseUri = new Uri(cfg.TermsOfUse);
+            registerUserPage.GDPRUri = new Uri(cfg.GDPRTerms);
+          }
+          catch (Exception ex)
+          {
+            ApplicationLog.Instance.AddException(ex);
+            // Both URIs are cleared together so OnCanConfirmRegistration stays false until valid
+            // links exist.
+            registerUserPage.TermsOfUseUri = null;
+            registerUserPage.GDPRUri = null;
+          }
         }
-        catch (Exception ex)
-        {
-          ApplicationLog.Instance.AddException(ex);
-          // Both URIs are cleared together so OnCanConfirmRegistration stays false until valid
-          // links exist.
-          registerUserPage.TermsOfUseUri = null;
-          registerUserPage.GDPRUri = null;
-        }
-      }
       }
       finally
       {
@@ -367,37 +367,37 @@ namespace CalreLor.Core.WellcomeWizard
       try
       {
 
-      string countryCode = registerUserPage.GetCountryCode();
-      RegistrationResult result = await _registerUserServiceService.Register(registerUserPage.Female, registerUserPage.FirstName, registerUserPage.LastName, countryCode,
-        registerUserPage.Email, registerUserPage.Password);
-      if (result.Successfull)
-      {
-        // The configuration is fetched for the new installation before storing login data, because
-        // SetVideoSource below reads its Video address.
-        ServerConfiguration serverConfiguration = await _serverConfigurationService.GetConfiguration(result.InstallationId);
-        DeploymentManager.Instance.ServerConfiguration = serverConfiguration;
+        string countryCode = registerUserPage.GetCountryCode();
+        RegistrationResult result = await _registerUserServiceService.Register(registerUserPage.Female, registerUserPage.FirstName, registerUserPage.LastName, countryCode,
+          registerUserPage.Email, registerUserPage.Password);
+        if (result.Successfull)
+        {
+          // The configuration is fetched for the new installation before storing login data, because
+          // SetVideoSource below reads its Video address.
+          ServerConfiguration serverConfiguration = await _serverConfigurationService.GetConfiguration(result.InstallationId);
+          DeploymentManager.Instance.ServerConfiguration = serverConfiguration;
 
-        DeploymentManager.StoreLoginData(registerUserPage.Email, registerUserPage.Password, result.InstallationId);
-        SaveDataToApplicationSettings(registerUserPage);
+          DeploymentManager.StoreLoginData(registerUserPage.Email, registerUserPage.Password, result.InstallationId);
+          SaveDataToApplicationSettings(registerUserPage);
 
-        // The local data source is closed before its file is deleted; an open file could not be
-        // removed.
-        DataSource.Instance.Close();
-        DeploymentManager.TryDeleteFile(DataSource.Instance.FileName);
+          // The local data source is closed before its file is deleted; an open file could not be
+          // removed.
+          DataSource.Instance.Close();
+          DeploymentManager.TryDeleteFile(DataSource.Instance.FileName);
 
-        InstallId = result.InstallationId;
-        VideoPage videoPage = Pages.OfType<VideoPage>().First();
-        SetVideoSource(videoPage, serverConfiguration);
-        Pages.Current = videoPage;
-        // After registering there is no login or user data step to return to, so the back button
-        // is removed on the video page.
-        _canGoBackFromVideoPage = false;
-        UpdateCommands();
-      }
-      else
-      {
-        NavigationService.Current.ShowErrorMessageBox(result.ErrorMessage);
-      }
+          InstallId = result.InstallationId;
+          VideoPage videoPage = Pages.OfType<VideoPage>().First();
+          SetVideoSource(videoPage, serverConfiguration);
+          Pages.Current = videoPage;
+          // After registering there is no login or user data step to return to, so the back button
+          // is removed on the video page.
+          _canGoBackFromVideoPage = false;
+          UpdateCommands();
+        }
+        else
+        {
+          NavigationService.Current.ShowErrorMessageBox(result.ErrorMessage);
+        }
 
       }
       finally
