@@ -786,9 +786,6 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
           continue;
 
         double d = Plane.DistanceFromOrigin(T[0], normal);
-        // T is reused for every polygon, so it is cleared before the next GetValues appends to it.
-        // Skipped polygons are cleared at the start of the next iteration.
-        T.Clear();
 
         bool found = false;
 
