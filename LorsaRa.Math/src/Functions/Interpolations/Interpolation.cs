@@ -82,26 +82,20 @@ namespace LorsaRa.Math.Functions.Interpolations
       get { return Points.IsOrdered && _isPrepared; }
       protected set
       {
-        if (_isPrepared == value)
-        {
-          if (!value)
-          {
-            // Invalidate inversion
-            _inversion = null;
-          }
-
-          return;
-        }
-
-        _isPrepared = value;
-
         // A cached inversion belongs to the old points or settings, so it is dropped whenever
-        // preparation is invalidated.
+        // preparation is invalidated, even when the flag was already unset.
         if (!value)
         {
           // Invalidate inversion
           _inversion = null;
         }
+
+        if (_isPrepared == value)
+        {
+          return;
+        }
+
+        _isPrepared = value;
 
         OnPropertyChanged("IsPrepared", _isPrepared, ! _isPrepared);
       }
