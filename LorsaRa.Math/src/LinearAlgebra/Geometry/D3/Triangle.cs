@@ -523,12 +523,6 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 			List<Vector3> outerPoints)
 		{
 			Polygon poly = new Polygon(BorderCorners);
-			// With no cut lines the whole triangle is yielded once. Otherwise the polygon built in
-			// the loop is yielded once after all cut lines are processed.
-			if (cutlines.Count == 0)
-			{
-				yield return poly;
-			}
 
 			foreach (Polyline item in cutlines)
 			{
@@ -569,10 +563,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 				}
 			}
 
-			if (cutlines.Count > 0)
-			{
-				yield return poly;
-			}
+			// One polygon is yielded: with no cut lines the whole triangle, otherwise the polygon
+			// built in the loop after all cut lines are processed.
+			yield return poly;
 		}
 
 		/// <summary>
