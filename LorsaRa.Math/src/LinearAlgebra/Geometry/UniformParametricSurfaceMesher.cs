@@ -295,11 +295,6 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                 {
                     state.Ipp = state.I + 1;
 
-                    if (childrenIndexes == null)
-                        foreach (ISlowChannelFiller<V> filler in activeChannelFillers)
-                            filler.AddValue();
-
-
                     if (childrenIndexes != null)
                     {
                         int i1 = state.UVIndexes[state.I, state.J];
@@ -325,6 +320,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
                     }
                     else
                     {
+                        foreach (ISlowChannelFiller<V> filler in activeChannelFillers)
+                            filler.AddValue();
+
                         // Consecutive equal indexes are dropped, so a cell touching a pole becomes
                         // a triangle instead of a quad with a repeated vertex.
                         indexes.Clear();
