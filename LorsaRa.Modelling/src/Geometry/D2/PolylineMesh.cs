@@ -27,15 +27,9 @@ namespace LorsaRa.Modelling.Geometry.D2
         public PolylineMesh() : this(new NotifyChangeList<Vector2>(false), new NotifyChangeList<IndexPolyline>(false)) { }
         /// <summary>
         /// The lists passed in become the storage of the wrapped math mesh, so edits made to them
-        /// directly from outside still raise the handlers subscribed below.
+        /// directly from outside still raise the handlers the protected constructor subscribes.
         /// </summary>
-        public PolylineMesh(INotifyChangeList<Vector2> points, INotifyChangeList<IndexPolyline> polylines) : base(new MathGeometry.D2.PolylineMesh(points, polylines)) 
-        {
-            // Without these subscriptions, edits to the point or polyline lists would leave cached
-            // values and the drawn mesh stale until something else invalidated them.
-            points.PropertyChanged += new PropertyChangedEventHandler(OnPointsChanged);
-            polylines.PropertyChanged += new PropertyChangedEventHandler(OnPolygonsChanged);
-        }
+        public PolylineMesh(INotifyChangeList<Vector2> points, INotifyChangeList<IndexPolyline> polylines) : this(new MathGeometry.D2.PolylineMesh(points, polylines)) { }
         /// <summary>
         /// This constructor subscribes to the lists where they report changes, so a mesh built
         /// through it (as the Activator does on load) reacts to list edits through the handlers

@@ -44,9 +44,7 @@ namespace LorsaRa.Modelling.Geometry.D3 {
 		/// Creates a new instance.
 		/// </summary>
 		public PolygonMesh(INotifyChangeList<Vector3> points, INotifyChangeList<IndexPolygon> polygons)
-			: base(new LorsaRa.Math.LinearAlgebra.Geometry.D3.PolygonMesh(points, polygons)) {
-			((INotifyPropertyChanged)points).PropertyChanged += OnPointsChanged;
-			((INotifyPropertyChanged)polygons).PropertyChanged += OnPolygonsChanged;
+			: this(new LorsaRa.Math.LinearAlgebra.Geometry.D3.PolygonMesh(points, polygons)) {
 		}
 
 		/// <summary>

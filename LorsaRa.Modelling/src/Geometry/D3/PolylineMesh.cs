@@ -47,16 +47,13 @@ namespace LorsaRa.Modelling.Geometry.D3
 		}
 
 		public PolylineMesh(INotifyChangeList<Vector3> points, INotifyChangeList<IndexPolyline> polylines)
-			: base(new LorsaRa.Math.LinearAlgebra.Geometry.D3.PolylineMesh(points, polylines))
+			: this(new LorsaRa.Math.LinearAlgebra.Geometry.D3.PolylineMesh(points, polylines))
 		{
-			// These subscriptions keep cached values in step with the lists; without them a
-			// bounding region computed before an edit would stay in use after it.
-			points.PropertyChanged += OnPointsChanged;
-			polylines.PropertyChanged += OnPolygonsChanged;
 		}
 
 		// Takes an existing math mesh as is and subscribes to its list events where the lists are
-		// change-notifying, like the public constructor.
+		// change-notifying. These subscriptions keep cached values in step with the lists; without
+		// them a bounding region computed before an edit would stay in use after it.
 		protected PolylineMesh(LorsaRa.Math.LinearAlgebra.Geometry.D3.PolylineMesh polylineMesh)
 			: base(polylineMesh)
 		{
