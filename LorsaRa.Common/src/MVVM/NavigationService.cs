@@ -151,16 +151,16 @@ namespace LorsaRa.Common.MVVM
 
             var result = navigation(viewModel);
 
-            // Clearing happens before Navigated, so Navigated listeners see a cleared view model.
-            // A non-modal view model is cleared when it navigates back.
-            if (viewModel.NavigationConfiguration.ClearViewModel && viewModel.NavigationConfiguration.NavigationType == NavigationType.ModalWindow)
-                viewModel.Clear();
-
             // A modal handler returns only once its window closes, so Navigated fires now with its
-            // result. Other navigation types return at once, and Navigated waits for the view
-            // model's NavigateBack.
+            // result. Other navigation types return at once, and clearing and Navigated wait for
+            // the view model's NavigateBack.
             if (viewModel.NavigationConfiguration.NavigationType == NavigationType.ModalWindow)
+            {
+                // Clearing happens before Navigated, so Navigated listeners see a cleared view model.
+                if (viewModel.NavigationConfiguration.ClearViewModel)
+                    viewModel.Clear();
                 OnNavigated(viewModel, result);
+            }
             else
                 viewModel.NavigateBackRequested += OnViewModelNavigateBackRequested;
 
