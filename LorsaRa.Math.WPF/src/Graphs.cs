@@ -69,10 +69,7 @@ namespace LorsaRa.Math.WPF
             _canvases.CollectionChanged += OnCanvasesCollectionChanged;
 
             // bind axes of the default canvases
-            for (int i = 1; i < Canvases.Count; i++)
-            {
-                ApplyBindAxesToFirstCanvas(Canvases[i]);
-            }
+            ApplyBindAxesToFirstCanvas();
 
             // synchronize canvases
             SynchronizeCanvases();
@@ -317,13 +314,9 @@ namespace LorsaRa.Math.WPF
                 }
             }
 
-            // bind axes
-            for (int i = 1; i < Canvases.Count; i++)
-            {
-                // Every canvas is rebound on each change, so a new first canvas becomes the
-                // reference for all others. Index 0 is skipped because it never binds to itself.
-                ApplyBindAxesToFirstCanvas(Canvases[i]);
-            }
+            // Every canvas is rebound on each change, so a new first canvas becomes the reference
+            // for all others.
+            ApplyBindAxesToFirstCanvas();
 
             // With no canvases the margin is reset to zero. Otherwise it is left unchanged here.
             if (Canvases.Count == 0)
@@ -370,6 +363,18 @@ namespace LorsaRa.Math.WPF
                     Children.Add(sub);
                     AddSubCanvases(sub);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Applies the state of the "BindAxesToFirstCanvas"-Property to every canvas but the first.
+        /// </summary>
+        private void ApplyBindAxesToFirstCanvas()
+        {
+            // Index 0 is skipped because it never binds to itself.
+            for (int i = 1; i < Canvases.Count; i++)
+            {
+                ApplyBindAxesToFirstCanvas(Canvases[i]);
             }
         }
 
