@@ -32,12 +32,12 @@ namespace LorsaRa.Math.WPF
 
         public GraphCanvasLines()
         {
-            // Point lists rebuild on every change; see the point change handlers.
+            // Point lists rebuild on every change; see the point change handler.
             _xPoints = new NotifyChangeList<double>(false);
             _yPoints = new NotifyChangeList<double>(false);
             _lines = new NotifyChangeList<GraphItemLine>();
-            _xPoints.PropertyChanged += new PropertyChangedEventHandler(OnXPointsPropertyChanged);
-            _yPoints.PropertyChanged += new PropertyChangedEventHandler(OnYPointsPropertyChanged);
+            _xPoints.PropertyChanged += new PropertyChangedEventHandler(OnPointsPropertyChanged);
+            _yPoints.PropertyChanged += new PropertyChangedEventHandler(OnPointsPropertyChanged);
             _lines.PropertyChanged += new PropertyChangedEventHandler(OnLinesPropertyChanged);
         }
 
@@ -297,7 +297,7 @@ namespace LorsaRa.Math.WPF
         #endregion Internal Methods
         #region Private Methods
 
-        private void OnXPointsPropertyChanged(object sender, EventArgs e)
+        private void OnPointsPropertyChanged(object sender, EventArgs e)
         {
             if (e is IndexedItemsChangedEventArgs<int>)
             {
@@ -306,13 +306,6 @@ namespace LorsaRa.Math.WPF
             }
         }
 
-        private void OnYPointsPropertyChanged(object sender, EventArgs e)
-        {
-            if (e is IndexedItemsChangedEventArgs<int>)
-            {
-                CreateItems();
-            }
-        }
         private void OnLinesPropertyChanged(object sender, EventArgs e)
         {
             if (e is IndexedItemsChangedEventArgs<int>)
