@@ -63,8 +63,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 
             // The diameter is scaled by the largest stretch of the linear part, taken from the
             // transformed basis vectors as the largest singular value.
-            Vector2 e1 = transformation.TransformVector(new Vector2(1d, 0d));
-            Vector2 e2 = transformation.TransformVector(new Vector2(0d, 1d));
+            Vector2 e1 = transformation.TransformVector(Vector2.E1);
+            Vector2 e2 = transformation.TransformVector(Vector2.E2);
             double sum = (e1.X1 * e1.X1) + (e1.X2 * e1.X2) + (e2.X1 * e2.X1) + (e2.X2 * e2.X2);
             double det = (e1.X1 * e2.X2) - (e1.X2 * e2.X1);
             double disc = System.Math.Sqrt(System.Math.Max(0d, (sum * sum) - (4d * det * det)));
