@@ -220,22 +220,24 @@ namespace LorsaRa.Common.Containments
 			if ( mustIntersect && Intersect( this, interval ) == null )
 				throw new ArgumentOutOfRangeException( nameof( interval ), interval, "Must intersect with me." );
 
-			if ( Comparer<T>.Default.Compare( interval.FromValue, this.FromValue ) < 0 )
+			var c1 = Comparer<T>.Default.Compare( interval.FromValue, this.FromValue );
+			if ( c1 < 0 )
 			{
 				// From is set before IncludingFrom. Moving From outward could fail the flag check
 				// only if the interval had collapsed to a point.
 				this.FromValue = interval.FromValue;
 				this.IncludingFrom = interval.IncludingFrom;
 			}
-			else if ( Comparer<T>.Default.Compare( interval.FromValue, this.FromValue ) == 0 && interval.IncludingFrom )
+			else if ( c1 == 0 && interval.IncludingFrom )
 				this.IncludingFrom = true;
 
-			if ( Comparer<T>.Default.Compare( interval.ToValue, this.ToValue ) > 0 )
+			var c2 = Comparer<T>.Default.Compare( interval.ToValue, this.ToValue );
+			if ( c2 > 0 )
 			{
 				this.ToValue = interval.ToValue;
 				this.IncludingTo = interval.IncludingTo;
 			}
-			else if ( Comparer<T>.Default.Compare( interval.ToValue, this.ToValue ) == 0 && interval.IncludingTo )
+			else if ( c2 == 0 && interval.IncludingTo )
 				this.IncludingTo = true;
 		}
 
