@@ -433,7 +433,8 @@ namespace LorsaRa.Common.Collections
 			}
 			else fromType = value.GetType();
 
-			if ((fromType == toType) || (toType == typeof(object)) || toType.IsAssignableFrom(fromType)) return;
+			// This also covers fromType == toType and toType == object; a null fromType is not assignable.
+			if (toType.IsAssignableFrom(fromType)) return;
 			bool convert = false;
 
 			// Conversion first tries the converter of the target type, then the converter of the
