@@ -45,8 +45,7 @@ namespace LorsaRa.Modelling.Scene.Animations
             // is never counted.
             if (_animations.Count == 1)
             {
-                _stopWatch.Reset();
-                _stopWatch.Start();
+                _stopWatch.Restart();
                 _lastTime = 0;
             }
 
