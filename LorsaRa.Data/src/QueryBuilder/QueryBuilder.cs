@@ -1192,7 +1192,7 @@ namespace LorsaRa.Data.QueryBuilder
 
           if (_havingClauses.Count > 0)
           {
-            query.Length -= 5;  // removes last AND.
+            query.Length -= " AND ".Length;  // removes last AND.
           }
 
           query.Append(" ");
