@@ -193,10 +193,8 @@ namespace LorsaRa.Common.Collections
                                 goto case ItemsChanges.Reset;
                         }
                         // unless reset, we pass through the event
-                        {
-                            extraChange = new IndexedItemsChangedEventArgs<int>(e.NewValue,
-                                newTIndex, oldTIndex);
-                        }
+                        extraChange = new IndexedItemsChangedEventArgs<int>(e.NewValue,
+                            newTIndex, oldTIndex);
                     }
                     // else if item moved from invisible to visible area it is handled as Add,
                     // or the subset is reset if it came from before the subset start
