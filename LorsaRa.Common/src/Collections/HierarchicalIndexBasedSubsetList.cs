@@ -359,18 +359,15 @@ namespace LorsaRa.Common.Collections
         {
             this.ValidateIndex(index, false);
             int sum_preceding = 0;
-            int itemCount = 0;
             int translatedIndex = this.TranslateIndex(index, true);
             int innerIndex;
-            // The loop runs over base indexes 0 .. translatedIndex, so items before the window
-            // count too and the result is an absolute T index.
-            for (int i = 0; i <= translatedIndex; i++)
+            // The loop sums the items at base indexes before translatedIndex, so items before the
+            // window count too and the result is an absolute T index.
+            for (int i = 0; i < translatedIndex; i++)
             {
                 innerIndex = this.GetInnerIndex(i);
-                itemCount = this.GetItemTCount(innerIndex, true);
-                sum_preceding += itemCount;
+                sum_preceding += this.GetItemTCount(innerIndex, true);
             }
-            sum_preceding -= itemCount;
             // Example: preceding items with T counts 2 and 3 give a sum of 5 and the item starts
             // at T index 5; a zero-length item gets the same index.
             return sum_preceding;
