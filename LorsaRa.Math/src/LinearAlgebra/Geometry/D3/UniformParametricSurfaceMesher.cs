@@ -214,34 +214,32 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
 
 
+                    // The first segment of a row has nothing to compare against, so the line
+                    // always continues past it.
+                    if (latestRequiredChannelValues.Count == 0)
                     {
-                        // The first segment of a row has nothing to compare against, so the line
-                        // always continues past it.
-                        if (latestRequiredChannelValues.Count == 0)
+                        someRequiredDiffer = true;
+                    }
+                    else
+                    {
+                        someRequiredDiffer = true;
+                        for (int k = 0; k < latestRequiredChannelValues.Count; k++)
                         {
-                            someRequiredDiffer = true;
-                        }
-                        else
-                        {
-                            someRequiredDiffer = true;
-                            for (int k = 0; k < latestRequiredChannelValues.Count; k++)
+                            KeyValuePair<IChannelDeclaration<Vector3>, object> current = currentRequiredChannelValues[k];
+                            KeyValuePair<IChannelDeclaration<Vector3>, object> latest = latestRequiredChannelValues[k];
+
+                            // If the channel order differs from the previous segment, the
+                            // values are treated as changed and the line is split.
+                            if (current.Key != latest.Key)
                             {
-                                KeyValuePair<IChannelDeclaration<Vector3>, object> current = currentRequiredChannelValues[k];
-                                KeyValuePair<IChannelDeclaration<Vector3>, object> latest = latestRequiredChannelValues[k];
+                                someRequiredDiffer = false;
+                                break;
+                            }
 
-                                // If the channel order differs from the previous segment, the
-                                // values are treated as changed and the line is split.
-                                if (current.Key != latest.Key)
-                                {
-                                    someRequiredDiffer = false;
-                                    break;
-                                }
-
-                                if (!(current.Key.Filler as ISlowChannelFiller<Vector3>).ValuesAreEqual(current.Value, latest.Value))
-                                {
-                                    someRequiredDiffer = false;
-                                    break;
-                                }
+                            if (!(current.Key.Filler as ISlowChannelFiller<Vector3>).ValuesAreEqual(current.Value, latest.Value))
+                            {
+                                someRequiredDiffer = false;
+                                break;
                             }
                         }
                     }
@@ -309,30 +307,28 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
 
 
+                    if (latestRequiredChannelValues.Count == 0)
                     {
-                        if (latestRequiredChannelValues.Count == 0)
+                        someRequiredDiffer = true;
+                    }
+                    else
+                    {
+                        someRequiredDiffer = true;
+                        for (int k = 0; k < latestRequiredChannelValues.Count; k++)
                         {
-                            someRequiredDiffer = true;
-                        }
-                        else
-                        {
-                            someRequiredDiffer = true;
-                            for (int k = 0; k < latestRequiredChannelValues.Count; k++)
+                            KeyValuePair<IChannelDeclaration<Vector3>, object> current = currentRequiredChannelValues[k];
+                            KeyValuePair<IChannelDeclaration<Vector3>, object> latest = latestRequiredChannelValues[k];
+
+                            if (current.Key != latest.Key)
                             {
-                                KeyValuePair<IChannelDeclaration<Vector3>, object> current = currentRequiredChannelValues[k];
-                                KeyValuePair<IChannelDeclaration<Vector3>, object> latest = latestRequiredChannelValues[k];
+                                someRequiredDiffer = false;
+                                break;
+                            }
 
-                                if (current.Key != latest.Key)
-                                {
-                                    someRequiredDiffer = false;
-                                    break;
-                                }
-
-                                if (!(current.Key.Filler as ISlowChannelFiller<Vector3>).ValuesAreEqual(current.Value, latest.Value))
-                                {
-                                    someRequiredDiffer = false;
-                                    break;
-                                }
+                            if (!(current.Key.Filler as ISlowChannelFiller<Vector3>).ValuesAreEqual(current.Value, latest.Value))
+                            {
+                                someRequiredDiffer = false;
+                                break;
                             }
                         }
                     }
