@@ -104,10 +104,10 @@ namespace LorsaRa.Common
                continue;
             }
 
-            bool contextMatches = false;
             // An item whose context differs is kept only if it has no context and no exact context
             // match has been seen yet.
-            if (string.Equals(item.Context, context) == false)
+            bool contextMatches = string.Equals(item.Context, context);
+            if (contextMatches == false)
             {
                // Once an exact context match is found, later generic entries can no longer replace
                // the result.
@@ -115,10 +115,6 @@ namespace LorsaRa.Common
                   continue;
                if (string.IsNullOrEmpty(item.Context) == false)
                   continue;
-            }
-            else
-            {
-               contextMatches = true;
             }
 
             // Owner matching works the same way; a null owner type acts as the fallback for any
