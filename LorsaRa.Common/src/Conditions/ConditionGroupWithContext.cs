@@ -47,6 +47,14 @@ namespace LorsaRa.Common.Conditions
 			}
 		}
 
+		protected override object DoClone(object context)
+		{
+			var retVal = base.DoClone(context) as ConditionGroupWithContext<T>;
+			// The clone gets a new child list, so children added to it need the handler too.
+			retVal.Children.PropertyChanged += retVal.OnChildrenChanged;
+			return retVal;
+		}
+
 		#region private methods
 		private void SetContext(IEnumerable<ICondition<T>> conditions, IContext<string> context)
 		{
