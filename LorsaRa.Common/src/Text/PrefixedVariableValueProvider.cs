@@ -52,8 +52,17 @@ namespace LorsaRa.Common.Text
             return variableName;
         }
 
+        /// <summary>
+        /// A name that does not start with the prefix gives null, which lets the next registered
+        /// provider answer.
+        /// </summary>
         public object GetValue(string variableName)
         {
+            if (!String.IsNullOrEmpty(Prefix) && !variableName.StartsWith(Prefix, StringComparison.Ordinal))
+            {
+                return null;
+            }
+
             variableName = GetVariableNameWithoutPrefix(Prefix, variableName);
             return Provider.GetValue(variableName);
         }
