@@ -33,5 +33,14 @@ namespace CalreLor.Tests.Common
                 constants.Remove("TextTestsHome");
             }
         }
+
+        /// <summary>
+        /// A pattern that matches the empty text at the end of the text is replaced there, as Regex.Replace does.
+        /// </summary>
+        [TestMethod]
+        public void ReplaceAtTextEnd()
+        {
+            Assert.AreEqual("abc!", "abc".Replace("$", FindTextTypes.RegularExpression, "!"));
+        }
     }
 }

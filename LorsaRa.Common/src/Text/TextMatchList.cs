@@ -168,13 +168,15 @@ namespace LorsaRa.Common.Text
             int i = 0;
             foreach (TextMatch match in this)
             {
-                int length = match.Index - i;
+                //An empty match at the end of text has index -1 (not valid), so it is replaced at the text end.
+                int index = match.IsValid ? match.Index : text.Length;
+                int length = index - i;
                 if (length > 0)
                 {
                     builder.Append(text.Substring(i, length));
                 }
 
-                i = match.Index + match.Length;
+                i = index + match.Length;
 
                 builder.Append(replaceText);
             }
