@@ -139,6 +139,18 @@ namespace LorsaRa.Common
             return true;
         }
 
+        /// <summary>
+        /// A placeholder id is resolved at each read, not taken from the cache, so the value follows
+        /// the culture current at that time as LCID does.
+        /// </summary>
+        protected override bool GetValue(out System.Globalization.CultureInfo value, bool throwException)
+        {
+            if (ValueId == s_currentCultureLCID || ValueId == s_currentUICultureUILCID)
+                return GetValue(ValueId, out value, throwException);
+
+            return base.GetValue(out value, throwException);
+        }
+
         public override void SetValue(System.Globalization.CultureInfo value)
         {
             ValidationHelper.ValidateNonNullArgument(value, "Value");

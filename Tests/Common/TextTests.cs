@@ -42,5 +42,27 @@ namespace CalreLor.Tests.Common
         {
             Assert.AreEqual("abc!", "abc".Replace("$", FindTextTypes.RegularExpression, "!"));
         }
+
+        /// <summary>
+        /// A container made from the current culture gives the culture current when it is read, as its LCID does.
+        /// </summary>
+        [TestMethod]
+        public void CultureContainerFollowsCurrentCulture()
+        {
+            var thread = Thread.CurrentThread;
+            var culture = thread.CurrentCulture;
+            try
+            {
+                thread.CurrentCulture = new CultureInfo("en-US");
+                var container = new CultureInfoContainer(CultureInfo.CurrentCulture);
+                thread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.AreEqual("de-DE", container.Value.Name);
+                Assert.AreEqual(container.LCID, container.Value.LCID);
+            }
+            finally
+            {
+                thread.CurrentCulture = culture;
+            }
+        }
     }
 }
