@@ -274,6 +274,12 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
       }
 
       remoteFile = new PathWithChecksum(remotePath, checksum);
+      // An earlier entry for the same path is dropped, so a cached copy of the old content no
+      // longer matches.
+      foreach (var oldFile in checksums.Where(c => c?.Path == remotePath).ToList())
+      {
+        checksums.Remove(oldFile);
+      }
       // The file itself is uploaded before its checksum entry, so a failure between the two leaves
       // a file with no entry rather than an entry with no file.
       checksums.Add(remoteFile);
