@@ -210,6 +210,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             if (OriginLocation != OriginLocation.Center)
                 point -= NonTransformMiddle;
             point = ConstrainPointAlongSize(point, HalfSize);
+            if (OriginLocation != OriginLocation.Center)
+                point += NonTransformMiddle;
             if (HasTransformation)
                 Transformation.TransformPoint(ref point);
             return point;

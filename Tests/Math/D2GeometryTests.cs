@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using System.Linq;
+using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Math.LinearAlgebra.Geometry;
+using LorsaRa.Math.LinearAlgebra.Geometry.D2;
+
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace CalreLor.Tests.Math
+{
+    [TestClass]
+    public class D2GeometryTests
+    {
+        private static void AreEqual(Vector2 expected, Vector2 actual, double tolerance = 1e-12)
+        {
+            Assert.IsTrue(expected.Distance(actual) <= tolerance, $"Expected {expected}, got {actual}.");
+        }
+
+        [TestMethod]
+        public void RectangleClosestPointsWithLeftBottomOrigin()
+        {
+            // Filled 4 x 2 rectangle whose origin is its left-bottom corner, so it spans (0,0)-(4,2).
+            var filled = new Rectangle(4, 2, OriginLocation.LeftBottom);
+            AreEqual(new Vector2(4, 1), filled.ClosestPointTo(new Vector2(5, 1)));
+            AreEqual(new Vector2(1, 0.5), filled.ClosestPointTo(new Vector2(1, 0.5)));
+        }
+    }
+}
