@@ -24,5 +24,15 @@ namespace CalreLor.Tests.Math
             AreEqual(new Vector2(4, 1), filled.ClosestPointTo(new Vector2(5, 1)));
             AreEqual(new Vector2(1, 0.5), filled.ClosestPointTo(new Vector2(1, 0.5)));
         }
+
+        [TestMethod]
+        public void RectangleOutlineClosestPointsLieOnTheNearestEdge()
+        {
+            // Outline of a centred 4 x 2 rectangle: the point moves onto the nearest edge.
+            var border = new Rectangle(4, 2, OriginLocation.Center, GeometryWithBorderModes.Border);
+            AreEqual(new Vector2(0, 1), border.ClosestPointTo(new Vector2(0, 5)));
+            AreEqual(new Vector2(2, 0), border.ClosestPointTo(new Vector2(1.9, 0)));
+            AreEqual(new Vector2(0, -1), border.ClosestPointTo(new Vector2(0, -0.9)));
+        }
     }
 }

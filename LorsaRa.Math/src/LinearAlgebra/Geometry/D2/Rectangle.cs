@@ -113,13 +113,13 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
             // Constrain to boundary
             switch (deltas.AbsMinComponentIndex)
             {
-                case 1:
+                case 0:
                     if (point.X1 > 0)
                         point.X1 = HalfSize.Width;
                     else
                         point.X1 = -HalfSize.Width;
                     break;
-                case 2:
+                case 1:
                     if (point.X2 > 0)
                         point.X2 = HalfSize.Height;
                     else
