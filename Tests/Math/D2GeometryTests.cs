@@ -17,6 +17,16 @@ namespace CalreLor.Tests.Math
         }
 
         [TestMethod]
+        public void EllipseTextureCoordinatesFollowTheSampledPositions()
+        {
+            // A 4 x 2 ellipse: u = 0 on the outline is its right end, u = π/2 its top.
+            var surface = (IParametricSurface<Vector2>)new Ellipse(4, 2);
+
+            AreEqual(new Vector2(1, -0.5), surface.TextureCoordinate(new Vector2(0, 1)));
+            AreEqual(new Vector2(0.5, -1), surface.TextureCoordinate(new Vector2(System.Math.PI / 2, 1)));
+        }
+
+        [TestMethod]
         public void RectangleClosestPointsWithLeftBottomOrigin()
         {
             // Filled 4 x 2 rectangle whose origin is its left-bottom corner, so it spans (0,0)-(4,2).

@@ -173,8 +173,8 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
                 double u = uv.X1;
                 double v = uv.X2;
                 Vector2 point = new Vector2(
-                    PositionX1(HalfSize.Width * v, u),
-                    PositionX2(HalfSize.Height * v, u));
+                    PositionX1(HalfSize.Width * v, System.Math.Cos(u)),
+                    PositionX2(HalfSize.Height * v, System.Math.Sin(u)));
                 textureCoordinates.Add(new Vector2(
                     point.X1 / size.Width + 0.5d,
                     (point.X2 / size.Height + 0.5d) * -1d));
