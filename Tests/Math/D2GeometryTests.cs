@@ -27,6 +27,19 @@ namespace CalreLor.Tests.Math
         }
 
         [TestMethod]
+        public void PolylineMeshToPolylinesWithoutParametersCopiesTheMesh()
+        {
+            var source = new PolylineMesh(new List<Vector2> { Vector2.Zero, new Vector2(1, 0), new Vector2(1, 1) }, new IndexPolyline(0, 1, 2));
+
+            var copy = source.ToPolylines((ICurveMeshParameters<Vector2>)null);
+
+            CollectionAssert.AreEqual(source.Points.ToList(), copy.Points.ToList());
+            Assert.AreEqual(1, copy.ChildrenIndexes.Count);
+            CollectionAssert.AreEqual(new[] { 0, 1, 2 }, copy.ChildrenIndexes[0].Data.ToList());
+            Assert.AreNotSame(source.ChildrenIndexes[0], copy.ChildrenIndexes[0]);
+        }
+
+        [TestMethod]
         public void RectangleClosestPointsWithLeftBottomOrigin()
         {
             // Filled 4 x 2 rectangle whose origin is its left-bottom corner, so it spans (0,0)-(4,2).

@@ -104,7 +104,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 
 		public static PolylineMesh ToPolylines(this IMeshable<ICurveMeshParameters<Vector2>, Vector2> meshable, ICurveMeshParameters<Vector2> parameters)
 		{
-			var toReturn = CreatePolylineMesh(parameters);
+			var toReturn = parameters == null ? new PolylineMesh(new List<Vector2>(), new List<IndexPolyline>()) : CreatePolylineMesh(parameters);
 			// Fast path: with no parameters and a polyline source, points and index arrays are
 			// copied directly instead of meshed again; the transformation is carried over, not
 			// applied.
