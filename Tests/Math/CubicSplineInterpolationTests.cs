@@ -18,5 +18,23 @@ namespace CalreLor.Tests.Math
             Assert.AreEqual(0.25, spline.Evaluate(0.5), 1e-12);
             Assert.AreEqual(2.25, spline.Evaluate(1.5), 1e-12);
         }
+
+        [TestMethod]
+        public void SplineCurvesCrossingAtTheSameParameterIntersect()
+        {
+            // Both straight curves pass (0.25, 0.35) at t = 0.5; the X and Y roots are computed
+            // apart and differ in the last bits.
+            var curve1 = new SplineCurve(new LinearSplineInterpolation(new Vector2(0, 0.1), new Vector2(1, 0.4)),
+                new LinearSplineInterpolation(new Vector2(0, 0.2), new Vector2(1, 0.5)));
+            var curve2 = new SplineCurve(new LinearSplineInterpolation(new Vector2(0, 0.2), new Vector2(1, 0.3)),
+                new LinearSplineInterpolation(new Vector2(0, 0.1), new Vector2(1, 0.6)));
+
+            var intersections = curve1.Intersect(curve2, null, null);
+
+            Assert.IsNotNull(intersections);
+            Assert.AreEqual(1, intersections.Count);
+            Assert.AreEqual(0.25, intersections[0].X1, 1e-12);
+            Assert.AreEqual(0.35, intersections[0].X2, 1e-12);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LorsaRa.Common.Containments;
 using LorsaRa.Math.LinearAlgebra;
 
@@ -87,9 +88,9 @@ namespace LorsaRa.Math.Functions.Interpolations
                 isectList = new List<double>();
                 foreach (var x in xIsectList)
                 {
-                    // Contains uses exact equality, so only parameters that agree exactly on both
-                    // coordinates count as common intersections.
-                    if (yIsectList.Contains(x))
+                    // The X and Y parameters are solved apart, so they count as a common
+                    // intersection when they agree up to rounding, relative to their size.
+                    if (yIsectList.Any(y => System.Math.Abs(y - x) <= 1e-9 * System.Math.Max(1d, System.Math.Abs(x))))
                         isectList.Add(x);
                 }
             }
