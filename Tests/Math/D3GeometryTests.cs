@@ -40,5 +40,16 @@ namespace CalreLor.Tests.Math
             AreEqual(new Vector3(0, -1, 4), min);
             AreEqual(new Vector3(1, 1, 6), max);
         }
+
+        [TestMethod]
+        public void CuboidClosestPointsWithLeftFrontBottomOrigin()
+        {
+            // A 2 x 2 x 2 box whose origin is its left-front-bottom corner spans x 0..2, y 0..2, z -2..0.
+            var box = new Cuboid(2) { OriginLocation = OriginLocation3D.LeftFrontBottom };
+
+            AreEqual(new Vector3(2, 1, -1), box.ClosestPointToSurface(new Vector3(3, 1, -1)));
+            AreEqual(new Vector3(0.5, 1, -1), box.ClosestPointToSurface(new Vector3(0.5, 1, -1)));
+            AreEqual(new Vector3(2, 1, -1), box.ClosestPointTo(new Vector3(3, 1, -1)));
+        }
     }
 }

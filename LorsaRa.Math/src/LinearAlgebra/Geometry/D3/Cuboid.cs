@@ -234,7 +234,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             if (hasTransformation)
                 InverseTransformation.TransformPoint(ref point);
 
-            point = ConstrainPointAlongSize(point, size);
+            point = ConstrainPointAlongSize(point, size) + NonTransformMiddle;
 
             if (hasTransformation)
                 Transformation.TransformPoint(ref point);
@@ -268,6 +268,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 case 2: point.X2 = point.X2 > 0 ? size.Height : -size.Height; break;
                 case 3: point.X3 = point.X3 > 0 ? size.Depth : -size.Depth; break;
             }
+            point += NonTransformMiddle;
 
             if (hasTransformation) Transformation.TransformPoint(ref point);
                 return point;
@@ -396,7 +397,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         /// </summary>
         private Vector3 ConstrainPointAlongSize(Vector3 point, Size3 size)
         {
-            point += NonTransformMiddle;
+            point -= NonTransformMiddle;
 
             if (point.X1 > size.Width)
                 point.X1 = size.Width;
