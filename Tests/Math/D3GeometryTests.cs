@@ -51,5 +51,16 @@ namespace CalreLor.Tests.Math
             AreEqual(new Vector3(0.5, 1, -1), box.ClosestPointToSurface(new Vector3(0.5, 1, -1)));
             AreEqual(new Vector3(2, 1, -1), box.ClosestPointTo(new Vector3(3, 1, -1)));
         }
+
+        [TestMethod]
+        public void CuboidClosestPointToMovesOnlyTheNearestFacesCoordinate()
+        {
+            var box = new Cuboid(2);
+
+            AreEqual(new Vector3(1, 0, 0), box.ClosestPointTo(new Vector3(0.9, 0, 0)));
+            AreEqual(new Vector3(0.5, 1, 0.2), box.ClosestPointTo(new Vector3(0.5, 3, 0.2)));
+            AreEqual(new Vector3(0.2, 0.1, -1), box.ClosestPointTo(new Vector3(0.2, 0.1, -0.7)));
+        }
+
     }
 }

@@ -261,12 +261,12 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             point = ConstrainPointAlongSize(point, size);
 
             // Chooses the axis with the smallest gap to its face. With half size (1,1,1) and a
-            // clamped point (0.9,0,0) the gaps are (-0.1,-1,-1), so axis 1 wins and X1 becomes 1.
+            // clamped point (0.9,0,0) the gaps are (-0.1,-1,-1), so index 0 (X1) wins and X1 becomes 1.
             switch ((new Vector3(System.Math.Abs(point.X1), System.Math.Abs(point.X2), System.Math.Abs(point.X3)) - (Vector3)size).AbsMinComponentIndex)
             {
-                case 1: point.X1 = point.X1 > 0 ? size.Width : -size.Width; break;
-                case 2: point.X2 = point.X2 > 0 ? size.Height : -size.Height; break;
-                case 3: point.X3 = point.X3 > 0 ? size.Depth : -size.Depth; break;
+                case 0: point.X1 = point.X1 > 0 ? size.Width : -size.Width; break;
+                case 1: point.X2 = point.X2 > 0 ? size.Height : -size.Height; break;
+                case 2: point.X3 = point.X3 > 0 ? size.Depth : -size.Depth; break;
             }
             point += NonTransformMiddle;
 
