@@ -62,5 +62,14 @@ namespace CalreLor.Tests.Math
             AreEqual(new Vector3(0.2, 0.1, -1), box.ClosestPointTo(new Vector3(0.2, 0.1, -0.7)));
         }
 
+        [TestMethod]
+        public void SphereClosestPointToInnerPointIsOnItsSurface()
+        {
+            // ClosestPointTo gives the surface point; ClosestPointToSurface, as for a box, keeps an inner point.
+            var sphere = new Ellipsoid(2);
+
+            AreEqual(new Vector3(0, 1, 0), sphere.ClosestPointTo(new Vector3(0, 0.5, 0)));
+            AreEqual(new Vector3(0, 0.5, 0), sphere.ClosestPointToSurface(new Vector3(0, 0.5, 0)));
+        }
     }
 }

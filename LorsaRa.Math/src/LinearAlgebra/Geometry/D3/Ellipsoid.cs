@@ -773,8 +773,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
 
         Vector3 DoClosestPoint(Vector3 point, bool asSolid)
         {
-            // Points inside the solid are returned unchanged, whatever asSolid is.
-            if (DoSolidContains((Vector3)HalfSize, point))
+            // With asSolid, points inside the solid are returned unchanged; otherwise they go onto the
+            // surface like outer points.
+            if (asSolid && DoSolidContains((Vector3)HalfSize, point))
                 return point;
 
             // For a sphere the nearest surface point is the radial projection of the point onto
