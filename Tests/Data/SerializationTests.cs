@@ -372,5 +372,24 @@ namespace CalreLor.Tests.Data
                 Assert.AreEqual(values[i], read.Evaluate(aes[i]), 1e-12, "Ae " + aes[i]);
             Assert.AreEqual(graph.Graph.Transform(new Vector2(0.4, 0.9), true), read.Graph.Transform(new Vector2(0.4, 0.9), true));
         }
+
+        /// <summary>
+        /// A 2D mesher made in fixed-count mode with its own fallback step (as PdfPigDrawingService makes one)
+        /// reads back with that fallback step, not with its count. The step is read from the fallback curve
+        /// mesher itself, as only curves of a type the mesher does not know reach it.
+        /// </summary>
+        [TestMethod]
+        public void FixedCountMesherReadsBackWithItsFallbackStep()
+        {
+            var project = new LorsaRa.Data.Project.Project();
+            project.SetValue(ValueProperty, LorsaRa.Math.LinearAlgebra.Geometry.D2.SimpleMesher.FixedCount(25, 0.1));
+
+            var read = SaveAndReopen(CreateDocumentFactory(), project).Data.GetValue(ValueProperty);
+
+            var fallback = (LorsaRa.Math.LinearAlgebra.Geometry.D2.UniformParametricCurveMesher)read.GetType()
+                .GetField("_fallbackCurveMesher", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(read);
+            Assert.AreEqual(0.1, fallback.Step);
+            Assert.AreEqual(25d, ((LorsaRa.Math.LinearAlgebra.Geometry.D2.SimpleMesher)read).MeshStep);
+        }
     }
 }

@@ -92,12 +92,13 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
         }
 
         /// <summary>
-        /// Stores MeshStep and MeshingMethod; fallbackMesherStep is not stored.
+        /// Stores MeshStep, MeshingMethod and the fallback mesher step.
         /// </summary>
         public void Serialize(ISerializationData data)
         {
             data.AddValueType(MeshStep, "MeshStep");
             data.AddValueType(MeshingMethod, "MeshingMethod");
+            data.AddValueType(_fallbackCurveMesher.Step, "FallbackMesherStep");
         }
 
         #endregion
@@ -566,10 +567,10 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 
             public object CreateObject(IDeserializationData data)
             {
-                // A missing MeshStep reads as 0, and the same value is reused as the fallback
-                // mesher step.
+                // A missing MeshStep reads as 0; data without a fallback mesher step reuses MeshStep
+                // for it.
                 double step = data.GetPropertyValue<double>("MeshStep", 0);
-                return new SimpleMesher(data.GetPropertyValue<MeshingMethod>("MeshingMethod"), step, step);
+                return new SimpleMesher(data.GetPropertyValue<MeshingMethod>("MeshingMethod"), step, data.GetPropertyValue<double>("FallbackMesherStep", step));
             }
 
             public void FillProperties(IDeserializationData data, object item)
