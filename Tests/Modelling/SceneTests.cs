@@ -112,6 +112,19 @@ namespace CalreLor.Tests.Modelling
             CollectionAssert.AreEqual(new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 2) }, ((D2.Polyline)data.ConnectedNode.Geometry).Points.ToArray());
         }
 
+        [TestMethod]
+        public void MovedWorkingPlaneSnapsToItsOwnGrid()
+        {
+            // A working plane moved by half a step snaps to its own grid, taken in world space once.
+            var plane = new LorsaRa.Modelling.Scene.Nodes.D2.WorkingPlane(new LorsaRa.Modelling.WorkingPlane.D2.Plane { SnapPointsStep = 1 });
+            plane.Transformation = MatrixD2.Translation(0.5, 0.25);
+            var snapParameters = new SnapParameters<Vector2> { WorldToViewport = MatrixD2.Identity, Tolerance = 0.1, RayStart = new Vector2(2.52, 3.26), CursorPosition = new Vector2(2.52, 3.26) };
+            var snapPoint = new SnapPoint<Vector2>();
+
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
+            Assert.IsTrue(snapPoint.WorldPosition.VectorEqual(new Vector2(2.5, 3.25), 1e-12), snapPoint.WorldPosition.ToString());
+        }
+
         private static void AssertPoints(IGeometryNode<Vector3> node, Vector3 start, Vector3 end)
         {
             var mesh = (PolylineMesh)node.Geometry;

@@ -148,10 +148,10 @@ namespace LorsaRa.Modelling.WorkingPlane.D2
 
         public bool GetSnapPoint(ISnapParameters<Vector2> snapParameters, ref SnapPoint<Vector2> snapPoint)
         {
-            Vector2 worldRayStart = snapParameters.RayStart;
-            // Snap candidates are computed in world space. They are moved back through the same
-            // transform below, before they are compared with the cursor.
-            snapParameters.ToWorldTransformation?.TransformPoint(ref worldRayStart);
+            Vector2 localRayStart = snapParameters.RayStart;
+            // The ray start is in world space; snap candidates are computed in the plane's local
+            // space and moved to world space below, before they are compared with the cursor.
+            snapParameters.ToWorldTransformation?.Inverse.TransformPoint(ref localRayStart);
 
 
             Vector2[] snap;
@@ -159,7 +159,7 @@ namespace LorsaRa.Modelling.WorkingPlane.D2
             if (this.UsePolarSnapPoints)
             {
                 Plane.FillClosestRotationalSnapPoints(
-                    worldRayStart,
+                    localRayStart,
                     snapParameters,
                     this.AngleSnappingStep,
                     snapPoints: this._polarSnapPoints);
@@ -168,7 +168,7 @@ namespace LorsaRa.Modelling.WorkingPlane.D2
             }
             else
             {
-                Plane.FillClosestSnapPoints(worldRayStart, this.SnapPointsStep, this._cartesianSnapPoints);
+                Plane.FillClosestSnapPoints(localRayStart, this.SnapPointsStep, this._cartesianSnapPoints);
                 snap = this._cartesianSnapPoints;
             }
 
