@@ -320,12 +320,12 @@ public class GraphCanvasAxes : GraphCanvasLines
                 {
                     // Y is flipped so the point is measured from the bottom-left corner. Example:
                     // on a 200×100 canvas, the point (100,20) becomes (100,80); 80/100 ≥ 100/200,
-                    // so it resolves to the X axis.
+                    // so it lies above the diagonal, on the Y axis' side, and resolves to the Y axis.
                     var point = new Vector2(canvasPoint.Value.X, digSize.Height - canvasPoint.Value.Y);
                     if (point.X2 / point.X1 >= digSize.Height / digSize.Width)
-                        axis = XAxis;
-                    else
                         axis = YAxis;
+                    else
+                        axis = XAxis;
                 }
             }
         }
