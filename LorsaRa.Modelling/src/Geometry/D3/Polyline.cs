@@ -41,6 +41,7 @@ namespace LorsaRa.Modelling.Geometry.D3
 		/// <param name="polyline">The mathematical representation.</param>
 		protected Polyline(LorsaRa.Math.LinearAlgebra.Geometry.D3.Polyline polyline)
 			: base(polyline) {
+			((INotifyPropertyChanged)polyline.Points).PropertyChanged += OnPointsChanged;
 		}
 
 		#region I2DCollapsible Members
@@ -86,9 +87,8 @@ namespace LorsaRa.Modelling.Geometry.D3
 			/// <param name="data">The deserialization data.</param>
 			/// <returns>Creates the object to be deserialized.</returns>
 			public override object CreateObject(IDeserializationData data) {
-				// Rebuilt polylines come through the protected constructor. That constructor does
-				// not attach OnPointsChanged, so point edits after loading do not refresh caches
-				// here.
+				// Rebuilt polylines come through the protected constructor, which attaches
+				// OnPointsChanged too, so point edits after loading refresh the caches.
 				return new Polyline((LorsaRa.Math.LinearAlgebra.Geometry.D3.Polyline)data.GetPropertyValue("MathGeometry"));
 			}
 		}
