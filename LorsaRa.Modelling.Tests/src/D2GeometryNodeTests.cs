@@ -178,7 +178,8 @@ namespace LorsaRa.Modelling.Tests
         new CurveMeshParameters<Vector2>(new UniformParametricCurveMesher(1), 100));
       var node = new GeometryNode<Rectangle>(geometry, material);
 
-      // clone with nothing cloned but geometry reference
+      // clone without a cloning context: geometry and material are both cloned, and the
+      // immutable material clones to itself
       var clone = node.CloneOrDefault(null);
       // Comparison is by reference: the geometry is a new copy in this clone.
       Assert.IsFalse(geometry == clone.Geometry);
