@@ -125,6 +125,18 @@ namespace CalreLor.Tests.Modelling
             Assert.IsTrue(snapPoint.WorldPosition.VectorEqual(new Vector2(2.5, 3.25), 1e-12), snapPoint.WorldPosition.ToString());
         }
 
+        [TestMethod]
+        public void PolarWorkingPlaneSnapsAboveItsAxisOnTheCursorsSide()
+        {
+            // A cursor above the X axis, at about 53 degrees, snaps to the 45 degree step on its own side.
+            var plane = new LorsaRa.Modelling.Scene.Nodes.D2.WorkingPlane(new LorsaRa.Modelling.WorkingPlane.D2.Plane { UsePolarSnapPoints = true });
+            var snapParameters = new SnapParameters<Vector2> { WorldToViewport = MatrixD2.Identity, Tolerance = 0.3, RayStart = new Vector2(0.6, 0.8), CursorPosition = new Vector2(0.6, 0.8) };
+            var snapPoint = new SnapPoint<Vector2>();
+
+            Assert.IsTrue(plane.GetSnapPoint(snapParameters, ref snapPoint));
+            Assert.IsTrue(snapPoint.WorldPosition.VectorEqual(new Vector2(System.Math.Sqrt(0.5), System.Math.Sqrt(0.5)), 1e-12), snapPoint.WorldPosition.ToString());
+        }
+
         private static void AssertPoints(IGeometryNode<Vector3> node, Vector3 start, Vector3 end)
         {
             var mesh = (PolylineMesh)node.Geometry;

@@ -262,9 +262,11 @@ namespace LorsaRa.Modelling.WorkingPlane.D2
             if (pointNorm <= snapParameters.HitTestTolerance)
             { return; }
 
+            // AngleNormalized gives 0 to pi either side of the X axis; the angle is taken clockwise
+            // from it, so a point above the axis lies at 2 pi less that angle.
             Double angle = point.Normalized.AngleNormalized(Vector2.E1);
-            if (angle < 0.0)
-            { angle += 2.0 * System.Math.PI; }
+            if (point.X2 > 0.0)
+            { angle = 2.0 * System.Math.PI - angle; }
 
             // This picks the step boundary at or below the angle. For example, with a step of pi/4
             // an angle of 1.0 gives angle1 = pi/4 and angle2 = pi/2. The radius is kept, so the
@@ -274,8 +276,7 @@ namespace LorsaRa.Modelling.WorkingPlane.D2
             if (angle2 > 2.0 * System.Math.PI)
             { angle2 -= 2.0 * System.Math.PI; }
 
-            // The Y component is negated, which matches the sign convention of AngleNormalized
-            // used above.
+            // The Y component is negated, which matches the clockwise angle taken above.
             snapPoints[0] = new Vector2(
                 pointNorm * System.Math.Cos(angle1),
                 -pointNorm * System.Math.Sin(angle1));
