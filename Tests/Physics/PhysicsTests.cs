@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using LorsaRa.Math.Functions.Interpolations;
 using Vector2 = LorsaRa.Math.LinearAlgebra.Vector2;
 using LorsaRa.Common.Connections;
+using LorsaRa.Common.Contexts;
 using LorsaRa.Physics.Flows;
 using LorsaRa.Physics.Noises;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -61,6 +62,25 @@ namespace CalreLor.Tests.Physics
             var paths = new List<ConnectionPath> { new ConnectionPath(outlet.Input, outlet.Output, new IConnection[] { outlet }) };
 
             Assert.IsTrue(FlowConnections.FlowConnectionReactor.Solve(paths, null, string.Empty));
+        }
+
+        [TestMethod]
+        public void OneFlowConnectionDataAnnouncesTheChangedSide()
+        {
+            var owner = new object();
+            var data = new FlowConnections.OneFlowConnectionData(new ConnectionPort(owner, Guid.NewGuid(), null), new ConnectionPort(owner, Guid.NewGuid(), null), DefaultContext<string>.Instance);
+            var names = new List<string>();
+            data.PropertyChanged += (s, e) => names.Add(e.PropertyName);
+
+            // A new flow on the input port announces Input (and Difference), not Output; and the
+            // other way round.
+            data.Input = new Flow();
+            CollectionAssert.Contains(names, "Input");
+            CollectionAssert.DoesNotContain(names, "Output");
+            names.Clear();
+            data.Output = new Flow();
+            CollectionAssert.Contains(names, "Output");
+            CollectionAssert.DoesNotContain(names, "Input");
         }
 
         [TestMethod]

@@ -173,10 +173,10 @@ namespace LorsaRa.Physics.Flows.Connections
             // computed from both flows.
             if (name.StartsWith("InputPort.Flow"))
             {
-                OnPropertyChanged("Output", null, null);
+                OnPropertyChanged("Input", null, null);
                 OnPropertyChanged("Difference", null, null);
             } else if (name.StartsWith("OutputPort.Flow")) {
-                OnPropertyChanged("Input", null, null);
+                OnPropertyChanged("Output", null, null);
                 OnPropertyChanged("Difference", null, null);
             }
         }
