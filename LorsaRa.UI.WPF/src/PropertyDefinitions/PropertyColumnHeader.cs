@@ -17,11 +17,10 @@ namespace LorsaRa.UI.WPF.PropertyDefinitions
     public class PropertyColumnHeader : Control, IWeakEventListener
     {
         /// <summary>
-        /// Registered under the name "PropertyContext" while the CLR wrapper is Context, so
-        /// bindings and styles must use the registered name.
+        /// The context that the property's name, condition, mask and resources are resolved for.
         /// </summary>
         public static readonly DependencyProperty ContextProperty =
-            DependencyProperty.Register("PropertyContext", typeof(string), typeof(PropertyColumnHeader),
+            DependencyProperty.Register(nameof(Context), typeof(string), typeof(PropertyColumnHeader),
                 new PropertyMetadata(OnPropertyContextChanged));
 
         public static readonly DependencyProperty PropertyProperty =
