@@ -259,17 +259,17 @@ public static class Helper
                     // sizes must agree with the first pass for the rows to fall the same way.
                     int w = System.Convert.ToInt32(textSize.Width * sceneViewer.MeterToPixelRatio);
                     int h = System.Convert.ToInt32(textSize.Height * sceneViewer.MeterToPixelRatio);
-                    if (h > maxLineHeight)
-                    {
-                        maxLineHeight = h;
-                    }
 
                     // Wraps at the measured width found in the first pass instead of the device
-                    // limit.
+                    // limit, by the height seen before this item, as the first pass does.
                     if (tx + w > width)
                     {
                         tx = 0;
                         ty += maxLineHeight;
+                    }
+                    if (h > maxLineHeight)
+                    {
+                        maxLineHeight = h;
                     }
 
                     if (i == 0)
