@@ -202,8 +202,8 @@ namespace LorsaRa.UI.WPF.Reports
             try {
                 string collation = null;
                 List<int> skippedPages = new List<int>();
-                // Printing only happens through PrintDelegate. With no delegate set, the command
-                // does nothing.
+                // PrintDelegate picks the printer; with no delegate set, the default printer is used
+                // under the default job name.
                 if(PrintDelegate != null) {
                     //use the defined delegate to print
                     PrintQueue printer = PrintDelegate(out collation, skippedPages);
@@ -219,6 +219,10 @@ namespace LorsaRa.UI.WPF.Reports
                     // The print writer is kept in a field so that OnCancelPrintCommand can cancel
                     // it. The progress view is prepared only after printing has started.
                     Report.Print(collation, printer, skippedPages, null, null, out _printXpsDocumentWriter, this.Document as FixedDocumentSequence);
+                    PreparePrintProgress();
+                }
+                else {
+                    Report.Print(collation, LocalPrintServer.GetDefaultPrintQueue(), null, null, null, out _printXpsDocumentWriter, this.Document as FixedDocumentSequence);
                     PreparePrintProgress();
                 }
 
