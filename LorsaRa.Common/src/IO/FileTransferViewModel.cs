@@ -181,7 +181,7 @@ namespace LorsaRa.Common.IO
             IsBusy = true;
             string relativePath = Model;
             string remotePath = RemoteFilePath;
-            PathWithChecksum result = await FileTransferService.SendFile(remotePath, relativePath, Attempts);
+            PathWithChecksum result = await FileTransferService.SendFile(relativePath, remotePath, Attempts);
             FileSent?.Invoke(this, (relativePath, remotePath, result));
             if (result is null)
             {
