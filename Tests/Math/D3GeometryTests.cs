@@ -63,6 +63,16 @@ namespace CalreLor.Tests.Math
         }
 
         [TestMethod]
+        public void RectangleOutlineClosestPointsLieOnTheNearestEdge()
+        {
+            // Outline of a centred 4 x 2 rectangle in the XY plane: the point moves onto the nearest edge.
+            var border = new Rectangle(4, 2, OriginLocation.Center, GeometryWithBorderModes.Border);
+            AreEqual(new Vector3(0, 1, 0), border.ClosestPointTo(new Vector3(0, 5, 0)));
+            AreEqual(new Vector3(2, 0, 0), border.ClosestPointTo(new Vector3(1.9, 0, 0)));
+            AreEqual(new Vector3(0, -1, 0), border.ClosestPointTo(new Vector3(0, -0.9, 0)));
+        }
+
+        [TestMethod]
         public void SphereClosestPointToInnerPointIsOnItsSurface()
         {
             // ClosestPointTo gives the surface point; ClosestPointToSurface, as for a box, keeps an inner point.

@@ -189,14 +189,14 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             var v = new Vector2(System.Math.Abs(point.X1), System.Math.Abs(point.X2)) - (Vector2)HalfSize;
             switch (v.AbsMinComponentIndex)
             {
-                case 1:
+                case 0:
                     // A point exactly on X1 = 0 snaps to the negative edge.
                     if (point.X1 > 0.0)
                         point.X1 = HalfSize.Width;
                     else
                         point.X1 = -HalfSize.Width;
                     break;
-                case 2:
+                case 1:
                     if (point.X2 > 0.0)
                         point.X2 = HalfSize.Height;
                     else
