@@ -391,5 +391,22 @@ namespace CalreLor.Tests.Data
             Assert.AreEqual(0.1, fallback.Step);
             Assert.AreEqual(25d, ((LorsaRa.Math.LinearAlgebra.Geometry.D2.SimpleMesher)read).MeshStep);
         }
+
+        /// <summary>
+        /// The same for a 3D mesher made in fixed-count mode (as SceneViewerHost makes one).
+        /// </summary>
+        [TestMethod]
+        public void FixedCount3DMesherReadsBackWithItsFallbackStep()
+        {
+            var project = new LorsaRa.Data.Project.Project();
+            project.SetValue(ValueProperty, LorsaRa.Math.LinearAlgebra.Geometry.D3.SimpleMesher.FixedCount(25, 0.1));
+
+            var read = SaveAndReopen(CreateDocumentFactory(), project).Data.GetValue(ValueProperty);
+
+            var fallback = (LorsaRa.Math.LinearAlgebra.Geometry.D3.UniformParametricCurveMesher)read.GetType()
+                .GetField("_fallbackCurveMesher", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(read);
+            Assert.AreEqual(0.1, fallback.Step);
+            Assert.AreEqual(25d, ((LorsaRa.Math.LinearAlgebra.Geometry.D3.SimpleMesher)read).MeshStep);
+        }
     }
 }

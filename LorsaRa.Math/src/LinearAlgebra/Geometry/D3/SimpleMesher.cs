@@ -157,6 +157,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
         {
             data.AddValueType(this.MeshStep, "MeshStep");
             data.AddValueType(this.MeshingMethod, "MeshingMethod");
+            data.AddValueType(_fallbackCurveMesher.Step, "FallbackMesherStep");
         }
         /// <summary>
         /// Class for creating SimpleMesher instance back from XML serialization.
@@ -181,10 +182,9 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             public object CreateObject(IDeserializationData data)
             {
                 double value = data.GetPropertyValue("MeshStep", 0d);
-                // Only MeshStep is stored, so it is also used as the fallback step. A mesher made
-                // by FixedCount comes back with the count as its fallback step. A missing step
+                // Data without a fallback mesher step reuses MeshStep for it. A missing step
                 // defaults to 0.
-                return new SimpleMesher(data.GetPropertyValue("MeshingMethod", MeshingMethod.FixedStep), value, value);
+                return new SimpleMesher(data.GetPropertyValue("MeshingMethod", MeshingMethod.FixedStep), value, data.GetPropertyValue("FallbackMesherStep", value));
             }
             /// <summary>
             /// Not used.
