@@ -381,15 +381,9 @@ namespace CalreLor.Tests.Data
         [TestMethod]
         public void FixedCountMesherReadsBackWithItsFallbackStep()
         {
-            var project = new LorsaRa.Data.Project.Project();
-            project.SetValue(ValueProperty, LorsaRa.Math.LinearAlgebra.Geometry.D2.SimpleMesher.FixedCount(25, 0.1));
-
-            var read = SaveAndReopen(CreateDocumentFactory(), project).Data.GetValue(ValueProperty);
-
-            var fallback = (LorsaRa.Math.LinearAlgebra.Geometry.D2.UniformParametricCurveMesher)read.GetType()
-                .GetField("_fallbackCurveMesher", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(read);
-            Assert.AreEqual(0.1, fallback.Step);
-            Assert.AreEqual(25d, ((LorsaRa.Math.LinearAlgebra.Geometry.D2.SimpleMesher)read).MeshStep);
+            var steps = SaveAndReadMesherSteps(LorsaRa.Math.LinearAlgebra.Geometry.D2.SimpleMesher.FixedCount(25, 0.1));
+            Assert.AreEqual(0.1, steps.FallbackStep);
+            Assert.AreEqual(25d, steps.MeshStep);
         }
 
         /// <summary>
@@ -398,15 +392,24 @@ namespace CalreLor.Tests.Data
         [TestMethod]
         public void FixedCount3DMesherReadsBackWithItsFallbackStep()
         {
+            var steps = SaveAndReadMesherSteps(LorsaRa.Math.LinearAlgebra.Geometry.D3.SimpleMesher.FixedCount(25, 0.1));
+            Assert.AreEqual(0.1, steps.FallbackStep);
+            Assert.AreEqual(25d, steps.MeshStep);
+        }
+
+        /// <summary>
+        /// Saves a 2D or 3D SimpleMesher, reopens it and gives its mesh step and the step of its fallback curve
+        /// mesher.
+        /// </summary>
+        private (double MeshStep, double FallbackStep) SaveAndReadMesherSteps(object mesher)
+        {
             var project = new LorsaRa.Data.Project.Project();
-            project.SetValue(ValueProperty, LorsaRa.Math.LinearAlgebra.Geometry.D3.SimpleMesher.FixedCount(25, 0.1));
+            project.SetValue(ValueProperty, mesher);
 
             var read = SaveAndReopen(CreateDocumentFactory(), project).Data.GetValue(ValueProperty);
 
-            var fallback = (LorsaRa.Math.LinearAlgebra.Geometry.D3.UniformParametricCurveMesher)read.GetType()
-                .GetField("_fallbackCurveMesher", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(read);
-            Assert.AreEqual(0.1, fallback.Step);
-            Assert.AreEqual(25d, ((LorsaRa.Math.LinearAlgebra.Geometry.D3.SimpleMesher)read).MeshStep);
+            var fallback = read.GetType().GetField("_fallbackCurveMesher", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(read);
+            return ((double)read.GetType().GetProperty("MeshStep").GetValue(read), (double)fallback.GetType().GetProperty("Step").GetValue(fallback));
         }
     }
 }
