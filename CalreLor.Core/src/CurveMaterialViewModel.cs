@@ -465,8 +465,9 @@ namespace CalreLor.Core
         void OnThicknessViewModelPropertyChanged(Object sender, PropertyChangedEventArgs e)
         {
             // Only a new thickness value is recorded; other property changes of the up-down
-            // view-model are ignored, as are changes while the view is being filled.
-            if (e.PropertyName != "Model" || this._skipPropertyChange)
+            // view-model are ignored, as are changes while the view is being filled or with no
+            // shapes selected.
+            if (e.PropertyName != "Model" || this._skipPropertyChange || this.Model == null)
                 return;
 
             using (var record = this._actionStack
