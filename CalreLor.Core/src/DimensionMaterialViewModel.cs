@@ -298,20 +298,24 @@ namespace CalreLor.Core
                 SurfaceMaterial<Vector2> customMaterial = null;
                 foreach (var model in Model)
                 {
-                    if (model.Material?.Wire == null)
+                    if (model.Material == null)
                     {
-                        // Dimensions without a wire all receive one newly created material.
+                        // Dimensions without a material all receive one newly created material,
+                        // whose wire takes the edited thickness.
                         if (customMaterial == null)
                         {
                             customMaterial = Core.Helper.CreateSurfaceMaterial(null);
+                            customMaterial = customMaterial.CloneWithChange(customMaterial.Wire.CloneWithChange(_thicknessViewModel.Model, null));
                         }
                         model.Material = customMaterial;
                     }
                     else if (!dict.ContainsKey(model.Material))
                     {
                         // Only the thickness is taken from the editor; the wire keeps its other
-                        // settings apart from the null argument.
-                        var newMaterial = model.Material.CloneWithChange(model.Material.Wire.CloneWithChange(_thicknessViewModel.Model, null));
+                        // settings apart from the null argument. A missing wire is created in the
+                        // fill colour (white without a colour brush), as the editor shows it.
+                        var newMaterial = model.Material.CloneWithChange(model.Material.Wire?.CloneWithChange(_thicknessViewModel.Model, null)
+                            ?? Core.Helper.CreateCurveMaterial((model.Material.Fill as ColorBrush)?.Color, _thicknessViewModel.Model));
                         dict[model.Material] = newMaterial;
                         model.Material = newMaterial;
                     }
