@@ -49,6 +49,9 @@ namespace CalreLor.Core
 			// on scanne l'ensemble des SceneNodes
 			foreach (ISceneNode<Vector2> sceneNode in cadSymbolSceneNodes)
 			{
+				// Each scene node keeps only its own rectangles, in its own coordinates.
+				totalRectanglesFound.Clear();
+
 				// à l'aide de la méthode ThisAndAllChildren, on récupère toutes les filles ayant une géométrie
 
 				// pour chacune des filles
