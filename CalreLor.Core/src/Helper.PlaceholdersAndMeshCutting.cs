@@ -114,7 +114,8 @@ namespace CalreLor.Core
 									// corner at the origin, and the transforms below then place it
 									// in the scene node's coordinates.
 									Rectangle rectangle = new Rectangle(new Size2(size.X1, size.X2), OriginLocation.LeftBottom);
-									rectangle.Transform(matrix);
+									// translation vers le minCoord
+									rectangle.Transform(MatrixD2.Translation(minCoord));
 
 									// transformation propre au mesh
 									if (polylineMesh.Transformation != null)
@@ -123,8 +124,8 @@ namespace CalreLor.Core
 									}
 
 
-									// translation vers le minCoord
-									rectangle.Transform(MatrixD2.Translation(minCoord));
+									// et on applique la transformation du noeud
+									rectangle.Transform(matrix);
 
 									totalRectanglesFound.Add(rectangle);
 								}
