@@ -165,7 +165,8 @@ namespace CalreLor.Core
         protected override void DoOnPropertyChanged(string propertyName, object newValue = null, object oldValue = null)
         {
             base.DoOnPropertyChanged(propertyName, newValue, oldValue);
-            if(_skipPropertyChange) return;
+            // With no dimensions selected, changes are not written back.
+            if(_skipPropertyChange || Model == null) return;
             if (propertyName == nameof(Size) 
                 || propertyName == nameof(Family) 
                 || propertyName == nameof(Weight) 
@@ -289,8 +290,9 @@ namespace CalreLor.Core
 
         private void OnThicknessViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // Ignores other properties and the values set while a model is loaded.
-            if (e.PropertyName != nameof(ThicknessViewModel.Model) || _skipPropertyChange) return;
+            // Ignores other properties, the values set while a model is loaded and changes with no
+            // dimensions selected.
+            if (e.PropertyName != nameof(ThicknessViewModel.Model) || _skipPropertyChange || Model == null) return;
             using(_actionStack.BeginTransaction(ResourceValue<string>.GetValue("CurveThickness")))
             {
                 // One clone per distinct old material, so shared materials stay shared.
