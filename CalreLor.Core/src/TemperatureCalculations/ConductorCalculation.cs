@@ -51,7 +51,9 @@ namespace CalreLor.Core.TemperatureCalculations
         {
             // The cross section must be one of the CableCrossSections values, because R20 and I30
             // both match it exactly. Any other value throws ArgumentException.
-            var r20 = R20(conductorCrossSection);
+            // R20 holds copper's resistances; aluminium's are larger by the ratio of the resistivities
+            // at 20 °C, 0.0282 to 0.017241 Ω·mm²/m.
+            var r20 = R20(conductorCrossSection) * (material == ConductorMaterial.Aluminium ? 0.0282 / 0.017241 : 1.0);
             var i30 = I30(isolation, placement, material, conductorCount, conductorCrossSection);
             var k1 = K1(isolation, ambientTemperature);
             var k2 = K2(arrangement, numberOfCircuits);
