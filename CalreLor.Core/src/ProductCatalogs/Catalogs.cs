@@ -436,8 +436,9 @@ namespace CalreLor.Core.ProductCatalogs
             DeploymentManager.Instance.SearchUsingWebService = false;
             ApplicationLog.Instance.AddEntry("SearchUsingWebService disabled because query took too long.");
             SetConditionFromTextFilter();
-            // The timer is stopped last so a single tick does all the fallback work. Items are not
-            // reloaded here.
+            LoadItems();
+            // The timer is stopped last so a single tick does all the fallback work, items reloaded
+            // under the text condition as after a failed search.
             _fallbackTimer.Stop();
         }
 
