@@ -398,6 +398,22 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// A flipped ellipsoid reads back flipped: its surface still starts at the bottom pole, not at the top one.
+        /// </summary>
+        [TestMethod]
+        public void FlippedEllipsoidReadsBackFlipped()
+        {
+            var ellipsoid = new Ellipsoid(2, 4, 6);
+            ellipsoid.Flip();
+            var project = new LorsaRa.Data.Project.Project();
+            project.SetValue(ValueProperty, ellipsoid);
+
+            var read = (Ellipsoid)SaveAndReopen(CreateDocumentFactory(), project).Data.GetValue(ValueProperty);
+
+            Assert.AreEqual(-3, LorsaRa.Math.LinearAlgebra.Geometry.Helper.Position(read, false, Vector2.Zero).X3, 1e-12);
+        }
+
+        /// <summary>
         /// Saves a 2D or 3D SimpleMesher, reopens it and gives its mesh step and the step of its fallback curve
         /// mesher.
         /// </summary>

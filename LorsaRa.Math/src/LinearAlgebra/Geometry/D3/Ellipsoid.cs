@@ -441,6 +441,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
             base.Serialize(data);
             data.AddValueType(_halfSize, "HalfSize");
             data.AddValueType(_mode, "Mode");
+            data.AddValueType(_flipped, "Flipped");
         }
 
         public override void AddSnapData(SnapData<Vector3> snapData)
@@ -768,6 +769,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
                 base.FillProperties(data, item);
                 (item as Ellipsoid).Mode = (GeometryWithBorderModes)data.GetPropertyValue("Mode");
                 (item as Ellipsoid).HalfSize = (Size3)data.GetPropertyValue("HalfSize");
+                (item as Ellipsoid)._flipped = data.GetPropertyValue<bool>("Flipped", false);
             }
         }
 
