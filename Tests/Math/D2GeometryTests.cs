@@ -40,6 +40,16 @@ namespace CalreLor.Tests.Math
         }
 
         [TestMethod]
+        public void PolylineMeshBuiltFromIndexArgumentsRemovesAChild()
+        {
+            var mesh = new PolylineMesh(new List<Vector2> { Vector2.Zero, new Vector2(1, 0), new Vector2(1, 1) }, new IndexPolyline(0, 1), new IndexPolyline(1, 2));
+
+            mesh.RemoveChild(0);
+
+            CollectionAssert.AreEqual(new[] { 1, 2 }, mesh.ChildrenIndexes.Single().Data.ToList());
+        }
+
+        [TestMethod]
         public void RectangleClosestPointsWithLeftBottomOrigin()
         {
             // Filled 4 x 2 rectangle whose origin is its left-bottom corner, so it spans (0,0)-(4,2).

@@ -41,7 +41,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
         /// <param name="points">The vertices representing the points in world space.</param>
         /// <param name="childrenIndexes">The vertices indexes that define faces in mesh that this mesh contains.</param>
         public Mesh(IList<V> points, params TI[] childrenIndexes) :
-            this(points, childrenIndexes as IList<TI>)
+            this(points, childrenIndexes?.ToList())
         {
         }
 
