@@ -59,6 +59,20 @@ namespace CalreLor.Tests.Math
         }
 
         [TestMethod]
+        public void RectangleLineIntersectionsCarryTheirEdgesNormals()
+        {
+            // A horizontal line through a filled, centred 4 x 2 rectangle crosses its right and left edges.
+            var buffer = new List<PointIntersection<Vector2>>();
+            new Rectangle(4, 2).CreateIntersectable(null).IntersectionPoints(buffer, new Vector2(-5, 0), new Vector2(10, 0), LineTypes.Line, 1e-9);
+
+            Assert.AreEqual(2, buffer.Count);
+            AreEqual(new Vector2(2, 0), buffer[0].Point);
+            AreEqual(Vector2.E1, buffer[0].Normal);
+            AreEqual(new Vector2(-2, 0), buffer[1].Point);
+            AreEqual(Vector2.E1Negated, buffer[1].Normal);
+        }
+
+        [TestMethod]
         public void RectangleOutlineClosestPointsLieOnTheNearestEdge()
         {
             // Outline of a centred 4 x 2 rectangle: the point moves onto the nearest edge.

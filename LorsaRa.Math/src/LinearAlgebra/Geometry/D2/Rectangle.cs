@@ -370,25 +370,25 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
                 // lies within the rectangle's extent.
                 if (Line.XValueIntersection(_halfSize.Width, tolerance, lineStart, lineDirection, lineType, ref point) && DoSurfaceContains(point, tolerance))
                 {
-                    Vector2 normal = Vector2.E2;
+                    Vector2 normal = Vector2.E1;
                     _transformation.TransformLine(ref point, ref normal);
                     buffer.Add(new PointIntersection<Vector2>(point, normal));
                 }
                 if (Line.XValueIntersection(-_halfSize.Width, tolerance, lineStart, lineDirection, lineType, ref point) && DoSurfaceContains(point, tolerance))
                 {
-                    Vector2 normal = Vector2.E2Negated;
+                    Vector2 normal = Vector2.E1Negated;
                     _transformation.TransformLine(ref point, ref normal);
                     buffer.Add(new PointIntersection<Vector2>(point, normal));
                 }
                 if (Line.YValueIntersection(_halfSize.Height, tolerance, lineStart, lineDirection, lineType, ref point) && DoSurfaceContains(point, tolerance))
                 {
-                    Vector2 normal = Vector2.E1;
+                    Vector2 normal = Vector2.E2;
                     _transformation.TransformLine(ref point, ref normal);
                     buffer.Add(new PointIntersection<Vector2>(point, normal));
                 }
                 if (Line.YValueIntersection(-_halfSize.Height, tolerance, lineStart, lineDirection, lineType, ref point) && DoSurfaceContains(point, tolerance))
                 {
-                    Vector2 normal = Vector2.E1Negated;
+                    Vector2 normal = Vector2.E2Negated;
                     _transformation.TransformLine(ref point, ref normal);
                     buffer.Add(new PointIntersection<Vector2>(point, normal));
                 }
