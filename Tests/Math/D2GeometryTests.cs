@@ -50,6 +50,17 @@ namespace CalreLor.Tests.Math
         }
 
         [TestMethod]
+        public void PlaneTransformsAsItsIsTransformableReports()
+        {
+            var plane = new Plane();
+            Assert.IsTrue(plane.IsTransformable);
+
+            plane.Transform(MatrixD2.Translation(new Vector2(1, 2)));
+
+            AreEqual(new Vector2(3, 4), plane.ClosestPointTo(new Vector2(3, 4)));
+        }
+
+        [TestMethod]
         public void RectangleClosestPointsWithLeftBottomOrigin()
         {
             // Filled 4 x 2 rectangle whose origin is its left-bottom corner, so it spans (0,0)-(4,2).

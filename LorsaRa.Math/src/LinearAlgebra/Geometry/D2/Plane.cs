@@ -80,8 +80,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
 
         protected override void DoTransform(ITransformation<Vector2, double> transformation)
         {
-            // Reports IsTransformable as true, yet applying a transformation throws.
-            throw new NotSupportedException();
+            // An infinite plane maps onto itself, so there is nothing to transform.
         }
 
         public void Flip() { }
