@@ -51,6 +51,23 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// A file whose content is already in the folder under another name is still sent to its own path.
+        /// </summary>
+        [TestMethod]
+        public void SameContentIsSentToASecondPath()
+        {
+            var service = new FTPBasedFileTransferService(new MemoryFTP(), new FileChecksumProvider(), Path.Combine(_folder, "cache"), "root");
+            string file = Path.Combine(_folder, "file.txt");
+            string copy = Path.Combine(_folder, "copy.txt");
+
+            File.WriteAllText(file, "one");
+            Assert.IsNotNull(service.SendFile(file, "a/b.txt").Result);
+            Assert.AreEqual("a/c.txt", service.SendFile(file, "a/c.txt").Result.Path);
+            Assert.IsTrue(service.DownloadFile("a/c.txt", copy).Result);
+            Assert.AreEqual("one", File.ReadAllText(copy));
+        }
+
+        /// <summary>
         /// Keeps the remote files as bytes by their remote path.
         /// </summary>
         private class MemoryFTP : IFTP

@@ -256,9 +256,9 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
       var checksums = await Checksums(checksumFilePath);
       var checksum = ChecksumProvider.GetChecksum(localPath);
 
-      // Matches on checksum alone, not path, so any file in the directory with identical content
-      // counts as already uploaded.
-      var remoteFile = checksums?.FirstOrDefault(c => c.Checksum?.SequenceEqual(checksum) ?? false);
+      // Matches on path and checksum, so only this path already holding identical content counts
+      // as already uploaded.
+      var remoteFile = checksums?.FirstOrDefault(c => c?.Path == remotePath && (c.Checksum?.SequenceEqual(checksum) ?? false));
       if (remoteFile is { })
       {
         // File was overriden by some other client in the middle of this write operation.
