@@ -68,6 +68,19 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// A file missing on the server fails to download every time, not only the first.
+        /// </summary>
+        [TestMethod]
+        public void MissingFileFailsToDownloadTwice()
+        {
+            var service = new FTPBasedFileTransferService(new MemoryFTP(), new FileChecksumProvider(), Path.Combine(_folder, "cache"), "root");
+            string copy = Path.Combine(_folder, "copy.txt");
+
+            Assert.IsFalse(service.DownloadFile("a/b.txt", copy).Result);
+            Assert.IsFalse(service.DownloadFile("a/b.txt", copy).Result);
+        }
+
+        /// <summary>
         /// Keeps the remote files as bytes by their remote path.
         /// </summary>
         private class MemoryFTP : IFTP

@@ -177,6 +177,8 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
     // Download new file from remote storage and updates a local file with new download
     if (!await DownloadRemoteFile(FTP, EnsureRemotePathWithRoot(relativePath), cachedFilePath) && !wasCached)
     {
+      // The empty placeholder goes again, so a later call does not take it for a cached copy.
+      File.Delete(cachedFilePath);
       return false;
     }
 
