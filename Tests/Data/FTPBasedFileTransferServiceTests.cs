@@ -68,6 +68,22 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// A deleted file sent again with the same content is on the server again.
+        /// </summary>
+        [TestMethod]
+        public void DeletedFileIsSentAgain()
+        {
+            var service = new FTPBasedFileTransferService(new MemoryFTP(), new FileChecksumProvider(), Path.Combine(_folder, "cache"), "root");
+            string file = Path.Combine(_folder, "file.txt");
+
+            File.WriteAllText(file, "one");
+            Assert.IsNotNull(service.SendFile(file, "a/b.txt").Result);
+            Assert.IsTrue(service.DeleteFile("a/b.txt").Result);
+            Assert.IsNotNull(service.SendFile(file, "a/b.txt").Result);
+            Assert.IsTrue(service.RemoteFileExists("root/a/b.txt").Result);
+        }
+
+        /// <summary>
         /// A file missing on the server fails to download every time, not only the first.
         /// </summary>
         [TestMethod]

@@ -259,9 +259,9 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
       var checksum = ChecksumProvider.GetChecksum(localPath);
 
       // Matches on path and checksum, so only this path already holding identical content counts
-      // as already uploaded.
+      // as already uploaded; an entry left by DeleteFile, whose file is gone, does not.
       var remoteFile = checksums?.FirstOrDefault(c => c?.Path == remotePath && (c.Checksum?.SequenceEqual(checksum) ?? false));
-      if (remoteFile is { })
+      if (remoteFile is { } && await RemoteFileExists(FTP, EnsureRemotePathWithRoot(remotePath)))
       {
         // File was overriden by some other client in the middle of this write operation.
         // We do not really need the content because checksums tell that content was similar
