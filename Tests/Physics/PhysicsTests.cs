@@ -97,6 +97,22 @@ namespace CalreLor.Tests.Physics
         }
 
         [TestMethod]
+        public void TwoNoisesAddEnergetically()
+        {
+            // Two 50 dB sources give 50 + 10·log10(2) = 53.01 dB, not 100 dB; two silent bands stay 0.
+            var noise = new Noise(WeightFilter.None);
+            noise.AcousticData[63] = 0;
+            noise.AcousticData[1000] = 50;
+            var other = new Noise(WeightFilter.None);
+            other.AcousticData[63] = 0;
+            other.AcousticData[1000] = 50;
+
+            noise.Append(other);
+            Assert.AreEqual(53.0103, noise.AcousticData[1000], 1e-4);
+            Assert.AreEqual(0, noise.AcousticData[63]);
+        }
+
+        [TestMethod]
         public void ElectricHeatingTemperatureRise()
         {
             var heater = new ElectricHeating.FormulaCharacteristic { Power = 2000 };

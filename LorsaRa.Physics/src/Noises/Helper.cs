@@ -52,8 +52,9 @@ namespace LorsaRa.Physics.Noises
 
         /// <summary>
         /// Adds b to a band by band, in place. Bands present only in b are ignored and bands
-        /// missing from b stay unchanged. Values are summed directly, not combined as logarithmic
-        /// levels.
+        /// missing from b stay unchanged. Levels are combined energetically,
+        /// 10*log10(10^(0.1*La) + 10^(0.1*Lb)), e.g. two bands at 50 dB give about 53.01 dB; two
+        /// bands at exactly 0 stay 0, as in Noise's + operator.
         /// </summary>
         public static void Append(this INoise a, INoise b)
         {
@@ -63,7 +64,7 @@ namespace LorsaRa.Physics.Noises
                 Double value;
                 if (b.AcousticData.TryGetAcousticPressure(noiseData.OctaveBandwidth, out value))
                 {
-                    a.AcousticData[noiseData.OctaveBandwidth] += value;
+                    a.AcousticData[noiseData.OctaveBandwidth] = (noiseData.AcousticPower == 0 && value == 0) ? 0 : 10 * Math.Log10(Math.Pow(10, 0.1 * noiseData.AcousticPower) + Math.Pow(10, 0.1 * value));
                 }
             }
         }
