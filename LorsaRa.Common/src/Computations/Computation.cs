@@ -90,8 +90,8 @@ namespace LorsaRa.Common.Computations
             // The continuation is attached before Start so that completion is always observed.
             _computeTask.ContinueWith((action) =>
             {
-                // The task is only released and reset when a completion handler exists. Without
-                // one, IsBusy stays true and later ComputeAsync calls throw.
+                // The task is released and reset whether or not a completion handler exists, so
+                // IsBusy turns false and a later ComputeAsync call can start.
                 if (ComputationCompleted != null)
                 {
                     if (action.Status == TaskStatus.RanToCompletion)
@@ -105,13 +105,13 @@ namespace LorsaRa.Common.Computations
                     {
                         ComputationCompleted(this, new ComputationCompletedEventArgs(true, null));
                     }
-                    _computeTask.Dispose();
-                    _computeTask = null;
-                    if (action.Exception != null)
-                    {
-                        // Failures are logged only after the completed handlers have run.
-                        AppInitialization.Instance.IssueReporter.AddToLogAndSendReportAsync(action.Exception);
-                    }
+                }
+                _computeTask.Dispose();
+                _computeTask = null;
+                if (action.Exception != null)
+                {
+                    // Failures are logged only after the completed handlers have run.
+                    AppInitialization.Instance.IssueReporter.AddToLogAndSendReportAsync(action.Exception);
                 }
             }, _reportScheduler);
             _computeTask.Start(_computeScheduler);
