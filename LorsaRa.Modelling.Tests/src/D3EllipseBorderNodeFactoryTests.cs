@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using LorsaRa.Common.XML;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.Factories.D3;
@@ -76,6 +80,32 @@ namespace LorsaRa.Modelling.Tests
             Assert.AreEqual(11, factory.Children.Count);
             factory.Step = AngleHelper.DegreeToRadian(95);
             Assert.AreEqual(4, factory.Children.Count);
+        }
+
+        [TestMethod]
+        public void Serialization()
+        {
+            EllipseBorderNodeFactory factory = new EllipseBorderNodeFactory();
+            factory.Width = 1;
+            Writer writer = new Writer();
+            LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(writer);
+            LorsaRa.Math.Helper.AddXMLSerializators(writer);
+            writer.Serialize(factory, SerializationType.Attribute);
+            StringWriter text = new StringWriter();
+            using (XmlTextWriter xw = new XmlTextWriter(text))
+                writer.Write(xw);
+
+            Reader reader = new Reader();
+            reader.Initializators.Add(r =>
+            {
+                LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(r.Version, r.Activators, r.XmlParsers);
+                LorsaRa.Math.Helper.AddXMLActivators(r.Version, r.Activators, r.XmlParsers);
+            });
+            using (XmlTextReader xr = new XmlTextReader(new StringReader(text.ToString())))
+                reader.Read(xr);
+            EllipseBorderNodeFactory read = reader.Deserialize().OfType<EllipseBorderNodeFactory>().First();
+
+            Assert.AreEqual(1, read.Width, 1e-12);
         }
     }
 }

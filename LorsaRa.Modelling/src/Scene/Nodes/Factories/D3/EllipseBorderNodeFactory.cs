@@ -45,5 +45,10 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories.D3
                 child.Transformation = transform;
             Children.Add(child);
         }
+
+        public new class Activator : Factories.EllipseBorderNodeFactory<Vector3>.Activator
+        {
+            public override object CreateObject(Common.XML.IDeserializationData data) => new EllipseBorderNodeFactory();
+        }
     }
 }
