@@ -87,6 +87,7 @@ namespace LorsaRa.Modelling.Tests
         {
             EllipseBorderNodeFactory factory = new EllipseBorderNodeFactory();
             factory.Width = 1;
+            factory.ItemRotation = MatrixD3.Rotation(Vector3.E2, 0.1);
             Writer writer = new Writer();
             LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(writer);
             LorsaRa.Math.Helper.AddXMLSerializators(writer);
@@ -106,6 +107,7 @@ namespace LorsaRa.Modelling.Tests
             EllipseBorderNodeFactory read = reader.Deserialize().OfType<EllipseBorderNodeFactory>().First();
 
             Assert.AreEqual(1, read.Width, 1e-12);
+            Assert.AreEqual(factory.ItemRotation.ToMatrixD3(), read.ItemRotation.ToMatrixD3());
         }
     }
 }

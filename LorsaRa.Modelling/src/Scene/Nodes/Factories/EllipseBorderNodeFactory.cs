@@ -181,13 +181,14 @@ namespace LorsaRa.Modelling.Scene.Nodes.Factories
 				var factory = item as EllipseBorderNodeFactory<V>;
 
 				// Missing values fall back to zero, so a file without EndAngle loads as an empty
-				// arc, not as the constructor's full turn. ItemRotation is saved but never read
-				// back, so it is null after loading.
+				// arc, not as the constructor's full turn. A file without ItemRotation loads with
+				// no rotation.
 				factory._startAngle = data.GetPropertyValue(nameof(StartAngle), 0.0);
 				factory._endAngle = data.GetPropertyValue(nameof(EndAngle), 0.0);
 				factory._width = data.GetPropertyValue(nameof(Width), 0.0);
 				factory._height = data.GetPropertyValue(nameof(Height), 0.0);
 				factory._step = data.GetPropertyValue(nameof(Step), 0.0);
+				factory._itemRotation = (ITransformation<V, Double>) data.GetPropertyValue(nameof(ItemRotation));
 			}
 
 			#endregion
