@@ -47,12 +47,15 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.Views
     {
       base.OnSceneNodePropertyChanged(sender, e);
 
-      // Any property whose name starts with "Material", nested ones included, re-resolves the
-      // material.
+      // Any property whose name starts with "Material", nested ones included, takes the node's
+      // current material and re-resolves it.
       if (e.PropertyName == "Value")
         this.InvalidateText();
       else if (e.PropertyName.StartsWith("Material"))
+      {
+        this.Material = this.SceneNode.Material;
         this.InvalidateActualMaterial();
+      }
     }
 
     #endregion // Overrides
