@@ -40,7 +40,7 @@ public class TextNodeView<V>
         }
 
         // The exact Value property is matched, while any property whose name starts with Material
-        // counts as a material change, nested ones included.
+        // counts as a material change, nested ones included, and takes the node's current material.
         if (singlePropertyName == nameof(TextNode<V>.Value))
         {
             // Value has changed
@@ -50,6 +50,7 @@ public class TextNodeView<V>
         else if (e.PropertyName.StartsWith(nameof(TextNode<V>.Material)))
         {
             // Material has changed
+            Material = SceneNode.Material;
             InvalidateActualMaterial();
             return true;
         }
