@@ -286,13 +286,13 @@ namespace LorsaRa.Modelling.Geometry.D3
 			MathGeometry.Mesh(mesh, parameters);
 		}
 
-		// Adds one Corner snap point per stored point, in list order; an empty mesh adds none.
-		// Shared points appear once, not once per polyline.
+		// Adds one Corner snap point per stored point, in list order, moved by Transformation when
+		// one is set; an empty mesh adds none. Shared points appear once, not once per polyline.
 		protected override void DoCreateSnapPoints(IList<Tuple<Vector3, SnapPointType>> snapPoints)
 		{
 			foreach (Vector3 p in Points)
 			{
-				snapPoints.Add(Tuple.Create(p, SnapPointType.Corner));
+				snapPoints.Add(Tuple.Create(Transformation != null ? Transformation.TransformPoint(p) : p, SnapPointType.Corner));
 			}
 		}
 
