@@ -283,14 +283,14 @@ namespace LorsaRa.Modelling.Geometry.D2
         #region Snap Points
 
         /// <summary>
-        /// Every stored point is offered as a corner, including points no polyline uses; an empty
-        /// mesh offers no snap points.
+        /// Every stored point is offered as a corner, moved by Transformation when one is set,
+        /// including points no polyline uses; an empty mesh offers no snap points.
         /// </summary>
         protected override void DoCreateSnapPoints(IList<Tuple<Vector2, SnapPointType>> snapPoints)
         {
             foreach (var point in this.Points)
             {
-                snapPoints.Add(Tuple.Create(point, SnapPointType.Corner));
+                snapPoints.Add(Tuple.Create(Transformation != null ? Transformation.TransformPoint(point) : point, SnapPointType.Corner));
             }
         }
         #endregion
