@@ -367,10 +367,10 @@ namespace LorsaRa.Modelling.Geometry.D3 {
 		/// </summary>
 		/// <param name="snapPoints">A list of elements to add snap points to.</param>
 		protected override void DoCreateSnapPoints(IList<Tuple<Vector3, SnapPointType>> snapPoints) {
-			// Every mesh point becomes a corner snap point, including duplicates. A mesh with no
-			// points gives no snap points.
+			// Every mesh point becomes a corner snap point, moved by Transformation when one is set,
+			// including duplicates. A mesh with no points gives no snap points.
 			foreach (Vector3 point in Points) {
-				snapPoints.Add(Tuple.Create(point, SnapPointType.Corner));
+				snapPoints.Add(Tuple.Create(Transformation != null ? Transformation.TransformPoint(point) : point, SnapPointType.Corner));
 			}
 		}
 
