@@ -52,9 +52,8 @@ namespace LorsaRa.Physics.Noises
 
         /// <summary>
         /// Adds b to a band by band, in place. Bands present only in b are ignored and bands
-        /// missing from b stay unchanged. Levels are combined energetically,
-        /// 10*log10(10^(0.1*La) + 10^(0.1*Lb)), e.g. two bands at 50 dB give about 53.01 dB; two
-        /// bands at exactly 0 stay 0, as in Noise's + operator.
+        /// missing from b stay unchanged. Levels are combined energetically (AddLevels), as in
+        /// Noise's + operator.
         /// </summary>
         public static void Append(this INoise a, INoise b)
         {
@@ -64,9 +63,19 @@ namespace LorsaRa.Physics.Noises
                 Double value;
                 if (b.AcousticData.TryGetAcousticPressure(noiseData.OctaveBandwidth, out value))
                 {
-                    a.AcousticData[noiseData.OctaveBandwidth] = (noiseData.AcousticPower == 0 && value == 0) ? 0 : 10 * Math.Log10(Math.Pow(10, 0.1 * noiseData.AcousticPower) + Math.Pow(10, 0.1 * value));
+                    a.AcousticData[noiseData.OctaveBandwidth] = AddLevels(noiseData.AcousticPower, value);
                 }
             }
+        }
+
+        /// <summary>
+        /// Combines two levels energetically, 10*log10(10^(La/10) + 10^(Lb/10)), e.g. two 50 dB
+        /// levels give about 53.01 dB. When both levels are exactly 0, the result stays 0 rather than
+        /// becoming 10*log10(2), about 3.01 dB.
+        /// </summary>
+        internal static double AddLevels(double a, double b)
+        {
+            return (a == 0 && b == 0) ? 0 : 10 * Math.Log10(Math.Pow(10, a / 10) + Math.Pow(10, b / 10));
         }
 
         /// <summary>

@@ -180,8 +180,7 @@ namespace LorsaRa.Physics.Noises
 
                 // When both levels are exactly 0, the band stays at 0 rather than becoming
                 // 10·log10(2) ≈ 3.01 dB.
-                double newPower = (aAcousticPower == 0 && bAcousticPower == 0) ? 0 :
-                    (10 * System.Math.Log10(System.Math.Pow(10, aAcousticPower / 10) + System.Math.Pow(10, bAcousticPower / 10)));
+                double newPower = Helper.AddLevels(aAcousticPower, bAcousticPower);
 
                 // Bands are paired by position, and each pair must have the same frequency. A
                 // mismatch throws only when that index is reached, after the earlier bands have
