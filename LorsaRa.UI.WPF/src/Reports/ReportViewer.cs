@@ -204,27 +204,20 @@ namespace LorsaRa.UI.WPF.Reports
                 List<int> skippedPages = new List<int>();
                 // PrintDelegate picks the printer; with no delegate set, the default printer is used
                 // under the default job name.
-                if(PrintDelegate != null) {
-                    //use the defined delegate to print
-                    PrintQueue printer = PrintDelegate(out collation, skippedPages);
-                    // A null queue from the delegate means the user cancelled, so nothing is
-                    // printed.
-                    if(printer == null) {
-                        return;
-                    }
-                    // An empty list of skipped pages is passed on as null.
-                    if(skippedPages.Count == 0)
-                            skippedPages = null;
+                PrintQueue printer = PrintDelegate != null ? PrintDelegate(out collation, skippedPages) : LocalPrintServer.GetDefaultPrintQueue();
+                // A null queue from the delegate means the user cancelled, so nothing is
+                // printed.
+                if(printer == null) {
+                    return;
+                }
+                // An empty list of skipped pages is passed on as null.
+                if(skippedPages.Count == 0)
+                        skippedPages = null;
 
-                    // The print writer is kept in a field so that OnCancelPrintCommand can cancel
-                    // it. The progress view is prepared only after printing has started.
-                    Report.Print(collation, printer, skippedPages, null, null, out _printXpsDocumentWriter, this.Document as FixedDocumentSequence);
-                    PreparePrintProgress();
-                }
-                else {
-                    Report.Print(collation, LocalPrintServer.GetDefaultPrintQueue(), null, null, null, out _printXpsDocumentWriter, this.Document as FixedDocumentSequence);
-                    PreparePrintProgress();
-                }
+                // The print writer is kept in a field so that OnCancelPrintCommand can cancel
+                // it. The progress view is prepared only after printing has started.
+                Report.Print(collation, printer, skippedPages, null, null, out _printXpsDocumentWriter, this.Document as FixedDocumentSequence);
+                PreparePrintProgress();
 
             }
             catch(Exception ex) {
