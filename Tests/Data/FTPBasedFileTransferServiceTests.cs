@@ -14,12 +14,21 @@ namespace CalreLor.Tests.Data
     public class FTPBasedFileTransferServiceTests
     {
         private string _folder;
+        private string _file;
+        private string _copy;
+        private FTPBasedFileTransferService _service;
 
+        /// <summary>
+        /// A temporary folder holding the local file and the downloaded copy, and a service on an empty server.
+        /// </summary>
         [TestInitialize]
         public void CreateFolder()
         {
             _folder = Path.Combine(Path.GetTempPath(), "CalreLorFTPTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_folder);
+            _file = Path.Combine(_folder, "file.txt");
+            _copy = Path.Combine(_folder, "copy.txt");
+            _service = new FTPBasedFileTransferService(new MemoryFTP(), new FileChecksumProvider(), Path.Combine(_folder, "cache"), "root");
         }
 
         [TestCleanup]
@@ -35,19 +44,15 @@ namespace CalreLor.Tests.Data
         [TestMethod]
         public void ResentFileReplacesCachedCopy()
         {
-            var service = new FTPBasedFileTransferService(new MemoryFTP(), new FileChecksumProvider(), Path.Combine(_folder, "cache"), "root");
-            string file = Path.Combine(_folder, "file.txt");
-            string copy = Path.Combine(_folder, "copy.txt");
+            File.WriteAllText(_file, "one");
+            Assert.IsNotNull(_service.SendFile(_file, "a/b.txt").Result);
+            Assert.IsTrue(_service.DownloadFile("a/b.txt", _copy).Result);
+            Assert.AreEqual("one", File.ReadAllText(_copy));
 
-            File.WriteAllText(file, "one");
-            Assert.IsNotNull(service.SendFile(file, "a/b.txt").Result);
-            Assert.IsTrue(service.DownloadFile("a/b.txt", copy).Result);
-            Assert.AreEqual("one", File.ReadAllText(copy));
-
-            File.WriteAllText(file, "two");
-            Assert.IsNotNull(service.SendFile(file, "a/b.txt").Result);
-            Assert.IsTrue(service.DownloadFile("a/b.txt", copy).Result);
-            Assert.AreEqual("two", File.ReadAllText(copy));
+            File.WriteAllText(_file, "two");
+            Assert.IsNotNull(_service.SendFile(_file, "a/b.txt").Result);
+            Assert.IsTrue(_service.DownloadFile("a/b.txt", _copy).Result);
+            Assert.AreEqual("two", File.ReadAllText(_copy));
         }
 
         /// <summary>
@@ -56,15 +61,11 @@ namespace CalreLor.Tests.Data
         [TestMethod]
         public void SameContentIsSentToASecondPath()
         {
-            var service = new FTPBasedFileTransferService(new MemoryFTP(), new FileChecksumProvider(), Path.Combine(_folder, "cache"), "root");
-            string file = Path.Combine(_folder, "file.txt");
-            string copy = Path.Combine(_folder, "copy.txt");
-
-            File.WriteAllText(file, "one");
-            Assert.IsNotNull(service.SendFile(file, "a/b.txt").Result);
-            Assert.AreEqual("a/c.txt", service.SendFile(file, "a/c.txt").Result.Path);
-            Assert.IsTrue(service.DownloadFile("a/c.txt", copy).Result);
-            Assert.AreEqual("one", File.ReadAllText(copy));
+            File.WriteAllText(_file, "one");
+            Assert.IsNotNull(_service.SendFile(_file, "a/b.txt").Result);
+            Assert.AreEqual("a/c.txt", _service.SendFile(_file, "a/c.txt").Result.Path);
+            Assert.IsTrue(_service.DownloadFile("a/c.txt", _copy).Result);
+            Assert.AreEqual("one", File.ReadAllText(_copy));
         }
 
         /// <summary>
@@ -73,14 +74,11 @@ namespace CalreLor.Tests.Data
         [TestMethod]
         public void DeletedFileIsSentAgain()
         {
-            var service = new FTPBasedFileTransferService(new MemoryFTP(), new FileChecksumProvider(), Path.Combine(_folder, "cache"), "root");
-            string file = Path.Combine(_folder, "file.txt");
-
-            File.WriteAllText(file, "one");
-            Assert.IsNotNull(service.SendFile(file, "a/b.txt").Result);
-            Assert.IsTrue(service.DeleteFile("a/b.txt").Result);
-            Assert.IsNotNull(service.SendFile(file, "a/b.txt").Result);
-            Assert.IsTrue(service.RemoteFileExists("root/a/b.txt").Result);
+            File.WriteAllText(_file, "one");
+            Assert.IsNotNull(_service.SendFile(_file, "a/b.txt").Result);
+            Assert.IsTrue(_service.DeleteFile("a/b.txt").Result);
+            Assert.IsNotNull(_service.SendFile(_file, "a/b.txt").Result);
+            Assert.IsTrue(_service.RemoteFileExists("root/a/b.txt").Result);
         }
 
         /// <summary>
@@ -89,11 +87,8 @@ namespace CalreLor.Tests.Data
         [TestMethod]
         public void MissingFileFailsToDownloadTwice()
         {
-            var service = new FTPBasedFileTransferService(new MemoryFTP(), new FileChecksumProvider(), Path.Combine(_folder, "cache"), "root");
-            string copy = Path.Combine(_folder, "copy.txt");
-
-            Assert.IsFalse(service.DownloadFile("a/b.txt", copy).Result);
-            Assert.IsFalse(service.DownloadFile("a/b.txt", copy).Result);
+            Assert.IsFalse(_service.DownloadFile("a/b.txt", _copy).Result);
+            Assert.IsFalse(_service.DownloadFile("a/b.txt", _copy).Result);
         }
 
         /// <summary>
