@@ -962,7 +962,9 @@ namespace CalreLor.Core.SchemeDrafting
 							}
 						}
 					}
-					else if (Helper.IsRCCB(node.Tag as Product) || Helper.IsRCCBMCBSet(node.Tag as Product))
+					// A product with no component connection takes its chosen phases from the
+					// busbars, as an RCCB does.
+					else if (rccbNode == null || Helper.IsRCCB(node.Tag as Product) || Helper.IsRCCBMCBSet(node.Tag as Product))
 					{
 						var offset = GetOffsetForNodeConnectedToLPEN(node, gridStep, lpenWiresOffset, freeSpaceOffset);
 						node.Transform(MatrixD2.Translation(offset - dragPoint));
