@@ -306,6 +306,12 @@ namespace CalreLor.Core
 						this.HatchPattern = ((HatchBrush)surfaceMaterial.Fill).HatchPattern;
 					}
 				}
+				else
+				{
+					this.ShowFillColor = false;
+					this.ShowHatchPattern = false;
+					this.FillMode = FillMode.Border;
+				}
 			}
 			this._skipPropertyChange = false;
 		}
