@@ -90,8 +90,10 @@ namespace LorsaRa.Common.Computations
             // The continuation is attached before Start so that completion is always observed.
             _computeTask.ContinueWith((action) =>
             {
-                // The task is released and reset whether or not a completion handler exists, so
-                // IsBusy turns false and a later ComputeAsync call can start.
+                // The task is released and reset before the completion handlers run, so IsBusy is
+                // false in them and a handler can start the next computation.
+                _computeTask.Dispose();
+                _computeTask = null;
                 if (ComputationCompleted != null)
                 {
                     if (action.Status == TaskStatus.RanToCompletion)
@@ -106,8 +108,6 @@ namespace LorsaRa.Common.Computations
                         ComputationCompleted(this, new ComputationCompletedEventArgs(true, null));
                     }
                 }
-                _computeTask.Dispose();
-                _computeTask = null;
                 if (action.Exception != null)
                 {
                     // Failures are logged only after the completed handlers have run.
