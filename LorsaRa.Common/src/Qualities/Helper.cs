@@ -497,13 +497,12 @@ namespace LorsaRa.Common.Qualities
         static string SimplifyShortcut(string shortcut)
         {
             // Only the first "^-1", or if there is none the first "^-2", is turned into a division
-            // at the first "∙"; for example, "m∙s^-1" becomes "m/s".
+            // at the last "∙" before it; for example, "m∙s^-1" becomes "m/s".
             var exponentIndex = shortcut.IndexOf("^-1");
             if (exponentIndex > 0)
             {
-                var dotIndex = shortcut.IndexOf(@"∙");
-                // If "∙" comes after the exponent, the computed length is negative and Substring
-                // throws.
+                var dotIndex = shortcut.LastIndexOf(@"∙", exponentIndex);
+                // With no "∙" before the exponent, the shortcut stays as it is.
                 if (dotIndex >= 0)
                 {
                     string denominator = shortcut.Substring(dotIndex + 1, exponentIndex - dotIndex - 1);
@@ -516,7 +515,7 @@ namespace LorsaRa.Common.Qualities
                 exponentIndex = shortcut.IndexOf("^-2");
                 if (exponentIndex > 0)
                 {
-                    var dotIndex = shortcut.IndexOf(@"∙");
+                    var dotIndex = shortcut.LastIndexOf(@"∙", exponentIndex);
                     if (dotIndex >= 0)
                     {
                         string denominator = shortcut.Substring(dotIndex + 1, exponentIndex - dotIndex - 1);
