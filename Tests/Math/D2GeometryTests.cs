@@ -27,6 +27,25 @@ namespace CalreLor.Tests.Math
         }
 
         [TestMethod]
+        public void EllipseSectorSurfaceMeshCoversTheArcOnly()
+        {
+            // A quarter of a unit circle closed by its centre: the fan from the centre covers the
+            // quarter's area, less the chords' cut-offs, and nothing beyond the arc's ends.
+            var sector = new Ellipse(new Size2(2, 2), GeometryWithBorderModes.All,
+                new LorsaRa.Common.Containments.Interval<double>(0, true, System.Math.PI / 2, true), ArcModes.ClosedByCenter);
+            var parameters = new SurfaceMeshParameters<Vector2>(new UniformParametricCurveMesher(0.5), new UniformParametricSurfaceMesher(0.5));
+
+            TriangleMesh mesh = sector.ToTriangles(parameters);
+
+            double area = mesh.ChildrenIndexes.Sum(t =>
+            {
+                Vector2 a = mesh.Points[t.Index1], b = mesh.Points[t.Index2], c = mesh.Points[t.Index3];
+                return System.Math.Abs((b.X1 - a.X1) * (c.X2 - a.X2) - (c.X1 - a.X1) * (b.X2 - a.X2)) / 2;
+            });
+            Assert.IsTrue(area <= System.Math.PI / 4 && area > System.Math.PI / 4 - 0.02, $"Area {area}.");
+        }
+
+        [TestMethod]
         public void PolylineMeshToPolylinesWithoutParametersCopiesTheMesh()
         {
             var source = new PolylineMesh(new List<Vector2> { Vector2.Zero, new Vector2(1, 0), new Vector2(1, 1) }, new IndexPolyline(0, 1, 2));

@@ -109,7 +109,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D2
         #endregion
 
         #region Explicit IParametricSurface<Vector2>
-        bool IParametricSurface<Vector2>.UClosed => true;
+        bool IParametricSurface<Vector2>.UClosed => !IsArc;
         /// <summary>
         /// V = 0 collapses to the centre, so every U shares one point there; V = 1 is the outline
         /// and is not grouped.
