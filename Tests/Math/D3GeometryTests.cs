@@ -1,3 +1,4 @@
+using System.Linq;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
 using LorsaRa.Math.LinearAlgebra.Geometry.D3;
@@ -23,6 +24,23 @@ namespace CalreLor.Tests.Math
 
             var segment = new Line(Vector3.Zero, new Vector3(10, 0, 0));
             Assert.AreEqual(5, ((IParametricCurve<Vector3>)segment).TCount(3, true));
+        }
+
+        [TestMethod]
+        public void EllipseSectorSurfaceMeshCoversTheArcOnly()
+        {
+            // A quarter of a unit circle in the XY plane closed by its centre: the fan from the
+            // centre covers the quarter's area, less the chords' cut-offs, and nothing beyond the
+            // arc's ends.
+            var sector = new Ellipse(new Size2(2, 2), GeometryWithBorderModes.All,
+                new LorsaRa.Common.Containments.Interval<double>(0, true, System.Math.PI / 2, true)) { ArcMode = ArcModes.ClosedByCenter };
+            var parameters = new SurfaceMeshParameters<Vector3>(new UniformParametricCurveMesher(0.5), new UniformParametricSurfaceMesher(0.5));
+
+            TriangleMesh mesh = sector.ToTriangles(parameters);
+
+            double area = mesh.ChildrenIndexes.Sum(t =>
+                (mesh.Points[t.Index2] - mesh.Points[t.Index1]).CrossProduct(mesh.Points[t.Index3] - mesh.Points[t.Index1]).Norm / 2);
+            Assert.IsTrue(area <= System.Math.PI / 4 && area > System.Math.PI / 4 - 0.02, $"Area {area}.");
         }
 
         [TestMethod]

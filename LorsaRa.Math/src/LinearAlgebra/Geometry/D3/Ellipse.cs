@@ -399,7 +399,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry.D3
   {
    get
    {
-    return true;
+    return !IsArc;
    }
   }
   bool IParametricSurface<Vector3>.VBeginGrouped
