@@ -92,6 +92,17 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// A download to a relative local path, which is not copied to, is reported as failed.
+        /// </summary>
+        [TestMethod]
+        public void DownloadToRelativePathFails()
+        {
+            File.WriteAllText(_file, "one");
+            Assert.IsNotNull(_service.SendFile(_file, "a/b.txt").Result);
+            Assert.IsFalse(_service.DownloadFile("a/b.txt", "copy.txt").Result);
+        }
+
+        /// <summary>
         /// Keeps the remote files as bytes by their remote path.
         /// </summary>
         private class MemoryFTP : IFTP

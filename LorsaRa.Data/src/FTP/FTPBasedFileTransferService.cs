@@ -530,11 +530,14 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
     {
       try
       {
-        // A destination that is not fully qualified is silently skipped yet still reported as
-        // success.
+        // A destination that is not fully qualified is not copied to and is reported as failure.
         if (Path.IsPathRooted(destination))
         {
           File.Copy(source, destination, true);
+        }
+        else
+        {
+          return false;
         }
       }
       catch (Exception e)
