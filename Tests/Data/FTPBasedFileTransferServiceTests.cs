@@ -103,6 +103,16 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// An absolute local path keeps its folders under the remote root; only its root ("/" or a drive) goes.
+        /// </summary>
+        [TestMethod]
+        public void AbsoluteLocalPathKeepsItsFolders()
+        {
+            string expected = "root/" + _file.Substring(Path.GetPathRoot(_file).Length).Replace('\\', '/');
+            Assert.AreEqual(expected, _service.TranslateToRemotePath(_file));
+        }
+
+        /// <summary>
         /// Keeps the remote files as bytes by their remote path.
         /// </summary>
         private class MemoryFTP : IFTP

@@ -376,7 +376,7 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
         {
           // Strips the drive or root, e.g. "C:\a\b.txt" becomes "a\b.txt" before it is placed
           // under RemoteRoot.
-          path = path.Replace(root, "");
+          path = path.Substring(root.Length);
         }
         result = RemoteRoot + "/" + path;
       }
