@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Security;
+using System.Threading;
+using System.Threading.Tasks;
 using LorsaRa.Common.IO;
 using LorsaRa.Data.FTP;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -113,11 +117,51 @@ namespace CalreLor.Tests.Data
         }
 
         /// <summary>
+        /// While a slow upload holds the folder's lock past its 10 seconds of lifetime, a second client is refused
+        /// the lock, as the holder keeps it fresh.
+        /// </summary>
+        [TestMethod]
+        public void LockHeldPastItsLifetimeRefusesSecondClient()
+        {
+            var server = (MemoryFTP)_service.FTP;
+            server.DataDelay = 1000;
+            server.FileDelay = 10000;
+            var second = new FTPBasedFileTransferService(server.SecondClient(), new FileChecksumProvider(), Path.Combine(_folder, "cache2"), "root");
+            File.WriteAllText(_file, "one");
+            File.WriteAllText(_copy, "two");
+
+            var first = Task.Run(() => _service.SendFile(_file, "a/b.txt"));
+            Thread.Sleep(10500);
+            var e = Assert.ThrowsException<AggregateException>(() => second.SendFile(_copy, "a/c.txt").Result);
+            Assert.IsInstanceOfType(e.InnerException, typeof(SecurityException));
+            Assert.IsNotNull(first.Result);
+        }
+
+        /// <summary>
         /// Keeps the remote files as bytes by their remote path.
         /// </summary>
         private class MemoryFTP : IFTP
         {
-            private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
+            private readonly ConcurrentDictionary<string, byte[]> _files;
+
+            public MemoryFTP() : this(new ConcurrentDictionary<string, byte[]>())
+            {
+            }
+
+            private MemoryFTP(ConcurrentDictionary<string, byte[]> files)
+            {
+                _files = files;
+            }
+
+            /// <summary>
+            /// Milliseconds that each upload of data (lock, checksum list) takes.
+            /// </summary>
+            public int DataDelay { get; set; }
+
+            /// <summary>
+            /// Milliseconds that each upload of a file takes.
+            /// </summary>
+            public int FileDelay { get; set; }
 
             public FTPSettings FTPSettings => default(FTPSettings);
 
@@ -127,7 +171,7 @@ namespace CalreLor.Tests.Data
 
             public bool DeleteDirectory(string directory, int tryOuts) => throw new NotSupportedException();
 
-            public bool DeleteFile(string remoteFileName, int tryOuts) => _files.Remove(remoteFileName);
+            public bool DeleteFile(string remoteFileName, int tryOuts) => _files.TryRemove(remoteFileName, out _);
 
             public (bool, byte[]) DownloadData(string remoteFileName, int tryOuts)
             {
@@ -153,16 +197,23 @@ namespace CalreLor.Tests.Data
 
             public bool RenameFile(string oldFileName, string newFileNameRelativeToOldFileName, int tryOuts) => throw new NotSupportedException();
 
+            /// <summary>
+            /// Another client of the same server, with no delays.
+            /// </summary>
+            public MemoryFTP SecondClient() => new MemoryFTP(_files);
+
             public bool UploadData(string remoteFileName, Stream stream)
             {
                 var data = new MemoryStream();
                 stream.CopyTo(data);
+                Thread.Sleep(DataDelay);
                 _files[remoteFileName] = data.ToArray();
                 return true;
             }
 
             public bool UploadFile(string remoteFileName, string localFileName, int tryOuts)
             {
+                Thread.Sleep(FileDelay);
                 _files[remoteFileName] = File.ReadAllBytes(localFileName);
                 return true;
             }

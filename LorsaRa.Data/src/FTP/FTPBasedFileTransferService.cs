@@ -44,7 +44,7 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
   private const string ChecksumFileName = "Checksums.dat";
   /// <summary>
   /// Lock lifetime in seconds; it is written into the lock file and also sets the refresh timer
-  /// interval, so the lock is rewritten every 10 seconds while held.
+  /// interval to half of it, so the lock is rewritten every 5 seconds while held.
   /// </summary>
   private const int LockDuration = 10;
 
@@ -807,14 +807,14 @@ public class FTPBasedFileTransferService : IFTPBasedFileTransferService
 
     private async void OnTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
-      // The duration is recovered from the timer interval in milliseconds, e.g. 10000 gives 10.
-      var seconds = (int)((sender as System.Timers.Timer).Interval / 1000);
+      // The duration is recovered from the timer interval in milliseconds, e.g. 5000 gives 10.
+      var seconds = (int)((sender as System.Timers.Timer).Interval * 2 / 1000);
       await CreateLock(seconds);
     }
 
     private void StartTimer(int duration)
     {
-      _timer = new System.Timers.Timer(duration * 1000);
+      _timer = new System.Timers.Timer(duration * 1000 / 2);
       _timer.Elapsed += OnTimerElapsed;
       _timer.Start();
     }
