@@ -3,6 +3,10 @@ using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using LorsaRa.Common.XML;
 using M = LorsaRa.Math.LinearAlgebra;
 using MG = LorsaRa.Math.LinearAlgebra.Geometry;
 using MG2 = LorsaRa.Math.LinearAlgebra.Geometry.D2;
@@ -134,6 +138,79 @@ namespace LorsaRa.Modelling.Tests
             Assert.AreNotEqual(c1.GetHashCode(), c6.GetHashCode());
             // A null dash style must hash the same as Solid, matching Equals for c7 and c8.
             Assert.AreEqual(c1.GetHashCode(), c7.GetHashCode());
+        }
+
+        [TestMethod]
+        public void SavedD2CurveMaterialReopensWithItsValues()
+        {
+            var style = new CurveDashStyle(1.0, new double[] { 2, 3 });
+            var d2 = new LorsaRa.Modelling.Scene.Materials.D2.CurveMaterial(
+                2.5, new ColorBrush(Colors.Red), style, new SavedMeshParameters<M::Vector2> { InifiniteLenght = 50 });
+
+            // With LorsaRa.Common's and LorsaRa.Math's set-up alone, the reader finds the material's
+            // own nested Activator by its type name (LorsaRa.Modelling.Helper maps this old name to
+            // the generic material's).
+            var read2 = SaveAndReopen(d2) as LorsaRa.Modelling.Scene.Materials.D2.CurveMaterial;
+            Assert.IsNotNull(read2);
+            Assert.IsTrue(CurveMaterial<M::Vector2>.Equals(d2, read2));
+        }
+
+        private static object SaveAndReopen(object item)
+        {
+            Writer writer = new Writer();
+            LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(writer);
+            LorsaRa.Math.Helper.AddXMLSerializators(writer);
+            writer.Serialize(item, SerializationType.Attribute);
+            StringWriter text = new StringWriter();
+            using (XmlTextWriter xw = new XmlTextWriter(text))
+                writer.Write(xw);
+
+            Reader reader = new Reader();
+            reader.Initializators.Add(r =>
+            {
+                LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(r.Version, r.Activators, r.XmlParsers);
+                LorsaRa.Math.Helper.AddXMLActivators(r.Version, r.Activators, r.XmlParsers);
+            });
+            using (XmlTextReader xr = new XmlTextReader(new StringReader(text.ToString())))
+                reader.Read(xr);
+            return reader.Deserialize().First();
+        }
+
+        /// <summary>
+        /// Mesh parameters that the writer and reader take as they are; LorsaRa.Math's curve mesh
+        /// parameters and meshers have a Serialize method but are not ISerializable.
+        /// </summary>
+        public class SavedMeshParameters<V> : MG::ICurveMeshParameters<V>, ISerializable
+            where V : struct, M::IVector<V, double>
+        {
+            public double InifiniteLenght { get; set; }
+            public MG::MeshParametersValueHash ValueHash => null;
+            public MG::ICurveMesher<V> CurveMesher => null;
+            public MG::Channels.ChannelSetDeclaration<V> RequiredCurveChannels => null;
+
+            public bool Equals(MG::IMeshParameters<V> other)
+            {
+                return (other as SavedMeshParameters<V>)?.InifiniteLenght == InifiniteLenght;
+            }
+
+            public void Serialize(ISerializationData data)
+            {
+                data.AddValueType(InifiniteLenght, "InfiniteLenght");
+            }
+
+            public class Activator : IObjectActivator
+            {
+                public bool CanFillProperties => false;
+
+                public object CreateObject(IDeserializationData data)
+                {
+                    return new SavedMeshParameters<V> { InifiniteLenght = data.GetPropertyValue("InfiniteLenght", 0d) };
+                }
+
+                public void FillProperties(IDeserializationData data, object item)
+                {
+                }
+            }
         }
     }
 }

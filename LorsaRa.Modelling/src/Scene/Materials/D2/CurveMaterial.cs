@@ -35,8 +35,13 @@ namespace LorsaRa.Modelling.Scene.Materials.D2
     {
       public override object CreateObject(IDeserializationData data)
       {
-        // The loader makes an empty instance, and the base Activator fills in its properties.
-        return new CurveMaterial();
+        // Built from the saved values, as the base Activator builds its material; no
+        // properties are filled in afterwards.
+        return new CurveMaterial(
+          data.GetPropertyValue<double>("Thickness"),
+          data.GetPropertyValue("Fill", (IBrush)null),
+          data.GetPropertyValue("Style", (CurveDashStyle)null),
+          data.GetPropertyValue("MeshParameters", (ICurveMeshParameters<Vector2>)null));
       }
     }
   }
