@@ -141,18 +141,23 @@ namespace LorsaRa.Modelling.Tests
         }
 
         [TestMethod]
-        public void SavedD2CurveMaterialReopensWithItsValues()
+        public void SavedD2AndD3CurveMaterialsReopenWithTheirValues()
         {
             var style = new CurveDashStyle(1.0, new double[] { 2, 3 });
             var d2 = new LorsaRa.Modelling.Scene.Materials.D2.CurveMaterial(
                 2.5, new ColorBrush(Colors.Red), style, new SavedMeshParameters<M::Vector2> { InifiniteLenght = 50 });
+            var d3 = new LorsaRa.Modelling.Scene.Materials.D3.CurveMaterial(
+                2.5, new ColorBrush(Colors.Red), style, new SavedMeshParameters<M::Vector3> { InifiniteLenght = 50 });
 
-            // With LorsaRa.Common's and LorsaRa.Math's set-up alone, the reader finds the material's
-            // own nested Activator by its type name (LorsaRa.Modelling.Helper maps this old name to
-            // the generic material's).
+            // With LorsaRa.Common's and LorsaRa.Math's set-up alone, the reader finds each material's
+            // own nested Activator by its type name (LorsaRa.Modelling.Helper maps these old names
+            // to the generic material's).
             var read2 = SaveAndReopen(d2) as LorsaRa.Modelling.Scene.Materials.D2.CurveMaterial;
             Assert.IsNotNull(read2);
             Assert.IsTrue(CurveMaterial<M::Vector2>.Equals(d2, read2));
+            var read3 = SaveAndReopen(d3) as LorsaRa.Modelling.Scene.Materials.D3.CurveMaterial;
+            Assert.IsNotNull(read3);
+            Assert.IsTrue(CurveMaterial<M::Vector3>.Equals(d3, read3));
         }
 
         private static object SaveAndReopen(object item)

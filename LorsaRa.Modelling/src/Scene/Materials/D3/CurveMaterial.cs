@@ -36,8 +36,13 @@ namespace LorsaRa.Modelling.Scene.Materials.D3
     {
       public override object CreateObject(IDeserializationData data)
       {
-        // Built empty here, then filled in by the base Activator.
-        return new CurveMaterial();
+        // Built from the saved values, as the base Activator builds its material; no
+        // properties are filled in afterwards.
+        return new CurveMaterial(
+          data.GetPropertyValue<double>("Thickness"),
+          data.GetPropertyValue("Fill", (IBrush)null),
+          data.GetPropertyValue("Style", (CurveDashStyle)null),
+          data.GetPropertyValue("MeshParameters", (ICurveMeshParameters<Vector3>)null));
       }
     }
   }
