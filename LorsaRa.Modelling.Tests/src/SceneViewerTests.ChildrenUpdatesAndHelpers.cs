@@ -137,6 +137,35 @@ namespace LorsaRa.Modelling.Tests
             Assert.IsTrue(sceneViewer.RenderWindowHost.NeedsRedraw);
         }
 
+        [TestMethod]
+        public void MovingOrReplacingGroupChildByItselfKeepsItsChildView()
+        {
+            var first = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+            var second = Modelling.Scene.Nodes.Helper.Node2D(new Rectangle(2), material: null);
+            var group = new GroupNode();
+            group.Children.Add(first);
+            group.Children.Add(second);
+            var viewMode = new SceneViewMode<Vector2>(Materials.Helper.CreateCurveMaterial2D(), new TextMaterial<Vector2>());
+            viewMode.SetViewers(new ISceneNodeViewer<Vector2>[] { new GroupNodeViewer<Vector2>(), new GeometryNodeViewer() }, null);
+            var sceneViewer = new UnitTestSceneViewer2D(viewMode)
+            {
+                SceneManager = new SceneManager { Scene = new SceneNode<Vector2>(group) }
+            };
+            sceneViewer.CreateRootView();
+            var groupView = sceneViewer.FindViews(group, false).OfType<GroupNodeView<Vector2>>().Single();
+
+            // A move reports the node as both old and new item; it stays in the group, so the
+            // group's view keeps one child view for it.
+            group.Children.Move(0, 1);
+            Assert.AreEqual(1, groupView.Children.Count(v => v.SceneNode == first));
+            Assert.AreEqual(1, groupView.Children.Count(v => v.SceneNode == second));
+
+            // A replace by the same node reports it the same way.
+            group.Children[0] = group.Children[0];
+            Assert.AreEqual(1, groupView.Children.Count(v => v.SceneNode == second));
+            Assert.AreEqual(1, groupView.Children.Count(v => v.SceneNode == first));
+        }
+
         private static void AssertViewsCount(UnitTestSceneViewer2D sceneViewer, ISceneNode<Vector2> sceneNode, int count)
         {
             // Counts views by node identity across all scene node views, so 0 means every view for

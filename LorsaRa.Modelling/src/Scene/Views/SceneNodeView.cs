@@ -183,17 +183,17 @@ namespace LorsaRa.Modelling.Scene.Views
       }
       else
       {
-        // New items are added before old items are removed. A Replace of the same node ends with
-        // that node removed entirely.
-        if (e.NewItems != null)
-        {
-          foreach (ISceneNode<V> node in e.NewItems)
-            AddChild(node);
-        }
+        // Old items are removed before new items are added, so a Move or a Replace of the same
+        // node ends with that node's views built again.
         if (e.OldItems != null)
         {
           foreach (ISceneNode<V> node in e.OldItems)
             RemoveChild(node);
+        }
+        if (e.NewItems != null)
+        {
+          foreach (ISceneNode<V> node in e.NewItems)
+            AddChild(node);
         }
       }
     }
