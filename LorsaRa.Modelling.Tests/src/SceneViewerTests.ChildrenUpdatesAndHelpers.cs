@@ -164,6 +164,11 @@ namespace LorsaRa.Modelling.Tests
             group.Children[0] = group.Children[0];
             Assert.AreEqual(1, groupView.Children.Count(v => v.SceneNode == second));
             Assert.AreEqual(1, groupView.Children.Count(v => v.SceneNode == first));
+
+            // So does a replace of the scene's own child by the same node.
+            sceneViewer.SceneManager.Scene.Children[0] = group;
+            AssertViewsCount(sceneViewer, group, 1);
+            AssertViewsCount(sceneViewer, first, 1);
         }
 
         private static void AssertViewsCount(UnitTestSceneViewer2D sceneViewer, ISceneNode<Vector2> sceneNode, int count)

@@ -1187,15 +1187,15 @@ namespace LorsaRa.Modelling.Scene.Viewers
                 return;
             }
 
-            // For Set, the new child is added before the old one is removed. Views are matched by
-            // node, so re-setting the same node removes the views it has just made.
-            ISceneNode<V> child = e.NewValue as ISceneNode<V>;
-            if (child != null)
-                AddChild(sceneNode, child);
-
-            child = e.OldValue as ISceneNode<V>;
+            // For Set, the old child is removed before the new one is added, so re-setting the
+            // same node builds its views again.
+            ISceneNode<V> child = e.OldValue as ISceneNode<V>;
             if (child != null)
                 RemoveChild(sceneNode, child, true);               
+
+            child = e.NewValue as ISceneNode<V>;
+            if (child != null)
+                AddChild(sceneNode, child);
         }
         private void OnNodePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
