@@ -9,7 +9,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     /// this parameters should have appropiated Equals and GetHashCode implemented.
     /// </summary>
     /// <typeparam name="V">Type of vector for the geometry.</typeparam>
-    public abstract class MeshParameters<V> : IMeshParameters<V>
+    public abstract class MeshParameters<V> : IMeshParameters<V>, ISerializable
         where V : struct, IVector<V, double>
     {
         /// <summary>
