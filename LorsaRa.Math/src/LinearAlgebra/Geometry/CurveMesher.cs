@@ -8,7 +8,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
     /// <summary>
     /// Base class for generic meshers.
     /// </summary>
-    public abstract class CurveMesher<V> : ICurveMesher<V> where V : struct, IVector<V, double>
+    public abstract class CurveMesher<V> : ICurveMesher<V>, ISerializable where V : struct, IVector<V, double>
     {
         /// <summary>
         /// Returns whether meshing the curve into the given mesh succeeded.
