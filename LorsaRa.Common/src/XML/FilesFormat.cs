@@ -437,14 +437,14 @@ namespace LorsaRa.Common.XML
 		}
 		private static Type GetType(string typeName)
 		{
-			Type genericArgument = null;
+			Type[] genericArguments = null;
 			int argumentStart = typeName.IndexOf("[");
 			if (argumentStart > 0)
 			{
 				int argumentEnd = typeName.IndexOf("]", argumentStart);
 				if (argumentEnd > argumentStart + 1)
 				{
-					genericArgument = GetType(typeName.Substring(argumentStart + 1, argumentEnd - argumentStart - 1));
+					genericArguments = typeName.Substring(argumentStart + 1, argumentEnd - argumentStart - 1).Split(',').Select(GetType).ToArray();
 					string baseName = typeName.Substring(0, argumentStart);
 					if (argumentEnd < typeName.Length - 1) typeName = baseName + typeName.Substring(argumentEnd + 1);
 					else typeName = baseName;
@@ -460,7 +460,7 @@ namespace LorsaRa.Common.XML
 					var type = assembly.GetType(typeName);
 					if (type != null)
 					{
-						if (genericArgument != null) return type.MakeGenericType(new Type[] { genericArgument });
+						if (genericArguments != null) return type.MakeGenericType(genericArguments);
 						return type;
 					}
 				}
