@@ -143,11 +143,24 @@ namespace LorsaRa.Modelling.Tests
         [TestMethod]
         public void SavedD2AndD3CurveMaterialsReopenWithTheirValues()
         {
+            // Mesh parameters built as CalreLor.Core.Helper builds MeshParameters2D and
+            // MeshParameters3D, which every material the program makes carries.
+            var mesher2D = MG2::SimpleMesher.FixedCount(50, 1d);
+            var meshParameters2D = new MG::SurfaceMeshParameters<M::Vector2>(mesher2D, mesher2D,
+                new MG::Channels.ChannelSetDeclaration<M::Vector2>(MG::Channels.CommonChannelsD2.Position),
+                new MG::Channels.ChannelSetDeclaration<M::Vector2>(MG::Channels.CommonChannelsD2.Position), 25d);
+            var mesher3D = MG::D3.SimpleMesher.FixedCount(50, 1d);
+            var meshParameters3D = new MG::SurfaceMeshParameters<M::Vector3>(mesher3D, mesher3D,
+                new MG::Channels.ChannelSetDeclaration<M::Vector3>(MG::Channels.CommonChannelsD3.Position),
+                new MG::Channels.ChannelSetDeclaration<M::Vector3>(MG::Channels.CommonChannelsD3.Position), 100d);
             var style = new CurveDashStyle(1.0, new double[] { 2, 3 });
             var d2 = new LorsaRa.Modelling.Scene.Materials.D2.CurveMaterial(
-                2.5, new ColorBrush(Colors.Red), style, new SavedMeshParameters<M::Vector2> { InifiniteLenght = 50 });
+                2.5, new ColorBrush(Colors.Red), style, meshParameters2D);
             var d3 = new LorsaRa.Modelling.Scene.Materials.D3.CurveMaterial(
-                2.5, new ColorBrush(Colors.Red), style, new SavedMeshParameters<M::Vector3> { InifiniteLenght = 50 });
+                2.5, new ColorBrush(Colors.Red), style, meshParameters3D);
+            // A uniform curve mesher, as LorsaRa.Modelling's default curve material has.
+            var uniform = new CurveMaterial<M::Vector2>(1.0, new ColorBrush(Colors.Red), null,
+                new MG::CurveMeshParameters<M::Vector2>(new MG2::UniformParametricCurveMesher(1.0), 100));
 
             // With LorsaRa.Common's and LorsaRa.Math's set-up alone, the reader finds each material's
             // own nested Activator by its type name (LorsaRa.Modelling.Helper maps these old names
@@ -158,6 +171,7 @@ namespace LorsaRa.Modelling.Tests
             var read3 = SaveAndReopen(d3) as LorsaRa.Modelling.Scene.Materials.D3.CurveMaterial;
             Assert.IsNotNull(read3);
             Assert.IsTrue(CurveMaterial<M::Vector3>.Equals(d3, read3));
+            Assert.IsTrue(CurveMaterial<M::Vector2>.Equals(uniform, SaveAndReopen(uniform) as CurveMaterial<M::Vector2>));
         }
 
         private static object SaveAndReopen(object item)
@@ -179,43 +193,6 @@ namespace LorsaRa.Modelling.Tests
             using (XmlTextReader xr = new XmlTextReader(new StringReader(text.ToString())))
                 reader.Read(xr);
             return reader.Deserialize().First();
-        }
-
-        /// <summary>
-        /// Mesh parameters that the writer and reader take as they are; LorsaRa.Math's curve mesh
-        /// parameters and meshers have a Serialize method but are not ISerializable.
-        /// </summary>
-        public class SavedMeshParameters<V> : MG::ICurveMeshParameters<V>, ISerializable
-            where V : struct, M::IVector<V, double>
-        {
-            public double InifiniteLenght { get; set; }
-            public MG::MeshParametersValueHash ValueHash => null;
-            public MG::ICurveMesher<V> CurveMesher => null;
-            public MG::Channels.ChannelSetDeclaration<V> RequiredCurveChannels => null;
-
-            public bool Equals(MG::IMeshParameters<V> other)
-            {
-                return (other as SavedMeshParameters<V>)?.InifiniteLenght == InifiniteLenght;
-            }
-
-            public void Serialize(ISerializationData data)
-            {
-                data.AddValueType(InifiniteLenght, "InfiniteLenght");
-            }
-
-            public class Activator : IObjectActivator
-            {
-                public bool CanFillProperties => false;
-
-                public object CreateObject(IDeserializationData data)
-                {
-                    return new SavedMeshParameters<V> { InifiniteLenght = data.GetPropertyValue("InfiniteLenght", 0d) };
-                }
-
-                public void FillProperties(IDeserializationData data, object item)
-                {
-                }
-            }
         }
     }
 }

@@ -289,10 +289,10 @@ namespace LorsaRa.Common.XML
 					}
 					else if (itemType.EndsWith("[]"))
 					{
-						var arrayType = GetType(itemType);
-						if (arrayType != null)
+						var elementType = GetType(itemType.Substring(0, itemType.Length - 2));
+						if (elementType != null)
 						{
-							Activators[itemType] = activator = new ArrayActivator(arrayType.GetElementType());
+							Activators[itemType] = activator = new ArrayActivator(elementType);
 						}
 					}
 					else if (itemType.StartsWith("LorsaRa.Common.Collections.NotifyChangeList`1"))
