@@ -3,10 +3,6 @@ using LorsaRa.Modelling.Materials;
 using LorsaRa.Modelling.Scene.Materials;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
-using System.IO;
-using System.Linq;
-using System.Xml;
-using LorsaRa.Common.XML;
 using M = LorsaRa.Math.LinearAlgebra;
 using MG = LorsaRa.Math.LinearAlgebra.Geometry;
 using MG2 = LorsaRa.Math.LinearAlgebra.Geometry.D2;
@@ -165,34 +161,13 @@ namespace LorsaRa.Modelling.Tests
             // With LorsaRa.Common's and LorsaRa.Math's set-up alone, the reader finds each material's
             // own nested Activator by its type name (LorsaRa.Modelling.Helper maps these old names
             // to the generic material's).
-            var read2 = SaveAndReopen(d2) as LorsaRa.Modelling.Scene.Materials.D2.CurveMaterial;
+            var read2 = Helper.SaveAndReopen(d2) as LorsaRa.Modelling.Scene.Materials.D2.CurveMaterial;
             Assert.IsNotNull(read2);
             Assert.IsTrue(CurveMaterial<M::Vector2>.Equals(d2, read2));
-            var read3 = SaveAndReopen(d3) as LorsaRa.Modelling.Scene.Materials.D3.CurveMaterial;
+            var read3 = Helper.SaveAndReopen(d3) as LorsaRa.Modelling.Scene.Materials.D3.CurveMaterial;
             Assert.IsNotNull(read3);
             Assert.IsTrue(CurveMaterial<M::Vector3>.Equals(d3, read3));
-            Assert.IsTrue(CurveMaterial<M::Vector2>.Equals(uniform, SaveAndReopen(uniform) as CurveMaterial<M::Vector2>));
-        }
-
-        private static object SaveAndReopen(object item)
-        {
-            Writer writer = new Writer();
-            LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(writer);
-            LorsaRa.Math.Helper.AddXMLSerializators(writer);
-            writer.Serialize(item, SerializationType.Attribute);
-            StringWriter text = new StringWriter();
-            using (XmlTextWriter xw = new XmlTextWriter(text))
-                writer.Write(xw);
-
-            Reader reader = new Reader();
-            reader.Initializators.Add(r =>
-            {
-                LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(r.Version, r.Activators, r.XmlParsers);
-                LorsaRa.Math.Helper.AddXMLActivators(r.Version, r.Activators, r.XmlParsers);
-            });
-            using (XmlTextReader xr = new XmlTextReader(new StringReader(text.ToString())))
-                reader.Read(xr);
-            return reader.Deserialize().First();
+            Assert.IsTrue(CurveMaterial<M::Vector2>.Equals(uniform, Helper.SaveAndReopen(uniform) as CurveMaterial<M::Vector2>));
         }
     }
 }

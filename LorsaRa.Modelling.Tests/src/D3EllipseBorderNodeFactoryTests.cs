@@ -1,8 +1,4 @@
 using System;
-using System.IO;
-using System.Linq;
-using System.Xml;
-using LorsaRa.Common.XML;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using LorsaRa.Modelling.Scene.Nodes;
 using LorsaRa.Modelling.Scene.Nodes.Factories.D3;
@@ -88,23 +84,7 @@ namespace LorsaRa.Modelling.Tests
             EllipseBorderNodeFactory factory = new EllipseBorderNodeFactory();
             factory.Width = 1;
             factory.ItemRotation = MatrixD3.Rotation(Vector3.E2, 0.1);
-            Writer writer = new Writer();
-            LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(writer);
-            LorsaRa.Math.Helper.AddXMLSerializators(writer);
-            writer.Serialize(factory, SerializationType.Attribute);
-            StringWriter text = new StringWriter();
-            using (XmlTextWriter xw = new XmlTextWriter(text))
-                writer.Write(xw);
-
-            Reader reader = new Reader();
-            reader.Initializators.Add(r =>
-            {
-                LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(r.Version, r.Activators, r.XmlParsers);
-                LorsaRa.Math.Helper.AddXMLActivators(r.Version, r.Activators, r.XmlParsers);
-            });
-            using (XmlTextReader xr = new XmlTextReader(new StringReader(text.ToString())))
-                reader.Read(xr);
-            EllipseBorderNodeFactory read = reader.Deserialize().OfType<EllipseBorderNodeFactory>().First();
+            EllipseBorderNodeFactory read = (EllipseBorderNodeFactory)Helper.SaveAndReopen(factory);
 
             Assert.AreEqual(1, read.Width, 1e-12);
             Assert.AreEqual(factory.ItemRotation.ToMatrixD3(), read.ItemRotation.ToMatrixD3());

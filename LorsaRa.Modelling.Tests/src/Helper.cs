@@ -2,7 +2,10 @@ namespace LorsaRa.Modelling.Tests
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
+    using System.Xml;
+    using LorsaRa.Common.XML;
     using LorsaRa.Common.Colors;
     using LorsaRa.Common.PropertyDefinitions;
     using LorsaRa.Math.LinearAlgebra;
@@ -542,6 +545,30 @@ namespace LorsaRa.Modelling.Tests
 
                 LorsaRa.Math.LinearAlgebra.Helper.AssertAreEqual(transformation.TransformPoint(positions[i]), n.GlobalTransformation.ToMatrixD2().Offset, 1e-6);
             }
+        }
+
+        /// <summary>
+        /// Writes the item with LorsaRa.Common's and LorsaRa.Math's serializers and reads it back with their activators.
+        /// </summary>
+        public static object SaveAndReopen(object item)
+        {
+            Writer writer = new Writer();
+            LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(writer);
+            LorsaRa.Math.Helper.AddXMLSerializators(writer);
+            writer.Serialize(item, SerializationType.Attribute);
+            StringWriter text = new StringWriter();
+            using (XmlTextWriter xw = new XmlTextWriter(text))
+                writer.Write(xw);
+
+            Reader reader = new Reader();
+            reader.Initializators.Add(r =>
+            {
+                LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(r.Version, r.Activators, r.XmlParsers);
+                LorsaRa.Math.Helper.AddXMLActivators(r.Version, r.Activators, r.XmlParsers);
+            });
+            using (XmlTextReader xr = new XmlTextReader(new StringReader(text.ToString())))
+                reader.Read(xr);
+            return reader.Deserialize().First();
         }
     }
 }
