@@ -41,7 +41,7 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.Viewers
         new VertexElement<V, SharpDX.Vector3>("Positions",
           ElementUsage.Position, ChannelBind.FirstChannel, Helper.GetBytesFromVector<V>),
         new VertexElement<Vector2, SharpDX.Vector2>("TextureCoordinates",
-          ElementUsage.TextureCoordiante, ChannelBind.FirstChannel,
+          ElementUsage.TextureCoordinate, ChannelBind.FirstChannel,
           Helper.GetBytes)
       })
     {
