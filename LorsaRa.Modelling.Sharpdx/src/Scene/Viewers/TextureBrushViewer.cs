@@ -133,7 +133,7 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.Viewers
         new VertexElement<Vector3, SharpDX.Vector3>("Positions",
           ElementUsage.Position, ChannelBind.FirstChannel, Helper.GetBytes),
         new VertexElement<Vector2, SharpDX.Vector2>("TextureCoordinates",
-          ElementUsage.TextureCoordiante, ChannelBind.FirstChannel,
+          ElementUsage.TextureCoordinate, ChannelBind.FirstChannel,
           Helper.GetBytes)
       });
 
